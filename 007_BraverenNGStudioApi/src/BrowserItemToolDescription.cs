@@ -1,0 +1,42 @@
+using System;
+using AA = Braveren.AppFramework;
+using AF = Braveren.AppFramework;
+using AM = Braveren.TaltaNia;
+using AMC = Braveren.AdrenalineApp.MediaComposition;
+using AMM = Braveren.AdrenalineApp.MediaManagement;
+using AN = Braveren.AdrenalineApp;
+using AP = Braveren.AdrenalineApp.Player;
+using AU = Braveren.AdrenalineApp.Utility;
+using AUL = Braveren.AssetUsageLibrary;
+
+namespace Braveren.NGStudio.Api
+{
+    /// <summary>
+    /// A description of a browser item tool. The delegate is excluded from serialization, so it is
+    /// null after deserializing.
+    /// </summary>
+    [Serializable()]
+    public class BrowserItemToolDescription
+    {
+        [NonSerialized()]
+        public CreateBrowserItemToolDelegate CreateDelegate;
+        public string ViewOptionLabel;
+        public bool IsEnabled;
+        public bool IsOptional;
+
+        public BrowserItemToolDescription()
+        {
+        }
+
+        /// <summary>
+        /// Copy constructor. The delegate reference is shared, not cloned.
+        /// </summary>
+        public BrowserItemToolDescription(BrowserItemToolDescription td)
+        {
+            CreateDelegate = td.CreateDelegate;
+            ViewOptionLabel = td.ViewOptionLabel;
+            IsEnabled = td.IsEnabled;
+            IsOptional = td.IsOptional;
+        }
+    }    
+}

@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using Braveren.AppFramework;
+using Braveren.AppFramework.WPF;
+using Braveren.TaltaNia;
+
+namespace Braveren.NGStudio.Api
+{
+    /// <summary>
+    /// None is zero, the default value of the enum.
+    /// </summary>
+    public enum AssetInspectorLevelOfDetail
+    {
+        None,
+        Compact,
+        Full,
+    }
+
+    public interface IAssetInspectorModel : ICommandEnabledModel, Braveren.AppFramework.WPF.IModel, System.ComponentModel.INotifyPropertyChanged, ICommandSequenceHolder, IPublicInterface
+    {
+        AssetInspectorLevelOfDetail Detail { get; set; }
+        ValuePropertyBag PropertyBag { get; }
+
+        /// <summary>
+        /// Assets is write-only; the model takes its assets through this setter and exposes no
+        /// getter.
+        /// </summary>
+        IList<object> Assets { set; }
+    }
+}

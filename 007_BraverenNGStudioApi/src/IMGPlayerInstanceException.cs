@@ -1,0 +1,18 @@
+using AME = Braveren.Adrenaline.MatchEngine;
+using System;
+using AF = Braveren.AppFramework;
+using AM = Braveren.TaltaNia;
+using AN = Braveren.AdrenalineApp;
+
+namespace Braveren.NGStudio.Api
+{
+    /// <summary>
+    /// Exception that carries no message and no data.
+    /// </summary>
+    public class IMGPlayerInstanceException : Exception
+    {
+        public IMGPlayerInstanceException()
+        {
+        }
+    }
+}

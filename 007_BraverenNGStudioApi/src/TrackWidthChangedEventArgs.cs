@@ -1,0 +1,23 @@
+using System.Windows;
+using AF = Braveren.AppFramework;
+using AM = Braveren.TaltaNia;
+using AN = Braveren.AdrenalineApp;
+using AU = Braveren.Adrenaline.Utils;
+
+namespace Braveren.NGStudio.Api
+{
+    /// <summary>
+    /// Routed event carrying the new track width.
+    /// </summary>
+    public class TrackWidthChangedEventArgs : RoutedEventArgs
+    {
+        public TrackWidthChangedEventArgs(RoutedEvent e, double width) : base(e)
+        {
+            _newWidth = width;
+        }
+
+        public double NewWidth { get { return _newWidth; } }
+
+        private double _newWidth;
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+
+namespace Braveren.TaltaNia
+{
+    /// <summary>
+    /// None is zero.
+    /// </summary>
+    public enum DisplayErrorType
+    {
+        /// <summary>
+        /// Zero, the default.
+        /// </summary>
+        None = 0,
+        /// <summary>
+        /// Unknown.
+        /// </summary>
+        Unknown = 1,
+        /// <summary>
+        /// Exception.
+        /// </summary>
+        Exception = 2,
+        /// <summary>
+        /// Plugin load failed.
+        /// </summary>
+        Smart_PluginLoadingFailed = 3,
+        /// <summary>
+        /// Plugin initialization failed.
+        /// </summary>
+        Smart_PluginInitializationFailed = 4
+    }
+}

@@ -1,0 +1,11 @@
+namespace SYTALOR
+{
+    /// <summary>
+    /// A test identified by its name and group.
+    /// </summary>
+    public interface ITAUTest
+    {
+        string Name { get; }
+        TAUTestGroup Group { get; }
+    }
+}

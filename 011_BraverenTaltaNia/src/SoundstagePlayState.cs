@@ -1,0 +1,11 @@
+namespace Braveren.TaltaNia
+{
+    /// <summary>
+    /// Playback state of the soundstage.
+    /// </summary>
+    public enum SoundstagePlayState
+    {
+        Stopped,
+        Playing,
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace Braveren.TaltaNia
+{
+    /// <summary>
+    /// How time is eased between keyframes.
+    /// </summary>
+    [Serializable]
+    public enum TimeInterpolation
+    {
+        linear,
+        EaseInOutAtKey,
+        EaseInOutAtAnchors
+    }
+}

@@ -1,0 +1,11 @@
+namespace Braveren.TaltaNia
+{
+    /// <summary>
+    /// Used only inside this assembly.
+    /// </summary>
+    internal enum TitlerParameterType
+    {
+        None,
+        IntRange,
+    }
+}

@@ -1,0 +1,12 @@
+namespace Braveren.TaltaNia
+{
+    /// <summary>
+    /// State of the Next and Previous buttons.
+    /// </summary>
+    public enum eNextPreviousButtonState
+    {
+        None,
+        Active,
+        Inactive
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+
+namespace Braveren.TaltaNia.AssetDb
+	{
+	/// <summary> Flag masks used to create and intially define the record</summary>
+	[Flags]
+	public enum AssetTypeOption
+		{
+		None = 0x00000000,		///< no flags specified
+
+		//type flags
+		FxAsset = 0x00000001,	///< asset type is an fx asset
+		FileAsset = 0x00000002,	///< asset type is a file asset
+        ProjectAsset = 0x00000004, ///< asset type is a project asset
+
+		/// <summary>
+		/// This equals FileAsset (0x2) combined with 0x8, so testing for the FileAsset bit is also
+		/// true for documents.
+		/// </summary>
+		DocumentAsset = 0x0000000A,	// AAF, EDL, OMF, =  binary AAF
+						///< asset type is a document
+
+		//side flags
+		Playable = 0x00000100,	///< asset may be played in the player (uses ME)
+		/// <summary>
+		/// The side flags live from 0x100 up, kept apart from the type bits below.
+		/// </summary>
+		Previewable = 0x00000200,  ///< asset may previewed (uses CMW) 
+		}
+}

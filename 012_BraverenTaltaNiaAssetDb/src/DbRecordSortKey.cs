@@ -1,0 +1,21 @@
+namespace Braveren.TaltaNia.AssetDb
+{
+	public enum DbRecordSortKey
+		{
+		/// <summary>
+		/// Unsorted is 0, the default when no key is given.
+		/// </summary>
+		Unsorted,
+		DisplayGroup,
+		DisplayName,
+		Rating,
+		CreationDate,
+		ModifiedDate,
+		FileSize,
+		Tags,
+		SystemTags,
+		AssetType,
+		FileExtension,
+		Duration
+		}
+}

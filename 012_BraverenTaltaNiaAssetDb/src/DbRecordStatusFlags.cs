@@ -1,0 +1,33 @@
+using System;
+
+namespace Braveren.TaltaNia.AssetDb
+	{
+	/// <summary>
+	/// DbRecordStatusFlags are used to convey additional information about record attributes.
+	/// </summary>
+	[Flags]
+	public enum DbRecordStatusFlags
+		{
+		/// <summary>
+		/// These are bit flags; set and clear them with | and &amp; ~ so other bits survive.
+		/// </summary>
+		None =0x00000000,			// No flags set
+
+		//status flags
+		Offline = 0x00000001,		// Record is offline with respect to the asset database
+		/// <summary>
+		/// Each value is a distinct bit; a new flag must take an unused power of two.
+		/// </summary>
+		Hidden = 0x00000002,		// Explicitly requested that this record not be shown in UI
+		FactoryProvided = 0x00000004,// Factory installed asset - different icon in te UI
+		ExclusivePresenter = 0x00000008,//only this presenter can present this record
+
+		HasSceneInformation = 0x00000010, // This record has scene information associated with it 
+		HasCorrection = 0x00000020,
+		HasReplacement = 0x00000040,
+		Damaged  =0x00000080,		// This record's media file has been damaged or corrupted
+		DamageCheckPending = 0x00000100,
+		ContentLocked = 0x00000200,
+		HasPropertyOverride	= 0x00000400		// This record has properties that override the source file
+		}
+	}

@@ -1,0 +1,18 @@
+using Braveren.TaltaNia;
+
+namespace Braveren.NGStudio.EditorComponents
+{
+    /// <summary>
+    /// Operator tool that only supplies a display name to its base.
+    /// </summary>
+    public class OperatorToolTransparency: OperatorToolBase 
+    {
+        public override string name
+        {
+            get
+            {
+                return "Position";
+            }
+        }
+    }
+}
