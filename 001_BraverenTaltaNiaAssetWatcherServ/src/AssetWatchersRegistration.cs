@@ -34,7 +34,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
         {
             depending = dependon;
             publishing = publish;
-            return Error.NONE;
+            return Error.NoError;
         }
 
         public override Error Init()
@@ -81,12 +81,12 @@ namespace Braveren.TaltaNia.AssetWatcherService
             EffectWatcher fxWatcher = new EffectWatcher();
             _watcherService.AddWatcher(fxWatcher);
 
-            return Error.NONE;
+            return Error.NoError;
         }
 
         public override Error ShutDown()
         {
-            return Error.NONE;
+            return Error.NoError;
         }
     }
 }

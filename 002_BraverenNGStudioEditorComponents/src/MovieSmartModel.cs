@@ -1,4 +1,4 @@
-using AfBaseTools;
+using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.TaltaNia;
 using Braveren.NGStudio.Api;
@@ -6,7 +6,7 @@ using Braveren.TaltaNia.AssetDb;
 using Braveren.TaltaNia.SmartGeneratorEngine;
 using Braveren.TaltaNia.VideoEngine;
 using Braveren.LocalizationTools;
-using AfWPFTools;
+using Braveren.AppFramework.WPF;
 
 namespace Braveren.NGStudio.EditorComponents.Smart
 {

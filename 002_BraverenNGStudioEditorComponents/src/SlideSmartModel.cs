@@ -1,4 +1,3 @@
-using AfBaseTools;
 
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;

@@ -31,17 +31,17 @@ namespace Braveren.NGStudio.EditorComponents.Smart
         {
             depending = dependon;
             publishing = publish;
-            return Error.ErrorNone;
+            return Error.NoError;
         }
 
         public override Error Init()
         {
             // The library model is the only dependency checked here; without it nothing is
-            // published and loading reports not supported.
+            // published and loading reports the missing publish.
             var cbm = PublicInterface.Get<IRichLibraryModel>();
             if (cbm == null)
             {
-                return Error.ErrorNotSupported;
+                return Error.MandatoryPublishNotPresent;
             }
 
             // Publish the slide smart model
@@ -60,12 +60,12 @@ namespace Braveren.NGStudio.EditorComponents.Smart
             // registered.
             cbm.AddBarTool(barTool);
 
-            return Error.ErrorNone;
+            return Error.NoError;
         }
 
         public override Error ShutDown()
         {
-            return Error.ErrorNone;
+            return Error.NoError;
         }
     }
 }

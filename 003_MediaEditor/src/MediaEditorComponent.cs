@@ -26,7 +26,7 @@ namespace MediaEditor
 		{
 			depending = dependon;
 			publishing = publish;
-			return Error.NO_ERROR;
+			return Error.NoError;
 		}
 		
 		/// <summary>
@@ -161,7 +161,7 @@ namespace MediaEditor
 				editorModelManager.RegisterEditorModel(new MediaEditorModelFactory());
 			}
 
-			return Error.NO_ERROR;
+			return Error.NoError;
 		}
 
 		static string[] dependon = new string[] {"IEditorModelManager", "IBasePlayerModel", "ICommandRegistry", "IOperatorProperty", "IAssetDb"};

@@ -23,7 +23,7 @@ namespace Braveren.NGStudio.Editors.SoundstageExtEditor
       {
          depending = dependon;
          publishing = publish;
-         return Error.OK;
+         return Error.NoError;
       }
 
       public override Error Init()
@@ -47,7 +47,7 @@ namespace Braveren.NGStudio.Editors.SoundstageExtEditor
          {
             emm.RegisterEditorModel(new SoundstageExtEditorModelFactory());
          }
-         return Error.OK;
+         return Error.NoError;
       }
    }
 }

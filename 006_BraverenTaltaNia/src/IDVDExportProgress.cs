@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Ext;
 
 namespace Braveren.TaltaNia
 {

@@ -1,7 +1,6 @@
 using System;
 using Braveren.AppFramework;
 
-using IVEExportHost;
 
 namespace Braveren.TaltaNia
 {

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Drawing;
 
 using Braveren.AppFramework;
-using System.Ext;
 
 namespace Braveren.TaltaNia
 {

@@ -1,5 +1,4 @@
 using System;
-using System.Ext;
 
 using Braveren.AppFramework;
 

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Braveren.AppFramework;
 
-using System.Ext;
 
-using IVEDiscHost;
-using IVEExportHost;
 
 namespace Braveren.TaltaNia
 {

@@ -184,7 +184,7 @@ namespace MontageEditor
 			depending	= dependon;
 			publishing	= publish;
 
-			return Error.None;
+			return Error.NoError;
 		}
 
 		/// <summary>
@@ -239,7 +239,7 @@ namespace MontageEditor
 				viewConfig.SetThumbnailPlaceholderFromAppResources (montageFilterTypes, "Skin02_LibThumbMontage_Image");
 			}
           
-			return Error.None;
+			return Error.NoError;
 		}
 	}
 }

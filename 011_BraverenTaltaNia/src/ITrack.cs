@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Braveren.AppFramework;
-using Braveren.TaltaNia.PInvoke;
 
 namespace Braveren.TaltaNia
 {

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Windows;
 using System.Windows.Input;
-using AfBaseTools;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.AppFramework.WPF.Commands;

@@ -45,7 +45,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
         {
             depending = dependon;
             publishing = publish;
-            return Error.NONE;
+            return Error.NoError;
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
 			// commands are simply not registered.
 			if (!pixieHandler.IsFeatureEnabled(PixieFeatureenum.ME_DVD))
 			{
-				return Error.NONE;
+				return Error.NoError;
 			}
 
 			// The internal contructor checks any interfaces it tries to call.
@@ -85,23 +85,23 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
 			// Each missing implementation aborts Init before anything is published or registered,
 			// so no partial setup is left behind.
 			if (!ClassTypeImplementingInterface.Find<IRichLibraryModel>(out T))
-				return Error.REQUIRED_EXTENDER_FAILED;
+				return Error.MandatoryPublishNotPresent;
 			if (!ClassTypeImplementingInterface.Find<IBasePlayerModel>(out T))
-				return Error.REQUIRED_EXTENDER_FAILED;
+				return Error.MandatoryPublishNotPresent;
 			if (!ClassTypeImplementingInterface.Find<ITransportModel>(out T))
-				return Error.REQUIRED_EXTENDER_FAILED;
+				return Error.MandatoryPublishNotPresent;
 			if (!ClassTypeImplementingInterface.Find<ITimelineModel>(out T))
-				return Error.REQUIRED_EXTENDER_FAILED;
+				return Error.MandatoryPublishNotPresent;
 			if (!ClassTypeImplementingInterface.Find<IStorylineModel>(out T))
-				return Error.REQUIRED_EXTENDER_FAILED;
+				return Error.MandatoryPublishNotPresent;
 			if (!ClassTypeImplementingInterface.Find<ITrimEditorModel>(out T))
-				return Error.REQUIRED_EXTENDER_FAILED;
+				return Error.MandatoryPublishNotPresent;
 			if (!ClassTypeImplementingInterface.Find<IDVDMenuListModel>(out T))
-				return Error.REQUIRED_EXTENDER_FAILED;
+				return Error.MandatoryPublishNotPresent;
 			if (!ClassTypeImplementingInterface.Find<IDVDChapterListModel>(out T))
-				return Error.REQUIRED_EXTENDER_FAILED;
+				return Error.MandatoryPublishNotPresent;
 			if (!ClassTypeImplementingInterface.Find<IDVDToolbarModel>(out T))
-				return Error.REQUIRED_EXTENDER_FAILED;
+				return Error.MandatoryPublishNotPresent;
 
 			// Only the DvdEditorModel implements this interface.
 			// All other code is looking for this common interface.
@@ -201,7 +201,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
             CommandRegistry.RegisterCommandList((ViewCommandList)viewCommands["DVDEditorViewCommands"]);
             CommandRegistry.AddCommands((ViewCommandList)viewCommands["DVDEditorStaticCommands"], typeof(DVDEditorModelFactory));
 
-			return Error.NONE;
+			return Error.NoError;
 		}
 
 		public override Error ShutDown() 

@@ -52,7 +52,7 @@ namespace Braveren.TaltaNia
           ((ICommand)commandInfo.Command).CalculateCRC(out crc) &&
           crc == _simulationCRC.Value)
       {
-        Braveren.AppFramework.DebugLog.Traceln(Users.Commands, Levels.Verbose,
+        Braveren.AppFramework.DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose,
           "CCommandExecuter ['{0}'] - Skip simulate command '{0}' execution due to CRC filtering", commandInfo.Name);
         return false;
       }

@@ -1,6 +1,5 @@
 using System;
 
-using DebugUtilDotNET;
 using Braveren.AppFramework ;
 using System.Windows.Threading;
 

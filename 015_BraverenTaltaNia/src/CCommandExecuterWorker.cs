@@ -234,7 +234,7 @@ namespace Braveren.TaltaNia
                 ClearCue();
 
                 _cmdExecuter.commandInfo = commandInfo;
-                _cmdExecuter.cmdExecMode = CommandExecutionMode.Do;
+                _cmdExecuter.cmdExecMode = CommandExecutionMode.Execute;
                 _cmdExecuter.asyncResult = result;
                 _cmdExecuter.callback = callback;
                 _cmdExecuter.commandProcessed = commandProcessed;
@@ -267,7 +267,7 @@ namespace Braveren.TaltaNia
 						{
 							ICommandExecuterEvent cee = (_cmdExecuter as ICommandExecuterEvent);
 
-							ICommandContext context = (_cmdExecuter.commandInfo.Command as ICommandContextOperator).OperationContext;
+							CommandContext context = (_cmdExecuter.commandInfo.Command as ICommandContextOperator).OperationContext;
 							
 							// Context unlock is skipped for simulate commands. Only non-simulate
 							// commands hand their context back when they complete.
@@ -277,7 +277,7 @@ namespace Braveren.TaltaNia
 					            _cmdExecuter.contextUnlock;
 							
 							WeakEvent<CommandExecutedEventArgs> ev = cee.commandExecuted;
-							CommandInfo info = _cmdExecuter.commandInfo.Command.CustomCommandInfo;
+							ICommandInfo info = _cmdExecuter.commandInfo.Command.CustomCommandInfo;
 							Dictionary<Type, object> attachments = _cmdExecuter.commandInfo.Command.GetAttachments();
 	
 						    _cmdExecuter.asyncResult = null;
@@ -652,7 +652,7 @@ namespace Braveren.TaltaNia
                 case CommandExecutionMode.Redo:
                     _cmdExecuter.commandInfo.Command.Redo();
                     break;
-                case CommandExecutionMode.Do:
+                case CommandExecutionMode.Execute:
                 default:
                     _cmdExecuter.commandInfo.Command.Do();
                     break;
@@ -786,7 +786,7 @@ namespace Braveren.TaltaNia
             ExecutionAsyncResult asyncResult, 
             AsyncCallback callback, 
             WeakEvent<CommandExecutedEventArgs> ev, 
-            CommandInfo info, 
+            ICommandInfo info, 
             Dictionary<Type, object> attachments, 
             ContextUnlockCallback contextUnlock
             )
@@ -887,7 +887,7 @@ namespace Braveren.TaltaNia
                         
                         ICommandExecuterEvent cee = (_cmdExecuter as ICommandExecuterEvent);
                         
-                        ICommandContext context = (_cmdExecuter.commandInfo.Command as ICommandContextOperator).OperationContext;
+                        CommandContext context = (_cmdExecuter.commandInfo.Command as ICommandContextOperator).OperationContext;
                         
                         ContextUnlockCallback contextUnlock =
                             _cmdExecuter.commandInfo.Command.Simulate ?
@@ -895,7 +895,7 @@ namespace Braveren.TaltaNia
                             _cmdExecuter.contextUnlock;
 						
 						WeakEvent<CommandExecutedEventArgs> ev = cee.commandExecuted;
-						CommandInfo info = _cmdExecuter.commandInfo.Command.CustomCommandInfo;
+						ICommandInfo info = _cmdExecuter.commandInfo.Command.CustomCommandInfo;
 						Dictionary<Type, object> attachments = _cmdExecuter.commandInfo.Command.GetAttachments();
 
                         // Shared state is cleared while the lock is still held, so a caller that

@@ -40,7 +40,7 @@ namespace Braveren.TaltaNia
                 throw new ArgumentException(String.Format("{0} is not a class!", T.FullName));
             }
 
-            DebugLog.Traceln(Users.Commands, Levels.Warning, "  ---> REGISTERING COMMAND CLASS: {0} <--- ", T.Name);
+            DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Warning, "  ---> REGISTERING COMMAND CLASS: {0} <--- ", T.Name);
 
             TypeList.Add(T);
 
@@ -55,11 +55,11 @@ namespace Braveren.TaltaNia
 
             if( removed )
             {
-                DebugLog.Traceln(Users.Commands, Levels.Warning, "  ---> UNREGISTERING COMMAND CLASS: {0} <--- ", T.Name);
+                DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Warning, "  ---> UNREGISTERING COMMAND CLASS: {0} <--- ", T.Name);
             }
             else
             {
-                DebugLog.Traceln(Users.Commands, Levels.Warning, "  ---> UNREGISTERING COMMAND CLASS: {0} - FAILED! <--- ", T.Name);
+                DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Warning, "  ---> UNREGISTERING COMMAND CLASS: {0} - FAILED! <--- ", T.Name);
             }
 
             return removed;
@@ -87,7 +87,7 @@ namespace Braveren.TaltaNia
                     }
                     catch ( Exception ex )
                     {
-                        DebugLog.Traceln( Users.General , Levels.Critical , "Exception while instantiating concrete class {0}. Abstract? {1}" , concreteType.FullName , ex.Message ) ;
+                        DebugLog.Traceln( DebugUser.Users.General , DebugLevel.Levels.Critical , "Exception while instantiating concrete class {0}. Abstract? {1}" , concreteType.FullName , ex.Message ) ;
                     }
                 }
             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.Windows.Threading;
 
-using DebugUtilDotNET;
 using Braveren.AppFramework ;
 using System.Collections;
 

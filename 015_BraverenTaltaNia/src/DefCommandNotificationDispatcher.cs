@@ -1,5 +1,4 @@
 using System;
-using DNS.DebugUtil;
 
 namespace Braveren.TaltaNia
 {

@@ -13,7 +13,7 @@ namespace Braveren.TaltaNia
 			depending = null;
 			// Declares no dependencies and names the two interfaces that Init publishes.
 			publishing = new String[]{"ICommandRegistry", "ICommandSequenceManager"};
-			return Error.NO_ERROR;
+			return Error.NoError;
 		}
 		
 		public override Error Init()
@@ -32,7 +32,7 @@ namespace Braveren.TaltaNia
 				return Error.SERVICE_BLANK;
 			}
 			Braveren.AppFramework.PublicInterface.Publish<Braveren.AppFramework.ICommandSequenceManager>(commandSequenceManager);
-			return Error.NO_ERROR;
+			return Error.NoError;
 		}
 	}
 }

@@ -19,7 +19,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
         {
             depending = dependon;
             publishing = publish;
-            return ExtenderRegistration.Error.Success;
+            return ExtenderRegistration.Error.NoError;
         }
 
         /// <summary>
@@ -30,14 +30,14 @@ namespace Braveren.TaltaNia.AssetWatcherService
             // This is the first access to Instance, so the constructor fetches IAssetDbQuery and
             // IStatistics here. No thread is started yet.
             PublicInterface.Publish<IDbThumbnailCreator>(DbThumbnailCreator.Instance);
-            return ExtenderRegistration.Error.Success;
+            return ExtenderRegistration.Error.NoError;
         }
 
         public override ExtenderRegistration.Error ShutDown()
         {
             // This returns at once if Start never created the worker thread.
             DbThumbnailCreator.Instance.ShutDown();
-            return ExtenderRegistration.Error.Success;
+            return ExtenderRegistration.Error.NoError;
         }
     }
 }

@@ -59,19 +59,19 @@ namespace TitleEditorNS
             // published or registered.
             if (!ClassTypeImplementingInterface.Find<ITitlePlayerModel>(out implClass))
             {
-                return ExtenderRegistration.Error.NoClassForInterface;
+                return ExtenderRegistration.Error.MandatoryPublishNotPresent;
             }
             if (!ClassTypeImplementingInterface.Find<IAttributesPanelModel>(out implClass))
             {
-                return ExtenderRegistration.Error.NoClassForInterface;
+                return ExtenderRegistration.Error.MandatoryPublishNotPresent;
             }
             if (!ClassTypeImplementingInterface.Find<ILayerListModel>(out implClass))
             {
-                return ExtenderRegistration.Error.NoClassForInterface;
+                return ExtenderRegistration.Error.MandatoryPublishNotPresent;
             }
             if (!ClassTypeImplementingInterface.Find<ITransportModel>(out implClass))
             {
-                return ExtenderRegistration.Error.NoClassForInterface;
+                return ExtenderRegistration.Error.MandatoryPublishNotPresent;
             }
             ClassTypeImplementingInterface.Publish<ITitleEditorModel>(typeof(TitleEditorModel));
 

@@ -21,7 +21,7 @@ namespace Braveren.NGStudio.EditorComponents.ControlPanelComponents
 			depending  = dependon;
 			publishing = publish;
 	
-			return ExtenderRegistration.Error.ok;
+			return ExtenderRegistration.Error.NoError;
 		}
 
 
@@ -62,7 +62,7 @@ namespace Braveren.NGStudio.EditorComponents.ControlPanelComponents
 			// back to these skin resources.
 			Application.Current.Resources.MergedDictionaries.Add(dict);
 			
-			return ExtenderRegistration.Error.ok;
+			return ExtenderRegistration.Error.NoError;
 		}
 
 

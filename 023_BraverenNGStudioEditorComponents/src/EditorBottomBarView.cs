@@ -215,7 +215,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             // publishes.
             depending = dependon;
             publishing = publish;
-            return Error.None;
+            return Error.NoError;
         }
 
         public override Error Init()
@@ -254,7 +254,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             // - linked tool tip plug-in
             ClassTypeImplementingInterface.Publish<ILinkedToolTip>(typeof(LinkedToolTipHolder));
 
-            return Error.None;            
+            return Error.NoError;            
         }
 
         static string[] dependon = new string[] { "IAssetTypeRegistry",

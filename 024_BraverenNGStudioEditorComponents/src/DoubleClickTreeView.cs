@@ -3,7 +3,7 @@ using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using AppFramework.NET;
+using Braveren.AppFramework;
 
 
 namespace Braveren.NGStudio.EditorComponents.MediaBrowser

@@ -11,7 +11,6 @@ using Braveren.AppFramework.WPF;
 using System.Windows.Media;
 using System.ComponentModel;
 using Braveren.TaltaNia.AssetDb;
-using AppFramework.NET;
 
 
 

@@ -30,7 +30,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             depending = dependon;
             publishing = publish;
 
-            return Error.Success;
+            return Error.NoError;
         }
         #endregion
 
@@ -204,7 +204,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 libModel.ActivatePreset(activePresetName);
             }
 
-            return Error.Success;
+            return Error.NoError;
         }
 
         public override Error ShutDown()

@@ -12,7 +12,6 @@ using Braveren.TaltaNia.AssetDb;
 using Braveren.TaltaNia.Interop;
 using Braveren.KNM;
 
-using AppFramework.NET;
 using Braveren.AppFramework.Caches;
 using Braveren.NGStudio.Api;
 

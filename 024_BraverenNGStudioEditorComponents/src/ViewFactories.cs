@@ -5,7 +5,6 @@ using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.UI;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
-using AppFramework.NET;
 
 using Braveren.TaltaNia.Interop;
 

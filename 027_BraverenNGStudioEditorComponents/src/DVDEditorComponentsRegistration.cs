@@ -31,7 +31,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
         {
             depending = dependon;
             publishing = publish;
-            return Error.Success;
+            return Error.NoError;
         }
 
         public override Error Init()
@@ -119,7 +119,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             ModelViewManager.RegisterView(new SceneSelModifyMenuViewFactory());
             ModelViewManager.RegisterView(new DVDMenuPreviewFactory());
 
-            return Error.Success;
+            return Error.NoError;
         }
 
     }

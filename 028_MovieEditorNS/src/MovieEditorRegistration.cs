@@ -36,7 +36,7 @@ namespace MovieEditorNS
         {
             depending = dependon;
             publishing = publish;
-            return Error.OK;
+            return Error.NoError;
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace MovieEditorNS
                 mmvc.SetThumbnailPlaceholderFromAppResources(new AssetTypeSet(am_bundleAssetType), "Skin02_LibThumbProjectBundles_Image");
             }
 
-            return Error.OK;
+            return Error.NoError;
         }
 
         /// <summary>

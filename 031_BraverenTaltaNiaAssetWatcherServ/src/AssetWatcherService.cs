@@ -313,7 +313,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
         {
             depending = dependon;
             publishing = publish;
-            return Error.None;
+            return Error.NoError;
         }
 
         public override Error Init()
@@ -324,7 +324,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
             PublicInterface.Publish<IAssetWatcherService>(_serviceInstance);
             PublicInterface.Publish<IAssetDbImport>(new AssetDbImport(_dbAccess));
 
-            return Error.None;
+            return Error.NoError;
         }
 
         /// <summary>
@@ -337,7 +337,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
             _serviceInstance.Shutdown();
             _dbAccess.Shutdown();
 
-            return Error.None;
+            return Error.NoError;
         }
 
         #region Fields

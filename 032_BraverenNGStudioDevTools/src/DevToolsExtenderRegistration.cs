@@ -35,7 +35,7 @@ namespace Braveren.NGStudio.DevTools
         {
             depending = dependon;
             publishing = publish;
-            return Error.No_Error;
+            return Error.NoError;
         }
 
         public override Error Init()
@@ -82,7 +82,7 @@ namespace Braveren.NGStudio.DevTools
 
                 }
             }
-            return Error.No_Error;
+            return Error.NoError;
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace Braveren.NGStudio.DevTools
         /// </summary>
         public override Error ShutDown()
         {
-            return Error.No_Error;
+            return Error.NoError;
         }
 
         private void OnSystemStarted(object snder, EventArgs e)

@@ -34,7 +34,7 @@ namespace Braveren.NGStudio.EditorComponents.WatchFolderEditor
         {
             depending = dependon;
             publishing = publish;
-            return Error.Success;
+            return Error.NoError;
         }
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace Braveren.NGStudio.EditorComponents.WatchFolderEditor
                 SyncConflictDialog.UiDispatcher = Application.Current.Dispatcher;
             }
 
-            return Error.Success;
+            return Error.NoError;
         }
 
         /// <summary>

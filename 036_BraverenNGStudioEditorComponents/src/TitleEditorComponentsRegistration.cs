@@ -47,7 +47,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             // what later calls return.
             depending = dependon;
             publishing = TitleEditorComponentsRegistration.publish;
-            return Error.Succeeded;
+            return Error.NoError;
         }
 
         //
@@ -151,7 +151,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             Application.Current.Resources.MergedDictionaries.Add(dict);
 
             // Every step above either succeeds or throws; no failure Error value is ever returned.
-            return Error.Succeeded;
+            return Error.NoError;
 
         }// fn Init()
 

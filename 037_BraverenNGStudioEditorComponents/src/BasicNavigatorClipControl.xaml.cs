@@ -19,7 +19,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     {
       depending = dependon;
       publishing = publish;
-      return Error.ERROR_SUCCESS;
+      return Error.NoError;
     }
 
     public override Error Init()
@@ -28,7 +28,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       IClipControlRegister iclip = PublicInterface.Get<IClipControlRegister>();
       iclip.Register(new BasicNavigatorClipControlFactory());
 
-      return Error.ERROR_SUCCESS; // return an error to indicate start problem
+      return Error.NoError; // return an error to indicate start problem
     }
 
 

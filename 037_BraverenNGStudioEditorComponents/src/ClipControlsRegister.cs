@@ -21,7 +21,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             depending = dependon;
             publishing = publish;
 
-            return Error.ALL_TOGETHER_NOW;
+            return Error.NoError;
         }
 
         public override Error Init()
@@ -29,7 +29,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             IClipControlRegister regItf = PublicInterface.Get<IClipControlRegister>();
             regItf.Register(new BasicClipControlFactory());
 
-            return Error.ALL_TOGETHER_NOW;
+            return Error.NoError;
         }
     }
 

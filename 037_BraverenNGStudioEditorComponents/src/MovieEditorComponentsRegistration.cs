@@ -21,7 +21,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             depending = MovieEditorComponentsRegistration.dependon;
             publishing = MovieEditorComponentsRegistration.publish;
-            return ExtenderRegistration.Error.Success;
+            return ExtenderRegistration.Error.NoError;
         }
 
         /// <summary>
@@ -88,12 +88,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             ModelViewManager.RegisterView(new Braveren.NGStudio.EditorComponents.MovieEditorComponents.StorylineConnectorViewFactory());
             ModelViewManager.RegisterView(new Braveren.NGStudio.EditorComponents.MovieEditorComponents.MovieEditorFloatingPanelsViewFactory());
 
-            return ExtenderRegistration.Error.Success;
+            return ExtenderRegistration.Error.NoError;
         }
 
         public override ExtenderRegistration.Error PostInit()
         {
-            return ExtenderRegistration.Error.Success;
+            return ExtenderRegistration.Error.NoError;
         }
 
         #endregion

@@ -24,7 +24,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             depending = dependon;
             publishing = publish;
 
-            return Error.eNoError;
+            return Error.NoError;
         }
 
         public override Error Init()
@@ -34,7 +34,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             ClassTypeImplementingInterface.Publish<IVoiceOverModel>(typeof(VoiceOverModel));
             ModelViewManager.RegisterView(new VoiceOverViewFactory());
 
-            return Error.eNoError;
+            return Error.NoError;
         }
     }
 }

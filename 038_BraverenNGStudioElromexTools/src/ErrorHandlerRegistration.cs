@@ -27,7 +27,7 @@ namespace Braveren.NGStudio.ElromexTools
             depending = dependon;
             publishing = publish;
 
-            return Error.okay;
+            return Error.NoError;
         }
         public override Error Init()
         {
@@ -46,12 +46,12 @@ namespace Braveren.NGStudio.ElromexTools
 
             PublicInterface.Publish<IErrorHandler>(_errorHandler);
 
-            return Error.okay;
+            return Error.NoError;
         }
 
         public override Error PostInit()
         {
-            return Error.okay;
+            return Error.NoError;
         }
 
         public override Error ShutDown()

@@ -21,7 +21,7 @@ namespace Braveren.NGStudio.ElromexTools
     {
       depending = dependon;
       publishing = publish;
-      return Error.OK;
+      return Error.NoError;
     }
 
     public override ExtenderRegistration.Error Init()
@@ -51,9 +51,9 @@ namespace Braveren.NGStudio.ElromexTools
         cp.Register(200, StringTranslator.GetString("ElromexTools.Pixie"), "", 0, _pixieHandler.Model, "", (ILinkedToolTip)null);
 
       if (!_pixieHandler.Init())
-        return Error.Error;
+        return Error.SERVICE_BLANK;
 
-      return Error.OK;
+      return Error.NoError;
     }
 
     public override ExtenderRegistration.Error PostInit()
@@ -70,7 +70,7 @@ namespace Braveren.NGStudio.ElromexTools
         }
       }
 
-      return Error.OK;
+      return Error.NoError;
     }
 
     public override ExtenderRegistration.Error ShutDown()

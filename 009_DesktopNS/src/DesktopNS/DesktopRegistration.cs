@@ -47,15 +47,15 @@ namespace DesktopNS
 		{
 			depending = dependon;
 			publishing = publish;
-			return ExtenderRegistration.Error.none;
+			return ExtenderRegistration.Error.NoError;
 		}
 		public override ExtenderRegistration.Error Init()
 		{
-			// Without ISystem the extender reports itself inactive and publishes nothing.
+			// Without ISystem the extender reports the missing publish and publishes nothing.
 			ISystem system = PublicInterface.Get<ISystem>();
 			if (system == null)
 			{
-				return ExtenderRegistration.Error.inactive;
+				return ExtenderRegistration.Error.MandatoryPublishNotPresent;
 			}
 			Desktop desktop = new Desktop();
 		    PublicInterface.Publish<IDesktop>(desktop);
@@ -70,7 +70,7 @@ namespace DesktopNS
 
             ModelViewManager.RegisterView(new KeyboardControlPanelViewFactory());
 
-			return ExtenderRegistration.Error.none;
+			return ExtenderRegistration.Error.NoError;
 		}
 
 		public override ExtenderRegistration.Error PostInit()
@@ -82,7 +82,7 @@ namespace DesktopNS
             {
                 desktop.PostInit();
             }
-            return ExtenderRegistration.Error.none;
+            return ExtenderRegistration.Error.NoError;
 		}
 
         public override ExtenderRegistration.Error ShutDown()

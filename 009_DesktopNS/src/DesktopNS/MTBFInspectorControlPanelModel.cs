@@ -41,7 +41,7 @@ namespace DesktopNS
 
             PropertyBag = desktopOptions;
 
-            AppFramework.PublicInterface.Publish<IMTBFInspectorControlPanelModel>(this);
+            Braveren.AppFramework.PublicInterface.Publish<IMTBFInspectorControlPanelModel>(this);
          }
 
         public override void OnActivate()

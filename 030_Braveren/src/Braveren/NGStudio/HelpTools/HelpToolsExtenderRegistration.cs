@@ -40,7 +40,7 @@ namespace Braveren.NGStudio.HelpTools
             ViewCommandList avidestorecommands = estorercdic["EStoreToolsViewCommands"] as ViewCommandList;
             CommandRegistry.AddCommands(avidestorecommands, typeof(Braveren.NGStudio.EStoreTools.EStoreToolsCommands));
 
-            return Error.None;
+            return Error.NoError;
         }
 
 		public override Braveren.AppFramework.ExtenderRegistration.Error Init()
@@ -59,7 +59,7 @@ namespace Braveren.NGStudio.HelpTools
             // paired.
             MTBFTools.MTBF_StartNG();
 
-			return Error.None;
+			return Error.NoError;
 		}
 
 		public override Braveren.AppFramework.ExtenderRegistration.Error ShutDown()
@@ -72,7 +72,7 @@ namespace Braveren.NGStudio.HelpTools
 
             SmartMessageManager.Shutdown();
 
-			return Error.None;
+			return Error.NoError;
 		}
         #endregion
 

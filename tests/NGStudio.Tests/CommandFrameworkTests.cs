@@ -1,0 +1,266 @@
+namespace NGStudio.Tests
+{
+    using System;
+    using System.Collections.Concurrent;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Threading;
+    using Braveren.AppFramework;
+    using Braveren.TaltaNia;
+    using Xunit;
+
+    public interface INoteCommand : ICommand
+    {
+        string Key { get; set; }
+        string Note { get; set; }
+        bool Fail { get; set; }
+        bool Windable { get; set; }
+    }
+
+    /// <summary>
+    /// Test command: Do adds its note to the list kept under its key, Undo removes it, Redo adds it
+    /// again. Its state lives outside the object, since the sequence runs serialized copies.
+    /// </summary>
+    [Serializable]
+    public class NoteCommand : INoteCommand, ICommandControl, ICommandContextOperator, ICommandInfo
+    {
+        public static readonly ConcurrentDictionary<string, List<string>> Notes = new ConcurrentDictionary<string, List<string>>();
+        public static readonly ConcurrentDictionary<string, int> DoThreads = new ConcurrentDictionary<string, int>();
+
+        private bool _success;
+
+        public string Key { get; set; }
+        public string Note { get; set; }
+        public bool Fail { get; set; }
+        public bool Windable { get; set; } = true;
+        public bool Simulate { get; set; }
+        public double TriggerTime { get; set; }
+
+        public string Name { get { return "Note " + Note; } }
+        public string UniqueName { get { return Name; } }
+        public string Description { get { return Name; } }
+        public ICommandInfo CustomCommandInfo { get { return this; } }
+        public ICommand CancelSimulationCommand { get { return new NoteCommand { Key = Key, Note = "cancelled " + Note }; } }
+        public bool IsPurged { get { return false; } }
+        public bool SubCommand { get { return false; } }
+        public bool IsWindable { get { return Windable; } }
+        public bool ProvidesProgress { get { return false; } }
+        public CommandContext OperationContext { get { return CommandContext.Empty; } }
+        public Type CommandType { get { return typeof(INoteCommand); } }
+        public bool Success { get { return _success; } }
+        public CommandExecutionMode ExecutionMode { get { return CommandExecutionMode.Execute; } }
+
+        [field: NonSerialized]
+        public event EventHandler<CommandExecutionProgressedEventArgs> Progress;
+
+        public static List<string> Of(string key) { return Notes.GetOrAdd(key, k => new List<string>()); }
+
+        public bool CanDo() { return true; }
+        public bool CalculateCRC(out uint crc) { crc = (uint)(Key + Note).GetHashCode(); return true; }
+        public bool QuerySuccess() { return _success; }
+        public ICommandError GetExecutionError() { return Fail ? new NoteError() : null; }
+        public Dictionary<Type, object> GetAttachments() { return new Dictionary<Type, object>(); }
+        public void Prologue() { }
+        public void Epilogue() { }
+
+        public void Do()
+        {
+            DoThreads[Key] = Thread.CurrentThread.ManagedThreadId;
+            _success = !Fail;
+            if (_success)
+                lock (Of(Key)) Of(Key).Add(Note);
+        }
+
+        public void Undo() { lock (Of(Key)) Of(Key).Remove(Note); _success = true; }
+        public void Redo() { lock (Of(Key)) Of(Key).Add(Note); _success = true; }
+    }
+
+    [Serializable]
+    public class NoteError : ICommandError
+    {
+    }
+
+    /// <summary>
+    /// Part 015's command framework as the program reaches it: Registration publishes the command
+    /// registry and the sequence manager, the registry creates commands, sequences run them.
+    /// </summary>
+    public class CommandFrameworkTests
+    {
+        private readonly string key = Guid.NewGuid().ToString("N");
+        private readonly ICommandRegistry registry;
+        private readonly ICommandSequenceManager manager;
+
+        public CommandFrameworkTests()
+        {
+            Assert.Equal(ExtenderRegistration.Error.NoError, new Registration().Init());
+            registry = PublicInterface.Get<ICommandRegistry>();
+            manager = PublicInterface.Get<ICommandSequenceManager>();
+            registry.RegisterCommandClass(typeof(NoteCommand));
+        }
+
+        private INoteCommand Note(string note)
+        {
+            INoteCommand cmd = registry.CreateCommand<INoteCommand>();
+            cmd.Key = key;
+            cmd.Note = note;
+            return cmd;
+        }
+
+        private List<string> Notes { get { lock (NoteCommand.Of(key)) return NoteCommand.Of(key).ToList(); } }
+
+        [Fact]
+        public void RegistrationDeclaresAndPublishesRegistryAndSequenceManager()
+        {
+            string[] depending, publishing;
+            new Registration().GetDependencies(out depending, out publishing);
+
+            Assert.Equal(new[] { "ICommandRegistry", "ICommandSequenceManager" }, publishing);
+            Assert.NotNull(registry);
+            Assert.NotNull(manager);
+        }
+
+        [Fact]
+        public void SequenceExecutesUndoesAndRedoes()
+        {
+            ICommandSequence seq = manager.CreateCommandSequence("Edit " + key, null);
+
+            Assert.True(seq.Execute(Note("A")));
+            Assert.Equal(new[] { "A" }, Notes);
+            Assert.Equal(1u, seq.UndoCount);
+
+            Assert.True(seq.Wind(-1));
+            Assert.Empty(Notes);
+            Assert.Equal(0u, seq.UndoCount);
+            Assert.Equal(1u, seq.RedoCount);
+
+            Assert.True(seq.Wind(1));
+            Assert.Equal(new[] { "A" }, Notes);
+            Assert.Equal(1u, seq.UndoCount);
+            Assert.Equal(0u, seq.RedoCount);
+        }
+
+        [Fact]
+        public void WindingRefusesMissingStepsAndANewCommandDropsTheRedoHistory()
+        {
+            ICommandSequence seq = manager.CreateCommandSequence("Edit " + key, null);
+            seq.Execute(Note("A"));
+            seq.Execute(Note("B"));
+
+            Assert.False(seq.Wind(-3));
+            Assert.False(seq.Wind(0));
+            Assert.Equal(new[] { "A", "B" }, Notes);
+
+            Assert.True(seq.Wind(-2));
+            Assert.Empty(Notes);
+            Assert.True(seq.Wind(1));
+            Assert.Equal("Note A", seq.QueryWindInfo(-1).Name);
+            Assert.Equal("Note B", seq.QueryWindInfo(1).Name);
+
+            seq.Execute(Note("C"));
+            Assert.Equal(new[] { "A", "C" }, Notes);
+            Assert.Equal(0u, seq.RedoCount);
+            Assert.Equal(2u, seq.UndoCount);
+            Assert.Null(seq.QueryWindInfo(1));
+        }
+
+        private class RecordingErrorHandler : ICommandErrorHandler
+        {
+            public readonly List<ICommandError> Errors = new List<ICommandError>();
+            public bool Process(ICommandError error) { Errors.Add(error); return true; }
+        }
+
+        [Fact]
+        public void FailedAndNotWindableCommandsStayOutOfTheHistoryAndFailuresReachTheErrorHandler()
+        {
+            ICommandSequence seq = manager.CreateCommandSequence("Edit " + key, true, null);
+            var handler = new RecordingErrorHandler();
+            seq.RegisterErrorHandler(handler);
+
+            INoteCommand failing = Note("F");
+            failing.Fail = true;
+            seq.Execute(failing);
+            INoteCommand once = Note("N");
+            once.Windable = false;
+            seq.Execute(once);
+
+            Assert.Equal(new[] { "N" }, Notes);
+            Assert.Equal(0u, seq.UndoCount);
+            Assert.IsType<NoteError>(Assert.Single(handler.Errors));
+        }
+
+        [Fact]
+        public void ExecuteAsyncRunsOnTheWorkerThenRaisesExecutedAndCallsBack()
+        {
+            ICommandSequence seq = manager.CreateCommandSequence("Edit " + key, null);
+            CommandExecutedEventArgs executed = null;
+            seq.CommandExecuted += (s, e) => executed = e;
+            var calledBack = new ManualResetEvent(false);
+            object state = new object();
+
+            IAsyncResult result = seq.ExecuteAsync(Note("A"), r => calledBack.Set(), state);
+
+            Assert.True(calledBack.WaitOne(10000));
+            Assert.True(result.IsCompleted);
+            Assert.Same(state, result.AsyncState);
+            Assert.NotEqual(Thread.CurrentThread.ManagedThreadId, NoteCommand.DoThreads[key]);
+            Assert.True(executed.ExecutionSuccess);
+            Assert.Equal(typeof(INoteCommand), executed.CustomCommandInfo.CommandType);
+            Assert.Equal(new[] { "A" }, Notes);
+            Assert.Equal(1u, seq.UndoCount);
+        }
+
+        [Fact]
+        public void PreviewsStayOutOfTheHistoryRepeatsAreSkippedAndCancelRunsTheCancelCommand()
+        {
+            ICommandSequence seq = manager.CreateCommandSequence("Edit " + key, null);
+            for (int i = 0; i < 3; i++)
+            {
+                INoteCommand preview = Note("P");
+                preview.Simulate = true;
+                seq.Execute(preview);
+            }
+
+            // The first preview sets no checksum, so only the third, equal to the second, is skipped.
+            Assert.Equal(new[] { "P", "P" }, Notes);
+            Assert.Equal(0u, seq.UndoCount);
+            Assert.True(seq.CancelSimulation());
+            Assert.Equal(new[] { "P", "P", "cancelled P" }, Notes);
+            Assert.Equal(0u, seq.UndoCount);
+            Assert.False(seq.CancelSimulation());
+        }
+
+        [Fact]
+        public void SequenceRefusesCallsFromOtherThreadsAndASecondSequenceForOneContext()
+        {
+            ICommandSequence seq = manager.CreateCommandSequence("Edit " + key, null);
+            Exception fromOtherThread = null;
+            var other = new Thread(() => { try { seq.Execute(Note("A")); } catch (Exception e) { fromOtherThread = e; } });
+            other.Start();
+            other.Join();
+
+            Assert.IsType<InvalidOperationException>(fromOtherThread);
+            Assert.Empty(Notes);
+
+            var context = new CommandContext(key);
+            ICommandSequence first = manager.CreateCommandSequence(context, "Document " + key);
+            Assert.Throws<InvalidOperationException>(() => manager.CreateCommandSequence(new CommandContext(key), "Again"));
+            GC.KeepAlive(first);
+        }
+
+        [Fact]
+        public void RegistryRefusesClassesThatAreNoSerializableCommandsAndCreatesNothingUnregistered()
+        {
+            Assert.Throws<ArgumentException>(() => registry.RegisterCommandClass(typeof(string)));
+            Assert.Throws<ArgumentException>(() => registry.RegisterCommandClass(typeof(UnserializableNoteCommand)));
+            Assert.Null(registry.CreateCommand<IUnregisteredCommand>());
+        }
+
+        public interface IUnregisteredCommand : ICommand
+        {
+        }
+
+        private class UnserializableNoteCommand : NoteCommand
+        {
+        }
+    }
+}
