@@ -24,6 +24,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
         "ISystem",
         "ISettings",        // The folder watcher reads the list of folders from the settings on startup
         "IStringTranslator",
+        "IStatistics",      // The folder watchers read the user activity before each import
         };
 
         static string[] publish =        // registrations we supply

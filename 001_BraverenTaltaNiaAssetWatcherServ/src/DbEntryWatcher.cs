@@ -30,7 +30,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
                 return;
 
             _assetDbImport = PublicInterface.Get<IAssetDbImport>();
-            NotifyActivity(AssetWatcherActivity.RUNNING, "");
+            NotifyActivity(AssetWatcherActivity.WatcherStarted, "");
 
             // Thread to check status of records
             StartScanThread(true);
@@ -98,12 +98,12 @@ namespace Braveren.TaltaNia.AssetWatcherService
                     }
                 }
                 // Update offline status of changed file records that are offline
-                else if (e.Action == AssetDbChangedAction.CHANGED)
+                else if (e.Action == AssetDbChangedAction.RecordChanged)
                 {
                     DbFileRecord fileRec = rec as DbFileRecord;
                     // Only records already flagged OFFLINE are rechecked; online records that
                     // change are left as they are.
-                    if (fileRec != null && (fileRec.StatusFlags & DbRecordStatusFlags.OFFLINE) == DbRecordStatusFlags.OFFLINE)
+                    if (fileRec != null && (fileRec.StatusFlags & DbRecordStatusFlags.Offline) == DbRecordStatusFlags.Offline)
                     {
                         fileRec.UpdateOfflineStatus();
                     }
@@ -160,11 +160,11 @@ namespace Braveren.TaltaNia.AssetWatcherService
                 // _missingDrives is never cleared, so drives found missing in one scan stay listed
                 // and skipped in later scans of the same watcher.
                 if (_missingDrives.Count == 0)
-                    NotifyActivity(AssetWatcherActivity.HAS_FINISHED, "");
+                    NotifyActivity(AssetWatcherActivity.InitialUpdateCompleted, "");
                 else
                 {
                     string drives = string.Join(", ", _missingDrives.ToArray());
-                    NotifyActivity(AssetWatcherActivity.HAS_FINISHED, AssetWatcherError.SUBSCRIPTION_FAILED, drives);
+                    NotifyActivity(AssetWatcherActivity.InitialUpdateCompleted, AssetWatcherError.RootPathsMissing, drives);
                 }
             }
         }
@@ -175,7 +175,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
             DbFxRecord dbFxRecord = dbRecord as DbFxRecord;
             // Only locked effect records are looked at; unlocked ones are never set back to locked
             // here.
-            if (dbFxRecord == null || (dbFxRecord.StatusFlags & DbRecordStatusFlags.LOCKED) == 0)
+            if (dbFxRecord == null || (dbFxRecord.StatusFlags & DbRecordStatusFlags.ContentLocked) == 0)
                 return;
 
             // Records with an empty effect or UI Guid cannot name an operator and keep their lock.
@@ -205,9 +205,9 @@ namespace Braveren.TaltaNia.AssetWatcherService
         private void UpdateRecordLockedState(DbRecord record, bool locked)
         {
             if (locked)
-                record.StatusFlags |= DbRecordStatusFlags.LOCKED;
+                record.StatusFlags |= DbRecordStatusFlags.ContentLocked;
             else
-                record.StatusFlags &= ~DbRecordStatusFlags.LOCKED;
+                record.StatusFlags &= ~DbRecordStatusFlags.ContentLocked;
             _dbAccess.UpdateRecord(record);
         }
 
@@ -239,20 +239,20 @@ namespace Braveren.TaltaNia.AssetWatcherService
             // check if online
             if (isOnline)
             {
-                dbFileRecord.StatusFlags &= ~DbRecordStatusFlags.OFFLINE;
+                dbFileRecord.StatusFlags &= ~DbRecordStatusFlags.Offline;
 
                 // if file is locked and now comes online and is not blocked by a recording or media import -> remove lock flag
-                if ((dbFileRecord.StatusFlags & DbRecordStatusFlags.LOCKED) != 0 && _assetDbImport != null && !_assetDbImport.IsMediaFileFeatureLocked(fullpath))
-                    dbFileRecord.StatusFlags &= ~DbRecordStatusFlags.LOCKED;
+                if ((dbFileRecord.StatusFlags & DbRecordStatusFlags.ContentLocked) != 0 && _assetDbImport != null && !_assetDbImport.IsMediaFileFeatureLocked(fullpath))
+                    dbFileRecord.StatusFlags &= ~DbRecordStatusFlags.ContentLocked;
             }
-            else if ((statusFlags & DbRecordStatusFlags.LIVE) != 0)
+            else if ((statusFlags & DbRecordStatusFlags.Live) != 0)
             {
                 _dbAccess.RemoveRecord(dbFileRecord.Id);
                 removed = true;
             }
             else
             {
-                dbFileRecord.StatusFlags |= DbRecordStatusFlags.OFFLINE;
+                dbFileRecord.StatusFlags |= DbRecordStatusFlags.Offline;
             }
 
             // save status if not removed and changed

@@ -7,7 +7,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
     /// <summary>
     /// Debug trace helper for the folder watchers.
     /// </summary>
-    class Dbg
+    partial class Dbg
     {
         /// <summary>
         /// Prefixes the message and adds a newline; the two numbers are passed through to ResDebug

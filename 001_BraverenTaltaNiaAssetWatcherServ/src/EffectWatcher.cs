@@ -69,17 +69,17 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
             _assetTypeDict = new Dictionary<OperatorCategory, uint>();
             IAssetTypeRegistry typereg = PublicInterface.Get<IAssetTypeRegistry>();
-            _assetTypeDict.Add(OperatorCategory.FILTER, typereg.GetTypeIdByName("Filter"));
-            _assetTypeDict.Add(OperatorCategory.TRANSITION, typereg.GetTypeIdByName("Transition"));
-            _assetTypeDict.Add(OperatorCategory.TITLE, typereg.GetTypeIdByName("Title"));
-            _assetTypeDict.Add(OperatorCategory.MENU, typereg.GetTypeIdByName("DVDMenu"));
-            _assetTypeDict.Add(OperatorCategory.MONTAGE, typereg.GetTypeIdByName("Montage"));
-            _assetTypeDict.Add(OperatorCategory.SPARITYPE, typereg.GetTypeIdByName("TitleLook"));
-            _assetTypeDict.Add(OperatorCategory.SPARI2TYPE, typereg.GetTypeIdByName("TitleMotion"));
-            _assetTypeDict.Add(OperatorCategory.BUTTON, typereg.GetTypeIdByName("MenuButton"));
-            _assetTypeDict.Add(OperatorCategory.SMARTMOVIE, typereg.GetTypeIdByName("SmartMovie"));
-            _assetTypeDict.Add(OperatorCategory.SOUNDSTONE, typereg.GetTypeIdByName(SoundStageID));
-            _assetTypeDict.Add(OperatorCategory.SOUNDSTONE_UI, typereg.GetTypeIdByName(SoundStageExtID));
+            _assetTypeDict.Add(OperatorCategory.Filter, typereg.GetTypeIdByName("Filter"));
+            _assetTypeDict.Add(OperatorCategory.Transition, typereg.GetTypeIdByName("Transition"));
+            _assetTypeDict.Add(OperatorCategory.Title, typereg.GetTypeIdByName("Title"));
+            _assetTypeDict.Add(OperatorCategory.DVDMenu, typereg.GetTypeIdByName("DVDMenu"));
+            _assetTypeDict.Add(OperatorCategory.Montage, typereg.GetTypeIdByName("Montage"));
+            _assetTypeDict.Add(OperatorCategory.TitleLook, typereg.GetTypeIdByName("TitleLook"));
+            _assetTypeDict.Add(OperatorCategory.TitleMotion, typereg.GetTypeIdByName("TitleMotion"));
+            _assetTypeDict.Add(OperatorCategory.MenuButton, typereg.GetTypeIdByName("MenuButton"));
+            _assetTypeDict.Add(OperatorCategory.SmartMovie, typereg.GetTypeIdByName("SmartMovie"));
+            _assetTypeDict.Add(OperatorCategory.SoundStage, typereg.GetTypeIdByName(SoundStageID));
+            _assetTypeDict.Add(OperatorCategory.SoundStageExtUi, typereg.GetTypeIdByName(SoundStageExtID));
 
             // Create only once. It's a singleton.
             // It must be created in the calling UI thread.
@@ -109,7 +109,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
             // Restricted operators are filtered only when records are added or updated, so the
             // whole set must be re-evaluated. The stored setting was already rewritten above,
             // which means the next start will not force a rebuild again.
-            _bInitForceRebuild = startupMode == AssetWatcherStartupMode.Rebuild || bSettingsOEM != AssetOEMRestrictions.InOEMMode;
+            _bInitForceRebuild = startupMode == AssetWatcherStartupMode.ForceRebuild || bSettingsOEM != AssetOEMRestrictions.InOEMMode;
 
             // A new init thread is started on the first Start or on a rebuild. Otherwise an
             // already loaded user-defined group only needs its watchers installed again, since
@@ -130,7 +130,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
             else
             {
                 // Install watchers if already initialized, else it is done in OnEffectManagerPrioGroupInitialized.
-                if (_effman.IsPrioGroupInitialized(OperatorLoadingPriority.userDefined))
+                if (_effman.IsPrioGroupInitialized(OperatorLoadingPriority.Content))
                 {
                     lock (_watchers)
                     {
@@ -148,7 +148,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
                 }
             }
 
-            NotifyActivity(AssetWatcherActivity.Idle, "");
+            NotifyActivity(AssetWatcherActivity.WatcherStarted, "");
         }
 
         // IAssetWatcher
@@ -473,7 +473,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
                 _effman.InitializeDirectories(_effman.Directories);
             }
 
-            NotifyActivity(AssetWatcherActivity.Refresh, "");
+            NotifyActivity(AssetWatcherActivity.InitialUpdateCompleted, "");
         }
 
         private void OnEffectManagerPrioGroupInitialized(object sender, Braveren.TaltaNia.OperatorLoadingPriority prio, List<string> directories, ref bool bContinue)
@@ -562,7 +562,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
                 return;
             }
 
-            if (action == OperatorChangedAction.Reset)
+            if (action == OperatorChangedAction.ResetAll)
             {
                 ResetDB();
                 return;
@@ -598,13 +598,13 @@ namespace Braveren.TaltaNia.AssetWatcherService
                 fxRecord.CreationTime = iEDT.CreationTime;
                 if (string.IsNullOrEmpty(iEDT.name))
                 {
-                    fxRecord.StatusFlags |= DbRecordStatusFlags.Noname;
+                    fxRecord.StatusFlags |= DbRecordStatusFlags.Hidden;
                     fxRecord.DisplayName = "internal operator";
                     internalPriority = true;
                 }
                 if (string.IsNullOrEmpty(iEDT.ExclusivePresenterName))
                 {
-                    fxRecord.StatusFlags |= DbRecordStatusFlags.RToperator;
+                    fxRecord.StatusFlags |= DbRecordStatusFlags.ExclusivePresenter;
                 }
                 else
                 {
@@ -618,7 +618,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
                 }
                 if (_effman != null && _effman.IsLocked(iEDT.ID))
                 {
-                    fxRecord.StatusFlags |= DbRecordStatusFlags.Locked;
+                    fxRecord.StatusFlags |= DbRecordStatusFlags.ContentLocked;
                 }
             }
             else // Delete operator
@@ -688,7 +688,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
                 // For SOUNDSTONE and SOUNDSTONE_UI, a preset that is not found still reaches the
                 // else branch, where presetFound is dereferenced.
-                if (presetFound == null && iEDT.Category != OperatorCategory.SOUNDSTONE && iEDT.Category != OperatorCategory.SOUNDSTONE_UI)
+                if (presetFound == null && iEDT.Category != OperatorCategory.SoundStage && iEDT.Category != OperatorCategory.SoundStageExtUi)
                 {
                     // remove removed preset, Soundstone always removes 
                     DBAction(IDBsObj, subRecord, OperatorChangedAction.Delete);
@@ -697,7 +697,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
                 {
                     if (iEDT.ExclusivePresenterName == presetFound.PresetName)
                     {
-                        subRecord.StatusFlags |= DbRecordStatusFlags.RToperator;
+                        subRecord.StatusFlags |= DbRecordStatusFlags.ExclusivePresenter;
                         subRecord.DisplayName = iEDT.name;
                     }
                     else
@@ -709,7 +709,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
                     subRecord.CreationTime = iEDT.CreationTime;
                     if (internalPriority)
                     {
-                        subRecord.StatusFlags |= DbRecordStatusFlags.Noname;
+                        subRecord.StatusFlags |= DbRecordStatusFlags.Hidden;
                     }
                     foreach (string tag in iEDT.SystemTags)
                     {
@@ -738,7 +738,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
                     DbSubRecord subRecord = new DbSubRecord(fxRecord.AssetType, iDBObj.Record.Guid, new int[] { pres.PresetID });
                     if (iEDT.ExclusivePresenterName == pres.PresetName)
                     {
-                        subRecord.StatusFlags |= DbRecordStatusFlags.RToperator;
+                        subRecord.StatusFlags |= DbRecordStatusFlags.ExclusivePresenter;
                         subRecord.DisplayName = iEDT.name;
                     }
                     else
@@ -750,13 +750,13 @@ namespace Braveren.TaltaNia.AssetWatcherService
                     subRecord.CreationTime = iEDT.CreationTime;
                     if (internalPriority)
                     {
-                        subRecord.StatusFlags |= DbRecordStatusFlags.Noname;
+                        subRecord.StatusFlags |= DbRecordStatusFlags.Hidden;
                     }
                     // New preset rows take the Locked flag from their parent effect record. Rows
                     // that already exist do not get it in the first pass.
-                    if ((fxRecord.StatusFlags & DbRecordStatusFlags.Locked) == DbRecordStatusFlags.Locked)
+                    if ((fxRecord.StatusFlags & DbRecordStatusFlags.ContentLocked) == DbRecordStatusFlags.ContentLocked)
                     {
-                        subRecord.StatusFlags |= DbRecordStatusFlags.Locked;
+                        subRecord.StatusFlags |= DbRecordStatusFlags.ContentLocked;
                     }
                     foreach (string tag in iEDT.SystemTags)
                     {
@@ -772,22 +772,22 @@ namespace Braveren.TaltaNia.AssetWatcherService
             DbEffectTypeFlags TypeCat = (DbEffectTypeFlags)0;
             switch (iEDT.Usage)
             {
-                case OperatorUsage.Simple:
-                    TypeCat = DbEffectTypeFlags.Simple;
+                case OperatorUsage.Source:
+                    TypeCat = DbEffectTypeFlags.UseAsSource;
                     break;
-                case OperatorUsage.Unstable:
-                    TypeCat = DbEffectTypeFlags.Unstable;
+                case OperatorUsage.Filter:
+                    TypeCat = DbEffectTypeFlags.UseAsFilter;
                     break;
-                case OperatorUsage.Blocked:
-                    TypeCat = DbEffectTypeFlags.Blocked;
+                case OperatorUsage.Transition:
+                    TypeCat = DbEffectTypeFlags.UseAsTransition;
                     break;
             }
 
-            TypeCat |=  ((iEDT.SupportedSourceCategories & OperatorSourceCategory.Video) == OperatorSourceCategory.Video ? DbEffectTypeFlags.Video : (DbEffectTypeFlags)0) |
-                        ((iEDT.SupportedSourceCategories & OperatorSourceCategory.Audio) == OperatorSourceCategory.Audio ? DbEffectTypeFlags.Audio : (DbEffectTypeFlags)0);
+            TypeCat |=  ((iEDT.SupportedSourceCategories & SourceCategories.Video) == SourceCategories.Video ? DbEffectTypeFlags.Video : (DbEffectTypeFlags)0) |
+                        ((iEDT.SupportedSourceCategories & SourceCategories.Audio) == SourceCategories.Audio ? DbEffectTypeFlags.Audio : (DbEffectTypeFlags)0);
             // The DreamGlow flag is set only when this one fixed operator ID also reports audio
             // support.
-            if ((iEDT.SupportedSourceCategories & OperatorSourceCategory.Audio) == OperatorSourceCategory.Audio && iEDT.ID == DreamGlowID)
+            if ((iEDT.SupportedSourceCategories & SourceCategories.Audio) == SourceCategories.Audio && iEDT.ID == DreamGlowID)
             {
                 TypeCat |= DbEffectTypeFlags.DreamGlow;
             }

@@ -10,7 +10,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
             Folder = folder;
             Options = options;
         }
-        public bool Recursive { get { return (Options & FolderWatcherOptions.OPTION_RECURSE) != 0; } }
+        public bool Recursive { get { return (Options & FolderWatcherOptions.Recursive) != 0; } }
         public string Folder;
         public FolderWatcherOptions Options;
     }   

@@ -42,11 +42,11 @@ namespace Braveren.TaltaNia.AssetWatcherService
          // a full rescan.
          Stop();
 
-         bool recursive = ((options & FolderWatcherOptions.IncludeSubfolders) != 0);
+         bool recursive = ((options & FolderWatcherOptions.Recursive) != 0);
          // On a storage failure the method returns before any watcher is installed, so storage and
          // the live watchers stay in step.
          FolderWatcherError error = _storage.AddFolder(folder, options);
-         if (error != FolderWatcherError.Success)
+         if (error != FolderWatcherError.None)
          {
             return error;
          }
@@ -54,13 +54,13 @@ namespace Braveren.TaltaNia.AssetWatcherService
          // install filesystem watchers.
          InstallFSWatchers(folder, recursive);
 
-         if ((options & FolderWatcherOptions.RescanOnAdd) != 0)
+         if ((options & FolderWatcherOptions.ScanNow) != 0)
          {
             // This replaces _scanFolderThread without stopping an earlier scan that may still be
             // running. Only the newest thread is tracked for StopScan and Shutdown.
             ScanFoldersBackground(folder, recursive);
          }
-         return FolderWatcherError.Success;
+         return FolderWatcherError.None;
       }
 
       /// <summary>Removes a folder from the list of folders monitored.</summary>
@@ -124,7 +124,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
             InstallFSWatchers(fd.Folder, fd.Recursive);
          }
 
-         NotifyActivity(AssetWatcherActivity.Started, "");
+         NotifyActivity(AssetWatcherActivity.WatcherStarted, "");
          ScanFoldersBackground();
       }
 
@@ -303,7 +303,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
          // "d:\a", then to "d:", which is shorter than "d:\".
          while (parentDirPath.Length >= rootPath.Length)
          {
-            DirectoryInfo parentDirInfo = new DirectoryInfo(fileFolderName);
+            DirectoryInfo parentDirInfo = new DirectoryInfo(parentDirPath);
             try
             {
                if (parentDirInfo.Exists && (parentDirInfo.Attributes & (FileAttributes.Hidden | FileAttributes.System)) != 0)
@@ -337,7 +337,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
          {
             // If the relink fails, the record is flagged as changed and saved, so the stale entry
             // is still marked.
-            dbObject.Record.StatusFlags |= DbRecordStatusFlags.DbRecordStatusChanged;
+            dbObject.Record.StatusFlags |= DbRecordStatusFlags.Offline;
             this._dbAccess.UpdateRecord(dbObject.Record);
          }
          return false;
@@ -352,7 +352,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
       private void OnFileRenamed(object sender, RenamedEventArgs args)
       {
-         if ((_trackedEvents & FolderWatcherEvents.Rename) == 0)
+         if ((_trackedEvents & FolderWatcherEvents.FileMove) == 0)
             return;
 
          if (IsFolderHiddenOrSystem(args.OldFullPath))
@@ -367,7 +367,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
             {
                if (ReLinkDbObjectWithPath(dbObject, args.FullPath))
                {
-                  this.NotifyActivity(AssetWatcherActivity.Relinked, args.FullPath);
+                  this.NotifyActivity(AssetWatcherActivity.AssetUpdated, args.FullPath);
                   return;
                }
             }
@@ -380,7 +380,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
             {
                if (ReLinkDbObjectWithPath(dbObject, args.FullPath))
                {
-                  this.NotifyActivity(AssetWatcherActivity.Relinked, args.FullPath);
+                  this.NotifyActivity(AssetWatcherActivity.AssetUpdated, args.FullPath);
                   return;
                }
             }
@@ -392,7 +392,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
                bool importResult = this.ImportFile(args.FullPath, false, ref newRecord);
                if (importResult)
                {
-                  this.NotifyActivity(AssetWatcherActivity.Added, args.FullPath);
+                  this.NotifyActivity(AssetWatcherActivity.AssetAdded, args.FullPath);
                }
             }
          }
@@ -400,7 +400,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
       private void OnFileDeleted(object sender, FileSystemEventArgs args)
       {
-         if ((_trackedEvents & FolderWatcherEvents.Remove) == 0)
+         if ((_trackedEvents & FolderWatcherEvents.FileDelete) == 0)
             return;
 
          if (IsFolderHiddenOrSystem(args.FullPath))
@@ -408,22 +408,22 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
          if (this.IsWatchedFile(args.FullPath))
          {
-            this.NotifyActivity(AssetWatcherActivity.Removed, args.FullPath);
+            this.NotifyActivity(AssetWatcherActivity.AssetRemoved, args.FullPath);
             IDbObject dbObject = this._dbAccess.GetDbObject(new DbFileRecordKeyPattern(args.FullPath));
             if (dbObject != null)
             {
                // The record is flagged rather than deleted, so it can be relinked if the file
                // comes back.
-               dbObject.Record.StatusFlags |= DbRecordStatusFlags.DbRecordStatusChanged;
+               dbObject.Record.StatusFlags |= DbRecordStatusFlags.Offline;
                this._dbAccess.UpdateRecord(dbObject.Record);
             }
-            this.NotifyActivity(AssetWatcherActivity.Relinked, args.FullPath);
+            this.NotifyActivity(AssetWatcherActivity.AssetUpdated, args.FullPath);
          }
       }
 
       private void OnFileAdded(object sender, FileSystemEventArgs args)
       {
-         if ((_trackedEvents & FolderWatcherEvents.Add) == 0)
+         if ((_trackedEvents & FolderWatcherEvents.FileAdd) == 0)
             return;
 
          if (IsFolderHiddenOrSystem(args.FullPath))
@@ -439,7 +439,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
       private void OnFileChanged(object sender, FileSystemEventArgs e)
       {
-         if ((_trackedEvents & FolderWatcherEvents.Change) == 0)
+         if ((_trackedEvents & FolderWatcherEvents.FileChange) == 0)
             return;
 
          if (IsFolderHiddenOrSystem(e.FullPath))
@@ -466,7 +466,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
       private void OnFolderDeleted(object sender, FileSystemEventArgs args)
       {
-         if ((_trackedEvents & FolderWatcherEvents.FolderRemove) == 0)
+         if ((_trackedEvents & FolderWatcherEvents.FolderDelete) == 0)
             return;
 
          if (IsFolderHiddenOrSystem(args.FullPath))
@@ -484,11 +484,11 @@ namespace Braveren.TaltaNia.AssetWatcherService
                   // unsupported types are left as they are.
                   if (this.IsWatchedFile(fileRecord.FullPath))
                   {
-                     this.NotifyActivity(AssetWatcherActivity.Removed, fileRecord.FullPath);
-                     dbObject.Record.StatusFlags |= DbRecordStatusFlags.DbRecordStatusChanged;
+                     this.NotifyActivity(AssetWatcherActivity.AssetRemoved, fileRecord.FullPath);
+                     dbObject.Record.StatusFlags |= DbRecordStatusFlags.Offline;
                      this._dbAccess.UpdateRecord(dbObject.Record);
                   }
-                  this.NotifyActivity(AssetWatcherActivity.Relinked, fileRecord.FullPath);
+                  this.NotifyActivity(AssetWatcherActivity.AssetUpdated, fileRecord.FullPath);
                }
             }
          }
@@ -550,7 +550,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
                   if (ImportFile(path, _alwaysUpdate, ref addedFileRecord) && addedFileRecord != null)
                   {
                      needToRequeue = false;
-                     NotifyActivity(AssetWatcherActivity.Added, path);
+                     NotifyActivity(AssetWatcherActivity.AssetAdded, path);
                   }
                }
             }
@@ -657,7 +657,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
                         DbFileRecord addedFileRecord = null;
                         if (ImportFile(fileInfo.FullName, _alwaysUpdate, ref addedFileRecord) && addedFileRecord != null)
                         {
-                           NotifyActivity(AssetWatcherActivity.Added, fileInfo.FullName);
+                           NotifyActivity(AssetWatcherActivity.AssetAdded, fileInfo.FullName);
                         }
                      }
                   }
@@ -808,7 +808,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
          // Completed is reported only after every stored folder has been visited without a stop
          // request.
-         this.NotifyActivity(AssetWatcherActivity.Completed, "");
+         this.NotifyActivity(AssetWatcherActivity.InitialUpdateCompleted, "");
 
          Dbg.FWTrace(String.Format("FolderWatcher[{0}] ScanFolders(): Completed.", Name));
       }
@@ -994,10 +994,10 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
          // match fileFolder with all watched folders, just in case
          // there are overlapping settings
-         FolderWatcherOptions options = WatchFolderUtils.SupportedMediaFilesType;
+         FolderWatcherOptions options = FolderWatcherOptions.WatchAllMediaFiles;
          foreach (FolderDescription folder in _storage.Folders)
          {
-            if ((folder.Options & FolderWatcherOptions.IncludeSubfolders) != 0)
+            if ((folder.Options & FolderWatcherOptions.Recursive) != 0)
             {
                // This is a plain prefix test, so a folder stored with a trailing separator only
                // matches paths below it.
@@ -1077,9 +1077,9 @@ namespace Braveren.TaltaNia.AssetWatcherService
             return;
          }
 
-         if (e.Stage == ImportFileStage.Imported || e.Stage == ImportFileStage.Updated)
+         if (e.Stage == ImportFileStage.Adding || e.Stage == ImportFileStage.Updating)
          {
-            this.NotifyActivity(AssetWatcherActivity.Removed, e.Record != null ? e.Record.FullPath : "");
+            this.NotifyActivity(AssetWatcherActivity.ProcessingAsset, e.Record != null ? e.Record.FullPath : "");
          }
       }
 

@@ -104,7 +104,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
         {
             // If the mouse was used within the last 5000 units, the import is held back by
             // USERACTIVITY_IMPORT_DELAY_MS to avoid competing with the user.
-            if (Statistics.GetLastActivity(ActivityType.eMouseActivity) < 5000)
+            if (Statistics.GetLastActivity(ActivityType.UserActivity) < 5000)
             {
                 Thread.Sleep(USERACTIVITY_IMPORT_DELAY_MS);
             }

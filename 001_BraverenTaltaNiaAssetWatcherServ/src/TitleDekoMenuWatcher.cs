@@ -33,7 +33,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
             {
                 // If no registry is available the ID stays 0, and IsWatchedFile rejects every
                 // file.
-                TitleDekoMenuAssetID = ATR.RegisterAssetType("TDMenu", AssetTypeOption.ATO_Hidden | AssetTypeOption.ATO_Flat );
+                TitleDekoMenuAssetID = ATR.RegisterAssetType("TDMenu", AssetTypeOption.Hidden | AssetTypeOption.Flat );
             }
 
             TDMDirs = new List<string>();

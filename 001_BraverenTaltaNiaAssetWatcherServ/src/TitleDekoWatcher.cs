@@ -33,7 +33,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
             {
                 // If no registry is available the ID stays 0, and IsWatchedFile then rejects every
                 // file, so nothing is imported.
-                TitleDekoAssetID = ATR.RegisterAssetType("TDTitle", AssetTypeOption.ATO_Hidden | AssetTypeOption.ATO_Flat);
+                TitleDekoAssetID = ATR.RegisterAssetType("TDTitle", AssetTypeOption.Hidden | AssetTypeOption.Flat);
             }
 
             // The list must exist before AddTDDirs is called; folders are stored lower-cased so

@@ -45,17 +45,17 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
                     // Folder already in list?
                     if (check == f)
-                        return FolderWatcherError.FOLDER_EXISTS;
+                        return FolderWatcherError.CantAddExistingFolder;
 
                     // Parent folder is in list and watch is recursive?
                     if (fd.Recursive && check.StartsWith(f + "\\"))
-                        return FolderWatcherError.FOLDER_ALREADY_WATCHED;
+                        return FolderWatcherError.CantAddSubFolder;
                 }
 
                 _folders.Add(new FolderDescription(folder, options));
             }
 
-            return FolderWatcherError.NONE;
+            return FolderWatcherError.None;
         }
 
         public bool RemoveFolder(String folder)
@@ -94,12 +94,12 @@ namespace Braveren.TaltaNia.AssetWatcherService
                 if (folders != null)
                 {
                     // Options are matched to folders by index; if no options array is stored, each
-                    // folder gets scan on startup, recursion and drive tracking.
+                    // folder gets scan on startup, recursion and all media files.
                     int[] options = _settings.ReadObjectBin<Int32[]>(_StorageName, "folderOptions", null);
                     for (int j = 0; j < folders.Length; j++)
                     {
                         String folder = folders[j];
-                        FolderWatcherOptions folderOptions = options != null ? (FolderWatcherOptions)options[j] : (FolderWatcherOptions.OPTION_SCAN_ON_STARTUP | FolderWatcherOptions.OPTION_RECURSE | FolderWatcherOptions.OPTION_TRACK_DRIVES);
+                        FolderWatcherOptions folderOptions = options != null ? (FolderWatcherOptions)options[j] : (FolderWatcherOptions.ScanNow | FolderWatcherOptions.Recursive | FolderWatcherOptions.WatchAllMediaFiles);
                         // Folders read back skip the duplicate and parent checks that AddFolder
                         // applies.
                         AddWatchFolderInternal(new FolderDescription(folder, folderOptions));

@@ -23,10 +23,10 @@ namespace Braveren.NGStudio.EditorComponents.Smart
 		{
 			// is our model class?
 			if ( !typeof( MovieSmartModel ).IsAssignableFrom( model.GetType() ) )
-				return MvRanking.NotSupported;
+				return MvRanking.MisMatch;
 
 			// use our view as standard
-			return MvRanking.Standard;
+			return MvRanking.GoodMatch;
 		}
 	}
 }

@@ -29,10 +29,10 @@ namespace Braveren.NGStudio.EditorComponents.Smart
         {
             if ( !typeof( SlideSmartModel ).IsAssignableFrom( model.GetType() ) )
             {
-                return MvRanking.NONE;
+                return MvRanking.MisMatch;
             }
 
-            return MvRanking.HIGH;
+            return MvRanking.GoodMatch;
         }
 
         #endregion

@@ -19,9 +19,9 @@ namespace MediaEditor
         {
             if (!typeof(ClipEditorImgModel).IsAssignableFrom(model.GetType()))
             {
-                return MvRanking.None;
+                return MvRanking.MisMatch;
             }
-            return MvRanking.MustMatch;
+            return MvRanking.PerfectMatch;
         }
 
         #endregion

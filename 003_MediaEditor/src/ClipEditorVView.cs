@@ -405,16 +405,16 @@ namespace MediaEditor
 		{
 			// Only ClipEditorAVModel and subclasses qualify; a null model throws here.
 			if (typeof(ClipEditorAVModel).IsAssignableFrom(model.GetType()) == false)
-				return MvRanking.Invalid;
+				return MvRanking.MisMatch;
 
 			ClipEditorAVModel m	= model as ClipEditorAVModel;
 			// Basic in audio mode or when the hint carries a non-empty string config, Pretty
 			// otherwise.
 			if (m.bVideoMode == false
 				|| (hint.config is string && (string)hint.config != ""))
-			return MvRanking.Basic;
+			return MvRanking.PartialMatch;
 			else
-			return MvRanking.Pretty;
+			return MvRanking.GoodMatch;
 		}
 
 

@@ -198,7 +198,7 @@ namespace MediaEditor
                     ImageParameters param = new ImageParameters();
                     CImageCacheTarget imgTarget = new CImageCacheTarget();
                     ICacheRequest request = pImgSrc.GetImage(imgTarget, param, ThumbnailRequestOptions.SPEED, null);
-                    if (request.State == CacheRequestState.Ready)
+                    if (request.State == CacheRequestState.Complete)
                         _PreviewFrame = imgTarget.ResultImage;
                 }
             } 

@@ -22,9 +22,9 @@ namespace MediaEditor
         {
             if (!typeof(PanAndZoomModel).IsAssignableFrom(model.GetType()))
             {
-                return MvRanking.None;
+                return MvRanking.MisMatch;
             }
-            return MvRanking.MustMatch;
+            return MvRanking.PerfectMatch;
         }
 
         #endregion

@@ -862,9 +862,9 @@ namespace MediaEditor
             // Are we creating for this type this model
             if (!typeof(MediaEditorModel).IsAssignableFrom(model.GetType()))
             {
-                return MvRanking.NotSupported;
+                return MvRanking.MisMatch;
             }
-            return MvRanking.Good;
+            return MvRanking.GoodMatch;
         }
 
         #endregion

@@ -14,7 +14,7 @@ namespace Braveren.NGStudio.Editors.SoundstageExtEditor
         {
             // Claims only this editor's model, so other views do not take it and this view takes
             // no other model.
-            return (model is SoundstageExtEditorModel) ? MvRanking.PerfectMatch : MvRanking.NotSupported;
+            return (model is SoundstageExtEditorModel) ? MvRanking.PerfectMatch : MvRanking.MisMatch;
         }
     }
 }

@@ -14,7 +14,7 @@ namespace Braveren.NGStudio.Api
         /// <summary>
         /// MediaPlayer is read-write, so the output can be pointed at another player.
         /// </summary>
-        IMediaPlayer MediaPlayer
+        IPlayer MediaPlayer
         {
             get;
             set;

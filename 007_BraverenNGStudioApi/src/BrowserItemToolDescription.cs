@@ -2,12 +2,6 @@ using System;
 using AA = Braveren.AppFramework;
 using AF = Braveren.AppFramework;
 using AM = Braveren.TaltaNia;
-using AMC = Braveren.AdrenalineApp.MediaComposition;
-using AMM = Braveren.AdrenalineApp.MediaManagement;
-using AN = Braveren.AdrenalineApp;
-using AP = Braveren.AdrenalineApp.Player;
-using AU = Braveren.AdrenalineApp.Utility;
-using AUL = Braveren.AssetUsageLibrary;
 
 namespace Braveren.NGStudio.Api
 {

@@ -12,17 +12,6 @@ using MWMAni = System.Windows.Media.Animation;
 using MWS = System.Windows.Shapes;
 using AA = Braveren.AppFramework;
 using AM = Braveren.TaltaNia;
-using AMC = Braveren.AdrenalineApp.MediaComposition;
-using AMI = Braveren.AdrenalineApp.MediaImport;
-using AMU = Braveren.AdrenalineApp.Utility;
-using AU = Braveren.AdrenalineApp;
-using Braveren.Adrenaline.Commands;
-using Braveren.Adrenaline.UI.MediaManaging;
-using X_LocalizationDll;
-using ProgramBase = Braveren.AppFramework.Program;
-using AIA = Braveren.AppFramework.Instrumentation.Ippm;
-using AIA2 = Braveren.AppFramework.Instrumentation;
-using VideoEngine = Braveren.AdrenalineVideo.VideoEngine;
 using Braveren.TaltaNia.AssetDb;
 using AB = Braveren.TaltaNia.AssetDb;
 

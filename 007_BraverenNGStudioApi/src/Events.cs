@@ -1,15 +1,7 @@
 using System;
 using AF = Braveren.AppFramework;
 using AM = Braveren.TaltaNia;
-using AN = Braveren.AdrenalineApp;
-using AP = Braveren.AdrenalineApp.Player;
-using AFCOL = Braveren.AppFramework.Collections;
-using AGM = Braveren.Adrenaline.UI.MatchEngine;
-using AME = Braveren.Adrenaline.MatchEngine;
 using AA = Braveren.AppFramework;
-using AMM = Braveren.AdrenalineApp.MediaManagement;
-using AU = Braveren.Adrenaline.UI;
-using AC = Braveren.Adrenaline.Commands;
 
 namespace Braveren.NGStudio.Api
 {

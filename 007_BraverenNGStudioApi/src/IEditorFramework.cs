@@ -50,7 +50,8 @@ namespace Braveren.NGStudio.Api
         MisMatch = 0,
         PartialMatch = 1,
         GoodMatch = 2,
-        PerfectMatch = 3
+        PerfectMatch = 3,
+        Ignore = MisMatch	// the name EditorModelManager (ElromexTools) skips a factory by
     }
 
     /// <summary>

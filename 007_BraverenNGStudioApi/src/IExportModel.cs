@@ -11,5 +11,9 @@ namespace Braveren.NGStudio.Api
 	{
 		IDocument Document { get; set; }
 		ITransformerService Exporter { get; }
+		IExportCollection ExportCollection { get; }
+		IExportSettingsManager ExportSettingsManager { get; }
+		event System.EventHandler ExportDocumentChanged;
+		void ExecuteInterpolationCommand(OperatorInterpolationAction[] actions, bool commit, ref bool success);
 	}
 }

@@ -1,8 +1,6 @@
-using AME = Braveren.Adrenaline.MatchEngine;
 using System;
 using AF = Braveren.AppFramework;
 using AM = Braveren.TaltaNia;
-using AN = Braveren.AdrenalineApp;
 
 namespace Braveren.NGStudio.Api
 {

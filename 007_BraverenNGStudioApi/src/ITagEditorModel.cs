@@ -3,22 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using System.Windows.Threading;
 using System.ComponentModel;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
 using Braveren.TaltaNia.Commands;
-using Braveren.TaltaNia.MediaManager;
-using Braveren.TaltaNia.MediaManager.MediaDB;
-using Braveren.TaltaNia.Processing;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.AppFramework.IPC;
-using Braveren.AppFramework.Platform;
-using Braveren.AppFramework.Platform.Desktop;
 using Braveren.LocalizationTools;
-using Braveren.Project;
-using Braveren.NGStudio.Import;
 
 using Braveren.AppFramework.WPF.Controls.FloatingWindow;
 

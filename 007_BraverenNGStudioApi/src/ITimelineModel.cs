@@ -3,17 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.Commands;
 using Braveren.TaltaNia.Commands.Sequence;
-using Braveren.TaltaNia.Processing;
-using Braveren.TaltaNia.Media;
 using Braveren.LocalizationTools;
-using Braveren.AppFramework.WPF.MenuManagement;
-using Braveren.TaltaNia.MediaManager;
-using Braveren.TaltaNia.MediaManager.FileFactory;
 
 
 namespace Braveren.NGStudio.Api
@@ -451,6 +447,7 @@ namespace Braveren.NGStudio.Api
 
     #region Arg classes
 
+#if false // ClipInsertedEventArgs stands twice: the built copy is the one in ClipInsertedEventArgs.cs
     /// <summary>
     /// Holds data about clips that where inserted into the timeline
     /// </summary>
@@ -471,6 +468,7 @@ namespace Braveren.NGStudio.Api
         /// </summary>
         public IList<uint> Ids { get; private set; }
     }
+#endif
 
     #endregion
 }

@@ -1,4 +1,5 @@
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using Braveren.AppFramework;
 
 namespace Braveren.NGStudio.Api

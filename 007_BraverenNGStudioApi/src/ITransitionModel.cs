@@ -4,7 +4,6 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using System.Windows;
 using Braveren.TaltaNia.Commands.Sequence;
-using Braveren.AppFramework.IPC;
 using Braveren.NGStudio.Api;
 
 namespace Braveren.NGStudio.Api

@@ -1,13 +1,12 @@
 using System;
 using System.Linq;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using System.ComponentModel;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.Commands;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.TaltaNia.IO.MediaManager;
-using Braveren.TaltaNia.Media;
 using System.Windows;
 
 namespace Braveren.NGStudio.Api

@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.Audio;
-using Braveren.TaltaNia.MediaManager;
 using Braveren.AppFramework;
 
 namespace Braveren.NGStudio.Api
@@ -16,7 +14,7 @@ namespace Braveren.NGStudio.Api
            /// <summary>
            /// Player whose video this output shows.
            /// </summary>
-           IMediaPlayer MediaPlayer { get; set; }
+           IPlayer MediaPlayer { get; set; }
     }
 
 }

@@ -1,4 +1,3 @@
-using Braveren.AppFramework.ViewManagement;
 
 namespace Braveren.NGStudio.Api
 {

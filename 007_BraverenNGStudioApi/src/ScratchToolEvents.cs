@@ -1,10 +1,6 @@
 using System;
 using AF = Braveren.AppFramework;
 using AM = Braveren.TaltaNia;
-using AN = Braveren.AdrenalineApp;
-using AE = Braveren.Adrenaline.Effects;
-using AFCOL = Braveren.AppFramework.Collections;
-using AC = Braveren.Adrenaline.Commands;
 
 namespace Braveren.NGStudio.Api
 {

@@ -1,8 +1,6 @@
 using System.Windows;
 using AF = Braveren.AppFramework;
 using AM = Braveren.TaltaNia;
-using AN = Braveren.AdrenalineApp;
-using AU = Braveren.Adrenaline.Utils;
 
 namespace Braveren.NGStudio.Api
 {

@@ -150,9 +150,9 @@ namespace MontageEditor
 		{
 			// IsAssignableFrom also ranks subclasses of MontageEditorModel as Preferred.
 			if (typeof(MontageEditorModel).IsAssignableFrom (model.GetType()))
-				return MvRanking.Preferred;
+				return MvRanking.PerfectMatch;
 			else
-				return MvRanking.NotSupported;
+				return MvRanking.MisMatch;
 		}
 	}
 	

@@ -335,8 +335,8 @@ namespace MontageEditor
 					{ 
 						if (m is IRichLibraryModel) 
 						{
-							IView mediaLibraryViewBase = ModelViewManager.GetView (m, new MvViewHint (MvExpertLevel.Novice, "compact"));
-							mediaLibraryViewBase.Initialize ();
+							IView mediaLibraryViewBase = ModelViewManager.GetView (m, new MvViewHint (MvExpertLevel.Rookie, "compact"));
+							mediaLibraryViewBase.Initialize (MVCInfo);
 							_mediaLibraryView = mediaLibraryViewBase as IMediaLibraryView;
 
 							if (_mediaLibraryView != null) 
@@ -362,8 +362,8 @@ namespace MontageEditor
 
 							if (m is PreviewMediaPlayerModel) 
 							{
-								IView InlayControls = ModelViewManager.GetView (m, new MvViewHint (MvExpertLevel.Novice, "Inlay"));
-								InlayControls.Initialize ();
+								IView InlayControls = ModelViewManager.GetView (m, new MvViewHint (MvExpertLevel.Rookie, "Inlay"));
+								InlayControls.Initialize (MVCInfo);
 								AddNestedView (InlayControls);
 								_uiElement.InlayGrid.Children.Add (InlayControls.UIElement);
 								//Add disabled overlay downstream
@@ -435,7 +435,7 @@ namespace MontageEditor
 				if (isFullScreen && player.M_Transport != null) 
 				{
 					IView transportControls = ModelViewManager.GetView (player.M_Transport, new MvViewHint (MvExpertLevel.Expert, "Inlay"));
-					transportControls.Initialize ();
+					transportControls.Initialize (MVCInfo);
 
 					playerView.OverlayControlView = transportControls;
 				}

@@ -26,5 +26,10 @@ namespace Braveren.TaltaNia.AssetDb
 		/// The side flags live from 0x100 up, kept apart from the type bits below.
 		/// </summary>
 		Previewable = 0x00000200,  ///< asset may previewed (uses CMW) 
+		Hidden = 0x00000400,	///< assets of the type are not shown in the library
+		Flat = 0x00000800,		///< assets of the type are not grouped in folders
+		Transient = 0x00001000,	///< assets of the type are not kept across sessions
+		Fixed = 0x00002000,		///< the type's assets are supplied by the program, not by the user
+		InitializeGroupTagNames = 0x00004000,	///< the type's group tag names are set up on registration
 		}
 }

@@ -14,6 +14,8 @@ namespace Braveren.TaltaNia.AssetDb
 		UseAsSource = 0x00000010,
 		UseAsFilter = 0x00000020,
 		UseAsTransition = 0x00000040,
-		UseAsQuickEffect = 0x00000080
+		UseAsQuickEffect = 0x00000080,
+		DreamGlow = 0x00000100,
+		Dissolve = UseAsTransition	// the transitions, as AssetDbHelper (ElromexTools) queries them
 		}
 }

@@ -16,6 +16,8 @@ namespace Braveren.TaltaNia.AssetDb
 		SystemTags,
 		AssetType,
 		FileExtension,
-		Duration
+		Duration,
+		Name = DisplayName,		// the same keys under the names AssetDbHelper (ElromexTools) sorts by
+		InvalidKey = Unsorted
 		}
 }

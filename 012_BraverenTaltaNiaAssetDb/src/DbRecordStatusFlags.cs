@@ -28,6 +28,15 @@ namespace Braveren.TaltaNia.AssetDb
 		Damaged  =0x00000080,		// This record's media file has been damaged or corrupted
 		DamageCheckPending = 0x00000100,
 		ContentLocked = 0x00000200,
-		HasPropertyOverride	= 0x00000400		// This record has properties that override the source file
+		HasPropertyOverride	= 0x00000400,		// This record has properties that override the source file
+		Pending = 0x00000800,		// The record is being imported
+		ContentUpdated = 0x00001000,	// The record's content is being read from its file
+		IsUpdated = 0x00002000,		// The record is up to date with its file
+		ForceUpdate = 0x00004000,	// The record is to be imported again
+		New = 0x00008000,			// The record was added or replaced by a watcher
+		Live = 0x00010000,			// The record of a live source: removed when its file goes offline
+		Deleted = 0x00020000,		// The record is deleted
+		Preview = 0x00040000,		// The record is a preview, not shown among the effect groups
+		Intrinsic = 0x00080000		// The record is the program's own, not the user's
 		}
 	}

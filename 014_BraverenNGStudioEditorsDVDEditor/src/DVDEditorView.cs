@@ -341,17 +341,17 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
             {
                 if (MEDebug.TimelineOn)
                 {
-                    TimelineView = ModelViewManager.GetView(DVDEditorModel.TimelineModel, new MvViewHint(MvExpertLevel.Advanced, "TimelineView"));
+                    TimelineView = ModelViewManager.GetView(DVDEditorModel.TimelineModel, new MvViewHint(MvExpertLevel.Expert, "TimelineView"));
                     AddNestedView(TimelineView);
 
                     if (MEDebug.NavigatorOn && DVDEditorModel.IsFeatureEnabled[PixieFeatureenum.Navigator.ToString()])
                     {
                         // The navigator gets a scrubber and a time-range view nested in it. All
                         // three views are built from the same NavigatorModel with different hints.
-                        NavigatorView = ModelViewManager.GetView(DVDEditorModel.NavigatorModel, new MvViewHint(MvExpertLevel.Advanced, "NavigatorView NoSelection"));
-                        IView scrubberView = ModelViewManager.GetView(DVDEditorModel.NavigatorModel, new MvViewHint(MvExpertLevel.Advanced, "ScrubberViewNoBubble"));
+                        NavigatorView = ModelViewManager.GetView(DVDEditorModel.NavigatorModel, new MvViewHint(MvExpertLevel.Expert, "NavigatorView NoSelection"));
+                        IView scrubberView = ModelViewManager.GetView(DVDEditorModel.NavigatorModel, new MvViewHint(MvExpertLevel.Expert, "ScrubberViewNoBubble"));
                         NavigatorView.AddNestedView(scrubberView);
-                        IView timeRangeView = ModelViewManager.GetView(DVDEditorModel.NavigatorModel, new MvViewHint(MvExpertLevel.Advanced, "NavigatorTimeRangeView"));
+                        IView timeRangeView = ModelViewManager.GetView(DVDEditorModel.NavigatorModel, new MvViewHint(MvExpertLevel.Expert, "NavigatorTimeRangeView"));
                         NavigatorView.AddNestedView(timeRangeView);
                         AddNestedView(NavigatorView);
                     }
@@ -431,7 +431,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
                 {
                     if (MEDebug.ToolBarOn)
                     {
-                        var toolbarView = ModelViewManager.GetView(Model, new MvViewHint(MvExpertLevel.Advanced, "ToolbarView")) as TimelineToolBarView;
+                        var toolbarView = ModelViewManager.GetView(Model, new MvViewHint(MvExpertLevel.Expert, "ToolbarView")) as TimelineToolBarView;
                         if (toolbarView != null)
                         {
                             AddNestedView(toolbarView);
@@ -459,7 +459,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
                             _libView.ItemPlayStarting -= OnLibraryItemPlayStarting;
                         }
 
-                        IView browserView = ModelViewManager.GetView(DVDEditorModel.BrowserModel, new MvViewHint(MvExpertLevel.Default, "compact"));
+                        IView browserView = ModelViewManager.GetView(DVDEditorModel.BrowserModel, new MvViewHint(MvExpertLevel.None, "compact"));
                         _libView = browserView as IRichLibraryView;
                         // This assumes the browser view implements IRichLibraryView.
                         _libView.VisibleParts = BrowserLayoutParts.Header | BrowserLayoutParts.Content | BrowserLayoutParts.Footer;

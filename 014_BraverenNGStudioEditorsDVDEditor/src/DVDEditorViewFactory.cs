@@ -21,7 +21,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
             {
                 return MvRanking.GoodMatch;
             }
-            return MvRanking.NoMatch;
+            return MvRanking.MisMatch;
         }
         
         #endregion

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 
 using Braveren.AppFramework;
+using Braveren.AppFramework.WPF;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
 
@@ -164,7 +165,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
         private void OnAssetDbChanged(object sender, AssetDbChangedEventArgs e)
         {
-            if (e.Action != AssetDbChangedAction.NewRecord) {
+            if (e.Action != AssetDbChangedAction.RecordAdded) {
                 return;
             }
             // Events arrive on other threads than the worker, so the queue is only changed under
@@ -255,12 +256,12 @@ namespace Braveren.TaltaNia.AssetWatcherService
                     DbRecord r = dbObject.Record;
                     // Pending records are retried later. Offline or deleted records get no
                     // request.
-                    if ((r.StatusFlags & (UInt32)RecordStatus.Pending) != 0) {
+                    if ((r.StatusFlags & DbRecordStatusFlags.Pending) != 0) {
                         // entry is just being set up ... postpone
                         pending.Add(r.Id);
                     }
                     else if ((dbObject.Record.StatusFlags & 
-                        ((UInt32)(RecordStatus.Offline | RecordStatus.Deleted))) == 0) {
+                        (DbRecordStatusFlags.Offline | DbRecordStatusFlags.Deleted)) == 0) {
                         // Note: it seems that when the service gets a new record via the gateway,
                         // the thumbnail request is issued before the thumbnail is known to
                         // the gateway - ergo, the thumbnail is rendered twice.
@@ -271,7 +272,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
                             // The forced refresh makes the cache render and store the image even
                             // if it already holds one. A failing record is skipped so the rest of
                             // the queue still runs.
-                            dbObject.GetImage(_dummyThumbnail, imgParms, ThumbnailRequestOptions.QueryCacheForceRefresh, null);
+                            dbObject.GetImage(_dummyThumbnail, imgParms, ThumbnailRequestOptions.NoMemCaching, null);
                             ++count;
                         }
                         catch (Exception) {
@@ -289,7 +290,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
         private void OnUserActivityTimerTick(Object state)
         {
-            double lastActivity = _statistics.GetLastActivity(ActivityType.User);
+            double lastActivity = _statistics.GetLastActivity(ActivityType.UserActivity);
             if (lastActivity < ACTIVITY_HOLDOFF_TIME_MS) {    // activity happened
                 if (!_suspendedByUserActivity) {
                     Dbg.Traceln(String.Format("Suspending due to user activity ({0})", lastActivity));
@@ -310,11 +311,11 @@ namespace Braveren.TaltaNia.AssetWatcherService
     }
 
 
-    class Dbg
+    partial class Dbg
     {
         static public void Traceln(String msg)
         {
-            ResDebug.wPrintf((UInt32)ResDebug.DS_APPID.APPID_PINNACLE_ASSET_WATCHER_SERVICE, (UInt32)ResDebug.Category.debugMessage, "DbThumbnailCreator: " + msg + "\n");
+            ResDebug.wPrintf(6u, 20u, "DbThumbnailCreator: " + msg + "\n");
         }
     }
 

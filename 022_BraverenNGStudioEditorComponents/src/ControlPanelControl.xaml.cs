@@ -229,7 +229,7 @@ namespace Braveren.NGStudio.EditorComponents.ControlPanelComponents
 					// for each entry, create a control and display
 					foreach (ControlPanelMainModel.SubCategoryEntry entry in cat.SubCategories[subCatTitle])
 					{
-						IView view = ModelViewManager.GetView(entry.Model, new MvViewHint(MvExpertLevel.Intermediate, null));
+						IView view = ModelViewManager.GetView(entry.Model, new MvViewHint(MvExpertLevel.Normal, null));
 
 						// Tracked so the view is shut down on the next switch or on unload.
 						_currentSubCategoryViewList.Add(view);

@@ -22,9 +22,9 @@ namespace Braveren.NGStudio.EditorComponents.ControlPanelComponents
 		{
 			if(	   !typeof(ControlPanelMainModel).IsAssignableFrom(model.GetType())
 				&& !typeof(InspectorControlPanelModel).IsAssignableFrom(model.GetType()))
-				return MvRanking.NoMatch;
+				return MvRanking.MisMatch;
 
-			return MvRanking.Normal;
+			return MvRanking.GoodMatch;
 		}
 	}
 

@@ -302,7 +302,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
                     {
                         if (_previewView == null)
                         {
-                            _previewView = ModelViewManager.GetView(_previewModel, new MvViewHint(MvExpertLevel.Standard, "Inlay"));
+                            _previewView = ModelViewManager.GetView(_previewModel, new MvViewHint(MvExpertLevel.Normal, "Inlay"));
                             _previewView.Initialize(new MVCInfo());
                         }
 
@@ -350,9 +350,9 @@ namespace Braveren.NGStudio.EditorComponents.Util
                 {
                     InitPreviewModel();
                     if(ShowRuler)
-                        _scrubberView = ModelViewManager.GetView(_previewModel.M_Transport, new MvViewHint(MvExpertLevel.Standard, "TransportRuler"));
+                        _scrubberView = ModelViewManager.GetView(_previewModel.M_Transport, new MvViewHint(MvExpertLevel.Normal, "TransportRuler"));
                     else
-                        _scrubberView = ModelViewManager.GetView(_previewModel, new MvViewHint(MvExpertLevel.Standard, "Slider"));
+                        _scrubberView = ModelViewManager.GetView(_previewModel, new MvViewHint(MvExpertLevel.Normal, "Slider"));
                     _scrubberView.Initialize(new MVCInfo());
                 }
                 // Keeps the scrubber out of keyboard focus. It is set on every access, including

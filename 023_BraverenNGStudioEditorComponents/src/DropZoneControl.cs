@@ -678,7 +678,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             if (_preview == null && _previewModel != null)
             {
                 // Simply use the model to ask for a view with a hint that directs it to find a type to render it inside the preview area inlay.
-                _preview = ModelViewManager.GetView(_previewModel, new MvViewHint(MvExpertLevel.Default, "Inlay"));
+                _preview = ModelViewManager.GetView(_previewModel, new MvViewHint(MvExpertLevel.None, "Inlay"));
                 if (_preview != null)
                 {
                     _preview.Initialize(new MVCInfo());

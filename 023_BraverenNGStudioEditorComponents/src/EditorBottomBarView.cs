@@ -201,9 +201,9 @@ namespace Braveren.NGStudio.EditorComponents.Util
             // model is Impossible, so another factory is chosen.
             if (typeof(EditorBottomBarModel).IsAssignableFrom(model.GetType()))
             {
-                return MvRanking.AssemblyDefault;
+                return MvRanking.GoodMatch;
             }
-            return MvRanking.Impossible;
+            return MvRanking.MisMatch;
         }
     }
 

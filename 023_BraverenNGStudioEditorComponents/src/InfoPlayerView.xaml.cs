@@ -313,7 +313,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
 
          using (new GBMess(DebugUser.Perf.Misc.OpenEditor, "Create TransportButtonsView"))
          {
-            _TransportButtonsView = ModelViewManager.GetView(_preview.TransportModel, new MvViewHint(MvExpertLevel.Standard, "TransportControls"));
+            _TransportButtonsView = ModelViewManager.GetView(_preview.TransportModel, new MvViewHint(MvExpertLevel.Normal, "TransportControls"));
          }
          if (_TransportButtonsView is ITransportView)
          {
@@ -333,7 +333,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
 
 
          // Init the DVD panel if we're in DVD mode..
-         IView newView = ModelViewManager.GetView(_preview.TransportModel, new MvViewHint(MvExpertLevel.Standard, "DVDInlay"));
+         IView newView = ModelViewManager.GetView(_preview.TransportModel, new MvViewHint(MvExpertLevel.Normal, "DVDInlay"));
          using (new GBMess(DebugUser.Perf.Misc.OpenEditor, "DVDView Init"))
          {
             newView.Initialize(new MVCInfo());

@@ -1598,13 +1598,13 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
 
             // create mask
             if (IDs[0] != -1)
-                mask |= BraverenFontAttributeEditMask.FamilyName;
+                mask |= BraverenFontAttributeEditMask.Family;
             if (IDs[1] != -1)
                 mask |= BraverenFontAttributeEditMask.Size;
             if (IDs[2] != -1)
                 mask |= BraverenFontAttributeEditMask.Underline;
             if (IDs[3] != -1)
-                mask |= BraverenFontAttributeEditMask.Italic;
+                mask |= BraverenFontAttributeEditMask.Italics;
             if (IDs[4] != -1)
                 mask |= BraverenFontAttributeEditMask.Alignment;
             if (IDs[5] != -1)
@@ -1643,7 +1643,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                         int AlphaID = GetAlphaID(control, ref a);
                         if (AlphaID != -1)
                         {
-                            mask |= BraverenFontAttributeEditMask.Opacity;
+                            mask |= BraverenFontAttributeEditMask.Alpha;
                             IDs.Add(AlphaID);
                         }
                         colorspacehint = control.GetAttribute(OperatorXMLTags.UIDesc_Editor_ColorControl_ColorSpace);
@@ -1664,7 +1664,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
             valueList.Add(val);
             int count = 1;
 
-            if ((BagItem.EditMask & BraverenFontAttributeEditMask.FamilyName) != 0)
+            if ((BagItem.EditMask & BraverenFontAttributeEditMask.Family) != 0)
             {
                 string tmpFamilyName = BagItem.Value.FamilyName;
                 if (tmpFamilyName == null)
@@ -1691,7 +1691,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                 valueList.Add(val);
                 count++;
             }
-            if ((BagItem.EditMask & BraverenFontAttributeEditMask.Italic) != 0)
+            if ((BagItem.EditMask & BraverenFontAttributeEditMask.Italics) != 0)
             {
                 IParameter iPar = _iEP.GetParameter(paramIDList[count]);
                 val = ParmeterValueFromIParameter(iPar, BagItem.Value.Italic ? 1 : 0);
@@ -1730,7 +1730,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                 valueList.Add(ParmeterValueFromIParameter(iPar, b));
                 count++;
 
-                if ((BagItem.EditMask & BraverenFontAttributeEditMask.Opacity) != 0)
+                if ((BagItem.EditMask & BraverenFontAttributeEditMask.Alpha) != 0)
                 {
                     iPar = _iEP.GetParameter(paramIDList[count]);
                     valueList.Add(ParmeterValueFromIParameter(iPar, alpha));
@@ -1754,7 +1754,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
 
             int count = 1;
 
-            if ((BagItem.EditMask & BraverenFontAttributeEditMask.FamilyName) != 0)
+            if ((BagItem.EditMask & BraverenFontAttributeEditMask.Family) != 0)
             {
                 iPar = _iEP.GetParameter(paramIDList[count]);
                 if (iPar != null && iPar.ValueType == ParameterType.STRING)
@@ -1776,7 +1776,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                     BagItem.Value.Underline = (IParamererToDouble(iPar, pos) == 0) ? false : true;
                 count++;
             }
-            if ((BagItem.EditMask & BraverenFontAttributeEditMask.Italic) != 0)
+            if ((BagItem.EditMask & BraverenFontAttributeEditMask.Italics) != 0)
             {
                 iPar = _iEP.GetParameter(paramIDList[count]);
                 if (iPar != null)
@@ -1813,7 +1813,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                 // Stays false, so ParamsToColor forces alpha to 255 and the opacity value read
                 // just below has no effect on the shown colour.
                 bool HasAlpha = false;
-                if ((BagItem.EditMask & BraverenFontAttributeEditMask.Opacity) != 0)
+                if ((BagItem.EditMask & BraverenFontAttributeEditMask.Alpha) != 0)
                 {
                     iPar = _iEP.GetParameter(paramIDList[count]);
                     alpha = IParamererToDouble(iPar, pos);

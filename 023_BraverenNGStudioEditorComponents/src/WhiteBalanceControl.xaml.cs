@@ -253,7 +253,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             var edd = sender as ColorEyeDropper;
             // Acts only once the eyedropper reports Picked. Its other property changes are
             // ignored.
-            if (val == null || edd == null || edd.EyeDropperState != ColorEyeDropper.State.Picked)
+            if (val == null || edd == null || edd.EyeDropperState != ColorEyeDropper.Mode.picked)
                 return;
             var rgb = new RGB(edd.CurrentColor.R, edd.CurrentColor.G, edd.CurrentColor.B);
             var yuv = ColorSpaceHelper.RGBtoYUV(rgb);

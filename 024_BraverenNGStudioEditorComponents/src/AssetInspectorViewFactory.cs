@@ -19,10 +19,10 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
         public MvRanking GetRanking(IModel model, MvViewHint hint)
         {
-            var rank = MvRanking.None;
+            var rank = MvRanking.MisMatch;
             // Any IAssetInspectorModel gets a specialized match. All other models rank None.
             if (model is Api.IAssetInspectorModel)
-                rank = MvRanking.SpecializedMatch;
+                rank = MvRanking.PerfectMatch;
             
             return rank;
         }

@@ -19,10 +19,10 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			// can outrank it.
 			if (model is IBrowserColumnModel)
 			{
-				return MvRanking.BaseClassMatch;
+				return MvRanking.PartialMatch;
 			}
 
-			return MvRanking.NoMatch;
+			return MvRanking.MisMatch;
 		}
 
 		#endregion

@@ -23,12 +23,12 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 {
                     if (config == "compact")
                     {
-                        return MvRanking.Good;
+                        return MvRanking.GoodMatch;
                     }
                 }
             }
 
-            return MvRanking.Unknown;
+            return MvRanking.MisMatch;
         }
     }
 }

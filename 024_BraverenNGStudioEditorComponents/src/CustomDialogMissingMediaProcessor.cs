@@ -27,7 +27,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			// The relink result is read from this same model after the dialog closes.
 			_relinkModel.AddMissingMedia(objects);
 
-			IView view = ModelViewManager.GetView(_relinkModel, new MvViewHint(MvExpertLevel.XP));
+			IView view = ModelViewManager.GetView(_relinkModel, new MvViewHint(MvExpertLevel.Expert));
             Window window = new Window();
 
             /// Issues #9972: The RelinkModal view was to small and could not be resized.

@@ -12,9 +12,9 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
         public MvRanking GetRanking(IModel model, MvViewHint hint)
         {
-            var rank = MvRanking.None;
+            var rank = MvRanking.MisMatch;
             if (model is DeleteItemsModel)
-                rank = MvRanking.SpecializedMatch;
+                rank = MvRanking.PerfectMatch;
 
             return rank;
         }    

@@ -18,10 +18,10 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			var dataModel = model as TagEditorModel;
 			if (dataModel != null)
 			{
-				return MvRanking.Normal;
+				return MvRanking.GoodMatch;
 			}
 
-			return MvRanking.NoMatch;
+			return MvRanking.MisMatch;
 		}
 	}
 }

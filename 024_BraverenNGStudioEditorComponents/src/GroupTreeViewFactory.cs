@@ -23,10 +23,10 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			// Only GroupTreeModel instances are claimed, at name-match strength.
 			if (model is GroupTreeModel)
 			{
-				return MvRanking.NameMatch;
+				return MvRanking.GoodMatch;
 			}
 
-			return MvRanking.NoMatch;
+			return MvRanking.MisMatch;
 		}
 
 		#endregion

@@ -31,11 +31,11 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             var dataModel = model as HierarchicalTagEditorModel;
             if (dataModel != null)
             {
-                return MvRanking.Normal;
+                return MvRanking.GoodMatch;
             }
             else
             {
-                return MvRanking.NoMatch;
+                return MvRanking.MisMatch;
             }
         }
     }

@@ -27,12 +27,12 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 						case "NavigatorView NoMoveView":
 						case "NavigatorView":
 						case "horizontal":
-							return MvRanking.NameMatch;
+							return MvRanking.GoodMatch;
 					}
 				}
 			}
 
-			return MvRanking.NoMatch;
+			return MvRanking.MisMatch;
 		}
 
 		#endregion

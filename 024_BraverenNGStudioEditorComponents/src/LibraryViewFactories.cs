@@ -22,8 +22,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			// The full-size view is offered only for rich library models that have no view config.
 			// Otherwise it is hidden.
 			if (model is IRichLibraryModel && hint.config == null)
-				return MvRanking.Good;
-			return MvRanking.Hidden;
+				return MvRanking.GoodMatch;
+			return MvRanking.MisMatch;
 		}
 	}
 	internal class FullSizeLibraryView : RichLibraryView
@@ -55,9 +55,9 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 		{
 			// Matches RelinkMissingMediaModel and its subclasses. Any other model is hidden.
 			if (typeof(RelinkMissingMediaModel).IsAssignableFrom(model.GetType()))
-				return MvRanking.Good;
+				return MvRanking.GoodMatch;
 			else
-				return MvRanking.Hidden;
+				return MvRanking.MisMatch;
 		}
 	}  
 

@@ -26,11 +26,11 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 // The cast throws if config holds a value that is not a string.
                 if 	((string)(hint.config) == "lower")
                 {
-                    return MvRanking.SuperIdeal;
+                    return MvRanking.PerfectMatch;
                 }
             }
 
-            return MvRanking.Unacceptable;
+            return MvRanking.MisMatch;
         }
 
         #endregion IViewFactory Members

@@ -23,9 +23,9 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             {
                 string s = hint.config as string;
                 if (s == null || (s == "compact") || (s == "vertical"))
-                    return MvRanking.StrongPrefer;
+                    return MvRanking.PerfectMatch;
             }
-            return MvRanking.NoMatch;
+            return MvRanking.MisMatch;
         }
     }
 }

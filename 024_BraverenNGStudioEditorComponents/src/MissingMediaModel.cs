@@ -470,9 +470,9 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         {
             // This view is chosen only for the name column.
             if (model is NameColumnModel)
-                return MvRanking.BestMatch;
+                return MvRanking.PerfectMatch;
             else
-                return MvRanking.NoMatch;
+                return MvRanking.MisMatch;
         }
     }
 }

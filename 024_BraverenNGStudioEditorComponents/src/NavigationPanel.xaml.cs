@@ -286,7 +286,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 treeModel.PropertyChanged += OnGroupTreePropertyChanged;
                 treeModel.UiDispatcher = this.Dispatcher;
                 // Get the TreeView view
-                IView tv = ModelViewManager.GetView(treeModel, new MvViewHint(MvExpertLevel.Novice, uiHints));
+                IView tv = ModelViewManager.GetView(treeModel, new MvViewHint(MvExpertLevel.Rookie, uiHints));
                 // vu to vm
                 panel.Children.Add(tv.UIElement);
 
@@ -307,7 +307,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             treeModel.PropertyChanged += OnGroupTreePropertyChanged;
             treeModel.UiDispatcher = this.Dispatcher;
 
-            var tv = ModelViewManager.GetView(treeModel, new MvViewHint(MvExpertLevel.Novice, uiHints));
+            var tv = ModelViewManager.GetView(treeModel, new MvViewHint(MvExpertLevel.Rookie, uiHints));
 
             // So each TV can be individually targeted by the style engine. We do this for the CE trees so
             // we can give these trees custom styling. We need to use a named object for this to remove the

@@ -227,7 +227,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             // collection wording for its prompts and confirmation texts.
             view.Configure(
                 new MvViewHint(
-                    MvExpertLevel.Default,
+                    MvExpertLevel.None,
                     new TagEditorViewConfigHint(
                         StringTranslator.GetString("clickToAddCollectionString"),
                         StringTranslator.GetString("addToNewCollectionString"),
@@ -245,7 +245,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             if (_libraryModel.IsFeatureEnabled[PixieFeatureenum.CollectionsEnabled.ToString()])
             {
                 subView = ModelViewManager.GetView(
-                    _collectionEditorModel, new MvViewHint(MvExpertLevel.Beginner, "add"));
+                    _collectionEditorModel, new MvViewHint(MvExpertLevel.Rookie, "add"));
             }
 
             _viewControl.AddEmbeddedCollectionsControl(view.UIElement, subView != null ? subView.UIElement : null);

@@ -452,7 +452,7 @@ namespace Braveren.NGStudio.EditorComponents.Export
                     }
                     else if (window.AdjustSettingsManually)
                     {
-                        IView exportFormatView = FindRootView().FindView("ExportFormatView");
+                        IView exportFormatView = FindRootView().FindView("ExportFormatView", true);
                         if (exportFormatView != null)
                         {
                             ((ExportFormatView)exportFormatView).AdvancedSettingsCommand.Execute(null);
@@ -975,7 +975,7 @@ namespace Braveren.NGStudio.EditorComponents.Export
                 using (new GBMess(DebugUser.Perf.Misc.OpenEditor, "ExportView.Initialize.ExportFormat"))
                 {
                     IView exportFormatView = ModelViewManager.GetView(ExportModel.FindModel(typeof(ExportFormatModel)),
-                        new MvViewHint(MvExpertLevel.SuperExpert, "ExportFormatView"));
+                        new MvViewHint(MvExpertLevel.Expert, "ExportFormatView"));
                     AddNestedView(exportFormatView);
                     _userControl.ExportFormatPresenter.Content = exportFormatView.UIElement;
                 }
@@ -983,26 +983,26 @@ namespace Braveren.NGStudio.EditorComponents.Export
                 using (new GBMess(DebugUser.Perf.Misc.OpenEditor, "ExportView.Initialize.advExportFormat"))
                 {
                     IView advancedExportFormatView = ModelViewManager.GetView(ExportModel.FindModel(typeof(ExportFormatModel)),
-                        new MvViewHint(MvExpertLevel.SuperExpert, "AdvancedExportFormatView"));
+                        new MvViewHint(MvExpertLevel.Expert, "AdvancedExportFormatView"));
                     AddNestedView(advancedExportFormatView);
                 }
 
                 _exportingPreviewView = ModelViewManager.GetView(ExportModel.FindModel(typeof(ExportProgressModel)),
-                        new MvViewHint(MvExpertLevel.SuperExpert, "ExportPreviewView"));
+                        new MvViewHint(MvExpertLevel.Expert, "ExportPreviewView"));
                 AddNestedView(_exportingPreviewView);
 
                 _exportProgressView = ModelViewManager.GetView(ExportModel.FindModel(typeof(ExportProgressModel)),
-                        new MvViewHint(MvExpertLevel.SuperExpert, "ExportProgressView"));
+                        new MvViewHint(MvExpertLevel.Expert, "ExportProgressView"));
                 AddNestedView(_exportProgressView);
 
                 _videoPlayerPreviewView = ModelViewManager.GetView(ExportModel.FindModel(typeof(VideoPreviewModel)),
-                        new MvViewHint(MvExpertLevel.SuperExpert, "VideoPreviewView"));
+                        new MvViewHint(MvExpertLevel.Expert, "VideoPreviewView"));
                 AddNestedView(_videoPlayerPreviewView);
 
                 using (new GBMess(DebugUser.Perf.Misc.OpenEditor, "ExportView.Initialize.exportFormatDetails"))
                 {
                     IView exportFormatView = ModelViewManager.GetView(ExportModel.FindModel(typeof(ExportFormatModel)),
-                        new MvViewHint(MvExpertLevel.SuperExpert, "ExportFormatDetailsView"));
+                        new MvViewHint(MvExpertLevel.Expert, "ExportFormatDetailsView"));
                     AddNestedView(exportFormatView);
                     _userControl.ExportFormatDetailsPresenter.Content = exportFormatView.UIElement;
                 }
@@ -1010,13 +1010,13 @@ namespace Braveren.NGStudio.EditorComponents.Export
                 using (new GBMess(DebugUser.Perf.Misc.OpenEditor, "ExportView.Initialize.advExportFormatDetails"))
                 {
                     IView advancedExportFormatView = ModelViewManager.GetView(ExportModel.FindModel(typeof(ExportFormatModel)),
-                        new MvViewHint(MvExpertLevel.SuperExpert, "AdvancedExportFormatDetailsView"));
+                        new MvViewHint(MvExpertLevel.Expert, "AdvancedExportFormatDetailsView"));
                     AddNestedView(advancedExportFormatView);
                 }
 
                 // Looked up only after the nested views above have been added, because this is the
                 // view the still-image check depends on.
-                _exportFormatView = FindRootView().FindView("ExportFormatView") as ExportFormatView;
+                _exportFormatView = FindRootView().FindView("ExportFormatView", true) as ExportFormatView;
 
                 ExportModel.ProgressModel.TransformationFinished += ProgressModel_TransformationFinished;
                 ExportModel.ProgressModel.QueryLogin += ProgressModelQueryLogin;

@@ -32,9 +32,9 @@ namespace Braveren.NGStudio.EditorComponents.Export
             // Accepts ExportModel and any type derived from it; every other model is rejected.
             if (typeof(ExportModel).IsAssignableFrom(model.GetType()))
             {
-                return MvRanking.Level3;
+                return MvRanking.GoodMatch;
             }
-            return MvRanking.Cant;
+            return MvRanking.MisMatch;
         }
 
         #endregion

@@ -16,6 +16,7 @@ namespace Braveren.TaltaNia
         HighPriority            =0x08,
         GetCachedOnly           =0x10,
         TransientFile           =0x20,
+        tComplete               =0x40,   // the request is answered with the whole range at once
     }
     
     public interface IImageSource

@@ -48,7 +48,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
 
             // Either nested view may be missing; each one is only attached and stored when a
             // factory supplies it.
-            IView inlayView = ModelViewManager.GetView(dvdPreviewModel, new MvViewHint(MvExpertLevel.Advanced, "DVDInlay"));
+            IView inlayView = ModelViewManager.GetView(dvdPreviewModel, new MvViewHint(MvExpertLevel.Expert, "DVDInlay"));
 
             if (inlayView != null)
             {
@@ -56,7 +56,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                 this.InlayView = inlayView;
             }
 
-            IView transportView = ModelViewManager.GetView(dvdPreviewModel, new MvViewHint(MvExpertLevel.Advanced, "DVDMenuTransport"));
+            IView transportView = ModelViewManager.GetView(dvdPreviewModel, new MvViewHint(MvExpertLevel.Expert, "DVDMenuTransport"));
 
             if (transportView != null)
             {

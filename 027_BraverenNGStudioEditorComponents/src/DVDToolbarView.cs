@@ -21,11 +21,11 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             // because GetType is called on it.
             if (typeof(DVDToolbarModel).IsAssignableFrom(model.GetType()))
             {
-                return MvRanking.Best;
+                return MvRanking.PerfectMatch;
             }
             else
             {
-                return MvRanking.Impossible;
+                return MvRanking.MisMatch;
             }
         }
     }

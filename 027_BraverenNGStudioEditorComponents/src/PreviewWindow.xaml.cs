@@ -59,17 +59,17 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
 
             // The player and the scrubber are two views of the same model, chosen by hint name;
             // transport controls bind to M_Transport.
-            _previewView = ModelViewManager.GetView(_previewModel, new MvViewHint(MvExpertLevel.Advanced, "Inlay"));
+            _previewView = ModelViewManager.GetView(_previewModel, new MvViewHint(MvExpertLevel.Expert, "Inlay"));
             _previewView.Initialize(new MVCInfo());
 
             playerBorder.Child = (UIElement)_previewView.UIElement;
 
-            _scrubberView = ModelViewManager.GetView(_previewModel, new MvViewHint(MvExpertLevel.Advanced, "Transport"));
+            _scrubberView = ModelViewManager.GetView(_previewModel, new MvViewHint(MvExpertLevel.Expert, "Transport"));
             _scrubberView.Initialize(new MVCInfo());
 
             scrubberBorder.Child = (UIElement)_scrubberView.UIElement;
 
-            _transportView = ModelViewManager.GetView(_previewModel.M_Transport, new MvViewHint(MvExpertLevel.Advanced, "DVDPreviewControls"));
+            _transportView = ModelViewManager.GetView(_previewModel.M_Transport, new MvViewHint(MvExpertLevel.Expert, "DVDPreviewControls"));
             _transportView.Initialize(new MVCInfo());
 
             transportBorder.Child = (UIElement)_transportView.UIElement;

@@ -21,9 +21,9 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             // other model is refused so another factory is picked.
             if ((model as SceneSelCreateMenuModel) != null)
             {
-                return MvRanking.Best;
+                return MvRanking.PerfectMatch;
             }
-            return MvRanking.Impossible;
+            return MvRanking.MisMatch;
         }
 
         #endregion

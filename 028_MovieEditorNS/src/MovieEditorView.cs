@@ -289,7 +289,7 @@ namespace MovieEditorNS
                     AddNestedView(surroundpanelView);
 
                     //source preview
-                    ISourcePreviewView sourcePreview = ModelViewManager.GetView(MovieEditorModel.SourcePreviewModel, new MvViewHint(MvExpertLevel.Customer, "SourcePreview")) as ISourcePreviewView;
+                    ISourcePreviewView sourcePreview = ModelViewManager.GetView(MovieEditorModel.SourcePreviewModel, new MvViewHint(MvExpertLevel.Normal, "SourcePreview")) as ISourcePreviewView;
                     if (sourcePreview != null)
                     {
                         sourcePreview.InsertToTimelineCommand = MovieEditorModel.InsertToTimelineCommand;
@@ -299,7 +299,7 @@ namespace MovieEditorNS
                     }
 
                     //timeline preview
-                    IGenericPreviewView timelinePreview = ModelViewManager.GetView(MovieEditorModel.TimelinePreviewModel, new MvViewHint(MvExpertLevel.Customer, "TimelinePreview")) as IGenericPreviewView;
+                    IGenericPreviewView timelinePreview = ModelViewManager.GetView(MovieEditorModel.TimelinePreviewModel, new MvViewHint(MvExpertLevel.Normal, "TimelinePreview")) as IGenericPreviewView;
                     if (timelinePreview != null)
                     {
                         AddNestedView(timelinePreview);
@@ -310,7 +310,7 @@ namespace MovieEditorNS
                     if (MovieEditorModel.IsFeatureEnabled[PixieFeatureenum.Trimming.ToString()])
                     {
                         //trim editor
-                        IView trimEditorView = ModelViewManager.GetView(MovieEditorModel.TrimEditorModel, new MvViewHint(MvExpertLevel.Customer, "TrimEditor"));
+                        IView trimEditorView = ModelViewManager.GetView(MovieEditorModel.TrimEditorModel, new MvViewHint(MvExpertLevel.Normal, "TrimEditor"));
                         if (trimEditorView != null)
                         {
                             AddNestedView(trimEditorView);
@@ -325,21 +325,21 @@ namespace MovieEditorNS
                 if (MEDebug.TimelineOn)
                 {
                     //timeline
-                    TimelineView = ModelViewManager.GetView(MovieEditorModel.TimelineModel, new MvViewHint(MvExpertLevel.Operator, "TimelineView"));
+                    TimelineView = ModelViewManager.GetView(MovieEditorModel.TimelineModel, new MvViewHint(MvExpertLevel.Expert, "TimelineView"));
                     AddNestedView(TimelineView);
 
                     //navigator
                     if (MEDebug.NavigatorOn && MovieEditorModel.IsFeatureEnabled[PixieFeatureenum.Navigator.ToString()])
                     {
 
-                        NavigatorView = ModelViewManager.GetView(MovieEditorModel.NavigatorModel, new MvViewHint(MvExpertLevel.Operator, "NavigatorView NoSelection"));
+                        NavigatorView = ModelViewManager.GetView(MovieEditorModel.NavigatorModel, new MvViewHint(MvExpertLevel.Expert, "NavigatorView NoSelection"));
 
                         // The scrubber and time range views share the navigator model and are
                         // nested inside the navigator view, not in this view.
-                        var scrubberView = ModelViewManager.GetView(MovieEditorModel.NavigatorModel, new MvViewHint(MvExpertLevel.Operator, "ScrubberViewNoBubble"));
+                        var scrubberView = ModelViewManager.GetView(MovieEditorModel.NavigatorModel, new MvViewHint(MvExpertLevel.Expert, "ScrubberViewNoBubble"));
                         NavigatorView.AddNestedView(scrubberView);
 
-                        var timeRangeView = ModelViewManager.GetView(MovieEditorModel.NavigatorModel, new MvViewHint(MvExpertLevel.Operator, "NavigatorTimeRangeView"));
+                        var timeRangeView = ModelViewManager.GetView(MovieEditorModel.NavigatorModel, new MvViewHint(MvExpertLevel.Expert, "NavigatorTimeRangeView"));
                         NavigatorView.AddNestedView(timeRangeView);
 
                         AddNestedView(NavigatorView);
@@ -399,7 +399,7 @@ namespace MovieEditorNS
                         // takes them out again.
                         _userControl.browserGrid.Children.Add(view.UIElement);
                     }
-                    view.Initialize();
+                    view.Initialize(MVCInfo);
                 }
             }
         }
@@ -430,7 +430,7 @@ namespace MovieEditorNS
                     if (MEDebug.ToolBarOn)
                     {
                         // Create a TimelineToolbarView.
-                        if ((ModelViewManager.GetView(Model, new MvViewHint(MvExpertLevel.Operator, "ToolbarView")) as TimelineToolBarView) is TimelineToolBarView timelineToolbarView)
+                        if ((ModelViewManager.GetView(Model, new MvViewHint(MvExpertLevel.Expert, "ToolbarView")) as TimelineToolBarView) is TimelineToolBarView timelineToolbarView)
                         {
                             AddNestedView(timelineToolbarView);
                             TimelineToolbarView = timelineToolbarView;
@@ -456,7 +456,7 @@ namespace MovieEditorNS
                         _libView = libView as IRichLibraryView;
                         _libView.VisibleParts = BrowserLayoutParts.SearchBar | BrowserLayoutParts.TreeView | BrowserLayoutParts.Footer;
                         _libView.ItemPlayStarting += OnLibraryItemPlayStarting;
-                        libView.Initialize();
+                        libView.Initialize(MVCInfo);
 
                         FrameworkElement element = libView.UIElement;
                         _userControl.browserGrid.Children.Add(element);

@@ -12,7 +12,8 @@ namespace Braveren.TaltaNia
         /// </summary>
         Progressive = 0,
         OddLinesOnOddFields = 1,
-        OddLinesOnEvenFields = 16
+        OddLinesOnEvenFields = 16,
+        Field1Dominant = OddLinesOnOddFields    // the name the video format presets (ElromexTools) use
     }
 
     public class Interlace

@@ -24,5 +24,8 @@ namespace Braveren.TaltaNia
         Field_50_CrossEyed,
         MultiStream,
         MultiStream_CrossEyed,
+        // the names the video format presets (ElromexTools) use
+        Undefined = None,
+        SideBySdie = SBS_100,
     }
 }

@@ -120,11 +120,11 @@ namespace Braveren.TaltaNia.AssetWatcherService
         /// <summary>
         /// Determines if a file represented by the given full CRC is already in the database.
         /// </summary>
-        /// <returns>Result flags. If AssetDbImportCheckResult.FileImported is not set, the file is not in the database.
+        /// <returns>Result flags. If AssetDbImportCheckResult.DbEntryExists is not set, the file is not in the database.
         /// If AssetDbImportCheckResult.FileExists is not set, the CRC may be valid, but the file could not be found.</returns>
         public AssetDbImportCheckResult IsFileImportedFullCrcCheck(Guid fullCrc, bool checkFileExists)
         {
-            AssetDbImportCheckResult result = AssetDbImportCheckResult.FileNotImported;
+            AssetDbImportCheckResult result = AssetDbImportCheckResult.NotImported;
 
             uint recordId = _dbQuery.FindRecordMatchingCrc(fullCrc);
             if (recordId != DbRecord.InvalidId)
@@ -132,7 +132,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
                 IDbObject dbObj = _dbQuery.GetDbObject(recordId);
                 if (dbObj != null)
                 {
-                    result = AssetDbImportCheckResult.FileImported;
+                    result = AssetDbImportCheckResult.DbEntryExists;
 
                     DbFileRecord rec = dbObj.Record as DbFileRecord;
                     if (rec != null)
@@ -154,11 +154,11 @@ namespace Braveren.TaltaNia.AssetWatcherService
         /// </summary>
         public AssetDbImportCheckResult IsFileAlreadyImported(string fileName, bool checkDuplicates)
         {
-            AssetDbImportCheckResult result = AssetDbImportCheckResult.FileNotImported;
+            AssetDbImportCheckResult result = AssetDbImportCheckResult.NotImported;
 
             if (_dbAccess.GetDbMatchCount(new DbFileRecordKeyPattern(fileName)) > 0)
             {
-                result |= AssetDbImportCheckResult.FileImported;
+                result |= AssetDbImportCheckResult.DbEntryExists;
             }
             
             if(File.Exists(fileName))
@@ -176,7 +176,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
                     {
                         if (_dbAccess.GetDbMatchCount(new DbFileRecordKeyPattern(mediaObj.Crc)) > 0)
                         {
-                            result |= AssetDbImportCheckResult.FileHasDuplicates;
+                            result |= AssetDbImportCheckResult.DuplicateDbEntryExists;
                         }
                     }
                 }
@@ -213,7 +213,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
         {            
             // Every call, including early returns, reports ImportStarted first. The hand-in record
             // is passed here, so listeners may see null for a new import.
-            NotifyStage(ImportFileStage.ImportStarted, existingOrNewDbRecord);
+            NotifyStage(ImportFileStage.CheckingChanges, existingOrNewDbRecord);
             if (!ImportSanityCheck(fileName, existingOrNewDbRecord))
             {
                 return false;
@@ -245,6 +245,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
                 // without touching it.
                 if (!update && !fileIsModified) // up to date, skip importing
                 {
+                    existingOrNewDbRecord = rec;
                     return true;
                 }
             }
@@ -283,7 +284,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
             // below.
             if (newRecordCreated)
             {
-                NotifyStage(ImportFileStage.BeforeAdd, rec);
+                NotifyStage(ImportFileStage.Adding, rec);
                 _dbAccess.AddRecord(rec);
             }
 
@@ -326,7 +327,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
             Traceln(String.Format("Clear 'pending' flag for {0}", rec.FullPath));
 
             rec.StatusFlags &= ~DbRecordStatusFlags.Pending;
-            NotifyStage(ImportFileStage.BeforeUpdate, rec);
+            NotifyStage(ImportFileStage.Updating, rec);
             _dbAccess.UpdateRecord(rec);
 
             // Scene detection needs the record already stored, since it opens the content by Guid.
@@ -344,7 +345,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
             existingOrNewDbRecord = rec;
 
-            NotifyStage(ImportFileStage.ImportFinished, rec);
+            NotifyStage(ImportFileStage.Finished, rec);
 
             return true;
         }
@@ -460,7 +461,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
                 if (importInfo.IsFactoryAsset)
                 {
-                    rec.StatusFlags |= DbRecordStatusFlags.Factory;
+                    rec.StatusFlags |= DbRecordStatusFlags.FactoryProvided;
                 }
 
                 // Tags are appended with no duplicate check, so repeated imports of the same info
@@ -539,7 +540,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
                 if (fileIsModified || isRecordNew)
                 {
                     DateTime timeTaken;
-                    ConflictResolution res = ConflictResolution.NoResolution;
+                    ConflictResolution res = ConflictResolution.Unspecified;
 
                     using (IReadOnlyFileMetaData roMetaData = _metaDataAccess.GetReadOnlyMetaData(fileName))
                     {
@@ -563,13 +564,13 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
                     switch (res)
                     {
-                        case ConflictResolution.AcceptExternal:
+                        case ConflictResolution.OverrideDbEntry:
                             rec.CreationTime = timeTaken;
                             break;
 
                         // AppyInternal writes the database value back into the file. This writes
                         // to the file being imported.
-                        case ConflictResolution.AppyInternal:
+                        case ConflictResolution.OverrideExternal:
                             using (IFileMetaData writeMeta = _metaDataAccess.GetWritableMetaData(fileName))
                             {
                                 if (writeMeta != null)
@@ -585,11 +586,11 @@ namespace Braveren.TaltaNia.AssetWatcherService
                     res = CheckConflictOverride(rec, "Rating", (int)ratingVal, rec.Rating);
                     switch (res)
                     {
-                        case ConflictResolution.AcceptExternal:
+                        case ConflictResolution.OverrideDbEntry:
                             rec.Rating = (int)ratingVal;
                             break;
 
-                        case ConflictResolution.AppyInternal:
+                        case ConflictResolution.OverrideExternal:
                             using (IFileMetaData writeMeta = _metaDataAccess.GetWritableMetaData(fileName))
                             {
                                 if (writeMeta != null)
@@ -625,7 +626,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
             VideoSourceInfo videoInfo;            
             if (resolutionObj.GetVideoSourceInfo(Braveren.TaltaNia.MTime.Zero, out videoInfo))
             {
-                stereo = (videoInfo.VideoFormat.StereoscopicType != StereoscopicType.Off);
+                stereo = (videoInfo.VideoFormat.StereoscopicType != StereoscopicType.None);
             }
 
             return true;
@@ -668,7 +669,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
                 return;
             }
 
-            IObjectSnapshot root = doc.GetObject((uint)doc.RootObjectId);
+            IObjectSnapshot root = doc.GetObject(doc.RootObjectId);
             bool stereo = false;
             bool stereoSet = false;
 
@@ -726,7 +727,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
             IMediaMetaData metaData = mediaObject.As<IMediaMetaData>();
             if (metaData != null)
             {
-                string info = metaData.GetInfo(MediaMetaDataCategory.MediaDataSingleFrame);
+                string info = metaData.GetInfo(MediaMetaDataCategory.Resolution);
                 XmlDocument doc = new XmlDocument();
                 // LoadXml throws on a null or malformed info string. This method does not catch
                 // that, so the exception goes to ImportFile's caller.
@@ -738,7 +739,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
                     rec.FrameLength = new MTime(frameLen);
 
                     StereoscopicType stereoType = GetStereoscopicTypeFromXML(node);
-                    if (stereoType != StereoscopicType.Off)
+                    if (stereoType != StereoscopicType.None)
                     {
                         // The tag is only ever added here, never removed. Removal is left to
                         // UpdateRecordFromDocument.
@@ -749,11 +750,11 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
             if (mediaIsFeatureLocked)
             {
-                rec.StatusFlags |= DbRecordStatusFlags.CodecFeatureLocked;
+                rec.StatusFlags |= DbRecordStatusFlags.ContentLocked;
             }
             else
             {
-                rec.StatusFlags &= ~DbRecordStatusFlags.CodecFeatureLocked;
+                rec.StatusFlags &= ~DbRecordStatusFlags.ContentLocked;
             }
 
             return mediaObject;
@@ -834,17 +835,17 @@ namespace Braveren.TaltaNia.AssetWatcherService
                 // Any unknown or unparsable value maps to Off.
                 default:
                 case 0:
-                    return StereoscopicType.Off;
+                    return StereoscopicType.None;
                 case 1:
-                    return StereoscopicType.SBSLeftRight;
+                    return StereoscopicType.SBS_100;
                 case 2:
-                    return StereoscopicType.TopBottom;
+                    return StereoscopicType.TAB_100;
                 case 3:
-                    return StereoscopicType.AnaglyphRedCyan;
+                    return StereoscopicType.Anaglyph;
                 case 4:
-                    return StereoscopicType.FieldSubLineInterlace;
+                    return StereoscopicType.Field_50;
                 case 5:
-                    return StereoscopicType.FramePack;
+                    return StereoscopicType.MultiStream;
             }
         }
 
@@ -864,7 +865,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
                 if (_analysisService != null)
                 {
-                    _videoSceneDetector = _analysisService.GetAnalyzer(ContentAnalyzerIdentifier.VideoSceneDetection) as IVideoSceneDetector;
+                    _videoSceneDetector = _analysisService.GetAnalyzer(ContentAnalyzerIdentifier.VideoSceneDetector) as IVideoSceneDetector;
                 }
             }
 
@@ -875,16 +876,16 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
             _videoSceneDetector.SetContent(rec.Guid);
             // The scene type is set after SetContent and before availability is queried.
-            _videoSceneDetector.SceneType = SceneDetectionType.FullBasic;
+            _videoSceneDetector.SceneType = SceneDetectionType.Content;
             bool metadataProduced = _videoSceneDetector.IsMetadataAvailable;
 
             if (metadataProduced)
             {
-                rec.StatusFlags |= DbRecordStatusFlags.SceneDetect;
+                rec.StatusFlags |= DbRecordStatusFlags.HasSceneInformation;
             }
             else
             {
-                rec.StatusFlags &= ~DbRecordStatusFlags.SceneDetect;
+                rec.StatusFlags &= ~DbRecordStatusFlags.HasSceneInformation;
             }
 
             // The content is released afterwards, so the shared detector does not keep the
@@ -921,9 +922,9 @@ namespace Braveren.TaltaNia.AssetWatcherService
             IMediaObject audioObject = null;
             bool checkAudio = true;
 
-            if ((fileClass & SourceCategories.Picture) != 0)
+            if ((fileClass & SourceCategories.Video) != 0)
             {
-                pictureObject = _mediaManager.GetMediaObject(fileName, SourceCategories.Picture);
+                pictureObject = _mediaManager.GetMediaObject(fileName, SourceCategories.Video);
                 // A locked picture makes the file locked overall. The audio stream is then not
                 // queried at all.
                 if (pictureObject != null && pictureObject.IsLocked(showUI))
@@ -995,12 +996,12 @@ namespace Braveren.TaltaNia.AssetWatcherService
                 // .wav files default to audio
                 return _audioId;
             }
-            if (fileClass == SourceCategories.Video)
+            if (fileClass == SourceCategories.AV)
             {
                 // .mov files default to video
                 return _videoId;
             }
-            else if (fileClass == SourceCategories.Picture)
+            else if (fileClass == SourceCategories.Video)
             {
                 // map stream-based video formats to videos
                 if (IsStreamVideoFile(fileName))
@@ -1027,17 +1028,17 @@ namespace Braveren.TaltaNia.AssetWatcherService
             if (_dbAccess.ConflictCallback == null)
             {
                 // there is no conflict, because there is no conflict resolution mechanism
-                return ConflictResolution.AcceptExternal;
+                return ConflictResolution.OverrideDbEntry;
             }
 
             // An equal value is never a conflict. Boxed values are compared by Equals, so an int
             // rating compares by value.
             if (externalValue.Equals(dbValue))
             {
-                return ConflictResolution.AcceptExternal;
+                return ConflictResolution.OverrideDbEntry;
             }
 
-            ConflictResolution res = ConflictResolution.NoResolution;
+            ConflictResolution res = ConflictResolution.Unspecified;
 
             // use previously set timed resolution, if we have one.
             TimedConflictResolution timedRes;
@@ -1052,24 +1053,24 @@ namespace Braveren.TaltaNia.AssetWatcherService
             }
 
             // no timed resolution, notify outer world of this new conflict
-            if (res == ConflictResolution.NoResolution)
+            if (res == ConflictResolution.Unspecified)
             {
                 // ask outer world for a resolution
                 res = _dbAccess.ConflictCallback(this, rec, propertyName, externalValue, dbValue);
                 
                 // A Timed answer is remembered per property name across all records, stamped with
                 // the current time.
-                if((res & ConflictResolution.Timed)==ConflictResolution.Timed)
+                if((res & ConflictResolution.ApplyToAll)==ConflictResolution.ApplyToAll)
                 {
                     // check if user selected timed resolution
 
                     timedRes.ResolutionExpireTime = DateTime.Now;
-                    timedRes.Resolution = (res & ~ConflictResolution.Timed);
+                    timedRes.Resolution = (res & ~ConflictResolution.ApplyToAll);
                     _conflictResolutions[propertyName] = timedRes;
                 }
             }
             // return it without the timed flag
-            return res & ~ConflictResolution.Timed;
+            return res & ~ConflictResolution.ApplyToAll;
         }
 
         private bool IsStillVideoFile(string fileName)
@@ -1077,7 +1078,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
             // build a still video file extension list
             if (_stillVideoExtensions == null || _stillVideoExtensions.Count == 0)
             {
-                _stillVideoExtensions = (new List<String>(_mediaManager.GetExtensions(SourceCategories.Picture, FileSupportTypes.Still)))
+                _stillVideoExtensions = (new List<String>(_mediaManager.GetExtensions(SourceCategories.Video, FileSupportTypes.Still)))
                     .ConvertAll(s => s.ToLower());
             }
 
@@ -1091,7 +1092,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
             // build a stream video file extension list
             if (_streamVideoExtensions == null || _streamVideoExtensions.Count == 0)
             {
-                _streamVideoExtensions = (new List<String>(_mediaManager.GetExtensions(SourceCategories.Picture, FileSupportTypes.Stream)))
+                _streamVideoExtensions = (new List<String>(_mediaManager.GetExtensions(SourceCategories.Video, FileSupportTypes.Stream)))
                     .ConvertAll(s => s.ToLower());
             }
 
@@ -1122,15 +1123,15 @@ namespace Braveren.TaltaNia.AssetWatcherService
                 {
                     return false;
                 }
-                if ((options & FolderWatcherOptions.AcceptStills) != 0 && fileClass == SourceCategories.Audio)
+                if ((options & FolderWatcherOptions.WatchAudioFiles) != 0 && fileClass == SourceCategories.Audio)
                 {
                     return true;
                 }
-                if ((options & FolderWatcherOptions.AcceptGraphicsMedia) != 0 && fileClass == SourceCategories.Picture && IsStillVideoFile(fileName))
+                if ((options & FolderWatcherOptions.WatchPictureFiles) != 0 && fileClass == SourceCategories.Video && IsStillVideoFile(fileName))
                 {
                     return true;
                 }
-                if ((options & FolderWatcherOptions.AcceptVideoMedia) != 0 && (fileClass & SourceCategories.Picture) != 0 && IsStreamVideoFile(fileName))
+                if ((options & FolderWatcherOptions.WatchVideoFiles) != 0 && (fileClass & SourceCategories.Video) != 0 && IsStreamVideoFile(fileName))
                 {
                     return true;
                 }

@@ -34,7 +34,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
         private void OnAssetDbChanged(object sender, AssetDbChangedEventArgs e)
         {
-            if (e.Action == AssetDbChangedAction.Running && DbStarted != null)
+            if (e.Action == AssetDbChangedAction.StartSessionCompleted && DbStarted != null)
                 DbStarted(this, new EventArgs());
         }
 

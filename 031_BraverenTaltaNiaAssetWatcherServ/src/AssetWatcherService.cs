@@ -4,8 +4,6 @@ using System.Collections;
 using System.Threading;
 
 using Braveren.TaltaNia.AssetDb;
-using Braveren.TaltaNia.VideoEngine;
-using Braveren.TaltaNia.MediaManager;
 
 using Braveren.AppFramework;
 
@@ -142,7 +140,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
         public bool Start()
         {
-            return Start(AssetWatcherStartupMode.None);
+            return Start(AssetWatcherStartupMode.Normal);
         }
 
         /// <summary>
@@ -324,6 +322,15 @@ namespace Braveren.TaltaNia.AssetWatcherService
             PublicInterface.Publish<IAssetWatcherService>(_serviceInstance);
             PublicInterface.Publish<IAssetDbImport>(new AssetDbImport(_dbAccess));
 
+            return Error.NoError;
+        }
+
+        /// <summary>
+        /// Every extender has added its watchers by now: the service starts them.
+        /// </summary>
+        public override Error PostInit()
+        {
+            _serviceInstance.Start();
             return Error.NoError;
         }
 

@@ -35,9 +35,9 @@ namespace Braveren.NGStudio.EditorComponents.WatchFolderEditor
             // Only SyncConflictModel ranks above none, so other models are never matched to this
             // view.
             if (model is SyncConflictModel)
-                return MvRanking.MedRanking;
+                return MvRanking.GoodMatch;
 
-            return MvRanking.NoneRanking;
+            return MvRanking.MisMatch;
         }
     }
 }

@@ -36,9 +36,9 @@ namespace Braveren.NGStudio.EditorComponents.WatchFolderEditor
             // Only WatchFolderEditorModel ranks above none, so this factory is chosen just for
             // that model type.
             if (model is WatchFolderEditorModel)
-                return MvRanking.MedRanking;
+                return MvRanking.GoodMatch;
 
-            return MvRanking.NoneRanking;
+            return MvRanking.MisMatch;
         }
     }
 }

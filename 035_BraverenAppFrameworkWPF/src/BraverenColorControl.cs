@@ -5,7 +5,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.ComponentModel;
 
-using Braveren.AppFramework.Tools;
 
 
 namespace Braveren.AppFramework.WPF

@@ -66,7 +66,7 @@ namespace Braveren.AppFramework.WPF {
         /// </summary>
         private void OnEyeDropperPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
             if (e.PropertyName == "EyeDropperState") {
-                if (EyeDropper.EyeDropperState == 1) {
+                if (EyeDropper.EyeDropperState == ColorEyeDropper.Mode.picking) {
                     // mouse-eyedroppertool-form is shown
                     Sliding                                         = true;
                     EyeDropperSelection.Fill                        = new SolidColorBrush(System.Windows.Media.Colors.Transparent);
@@ -646,7 +646,7 @@ namespace Braveren.AppFramework.WPF {
 
                 // While the eyedropper is picking, only the preview swatch follows the color. The
                 // sliders are refreshed once picking ends, in OnEyeDropperPropertyChanged.
-                if (EyeDropper.EyeDropperState == 1) {
+                if (EyeDropper.EyeDropperState == ColorEyeDropper.Mode.picking) {
                     EyeDropperSelection.Fill = new SolidColorBrush(c);
                 }
                 else {

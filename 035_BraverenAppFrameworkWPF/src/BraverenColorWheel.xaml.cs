@@ -1,4 +1,3 @@
-using Braveren.AppFramework.Core;
 using System;
 using System.ComponentModel;
 using System.Windows;
@@ -6,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
-using AfBaseTools;
+using Braveren.AppFramework;
 using System.Windows.Media.Animation;
 using System.Windows.Media;
 

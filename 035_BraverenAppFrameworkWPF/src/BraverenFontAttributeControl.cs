@@ -435,9 +435,9 @@ namespace Braveren.AppFramework.WPF
         /// This list is a shared default for every instance that does not set TextFlowModes.
         /// </summary>
         private static readonly ObservableCollection<BraverenFontAttributeTextFlowModes> _DefaulTextFlowModes = new ObservableCollection<BraverenFontAttributeTextFlowModes> 
-        { BraverenFontAttributeTextFlowModes.LeftToRight, BraverenFontAttributeTextFlowModes.RightToLeft, BraverenFontAttributeTextFlowModes.TopToBottomLeftToRight,
-          BraverenFontAttributeTextFlowModes.TopToBottomRightToLeft, BraverenFontAttributeTextFlowModes.BottomToTopRightToLeft, BraverenFontAttributeTextFlowModes.BottomToTopLeftToRight,
-          BraverenFontAttributeTextFlowModes.LeftToRightBottomToTop, BraverenFontAttributeTextFlowModes.RightToLeftBottomToTop };
+        { BraverenFontAttributeTextFlowModes.LeftRightTopBottom, BraverenFontAttributeTextFlowModes.RightLeftTopBottom, BraverenFontAttributeTextFlowModes.TopBottomLeftRight,
+          BraverenFontAttributeTextFlowModes.TopBottomRightLeft, BraverenFontAttributeTextFlowModes.BottomTopRightLeft, BraverenFontAttributeTextFlowModes.BottomTopLeftRight,
+          BraverenFontAttributeTextFlowModes.LeftRightBottomTop, BraverenFontAttributeTextFlowModes.RightLeftBottomTop };
         public static readonly DependencyProperty TextFlowModesProperty = DependencyProperty.Register("TextFlowModes", typeof(ICollection<BraverenFontAttributeTextFlowModes>), typeof(BraverenFontAttributeControl), new FrameworkPropertyMetadata(_DefaulTextFlowModes, OnTextFlowModesChanged));
 
         /// <summary>

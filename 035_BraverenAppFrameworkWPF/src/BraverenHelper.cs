@@ -51,6 +51,11 @@ namespace Braveren.AppFramework.WPF
         /// The change in activation is a result of a mouse click, such
         /// as when a user clicks on a control or link somewhere on the window
         /// </summary>
-        Click
+        Click,
+
+        /// <summary>
+        /// The change in activation is a result of a command
+        /// </summary>
+        Command
     };
 }

@@ -470,4 +470,106 @@ namespace Braveren.AppFramework.WPF
             InitPlace();
         }
     }
+
+    /// <summary>
+    /// Edits a list of selective-color hue ranges, kept in a ValuePropertyBinary: the ranges are
+    /// drawn as markers on a hue strip. With the Add tool a click adds a range at the clicked hue,
+    /// with Move the markers are dragged, with Remove a clicked marker is removed. Each change is
+    /// written back to Value.
+    /// </summary>
+    public class BraverenSelectiveColorPicker : ItemsControl
+    {
+        public enum EditTool
+        {
+            Add,
+            Move,
+            Remove
+        }
+
+        /// <summary>
+        /// The tolerance, in degrees, of a range added with the Add tool.
+        /// </summary>
+        private const uint DefaultTolerance = 30;
+
+        public static readonly DependencyProperty CurToolProperty =
+            DependencyProperty.Register("CurTool", typeof(EditTool), typeof(BraverenSelectiveColorPicker),
+                new FrameworkPropertyMetadata(EditTool.Move));
+
+        public static readonly DependencyProperty ValueProperty =
+            DependencyProperty.Register("Value", typeof(ValuePropertyBinary), typeof(BraverenSelectiveColorPicker),
+                new FrameworkPropertyMetadata(null, (d, e) => ((BraverenSelectiveColorPicker)d).LoadColorItems()));
+
+        private readonly ObservableCollection<SelectiveColorItem> _colorItems = new ObservableCollection<SelectiveColorItem>();
+
+        public BraverenSelectiveColorPicker()
+        {
+            FrameworkElementFactory canvas = new FrameworkElementFactory(typeof(Canvas));
+            canvas.SetBinding(FrameworkElement.WidthProperty, new System.Windows.Data.Binding("ActualWidth") { RelativeSource = new System.Windows.Data.RelativeSource(System.Windows.Data.RelativeSourceMode.FindAncestor, typeof(BraverenSelectiveColorPicker), 1) });
+            canvas.SetBinding(FrameworkElement.HeightProperty, new System.Windows.Data.Binding("ActualHeight") { RelativeSource = new System.Windows.Data.RelativeSource(System.Windows.Data.RelativeSourceMode.FindAncestor, typeof(BraverenSelectiveColorPicker), 1) });
+            ItemsPanel = new ItemsPanelTemplate(canvas);
+            ItemTemplate = new DataTemplate { VisualTree = new FrameworkElementFactory(typeof(BraverenSelectiveColorPickerItem)) };
+            ItemsSource = _colorItems;
+            Background = Brushes.Transparent;
+        }
+
+        public EditTool CurTool
+        {
+            get { return (EditTool)GetValue(CurToolProperty); }
+            set { SetValue(CurToolProperty, value); }
+        }
+
+        public ValuePropertyBinary Value
+        {
+            get { return (ValuePropertyBinary)GetValue(ValueProperty); }
+            set { SetValue(ValueProperty, value); }
+        }
+
+        public ObservableCollection<SelectiveColorItem> ColorItems
+        {
+            get { return _colorItems; }
+        }
+
+        public void AddColorItem(double hue)
+        {
+            _colorItems.Add(new SelectiveColorItem(Math.Max(0, Math.Min(360, hue)), DefaultTolerance));
+            StoreColorItems();
+        }
+
+        public void RemoveColorItem(SelectiveColorItem item)
+        {
+            if (item != null && _colorItems.Remove(item))
+            {
+                StoreColorItems();
+            }
+        }
+
+        /// <summary>
+        /// Runs after a marker has handled the release, so a finished drag is stored as well.
+        /// </summary>
+        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonUp(e);
+            if (CurTool == EditTool.Add && ActualWidth > 0 && !(e.OriginalSource is BraverenSelectiveColorPickerItem))
+            {
+                AddColorItem(e.GetPosition(this).X / ActualWidth * 360);
+            }
+            else if (CurTool == EditTool.Move)
+            {
+                StoreColorItems();
+            }
+        }
+
+        private void LoadColorItems()
+        {
+            SelectiveColorHelper.ValuePropertyBinaryToSelectiveColorItemList(Value, _colorItems);
+        }
+
+        private void StoreColorItems()
+        {
+            if (Value != null)
+            {
+                Value.Value = SelectiveColorHelper.SelectiveColorItemListToByteArray(_colorItems);
+            }
+        }
+    }
 }

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
-using Braveren.AppFramework.BasicUtils;
 
 namespace Braveren.AppFramework.WPF
 {

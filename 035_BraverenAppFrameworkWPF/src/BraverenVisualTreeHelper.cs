@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Threading;
 using System.Windows.Controls;
-using Braveren.AppFramework.BaseTools;
 
 namespace Braveren.AppFramework.WPF
 {

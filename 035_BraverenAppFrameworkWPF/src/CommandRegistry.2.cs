@@ -11,6 +11,7 @@ using System.Linq;
 
 namespace Braveren.AppFramework.WPF
 {
+    using ICommand = System.Windows.Input.ICommand;
 public class CommandRegistry
 {
     /// <summary>

@@ -5,7 +5,6 @@ using System.Windows.Data;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
-using Braveren.AppFramework.Utils;
 using System.Windows.Controls.Primitives;
 
 namespace Braveren.AppFramework.WPF

@@ -3,7 +3,6 @@ using System.Windows.Data;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
-using Braveren.AppFramework.Utils;
 
 namespace Braveren.AppFramework.WPF
 {

@@ -73,7 +73,7 @@ namespace Braveren.AppFramework.WPF
         }
         public void OnRequestStateChanged(object sender, CacheRequestStateEventArgs args)
         {
-            if ((sender as ICacheRequest).State == CacheRequestState.Failed)
+            if ((sender as ICacheRequest).State == CacheRequestState.Error)
             {
                 // Request state can change off the UI thread, so the failure image is set through
                 // the dispatcher.
@@ -177,15 +177,15 @@ namespace Braveren.AppFramework.WPF
                     CacheOptions.ProduceIfNecessary, null);
 
                 // Let's assume that the cache option flags produced the right action for the request state.
-                if (_latestRequest != null && _latestRequest.State != CacheRequestState.Failed)
+                if (_latestRequest != null && _latestRequest.State != CacheRequestState.Error)
                 {
                     // State changes are watched only for requests not already failed; this is how
                     // later failures reach SetFailedImage.
-                    _latestRequest.StateChanged += new EventHandler<Braveren.AppFramework.WPF.CacheRequestStateEventArgs>(OnRequestStateChanged);
+                    _latestRequest.StateChanged += new EventHandler<CacheRequestStateEventArgs>(OnRequestStateChanged);
                 }
             }
             // Go ahead and add it to the list of live pending requests.
-            if (_latestRequest != null && _latestRequest.State != CacheRequestState.Ready && _latestRequest.State != CacheRequestState.Failed)
+            if (_latestRequest != null && _latestRequest.State != CacheRequestState.Complete && _latestRequest.State != CacheRequestState.Error)
             {
                 AddPendingRequest(_latestRequest);
             }
@@ -193,11 +193,11 @@ namespace Braveren.AppFramework.WPF
             Debug.Assert(_latestRequest != null);
             // A missing or failed request shows the caller's default; a ready request may already
             // have filled _bitmapSource through a synchronous Create.
-            if (_latestRequest == null || _latestRequest.State == CacheRequestState.Failed)
+            if (_latestRequest == null || _latestRequest.State == CacheRequestState.Error)
             {
                 retVal = delayLoadDefault;
             }
-            else if (_latestRequest.State == CacheRequestState.Ready)
+            else if (_latestRequest.State == CacheRequestState.Complete)
             {
                 retVal = _bitmapSource;
             }

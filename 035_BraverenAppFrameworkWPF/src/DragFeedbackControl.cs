@@ -1,4 +1,3 @@
-using Braveren.AppFramework.Base;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;

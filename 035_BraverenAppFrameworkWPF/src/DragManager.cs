@@ -172,6 +172,264 @@ namespace Braveren.AppFramework.WPF
         private MouseEventArgs _MouseEventArgs;
     }
 
+
+    /// <summary>
+    /// Starts drags from its source element. A left press (or a RequestBeginDragEvent raised by an
+    /// item) asks CanDrag; when a handler allows it, moving the mouse beyond the system drag
+    /// distance raises BeginDrag, whose handler supplies the data, effects and feedback, then runs
+    /// the OLE drag and raises EndDrag and DragEnded. A press that ends without a drag raises
+    /// NoDrag when a CanDrag handler asked for it.
+    /// </summary>
+    public class DragManager
+    {
+        public const double DefaultDragFeedbackOpacity = 0.7;
+
+        public static readonly RoutedEvent RequestBeginDragEvent =
+            EventManager.RegisterRoutedEvent("RequestBeginDrag", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(DragManager));
+
+        /// <summary>
+        /// Raised by items whose own mouse handling hides the press from the drag source.
+        /// </summary>
+        public class RequestBeginDragEventArgs : RoutedEventArgs
+        {
+            public RequestBeginDragEventArgs(RoutedEvent routedEvent)
+                : base(routedEvent)
+            {
+            }
+
+            public MouseButtonEventArgs MouseDownEventArgs { get; set; }
+        }
+
+        private static UIElement _DragFeedbackOverride;
+
+        /// <summary>
+        /// Replaces the shown drag feedback while set; null shows the drag's own feedback again.
+        /// </summary>
+        public static UIElement DragFeedbackOverride
+        {
+            get { return _DragFeedbackOverride; }
+            set
+            {
+                _DragFeedbackOverride = value;
+                EventHandler handler = DragFeedbackOverrideChanged;
+                if (handler != null)
+                {
+                    handler(null, EventArgs.Empty);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Where the cursor sits in the feedback, used when the drag gives no offset of its own.
+        /// </summary>
+        public static Point? DragFeedbackOverrideOffset { get; set; }
+
+        /// <summary>
+        /// The feedback element of the running drag, or null.
+        /// </summary>
+        public static UIElement AttachedDragFeedback { get; private set; }
+
+        public static event EventHandler DragFeedbackOverrideChanged;
+        public static event DraggingEventHandler DragEnded;
+        public static event QueryContinueDragEventHandler QueryContinueDrag;
+
+        public event CanDragEventHandler CanDrag;
+        public event DraggingEventHandler BeginDrag;
+        public event DraggingEventHandler EndDrag;
+        public event DraggingEventHandler NoDrag;
+
+        private readonly UIElement _Source;
+        private MouseButtonEventArgs _PendingPress;
+        private Point _StartPoint;
+        private object _RelatedSource;
+        private bool _WantNoDragEvent;
+        private bool _IsDragging;
+        private DragFeedback _Feedback;
+        private Point _FeedbackOffset;
+
+        public DragManager(UIElement source)
+        {
+            _Source = source;
+            _Source.PreviewMouseLeftButtonDown += OnPreviewMouseLeftButtonDown;
+            _Source.PreviewMouseMove += OnPreviewMouseMove;
+            _Source.PreviewMouseLeftButtonUp += OnPreviewMouseLeftButtonUp;
+            _Source.QueryContinueDrag += OnQueryContinueDrag;
+            _Source.AddHandler(RequestBeginDragEvent, new RoutedEventHandler(OnRequestBeginDrag), true);
+        }
+
+        private void OnPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            Press(e);
+        }
+
+        private void OnRequestBeginDrag(object sender, RoutedEventArgs e)
+        {
+            RequestBeginDragEventArgs request = e as RequestBeginDragEventArgs;
+            if (request != null && request.MouseDownEventArgs != null && request.MouseDownEventArgs != _PendingPress)
+            {
+                Press(request.MouseDownEventArgs);
+            }
+        }
+
+        private void Press(MouseButtonEventArgs e)
+        {
+            if (_IsDragging)
+            {
+                return;
+            }
+
+            _PendingPress = null;
+            CanDragEventArgs args = new CanDragEventArgs(e);
+            if (CanDrag != null)
+            {
+                CanDrag(_Source, args);
+            }
+            if (!args.CanDrag)
+            {
+                return;
+            }
+
+            _PendingPress = e;
+            _StartPoint = e.GetPosition(_Source);
+            _RelatedSource = args.RelatedSource;
+            _WantNoDragEvent = args.WantNoDragEvent;
+        }
+
+        private void OnPreviewMouseMove(object sender, MouseEventArgs e)
+        {
+            if (_PendingPress == null || _IsDragging)
+            {
+                return;
+            }
+            if (e.LeftButton != MouseButtonState.Pressed)
+            {
+                _PendingPress = null;
+                return;
+            }
+
+            Vector moved = e.GetPosition(_Source) - _StartPoint;
+            if (Math.Abs(moved.X) < SystemParameters.MinimumHorizontalDragDistance &&
+                Math.Abs(moved.Y) < SystemParameters.MinimumVerticalDragDistance)
+            {
+                return;
+            }
+
+            MouseButtonEventArgs press = _PendingPress;
+            _PendingPress = null;
+            DoDrag(press, e);
+        }
+
+        private void OnPreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            if (_PendingPress == null)
+            {
+                return;
+            }
+
+            MouseButtonEventArgs press = _PendingPress;
+            _PendingPress = null;
+            if (_WantNoDragEvent && NoDrag != null)
+            {
+                DraggingEventArgs args = new DraggingEventArgs(_Source, _StartPoint, press.OriginalSource, _RelatedSource);
+                args.MouseEventArgs = e;
+                NoDrag(_Source, args);
+            }
+        }
+
+        private void DoDrag(MouseButtonEventArgs press, MouseEventArgs move)
+        {
+            DraggingEventArgs args = new DraggingEventArgs(_Source, _StartPoint, press.OriginalSource, _RelatedSource);
+            args.MouseEventArgs = move;
+            if (BeginDrag != null)
+            {
+                BeginDrag(_Source, args);
+            }
+            if (args.Canceled || args.DataObject == null || args.AllowedEffects == DragDropEffects.None)
+            {
+                return;
+            }
+
+            _IsDragging = true;
+            try
+            {
+                if (args.DragFeedback != null)
+                {
+                    _FeedbackOffset = args.DragFeedbackOffset ?? DragFeedbackOverrideOffset ?? new Point(0, 0);
+                    _Feedback = new DragFeedback(args);
+                    AttachedDragFeedback = args.DragFeedback;
+                    _Feedback.Attach();
+                    MoveFeedback();
+                }
+
+                args.Result = DragDrop.DoDragDrop(_Source, args.DataObject, args.AllowedEffects);
+            }
+            finally
+            {
+                if (_Feedback != null)
+                {
+                    _Feedback.Detach();
+                    _Feedback = null;
+                }
+                AttachedDragFeedback = null;
+                _IsDragging = false;
+            }
+
+            if (EndDrag != null)
+            {
+                EndDrag(_Source, args);
+            }
+            if (DragEnded != null)
+            {
+                DragEnded(_Source, args);
+            }
+        }
+
+        private void OnQueryContinueDrag(object sender, QueryContinueDragEventArgs e)
+        {
+            if (!_IsDragging)
+            {
+                return;
+            }
+            if (e.EscapePressed)
+            {
+                e.Action = DragAction.Cancel;
+            }
+            MoveFeedback();
+            if (QueryContinueDrag != null)
+            {
+                QueryContinueDrag(_Source, e);
+            }
+        }
+
+        /// <summary>
+        /// The mouse does not report positions to WPF while OLE drags, so the cursor is read from
+        /// the system.
+        /// </summary>
+        private void MoveFeedback()
+        {
+            if (_Feedback == null)
+            {
+                return;
+            }
+            POINT cursor;
+            if (GetCursorPos(out cursor))
+            {
+                Point offset = DragFeedbackOverride != null && DragFeedbackOverrideOffset.HasValue ? DragFeedbackOverrideOffset.Value : _FeedbackOffset;
+                _Feedback.TopLeft = new Point(cursor.X - offset.X, cursor.Y - offset.Y);
+            }
+        }
+
+        [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential)]
+        private struct POINT
+        {
+            public int X;
+            public int Y;
+        }
+
+        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        private static extern bool GetCursorPos(out POINT point);
+    }
+
     #endregion
 
 

@@ -5,6 +5,7 @@ using System.Windows.Threading;
 
 namespace Braveren.AppFramework.WPF
 {
+   using ICommand = System.Windows.Input.ICommand;
    /// <summary>
    /// TimeRange control class suitable for mouse scrub functionality.
    /// </summary>

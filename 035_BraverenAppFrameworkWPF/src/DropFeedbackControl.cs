@@ -1,4 +1,3 @@
-using Braveren.AppFramework.Base;
 using System.Windows;
 using System.Windows.Controls;
 

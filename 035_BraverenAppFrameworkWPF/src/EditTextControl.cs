@@ -1,4 +1,3 @@
-using Braveren.AppFramework.Base;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -6,6 +5,7 @@ using System.Windows.Media;
 
 namespace Braveren.AppFramework.WPF
 {
+    using ICommand = System.Windows.Input.ICommand;
     /// <summary>
     /// The control's template MUST have one part named PART_TextBox type TextBox, if not, nothing will happen
     /// </summary>

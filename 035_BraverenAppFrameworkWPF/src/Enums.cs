@@ -153,7 +153,8 @@ namespace Braveren.AppFramework.WPF
         StartEditOnEnter = 0x8,
         StartEditOnGotFocus = 0x10,
         SelectAllOnEditStart = 0x100,
-        SetCursorToClickPosition = 0x200
+        SetCursorToClickPosition = 0x200,
+        Default = StartEditOnDoubleClick | StartEditOnF2 | SelectAllOnEditStart
     }
 
     public enum ExtendedTextTrimming
@@ -367,5 +368,59 @@ namespace Braveren.AppFramework.WPF
         /// </summary>
         Bounds = Location | Size,
         All = Location | Size | State
+    }
+
+    /// <summary>
+    /// The parts of BraverenFontAttributeControl that are shown and editable.
+    /// </summary>
+    [Flags]
+    public enum BraverenFontAttributeEditMask
+    {
+        None = 0,
+        Bold = 0x1,
+        Italics = 0x2,
+        Underline = 0x4,
+        Alignment = 0x8,
+        TextFlow = 0x10,
+        Family = 0x20,
+        Size = 0x40,
+        Color = 0x80,
+        Alpha = 0x100,
+        AllButtons = Bold | Italics | Underline | Alignment | TextFlow | Family | Size | Color | Alpha
+    }
+
+    public enum BraverenFontAttributeTextAlignment
+    {
+        UnSpecified,
+        Left,
+        Center,
+        Right,
+        Justify
+    }
+
+    /// <summary>
+    /// Line direction first, then the direction in which the lines follow each other.
+    /// </summary>
+    public enum BraverenFontAttributeTextFlowModes
+    {
+        LeftRightTopBottom,
+        RightLeftTopBottom,
+        LeftRightBottomTop,
+        RightLeftBottomTop,
+        TopBottomLeftRight,
+        BottomTopLeftRight,
+        TopBottomRightLeft,
+        BottomTopRightLeft
+    }
+
+    /// <summary>
+    /// The side of its element on which a linked tooltip opens.
+    /// </summary>
+    public enum LinkedToolTipPlacement
+    {
+        Left,
+        Top,
+        Right,
+        Bottom
     }
 }

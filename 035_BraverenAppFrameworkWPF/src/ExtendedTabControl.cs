@@ -94,7 +94,7 @@ namespace Braveren.AppFramework.WPF
             // disable keyboard navigation with arrow keys
             if ( KeyboardNavigation.GetDirectionalNavigation( this ) == KeyboardNavigationMode.None )
             {
-                ControlHelper.DisableKeyboardNavigation( disableTabForwardNavigation: false, disableArrowKeysNavigation: true, item: item );
+                ControlHelper.DisableKeyboardNavigation( false, true, item );
             }
 
             return item;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Braveren.AppFramework.WPF.Controls.ToolTip;
 
 namespace Braveren.AppFramework.WPF {
     [Localizability(LocalizationCategory.None, Readability = Readability.Readable, Modifiability = Modifiability.Modifiable)]

@@ -4,6 +4,7 @@ using System.Windows.Input;
 #nullable enable
 
 namespace Braveren.AppFramework.WPF {
+    using ICommand = System.Windows.Input.ICommand;
     /// <summary>
     /// A command that forwards to model delegates. Either delegate may be null.
     /// </summary>

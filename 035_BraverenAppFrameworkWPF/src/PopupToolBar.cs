@@ -1,5 +1,5 @@
 using System;
-using System.Artizlab.AppFramework;
+using Braveren.AppFramework;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;

@@ -6,6 +6,7 @@ using System.ComponentModel;
 #nullable enable
 
 namespace Braveren.AppFramework.WPF {
+    using ICommand = System.Windows.Input.ICommand;
     /// <summary>
     /// A proxy whose target is looked up by name through CommandRegistry on every use. Each
     /// instance is listed weakly in AllRemoteCommands under its current name, so the refresh

@@ -3,6 +3,7 @@ using System.Windows.Input;
 
 namespace Braveren.AppFramework.WPF
 {
+   using ICommand = System.Windows.Input.ICommand;
    /// <summary>
    /// A scrub ruler that places the playhead line through ScrubberMargin and publishes the pixel
    /// width of one frame as FrameOffset.

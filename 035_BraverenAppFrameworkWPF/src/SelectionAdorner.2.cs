@@ -6,8 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using Braveren.AppFramework.Base;
-using Braveren.AppFramework.WPFTools;
+using Braveren.AppFramework.WPF;
 
 namespace Braveren.AppFramework.WPF
 {
@@ -84,7 +83,7 @@ namespace Braveren.AppFramework.WPF
 		private bool  _selectOnMouseUp = false;
 
 		// Used to determine the selection mode if it has been manually overriden
-		private SelectionAdornerSelectionMode _manualSelectionMode = SelectionAdornerSelectionMode.UseModifierKeys;
+		private SelectionAdornerSelectionMode _manualSelectionMode = SelectionAdornerSelectionMode.Auto;
 
 
 		public Rect LassoRect
@@ -371,7 +370,7 @@ namespace Braveren.AppFramework.WPF
 		void InitSelectionModeFromKeyboard()
 		{
 			// If set manually, then we don't do any modifier key testings
-			if (_manualSelectionMode != SelectionAdornerSelectionMode.UseModifierKeys)
+			if (_manualSelectionMode != SelectionAdornerSelectionMode.Auto)
 			{
 				_selectionMode = _manualSelectionMode;
 				return;

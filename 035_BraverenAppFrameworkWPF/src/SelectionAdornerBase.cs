@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using Braveren.AppFramework.Controls;
 
 namespace Braveren.AppFramework.WPF
 {

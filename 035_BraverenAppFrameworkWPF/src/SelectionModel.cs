@@ -277,6 +277,7 @@ namespace Braveren.AppFramework.WPF
 
 		// End of class
 
+#if ACTIVATIONCHANGEINFO_SELECTIONMODEL // ActivationChangeInfo stands twice; the built copy is in BraverenHelper.cs
 	/// <summary>
 	/// Enumerations give extra information about how a current element has changed
 	/// </summary>
@@ -295,5 +296,6 @@ namespace Braveren.AppFramework.WPF
 		/// </summary>
 		InsideTreeAdd
 	}
+#endif
 
 }

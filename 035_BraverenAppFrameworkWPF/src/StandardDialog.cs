@@ -68,6 +68,27 @@ namespace Braveren.AppFramework.WPF
 
       public StandardDialogButtons StandardDialogButtons { get; set; }
 
+      /// <summary>
+      /// Whether the template shows its footer (the button row) and the Cancel button.
+      /// </summary>
+      public static readonly DependencyProperty FooterVisibilityProperty =
+         DependencyProperty.Register("FooterVisibility", typeof(Visibility), typeof(StandardDialog), new FrameworkPropertyMetadata(Visibility.Visible));
+
+      public static readonly DependencyProperty CancelButtonVisibilityProperty =
+         DependencyProperty.Register("CancelButtonVisibility", typeof(Visibility), typeof(StandardDialog), new FrameworkPropertyMetadata(Visibility.Visible));
+
+      public Visibility FooterVisibility
+      {
+         get { return (Visibility)GetValue(FooterVisibilityProperty); }
+         set { SetValue(FooterVisibilityProperty, value); }
+      }
+
+      public Visibility CancelButtonVisibility
+      {
+         get { return (Visibility)GetValue(CancelButtonVisibilityProperty); }
+         set { SetValue(CancelButtonVisibilityProperty, value); }
+      }
+
       public bool HasOkButton
       {
          get { return (StandardDialogButtons & StandardDialogButtons.Ok) != 0; }

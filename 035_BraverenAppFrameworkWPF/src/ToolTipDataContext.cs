@@ -4,9 +4,9 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using System.Windows.Input;
-using Braveren.AppFramework.WPF.Controls.ToolTip;
 
 namespace Braveren.AppFramework.WPF {
+    using ICommand = System.Windows.Input.ICommand;
     /// <summary>
     /// DataContext of the shared popup. A new instance is created for each opening and holds the
     /// strings copied from the element.

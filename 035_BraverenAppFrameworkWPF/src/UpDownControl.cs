@@ -5,6 +5,7 @@ using System.Windows.Input;
 
 namespace Braveren.AppFramework.WPF
 {
+    using ICommand = System.Windows.Input.ICommand;
     /// <summary>
     /// Pair of repeat buttons that run UpCommand or DownCommand with CommandParameter on each
     /// click.

@@ -1,8 +1,5 @@
 using System.Windows;
 using System.Resources;
-using Braveren.AppFramework.Base;
-using Braveren.AppFramework.Data;
-using Braveren.AppFramework.WPF.ViewModel;
 
 namespace Braveren.AppFramework.WPF
 {

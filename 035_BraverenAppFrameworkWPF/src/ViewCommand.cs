@@ -8,6 +8,7 @@ using System.Collections.Specialized;
 using System.Security.Permissions;
 namespace Braveren.AppFramework.WPF
 {
+	using ICommand = System.Windows.Input.ICommand;
 	/// <summary>
 	/// Only Name, Description and the gesture list are written out; the command, parameter, flags
 	/// and binding paths are rebuilt after loading.

@@ -7,6 +7,7 @@ using System.Windows.Input;
 
 namespace Braveren.AppFramework.WPF
 {
+	using ICommand = System.Windows.Input.ICommand;
 	/// <summary>
 	/// Only the command items are serialized; the template list is marked NonSerialized and is left
 	/// out.

@@ -1,9 +1,6 @@
 using System;
 using System.Windows;
 using System.IO;
-using BraverenTool;
-using Braveren.AppFramework.Media;
-using Braveren.AppFramework.Base;
 
 namespace Braveren.AppFramework.WPF
 {
@@ -46,7 +43,7 @@ namespace Braveren.AppFramework.WPF
             public uint RequestId { get { return 5; } }
             public CancelCacheRequestResult Cancel() { throw new NotSupportedException(); }
             public event System.EventHandler<CacheRequestStateEventArgs> StateChanged;
-            public CacheRequestState State { get { return CacheRequestState.Completed; } }
+            public CacheRequestState State { get { return CacheRequestState.Complete; } }
             public void DisposeRequest() { throw new NotSupportedException(); }
             public bool KeepAlive { get; set; }
             public object AsyncState { get { throw new NotSupportedException(); } }

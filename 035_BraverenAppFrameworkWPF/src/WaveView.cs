@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Braveren.AppFramework.Cache;
 using System.Collections.Generic;
 
 namespace Braveren.AppFramework.WPF

@@ -28,12 +28,12 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
         public MvRanking GetRanking(IModel model, MvViewHint hint)
         {
-            MvRanking ranking = MvRanking.Unsupported;
+            MvRanking ranking = MvRanking.MisMatch;
 
             // The top ranking is claimed only for AttributesPanelModel; any other model is
             // Unsupported.
             if(model is AttributesPanelModel)
-                ranking = MvRanking.Spectacular;
+                ranking = MvRanking.PerfectMatch;
 
             return ranking;
         }
@@ -105,21 +105,21 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             // Look Attributes
             if (model is ILookAttributesModel)
             {
-                IView view = ModelViewManager.GetView(model, new MvViewHint(MvExpertLevel.Basic, "LookAttributes"));
+                IView view = ModelViewManager.GetView(model, new MvViewHint(MvExpertLevel.Rookie, "LookAttributes"));
                 _UserControl.LookExpander.Content = view.UIElement; 
             }
 
             // Menu Button Attributes
             if (model is IMenuButtonAttributesModel)
             {
-                IView view = ModelViewManager.GetView(model, new MvViewHint(MvExpertLevel.Basic,"MenuButtonAttributes"));
+                IView view = ModelViewManager.GetView(model, new MvViewHint(MvExpertLevel.Rookie,"MenuButtonAttributes"));
                 _UserControl.MenuButtonExpander.Content = view.UIElement;
             }
 
             // Stereoscopic Attributes
             if (model is IStereoscopicAttributesModel)
             {
-                IView view = ModelViewManager.GetView(model, new MvViewHint(MvExpertLevel.Basic,"StereoscopicAttributes"));
+                IView view = ModelViewManager.GetView(model, new MvViewHint(MvExpertLevel.Rookie,"StereoscopicAttributes"));
                 _UserControl.StereoscopicExpander.Content = view.UIElement;
             }
         }

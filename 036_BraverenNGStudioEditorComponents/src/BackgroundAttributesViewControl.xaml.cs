@@ -434,7 +434,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 					// cache off the model and view when null
 					if (( m_PreviewView == null) && (m_PreviewModel != null))
 					{
-						m_PreviewView = ModelViewManager.GetView( m_PreviewModel, new MvViewHint( MvExpertLevel.Default, "Inlay" ) ) ;
+						m_PreviewView = ModelViewManager.GetView( m_PreviewModel, new MvViewHint( MvExpertLevel.None, "Inlay" ) ) ;
 						if ( m_PreviewView != null )
 						{
 							m_PreviewView.Initialize(new MVCInfo()) ;

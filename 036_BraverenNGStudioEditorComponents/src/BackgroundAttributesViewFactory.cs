@@ -27,11 +27,11 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             // model type.
             if (model is BackgroundAttributesModel)
             {
-                return MvRanking.eIdeal;
+                return MvRanking.PerfectMatch;
             }
 
             // If the model is not supported, ignore the request.
-            return MvRanking.eIgnore;
+            return MvRanking.MisMatch;
         }
 
         #endregion

@@ -14,8 +14,8 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
         public MvRanking GetRanking(IModel model, MvViewHint hint)
         {   
             return (model is FontAttributesModel)
-                ? MvRanking.MvrIdeal
-                : MvRanking.MvrNA;
+                ? MvRanking.PerfectMatch
+                : MvRanking.MisMatch;
         }
     }
 }

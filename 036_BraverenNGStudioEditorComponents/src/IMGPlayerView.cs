@@ -98,7 +98,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                 IMGPlayerModel mgModel = Model as IMGPlayerModel;
                 // A new overlay view is fetched and initialized on every "IsFullScreen" change,
                 // including when leaving full screen.
-                IView inlayViewForOverlay = ModelViewManager.GetView(mgModel.TransportModel, new MvViewHint(MvExpertLevel.Knowledge, "Inlay"));
+                IView inlayViewForOverlay = ModelViewManager.GetView(mgModel.TransportModel, new MvViewHint(MvExpertLevel.Expert, "Inlay"));
                 inlayViewForOverlay.Initialize(new MVCInfo());
 
                 if (isFullScreenPlayback)

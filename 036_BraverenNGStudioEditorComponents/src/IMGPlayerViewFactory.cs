@@ -22,15 +22,15 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 		{
 			if (typeof(TitlePlayerModel).IsAssignableFrom(model.GetType()))
 			{
-				return MvRanking.ExpertSuite;
+				return MvRanking.GoodMatch;
 			}
 
 			if (typeof(DVDPlayerModel).IsAssignableFrom(model.GetType()))
 			{
-				return MvRanking.ExpertSuite;
+				return MvRanking.GoodMatch;
 			}
 
-			return MvRanking.None;
+			return MvRanking.MisMatch;
 		}
 	}
 }

@@ -128,7 +128,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             // later calls only swap the clip in the model.
             if (_preview == null && _previewModel != null)
             {
-                _preview = ModelViewManager.GetView(_previewModel, new MvViewHint(MvExpertLevel.Beginner, "Inlay"));
+                _preview = ModelViewManager.GetView(_previewModel, new MvViewHint(MvExpertLevel.Rookie, "Inlay"));
                 if (_preview != null)
                     _preview.Initialize(new MVCInfo());
             }

@@ -20,9 +20,9 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
              Type t = model.GetType();
              if (typeof(LayerListModel).IsAssignableFrom(t) == false)
              {
-                 return MvRanking.Unsupported;
+                 return MvRanking.MisMatch;
              }
-             return MvRanking.Optimal;
+             return MvRanking.PerfectMatch;
          } 
     }
 }

@@ -27,9 +27,9 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             // Any other model is declined, so this factory only ever builds views for
             // MenuButtonAttributesModel.
             if (model is MenuButtonAttributesModel)
-				return MvRanking.Winner;
+				return MvRanking.PerfectMatch;
 
-			return MvRanking.NotApplicable;
+			return MvRanking.MisMatch;
 		}
 
        #endregion

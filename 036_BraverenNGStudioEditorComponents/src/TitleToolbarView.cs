@@ -24,9 +24,9 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
         {
             if (typeof(TitleToolbarModel).IsAssignableFrom(model.GetType()) == false)
             {
-                return MvRanking.None;
+                return MvRanking.MisMatch;
             }
-            return MvRanking.ExpertSuite;
+            return MvRanking.GoodMatch;
         }
         #endregion
     }

@@ -43,11 +43,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     {
       if (viewId == "NavigatorView")
       {
-        return MvRanking.ViewSpecific;
+        return MvRanking.PerfectMatch;
       }
       else 
       {
-        return MvRanking.NotFit;
+        return MvRanking.MisMatch;
       }
     }
     public bool IsControlMatchViewId(object control, string viewId)

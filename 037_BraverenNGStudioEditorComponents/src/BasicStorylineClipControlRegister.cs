@@ -36,8 +36,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public MvRanking GetRanking(string viewId)
         {
             if (viewId == "StorylineView")
-                return MvRanking.Preferred;
-            return MvRanking.Unsupported;
+                return MvRanking.PerfectMatch;
+            return MvRanking.MisMatch;
         }
 
         /// <summary>

@@ -43,9 +43,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             switch (viewId)
             {
             case "TimelineView":
-                return MvRanking.RANK_PRIMARY;
+                return MvRanking.PerfectMatch;
             default:
-                return MvRanking.RANK_DEFAULT;
+                return MvRanking.PartialMatch;
             }
         }
 

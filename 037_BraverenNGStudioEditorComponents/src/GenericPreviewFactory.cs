@@ -48,9 +48,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			// Unsupported so other factories can answer.
 			if (genPreviewModel != null && SupportedViews.Contains(hint.config as string))
 			{
-				return MvRanking.Hope;
+				return MvRanking.PartialMatch;
 			}
-			return MvRanking.Unsupported;
+			return MvRanking.MisMatch;
 		}
 	}
 }

@@ -21,9 +21,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		{
 			if(model is ISurroundPanelModel)
 			{
-				return MvRanking.NormalPriority;
+				return MvRanking.GoodMatch;
 			}
-			return MvRanking.CannotDisplay;
+			return MvRanking.MisMatch;
 		}
 	}
 }

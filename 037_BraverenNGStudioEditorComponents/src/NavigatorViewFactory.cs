@@ -32,17 +32,17 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // Only NavigatorModel and its subclasses can be shown.
             if (typeof(NavigatorModel).IsAssignableFrom(model.GetType()) == false)
             {
-                return MvRanking.MvRankingImpossible;
+                return MvRanking.MisMatch;
             }
 
             // These four hints rank as a perfect match and must stay in line with the strings
             // Create checks; any other hint is refused.
             if ((string)hint.config == "NavigatorView" || (string)hint.config == "NavigatorView NoSelection" || (string)hint.config == "NavigatorView NoMoveView" || (string)hint.config == "NavigatorView NoSelectionMoveView")
             {
-                return MvRanking.MvRankingPerfectMatch;
+                return MvRanking.PerfectMatch;
             }
 
-            return MvRanking.MvRankingImpossible;
+            return MvRanking.MisMatch;
         }
     }
 }

@@ -23,15 +23,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         public MvRanking GetRanking(IModel model, MvViewHint hint)
         {
-            // Return MvRanking.Mismatch if this factory is unable to view the model at all.
+            // Return MvRanking.MisMatch if this factory is unable to view the model at all.
             if (!typeof(NavigatorModel).IsAssignableFrom(model.GetType()))
-                return MvRanking.Mismatch;
+                return MvRanking.MisMatch;
 
             // Return a specific ranking based on the hint requested by the client.
             if ((string)hint.config == "ScrubberView" || (string)hint.config == "ScrubberViewNoBubble")
-                return MvRanking.Good;
+                return MvRanking.GoodMatch;
 
-            return MvRanking.Mismatch;
+            return MvRanking.MisMatch;
         }
         #endregion
     }

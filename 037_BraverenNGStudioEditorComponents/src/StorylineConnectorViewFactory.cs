@@ -23,11 +23,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     {
       if (!(model is IStorylineConnectorModel))
       {
-        return MvRanking.NotFit;
+        return MvRanking.MisMatch;
       }
       else
       {
-        return MvRanking.Strongest;
+        return MvRanking.PerfectMatch;
       }
     }
 

@@ -16,10 +16,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // Only internal storyline models rank this factory; any other model gets None.
             if (model is IStorylineModelInternal)
             {
-                return MvRanking.Best;
+                return MvRanking.PerfectMatch;
             }
 
-            return MvRanking.None;
+            return MvRanking.MisMatch;
         }
     }
 }

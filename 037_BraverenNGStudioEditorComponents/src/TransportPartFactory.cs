@@ -33,9 +33,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		{
 			if ((model is IGenericPreviewModel) && SupportedViews.Contains(hint.config as string))
 			{
-				return MvRanking.eIdeal;
+				return MvRanking.PerfectMatch;
 			}
-			return MvRanking.eNone;
+			return MvRanking.MisMatch;
 		}
 	}
 }

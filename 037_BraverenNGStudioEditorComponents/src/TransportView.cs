@@ -97,7 +97,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             ITransportModel transportModel = GenericPreviewModel.M_Transport;
             IPixieHandler pixieHandler = PublicInterface.Get<IPixieHandler>();
 
-            ITransportView transportView = ModelViewManager.GetView(transportModel, new MvViewHint(MvExpertLevel.Novice, "TransportControls")) as ITransportView;
+            ITransportView transportView = ModelViewManager.GetView(transportModel, new MvViewHint(MvExpertLevel.Rookie, "TransportControls")) as ITransportView;
             if (transportView != null)
             {
                 if(pixieHandler.IsFeatureEnabled(PixieFeatureenum.MECaptureTool))
@@ -252,7 +252,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             if (transportModel != null)
             {
-                ITransportView transportView = ModelViewManager.GetView( transportModel, new MvViewHint( MvExpertLevel.Novice, "TransportControls" ) ) as ITransportView;
+                ITransportView transportView = ModelViewManager.GetView( transportModel, new MvViewHint( MvExpertLevel.Rookie, "TransportControls" ) ) as ITransportView;
             
                 if (transportView != null)
                 {
@@ -360,7 +360,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // null.
             ITransportModel transportModel = TrimEditorModel.M_Transport;
 
-            ITransportView transportView = ModelViewManager.GetView( transportModel, new MvViewHint( MvExpertLevel.Novice, "TransportControls" ) ) as ITransportView;
+            ITransportView transportView = ModelViewManager.GetView( transportModel, new MvViewHint( MvExpertLevel.Rookie, "TransportControls" ) ) as ITransportView;
 
             if (transportView != null)
             {

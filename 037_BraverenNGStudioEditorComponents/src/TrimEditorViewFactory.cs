@@ -38,10 +38,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // Needs both an ITrimEditorModel and a hint from SupportedViews.
             if (model is ITrimEditorModel && SupportedViews.Contains(hint.config as string))
             {
-                return MvRanking.MvRankingPerfectMatch;
+                return MvRanking.PerfectMatch;
             }
 
-            return MvRanking.MvRankingImpossible;
+            return MvRanking.MisMatch;
         }
     }
 }

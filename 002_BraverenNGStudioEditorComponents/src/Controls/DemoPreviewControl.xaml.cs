@@ -147,7 +147,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart.Controls
                     {
                         InitPreviewModel();
                         _previewModel.SetFile(SmartModel.DemoPath);
-                        _previewView = ModelViewManager.GetView(_previewModel, new MvViewHint(MvExpertLevel.Basic, "Inlay"));
+                        _previewView = ModelViewManager.GetView(_previewModel, new MvViewHint(MvExpertLevel.Rookie, "Inlay"));
                         _previewView.Initialize(new MVCInfo());
                     }
                     catch

@@ -23,9 +23,9 @@ namespace Braveren.NGStudio.EditorComponents.Export.BurnImage
 			// Ranks only burn-image models and their subclasses; a null model throws here.
 			if (!(typeof(BurnImageModel).IsAssignableFrom(model.GetType())))
 			{
-				return MvRanking.None;
+				return MvRanking.MisMatch;
 			}
-			return MvRanking.Normal_1;
+			return MvRanking.GoodMatch;
 		}
 
 		#endregion

@@ -16,9 +16,9 @@ namespace Braveren.NGStudio.EditorComponents.Export.ExportDVD
         {
             // Throws on a null model; subclasses of ExportDVDModel also pass this check.
             if (!typeof(ExportDVDModel).IsAssignableFrom(model.GetType()))
-                return MvRanking.CouldNotView;
+                return MvRanking.MisMatch;
 
-            return MvRanking.Excellent;
+            return MvRanking.PerfectMatch;
         }
     }
 }

@@ -48,11 +48,11 @@ namespace Braveren.NGStudio.EditorComponents.Export.ExportProgress
             // skipped.
             if (!typeof(ExportProgressModel).IsAssignableFrom(model.GetType()))
             {
-                return MvRanking.Skip;
+                return MvRanking.MisMatch;
             }
             else
             {
-                return MvRanking.Good;
+                return MvRanking.GoodMatch;
             }
             
         }

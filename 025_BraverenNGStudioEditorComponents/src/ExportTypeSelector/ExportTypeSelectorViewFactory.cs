@@ -35,7 +35,7 @@ namespace Braveren.NGStudio.EditorComponents.Export.ExportTypeSelector
         {
             // Any model that derives from ExportTypeSelectorModel gets this view. All other models
             // get NoMatch.
-            return typeof(ExportTypeSelectorModel).IsAssignableFrom(model.GetType()) ? MvRanking.ManyMatch : MvRanking.NoMatch;
+            return typeof(ExportTypeSelectorModel).IsAssignableFrom(model.GetType()) ? MvRanking.GoodMatch : MvRanking.MisMatch;
         }
 
         #endregion

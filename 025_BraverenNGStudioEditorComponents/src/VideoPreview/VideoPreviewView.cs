@@ -87,7 +87,7 @@ namespace Braveren.NGStudio.EditorComponents.Export.VideoPreview
             //create the inlay for the model, add it as a nested view, and add it to the presenter
             IView inlayView =
                 ModelViewManager.GetView(VideoPreviewModel.PreviewMediaPlayerModel,
-                                         new MvViewHint(MvExpertLevel.NativeIdiom, "Inlay"));
+                                         new MvViewHint(MvExpertLevel.Normal, "Inlay"));
             AddNestedView(inlayView);
             // The inlay stays in PlayerPresenter for the life of the view; only the scrubber area
             // is swapped.
@@ -96,7 +96,7 @@ namespace Braveren.NGStudio.EditorComponents.Export.VideoPreview
             //create the transport view, and add it as a nested view
             _transportView = ModelViewManager.GetView(
                 VideoPreviewModel.PreviewMediaPlayerModel,
-                new MvViewHint(MvExpertLevel.NativeIdiom, "TransportControls"));
+                new MvViewHint(MvExpertLevel.Normal, "TransportControls"));
             // Kept in a field although not shown yet; UpdateTransportControls swaps it in and out
             // of ScrubberPresenter.
             AddNestedView(_transportView);
@@ -104,7 +104,7 @@ namespace Braveren.NGStudio.EditorComponents.Export.VideoPreview
             //create the transport DVD view, and add it as a nested view
             _transportDVDView = ModelViewManager.GetView(
                 VideoPreviewModel.PreviewMediaPlayerModel.M_Transport,
-                new MvViewHint(MvExpertLevel.NativeIdiom, "DVDInlay"));
+                new MvViewHint(MvExpertLevel.Normal, "DVDInlay"));
             // This view is built from M_Transport, not from the player model as the other two are.
             AddNestedView(_transportDVDView);
 

@@ -23,11 +23,11 @@ namespace Braveren.NGStudio.EditorComponents.Export.VideoPreview
             // IsAssignableFrom means models derived from VideoPreviewModel also get this view.
             if (typeof(VideoPreviewModel).IsAssignableFrom(model.GetType()))
             {
-                return MvRanking.UserCreated;
+                return MvRanking.GoodMatch;
             }
             else
             {
-                return MvRanking.NeverUse;
+                return MvRanking.MisMatch;
             }
         }
     }

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using Braveren.LocalizationTools;
 
-using DocumentLibraryType = Braveren.TaltaNia.Projects.IProject.DocumentLibraryType;
 
 namespace Braveren.NGStudio.Api.Import.ImportManagement
 {

@@ -50,11 +50,11 @@ namespace Braveren.NGStudio.EditorComponents.Export.Settings.ExportFormat
             // gets Skip, so this factory is never asked to build views for it.
             if (!typeof(ExportFormatModel).IsAssignableFrom(model.GetType()))
             {
-                return MvRanking.Skip;
+                return MvRanking.MisMatch;
             }
             else
             {
-                return MvRanking.Good;
+                return MvRanking.GoodMatch;
             }
         
         }

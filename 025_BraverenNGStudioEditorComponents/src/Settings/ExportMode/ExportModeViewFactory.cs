@@ -36,9 +36,9 @@ namespace Braveren.NGStudio.EditorComponents.Export.Settings.ExportMode
             // is rejected.
             if (typeof(ExportModeModel).IsAssignableFrom(model.GetType()))
             {
-                return MvRanking.Level3;
+                return MvRanking.GoodMatch;
             }
-            return MvRanking.Cant;
+            return MvRanking.MisMatch;
         }
 
         #endregion

@@ -17,10 +17,10 @@ namespace Braveren.NGStudio.EditorComponents.Export.Settings.Metadata
             // Accepts MetadataModel and any subclass; every other model is rejected.
             if (!typeof(MetadataModel).IsAssignableFrom(model.GetType()))
             {
-                return MvRanking.Reject;
+                return MvRanking.MisMatch;
             }
 
-            return MvRanking.Typical;
+            return MvRanking.GoodMatch;
         }
 
         #endregion

@@ -23,11 +23,11 @@ namespace Braveren.NGStudio.EditorComponents.Export.Settings.TargetDrive
             // Any subtype of TargetDriveModel is matched as well.
             if (typeof(TargetDriveModel).IsAssignableFrom(model.GetType()))
             {
-                return MvRanking.UserCreated;
+                return MvRanking.GoodMatch;
             }
             else
             {
-                return MvRanking.NeverUse;
+                return MvRanking.MisMatch;
             }
         }
     }

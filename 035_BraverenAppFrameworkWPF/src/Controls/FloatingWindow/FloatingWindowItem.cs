@@ -7,6 +7,8 @@ using System.Windows.Forms;
 
 namespace Braveren.AppFramework.WPF.Controls.FloatingWindow
 {
+	using ICommand = System.Windows.Input.ICommand;
+	using Screen = System.Windows.Forms.Screen;
 	/// <summary>
 	/// Describes one floating tool window whose lifetime follows IsActivated: true builds and shows
 	/// a window for the bound panel model, false closes and releases it.

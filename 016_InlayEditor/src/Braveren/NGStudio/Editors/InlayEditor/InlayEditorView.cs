@@ -619,9 +619,9 @@ namespace Braveren.NGStudio.Editors.InlayEditor
             Type modelType = model.GetType();
             if (typeof(InlayEditorModel).IsAssignableFrom(modelType) == false)
             {
-                return MvRanking.CanNotShow;
+                return MvRanking.MisMatch;
             }
-            return MvRanking.MustShow;
+            return MvRanking.PerfectMatch;
         }
     }
 

@@ -1,0 +1,128 @@
+using System;
+using System.Windows;
+
+namespace Braveren.AppFramework.WPF
+{
+    /// <summary>
+    /// Handlers of CanDrop, CanDropRepeated and Dropped read the drag from DragEventArgs, set its
+    /// Effects, and say where the drop lands (DropFlags) and what feedback to show
+    /// (FeedbackDropFlags, RelatedTarget).
+    /// </summary>
+    public class DropEventArgs : EventArgs
+    {
+        public DropEventArgs(DragEventArgs dragEventArgs, DropFlags allowDropFlags)
+        {
+            DragEventArgs = dragEventArgs;
+            AllowDropFlags = allowDropFlags;
+        }
+
+        public DragEventArgs DragEventArgs { get; private set; }
+        public DropFlags AllowDropFlags { get; private set; }
+        public DropFlags DropFlags { get; set; }
+        public DropFlags FeedbackDropFlags { get; set; }
+        public object RelatedTarget { get; set; }
+        public bool IsSelfDrop { get; set; }
+        public bool Handled { get; set; }
+    }
+
+    /// <summary>
+    /// Makes its target a drop target: entering raises CanDrop, moving over it CanDropRepeated and
+    /// dropping Dropped. While the drop is allowed, a DropFeedbackControl marks where it lands.
+    /// </summary>
+    public class DropManager
+    {
+        private readonly UIElement _Target;
+        private DropFeedbackControl _Feedback;
+
+        public event CanDropEventHandler CanDrop;
+        public event CanDropEventHandler CanDropRepeated;
+        public event DroppedEventHandler Dropped;
+
+        public DropManager(UIElement target)
+        {
+            _Target = target;
+            IsShowingDropFeedback = true;
+            _Target.AllowDrop = true;
+            _Target.DragEnter += OnDragEnter;
+            _Target.DragOver += OnDragOver;
+            _Target.DragLeave += OnDragLeave;
+            _Target.Drop += OnDrop;
+        }
+
+        public DropFlags AllowDropFlags { get; set; }
+
+        public ControlDropFlags ControlDropFlags { get; set; }
+
+        public bool IsShowingDropFeedback { get; set; }
+
+        public Style DropFeedBackStyle { get; set; }
+
+        private void OnDragEnter(object sender, DragEventArgs e)
+        {
+            Raise(CanDrop, e);
+        }
+
+        private void OnDragOver(object sender, DragEventArgs e)
+        {
+            Raise(CanDropRepeated, e);
+        }
+
+        private void OnDragLeave(object sender, DragEventArgs e)
+        {
+            HideFeedback();
+        }
+
+        private void OnDrop(object sender, DragEventArgs e)
+        {
+            HideFeedback();
+            DropEventArgs args = new DropEventArgs(e, AllowDropFlags);
+            if (Dropped != null)
+            {
+                Dropped(_Target, args);
+            }
+            e.Handled = true;
+        }
+
+        private void Raise(CanDropEventHandler handler, DragEventArgs e)
+        {
+            DropEventArgs args = new DropEventArgs(e, AllowDropFlags);
+            if (handler != null)
+            {
+                handler(_Target, args);
+            }
+            e.Handled = true;
+
+            if (IsShowingDropFeedback && e.Effects != DragDropEffects.None && args.FeedbackDropFlags != DropFlags.None)
+            {
+                ShowFeedback(args);
+            }
+            else
+            {
+                HideFeedback();
+            }
+        }
+
+        private void ShowFeedback(DropEventArgs args)
+        {
+            UIElement adorned = args.RelatedTarget as UIElement ?? _Target;
+            if (_Feedback == null)
+            {
+                _Feedback = new DropFeedbackControl(_Target, ControlDropFlags);
+                if (DropFeedBackStyle != null)
+                {
+                    _Feedback.Style = DropFeedBackStyle;
+                }
+            }
+            _Feedback.AdornedUIElement = adorned;
+            _Feedback.DropFlags = args.FeedbackDropFlags;
+        }
+
+        private void HideFeedback()
+        {
+            if (_Feedback != null)
+            {
+                _Feedback.AdornedUIElement = null;
+            }
+        }
+    }
+}

@@ -1,0 +1,334 @@
+// Stand-in for the native media engine, which is outside this code: the query service of its asset
+// database. It answers from the records that AssetDb holds; the XML queries are read by
+// QueryExpression. A record is handed out as a copy in a database object, which renders no images.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Braveren.AppFramework;
+using Braveren.TaltaNia;
+using Braveren.TaltaNia.AssetDb;
+
+namespace EngineStandIn
+{
+    public class AssetDbQuery : IAssetDbQuery
+    {
+        /// <summary>
+        /// A record handed out by the database.
+        /// </summary>
+        private class DbObject : IDbObject
+        {
+            public DbObject(DbRecord record)
+            {
+                Record = record;
+            }
+
+            public DbRecord Record { get; private set; }
+
+            public ImageParameterUsageFlags[] SupportedParameterUsages
+            {
+                get { throw new NotSupportedException(); }
+            }
+
+            public ICacheRequest GetImage(ICacheDataTarget target, ImageParameters parameters, ThumbnailRequestOptions options, object state)
+            {
+                throw new NotSupportedException();
+            }
+        }
+
+        private readonly AssetDb _db;
+
+        public AssetDbQuery(AssetDb db)
+        {
+            _db = db;
+        }
+
+        public string Description
+        {
+            get { return "AssetDbQuery"; }
+        }
+
+        public event EventHandler<AssetDbChangedEventArgs> AssetDbChanged
+        {
+            add { lock (_db.Lock) _db.Changed += value; }
+            remove { lock (_db.Lock) _db.Changed -= value; }
+        }
+
+        public bool IsRunning
+        {
+            get { return _db.IsRunning; }
+        }
+
+        public void WaitStartUp()
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// A file pattern finds the record of the checksum, or else of the path (ignoring case and
+        /// the kind of slash); an effect pattern the record of its three ids.
+        /// </summary>
+        public bool FindRecord(DbRecordKeyPattern pattern, out uint recordId)
+        {
+            Func<DbRecord, bool> match;
+            DbFileRecordKeyPattern file = pattern as DbFileRecordKeyPattern;
+            DbFxRecordKeyPattern fx = pattern as DbFxRecordKeyPattern;
+            if (file != null && file.Crc != Guid.Empty)
+                match = r => r is DbFileRecord && r.Crc == file.Crc;
+            else if (file != null)
+                match = r => r is DbFileRecord && string.Equals(Slashed(((DbFileRecord)r).FullPath), Slashed(file.Pattern), StringComparison.OrdinalIgnoreCase);
+            else if (fx != null)
+                match = r => r is DbFxRecord && ((DbFxRecord)r).EngineGuid == fx.EngineId && ((DbFxRecord)r).EffectGuid == fx.OperatorId && ((DbFxRecord)r).UIGuid == fx.UIId;
+            else
+                throw new NotSupportedException();
+            DbRecord found = Where(match).FirstOrDefault();
+            recordId = found == null ? DbRecord.InvalidId : found.Id;
+            return found != null;
+        }
+
+        public bool FindRecord(DbRecordKeyPattern pattern, out Guid recordGuid)
+        {
+            uint recordId;
+            bool found = FindRecord(pattern, out recordId);
+            recordGuid = found ? Get(recordId).Guid : Guid.Empty;
+            return found;
+        }
+
+        public List<uint> FindSubRecords(uint superRecordId)
+        {
+            DbRecord super = Get(superRecordId);
+            if (super == null)
+                return new List<uint>();
+            return Ids(r => r is DbSubRecord && ((DbSubRecord)r).SuperRecordId == super.Guid);
+        }
+
+        public List<uint> FindRecordsMatchingQuickCrc(Guid quickCrc)
+        {
+            lock (_db.Lock)
+                return _db.QuickCrcs.Where(p => p.Value == quickCrc).Select(p => p.Key).OrderBy(id => id).ToList();
+        }
+
+        public uint FindRecordMatchingCrc(Guid crc)
+        {
+            DbRecord found = Where(r => r is DbFileRecord && r.Crc == crc).FirstOrDefault();
+            return found == null ? DbRecord.InvalidId : found.Id;
+        }
+
+        /// <summary>
+        /// The id of the record whose Guid the sub record names; InvalidId when there is none.
+        /// </summary>
+        public uint GetSuperRecord(DbSubRecord subRecord)
+        {
+            DbRecord found = subRecord == null ? null : Where(r => r.Guid == subRecord.SuperRecordId).FirstOrDefault();
+            return found == null ? DbRecord.InvalidId : found.Id;
+        }
+
+        public List<uint> Query(string queryExpression)
+        {
+            return Ids(QueryExpression.Parse(queryExpression));
+        }
+
+        public List<uint> QueryStoreResults(string queryExpression, int storedResultsId)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// The records of the query, sorted; the stand-in keeps no results for Locate.
+        /// </summary>
+        public List<uint> Query(string queryExpression, DbRecordSortKey level1SortKey, DbRecordSortOrder level1SortOrder,
+                                DbRecordSortKey level2SortKey, DbRecordSortOrder level2SortOrder, int queryResultsId)
+        {
+            return Sort(Query(queryExpression), level1SortKey, level1SortOrder, level2SortKey, level2SortOrder);
+        }
+
+        /// <summary>
+        /// Sorts by the first key, then by the second; Unsorted keeps the order. Ids of no record are left out.
+        /// </summary>
+        public List<uint> Sort(IEnumerable<uint> recordIds, DbRecordSortKey level1SortKey, DbRecordSortOrder level1SortOrder,
+                               DbRecordSortKey level2SortKey, DbRecordSortOrder level2SortOrder)
+        {
+            IEnumerable<DbRecord> records = recordIds.Select(Get).Where(r => r != null).ToList();
+            IOrderedEnumerable<DbRecord> sorted = records.OrderBy(r => 0);
+            foreach (var level in new[] { Tuple.Create(level1SortKey, level1SortOrder), Tuple.Create(level2SortKey, level2SortOrder) })
+            {
+                Func<DbRecord, IComparable> key = SortKey(level.Item1);
+                if (key != null)
+                    sorted = level.Item2 == DbRecordSortOrder.Descending ? sorted.ThenByDescending(key) : sorted.ThenBy(key);
+            }
+            return sorted.Select(r => r.Id).ToList();
+        }
+
+        public int Locate(int queryResultsId, uint recordId, LocateAction action)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool Qualify(uint recordId, string queryExpression)
+        {
+            return Qualify(new List<uint> { recordId }, queryExpression).Count > 0;
+        }
+
+        public IList<uint> Qualify(IList<uint> recordIds, string queryExpression)
+        {
+            Func<DbRecord, bool> test = QueryExpression.Parse(queryExpression);
+            return recordIds.Where(id => { DbRecord r = Get(id); return r != null && test(r); }).ToList();
+        }
+
+        public bool RecordExists(uint recordId)
+        {
+            return Get(recordId) != null;
+        }
+
+        /// <summary>
+        /// A database object of a copy of the record; null when there is none.
+        /// </summary>
+        public IDbObject GetDbObject(uint recordId)
+        {
+            DbRecord record = Get(recordId);
+            return record == null ? null : new DbObject(record);
+        }
+
+        public IDbObject GetDbObject(Guid recordGuid)
+        {
+            DbRecord found = Where(r => r.Guid == recordGuid).FirstOrDefault();
+            return found == null ? null : new DbObject(found);
+        }
+
+        public void RefreshDbObject(IDbObject dbObject)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void RefreshDbObject(IDbObject dbObject, AssetDbChangedEventArgs e)
+        {
+            throw new NotSupportedException();
+        }
+
+        public string GetRecordDocumentFileName(uint recordId)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IEnumerable<string> Tags
+        {
+            get { return GetSystemTags(null); }
+        }
+
+        public IEnumerable<string> RecentlyAddedTags
+        {
+            get { throw new NotSupportedException(); }
+        }
+
+        public IEnumerable<string> GetSystemTags(string systemTagId)
+        {
+            lock (_db.Lock)
+                return _db.TagsOf(systemTagId).ToList();
+        }
+
+        public IEnumerable<string> GetRecentlyAddedSystemTags(string systemTagId)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool QueryTag(string tag)
+        {
+            return QuerySystemTag(null, tag);
+        }
+
+        public bool QuerySystemTag(string systemTagId, string tag)
+        {
+            lock (_db.Lock)
+                return _db.TagsOf(systemTagId).Contains(tag);
+        }
+
+        public string GetGroupNameForRecord(uint recordId, DbRecordSortKey groupKey)
+        {
+            throw new NotSupportedException();
+        }
+
+        public string GetGroupNameForRecord(DbRecord record, DbRecordSortKey groupKey)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IList<GroupValueRange> GetGroupValueRangeForRecord(uint recordId, DbRecordSortKey groupKey)
+        {
+            throw new NotSupportedException();
+        }
+
+        public uint VirtualIdForGuid(Guid recordGuid)
+        {
+            throw new NotSupportedException();
+        }
+
+        public DbRecord GetVirtualRecord(uint recordId)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool GetRecordClipInOut(Guid recordGuid, out MTime clipIn, out MTime clipOut)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool GetSubRecordClipInOut(Guid masterGuid, int[] subIdPath, out MTime clipIn, out MTime clipOut)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool IsRecordLocked(Guid recordGuid)
+        {
+            throw new NotSupportedException();
+        }
+
+        private static Func<DbRecord, IComparable> SortKey(DbRecordSortKey key)
+        {
+            switch (key)
+            {
+                case DbRecordSortKey.Unsorted: return null;
+                case DbRecordSortKey.DisplayGroup: return r => r.DisplayGroupName ?? "";
+                case DbRecordSortKey.DisplayName: return r => r.DisplayName ?? "";
+                case DbRecordSortKey.Rating: return r => r.Rating;
+                case DbRecordSortKey.CreationDate: return r => r.CreationTime;
+                case DbRecordSortKey.ModifiedDate: return r => r.ModificationTime;
+                case DbRecordSortKey.FileSize: return r => r is DbFileRecord ? ((DbFileRecord)r).FileSize : 0;
+                case DbRecordSortKey.AssetType: return r => r.AssetType;
+                case DbRecordSortKey.FileExtension: return r => QueryExpression.FilePart(r, 2).FirstOrDefault() ?? "";
+                case DbRecordSortKey.Duration: return r => r.Duration.IsAssigned ? r.Duration.Seconds : -1;
+            }
+            throw new NotSupportedException();
+        }
+
+        private static string Slashed(string path)
+        {
+            return path == null ? null : path.Replace('\\', '/');
+        }
+
+        /// <summary>
+        /// A copy of the record of the id; null when there is none.
+        /// </summary>
+        private DbRecord Get(uint recordId)
+        {
+            lock (_db.Lock)
+            {
+                DbRecord record;
+                return _db.Records.TryGetValue(recordId, out record) ? AssetDb.Copy(record) : null;
+            }
+        }
+
+        /// <summary>
+        /// Copies of the records that match, in the order of their ids.
+        /// </summary>
+        private List<DbRecord> Where(Func<DbRecord, bool> match)
+        {
+            lock (_db.Lock)
+                return _db.Records.Values.Where(match).Select(AssetDb.Copy).ToList();
+        }
+
+        private List<uint> Ids(Func<DbRecord, bool> match)
+        {
+            lock (_db.Lock)
+                return _db.Records.Values.Where(match).Select(r => r.Id).ToList();
+        }
+    }
+}

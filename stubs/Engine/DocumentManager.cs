@@ -1,0 +1,91 @@
+// Stand-in for the native media engine, which is outside this code: its document manager. It
+// reads no project files (the engine's document formats are not in this code) and so holds no
+// documents; what the code calls of it answers that no document is there.
+using System;
+using System.Collections.Generic;
+using Braveren.TaltaNia;
+
+namespace EngineStandIn
+{
+    public class DocumentManager : IDocumentManager
+    {
+        public string Description
+        {
+            get { return "DocumentManager"; }
+        }
+
+        public IDocument GetDocument(uint documentId) { throw new NotSupportedException(); }
+
+        public IDocument GetDocument(ID documentObjectID) { throw new NotSupportedException(); }
+
+        public uint NewSequenceDocument(uint trackCount, VideoFormat videoFormat, AudioFormat audioFormat, string tempName) { throw new NotSupportedException(); }
+
+        public uint NewSequenceDocumentHDSKU(VideoFormat videoFormat, AudioFormat audioFormat, string tempName) { throw new NotSupportedException(); }
+
+        public uint NewDVDProjectDocument(uint trackCount, VideoFormat videoFormat, AudioFormat audioFormat, string tempName) { throw new NotSupportedException(); }
+
+        public uint NewDVDProjectDocumentHDSKU(VideoFormat videoFormat, AudioFormat audioFormat, string tempName) { throw new NotSupportedException(); }
+
+        public uint NewDVDProjectDocument( ID sequenceId, string tempName) { throw new NotSupportedException(); }
+
+        public uint NewSmartCollectionDocument(uint listCount, string tempName) { throw new NotSupportedException(); }
+
+        public uint NewExportCollectionDocument(uint sourceDocumentId, string tempName) { throw new NotSupportedException(); }
+
+        public uint NewObjectIDDocument(ID objectID) { throw new NotSupportedException(); }
+
+        public uint NewFXCollectionDocument(IList<IEffect> Effects) { throw new NotSupportedException(); }
+
+        public uint NewPlayableFXDocument(Guid engineGuid, Guid effectGuid, Guid uiGuid, int PresetID) { throw new NotSupportedException(); }
+
+        public uint NewPlayableFXCollectionDocument(Guid dbFXCollection) { throw new NotSupportedException(); }
+
+        /// <summary>
+        /// The stand-in reads no project files and keeps no documents: a record opens none.
+        /// </summary>
+        public IDocument OpenReadOnlyDocument(Guid dbRecord)
+        {
+            return null;
+        }
+
+        public IDocument OpenReadOnlyDocument(Guid superDbRecord, int[] subIdPath) { throw new NotSupportedException(); }
+
+        public IDocument OpenReadOnlyDocument(string filePath) { throw new NotSupportedException(); }
+
+        public uint OpenDocument(Guid dbRecord, bool bRecover) { throw new NotSupportedException(); }
+
+        public uint OpenDocument(Guid superDbRecord, int[] subIdPath) { throw new NotSupportedException(); }
+
+        public uint OpenDocument(string filePath, bool bRecover) { throw new NotSupportedException(); }
+
+        public uint CopyDocument(uint documentId) { throw new NotSupportedException(); }
+
+        public uint CopyAsSequenceDocument(uint documentId) { throw new NotSupportedException(); }
+
+        /// <summary>
+        /// No document is open, so there is none to close.
+        /// </summary>
+        public bool CloseDocument(uint documentId)
+        {
+            return false;
+        }
+
+        public bool SaveDocument(uint documentId, string filePath, bool move, bool overwrite, bool isTemporary) { throw new NotSupportedException(); }
+
+        public bool IsDocumentOpen(string file ) { throw new NotSupportedException(); }
+
+        public bool IsDocumentEdited(string file) { throw new NotSupportedException(); }
+
+        public bool SaveVariation(uint documentId, Guid dbRecord, out Guid dbSubRecord) { throw new NotSupportedException(); }
+
+        public bool SaveNewVariation(uint documentId, Guid dbRecord, out Guid dbSubRecord) { throw new NotSupportedException(); }
+
+        public bool SaveNewVariationOfEmbeddedObject(uint documentId, ID objectID, out Guid dbSubRecord) { throw new NotSupportedException(); }
+
+        public bool HasReplacement(Guid dbRecord) { throw new NotSupportedException(); }
+
+        public bool RemoveReplacement(Guid dbRecord) { throw new NotSupportedException(); }
+
+        public bool QueryDocumentClass(string filePath, out string type) { throw new NotSupportedException(); }
+    }
+}

@@ -1,0 +1,119 @@
+// Stand-in for the native media engine, which is outside this code: its effect manager. The
+// engine's effect plug-ins are not in this code, so it has no plug-in directories and no
+// operators: initialising the directories loads none, and tells each loading group as done. No
+// licence unlocks an effect: every operator counts as locked.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using Braveren.TaltaNia;
+
+namespace EngineStandIn
+{
+    public class EffectManager : IEffectManager
+    {
+        private readonly HashSet<OperatorLoadingPriority> _initialized = new HashSet<OperatorLoadingPriority>();
+
+        public string Description
+        {
+            get { return "EffectManager"; }
+        }
+
+        public event OperatorManagerPrioGroupInitializedHandler PrioGroupInitialized;
+        public event OperatorManagerPrioGroupInitializedHandler PostPrioGroupInitialized;
+
+        /// <summary>
+        /// Raised when the operators are reset; there are none to add, change or delete.
+        /// </summary>
+        public event OperatorManagerChangedEventHandler Changed;
+
+        public IList<string> Directories
+        {
+            get { return new List<string>(); }
+        }
+
+        /// <summary>
+        /// Loads the operators of the directories, group by group: there are none.
+        /// </summary>
+        public void InitializeDirectories(IList<string> Pathes)
+        {
+            foreach (OperatorLoadingPriority prio in new[] { OperatorLoadingPriority.System, OperatorLoadingPriority.Content })
+            {
+                bool bContinue = true;
+                List<string> directories = new List<string>(Pathes);
+                lock (_initialized)
+                    _initialized.Add(prio);
+                OperatorManagerPrioGroupInitializedHandler initialized = PrioGroupInitialized;
+                if (initialized != null)
+                    initialized(this, prio, directories, ref bContinue);
+                OperatorManagerPrioGroupInitializedHandler postInitialized = PostPrioGroupInitialized;
+                if (postInitialized != null)
+                    postInitialized(this, prio, directories, ref bContinue);
+                if (!bContinue)
+                    break;
+            }
+        }
+
+        public bool IsPrioGroupInitialized(OperatorLoadingPriority prio)
+        {
+            lock (_initialized)
+                return _initialized.Contains(prio);
+        }
+
+        /// <summary>
+        /// The directory holds no operators of the engine.
+        /// </summary>
+        public void UpdateDirectory(string Path)
+        {
+        }
+
+        public void ReEnumerateOperators()
+        {
+        }
+
+        /// <summary>
+        /// Forgets the operators and the loaded groups.
+        /// </summary>
+        public void Reset()
+        {
+            lock (_initialized)
+                _initialized.Clear();
+            OperatorManagerChangedEventHandler changed = Changed;
+            if (changed != null)
+                changed(this, OperatorChangedAction.ResetAll, null);
+        }
+
+        public bool IsLocked(OperatorId ID)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// No operator has an editor: there are none.
+        /// </summary>
+        public IOperatorEditorDescription GetEditorDescription(OperatorId ID)
+        {
+            return null;
+        }
+
+        public IEffect GetEffectInstance(OperatorId ID) { throw new NotSupportedException(); }
+        public IEffect GetEffectInstance(OperatorId ID, string PresetName) { throw new NotSupportedException(); }
+        public IEffect GetEffectInstance(OperatorId ID, int PresetID) { throw new NotSupportedException(); }
+        public object GetThumbnailSource(OperatorId ID, int presetId) { throw new NotSupportedException(); }
+        public Bitmap GetDefaultStreamBitmap(int streamNumber) { throw new NotSupportedException(); }
+        public IOperatorTypeDescription GetOperatorTypeDescription(OperatorId ID) { throw new NotSupportedException(); }
+        public IOperatorEditorDescription GetEditorDescription(OperatorId ID, int EditorID) { throw new NotSupportedException(); }
+        public IOperatorProperty GetOperatorProperties(OperatorId ID) { throw new NotSupportedException(); }
+        public IOperatorProperty GetOperatorProperties(OperatorId ID, int PresetID) { throw new NotSupportedException(); }
+        public IOperatorInputs GetOperatorInputs(OperatorId ID) { throw new NotSupportedException(); }
+        public IOperatorInitializationData GetInitializationData(OperatorId ID) { throw new NotSupportedException(); }
+        public IOperatorPreset GetPreset(OperatorId ID, int PresetID) { throw new NotSupportedException(); }
+        public int IsPresetOrDefault(IOperatorProperty iOP) { throw new NotSupportedException(); }
+        public int IsPresetOrDefault(IOperatorProperty iOP, int[] IgnoreParameterIds) { throw new NotSupportedException(); }
+        public string V1PluginPath { get { throw new NotSupportedException(); } }
+        public string V2PluginPath { get { throw new NotSupportedException(); } }
+        public string SystemAudioPath { get { throw new NotSupportedException(); } }
+        public string VSTPath { get { throw new NotSupportedException(); } }
+        public string SmartPath { get { throw new NotSupportedException(); } }
+        public string ContentPath { get { throw new NotSupportedException(); } }
+    }
+}

@@ -1,0 +1,61 @@
+// Stand-in for the native media engine, which is outside this code: the extender that publishes
+// the engine's services, and starts and shuts down the engine and its asset database.
+using Braveren.AppFramework;
+using Braveren.TaltaNia;
+using Braveren.TaltaNia.AssetDb;
+
+namespace EngineStandIn
+{
+    public class EngineRegistration : ExtenderRegistration
+    {
+        private static readonly string[] publish =
+        {
+            "IAssetTypeRegistry", "IAssetDb", "IAssetDbQuery", "IMediaManager", "IDocumentManager", "IFileMetaDataAccess", "IStringTranslator",
+            "IEffectManager", "IArchiverService",
+            "IDocumentMgr",     // the desktop's name for the document manager
+            "ISystem", "IOperatorManager", "ICache",
+        };
+
+        private AssetDb _assetDb;
+        private EngineSystem _system;
+
+        public override Error GetDependencies(out string[] depending, out string[] publishing)
+        {
+            depending = new string[0];
+            publishing = publish;
+            return Error.NoError;
+        }
+
+        /// <summary>
+        /// The type registry goes first: the records read it when their type is first used.
+        /// </summary>
+        public override Error Init()
+        {
+            PublicInterface.Publish<IAssetTypeRegistry>(new AssetTypeRegistry());
+            _assetDb = new AssetDb();
+            PublicInterface.Publish<IAssetDb>(_assetDb);
+            PublicInterface.Publish<IAssetDbQuery>(new AssetDbQuery(_assetDb));
+            PublicInterface.Publish<IMediaManager>(new MediaManager());
+            PublicInterface.Publish<IDocumentManager>(new DocumentManager());
+            PublicInterface.Publish<IFileMetaDataAccess>(new FileMetaDataAccess());
+            PublicInterface.Publish<IStringTranslator>(new StringTranslator());
+            PublicInterface.Publish<IEffectManager>(new EffectManager());
+            PublicInterface.Publish<IArchiverService>(new ArchiverService());
+            PublicInterface.Publish<IOperatorManager>(new OperatorManager());
+            PublicInterface.Publish<ICache>(new ThumbnailCache());
+            _system = new EngineSystem();
+            PublicInterface.Publish<ISystem>(_system);
+            _assetDb.StartUp();
+            // Nothing else in the program starts the engine: it is started with its extender.
+            _system.Start();
+            return Error.NoError;
+        }
+
+        public override Error ShutDown()
+        {
+            _system.Shutdown();
+            _assetDb.ShutDown();
+            return Error.NoError;
+        }
+    }
+}

@@ -1,0 +1,96 @@
+namespace NGStudio.Tests
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using Braveren.AppFramework;
+    using Braveren.TaltaNia.AssetDb;
+    using EngineStandIn;
+    using Xunit;
+
+    /// <summary>
+    /// The tests that start the engine's extender: each publishes a fresh engine, so they don't
+    /// run beside other tests.
+    /// </summary>
+    [CollectionDefinition("Engine", DisableParallelization = true)]
+    public class EngineCollection
+    {
+    }
+
+    [Collection("Engine")]
+    public class AssetDbTests
+    {
+        private readonly IAssetDb _db;
+        private readonly IAssetDbQuery _query;
+        private readonly IAssetTypeRegistry _types;
+
+        public AssetDbTests()
+        {
+            Assert.Equal(ExtenderRegistration.Error.NoError, new EngineRegistration().Init());
+            _db = PublicInterface.Get<IAssetDb>();
+            _query = PublicInterface.Get<IAssetDbQuery>();
+            _types = PublicInterface.Get<IAssetTypeRegistry>();
+        }
+
+        private static string Select(string field, string condition, object value)
+        {
+            return "<SELECT FIELD=\"" + field + "\" CONDITION=\"" + condition + "\">" + value + "</SELECT>";
+        }
+
+        [Fact]
+        public void File_record_is_found_goes_offline_when_its_file_goes_and_its_sub_record_finds_it()
+        {
+            List<AssetDbChangedAction> changes = new List<AssetDbChangedAction>();
+            _query.AssetDbChanged += (sender, e) => changes.Add(e.Action);
+            string dir = Path.Combine(Path.GetTempPath(), "assetdb-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string path = Path.Combine(dir, "clip.mp4");
+            File.WriteAllText(path, "frames");
+
+            DbFileRecord record = new DbFileRecord(_types.GetTypeIdByName("Video"), path);
+            Assert.True(_query.IsRunning);
+            Assert.True(_db.AddRecord(record));
+            DbSubRecord scene = new DbSubRecord(record.AssetType, record.Guid, new[] { 1 });
+            Assert.True(_db.AddRecord(scene));
+
+            uint id;
+            Assert.True(_query.FindRecord(new DbFileRecordKeyPattern(path), out id));
+            Assert.Equal(record.Id, id);
+            Assert.Equal(new List<uint> { scene.Id }, _query.FindSubRecords(id));
+            DbFileRecord stored = (DbFileRecord)((DbSubRecord)_query.GetDbObject(scene.Id).Record).SuperRecord;
+            Assert.Equal("clip.mp4", stored.DisplayName);
+
+            Directory.Delete(dir, true);
+            stored.UpdateOfflineStatus();
+            Assert.Equal(new List<uint> { id }, _query.Query(Select("Status", "TST", 1)));
+            Assert.True(_db.RemoveRecord(id));
+            Assert.Null(_query.GetDbObject(id));
+            Assert.False(_query.FindRecord(new DbFileRecordKeyPattern(path), out id));
+            Assert.Equal(new List<AssetDbChangedAction> { AssetDbChangedAction.RecordAdded, AssetDbChangedAction.RecordAdded, AssetDbChangedAction.RecordChanged, AssetDbChangedAction.RecordDeleted }, changes);
+        }
+
+        [Fact]
+        public void Queries_select_by_field_and_condition_and_combine_with_and_or()
+        {
+            uint picture = _types.GetTypeIdByName("Picture");
+            uint video = _types.GetTypeIdByName("Video");
+            DbFileRecord beach = new DbFileRecord(picture, @"C:\Media\Trip\beach.jpg") { StatusFlags = DbRecordStatusFlags.Offline | DbRecordStatusFlags.Hidden };
+            DbFileRecord dive = new DbFileRecord(video, @"C:\Media\Trip\Day 2\dive.mp4") { Crc = Guid.NewGuid() };
+            DbFxRecord fade = new DbFxRecord(_types.GetTypeIdByName("Transition"), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), "Fade") { TypeFlags = DbEffectTypeFlags.Video | DbEffectTypeFlags.UseAsTransition };
+            foreach (DbRecord record in new DbRecord[] { beach, dive, fade })
+                _db.AddRecord(record);
+
+            Assert.Equal(new List<uint> { beach.Id }, _query.Query(Select("DataType", "EQU", picture)));
+            Assert.Equal(new List<uint> { beach.Id }, _query.Query(Select("Status", "TST", "00000003")));
+            Assert.Equal(new List<uint> { dive.Id, fade.Id }, _query.Query(Select("Status", "TNT", "00000002")));
+            Assert.Equal(new List<uint> { fade.Id }, _query.Query(Select("FX.TypeFlags", "TST", "41")));
+            Assert.Equal(new List<uint> { dive.Id }, _query.Query(Select("File.CRC", "EQU", dive.Crc.ToString("D"))));
+            // A folder and what is below it, as the asset watcher asks for the file records of a folder.
+            string folder = "<AND><OR>" + Select("DataType", "EQU", picture) + Select("DataType", "EQU", video) + "</OR>"
+                          + "<OR>" + Select("File.Path", "EQU", "C:/Media/Trip") + Select("File.Path", "PEQ", "C:/Media/Trip/") + "</OR></AND>";
+            Assert.Equal(new List<uint> { beach.Id, dive.Id }, _query.Query(folder));
+            Assert.Equal(new List<uint> { beach.Id, dive.Id, fade.Id }, _query.Query("<SELECT />"));
+            Assert.Throws<ArgumentException>(() => _query.Query(Select("Colour", "EQU", "red")));
+        }
+    }
+}

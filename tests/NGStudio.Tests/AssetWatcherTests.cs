@@ -1,0 +1,152 @@
+namespace NGStudio.Tests
+{
+    using System;
+    using System.Collections.Concurrent;
+    using System.IO;
+    using System.Linq;
+    using Braveren.AppFramework;
+    using Braveren.TaltaNia.AssetDb;
+    using Braveren.TaltaNia.AssetWatcherService;
+    using Xunit;
+
+    /// <summary>
+    /// The asset watcher service (parts 020, 031, 001, 017), started with the engine stand-in as
+    /// the program's start joins them, on a watch folder made for the test.
+    /// </summary>
+    [Collection("Engine")]
+    public class AssetWatcherTests : IDisposable
+    {
+        /// <summary>
+        /// The desktop publishes the statistics the folder watchers read; it is not started here:
+        /// nobody has been active for a long time.
+        /// </summary>
+        private class IdleStatistics : IStatistics
+        {
+            public string Description { get { return "IdleStatistics"; } }
+            public double GetLastActivity(ActivityType type) { return double.MaxValue; }
+            public MemoryInfo GetMemoryInfo() { throw new NotSupportedException(); }
+        }
+
+        private readonly ExtenderHost _host = new ExtenderHost();
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "watcher-" + Guid.NewGuid().ToString("N"));
+        private readonly BlockingCollection<AssetWatcherActivityEventArgs> _activities = new BlockingCollection<AssetWatcherActivityEventArgs>();
+        private readonly IAssetWatcherService _service;
+        private readonly IAssetDbImport _importer;
+        private readonly IAssetDbQuery _query;
+
+        public AssetWatcherTests()
+        {
+            Directory.CreateDirectory(_folder);
+            PublicInterface.Publish<IStatistics>(new IdleStatistics());
+            _host.Start(Extenders.TypeNames.Where(n => n.StartsWith("EngineStandIn.") || n.StartsWith("Braveren.TaltaNia.AssetWatcherService.")));
+            _service = PublicInterface.Get<IAssetWatcherService>();
+            _importer = PublicInterface.Get<IAssetDbImport>();
+            _query = PublicInterface.Get<IAssetDbQuery>();
+            _service.WatcherActivity += (sender, e) => _activities.Add(e);
+        }
+
+        public void Dispose()
+        {
+            _host.ShutDown();
+            Directory.Delete(_folder, true);
+        }
+
+        /// <summary>
+        /// Waits for the watchers to report the activity for the file.
+        /// </summary>
+        private void WaitFor(AssetWatcherActivity activity, string path)
+        {
+            AssetWatcherActivityEventArgs e;
+            do
+                Assert.True(_activities.TryTake(out e, 10000), activity + " " + path + " was not reported");
+            while (e.Activity != activity || e.AssetDescription != path);
+        }
+
+        private string NewFile(string name)
+        {
+            string path = Path.Combine(_folder, name);
+            File.WriteAllText(path, name);
+            return path;
+        }
+
+        private DbFileRecord Record(string path)
+        {
+            uint id;
+            return _query.FindRecord(new DbFileRecordKeyPattern(path), out id) ? (DbFileRecord)_query.GetDbObject(id).Record : null;
+        }
+
+        /// <summary>
+        /// Adds the folder to the watch folders and starts watching again, as the watch folder
+        /// settings do.
+        /// </summary>
+        private void WatchFolder()
+        {
+            IFolderWatcher watcher = (IFolderWatcher)_service.GetWatcherByName("watchfolders");
+            Assert.Equal(FolderWatcherError.None, watcher.AddFolder(_folder, FolderWatcherOptions.Recursive | FolderWatcherOptions.WatchAllMediaFiles));
+            watcher.Start(AssetWatcherStartupMode.Normal);
+        }
+
+        [Fact]
+        public void Media_files_of_a_watch_folder_are_imported_into_the_asset_db_and_reported()
+        {
+            ConcurrentQueue<ImportFileStage> stages = new ConcurrentQueue<ImportFileStage>();
+            _importer.ImportStatusChanged += (sender, e) => stages.Enqueue(e.Stage);
+            string beach = NewFile("beach.jpg");
+
+            WatchFolder();
+            WaitFor(AssetWatcherActivity.AssetAdded, beach);
+            string dive = NewFile("dive.mp4");
+            WaitFor(AssetWatcherActivity.AssetAdded, dive);
+
+            IAssetTypeRegistry types = PublicInterface.Get<IAssetTypeRegistry>();
+            Assert.Equal(types.GetTypeIdByName("Picture"), Record(beach).AssetType);
+            Assert.Equal(types.GetTypeIdByName("Video"), Record(dive).AssetType);
+            Assert.Equal(DbRecordStatusFlags.None, Record(dive).StatusFlags & (DbRecordStatusFlags.Pending | DbRecordStatusFlags.ContentUpdated));
+            Assert.Equal(new[] { ImportFileStage.CheckingChanges, ImportFileStage.Adding, ImportFileStage.Updating, ImportFileStage.Finished },
+                stages.Distinct().ToArray());
+            Assert.Equal(AssetDbImportCheckResult.DbEntryExists | AssetDbImportCheckResult.FileExists, _importer.IsFileAlreadyImported(dive, false));
+        }
+
+        [Fact]
+        public void A_file_that_vanishes_keeps_its_record_offline()
+        {
+            WatchFolder();
+            string beach = NewFile("beach.jpg");
+            WaitFor(AssetWatcherActivity.AssetAdded, beach);
+
+            File.Delete(beach);
+            WaitFor(AssetWatcherActivity.AssetRemoved, beach);
+            WaitFor(AssetWatcherActivity.AssetUpdated, beach);
+            Assert.Equal(DbRecordStatusFlags.Offline, Record(beach).StatusFlags & DbRecordStatusFlags.Offline);
+            Assert.Equal(AssetDbImportCheckResult.DbEntryExists, _importer.IsFileAlreadyImported(beach, false));
+            DbFileRecord record = null;
+            Assert.False(_importer.ImportFile(beach, false, ref record));
+        }
+
+        [Fact]
+        public void Only_supported_media_of_the_watched_kinds_are_imported()
+        {
+            string notes = NewFile("notes.txt");
+            string song = NewFile("song.wav");
+            string clip = NewFile("clip.mp4");
+
+            Assert.False(_importer.IsSupportedMediaFile(notes, FolderWatcherOptions.WatchAllMediaFiles));
+            Assert.False(_importer.IsSupportedMediaFile(song, FolderWatcherOptions.WatchPictureFiles | FolderWatcherOptions.WatchVideoFiles));
+            Assert.True(_importer.IsSupportedMediaFile(song, FolderWatcherOptions.WatchAudioFiles));
+            Assert.False(_importer.IsSupportedMediaFile(clip, FolderWatcherOptions.WatchPictureFiles));
+            Assert.True(_importer.IsSupportedMediaFile(clip, FolderWatcherOptions.WatchVideoFiles));
+            DbFileRecord record = null;
+            Assert.False(_importer.ImportFile(notes, false, ref record));
+            Assert.Null(Record(notes));
+        }
+
+        [Fact]
+        public void The_unlicensed_library_puts_no_OEM_restriction_on_effects_and_sound_effects()
+        {
+            Assert.False(AssetOEMRestrictions.InOEMMode);
+            Assert.False(AssetOEMRestrictions.SoundEffectIsOEMRestricted(Path.Combine(_folder, "Thunder.wav")));
+            Assert.False(AssetOEMRestrictions.OperatorIsOEMRestricted(new Braveren.TaltaNia.OperatorId(Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid())));
+            Assert.False(_importer.IsMediaFileFeatureLocked(NewFile("dive.mp4")));
+        }
+    }
+}
