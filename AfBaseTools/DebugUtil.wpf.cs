@@ -46,7 +46,7 @@ namespace Braveren.AppFramework
     /// Times a block: created with "using", it writes the block's text and its duration in
     /// milliseconds to the debug output when disposed.
     /// </summary>
-    public sealed class GBMess : IDisposable
+    public sealed partial class GBMess : IDisposable
     {
         private readonly uint _user;
         private readonly uint _level;

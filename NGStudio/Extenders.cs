@@ -15,6 +15,12 @@ namespace NGStudio
 			"Braveren.TaltaNia.AssetWatcherService.AssetWatcherServiceRegistration, Braveren.TaltaNia.AssetWatcherService",	// 031: asset watcher service, asset DB import
 			"Braveren.TaltaNia.AssetWatcherService.AssetWatchersRegistration, Braveren.TaltaNia.AssetWatcherService",	// 001: folder, sound effect, effect and DB entry watchers
 			"Braveren.TaltaNia.AssetWatcherService.DbThumbnailCreatorRegistration, Braveren.TaltaNia.AssetWatcherService",	// 017: thumbnail creator
+			"Braveren.NGStudio.ElromexTools.EditorModelManager, X_ElromexTools",	// 038: editor model manager
+			"Braveren.NGStudio.ElromexTools.PixieHandlerRegistration, X_ElromexTools",	// 038: licence features (Pixie), ElromexTools resources
+			"Braveren.NGStudio.ElromexTools.ErrorHandlerRegistration, X_ElromexTools",	// 038: error handler
+			"Braveren.NGStudio.ElromexTools.FindWin32FontNamesRegistration, X_ElromexTools",	// 038: Win32 font names
+			"Braveren.NGStudio.EditorComponents.ControlPanelComponents.ControlPanelRegistration, X_ControlPanel",	// 022: control panel (settings pages)
+			"Braveren.NGStudio.EditorComponents.Util.EditorComponentsUtilRegistration, X_EditorComponentsUtil",	// 023: pan/zoom, bottom bar, info player commands and strings
 		};
 	}
 }

@@ -24,6 +24,17 @@ namespace Braveren.NGStudio.Api
         BeforeAfter = 0x1000,
         ZoomPanel = 0x2000,
         Navigator = 0x4000,
+        // The clip and marker panels of the bottom bar (EditorBottomBarVisibilityConverter).
+        ClipInfo = 0x10000,
+        ClipInPoint = 0x20000,
+        ClipOutPoint = 0x40000,
+        ClipLength = 0x80000,
+        ClipTypeIndication = 0x100000,
+        PlayDirection = 0x200000,
+        MarkerActionsOut = 0x400000,
+        MarkerActionsScreenComment = 0x800000,
+        OutputIndication = 0x1000000,
+        QuickRenderOutputData = 0x2000000,
 
         RotateBoth = RotateLeft | RotateRight,
         OkCancel = Ok | Cancel,

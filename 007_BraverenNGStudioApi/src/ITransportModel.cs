@@ -40,6 +40,9 @@ namespace Braveren.NGStudio.Api
         TrimPlayPause       = 0x008000,
         ModeSwitcher        = 0x010000,
         DoNotShowSwitcher   = 0x020000,
+        ASSET_TC            = 0x040000,     // the asset's time code
+        ASSET_DESCRIPTION   = 0x080000,     // the asset's description
+        VISIBLE             = 0x100000,     // the transport is shown
         /// <summary>
         /// Presets are OR-combinations of the single bits, e.g. Essential 0x52 = ShortJump 0x02 |
         /// PlayPause 0x10 | JogShuttle 0x40.

@@ -100,7 +100,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
         public static readonly DependencyProperty PlacementProperty =
             DependencyProperty.RegisterAttached("Placement", typeof(BrowserItemToolPlacement),
                 typeof(BrowserItemThumbnailToolPanel),
-                    new FrameworkPropertyMetadata(BrowserItemToolPlacement.Center, FrameworkPropertyMetadataOptions.AffectsMeasure));
+                    new FrameworkPropertyMetadata(BrowserItemToolPlacement.InnerCenter, FrameworkPropertyMetadataOptions.AffectsMeasure));
 
         /// <summary>
         /// Sets the SlotPosition attached property.  This attached property
@@ -243,7 +243,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             foreach (UIElement child in Children)
             {
                 if ((BrowserItemToolPlacement)child.GetValue(PlacementProperty) == 
-                    BrowserItemToolPlacement.Center)
+                    BrowserItemToolPlacement.InnerCenter)
                 {
                     GridLength toolWidthValue = (GridLength)child.GetValue(ToolWidthProperty);
                     GridLength toolHeightValue = (GridLength)child.GetValue(ToolHeightProperty);
@@ -304,13 +304,13 @@ namespace Braveren.NGStudio.EditorComponents.Util
                 BrowserItemToolPlacement placement = (BrowserItemToolPlacement)child.GetValue(PlacementProperty);
                 switch (placement)
                 {
-                    case BrowserItemToolPlacement.LeftSide:
+                    case BrowserItemToolPlacement.InnerLeft:
                         // Side tools never get less than their MinWidth or MinHeight, even if that
                         // is more than the slot size.
                         child.Measure(new Size(Math.Max(availableSize.Width - horizontalSum, minWidth), 
                             Math.Max(leftSideSlotHeight, minHeight)));
                         break;
-                    case BrowserItemToolPlacement.RightSide:
+                    case BrowserItemToolPlacement.InnerRight:
                         child.Measure(new Size(Math.Max(availableSize.Width - horizontalSum, minWidth), 
                             Math.Max(rightSideSlotHeight, minHeight)));
                         break;
@@ -318,11 +318,11 @@ namespace Braveren.NGStudio.EditorComponents.Util
 
                 switch ((BrowserItemToolPlacement)child.GetValue(PlacementProperty))
                 {
-                    case BrowserItemToolPlacement.LeftSide:
+                    case BrowserItemToolPlacement.InnerLeft:
                         innerLeftSideMaxWidth = Math.Max(innerLeftSideMaxWidth, child.DesiredSize.Width);
                         innerLeftSideSumHeight += child.DesiredSize.Height;
                         break;
-                    case BrowserItemToolPlacement.RightSide:
+                    case BrowserItemToolPlacement.InnerRight:
                         innerRightSideMaxWidth = Math.Max(innerRightSideMaxWidth, child.DesiredSize.Width);
                         innerRightSideSumHeight += child.DesiredSize.Height;
                         break;
@@ -428,14 +428,14 @@ namespace Braveren.NGStudio.EditorComponents.Util
                             Math.Max(finalSize.Height - _measuredBorderThicknessBottom, 0),
                             childWidth, _measuredBorderThicknessBottom));
                         break;
-                    case BrowserItemToolPlacement.Center:
+                    case BrowserItemToolPlacement.InnerCenter:
                         child.Arrange(new Rect(
                             Math.Max(Math.Round(BorderThickness.Left + (innerAreaWidthTotal - child.DesiredSize.Width) / 2), 0),
                             Math.Max(Math.Round(_measuredBorderThicknessTop + 
                                 (innerAreaHeightTotal - child.DesiredSize.Height) / 2), 0),
                             child.DesiredSize.Width, child.DesiredSize.Height));
                         break;
-                    case BrowserItemToolPlacement.LeftSide:
+                    case BrowserItemToolPlacement.InnerLeft:
                         int leftIndex = (int)child.GetValue(SlotPositionProperty);
                         double leftY;
                         // A top-aligned side tool starts at the top of its slot. Any other
@@ -450,7 +450,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
                             leftY,
                             child.DesiredSize.Width, child.DesiredSize.Height));
                         break;
-                    case BrowserItemToolPlacement.RightSide:
+                    case BrowserItemToolPlacement.InnerRight:
                         int rightIndex = (int)child.GetValue(SlotPositionProperty);
                         double rightY;
                         if (isVaTop)

@@ -12,7 +12,6 @@ using Braveren.AppFramework.WPF;
 using Braveren.TaltaNia;
 
 using Braveren.AppFramework.WPF.Controls;
-using Braveren.NGStudio.Api.Keyboard;
 
 using Braveren.TaltaNia.AssetDb;
 using Braveren.NGStudio.Api;
@@ -45,6 +44,10 @@ namespace Braveren.NGStudio.EditorComponents.Util
         public bool IsPlaying { get { return _previewModel != null && _previewModel.IsPlaying; } }
         public bool IsClipLoaded { get { return _previewModel != null && _previewModel.M_Player.IsAssetLoaded; } }
         public bool IsShowingAudioPreview { get; set; }
+        // Set by the owner while the preview runs in safe mode; it then sets the preview up itself.
+        public bool InSafeMode { get; set; }
+        // True while the player model is being created and initialized.
+        public bool IsInitializing { get; private set; }
         public System.Windows.Size OriginalSize
         {
             get
@@ -136,7 +139,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             DbFxRecord dbFxRecord = record as DbFxRecord;
             if (dbFxRecord != null)
             {
-                if ((dbFxRecord.TypeFlags & DbFxRecord.TypeFlag.Transition) != 0)
+                if ((dbFxRecord.TypeFlags & DbEffectTypeFlags.UseAsTransition) != 0)
                     return false;
             }
             return true;
@@ -319,7 +322,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             // the clip and document checks. If nothing matches, the flag is still cleared.
             if (!this._needSetClip) return;
             InitPreviewModel();
-            if (PreviewedDbItem != null && ((PreviewedDbItem.Record.StatusFlags & DbRecord.StatusFlag.Offline)) == 0)
+            if (PreviewedDbItem != null && ((PreviewedDbItem.Record.StatusFlags & DbRecordStatusFlags.Offline)) == 0)
             {
                 this._previewModel.SetClip(PreviewedDbItem);
             }
@@ -369,12 +372,14 @@ namespace Braveren.NGStudio.EditorComponents.Util
             if (_previewModel != null) return;
 
             this._previewModel = ClassTypeImplementingInterface.CreateInstance<IPreviewMediaPlayerModel>();
-            this._previewModel.Initialize(new MVCInfo());
+            IsInitializing = true;
+            try { this._previewModel.Initialize(new MVCInfo()); }
+            finally { IsInitializing = false; }
             _previewModel.M_Player.EnableDoubleClick = true;
-            _previewModel.M_Player.PlaybackQualityMode = PlaybackQuality.FourFourFour;
+            _previewModel.M_Player.PlaybackQualityMode = PlaybackQuality.PQ_Editing;
 
             if (_Force2D)
-                _previewModel.M_Player.PlaybackDisplayMode = PlaybackDisplayMode.D2D;
+                _previewModel.M_Player.PlaybackDisplayMode = PlaybackDisplayMode.PS_Stereo_Force2D;
 
             this._previewModel.PropertyChanged += OnPreviewModelPropertyChanged;
             // A newly created model has no clip yet, so the current item has to be loaded again.

@@ -312,9 +312,9 @@ namespace Braveren.NGStudio.EditorComponents.Util
             IImageSource source = imgSrc as IImageSource;
             _delayLoadDefault = delayLoadDefault;
 
-            // NormalPriority keeps the current bitmap on screen while loading; other options start
+            // Reload keeps the current bitmap on screen while loading; other options start
             // from nothing.
-            ImageSource newImgSource = loadOptions == DelayImageLoadOptions.NormalPriority ? _bitmapSource : null;
+            ImageSource newImgSource = loadOptions == DelayImageLoadOptions.Reload ? _bitmapSource : null;
 
             bool useLowQualityThumb = UseLowQualityThumb();
             bool bupgradeLowResToHiRes = true;
@@ -339,7 +339,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
                 }
 
                 // if we are loading large thumbnail, we dont need to load a lowest quality first
-                if (loadOptions == DelayImageLoadOptions.NormalPriority && ThumbnailWidth > SMALL_THUMB_SIZE)
+                if (loadOptions == DelayImageLoadOptions.Reload && ThumbnailWidth > SMALL_THUMB_SIZE)
                 {
                     useLowQualityThumb = false;
                 }

@@ -10,7 +10,6 @@ using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
-using Braveren.TaltaNia.ServiceExtensions;
 using System.Collections.ObjectModel;
 
 
@@ -564,9 +563,9 @@ namespace Braveren.NGStudio.EditorComponents.Util
                     {
                         // Setup the model.
                         _previewModel.M_Player.ForceCPUDisplay = true;
-                        _previewModel.M_Player.ForceDisplayQuality = RTDisplayQuality.Best;
-                        _previewModel.M_Player.PlaybackQualityMode = PlaybackQuality.Fastest;
-                        _previewModel.M_Player.PlaybackDisplayMode = PlaybackDisplayMode.Classic;
+                        _previewModel.M_Player.ForceDisplayQuality = RTDisplayQuality.DQ_Full;
+                        _previewModel.M_Player.PlaybackQualityMode = PlaybackQuality.PQ_Preview;
+                        _previewModel.M_Player.PlaybackDisplayMode = PlaybackDisplayMode.PS_Default;
                     }
                 }         
             }
@@ -598,14 +597,14 @@ namespace Braveren.NGStudio.EditorComponents.Util
         {
             if (_previewModel != null)
             {
-                ObjectType oType = ObjectType.Input;
+                ObjectType oType = ObjectType.NGObject;
                 if (_previewModel.M_Player != null && _previewModel.M_Player.Clip != null)
                 {
                     oType = _previewModel.M_Player.Clip.ObjectType;
                 }
                 // A clip whose object type is an editing group is left loaded when the pointer
                 // leaves. Any other type is released.
-                if (oType != ObjectType.EditingGroup)
+                if (oType != ObjectType.Sequence)
                 {
                     DoDeActivatePreviewModel();
                 }

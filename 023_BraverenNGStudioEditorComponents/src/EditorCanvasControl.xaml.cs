@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Markup;
-using Braveren.NGStudio.Services;
 
 namespace Braveren.NGStudio.EditorComponents.Util
 {

@@ -18,7 +18,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
         /// default(SoloContextMode) until a menu item or a toggle to AUTO sets it.
         /// </summary>
         private SoloContextMode _SelectedSoloMode;
-        private SoloContextMode _PreviewCompositingMode = SoloContextMode.AUTO;
+        private SoloContextMode _PreviewCompositingMode = SoloContextMode.All;
         #endregion
 
         #region interface INotifyPropertyChanged
@@ -71,9 +71,9 @@ namespace Braveren.NGStudio.EditorComponents.Util
                 if (_PreviewCompositingMode != value)
                 {
                     _PreviewCompositingMode = value;
-                    btn.State = (_PreviewCompositingMode == SoloContextMode.AUTO) ? 0 : 1;
+                    btn.State = (_PreviewCompositingMode == SoloContextMode.All) ? 0 : 1;
                     // Hidden rather than Collapsed, so the arrow keeps its layout space in AUTO.
-                    arrow.Visibility = (_PreviewCompositingMode == SoloContextMode.AUTO) ?
+                    arrow.Visibility = (_PreviewCompositingMode == SoloContextMode.All) ?
                         Visibility.Hidden : Visibility.Visible;
 
                     // Runs after the button state is updated, and only if the command accepts the
@@ -101,7 +101,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
                     break;
                 case 1:
                     _SelectedSoloMode = PreviewCompositingMode;
-                    PreviewCompositingMode = SoloContextMode.AUTO;
+                    PreviewCompositingMode = SoloContextMode.All;
                     break;
                 default:
                     break;
@@ -115,7 +115,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
         {
             // A menu choice is always remembered but is applied at once only in state 1; in state
             // 0 it takes effect on the next button click.
-            _SelectedSoloMode = SoloContextMode.UPSTREAM;
+            _SelectedSoloMode = SoloContextMode.SourceAndBackground;
             // change preview composite state directly, if is should be enabled in
             // the moment.
             if (btn.State == 1)
@@ -124,7 +124,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
 
         private void Solo_Click(object sender, RoutedEventArgs e)
         {
-            _SelectedSoloMode = SoloContextMode.OFF;
+            _SelectedSoloMode = SoloContextMode.Solo;
             // change preview composite state directly, if is should be enabled in
             // the moment.
             if (btn.State == 1)
@@ -133,7 +133,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
 
         private void TrackComposite_Click(object sender, RoutedEventArgs e)
         {
-            _SelectedSoloMode = SoloContextMode.UPSTREAM_TRACK;
+            _SelectedSoloMode = SoloContextMode.TrackAndBackground;
             // change preview composite state directly, if is should be enabled in
             // the moment.
             if (btn.State == 1)
@@ -142,7 +142,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
 
         private void Track_Click(object sender, RoutedEventArgs e)
         {
-            _SelectedSoloMode = SoloContextMode.TRACK;
+            _SelectedSoloMode = SoloContextMode.Track;
             // change preview composite state directly, if is should be enabled in
             // the moment.
             if (btn.State == 1)
@@ -162,10 +162,10 @@ namespace Braveren.NGStudio.EditorComponents.Util
         private void cm_Opened(object sender, RoutedEventArgs e)
         {
             // Check marks follow the current mode, so in AUTO none is checked.
-            SoloComposite.IsChecked = (PreviewCompositingMode == SoloContextMode.UPSTREAM);
-            Solo.IsChecked = (PreviewCompositingMode == SoloContextMode.OFF);
-            Track.IsChecked = (PreviewCompositingMode == SoloContextMode.TRACK);
-            TrackComposite.IsChecked = (PreviewCompositingMode == SoloContextMode.UPSTREAM_TRACK);
+            SoloComposite.IsChecked = (PreviewCompositingMode == SoloContextMode.SourceAndBackground);
+            Solo.IsChecked = (PreviewCompositingMode == SoloContextMode.Solo);
+            Track.IsChecked = (PreviewCompositingMode == SoloContextMode.Track);
+            TrackComposite.IsChecked = (PreviewCompositingMode == SoloContextMode.TrackAndBackground);
 
             // Anchors the menu below btn, including when it is opened from the arrow.
             cm.PlacementTarget = btn;

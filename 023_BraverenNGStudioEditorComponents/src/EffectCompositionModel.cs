@@ -62,7 +62,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
                 {
                     // Built lazily with every category checked, so the first read of EditBag shows
                     // all effects as selected.
-                    BagFromEffects(SourceCategories.SourceCategories_AnySource);
+                    BagFromEffects(SourceCategories.AV);
                 }
 
                 return _editBag;
@@ -111,19 +111,19 @@ namespace Braveren.NGStudio.EditorComponents.Util
                         SourceCategories sc = cat.Categories;
                         // An effect flagged as both video and audio only goes under video, because
                         // the audio branch is an else.
-                        if ((sc & SourceCategories.SourceCategories_Video) == SourceCategories.SourceCategories_Video)
+                        if ((sc & SourceCategories.Video) == SourceCategories.Video)
                         {
                             ValuePropertyBool vpb = new ValuePropertyBool(i.ToString(), ief.Name, "",
-                                (checkedCats & SourceCategories.SourceCategories_Video) ==
-                                SourceCategories.SourceCategories_Video, true, true);
+                                (checkedCats & SourceCategories.Video) ==
+                                SourceCategories.Video, true, true, false);
                             vidEffs.Add(vpb);
                             addVid = true;
                         }
-                        else if ((sc & SourceCategories.SourceCategories_Audio) == SourceCategories.SourceCategories_Audio)
+                        else if ((sc & SourceCategories.Audio) == SourceCategories.Audio)
                         {
                             ValuePropertyBool vpb = new ValuePropertyBool(i.ToString(), ief.Name, "",
-                                (checkedCats & SourceCategories.SourceCategories_Audio) ==
-                                SourceCategories.SourceCategories_Audio, true, true);
+                                (checkedCats & SourceCategories.Audio) ==
+                                SourceCategories.Audio, true, true, false);
                             audEffs.Add(vpb);
                             addAud = true;
                         }
@@ -167,7 +167,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
         {
             if (param is ValuePropertyBag)
             {
-                foreach (ValuePropertyBase b in (param as ValuePropertyBag).Bag.ValuePropertyList)
+                foreach (ValuePropertyBase b in (param as ValuePropertyBag).ValuePropertyList)
                 {
                     if (CheckForTrueBoolParam(b))
                         return true;

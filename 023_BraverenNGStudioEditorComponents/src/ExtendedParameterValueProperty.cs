@@ -41,7 +41,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
 
             // The keyframe toggle is added only when requested and when the parameter supports
             // some interpolation. Otherwise iKeyframePropIdx is not assigned.
-            if (_EnableKeyframing && _Parameter.SupportedInterpolationTypes != InterpolationTypes.None)
+            if (_EnableKeyframing && _Parameter.SupportedInterpolationTypes != InterpolationTypes.none)
             {
                 Add(new EnableKeyframesProperty(@"Enable Keyframes", Hint, _Parameter.KeyframesEnabled, true, true, false));
                 iKeyframePropIdx = Count - 1;

@@ -79,7 +79,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
         {
             _mode = mode;
             _inspectorModel = Braveren.AppFramework.ClassTypeImplementingInterface.CreateInstance<IAssetInspectorModel>();
-            _inspectorModel.Detail = AssetInspectorLevelOfDetail.Media;
+            _inspectorModel.Detail = AssetInspectorLevelOfDetail.Full;
             _inspectorModel.PropertyChanged += new PropertyChangedEventHandler(_inspectorModel_PropertyChanged);
         }
 
@@ -243,7 +243,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             if (LibraryModel != null && dbItem != null)
             {
                 DbSubRecord dbSub = dbItem.Record as DbSubRecord;
-                currentItemScene = (dbSub != null) && ((dbItem.Record.StatusFlags & DbRecord.StatusFlag.Scene) == DbRecord.StatusFlag.Scene);
+                currentItemScene = (dbSub != null) && ((dbItem.Record.StatusFlags & DbRecordStatusFlags.HasSceneInformation) == DbRecordStatusFlags.HasSceneInformation);
             }
             IsCurrentItemScene = currentItemScene;
 
@@ -253,7 +253,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             // Offline items are never playable or previewable, whatever the library reports.
             if (dbItem != null)
             {
-                currentItemLocked = (dbItem.Record.StatusFlags & DbRecord.StatusFlag.Offline) == DbRecord.StatusFlag.Offline;
+                currentItemLocked = (dbItem.Record.StatusFlags & DbRecordStatusFlags.Offline) == DbRecordStatusFlags.Offline;
             }
             // Defaults to true, so a non-database item from the navigation model counts as
             // playable.
@@ -452,7 +452,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             get
             {
                 var dbItem = CurrentItem as IDbObject;
-                return dbItem != null && (dbItem.Record.StatusFlags & DbRecord.StatusFlag.Locked) == DbRecord.StatusFlag.Locked;
+                return dbItem != null && (dbItem.Record.StatusFlags & DbRecordStatusFlags.ContentLocked) == DbRecordStatusFlags.ContentLocked;
             }
         }
         

@@ -249,7 +249,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
 
             if (PreviewingFX && _preview.PlayerModel != null)
             {
-               _preview.PlayerModel.PlaybackDisplayMode = PlaybackDisplayMode.VideoFX;
+               _preview.PlayerModel.PlaybackDisplayMode = PlaybackDisplayMode.PS_Default;
             }
 
             NeedToInitTransportControls = true;
@@ -258,7 +258,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
          {
             if (_preview.TransportModel.Player != null)
             {
-               _preview.PlayerModel.PlaybackDisplayMode = PlaybackDisplayMode.Normal;
+               _preview.PlayerModel.PlaybackDisplayMode = PlaybackDisplayMode.PS_Default;
             }
 
             IDbObject old = _preview.PreviewedItem as IDbObject;
@@ -289,8 +289,8 @@ namespace Braveren.NGStudio.EditorComponents.Util
             ITransportView trv = _TransportButtonsView as ITransportView;
             if (_model.IsCurrentItemPlayable)
             {
-               trv.Elements = TransportElements.PLAY_BUTTON |
-                  TransportElements.STOP_BUTTON |
+               trv.Elements = TransportElements.PlayPause |
+                  TransportElements.Stop |
                   TransportElements.ASSET_TC |
                   TransportElements.VISIBLE;
             }
@@ -318,8 +318,8 @@ namespace Braveren.NGStudio.EditorComponents.Util
          if (_TransportButtonsView is ITransportView)
          {
             ITransportView trv = _TransportButtonsView as ITransportView;
-            trv.Elements = TransportElements.PLAY_BUTTON |
-               TransportElements.STOP_BUTTON |
+            trv.Elements = TransportElements.PlayPause |
+               TransportElements.Stop |
                TransportElements.ASSET_TC |
                TransportElements.VISIBLE;
             // The jump override is detached again when the transport model shuts down.
@@ -713,8 +713,8 @@ namespace Braveren.NGStudio.EditorComponents.Util
                ITransportView trv = _TransportButtonsView as ITransportView;
                if (_model.IsCurrentItemPlayable)
                {
-                  trv.Elements = TransportElements.PLAY_BUTTON |
-                     TransportElements.STOP_BUTTON |
+                  trv.Elements = TransportElements.PlayPause |
+                     TransportElements.Stop |
                      TransportElements.ASSET_TC |
                      TransportElements.VISIBLE;
                }
@@ -752,8 +752,8 @@ namespace Braveren.NGStudio.EditorComponents.Util
                   }
                   else
                   {
-                     trv.Elements = TransportElements.PLAY_BUTTON |
-                        TransportElements.STOP_BUTTON |
+                     trv.Elements = TransportElements.PlayPause |
+                        TransportElements.Stop |
                         TransportElements.ASSET_TC |
                         TransportElements.VISIBLE;
                   }

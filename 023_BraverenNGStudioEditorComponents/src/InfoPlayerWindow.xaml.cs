@@ -120,7 +120,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             bool flag = true;
             // When no saved bounds exist, the view is marked as a first run, and the preview size
             // limit is set once the window is shown.
-            if (!WindowSettings.RestoreWindowBounds(_instance, "InfoPlayerWindow"))
+            if (!WindowSettings.RestoreWindowBounds(_instance, "InfoPlayerWindow", false))
             {
                 flag = false;
                 _view.FirstRun = true;
@@ -211,7 +211,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
         private void OnClosing(object sender, CancelEventArgs e)
         {
             // Bounds are saved under the same key that EnsureVisible restores from.
-            WindowSettings.SaveWindowBounds(this, "InfoPlayerWindow");
+            WindowSettings.SaveWindowBounds(this, "InfoPlayerWindow", false);
             if (_instance != null)
             {
                 _instance.Owner.Activate();

@@ -124,7 +124,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
 		public InputValueproperty( string id, string name, string hint, InputDesc defaultValue, bool visible, bool enabled, bool selected, string customizedControlType, ChangeEventHandler change )
 		{
 			ID = id;
-			Init( name, hint, defaultValue, visible, enabled, selected, false, customizedControlType, change );
+			Init( name, hint, defaultValue, visible, enabled, selected, customizedControlType, change );
 		}
 
 		/// <summary>

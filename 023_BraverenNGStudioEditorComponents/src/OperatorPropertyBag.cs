@@ -56,6 +56,14 @@ namespace Braveren.NGStudio.EditorComponents.Util
             pos = MTime.Zero;
         }
         #endregion
+
+        // The application's resources, read as an IDictionary so that the methods reading them
+        // load WPF only when they run.
+        private static IDictionary AppResources
+        {
+            get { return Application.Current.Resources; }
+        }
+
         public IConditionEnvironment Environment
         {
             get { return _environment; }
@@ -117,7 +125,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
                 dGranularity = GetControlGranularity(control, dGranularity);
 
                 IParameter iPar = iEP.GetParameter(control.ParameterIDs[iParamIdx]);
-                if (iPar.ValueType == ParameterType.FLOAT)
+                if (iPar.ValueType == ParameterType.Double)
                 {
                     res = new ValuePropertyDouble(ctrlUID, control.name, hint, dMin, dMax, dDefault, dGranularity, true, true, false, null, null);
                     AddDoubleValueConverters(res as ValuePropertyDouble, control);
@@ -145,12 +153,12 @@ namespace Braveren.NGStudio.EditorComponents.Util
             IParameter iPar = iEP.GetParameter(ParamID);
             if (iPar == null)
                 return false;
-            if (iPar.ValueType == ParameterType.FLOAT)
+            if (iPar.ValueType == ParameterType.Double)
             {
                 (BagItem as ValuePropertyDouble).Value = IParamererToDouble(iPar, Position);
                 return true;
             }
-            else if (iPar.ValueType == ParameterType.INT)
+            else if (iPar.ValueType == ParameterType.Int32)
             {
                 (BagItem as ValuePropertyDouble).Value = (int)IParamererToDouble(iPar, Position);
                 return true;
@@ -433,22 +441,22 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
 
             switch (control.Type)
             {
-                case ControlType.NONE:
+                case ControlType.Unknown:
                     break;
-                case ControlType.DOUBLE:
+                case ControlType.Numeric:
                     res = CreateNumericProperty(_iEP, control, ctrlUID, 0, true, hint);
                     if (res != null)
                         res.Hint = hint;
                     break;
 
-                case ControlType.BOOL:
+                case ControlType.Boolean:
                     if (!_iEP.GetNumericParameterInfo(control.ParameterIDs[0], out dMin, out dMax, out dDefault, out dGranularity))
                         break;
                     res = new ValuePropertyBool(ctrlUID, control.name, hint, (dDefault == 0) ? false : true, true, true, false, null, null);
                     break;
 
-                case ControlType.INT:
-                case ControlType.ENUM:
+                case ControlType.EnumList:
+                case ControlType.EnumDropDown:
                     {
                         if (!_iEP.GetNumericParameterInfo(control.ParameterIDs[0], out dMin, out dMax, out dDefault, out dGranularity))
                             break;
@@ -471,7 +479,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                         res = valenum;
                     }
                     break;
-                case ControlType.STRING:
+                case ControlType.String:
                     {
                         ushort Lines = 1;
                         // create property to append to!
@@ -506,7 +514,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                         break;
                     }
 
-                case ControlType.COLOR:
+                case ControlType.Color:
                     {
                         // A colour needs exactly three parameter IDs (R, G, B); alpha is never in
                         // this list but comes only from the separate alpha ID attribute and is
@@ -535,7 +543,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                         XmlAttachedParIds.Add(AlphaID);
                     }
                     break;
-                case ControlType.INPUT:
+                case ControlType.Input:
                     res = new InputValueproperty(ctrlUID, control.name, hint, null, true, true, false, "DropZone", null);
                     string sAllowedMedia = control.GetAttribute(OperatorXMLTags.UIDesc_Editor_InputControl_Media);
                     if (!String.IsNullOrEmpty(sAllowedMedia) && res is InputValueproperty)
@@ -576,7 +584,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                     _FX2Bag.Add(protoid, parentbag);
 
                 // extened?
-                if (ExtendedParameters && control.Type != ControlType.NONE && (control.Type != ControlType.INPUT))
+                if (ExtendedParameters && control.Type != ControlType.Unknown && (control.Type != ControlType.Input))
                 {
                     IParameter iPar = _iEP.GetParameter(control.ParameterIDs[0]);
                     res = new ExtendedParameterValueProperty(res, iPar, _EnableKeyframing);
@@ -623,19 +631,19 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
             }
 
             // custom ui button with localized strings
-            if (_iEED.CustomEditor != CustomEditorType.NO_CUSTOM_EDITOR)
+            if (_iEED.CustomEditor != CustomEditorType.None)
             {
                 string CustomLabel = "Plug-In";
-                if (Application.Current.Resources.Contains("LabelCustomUI"))
-                    CustomLabel = Application.Current.Resources["LabelCustomUI"] as string;
+                if (AppResources.Contains("LabelCustomUI"))
+                    CustomLabel = AppResources["LabelCustomUI"] as string;
 
                 string CustomCaption = "Open...";
-                if (Application.Current.Resources.Contains("CaptionCustomUI"))
-                    CustomCaption = Application.Current.Resources["CaptionCustomUI"] as string;
+                if (AppResources.Contains("CaptionCustomUI"))
+                    CustomCaption = AppResources["CaptionCustomUI"] as string;
 
                 string CustomHint = "Open custom UI";
-                if (Application.Current.Resources.Contains("ToolTipCustomUI"))
-                    CustomHint = Application.Current.Resources["ToolTipCustomUI"] as string;
+                if (AppResources.Contains("ToolTipCustomUI"))
+                    CustomHint = AppResources["ToolTipCustomUI"] as string;
 
                 _customEditProp = new ValuePropertyTrigger(CustomLabel, CustomHint, CustomCaption, true, true, false, null, null);
                 _customEditProp.NameVisible = false;
@@ -645,12 +653,12 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
             if (_iEED.IsAutomaticActive)
             {
                 string AutomaticCaption = "Automatic";
-                if (Application.Current.Resources.Contains("CaptionAutomaticUI"))
-                    AutomaticCaption = Application.Current.Resources["CaptionAutomaticUI"] as string;
+                if (AppResources.Contains("CaptionAutomaticUI"))
+                    AutomaticCaption = AppResources["CaptionAutomaticUI"] as string;
 
                 string AutomaticHint = "Automatic";
-                if (Application.Current.Resources.Contains("ToolTipAutomaticUI"))
-                    AutomaticHint = Application.Current.Resources["ToolTipAutomaticUI"] as string;
+                if (AppResources.Contains("ToolTipAutomaticUI"))
+                    AutomaticHint = AppResources["ToolTipAutomaticUI"] as string;
 
                 _customAutomaticProp = new ValuePropertyTrigger("Automatic", AutomaticHint, AutomaticCaption, true, true, false, null, null);
                 _customAutomaticProp.NameVisible = false;
@@ -660,16 +668,16 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
             if (_iEED.IsStabilizeActive)
             {
                 string StabilizeCaption = "Render";
-                if (Application.Current.Resources.Contains("CaptionRender"))
-                    StabilizeCaption = Application.Current.Resources["CaptionRender"] as string;
+                if (AppResources.Contains("CaptionRender"))
+                    StabilizeCaption = AppResources["CaptionRender"] as string;
 
                 string StabilizeHint = "Renders media with set parameters and starts playback";
-                if (Application.Current.Resources.Contains("ToolTipRender"))
-                    StabilizeHint = Application.Current.Resources["ToolTipRender"] as string;
+                if (AppResources.Contains("ToolTipRender"))
+                    StabilizeHint = AppResources["ToolTipRender"] as string;
 
                 string StabilizeLabel = "Action";
-                if (Application.Current.Resources.Contains("CaptionAction"))
-                    StabilizeLabel = Application.Current.Resources["CaptionAction"] as string;
+                if (AppResources.Contains("CaptionAction"))
+                    StabilizeLabel = AppResources["CaptionAction"] as string;
 
                 _customStabilizeProp = new ValuePropertyTrigger(StabilizeLabel, StabilizeHint, StabilizeCaption, true, true, false, null, null);
                 _customStabilizeProp.NameVisible = false;
@@ -738,12 +746,12 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
             // custom ui
             else if (sender == _customEditProp)
             {
-                if (_iEED.CustomEditor == CustomEditorType.MODAL_CUSTOM_EDITOR)
+                if (_iEED.CustomEditor == CustomEditorType.Modal)
                 {
                     if (QueryCustomUI != null)
                         QueryCustomUI(sender, new EventArgs());
                 }
-                else if (_iEED.CustomEditor == CustomEditorType.MODELESS_CUSTOM_EDITOR)
+                else if (_iEED.CustomEditor == CustomEditorType.Modeless)
                 {
                     if (QueryCustomUIModeless != null)
                         QueryCustomUIModeless(sender, new EventArgs());
@@ -796,16 +804,16 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
             for (int i = 0; i < protoParIDs.Count; i++)
             {
                 OperatorInterpolationAction action = new OperatorInterpolationAction();
-                action.type = OperatorInterpolationActionType.NONE;
+                action.type = OperatorInterpolationActionType.none;
                 // Reuses the key time of the master's actions by index, so it assumes the master
                 // produced at least as many actions as the slave has parameters; a slave with more
                 // parameter IDs than the master reads past the end of _actions.
                 Keyframe oldkey = _actions[i].key;
                 // Only the time is taken over, with a null value; the value itself reaches the
                 // slave through the text round trip below.
-                action.key = new Keyframe(oldkey.key, null, InterpolationTypes.INTERP_STEP, TimeInterpolation.TIME_LINEAR);
+                action.key = new Keyframe(oldkey.key, null, InterpolationTypes.hold, TimeInterpolation.linear);
                 action.ParameterID = protoParIDs[i];
-                action.type = OperatorInterpolationActionType.SET_ONE_KEY;
+                action.type = OperatorInterpolationActionType.SetValue;
                 _actions.Add(action);
             }
 
@@ -839,12 +847,12 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                     for (int i = 0; i < protoParIDs.Count; i++)
                     {
                         OperatorInterpolationAction action = new OperatorInterpolationAction();
-                        action.type = OperatorInterpolationActionType.NONE;
+                        action.type = OperatorInterpolationActionType.none;
                         // Every edit is stored as a step keyframe at the current position, so
                         // changing a value never blends from the previous key.
-                        action.key = new Keyframe(new ParameterPoint(protoValues[i], posit), null, InterpolationTypes.INTERP_STEP, TimeInterpolation.TIME_LINEAR);
+                        action.key = new Keyframe(new ParameterPoint(protoValues[i], posit), null, InterpolationTypes.hold, TimeInterpolation.linear);
                         action.ParameterID = protoParIDs[i];
-                        action.type = OperatorInterpolationActionType.SET_ONE_KEY;
+                        action.type = OperatorInterpolationActionType.SetValue;
                         _actions.Add(action);
                     }
                 }
@@ -892,7 +900,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                         paramIDs.Add(paramID);
                     // Switching keyframing or visibility produces a parameter action over all the
                     // control's IDs instead of keyframe actions.
-                    actions = XBagItem.EnableKeyframesProperty.Value ? OperatorParameterAction.OPER_PAR_BECOMES_KEYFRAMABLE : OperatorParameterAction.OPER_PAR_BECOMES_FIXED;
+                    actions = XBagItem.EnableKeyframesProperty.Value ? OperatorParameterAction.EnableKeyframes : OperatorParameterAction.DisableKeyframes;
                     parameters = paramIDs.ToArray(typeof(int));
                     return;
                 }
@@ -901,7 +909,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                     ArrayList paramIDs = new ArrayList();
                     foreach (int paramID in _Bag2FX[XBagItem.ValueProperty.ID])
                         paramIDs.Add(paramID);
-                    actions = XBagItem.ActivateParameterProperty.Value ? OperatorParameterAction.OPER_PAR_BECOMES_VISIBLE : OperatorParameterAction.OPER_PAR_BECOMES_HIDDEN;
+                    actions = XBagItem.ActivateParameterProperty.Value ? OperatorParameterAction.Activate : OperatorParameterAction.Deactivate;
                     parameters = paramIDs.ToArray(typeof(int));
                     return;
                 }
@@ -981,7 +989,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                         else if (BagItem as ValuePropertyString != null)
                             // strings are not mapped (mapping only Int <> Enum)
                             // currently all strings (including multi-line) are passed as one-lined ... no breaks
-                          newVal = new TypedParameterValue<String>(ParameterType.STRING, (BagItem as ValuePropertyString).Value);
+                          newVal = new TypedParameterValue<String>(ParameterType.String, (BagItem as ValuePropertyString).Value);
                         if (newVal != null)
                             valueList.Add(newVal);
                     }
@@ -1003,11 +1011,11 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                 ValuePropertyBag curbag = _SubBags[Group];
                 switch (Group.CheckConditions(_iEP, pos, Environment))
                 {
-                    case ConditionAction.GROUP_NOT_VISIBLE:
+                    case ConditionAction.Hide:
                         curbag.Visible = false;
                         break;
                     // An inactive group is also folded up; its Visible flag is left as it was.
-                    case ConditionAction.GROUP_NOT_ACTIVE:
+                    case ConditionAction.Disable:
                         curbag.Enabled = false;
                         curbag.IsExpanded = false;
                         break;
@@ -1085,29 +1093,29 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                 {
                     switch (control.Type)
                     {
-                        case ControlType.NONE:
+                        case ControlType.Unknown:
                             break;
-                        case ControlType.DOUBLE:
+                        case ControlType.Numeric:
                             // A DOUBLE control on an integer parameter was created as
                             // ValuePropertyInt in CreateNumericProperty, so the parameter type
                             // picks the cast here.
-                            if (iPar.ValueType == ParameterType.FLOAT)
+                            if (iPar.ValueType == ParameterType.Double)
                                 (_BagProps[propcount] as ValuePropertyDouble).Value = IParamererToDouble(iPar, pos);
                             else
                                 (_BagProps[propcount] as ValuePropertyInt).Value = (int)IParamererToDouble(iPar, pos);
                             break;
 
-                        case ControlType.BOOL:
+                        case ControlType.Boolean:
                             (_BagProps[propcount] as ValuePropertyBool).Value = (IParamererToDouble(iPar, pos) == 0) ? false : true;
                             break;
 
-                        case ControlType.INT:
-                        case ControlType.ENUM:
+                        case ControlType.EnumList:
+                        case ControlType.EnumDropDown:
                             // 2.0: the enumeration control for int parameters can be mapped!
                             (_BagProps[propcount] as ValuePropertyMappedItemList).MappedSelectedItem = (int)IParamererToDouble(iPar, pos);
                             break;
-                        case ControlType.STRING:
-                            if (iPar.ValueType == ParameterType.STRING)
+                        case ControlType.String:
+                            if (iPar.ValueType == ParameterType.String)
                             {
 
 
@@ -1118,7 +1126,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                                     SetTextAndFont(_BagProps[propcount] as ValuePropertyTextAndFont, pos);
                             }
                             break;
-                        case ControlType.COLOR:
+                        case ControlType.Color:
                             // may not contain the alpha
                             if (control.ParameterIDs.Count == 3)
                             {
@@ -1145,20 +1153,20 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
 
                 // update conditions (deactivate/hide controls or complete groups?)
                 ConditionAction Action;
-                if (handled || control.Type != ControlType.NONE)
+                if (handled || control.Type != ControlType.Unknown)
                 {
                     // Conditions are checked every time the position changes, so a control can
                     // show or hide as the timeline moves.
                     Action = control.CheckConditions(_iEP, pos, Environment);
                     switch (Action)
                     {
-                        case ConditionAction.CONTROL_NOT_VISIBLE:
+                        case ConditionAction.Hide:
                             {
                                 _BagProps[propcount].Visible = false;
                                 bVisibleControl = false;
                                 break;
                             }
-                        case ConditionAction.CONTROL_NOT_ACTIVE:
+                        case ConditionAction.Disable:
                             {
                                 // Disabling leaves Visible as it was; only the default case
                                 // restores both flags.
@@ -1177,7 +1185,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                 }
 
 
-                if (control.Type != ControlType.NONE)
+                if (control.Type != ControlType.Unknown)
                 {
                     // use information that is contained within the parameter itself
                     ExtendedParameterValueProperty XBag = ExtendedParameterValuePropertyBase.FromSubProperty(_BagProps[propcount]) as ExtendedParameterValueProperty;
@@ -1202,7 +1210,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                 }
 
                 // increase parameter iteration counter within group
-                if (handled || control.Type != ControlType.NONE)
+                if (handled || control.Type != ControlType.Unknown)
                     propcount++;
             }
         }
@@ -1423,14 +1431,14 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
         {
             if (par == null)
                 return null;
-            else if (par.ValueType == ParameterType.FLOAT)
-                return new TypedParameterValue<Double>(ParameterType.FLOAT, val);
-            else if (par.ValueType == ParameterType.INT)
-                return new TypedParameterValue<int>(ParameterType.INT, (int)val);
-            else if (par.ValueType == ParameterType.BOOL)
-                return new TypedParameterValue<bool>(ParameterType.BOOL, (val == 0) ? false : true);
-            else if (par.ValueType == ParameterType.ENUM)
-                return new TypedParameterValue<int>(ParameterType.ENUM, (int)val);
+            else if (par.ValueType == ParameterType.Double)
+                return new TypedParameterValue<Double>(ParameterType.Double, val);
+            else if (par.ValueType == ParameterType.Int32)
+                return new TypedParameterValue<int>(ParameterType.Int32, (int)val);
+            else if (par.ValueType == ParameterType.Boolean)
+                return new TypedParameterValue<bool>(ParameterType.Boolean, (val == 0) ? false : true);
+            else if (par.ValueType == ParameterType.Enumeration)
+                return new TypedParameterValue<int>(ParameterType.Enumeration, (int)val);
 
             return null;
         }
@@ -1465,9 +1473,9 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
         public static ParameterValue NumericValuePropertyToParameterValue(ValuePropertyBase valueprop)
         {
             if (valueprop is ValuePropertyDouble)
-                return new TypedParameterValue<Double>(ParameterType.FLOAT, (valueprop as ValuePropertyDouble).Value);
+                return new TypedParameterValue<Double>(ParameterType.Double, (valueprop as ValuePropertyDouble).Value);
             if (valueprop is ValuePropertyInt)
-                return new TypedParameterValue<int>(ParameterType.INT, (valueprop as ValuePropertyInt).Value);
+                return new TypedParameterValue<int>(ParameterType.Int32, (valueprop as ValuePropertyInt).Value);
             return null;
         }
         #endregion
@@ -1660,7 +1668,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
             valueList = new List<ParameterValue>();
 
             // params
-            ParameterValue val = new TypedParameterValue<String>(ParameterType.STRING, BagItem.Value.Text.Value);
+            ParameterValue val = new TypedParameterValue<String>(ParameterType.String, BagItem.Value.Text.Value);
             valueList.Add(val);
             int count = 1;
 
@@ -1671,7 +1679,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                     tmpFamilyName = "";
                 // The family name is sent as a string without checking the parameter type, unlike
                 // the numeric slots.
-                val = new TypedParameterValue<String>(ParameterType.STRING, tmpFamilyName);
+                val = new TypedParameterValue<String>(ParameterType.String, tmpFamilyName);
                 valueList.Add(val);
                 count++;
             }
@@ -1749,7 +1757,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                 return;
 
             IParameter iPar = _iEP.GetParameter(paramIDList[0]);
-            if (iPar != null && iPar.ValueType == ParameterType.STRING)
+            if (iPar != null && iPar.ValueType == ParameterType.String)
                 BagItem.Value.Text.Value = (iPar.InterpolatedValue(pos) as TypedParameterValue<string>).Value;
 
             int count = 1;
@@ -1757,7 +1765,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
             if ((BagItem.EditMask & BraverenFontAttributeEditMask.Family) != 0)
             {
                 iPar = _iEP.GetParameter(paramIDList[count]);
-                if (iPar != null && iPar.ValueType == ParameterType.STRING)
+                if (iPar != null && iPar.ValueType == ParameterType.String)
                     BagItem.Value.FamilyName = (iPar.InterpolatedValue(pos) as TypedParameterValue<string>).Value;
                 count++;
             }

@@ -4,7 +4,6 @@ using System.ComponentModel;
 
 using Braveren.AppFramework;
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.Util;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -163,12 +162,12 @@ namespace Braveren.NGStudio.EditorComponents.Util {
                 return true;
             }
             bool   result = true;
-            _iEE.EditHost_UpdateBegin(EffectEditorUpdateReason.EffectEditorUpdateEdit);
+            _iEE.EditHost_UpdateBegin(EffectEditorUpdateReason.none);
 
             double dpValue;
 
             foreach (IParameter iPar in lipar) {
-                if (iPar == null || iPar.ValueType != ParameterType.ParameterTypeNumber) {
+                if (iPar == null || iPar.ValueType != ParameterType.Double) {
                     continue;
                 }
                 // Assumes numeric parameters interpolate to TypedParameterValue<Double>. Any other
@@ -218,17 +217,17 @@ namespace Braveren.NGStudio.EditorComponents.Util {
             if (_iEE != null && _player != null) {
                 // Pauses, then polls every 10 ms for up to 2000 ms, blocking the calling thread,
                 // until playback stops.
-                if((_player.State & PlayerState.Playing) == PlayerState.Playing) {
+                if((_player.State & PlayerStates.Playing) == PlayerStates.Playing) {
                     _player.Pause();
                     int i;
-                    for (i = 0; (_player.State & PlayerState.Playing) == PlayerState.Playing && i < 2000; i += 10)
+                    for (i = 0; (_player.State & PlayerStates.Playing) == PlayerStates.Playing && i < 2000; i += 10)
                         System.Threading.Thread.Sleep(10);
                 }
                 _iEE.EffectEditorChanged -= OnEffectEditorChanged;
                 _iEE.Close();
                 // If the player still plays after the wait, the interface is not returned to the
                 // player.
-                if((_player.State & PlayerState.Playing) != PlayerState.Playing) {
+                if((_player.State & PlayerStates.Playing) != PlayerStates.Playing) {
                     _player.CloseRTInterface(_iEE);
                 }
             }

@@ -9,6 +9,7 @@ using Braveren.NGStudio.Api;
 using Braveren.NGStudio.ElromexTools;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Braveren.NGStudio.EditorComponents.Util
 {
@@ -26,9 +27,9 @@ namespace Braveren.NGStudio.EditorComponents.Util
         }
 
         /// <summary>
-        /// Both panning and zooming are enabled by default; the values are combined as flags.
+        /// Both zoom controls are shown by default; the values are combined as flags.
         /// </summary>
-        private PanZoomStates _panZoomState = PanZoomStates.ZoomMode | PanZoomStates.PanMode;
+        private PanZoomStates _panZoomState = PanZoomStates.AllVisible;
         public PanZoomStates PanZoomState
         {
             get { return _panZoomState; }

@@ -5,7 +5,6 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 
 using Braveren.AppFramework;
-using Braveren.AppFramework.WPF.Util;
 
 namespace Braveren.NGStudio.EditorComponents.Util
 {

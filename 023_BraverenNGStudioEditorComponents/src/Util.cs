@@ -26,54 +26,51 @@ namespace Braveren.NGStudio.EditorComponents.Util
                 {
                     switch (mode)
                     {
-                            case PlaybackDisplayMode.pdmMono:
+                            case PlaybackDisplayMode.PS_Default:
                         {
                             stereoMode.Add(StringTranslator.GetString("Effect_Default"));
                             break;
                         }
-                        case PlaybackDisplayMode.pdmLeftEye:
+                        case PlaybackDisplayMode.PS_Stereo_LeftEye:
                         {
                             stereoMode.Add(StringTranslator.GetString("Desktop.RuntimeSettings.LeftEye"));
                             break;
                         }
-                        case PlaybackDisplayMode.pdmRightEye:
+                        case PlaybackDisplayMode.PS_Stereo_RightEye:
                         {
                             stereoMode.Add(StringTranslator.GetString("Desktop.RuntimeSettings.RightEye"));
                             break;
                         }
-                        case PlaybackDisplayMode.pdmSideBySide:
+                        case PlaybackDisplayMode.PS_Stereo_SBS100:
                         {
                             stereoMode.Add(StringTranslator.GetString("Desktop.RuntimeSettings.SideBySide"));
                             break;
                         }
-                        case PlaybackDisplayMode.pdmDifference:
+                        case PlaybackDisplayMode.PS_Stereo_Difference:
                         {
                             stereoMode.Add(StringTranslator.GetString("Desktop.RuntimeSettings.Difference"));
                             break;
                         }
-                        case PlaybackDisplayMode.pdmCheckerboard:
+                        case PlaybackDisplayMode.PS_Stereo_Checkerboard:
                         {
                             stereoMode.Add(StringTranslator.GetString("Desktop.RuntimeSettings.Checkerboard"));
                             break;
                         }
-                        case PlaybackDisplayMode.pdm3DSideBySide:
+                        case PlaybackDisplayMode.PS_Stereo_SBS50:
                         {
                             stereoMode.Add(StringTranslator.GetString("Desktop.RuntimeSettings.3DSideBySide"));
                             break;
                         }
-                        case PlaybackDisplayMode.pdmAnaglyph:
+                        case PlaybackDisplayMode.PS_Stereo_Anaglyph:
                         {
                             stereoMode.Add(StringTranslator.GetString("Desktop.RuntimeSettings.Anaglyph"));
                             break;
                         }
-                        case PlaybackDisplayMode.pdm3DVision:
+                        case PlaybackDisplayMode.PS_Stereo_Hardware:
                         {
                             stereoMode.Add(StringTranslator.GetString("Desktop.RuntimeSettings.3DVision"));
                             break;
                         }
-                            case PlaybackDisplayMode.pdm2DTo3DVideo: break;
-                            case PlaybackDisplayMode.pdm2DTo3DImage: break;
-                            case PlaybackDisplayMode.pdmDebugInfo: break;
                     
                     }
                 }
@@ -128,7 +125,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             // Casts without checking, so a null or wrong-typed value throws.
             PlayerStates p = (PlayerStates)value;
             // Returns 1 when paused and 0 otherwise.
-            return ((p & PlayerStates.spPause) == PlayerStates.spPause) ? 1 : 0;
+            return ((p & PlayerStates.Pause) == PlayerStates.Pause) ? 1 : 0;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -142,7 +139,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             PlayerStates p = (PlayerStates)value;
-            return ((p & PlayerStates.spPause) == PlayerStates.spPause) ? StringTranslator.GetString("ToolTipPause") : StringTranslator.GetString("ToolTipPlay");
+            return ((p & PlayerStates.Pause) == PlayerStates.Pause) ? StringTranslator.GetString("ToolTipPause") : StringTranslator.GetString("ToolTipPlay");
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -181,7 +178,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             PlayerStates pSt = (PlayerStates)values[1];
             // The trim variant is only chosen while not paused; the pause tooltip is always the
             // same.
-            if ((pSt & PlayerStates.spPause) == 0)
+            if ((pSt & PlayerStates.Pause) == 0)
             {
                 if (useTrim)
                 {

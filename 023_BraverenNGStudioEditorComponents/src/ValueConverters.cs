@@ -144,7 +144,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
                 case ToolType.Rotate: return "Rotate";
                 case ToolType.Border: return "Border";
                 case ToolType.Crop: return "Crop";
-                case ToolType.DropShadow: return "Shadow";
+                case ToolType.Shadow: return "Shadow";
                 case ToolType.Transparency: return "Transparency";
                 case ToolType.Brightness: return "Brightness";
                 case ToolType.Contrast: return "Contrast";

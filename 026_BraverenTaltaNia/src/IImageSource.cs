@@ -17,6 +17,10 @@ namespace Braveren.TaltaNia
         GetCachedOnly           =0x10,
         TransientFile           =0x20,
         tComplete               =0x40,   // the request is answered with the whole range at once
+        AllowDisplayResolutionFallback =0x80,   // a thumbnail at display resolution may answer the request
+        LowQuality              =0x100,  // a quick, low quality thumbnail is enough
+        WillBeReplaced          =0x200,  // the answer is shown only until a better one arrives
+        InvalidateOnModified    =0x400,  // the cached thumbnail is dropped when the source changes
     }
     
     public interface IImageSource

@@ -8,7 +8,7 @@ namespace Braveren.AppFramework.WPF {
     /// <summary>
     /// A command that forwards to model delegates. Either delegate may be null.
     /// </summary>
-    public class ModelCommand : ICommand {
+    public partial class ModelCommand : ICommand {
         private ModelCommandExecute _Execute;
         private ModelCommandCanExecute _CanExecute;
 

@@ -6,7 +6,7 @@ namespace Braveren.AppFramework.WPF {
     /// <summary>
     /// Adds a bool State and a separate int IntState. Neither one affects the other.
     /// </summary>
-    public class StateModelCommand : ModelCommand, System.ComponentModel.INotifyPropertyChanged {
+    public partial class StateModelCommand : ModelCommand, System.ComponentModel.INotifyPropertyChanged {
         private bool _bState;
         private int _iState;
 

@@ -97,7 +97,7 @@ namespace Braveren.AppFramework
         {
             foreach (var group in System.Linq.Enumerable.GroupBy(_properties, property => property.LockID))
             {
-                if (string.IsNullOrEmpty(group.Key))
+                if (group.Key == 0)
                 {
                     continue;
                 }

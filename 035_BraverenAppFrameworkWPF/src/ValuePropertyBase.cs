@@ -12,7 +12,7 @@ namespace Braveren.AppFramework
     /// Changes reach bindings through PropertyChanged and owners through ChangeEvent.
     /// </summary>
     [Serializable]
-    public abstract class ValuePropertyBase : INotifyPropertyChanged
+    public abstract partial class ValuePropertyBase : INotifyPropertyChanged
     {
         public delegate void ChangeEventHandler(ValuePropertyBase sender, string propertyName);
 
@@ -109,10 +109,10 @@ namespace Braveren.AppFramework
         }
 
         /// <summary>
-        /// Properties with the same lock id in one bag can be locked together (see
+        /// Properties with the same lock id (0: none) in one bag can be locked together (see
         /// ValuePropertyBag.CreateLocks).
         /// </summary>
-        public string LockID { get; set; }
+        public int LockID { get; set; }
 
         public PropertyLocking PropertyLocking { get; internal set; }
 
@@ -213,7 +213,7 @@ namespace Braveren.AppFramework
     /// A value property holding a T with a default. Setting an unequal value notifies "Value".
     /// </summary>
     [Serializable]
-    public class ValueProperty<T> : ValuePropertyBase
+    public partial class ValueProperty<T> : ValuePropertyBase
     {
         private T _value;
 

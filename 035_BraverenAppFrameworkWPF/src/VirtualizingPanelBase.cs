@@ -805,6 +805,14 @@ namespace Braveren.AppFramework.WPF
                 {
                     unmatchedIndexList.AddRange(itemsNotToSkip);
                 }
+                else
+                {
+                    // Without a list every item of the range is realized.
+                    for (var itemIndex = Math.Max(0, newItemStartIndex); itemIndex <= newItemEndIndex; itemIndex++)
+                    {
+                        unmatchedIndexList.Add(itemIndex);
+                    }
+                }
 
                 //update semi-matched containers
                 foreach (var bestContainerIndex in UpdateBestMatchingContainers(unmatchedIndexList))

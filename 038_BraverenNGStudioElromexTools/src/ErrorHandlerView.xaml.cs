@@ -75,9 +75,9 @@ namespace Braveren.NGStudio.ElromexTools
     public MvRanking GetRanking(IModel model, MvViewHint hint)
     {
       if (typeof(ErrorHandlerMainModel).IsAssignableFrom(model.GetType()))
-        return MvRanking.Perfect;
+        return MvRanking.PerfectMatch;
 
-      return MvRanking.Unknown;
+      return MvRanking.MisMatch;
     }
 
     #endregion

@@ -17,8 +17,8 @@ namespace Braveren.NGStudio.ElromexTools
         public MvRanking GetRanking(IModel model, MvViewHint hint)
         {
             return typeof(PixieHandlerMainModel).IsAssignableFrom(model.GetType())
-                       ? MvRanking.Normal
-                       : MvRanking.None;
+                       ? MvRanking.GoodMatch
+                       : MvRanking.MisMatch;
         }
     }
 }

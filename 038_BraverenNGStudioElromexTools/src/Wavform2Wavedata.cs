@@ -61,6 +61,15 @@ namespace Braveren.NGStudio.ElromexTools
       get { return null; }
     }
 
+    /// <summary>
+    /// The engine's waveform gives no audio ducking samples.
+    /// </summary>
+    public bool GetAudioDuckingSamples(out WaveFormat OutFormat, long StartSample, long Samples)
+    {
+      OutFormat = new WaveFormat(0, 0, 0);
+      return false;
+    }
+
     #endregion
   }
 

@@ -31,6 +31,7 @@ namespace EngineStandIn
         /// </summary>
         public override Error Init()
         {
+            MTimeFactory.Register();
             PublicInterface.Publish<IAssetTypeRegistry>(new AssetTypeRegistry());
             _assetDb = new AssetDb();
             PublicInterface.Publish<IAssetDb>(_assetDb);

@@ -195,8 +195,7 @@ namespace Braveren.AppFramework.WPF.EventAggregator
             switch (threadOption)
             {
                 case ThreadOption.UIThread:
-                    Dispatcher dispatcher = Application.Current != null ? Application.Current.Dispatcher : Dispatcher.CurrentDispatcher;
-                    subscription = new DispatcherEventSubscription<TPayload>(actionReference, filterReference, dispatcher);
+                    subscription = new DispatcherEventSubscription<TPayload>(actionReference, filterReference, UIDispatcher());
                     break;
                 case ThreadOption.BackgroundThread:
                     subscription = new BackgroundEventSubscription<TPayload>(actionReference, filterReference);
@@ -210,6 +209,15 @@ namespace Braveren.AppFramework.WPF.EventAggregator
             {
                 _subscriptions.Add(subscription);
             }
+        }
+
+        /// <summary>
+        /// The application's dispatcher, or this thread's when there is no application. Kept out
+        /// of Subscribe, so that a subscription on another thread option does not load WPF.
+        /// </summary>
+        private static Dispatcher UIDispatcher()
+        {
+            return Application.Current != null ? Application.Current.Dispatcher : Dispatcher.CurrentDispatcher;
         }
 
         public void Unsubscribe(Action<TPayload> action)

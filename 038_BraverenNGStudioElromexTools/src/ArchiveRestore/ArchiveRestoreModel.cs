@@ -13,8 +13,9 @@ namespace Braveren.NGStudio.ElromexTools.ArchiveRestore
     using AppFramework;
     using AppFramework.WPF;
 
-    using PinnacleServices;
+    using TaltaNia;
     using StringTranslator = AppFramework.WPF.StringTranslator;
+    using ICommand = System.Windows.Input.ICommand;
 
 
     /// <summary>

@@ -1,4 +1,5 @@
 using Braveren.TaltaNia;
+using Braveren.NGStudio.EditorComponents.Util;
 
 namespace Braveren.NGStudio.EditorComponents
 {
