@@ -15,7 +15,7 @@ namespace Braveren.AppFramework
 	/// <summary>
 	/// The program's statistics (published by the desktop).
 	/// </summary>
-	public interface IStatistics : IPublicInterface
+	public partial interface IStatistics : IPublicInterface
 	{
 		double GetLastActivity(ActivityType type);
 		MemoryInfo GetMemoryInfo();

@@ -69,6 +69,10 @@ namespace Braveren.AppFramework
         {
             _watch.Stop();
             DebugLog.Traceln(_user, _level, "{0}: {1} ms", _text, _watch.ElapsedMilliseconds);
+            if (_result != null)
+            {
+                _result(_watch.ElapsedMilliseconds, _text, _name);
+            }
         }
     }
 

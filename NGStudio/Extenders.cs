@@ -21,6 +21,24 @@ namespace NGStudio
 			"Braveren.NGStudio.ElromexTools.FindWin32FontNamesRegistration, X_ElromexTools",	// 038: Win32 font names
 			"Braveren.NGStudio.EditorComponents.ControlPanelComponents.ControlPanelRegistration, X_ControlPanel",	// 022: control panel (settings pages)
 			"Braveren.NGStudio.EditorComponents.Util.EditorComponentsUtilRegistration, X_EditorComponentsUtil",	// 023: pan/zoom, bottom bar, info player commands and strings
+			"Braveren.NGStudio.EditorComponents.ClipEditorComponents.ClipEditorComponentsRegistration, X_ClipEditorComponents",	// 039: clip editor components: the transport bar view
+			"Braveren.NGStudio.EditorComponents.WatchFolderEditor.WatchFolderEditorComponentsRegistration, X_WatchFolderEditorComponents",	// 034: watch folder editor (control panel page), sync conflicts
+			"Braveren.NGStudio.MediaImportRegistration, X_MediaImportAccess",	// 033: media import access and progress
+			"Braveren.NGStudio.EditorComponents.MediaBrowser.MediaBrowserComponentsRegistration, X_MediaBrowserComponents",	// 024: media library (browser, tagging, groups, missing media)
+			"MontageEditor.MontageEditorRegistration, X_MontageEditor",	// 010: montage editor (model and view factories, the library's montage filter)
+			"Braveren.NGStudio.EditorComponents.Smart.SmartComponentsRegistration, X_SmartEditorComponents",	// 002: smart movie / smart slideshow
+			"WebServicesStandIn.WebServicesRegistration, WebServicesStandIn",	// stubs/WebServices: the cloud connector (never signed in), the upload sign-in (refused)
+			"Braveren.NGStudio.EditorComponents.Export.ExportPlugin, X_ExportComponents",	// 025: export (types, formats, presets, target drive, DVD burn, upload, progress)
+			"Braveren.NGStudio.DevTools.DevToolsExtenderRegistration, X_DevTools",	// 032: developer tools (test viewer, UI thread observer, sample library tool)
+			"Braveren.NGStudio.Editors.SoundstageExtEditor.SoundstageExtEditorRegistration, X_SoundstageExtEditor",	// 005: soundstage editor (extended): music of an outside provider
+			"Braveren.NGStudio.Editors.InlayEditor.InlayEditorRegistration, InlayEditor",	// 016: inlay editor: the view of the inlay window
+			"Braveren.NGStudio.EditorComponents.MovieEditorComponents.MovieEditorComponentsRegistration, X_MovieEditorComponents",	// 037: timeline, storyline, navigator, trim editor, previews (models, views, commands, clip control register)
+			"Braveren.NGStudio.EditorComponents.MovieEditorComponents.VoiceOverRegistration, X_MovieEditorComponents",	// 037: voice-over model and view
+			"Braveren.NGStudio.EditorComponents.MovieEditorComponents.BasicClipControlRegister, X_MovieEditorComponents",	// 037: the timeline's clip control
+			"Braveren.NGStudio.EditorComponents.MovieEditorComponents.BasicStorylineClipControlRegister, X_MovieEditorComponents",	// 037: the storyline's clip control
+			"Braveren.NGStudio.EditorComponents.MovieEditorComponents.BasicNavigatorClipControlRegister, X_MovieEditorComponents",	// 037: the navigator's clip control
+			"Braveren.NGStudio.EditorComponents.Util.BasePlayerRegistration, X_EditorComponentsUtil",	// 023: the editors' player model (IBasePlayerModel)
+			"MediaEditor.MediaEditorComponent, X_MediaEditor",	// 003: media (photo/video/audio) editor
 		};
 	}
 }

@@ -6,11 +6,9 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.LocalizationTools;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.EditorComponents.EditorComponentsUtil.PerfLogging;
 using Braveren.NGStudio.EditorComponents.Smart.Controls;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
-using Braveren.TaltaNia.Edit;
 using System.Windows.Threading;
 
 namespace Braveren.NGStudio.EditorComponents.Smart
@@ -177,7 +175,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
                 bool isAcceptedMovie = false;
                 // In slide mode a selection that only the movie mode accepts gets a message
                 // pointing to that mode instead of the generic one.
-                if (SmartModel.Mode == SmartProjectMode.SlideMode)
+                if (SmartModel.Mode == Mode.SmartSlide)
                 {
                     isAcceptedMovie = SmartModel.IsAcceptedWithSmartMovie(dbObjects);
                 }
@@ -212,7 +210,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
             }
             // A model with no themes loaded is treated as uninitialized and fully rebuilt rather
             // than just switched over.
-            if (SmartModel.ModelState == SmartModel.State.NotInited || SmartModel.ThemeItems.Count == 0)
+            if (SmartModel.ModelState == ModelStates.NeedInit || SmartModel.ThemeItems.Count == 0)
             {
                 SmartModel.InitModel();
             }
@@ -439,7 +437,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
             foreach (SmartToolAction smartToolAction in SmartActionsUtil.SmartToolActions)
             {
                 LibraryToolAction baseToolAction = new LibraryToolAction(smartToolAction.Label, smartToolAction.ToolTip,
-                    smartToolAction.Id);
+                    smartToolAction.Id, false);
                 baseToolAction.PropertyChanged += OnLibraryToolActionPropertyChanged;
                 _actions.Add(baseToolAction);
             }
@@ -490,12 +488,12 @@ namespace Braveren.NGStudio.EditorComponents.Smart
                 {
                     if (isInProgress)
                     {
-                        action.State = LibraryToolAction.ActionState.Busy;
+                        action.State = LibraryToolAction.ActionState.InProgress;
                         break;
                     }
                     else
                     {
-                        action.State = LibraryToolAction.ActionState.Normal;
+                        action.State = LibraryToolAction.ActionState.Default;
                         break;
                     }
                 }
@@ -692,7 +690,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
                 {
                     this.SmartModel.CancelTransformation();
                     foreach (LibraryToolAction action in ToolActions)
-                        action.State = LibraryToolAction.ActionState.Normal;
+                        action.State = LibraryToolAction.ActionState.Default;
                 }
             }
         }

@@ -3,8 +3,6 @@ using Braveren.AppFramework.WPF;
 using Braveren.TaltaNia;
 using Braveren.NGStudio.Api;
 using Braveren.TaltaNia.AssetDb;
-using Braveren.TaltaNia.SmartGeneratorEngine;
-using Braveren.TaltaNia.VideoEngine;
 using Braveren.LocalizationTools;
 using Braveren.AppFramework.WPF;
 

@@ -47,12 +47,12 @@ namespace Braveren.NGStudio.EditorComponents.Smart
 
             if (canCancel)
             {
-                backgroundJobOptions = BackgroundJobOptions.IsKnownSized | BackgroundJobOptions.CloseWhenDone |
-                                       BackgroundJobOptions.AllowCancel;
+                backgroundJobOptions = BackgroundJobOptions.ShowProgressBar | BackgroundJobOptions.Shortlived |
+                                       BackgroundJobOptions.CanCancel;
             }
             else
             {
-                backgroundJobOptions = BackgroundJobOptions.IsKnownSized | BackgroundJobOptions.CloseWhenDone;
+                backgroundJobOptions = BackgroundJobOptions.ShowProgressBar | BackgroundJobOptions.Shortlived;
             }
 
             return backgroundJobOptions;

@@ -1,19 +1,10 @@
 
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.AppFramework.ExtendedServices;
-using Braveren.DesignLib.Common;
 using Braveren.LocalizationTools;
 using Braveren.NGStudio.Api;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
-using Braveren.TaltaNia.EditCommands;
-using Braveren.TaltaNia.MediaManager;
-using Braveren.TaltaNia.Types;
-using Braveren.TaltaNia.VideoEngine;
-using Braveren.SmartGeneratorEngine;
-using Braveren.NGStudio.EditorComponents.Controls;
-using Braveren.TaltaNia.Utils;
 namespace Braveren.NGStudio.EditorComponents.Smart
 {
     /// <summary>

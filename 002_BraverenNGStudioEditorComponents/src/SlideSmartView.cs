@@ -5,9 +5,6 @@ using System.Windows.Threading;
 using Braveren.AppFramework.WPF;
 using Braveren.LocalizationTools;
 using Braveren.NGStudio.EditorComponents.Smart.Controls;
-using Braveren.NGStudio.EditorComponents.Smart.Projections;
-using Braveren.NGStudio.PinnacleServices.Field;
-using Braveren.NGStudio.PinnacleServices.Field.Controls;
 
 namespace Braveren.NGStudio.EditorComponents.Smart
 {

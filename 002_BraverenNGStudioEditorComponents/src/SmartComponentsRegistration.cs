@@ -44,6 +44,8 @@ namespace Braveren.NGStudio.EditorComponents.Smart
                 return Error.MandatoryPublishNotPresent;
             }
 
+            System.Windows.Application.Current.Resources.MergedDictionaries.Add(new System.Windows.ResourceDictionary { Source = new System.Uri("pack://application:,,,/X_SmartEditorComponents;component/Resources.xaml", System.UriKind.Absolute) });
+
             // Publish the slide smart model
             ClassTypeImplementingInterface.Publish<ISlideSmartModel>(typeof (SlideSmartModel));
 

@@ -18,6 +18,7 @@ using Braveren.NGStudio.ElromexTools;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
 using Braveren.TaltaNia.Commands.Sequence;
+using VideoStandard = Braveren.NGStudio.ElromexTools.VideoStandard;
 namespace Braveren.NGStudio.EditorComponents.Smart
 {
     public abstract class SmartModel : Braveren.AppFramework.WPF.Model, ISmartModel, INestedObjectEditorHost, IContextNavigationModel
@@ -465,7 +466,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
         public void RefreshView()
         {
             Refresh(false);
-            this.OnRefreshView(null, ViewChangeStates.RefreshAll);
+            this.OnRefreshView(null, ViewChangeStates.refreshall);
         }
 
         #endregion Public methods
@@ -598,7 +599,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
 
             if (changes.Count > 0)
             {
-                OnRefreshView(changes, ViewChangeStates.None);
+                OnRefreshView(changes, ViewChangeStates.notspecified);
             }
         }
 
@@ -1380,7 +1381,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
             CreateSmartGBMess(ref _totalTransformation, "Smart: total transformation", "Smart_TotalTransformation");
             CreateSmartGBMess(ref _analyzingMedia, "Smart: analyze media", "Smart_AnalyzeMedia");
 
-            _currentTransformationStage = UpdateEventArgs.SMARTStage.None;
+            _currentTransformationStage = UpdateEventArgs.SMARTStage.Transforming;
             TransformerService.Do(isRecompilationNeed);
         }
 
@@ -1416,7 +1417,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
         {
             DisposeGBMess(_movieCreation);
             DisposeGBMess(_totalTransformation);
-            _currentTransformationStage = UpdateEventArgs.SMARTStage.Finished;
+            _currentTransformationStage = UpdateEventArgs.SMARTStage.Completed;
             UnSubscribeTransformerServiceEvents();
 
             TransformationResult result = TransformationResult.Success;
@@ -1467,7 +1468,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
             DisposeGBMess(_movieCreation);
             DisposeGBMess(_totalTransformation);
 
-            _currentTransformationStage = UpdateEventArgs.SMARTStage.Failed;
+            _currentTransformationStage = UpdateEventArgs.SMARTStage.Failure;
             StopProgress();
             UnSubscribeTransformerServiceEvents();
             // The finished event is raised before the error text is set, so listeners run before
@@ -1483,13 +1484,13 @@ namespace Braveren.NGStudio.EditorComponents.Smart
                     GenericErrorMessage = LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Smart.TransformationError");
                     return;
 
-                case DisplayErrorType.PluginLoadingError:
+                case DisplayErrorType.Smart_PluginLoadingFailed:
                     {
                         message = LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Smart.PluginLoadingFailed");
                     }
                     break;
 
-                case DisplayErrorType.PluginInitializationError:
+                case DisplayErrorType.Smart_PluginInitializationFailed:
                     {
                         message = LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Smart.PluginInitializationFailed");
                     }
@@ -1513,13 +1514,13 @@ namespace Braveren.NGStudio.EditorComponents.Smart
             {
                 switch (e.SmartStage)
                 {
-                    case UpdateEventArgs.SMARTStage.Analyzing:
+                    case UpdateEventArgs.SMARTStage.AnalyzingMedia:
                         DisposeGBMess(_analyzingMedia);
                         CreateSmartGBMess(ref _themeAlgoProcessing, "Smart: theme algo processing", "Smart_ThemeAlgoProcessing");
                         break;
 
-                    case UpdateEventArgs.SMARTStage.Recompiling:
-                    case UpdateEventArgs.SMARTStage.Adjustment:
+                    case UpdateEventArgs.SMARTStage.EDLCompilation:
+                    case UpdateEventArgs.SMARTStage.EDLCreation:
                         DisposeGBMess(_themeAlgoProcessing);
                         CreateSmartGBMess(ref _movieCreation, "Smart: movie creation", "Smart_MovieCreation");
                         break;
@@ -2387,7 +2388,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
                 {
                     // If any dragged item is offline the whole drop is refused, after the user has
                     // optionally been offered a relink.
-                    if (dbObjects.FirstOrDefault(obj => (obj.Record.StatusFlags & RecordStatusFlags.Offline) != 0) != null)
+                    if (dbObjects.FirstOrDefault(obj => (obj.Record.StatusFlags & DbRecordStatusFlags.Offline) != 0) != null)
                     {
                         IMissingMediaModel relinkModel = PublicInterface.Get<IMissingMediaModel>();
                         if (relinkModel != null)
@@ -2403,7 +2404,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
                     }
                     // The drop is accepted when at least one online item fits the mode or is
                     // audio; items that do not fit are sorted out later.
-                    bool isAccepted = dbObjects.Any(dbObject => ((dbObject.Record.StatusFlags & RecordStatusFlags.Offline) == 0)
+                    bool isAccepted = dbObjects.Any(dbObject => ((dbObject.Record.StatusFlags & DbRecordStatusFlags.Offline) == 0)
                                 && (GraphicFitWithMode(dbObject) || dbObject.Record.AssetType == AudioAssetType || dbObject.Record.AssetType == SoundStageAssetType));
 
                     e.DragEventArgs.Effects = (isAccepted) ? DragDropEffects.Copy : DragDropEffects.None;
@@ -2447,7 +2448,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
 
         public bool IsAcceptedWithSmartMovie(IList<IDbObject> dbObjects)
         {
-            return dbObjects.Any(dbObject => ((dbObject.Record.StatusFlags & RecordStatusFlags.Offline) == 0)
+            return dbObjects.Any(dbObject => ((dbObject.Record.StatusFlags & DbRecordStatusFlags.Offline) == 0)
                         && (dbObject.Record.AssetType == VideoAssetType
                         || dbObject.Record.AssetType == PictureAssetType
                         || dbObject.Record.AssetType == AudioAssetType
@@ -2456,7 +2457,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
 
         public bool IsAllMediaMissing(IList<IDbObject> dbObjects)
         {
-            return dbObjects.All(dbObject => ((dbObject.Record.StatusFlags & RecordStatusFlags.Offline) != 0));
+            return dbObjects.All(dbObject => ((dbObject.Record.StatusFlags & DbRecordStatusFlags.Offline) != 0));
         }
 
         public void SeparateMediaObjects(IList<IDbObject> dbObjects, out IList<IDbObject> mediaObjects, out IList<IDbObject> audioObjects)
@@ -2472,7 +2473,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
 
             foreach (IDbObject dbObject in dbObjects)
             {
-                if (((dbObject.Record.StatusFlags & RecordStatusFlags.Offline) == 0)
+                if (((dbObject.Record.StatusFlags & DbRecordStatusFlags.Offline) == 0)
                             && GraphicFitWithMode(dbObject))
                 {
                     var superRecord = dbObject.Record as DbSubRecord;
@@ -2480,7 +2481,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
                     // Sub-records of a file, scene records and anything the media manager reports
                     // as video go to the video list; the rest falls back to audio.
                     if (superRecord != null && superRecord.SuperRecord is DbFileRecord
-                        || (dbObject.Record.StatusFlags & RecordStatusFlags.Scene) != 0
+                        || (dbObject.Record.StatusFlags & DbRecordStatusFlags.Scene) != 0
                         || mediaManager.QueryMediaObject(dbObject.Record.Guid, SourceCategories.Video))
                     {
                         mediaObjects.Add(dbObject);
@@ -2490,7 +2491,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
                         audioObjects.Add(dbObject);
                     }
                 }
-                else if ((dbObject.Record.StatusFlags & RecordStatusFlags.Offline) == 0)
+                else if ((dbObject.Record.StatusFlags & DbRecordStatusFlags.Offline) == 0)
                 {
                     if (dbObject.Record.AssetType == AudioAssetType
                         || dbObject.Record.AssetType == SoundStageAssetType)
@@ -2504,7 +2505,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
         public RecordInsertInfo[] GetAdmissibleVideos(IList<IDbObject> dbObjects)
         {
             return dbObjects
-                .Where(dbObject => ((dbObject.Record.StatusFlags & RecordStatusFlags.Offline) == 0)
+                .Where(dbObject => ((dbObject.Record.StatusFlags & DbRecordStatusFlags.Offline) == 0)
                         && GraphicFitWithMode(dbObject))
                         .Select(dbObject => new RecordInsertInfo(dbObject.Record.Guid))
                         .ToArray();
@@ -2519,7 +2520,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
             {
                 // Scene sub-records are inserted by super record and id path, every other record
                 // by its guid.
-                if (dbObject.Record is DbSubRecord && (dbObject.Record.StatusFlags & RecordStatusFlags.Scene) == RecordStatusFlags.Scene)
+                if (dbObject.Record is DbSubRecord && (dbObject.Record.StatusFlags & DbRecordStatusFlags.Scene) == DbRecordStatusFlags.Scene)
                 {
                     DbSubRecord dbSubRec = (DbSubRecord)dbObject.Record;
 
@@ -2548,7 +2549,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
             }
 
             return dbObjects
-                .Where(dbObject => ((dbObject.Record.StatusFlags & RecordStatusFlags.Offline) == 0)
+                .Where(dbObject => ((dbObject.Record.StatusFlags & DbRecordStatusFlags.Offline) == 0)
                         && (dbObject.Record.AssetType == AudioAssetType
                         || dbObject.Record.AssetType == SoundStageAssetType
                         || mediaManager.QueryMediaObject(dbObject.Record.Guid, SourceCategories.Audio)))
@@ -2579,7 +2580,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
             {
                 foreach (MediaItem item in VideoList)
                 {
-                    item.Refresh(changes, ViewChangeStates.None);
+                    item.Refresh(changes, ViewChangeStates.notspecified);
                 }
             }
 
@@ -2633,7 +2634,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
             {
                 foreach (MediaItem item in AudioList)
                 {
-                    item.Refresh(changes, ViewChangeStates.None);
+                    item.Refresh(changes, ViewChangeStates.notspecified);
                 }
             }
 
@@ -2718,7 +2719,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
             // collection are not counted.
             foreach (ObjectChangedInfo change in changes)
             {
-                if (change.ChangeType == ObjectChangeType.ChildRelationship)
+                if (change.ChangeType == ObjectChangeType.Modified)
                 {
                     if (hasClipsChanges)
                     {
@@ -2734,7 +2735,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
                 if (hasClipsChanges)
                 {
                     // case new child added
-                    if (change.ChangeType == ObjectChangeType.ChildAdded)
+                    if (change.ChangeType == ObjectChangeType.Added)
                     {
                         // A remove followed by an add within this collection counts as a move; an
                         // add with no remove before it counts as a plain add.
@@ -2742,7 +2743,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
                     }
 
                     // case child removed
-                    if (change.ChangeType == ObjectChangeType.ChildRemoved)
+                    if (change.ChangeType == ObjectChangeType.Deleted)
                     {
                         isDeleted = true;
                     }
@@ -2768,7 +2769,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
                 return new List<uint>();
             }
             return changes
-                .Where(t => t.ChangeType == ObjectChangeType.ChildAdded)
+                .Where(t => t.ChangeType == ObjectChangeType.Added)
                 .Select(t => MediaList.FindIndex(mediaItem => mediaItem.ClipId == t.ObjectId))
                 .Where(index => index > -1)
                 .Select(index => (uint)index)

@@ -5,9 +5,7 @@ using System.Timers;
 using Braveren.TaltaNia;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.OME.Api;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.ApplicationMngr;
 using Braveren.NGStudio.ElromexTools;
 using Timer = System.Timers.Timer;
 

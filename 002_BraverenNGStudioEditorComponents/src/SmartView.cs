@@ -158,7 +158,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
 
             if (eArgs == null) return;
             
-            if (eArgs.SelectorType == MediaSelectorType.Image)
+            if (eArgs.SelectorType == MediaSelectorType.Media)
             { 
                 SmartModel.TryToEditMediaSource(false);
             }

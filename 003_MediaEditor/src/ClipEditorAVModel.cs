@@ -17,23 +17,17 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Xml;
 using Braveren.AppFramework;
-using Braveren.AppFramework.Commands.Editor;
-using Braveren.AppFramework.Selection;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
+using Braveren.NGStudio.EditorComponents;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 using Braveren.NGStudio.EditorComponents.MediaBrowser;
 using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.ElromexTools;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
-using Braveren.TaltaNia.Bridge.Spbi.MediaBin;
-using Braveren.TaltaNia.Commands.Document;
+using Braveren.TaltaNia.Commands.Documents;
 using Braveren.TaltaNia.Commands.Sequence;
-using Braveren.TaltaNia.History;
-using Braveren.TaltaNia.Shared;
-using Braveren.TaltaNia.XMLDocument;
-using Braveren.XMLEngine;
 using Color = System.Windows.Media.Color;
 using ICommand = System.Windows.Input.ICommand;
 
@@ -231,7 +225,7 @@ namespace MediaEditor
 
 					// Get level
 					wavefrom.GetWav(new WaveformCacheDataTarget(this, sample_count), wavform_info,
-						ThumbnailRequestOptions.Medium, null);
+						ThumbnailRequestOptions.None, null);
 				}
 			}
 		}
@@ -324,7 +318,7 @@ namespace MediaEditor
 			{
 				// set EffectFlags at last
 				M_EffectLib.CurrentViewFilter.EffectFlags =
-				(IsEffectEditorMode || IsTransitionInMode || IsTransitionOutMode ? DbEffectTypeFlags.Audio_Transition : DbEffectTypeFlags.Mix) |
+				(IsEffectEditorMode || IsTransitionInMode || IsTransitionOutMode ? DbEffectTypeFlags.UseAsTransition : DbEffectTypeFlags.UseAsFilter) |
 				(bVideoMode ? DbEffectTypeFlags.Video : DbEffectTypeFlags.Audio);
 
 				OnPropertyChanged("ShowEffectLibrary");
@@ -446,7 +440,7 @@ namespace MediaEditor
 
 				// Stereoscopic sources use a separate format setting, because the grabbed image
 				// then holds both eyes side by side.
-				if (VideoFormat.StereoscopicType != StereoscopicType.Monoscopic)
+				if (VideoFormat.StereoscopicType != StereoscopicType.None)
 					snapshotFormat = iICPM.Snapshot3DFormat;
 
 				string snapshotFile = video_filename + "_" + iICPM.SnapshotFileDefaultName + "." + snapshotFormat;
@@ -548,7 +542,7 @@ namespace MediaEditor
 
 						// disable zooming before save snap shot
 						if (M_PanZoomModel != null && M_PanZoomModel.PnZCal != null)
-							M_PanZoomModel.PnZCal.ZoomMode = ZoomModes.Disabled;
+							M_PanZoomModel.PnZCal.ZoomMode = ZoomModes.Fit;
 					}
 
 					OnPropertyChanged("IsPreparingSnapshot");
@@ -749,18 +743,18 @@ namespace MediaEditor
 
 						imageParams.Width = Convert.ToUInt32(width);
 						imageParams.Height = Convert.ToUInt32(height);
-						imageParams.GrabOptions = GrabOptions.UseThumbnailCache;
+						imageParams.GrabOptions = GrabOptions.None;
 						// The frame is asked for at the stored pixel size with square pixels, and
 						// the aspect ratio is not kept.
 						imageParams.DontKeepAspect = true;
 						imageParams.SquarePixels = true;
 						imageParams.Force2D = false;
-						tSource.GetImage(frame, imageParams, ThumbnailRequestOptions.High, null);
+						tSource.GetImage(frame, imageParams, ThumbnailRequestOptions.HighPriority, null);
 						source = frame._bitmapSource;
 
                         if ((source != null) && (rc != null))
                         {
-                            if (sourceInfo.VideoFormat.StereoscopicType != StereoscopicType.Monoscopic)
+                            if (sourceInfo.VideoFormat.StereoscopicType != StereoscopicType.None)
                             {
                                 // Stereo: crop the kept area out of both eye images and place them side by side
                                 Int32Rect leftRect = new Int32Rect(
@@ -970,9 +964,9 @@ namespace MediaEditor
 			{
 				var whiteBalanceValue = (e.ValueProperty as WhiteBalanceValueProperty);
 				e.ValuesList = new List<ParameterValue>();
-				e.ValuesList.Add(new TypedParameterValue<Double>(ParameterType.Float, whiteBalanceValue.Value.CB));
-				e.ValuesList.Add(new TypedParameterValue<Double>(ParameterType.Float, whiteBalanceValue.Value.CR));
-				e.ValuesList.Add(new TypedParameterValue<Double>(ParameterType.Float, whiteBalanceValue.Value.Rotation));
+				e.ValuesList.Add(new TypedParameterValue<Double>(ParameterType.Double, whiteBalanceValue.Value.CB));
+				e.ValuesList.Add(new TypedParameterValue<Double>(ParameterType.Double, whiteBalanceValue.Value.CR));
+				e.ValuesList.Add(new TypedParameterValue<Double>(ParameterType.Double, whiteBalanceValue.Value.Rotation));
 				e.Handled = true;
 			}
 		}
@@ -1145,7 +1139,7 @@ namespace MediaEditor
 				// limit zoom before operator tool
 				if (M_PanZoomModel != null && M_PanZoomModel.PnZCal != null)
 				{
-					M_PanZoomModel.PnZCal.ZoomMode = ZoomModes.Disabled;
+					M_PanZoomModel.PnZCal.ZoomMode = ZoomModes.Fit;
 					_disableZoom = true;
 				}
 
@@ -1198,7 +1192,7 @@ namespace MediaEditor
 					_disableZoom = false;
 					// On detach the zoom flag is cleared; the zoom mode is set to Disabled again,
 					// so AllowZooming decides whether zooming comes back.
-					M_PanZoomModel.PnZCal.ZoomMode = ZoomModes.Disabled;
+					M_PanZoomModel.PnZCal.ZoomMode = ZoomModes.Fit;
 				}
 				OnPropertyChanged("ActiveTool");
 				OnPropertyChanged("AllowZooming");
@@ -1244,7 +1238,7 @@ namespace MediaEditor
 		{
 			// Only float parameter changes are written back, as one keyframe at the editor's
 			// current position.
-			if (e.Type != eEffectEditorChangedType.eEECT_ParameterChanged)
+			if (e.Type != eEffectEditorChangedType.Value)
 				return;
 
 			//make a single interpolate into the keyframe after client changed one top property
@@ -1252,18 +1246,18 @@ namespace MediaEditor
 				return;
 
 			IParameter changedParam = EffectEditor.TheEffectProperty.GetParameter(e.ParamID);
-			if (changedParam == null || changedParam.ValueType != ParameterType.Float)
+			if (changedParam == null || changedParam.ValueType != ParameterType.Double)
 				return;
 
 			//build a interpolation action to create or changed the keyframe
 			OperatorInterpolationAction[] actions = new OperatorInterpolationAction[1];
 
-			actions[0].type = OperatorInterpolationActionType.InterpolateKey;
+			actions[0].type = OperatorInterpolationActionType.InsertKeyFrame;
 			actions[0].ParameterID = e.ParamID;
 
-			ParameterValue pv = new TypedParameterValue<Double>(ParameterType.Float, e.Value);
+			ParameterValue pv = new TypedParameterValue<Double>(ParameterType.Double, e.Value);
 			actions[0].key = new Keyframe(new ParameterPoint(pv, EffectEditor.CurrentPos),
-				null, InterpolationTypes.Linear, TimeInterpolation.Auto);
+				null, InterpolationTypes.linear, TimeInterpolation.linear);
 
 			ICommandRegistry pCommandRegistry = PublicInterface.Get<ICommandRegistry>();
 			if (pCommandRegistry == null)
@@ -1304,10 +1298,10 @@ namespace MediaEditor
 			// lists the raw operator parameters; None lists nothing.
 			switch (editor.AllowKeyframes)
 			{
-				case EffectModelKeyframeMode.Allow:
+				case EffectModelKeyframeMode.PerParameter:
 					RefreshEffectPropertyBagImpl(editor.TheBag, _kpList, ref iKParamsCount);
 					break;
-				case EffectModelKeyframeMode.OnlyMasterParameter:
+				case EffectModelKeyframeMode.PerEffect:
 					RefreshEffectPropertyBagImpl(editor.TheEffectProperty, _kpList, ref iKParamsCount);
 					break;
 				default:
@@ -1321,10 +1315,10 @@ namespace MediaEditor
 				return;
 			switch (editor.AllowKeyframes)
 			{
-				case EffectModelKeyframeMode.Allow:
+				case EffectModelKeyframeMode.PerParameter:
 					RefreshEffectPropertyBagImpl(editor.TheBag, _kpList, ref iKParamsCount);
 					break;
-				case EffectModelKeyframeMode.OnlyMasterParameter:
+				case EffectModelKeyframeMode.PerEffect:
 					RefreshEffectPropertyBagImpl(editor.TheTransitionProperty, _kpList, ref iKParamsCount);
 					break;
 				default:
@@ -1527,14 +1521,14 @@ namespace MediaEditor
 				OperatorInterpolationAction[] actions = new OperatorInterpolationAction[pList.Count];
 				for (Int32 Idx = 0; Idx < pList.Count; ++Idx)
 				{
-					actions[Idx].type = OperatorInterpolationActionType.SetKey;
+					actions[Idx].type = OperatorInterpolationActionType.SetValue;
 					actions[Idx].ParameterID = pList[Idx].ID;
 
 					// Each parameter's value is read at the copied time and set as a key at the
 					// paste time, so a keyed value is pasted as a single keyframe.
 					ParameterValue pv = pList[Idx].InterpolatedValue(copytime);
 					actions[Idx].key = new Keyframe(new ParameterPoint(pv, pasteTime),
-						null, InterpolationTypes.Linear, TimeInterpolation.Auto);
+						null, InterpolationTypes.linear, TimeInterpolation.linear);
 				}
 
 				ICommandRegistry pCommandRegistry = PublicInterface.Get<ICommandRegistry>();
@@ -2037,7 +2031,7 @@ namespace MediaEditor
 				// The player ignores the clip's in and out points; the range is set in
 				// UpdateRange.
 				M_BaseCE.IgnoreClipInOut = true;
-				M_BaseCE.PlaybackQualityMode = PlaybackQuality.Auto;
+				M_BaseCE.PlaybackQualityMode = PlaybackQuality.PQ_Default;
 				AddNestedModel(M_BaseCE as Model);
 				((INotifyPropertyChanged)M_BaseCE).PropertyChanged += BasePlayerChanged;
 
@@ -2366,7 +2360,7 @@ namespace MediaEditor
 				seqVF.PixelY = 0;
 				seqVF.PixelAspect = 1.0;
 				seqVF.InterlacedType = InterlacedType.Progressive;
-				seqVF.StereoscopicType = StereoscopicType.Monoscopic;
+				seqVF.StereoscopicType = StereoscopicType.None;
 				VideoSourceInfo vsi;
 				if (seqSource.GetVideoSourceInfo((MTime)0.0, out vsi))
 					seqVF = vsi.VideoFormat;
@@ -2381,7 +2375,7 @@ namespace MediaEditor
 				srcVF.PixelY = 0;
 				srcVF.PixelAspect = 1.0;
 				srcVF.InterlacedType = InterlacedType.Progressive;
-				srcVF.StereoscopicType = StereoscopicType.Monoscopic;
+				srcVF.StereoscopicType = StereoscopicType.None;
 				VideoSourceInfo vsi;
 				if (Source.GetVideoSourceInfo((MTime)0.0, out vsi))
 					srcVF = vsi.VideoFormat;
@@ -2450,8 +2444,8 @@ namespace MediaEditor
 
 						// A clip's monitoring is enabled per track type; a video-only track turns
 						// off audio monitoring and the reverse, and a mix track keeps both.
-						_IsVideoMonEnabled = SrcCat == SourceCategories.Mix || SrcCat == SourceCategories.Video;
-						_IsAudioMonEnabled = SrcCat == SourceCategories.Mix || SrcCat == SourceCategories.Audio;
+						_IsVideoMonEnabled = SrcCat == SourceCategories.AV || SrcCat == SourceCategories.Video;
+						_IsAudioMonEnabled = SrcCat == SourceCategories.AV || SrcCat == SourceCategories.Audio;
 					}
 				}
 
@@ -2522,7 +2516,7 @@ namespace MediaEditor
 				RefreshVideoFormat();
 
 				// Set Simulate Mode
-				M_BaseCE.Player.SimulateMode = eSimulateMode.eSM_Edit;
+				M_BaseCE.Player.SimulateMode = eSimulateMode.SM_Compile;
 
 				ScaleValue = Duration;
 
@@ -2957,7 +2951,7 @@ namespace MediaEditor
 
 				switch (info.ChangeType)
 				{
-					case ObjectChangeType.Created:
+					case ObjectChangeType.Added:
 						// Effects added by a simulated add, as in a preview, are not opened; only
 						// user-invoked adds go into the editor.
 						if (effect != null && !_SimulatingAddEffect)
@@ -2985,7 +2979,7 @@ namespace MediaEditor
 						}
 						break;
 
-					case ObjectChangeType.Changed:
+					case ObjectChangeType.Modified:
 						// A change to the clip's own source refreshes scenes, range and markers
 						// but leaves the stored marks where they are.
 						if (info.ObjectId == Source.ObjectId)
@@ -3000,7 +2994,7 @@ namespace MediaEditor
 							{
 								TransitionEditor.UpdateValues();
 								RefreshEffectEditor();
-								if (changedArgs.ChangeType == DocumentChangeType.Undo)
+								if (changedArgs.ChangeType == DocumentChangeType.UndoRedo)
 									TransitionEditor.RefreshPresetNameFromParameters(TransitionEditor.TheTransitionProperty, null);
 							}
 							else
@@ -3024,14 +3018,14 @@ namespace MediaEditor
 							{
 								EffectEditor.UpdateValues();
 								RefreshEffectEditor();
-								if (changedArgs.ChangeType == DocumentChangeType.Undo)
+								if (changedArgs.ChangeType == DocumentChangeType.UndoRedo)
 									EffectEditor.RefreshPresetNameFromParameters(EffectEditor.TheEffectProperty, null);
 							}
 
 							if (ChannelMixer.TheEffect != null && ChannelMixer.TheEffect.ObjectId == effect.ObjectId)
 							{
 								ChannelMixer.UpdateValues();
-								if (changedArgs.ChangeType == DocumentChangeType.Undo)
+								if (changedArgs.ChangeType == DocumentChangeType.UndoRedo)
 									ChannelMixer.RefreshPresetNameFromParameters(ChannelMixer.TheEffectProperty, null);
 
 								// The waveform is not rebuilt while the level slider is being
@@ -3217,7 +3211,7 @@ namespace MediaEditor
 					break;
 
 				case "PlaybackDisplayMode":
-					Is3DPlaybackMode = M_Transport.PlaybackDisplayMode == PlaybackDisplayMode.Stereo3D;
+					Is3DPlaybackMode = M_Transport.PlaybackDisplayMode == PlaybackDisplayMode.PS_Stereo_Hardware;
 					OnPropertyChanged("AllowZooming");
 					break;
 			}
@@ -3999,7 +3993,7 @@ namespace MediaEditor
 
 		private void ResetAllCommandExecute(object Parameter)
 		{
-			EffectCollectionHandler.ResetAllEffects(Source, EffectUsage.Source, _CommandSequence);
+			EffectCollectionHandler.ResetAllEffects(Source, EffectUsage.SourceEffect, _CommandSequence);
 		}
 		#endregion
 
@@ -4264,7 +4258,7 @@ namespace MediaEditor
 			pSetTransitionDurCommand.Duration = duration;
 			pSetTransitionDurCommand.Simulate = bChanging;
 
-			pSetTransitionDurCommand.SetEditMode(SequenceEditMode.PerTrack);
+			pSetTransitionDurCommand.SetEditMode(SequenceEditMode.Overwrite);
 			pSetTransitionDurCommand.SetSequence(_ParentSequence.ObjectId);
 
 			try { _CommandSequence.Execute(pSetTransitionDurCommand); }
@@ -4282,7 +4276,7 @@ namespace MediaEditor
 			start = start.Align((double)M_Transport.FrameLength);
 
 			TlFadeIn = start;
-			InvokeTransitionUpdate(TransitionType.Start, start - TlRecIn, bChanging);
+			InvokeTransitionUpdate(TransitionType.FadeIn, start - TlRecIn, bChanging);
 
 			UpdateSectionProperties();
 		}
@@ -4297,7 +4291,7 @@ namespace MediaEditor
 			end = end.Align((double)M_Transport.FrameLength);
 
 			TlFadeOut = end;
-			InvokeTransitionUpdate(TransitionType.End, TlRecOut - end, bChanging);
+			InvokeTransitionUpdate(TransitionType.FadeOut, TlRecOut - end, bChanging);
 
 			UpdateSectionProperties();
 		}
@@ -4347,7 +4341,7 @@ namespace MediaEditor
 			pSetTransitionCommand.DefaultDuration = pDefDuration.Aligned((double)M_Transport.FrameLength);
 			pSetTransitionCommand.Simulate = !bCommit;
 
-			pSetTransitionCommand.SetEditMode(SequenceEditMode.PerTrack);
+			pSetTransitionCommand.SetEditMode(SequenceEditMode.Overwrite);
 			pSetTransitionCommand.SetSequence(_ParentSequence.ObjectId);
 
 			try { _CommandSequence.Execute(pSetTransitionCommand); }
@@ -4361,7 +4355,7 @@ namespace MediaEditor
 			if (iPSICPM != null)
 				defDuration = (MTime)(double)iPSICPM.DefaultTransitionsDuration;
 
-			TransitionType type = IsTransitionInMode ? TransitionType.Start : TransitionType.End;
+			TransitionType type = IsTransitionInMode ? TransitionType.FadeIn : TransitionType.FadeOut;
 
 			InvokeTransitionApply(type, effectId, presetid, defDuration, bCommit);
 		}

@@ -1,5 +1,5 @@
 using System;
-using Braveren.ElrenoServices;
+using Braveren.TaltaNia;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using Braveren.MediaManager;
 using Braveren.AppFramework;
 
 namespace MediaEditor

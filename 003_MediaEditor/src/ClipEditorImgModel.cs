@@ -7,83 +7,34 @@ using Model = Braveren.AppFramework.WPF.Model;
 using System.ComponentModel;
 using System.Windows.Threading;
 
-using PropertyEnum = Braveren.TaltaNia.PropertyEnum;
 using SourceCategories = Braveren.TaltaNia.SourceCategories;
-using PinnacleValueType = Braveren.TaltaNia.PinnacleValueType;
-using ParameterDirection = Braveren.TaltaNia.ParameterDirection;
-using ParameterFlags = Braveren.TaltaNia.ParameterFlags;
-using OperatorParameterInfo = Braveren.TaltaNia.OperatorParameterInfo;
 using IID = Braveren.TaltaNia.ID;
 using IBaseClip = Braveren.TaltaNia.IBaseClip;
 using ISource = Braveren.TaltaNia.ISource;
-using IGroup = Braveren.TaltaNia.IGroup;
 using IImageSource = Braveren.TaltaNia.IImageSource;
-using IImageSourceAdvanced = Braveren.TaltaNia.IImageSourceAdvanced;
 using ImageCorrectionParameters = Braveren.TaltaNia.ImageParameters;
-using CorrectionMode2 = Braveren.TaltaNia.CorrectionMode2;
 using IMediaExtern = Braveren.TaltaNia.IMediaExtern;
 using IMediaObject = Braveren.TaltaNia.IMediaObject;
 using IPlayee = Braveren.TaltaNia.IPlayee;
-using ImageLayout = Braveren.TaltaNia.ImageLayout;
-using RGBAPixel8 = Braveren.TaltaNia.RGBAPixel8;
-using BufferImageParameters = Braveren.TaltaNia.BufferImageParameters;
-using ImageDocumentManager = Braveren.TaltaNia.ImageDocumentManager;
 using OperatorId = Braveren.TaltaNia.OperatorId;
-using IDataType = Braveren.TaltaNia.IDataType;
-using RuntimeDataType = Braveren.TaltaNia.RuntimeDataType;
-using IPivot = Braveren.TaltaNia.IPivot;
-using IOperatorParameter = Braveren.TaltaNia.IOperatorParameter;
-using IOperatorParameterDescription = Braveren.TaltaNia.IOperatorParameterDescription;
-using IOperatorParameterContainer = Braveren.TaltaNia.IOperatorParameterContainer;
-using IInterpolatableParameter = Braveren.TaltaNia.IInterpolatableParameter;
-using IInterpolationPoints = Braveren.TaltaNia.IInterpolationPoints;
-using IInterpolationPoint = Braveren.TaltaNia.IInterpolationPoint;
-using IInterpolationXY = Braveren.TaltaNia.IInterpolationXY;
-using IAABox = Braveren.TaltaNia.IAABox;
-using ExtendedBool = Braveren.TaltaNia.ExtendedBool;
-using ISwitchValueParameter = Braveren.TaltaNia.ISwitchValueParameter;
-using IValue = Braveren.TaltaNia.IValue;
 using IOperatorProperty = Braveren.TaltaNia.IOperatorProperty;
-using IOperatorDescription = Braveren.TaltaNia.IOperatorDescription;
-using IOperatorDescriptionCollection = Braveren.TaltaNia.IOperatorDescriptionCollection;
-using IOperatorForm2 = Braveren.TaltaNia.IOperatorForm2;
-using IOperatorControlParameters = Braveren.TaltaNia.IOperatorControlParameters;
-using IOperatorProcessingNode2 = Braveren.TaltaNia.IOperatorProcessingNode2;
-using IOp = Braveren.TaltaNia.IOp;
 
-using IVideoEngine = Braveren.TaltaNia.IVideoEngine;
-using IEngineHistory = Braveren.TaltaNia.IEngineHistory;
 using IRuntime = Braveren.TaltaNia.IRuntime;
-using ICommandSequence = Braveren.TaltaNia.ICommandSequence;
-using AudioSample = Braveren.TaltaNia.AudioSample;
 using IImageOperator = Braveren.NGStudio.EditorComponents.ClipEditorComponents.IImageOperator;
 
-using IDatabaseObject = Braveren.TaltaNia.IDatabaseObject;
-using SRGBPixel8 = Braveren.TaltaNia.SRGBPixel8;
-using CornerType = Braveren.TaltaNia.CornerType;
 using IDocument = Braveren.TaltaNia.IDocument;
 using ObjectChangedInfo = Braveren.TaltaNia.ObjectChangedInfo;
 using ObjectChangeType = Braveren.TaltaNia.ObjectChangeType;
 using DocumentChangeType = Braveren.TaltaNia.DocumentChangeType;
 using IObjectSnapshot = Braveren.TaltaNia.IObjectSnapshot;
-using IMediaObject2 = Braveren.TaltaNia.IMediaObject2;
-using ApplicationInstanceTag = Braveren.TaltaNia.ApplicationInstanceTag;
-using IOwnerRega = Braveren.TaltaNia.IOwnerRega;
-using IIdentRega = Braveren.TaltaNia.IIdentRega;
-using IIdent = Braveren.TaltaNia.IIdent;
 using IEffect = Braveren.TaltaNia.IEffect;
 using IEffectCollection = Braveren.TaltaNia.IEffectCollection;
-using IMulticamIntersections = Braveren.TaltaNia.IMulticamIntersections;
-using IMulticamIntersection = Braveren.TaltaNia.IMulticamIntersection;
 using IClip = Braveren.TaltaNia.IClip;
 using IAccessProperty = Braveren.TaltaNia.IAccessProperty;
-using IEffectPriority = Braveren.TaltaNia.IEffectPriority;
 using MTime = Braveren.TaltaNia.MTime;
 
 
-using BraverenUtil = Braveren.NGStudio.EditorComponents.Util.BraverenUtil;
 
-using BasicValue = Braveren.NGStudio.EditorComponents.Util.BasicValue;
 
 using ImageAlgoEffectPropertyCreatedArgs = Braveren.NGStudio.Api.PropertyCreatedArgs;
 using ImageAlgoValueSetterGetterEventArgs = Braveren.NGStudio.Api.PropertyQueriedArgs;
@@ -95,7 +46,6 @@ using ImageAlgoEffectPropertyCreatedEventHandler = Braveren.NGStudio.Api.Propert
 using ClassImplementingInterface = Braveren.AppFramework.ClassTypeImplementingInterface;
 using MemDebug = Braveren.AppFramework.MemDebug;
 
-using ElromexAlgoSettings = Braveren.NGStudio.ElromexTools.PixieAdminSettings;
 
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 using Braveren.NGStudio.Api;
@@ -109,6 +59,7 @@ using Braveren.NGStudio.EditorComponents.MediaBrowser;
 using ResDebug = Braveren.AppFramework.ResDebug;
 using RD = Braveren.NGStudio.EditorComponents.ClipEditorComponents.RD;
 using Braveren.TaltaNia;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace MediaEditor
 {
@@ -266,7 +217,7 @@ namespace MediaEditor
                     iPar.NoTopFilter = true;
                     // Requests a thumbnail of the image without the top filter, so the shown still
                     // excludes the corrections applied at the top level.
-                    request = iSource.GetImage(iccTarget1, iPar, ThumbnailRequestOptions.GetThumbnail | ThumbnailRequestOptions.Buffer1, null);
+                    request = iSource.GetImage(iccTarget1, iPar, ThumbnailRequestOptions.None | ThumbnailRequestOptions.None, null);
                 }
                 if (null != request)
                 {
@@ -306,7 +257,7 @@ namespace MediaEditor
                 BaseCEModel.Player.Playee.GetVideoSourceInfo(new MTime(0), out videoSIBase);
                 // A preview exists only for stereoscopic sources, and only when the 3D feature is
                 // enabled.
-                if (videoSIBase.VideoFormat.StereoscopicType != null && videoSIBase.VideoFormat.StereoscopicType != StereoscopicType.eMono)
+                if (videoSIBase.VideoFormat.StereoscopicType != null && videoSIBase.VideoFormat.StereoscopicType != StereoscopicType.None)
                 {
                     if (IsFeatureEnabled[PixieFeatureenum.kElromexSolutionID3DStereoscopic.ToString()])
                     {
@@ -348,7 +299,7 @@ namespace MediaEditor
     
                         using (GBMess gb_3 = new GBMess(DebugUser.Perf.Misc.OpenEditor, "ClipEditorImgModel.SetClip(): grab image"))
                         {
-                            request = iSource.GetImage(iccTarget1, iPar, ThumbnailRequestOptions.GetThumbnail | ThumbnailRequestOptions.Buffer1, null);
+                            request = iSource.GetImage(iccTarget1, iPar, ThumbnailRequestOptions.None | ThumbnailRequestOptions.None, null);
                         }
                         if (null != request)
                         {
@@ -575,17 +526,17 @@ namespace MediaEditor
 
             if (M_EffectLib != null)
             {
-                M_EffectLib.CurrentViewFilter.EffectFlags = Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.SingleCamPrimaryColorCorrection |
-                                                            Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.SingleCamSecondaryColorCorrection |
-                                                            Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.FocusForBlindPeople;
+                M_EffectLib.CurrentViewFilter.EffectFlags = Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.UseAsFilter |
+                                                            Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.UseAsFilter |
+                                                            Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.UseAsFilter;
                 OnPropertyChanged("ShowEffectLibrary");
             }
 
             if (M_CompactLibrary != null)
             {
-                M_CompactLibrary.LibraryModel.CurrentViewFilter.EffectFlags = Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.SingleCamPrimaryColorCorrection |
-                                                                                Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.SingleCamSecondaryColorCorrection |
-                                                                                Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.FocusForBlindPeople;
+                M_CompactLibrary.LibraryModel.CurrentViewFilter.EffectFlags = Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.UseAsFilter |
+                                                                                Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.UseAsFilter |
+                                                                                Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.UseAsFilter;
             }
         }
         #region Dirty, saving and undos
@@ -677,7 +628,7 @@ namespace MediaEditor
 
                 switch (oci.ChangeType)
                 {
-                    case ObjectChangeType.Created:
+                    case ObjectChangeType.Added:
                         if (iE != null)
                             EffectAdded(iE);
                         break;
@@ -687,7 +638,7 @@ namespace MediaEditor
                             EffectModified(iE);
                             // Only content changes refresh the preset name; a change of structure
                             // alone leaves the name as it is.
-                            if (changedArgs.ChangeType == DocumentChangeType.ObjectContentChanged && EffectEditor != null)
+                            if (changedArgs.ChangeType == DocumentChangeType.Modified && EffectEditor != null)
                             {
                                 EffectEditor.RefreshPresetNameFromParameters(EffectEditor.TheEffectProperty, null);
                             }
@@ -1299,7 +1250,7 @@ namespace MediaEditor
 
             if (!bLastState)
             {
-                _ipm.PnZ.ZoomMode = ZoomModes.ZoomToFit;
+                _ipm.PnZ.ZoomMode = ZoomModes.Fit;
                 SetCurrentUserOperations<ImageCrop>();
                 // CurrentUserOperations[0] is the crop clone just added, because the close step
                 // above emptied the list.
@@ -1445,7 +1396,7 @@ namespace MediaEditor
 
             if (!bLastState)
             {
-                _ipm.PnZ.ZoomMode = ZoomModes.ZoomToFit;
+                _ipm.PnZ.ZoomMode = ZoomModes.Fit;
                 SetCurrentUserOperations<ImageStraighten>();
                 this.CurrentEffectItem = ((_ipm.CurrentUserOperations[0]) as ImageStraighten).Parameters;
             }
@@ -1696,9 +1647,9 @@ namespace MediaEditor
                 WhiteBalanceValueProperty wbProperty = e.ValueProperty as WhiteBalanceValueProperty;
 
                 e.ValuesList = new List<ParameterValue>();
-                e.ValuesList.Add(new TypedParameterValue<double>(ParameterType.TYPE_DOUBLE, wbProperty.Value.CB));
-                e.ValuesList.Add(new TypedParameterValue<double>(ParameterType.TYPE_DOUBLE, wbProperty.Value.CR));
-                e.ValuesList.Add(new TypedParameterValue<double>(ParameterType.TYPE_DOUBLE, wbProperty.Value.Rotation));
+                e.ValuesList.Add(new TypedParameterValue<double>(ParameterType.Double, wbProperty.Value.CB));
+                e.ValuesList.Add(new TypedParameterValue<double>(ParameterType.Double, wbProperty.Value.CR));
+                e.ValuesList.Add(new TypedParameterValue<double>(ParameterType.Double, wbProperty.Value.Rotation));
 
                 e.Handled = true;
             }
@@ -1833,7 +1784,7 @@ namespace MediaEditor
             get
             {
                 // With no player, the display mode reads as Left and writes are ignored.
-                return (null == Player) ? PlaybackDisplayMode.Left : Player.Playback_DisplayMode;
+                return (null == Player) ? PlaybackDisplayMode.PS_Stereo_LeftEye : Player.Playback_DisplayMode;
             }
 
             set
@@ -1881,7 +1832,7 @@ namespace MediaEditor
             get
             {
                 IRuntime _re = PublicInterface.Get<IRuntime>();
-                return (_re != null) && (_re.StereoHardware == RTStereoHardware.RTStereoHardware_Available);
+                return (_re != null) && (_re.StereoHardware == RTStereoHardware.StereoAvailable);
             }
         }
         #endregion

@@ -48,8 +48,8 @@ namespace MediaEditor
 			if ( _StraightenAdorner != null )
 			{
 				// Any other grid mode leaves both buttons off.
-				this.bnGrid.State = (_StraightenAdorner.GridMode == StraightenFrameGridMode.GRID     ) ? StateButtonState.On : StateButtonState.Off;
-				this.bnRuler.State= (_StraightenAdorner.GridMode == StraightenFrameGridMode.ARROWS   ) ? StateButtonState.On : StateButtonState.Off;
+				this.bnGrid.State = (_StraightenAdorner.GridMode == StraightenFrameGridMode.StraightenFrameGrid     ) ? (int)StateButton.States.Checked : (int)StateButton.States.UnChecked;
+				this.bnRuler.State= (_StraightenAdorner.GridMode == StraightenFrameGridMode.StraightenFrameRuler   ) ? (int)StateButton.States.Checked : (int)StateButton.States.UnChecked;
 			}
 
 			return true;
@@ -62,17 +62,17 @@ namespace MediaEditor
 
 			if (sender == this.bnGrid)
 			{
-				this.bnGrid.State = StateButtonState.On;
-				this.bnRuler.State = StateButtonState.Off;
+				this.bnGrid.State = (int)StateButton.States.Checked;
+				this.bnRuler.State = (int)StateButton.States.UnChecked;
 
-				_StraightenAdorner.GridMode = StraightenFrameGridMode.GRID;
+				_StraightenAdorner.GridMode = StraightenFrameGridMode.StraightenFrameGrid;
 			}
 			else if (sender == this.bnRuler)
 			{
-				this.bnGrid.State = StateButtonState.Off;
-				this.bnRuler.State = StateButtonState.On;
+				this.bnGrid.State = (int)StateButton.States.UnChecked;
+				this.bnRuler.State = (int)StateButton.States.Checked;
 
-				_StraightenAdorner.GridMode = StraightenFrameGridMode.ARROWS;
+				_StraightenAdorner.GridMode = StraightenFrameGridMode.StraightenFrameRuler;
 			}
 		}
 

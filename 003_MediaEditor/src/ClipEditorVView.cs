@@ -7,12 +7,10 @@ using System.Windows.Input;
 using System.Collections;
 using System.ComponentModel;
 
-using Braveren.AppFramework.Utilities;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 using Braveren.NGStudio.EditorComponents.Util;
-using Braveren.NGStudio.EditorComponents.View.BackgroundArea;
 
 
 namespace MediaEditor
@@ -285,7 +283,7 @@ namespace MediaEditor
 					}
 					break;
 
-					case ParentControlQueryAction.Release:
+					case ParentControlQueryAction.Close:
 					{
 						cc.Content		= null;
 						cc.Visibility	= Visibility.Collapsed;

@@ -7,13 +7,14 @@ using System.Windows.Forms ;
 
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.AppFramework.WPF.Prototypes;
 
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
+using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.ElromexTools;
 
 using Braveren.TaltaNia;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace MediaEditor
 {
@@ -527,7 +528,7 @@ namespace MediaEditor
 
 		public FxStackEffectImgItem(FxStackEffectsCollection FxCorrections, ISource Source, Braveren.TaltaNia.ID ObjectId, Braveren.AppFramework.ICommandSequence CommandSequence, OperatorId OperatorID, 
 			Braveren.NGStudio.EditorComponents.ClipEditorComponents.IImageOperator[] iOPs, Braveren.NGStudio.Api.IEffectModel editor, string name)
-			:base(FxCorrections, Source, null, null, null, ObjectId, CommandSequence, OperatorID, EffectUsage.EFFECT_USAGE_NORMAL, SourceCategories.CATEGORY_MED, name, true,
+			:base(FxCorrections, Source, null, null, null, ObjectId, CommandSequence, OperatorID, EffectUsage.Effect, SourceCategories.Video, name, true,
 				true,
 				false,
 				false,

@@ -1,10 +1,7 @@
 using System;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.MediaManager;
 using Braveren.NGStudio.ElromexTools;
-using Braveren.ElrenoServices.EngineInterface;
-using Braveren.WPF.Controls.DateTimePicker;
 
 namespace MediaEditor
 {
@@ -144,6 +141,10 @@ namespace MediaEditor
 			
 			// publish
 			ClassTypeImplementingInterface.Publish<IMediaEditorModel>(typeof(MediaEditorModel));
+			// The editors the sub-editors create for an effect, a transition and a photo operator
+			ClassTypeImplementingInterface.Publish<Braveren.NGStudio.Api.IEffectModel>(typeof(Braveren.NGStudio.EditorComponents.ClipEditorComponents.EffectModel));
+			ClassTypeImplementingInterface.Publish<Braveren.NGStudio.Api.ITransitionModel>(typeof(Braveren.NGStudio.EditorComponents.ClipEditorComponents.TransitionModel));
+			ClassTypeImplementingInterface.Publish<Braveren.NGStudio.EditorComponents.ClipEditorComponents.IImageOperatorManager>(typeof(Braveren.NGStudio.EditorComponents.ClipEditorComponents.ImageOperatorManager));
 
 			ModelViewManager.RegisterView(new MediaEditorViewFactory());
 			ModelViewManager.RegisterView(new ClipEditorVViewFactory());

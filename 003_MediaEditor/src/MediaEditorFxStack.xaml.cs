@@ -12,8 +12,6 @@ using Braveren.AppFramework.WPF;
 
 using Braveren.AppFramework;
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.Media;
-using Braveren.TaltaNia.Asset;
 using System.Collections;
 using Braveren.TaltaNia.AssetDb;
 
@@ -94,7 +92,7 @@ namespace MediaEditor
 
                 Object o = e.DragEventArgs.Data.GetData("FxStackEffect");
                 int draggedIndex = (o as IList<int>)[0];
-                if (e.DropFlags == DropFlags.Above)
+                if (e.DropFlags == DropFlags.AboveChild)
                 {
                     // Dropping above the item itself or above the next one would leave the order
                     // unchanged, so those targets are refused.
@@ -103,7 +101,7 @@ namespace MediaEditor
                         effect = DragDropEffects.All;
                     }
                 }
-                if (e.DropFlags == DropFlags.Below)
+                if (e.DropFlags == DropFlags.BelowChild)
                 {
                     // The same rule for below: the item itself and the one before it are no-ops.
                     if (aimedIndex > draggedIndex + 1 || aimedIndex < draggedIndex)
@@ -124,11 +122,11 @@ namespace MediaEditor
 
                 int aimedIndex = (sender as SettingsAccordion).ItemContainerGenerator.IndexFromContainer(e.RelatedTarget as DependencyObject);
                 //Adjust the pseudo index
-                if (e.DropFlags == DropFlags.Above && aimedIndex < draggedIndex)
+                if (e.DropFlags == DropFlags.AboveChild && aimedIndex < draggedIndex)
                 {
                     aimedIndex++;
                 }
-                else if (e.DropFlags == DropFlags.Below && aimedIndex > draggedIndex)
+                else if (e.DropFlags == DropFlags.BelowChild && aimedIndex > draggedIndex)
                 {
                     aimedIndex--;
                 }

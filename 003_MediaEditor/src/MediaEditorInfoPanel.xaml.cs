@@ -4,11 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Braveren.AppFramework;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.Api.InputHelper;
-using Braveren.ElrenoServices;
-using Braveren.ElrenoServices.EngineInterface;
-using Braveren.WPF.Controls;
-using Braveren.WPF.Controls.DateTimePicker;
+using Braveren.TaltaNia;
 
 namespace MediaEditor
 {

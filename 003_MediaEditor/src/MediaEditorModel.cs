@@ -10,10 +10,8 @@ namespace MediaEditor
 	using Braveren.AppFramework.WPF;
 	using Braveren.NGStudio.Api;
 	using Braveren.NGStudio.ElromexTools;
-	using Braveren.NGStudio.ServiceInterfaces;
 	using Braveren.TaltaNia;
 	using Braveren.TaltaNia.AssetDb;
-	using Braveren.TaltaNia.ClipMetadataCollections;
 
 
 	public class MediaEditorModel : Braveren.NGStudio.ElromexTools.EditorModel, IMediaEditorModel, IFeatureService
@@ -114,11 +112,11 @@ namespace MediaEditor
 
 		_editorBottomBarModel = ClassTypeImplementingInterface.CreateInstance <IEditorBottomBarModel>();
 		this.AddNestedModel (_editorBottomBarModel);
-		_editorBottomBarModel.Elements = (EditorBottomBarElements.Zoom |
-										  EditorBottomBarElements.SizeScroller |
+		_editorBottomBarModel.Elements = (EditorBottomBarElements.ZoomPanel |
+										  EditorBottomBarElements.Navigator |
 										  EditorBottomBarElements.Caption |
 										  EditorBottomBarElements.FullScreen |
-										  EditorBottomBarElements.Rotationbuttons |
+										  EditorBottomBarElements.RotateBoth |
 										  EditorBottomBarElements.RevealAndSearchButtons |
 										  EditorBottomBarElements.SoloButton);
 		// The solo button stays only when this feature is enabled.
@@ -197,11 +195,11 @@ namespace MediaEditor
 		{
 		if (SubEditorModel.AllowZooming)
 		{
-			_editorBottomBarModel.Elements = _editorBottomBarModel.Elements | EditorBottomBarElements.SizeScroller | EditorBottomBarElements.Zoom;
+			_editorBottomBarModel.Elements = _editorBottomBarModel.Elements | EditorBottomBarElements.Navigator | EditorBottomBarElements.ZoomPanel;
 		}
 		else
 		{
-			_editorBottomBarModel.Elements = _editorBottomBarModel.Elements & ~EditorBottomBarElements.SizeScroller;
+			_editorBottomBarModel.Elements = _editorBottomBarModel.Elements & ~EditorBottomBarElements.Navigator;
 		}
 		}
 	}
@@ -248,13 +246,13 @@ namespace MediaEditor
 				_SubEditorModel.RotateLeftCommand == null ||
 				_SubEditorModel.RotateRightCommand == null)
 			{
-				_editorBottomBarModel.Elements &= ~EditorBottomBarElements.Rotationbuttons;
+				_editorBottomBarModel.Elements &= ~EditorBottomBarElements.RotateBoth;
 				_editorBottomBarModel.RotateLeftCommand = null;
 				_editorBottomBarModel.RotateRightCommand = null;
 			}
 			else
 			{
-				_editorBottomBarModel.Elements |= EditorBottomBarElements.Rotationbuttons;
+				_editorBottomBarModel.Elements |= EditorBottomBarElements.RotateBoth;
 				_editorBottomBarModel.RotateLeftCommand = _SubEditorModel.RotateLeftCommand;
 				_editorBottomBarModel.RotateRightCommand = _SubEditorModel.RotateRightCommand;
 			}
@@ -421,8 +419,8 @@ namespace MediaEditor
 				// apart from video here.
 				bIsPicture = ((duration.IsInfinity) &&
 							  bIsMedia);
-				bIsVideo = ((catClip.Categories & SourceCategories.Video) != SourceCategories.Unassigned ||
-							(catClip.Categories & SourceCategories.Audio) != SourceCategories.Unassigned);
+				bIsVideo = ((catClip.Categories & SourceCategories.Video) != SourceCategories.None ||
+							(catClip.Categories & SourceCategories.Audio) != SourceCategories.None);
 				bIsAudio = (catClip.Categories == SourceCategories.Audio);
 
 				IMediaExtern mediaExtern = pClip.As <IMediaExtern>();
@@ -764,7 +762,7 @@ namespace MediaEditor
 		int audioRoutings = (int) Source.GetAllowedRoutings (Braveren.TaltaNia.SourceCategories.Audio);
 		foreach (Routings item in Enum.GetValues (typeof (Routings)))
 		{
-			if (item != Braveren.TaltaNia.Routings.Unassigned)
+			if (item != Braveren.TaltaNia.Routings.None)
 			{
 				// Subset test: an item is listed when all its bits are already in the allowed
 				// mask. Example: mask 0b0110 keeps 0b0010 (0b0110 | 0b0010 = 0b0110) and drops
@@ -782,14 +780,14 @@ namespace MediaEditor
 		}
 
 		Routings routing = Source.GetRoutings (Braveren.TaltaNia.SourceCategories.Video);
-		if (routing != Routings.Unassigned)
+		if (routing != Routings.None)
 		{
 			// Assigning through the property issues a routing command whenever the index changes.
 			CurrentVideoStreamIndex = _videoMultistreamComboBoxItem.IndexOf (routing);
 		}
 
 		routing = Source.GetRoutings (Braveren.TaltaNia.SourceCategories.Audio);
-		if (routing != Routings.Unassigned)
+		if (routing != Routings.None)
 		{
 			CurrentAudioStreamIndex = _audioMultistreamComboBoxItem.IndexOf (routing);
 		}

@@ -7,7 +7,6 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
-using Braveren.TaltaNia.Asset;
 using Braveren.NGStudio.ElromexTools;
 
 
@@ -61,19 +60,19 @@ namespace MediaEditor
         {
             // Start at High; a non-empty hint without "Media" or "Effects" lowers it to Ok, while
             // "Effects" or "Corrections" returns High before any type check.
-            EditorModelRanking defaultRanking = EditorModelRanking.High;
+            EditorModelRanking defaultRanking = EditorModelRanking.GoodMatch;
 
             if (!string.IsNullOrEmpty(Hint))
             {
                 if (Hint.Contains("Effects") || Hint.Contains("Corrections"))
                 {
-                    return EditorModelRanking.High;
+                    return EditorModelRanking.GoodMatch;
                 }
 
                 if (Hint.Contains("Media") || Hint.Contains("Effects"))
-                    defaultRanking = EditorModelRanking.High;
+                    defaultRanking = EditorModelRanking.GoodMatch;
                 else
-                    defaultRanking = EditorModelRanking.Ok;
+                    defaultRanking = EditorModelRanking.PartialMatch;
             }
 
             // Only external media clips take the hint-based ranking; other plain clips fall
@@ -88,13 +87,13 @@ namespace MediaEditor
             {
                 IObjectsInDocument objsInDocument = objData as IObjectsInDocument;
                 if (null == objsInDocument.Document)
-                    return EditorModelRanking.NotAbleToHandle;
+                    return EditorModelRanking.MisMatch;
 
                 // The object may have left the document since the request was made, so a missing
                 // snapshot means the editor can't handle it.
                 IObjectSnapshot obj = objsInDocument.Document.GetObject(objsInDocument.ObjectID);
                 if (null == obj)
-                    return EditorModelRanking.NotAbleToHandle;
+                    return EditorModelRanking.MisMatch;
                 
                 if (obj.Is<IBaseClip>())
                 {
@@ -107,7 +106,7 @@ namespace MediaEditor
                         return defaultRanking;
 
                     if (obj.As<IBaseClip>().As<ISequence>() is ISequence)
-                        return EditorModelRanking.Ok;
+                        return EditorModelRanking.PartialMatch;
                 }
             }
             else if ((objData is IList<IDbObject> && (objData as IList<IDbObject>).Count > 0) ||
@@ -136,11 +135,11 @@ namespace MediaEditor
 
                     // Asset type 0 is still offered, but at Low so other editors are preferred.
                     if (rec.AssetType == 0)
-                        return EditorModelRanking.Low;
+                        return EditorModelRanking.PartialMatch;
                 }
             }
 
-            return EditorModelRanking.NotAbleToHandle;
+            return EditorModelRanking.MisMatch;
         }
 
         public bool CanOpenWhenAdded(object objData, string Hint)

@@ -14,15 +14,10 @@ using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.ElromexTools;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
-using Braveren.NGStudio.EditorComponents.ClipEditorComponents.EnhanceEffects;
-using Braveren.NGStudio.EditorComponents.ClipEditorComponents.TransitionsTable;
 using Braveren.NGStudio.EditorComponents.MediaBrowser;
-using Braveren.NGStudio.EditorComponents.SharedWindows;
-using Braveren.NGStudio.EditorComponents.SharedWindows.Views;
 using Braveren.NGStudio.EditorComponents.Util;
-using Braveren.ElrenoServices;
-using Braveren.ElrenoServices.AssetDb;
-using Braveren.ElrenoServices.InternalServices;
+using Braveren.TaltaNia;
+using Braveren.TaltaNia.AssetDb;
 
 namespace MediaEditor
 {
@@ -149,7 +144,7 @@ namespace MediaEditor
         {
           M_EffectLib.UseStoredSettings = false;
           M_EffectLib.GroupKey = BrowserSortKey.None;
-          M_EffectLib.ItemDisplay = ItemDisplayStyle.Icon;
+          M_EffectLib.ItemDisplay = ItemDisplayStyle.EffectThumbnail;
           M_EffectLib.ItemDisplaySize = 64;
           M_EffectLib.IsItemPlayEnabled = false;
 
@@ -481,7 +476,7 @@ namespace MediaEditor
     {
       // Only key-value changes that include the current asset's record refresh the caption.
       if (CurrentAsset == null || CurrentAsset.Record == null || e.RecordIds.Count == 0
-                || e.Action != AssetDbChangedAction.KeyValuesChanged)
+                || e.Action != AssetDbChangedAction.RecordChanged)
       {
         return;
       }
@@ -1210,7 +1205,7 @@ namespace MediaEditor
         }
 
         // Keyframes are offered once in effect editor mode and never otherwise.
-        EffectEditor.AllowKeyframes = IsEffectEditorMode ? EffectModelKeyframeMode.once : EffectModelKeyframeMode.never;
+        EffectEditor.AllowKeyframes = IsEffectEditorMode ? EffectModelKeyframeMode.PerParameter : EffectModelKeyframeMode.None;
         EffectEditor.ExtendedParameters = true;
         EffectEditor.Duration = this.Duration;
         if (null != FrameLength && FrameLength.HasValue)
@@ -1283,7 +1278,7 @@ namespace MediaEditor
           }
         }
 
-        TransitionEditor.AllowKeyframes = IsTransitionInOrOutMode ? EffectModelKeyframeMode.once : EffectModelKeyframeMode.never;
+        TransitionEditor.AllowKeyframes = IsTransitionInOrOutMode ? EffectModelKeyframeMode.PerParameter : EffectModelKeyframeMode.None;
         TransitionEditor.ExtendedParameters = true;
         TransitionEditor.Duration = this.Duration;
         if (null != FrameLength && FrameLength.HasValue)
@@ -1360,7 +1355,7 @@ namespace MediaEditor
 
     public virtual void RebuildCorrectionStack(FxStackEffectsCollection FxCorrections)
     {
-      RebuildFxStackImpl(Corrections, EffectUsage.CorrectionEffect, FxCorrections);
+      RebuildFxStackImpl(Corrections, EffectUsage.Correction, FxCorrections);
     }
 
     protected void RebuildFxStackImpl(IEffectCollection EffectsCollection, EffectUsage usage, FxStackEffectsCollection FxStackCollection)
@@ -1377,7 +1372,7 @@ namespace MediaEditor
       for (int i = 0; i < EffectsCollection.Count; i++)
       {
         // Any video bit makes the effect video. Everything else counts as audio.
-        SourceCategories cat = ((EffectsCollection[i].Categories & Braveren.ElrenoServices.Categories.Video) != 0) ? SourceCategories.Video : SourceCategories.Audio;
+        SourceCategories cat = ((EffectsCollection[i].Categories & Braveren.TaltaNia.SourceCategories.Video) != 0) ? SourceCategories.Video : SourceCategories.Audio;
 
         if (EffectCategories == cat)
         {
@@ -1561,11 +1556,11 @@ namespace MediaEditor
             {
               // Video media takes precedence over audio. The file name is returned upper-cased,
               // and is empty when no media object exists.
-              if ((c.Categories & Braveren.ElrenoServices.Categories.Video) > 0)
+              if ((c.Categories & Braveren.TaltaNia.SourceCategories.Video) > 0)
               {
                 mo = e.GetMediaObject(SourceCategories.Video);
               }
-              else if ((c.Categories & Braveren.ElrenoServices.Categories.Audio) > 0)
+              else if ((c.Categories & Braveren.TaltaNia.SourceCategories.Audio) > 0)
               {
                 mo = e.GetMediaObject(SourceCategories.Audio);
               }
@@ -1761,7 +1756,7 @@ namespace MediaEditor
       // trigger RebuildEffectEditor half way. The editor is rebuilt once afterwards.
       EnableFxSelectionChange = false;
       RebuildCorrectionStack(FxCorrections);
-      RebuildFxStackImpl(PropertyOverrides, EffectUsage.PropertyOverridesEffect, FxPropertyOverrides);
+      RebuildFxStackImpl(PropertyOverrides, EffectUsage.PropertyOverride, FxPropertyOverrides);
       RebuildFxStackImpl(SourceEffects, EffectUsage.Effect, FxSourceEffects);
       RebuildFxStackImpl(Effects, EffectUsage.Effect, FxEffects);
       EnableFxSelectionChange = true;
@@ -2375,8 +2370,8 @@ namespace MediaEditor
           }
 
           M_EffectLib.CurrentViewFilter.SearchPattern = filt;
-          M_EffectLib.ItemDisplayOptions = ItemDisplayOptions.Names;
-          M_EffectLib.SortKey = BrowserSortKey.Name;
+          M_EffectLib.ItemDisplayOptions = ItemDisplayOptions.Caption;
+          M_EffectLib.SortKey = BrowserSortKey.FileName;
           // In effect mode only filters are listed. In transition modes only transitions are
           // listed. Otherwise the mask is left as it was.
           if (IsEffectEditorMode)
@@ -2389,7 +2384,7 @@ namespace MediaEditor
         {
           // Compositions are listed unfiltered, without the offline status requirement.
           M_EffectLib.CurrentViewFilter.SearchPattern = "";
-          M_EffectLib.ItemDisplayOptions = ItemDisplayOptions.ModTime;
+          M_EffectLib.ItemDisplayOptions = ItemDisplayOptions.None;
           M_EffectLib.SortKey = BrowserSortKey.None;
           M_EffectLib.CurrentViewFilter.MediaTypeMask = new AssetTypeSet(AssetDbHelper.GetTypeId(EffectCompositionModel.AssetTypeString));
           M_EffectLib.CurrentViewFilter.RequiredStatusFlags = DbRecordStatusFlags.None;
@@ -2446,7 +2441,7 @@ namespace MediaEditor
         M_CompactLibrary.LibraryModel.CurrentViewFilter.MediaTypeMask = new AssetTypeSet(AssetDbHelper.GetTypeId("Filter"));
         // The compact library lists first-class effects in effect mode, or corrections otherwise,
         // limited to the editor's category.
-        M_CompactLibrary.LibraryModel.CurrentViewFilter.EffectFlags = ((IsEffectEditorMode ? DbEffectTypeFlags.IsEffectFirstClass : DbEffectTypeFlags.IsCorrectionFirstClass) | (EffectCategories == SourceCategories.Video ? DbEffectTypeFlags.IsVideoCategory : DbEffectTypeFlags.IsAudioCategory));
+        M_CompactLibrary.LibraryModel.CurrentViewFilter.EffectFlags = ((IsEffectEditorMode ? DbEffectTypeFlags.UseAsFilter : DbEffectTypeFlags.UseAsFilter) | (EffectCategories == SourceCategories.Video ? DbEffectTypeFlags.Video : DbEffectTypeFlags.Audio));
       }
     }
 

@@ -1,23 +1,10 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using Braveren.AppFramework.ComponentModel;
 using Braveren.AppFramework.WPF;
-using Braveren.AssetManager.Types;
-using Braveren.CommandSystem;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.Api.Animation;
-using Braveren.NGStudio.Api.Media.ClipEditorMgr;
-using Braveren.NGStudio.Api.Media.Editor;
-using Braveren.NGStudio.Api.Media.Editor.EditCommands;
-using Braveren.NGStudio.Api.Media.Editor.VideoMediaEngine;
-using Braveren.NGStudio.Api.Media.Editor.VideoMediaEngine.EngineParameters;
 using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
-using Braveren.NGStudio.EditorComponents.Util.EditorCore;
-using Braveren.NGStudio.EditorComponents.Util.EditorCore.EditorCanvas;
-using Braveren.NGStudio.Javanese;
-using Braveren.NGStudio.Javanese.Skins;
 
 namespace MediaEditor
 {

@@ -179,7 +179,7 @@ namespace MediaEditor
                     UpdateFormatter();
                     // An overwrite can replace the whole property, so the matching preset is
                     // detected again.
-                    if (changedArgs.ChangeType == DocumentChangeType.Overwrite)
+                    if (changedArgs.ChangeType == DocumentChangeType.Modified)
                         CurrentFormatterPresetFromParameters();
                 }
             }
@@ -197,7 +197,7 @@ namespace MediaEditor
                 {
                     ImageParameters param = new ImageParameters();
                     CImageCacheTarget imgTarget = new CImageCacheTarget();
-                    ICacheRequest request = pImgSrc.GetImage(imgTarget, param, ThumbnailRequestOptions.SPEED, null);
+                    ICacheRequest request = pImgSrc.GetImage(imgTarget, param, ThumbnailRequestOptions.LowQuality, null);
                     if (request.State == CacheRequestState.Complete)
                         _PreviewFrame = imgTarget.ResultImage;
                 }
@@ -374,7 +374,7 @@ namespace MediaEditor
             _FormatterMode = _ParentTrack.GetFormatterScalerMode(ClipTrackIndax0);
             // Broken mode is set once per clip, when it is missing, before the formatter is read.
             // The mode is then read again to pick up the result.
-            if ((_FormatterMode & FormatterScalerModes.eFormatterModeBrokenMode) != FormatterScalerModes.eFormatterModeBrokenMode)
+            if ((_FormatterMode & FormatterScalerModes.Custom) != FormatterScalerModes.Custom)
                 if (false == SetFormatterModeCustomGALROZA(TrackSequenceIndax0, ClipTrackIndax0))
                     return;
 
@@ -569,13 +569,13 @@ namespace MediaEditor
             ISetFormatterModesCommand cmd = _cmdRegistry.CreateCommand<ISetFormatterModesCommand>();
             if (cmd == null) return false;
 
-            cmd.SetEditMode(SequenceEditMode.EditorCommandStandAlone);
+            cmd.SetEditMode(SequenceEditMode.None);
             cmd.SetSequence(_ParentSequence.ObjectId);
             cmd.TrackIndex = TrackSequenceIndax;
             cmd.ClipIndex = ClipTrackIndax;
             cmd.Simulate = false;
     
-            FormatterScalerModes mode1 = mode | FormatterScalerModes.eFormatterModeBrokenMode;
+            FormatterScalerModes mode1 = mode | FormatterScalerModes.Custom;
             cmd.ScalerMode = mode1;
 
             if (!cmd.CanDo()) return false;
@@ -601,10 +601,10 @@ namespace MediaEditor
             CurrentFormatterPreset = null;
 
             // Playback is paused during an interactive drag, so the edited position stays fixed.
-            if (_Dragging && _player != null && _player.State == PlayerStates.eRTPlayer_PlayForward)
+            if (_Dragging && _player != null && _player.State == PlayerStates.PlayFwd)
                 _player.Pause();
 
-            cmd.SetEditMode(SequenceEditMode.EditorCommandStandAlone);
+            cmd.SetEditMode(SequenceEditMode.None);
             cmd.SetSequence(_ParentSequence.ObjectId);
             cmd.TrackIndex = nTrackSequenceIndax;
             cmd.ClipIndex = nClipTrackIndax;
@@ -629,7 +629,7 @@ namespace MediaEditor
             IFormatterPropertyPresetCommand cmd = _cmdRegistry.CreateCommand<IFormatterPropertyPresetCommand>();
             if (cmd == null) return false;
 
-            cmd.SetEditMode(SequenceEditMode.EditorCommandStandAlone);
+            cmd.SetEditMode(SequenceEditMode.None);
             cmd.SetSequence(_ParentSequence.ObjectId);
             cmd.TrackIndex = nTrackSequenceIndax;
             cmd.ClipIndex = nClipTrackIndax;
@@ -653,7 +653,7 @@ namespace MediaEditor
             IFormatterPropertyParameterCommand cmd = _cmdRegistry.CreateCommand<IFormatterPropertyParameterCommand>();
             if (cmd == null) return false;
 
-            cmd.SetEditMode(SequenceEditMode.EditorCommandStandAlone);
+            cmd.SetEditMode(SequenceEditMode.None);
             cmd.SetSequence(_ParentSequence.ObjectId);
             cmd.TrackIndex = nTrackSequenceIndax;
             cmd.ClipIndex = nClipTrackIndax;
@@ -678,7 +678,7 @@ namespace MediaEditor
             IFormatterPropertyInterpolationModeCommand cmd = _cmdRegistry.CreateCommand<IFormatterPropertyInterpolationModeCommand>();
             if (cmd == null) return false;
 
-            cmd.SetEditMode(SequenceEditMode.EditorCommandStandAlone);
+            cmd.SetEditMode(SequenceEditMode.None);
             cmd.SetSequence(_ParentSequence.ObjectId);
             cmd.TrackIndex = nTrackSequenceIndax;
             cmd.ClipIndex = nClipTrackIndax;
@@ -704,7 +704,7 @@ namespace MediaEditor
             IFormatterPropertySetCommand cmd = _cmdRegistry.CreateCommand<IFormatterPropertySetCommand>();
             if (cmd == null) return false;
 
-            cmd.SetEditMode(SequenceEditMode.EditorCommandStandAlone);
+            cmd.SetEditMode(SequenceEditMode.None);
             cmd.SetSequence(_ParentSequence.ObjectId);
             cmd.TrackIndex = nTrackSequenceIndax;
             cmd.ClipIndex = nClipTrackIndax;
@@ -776,7 +776,7 @@ namespace MediaEditor
             if (detector == null || iCFS == null) return;
 
             List<Rect> roi = new List<Rect>();
-            detector.ROIType = ROIDetectionType.eROIDetector_SingleQuad;
+            detector.ROIType = ROIDetectionType.ABSimple;
             detector.TimeInterval = DisplayDuration;
             // The aspect uses the sequence's pixel aspect ratio. Pixel height must be nonzero,
             // otherwise the division gives infinity or NaN.
@@ -804,7 +804,7 @@ namespace MediaEditor
             detector.SetContent((ID)null);
 
             IOperatorProperty prop = iCFS.SetStartEndFrame(_FormatterProperty, roi[0], roi[1], 
-                SmoothInterpolation ? TimeInterpolation.Smooth : TimeInterpolation.Straight);
+                SmoothInterpolation ? TimeInterpolation.EaseInOutAtKey : TimeInterpolation.linear);
 
             if (prop != null)
             {
@@ -822,7 +822,7 @@ namespace MediaEditor
             IContentAnalysisService analyzer = PublicInterface.Get<IContentAnalysisService>();
             if (analyzer == null) return null;
 
-            IContentAnalyzer cropDetector = analyzer.GetAnalyzer(ContentAnalyzerIdentifier.eCropDetector);
+            IContentAnalyzer cropDetector = analyzer.GetAnalyzer(ContentAnalyzerIdentifier.ImageROIDetector);
             if (cropDetector == null) return null;
 
             return cropDetector as IImageROIDetector;
@@ -929,9 +929,9 @@ namespace MediaEditor
             if (PositionAtStartOrEnd)
             {
                 actions = CreateKeyframeActions(
-                    OperatorInterpolationActionType.AddKeyframeWithAnchorPoints,
+                    OperatorInterpolationActionType.AddKeyframe,
                     PZ,
-                    SmoothInterpolation ? TimeInterpolation.Smooth : TimeInterpolation.Straight);
+                    SmoothInterpolation ? TimeInterpolation.EaseInOutAtKey : TimeInterpolation.linear);
             }
             else
             {
@@ -1286,11 +1286,11 @@ namespace MediaEditor
                 if (keys == null || keys.Count == 0) return;
 
                 Keyframe key = keys[0];
-                if (key.Interpolation == InterpolationTypes.Linear)
+                if (key.Interpolation == InterpolationTypes.linear)
                 {
                     _mode = FormatterInterpolationMode.KeyframesStartEnd;
                 }
-                else if (keys[0].Interpolation == InterpolationTypes.None)
+                else if (keys[0].Interpolation == InterpolationTypes.none)
                 {
                     _mode = FormatterInterpolationMode.Keyframes;
                     _LastSavedAnimatedFormatterProperty = _FormatterProperty;
@@ -1477,9 +1477,9 @@ namespace MediaEditor
             if (_mode == FormatterInterpolationMode.Static && sender == _staticFrameModel)
             {
                 OperatorInterpolationAction[] actions = 
-                    CreateKeyframeActions(OperatorInterpolationActionType.AddKeyframeChangeParameterValue, 
+                    CreateKeyframeActions(OperatorInterpolationActionType.SetConstantValue, 
                                           fModel.Parameters, 
-                                          TimeInterpolation.NoInterpolation);
+                                          TimeInterpolation.linear);
                 Dragging = fModel.Dragging;
                 ModifyFormatterInterpolationGALROZA(actions);
             }
@@ -1489,9 +1489,9 @@ namespace MediaEditor
                     _TransportModel.Position = _player.Start;
 
                 OperatorInterpolationAction[] actions =
-                    CreateKeyframeActions(OperatorInterpolationActionType.AddKeyframeWithAnchorPoints,
+                    CreateKeyframeActions(OperatorInterpolationActionType.AddKeyframe,
                                           fModel.Parameters,
-                                          SmoothInterpolation ? TimeInterpolation.Smooth : TimeInterpolation.Straight);
+                                          SmoothInterpolation ? TimeInterpolation.EaseInOutAtKey : TimeInterpolation.linear);
                 Dragging = fModel.Dragging;
                 ModifyFormatterInterpolationGALROZA(actions);
             }
@@ -1501,21 +1501,21 @@ namespace MediaEditor
                     _TransportModel.Position = _player.End;
 
                 OperatorInterpolationAction[] actions =
-                    CreateKeyframeActions(OperatorInterpolationActionType.AddKeyframeWithAnchorPoints,
+                    CreateKeyframeActions(OperatorInterpolationActionType.AddKeyframe,
                                           fModel.Parameters,
-                                          TimeInterpolation.NoInterpolation);
+                                          TimeInterpolation.linear);
                 Dragging = fModel.Dragging;
                 ModifyFormatterInterpolationGALROZA(actions);
             }
             else if (_mode == FormatterInterpolationMode.Keyframes && sender == _keyframesFrameModel)
             {
-                TimeInterpolation ti = SmoothInterpolation ? TimeInterpolation.Smooth : TimeInterpolation.Straight;
+                TimeInterpolation ti = SmoothInterpolation ? TimeInterpolation.EaseInOutAtKey : TimeInterpolation.linear;
                 OperatorInterpolationAction[] actions;
                 // At the start or end the edit rewrites the main keyframe. In between it becomes
                 // an anchor.
                 if (PositionAtStartOrEnd)
                 {
-                    actions = CreateKeyframeActions(OperatorInterpolationActionType.AddKeyframeWithAnchorPoints,
+                    actions = CreateKeyframeActions(OperatorInterpolationActionType.AddKeyframe,
                                           fModel.Parameters,
                                           ti);
                 }
@@ -1539,13 +1539,13 @@ namespace MediaEditor
             ParameterPoint[] anchors = null;
 
             for (int i = 0; i < 3; i++)
-                actions[i].type = OperatorInterpolationActionType.AddKeyframeWithAnchorPoints;
+                actions[i].type = OperatorInterpolationActionType.AddKeyframe;
 
             actions[(int)PZParam.zoom].ParameterID = (int)PZParam.zoom;
             actions[(int)PZParam.zoom].key = new Keyframe(
-                new ParameterPoint(new TypedParameterValue<double>(ParameterType.NormalNumber, param.zoom), _player.Position - _player.Start),
+                new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, param.zoom), _player.Position - _player.Start),
                 null,
-                InterpolationTypes.Linear, TimeInterpolation.NoInterpolation);
+                InterpolationTypes.linear, TimeInterpolation.linear);
 
             actions[(int)PZParam.x].ParameterID = (int)PZParam.x;
             // At the clip start, the existing first x/y keyframe carries all the anchors. They are
@@ -1557,9 +1557,9 @@ namespace MediaEditor
             }
             AlignAnchors(_player.Position - _player.Start, ref anchors);
             actions[(int)PZParam.x].key = new Keyframe(
-                new ParameterPoint(new TypedParameterValue<double>(ParameterType.NormalNumber, param.x), _player.Position - _player.Start),
+                new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, param.x), _player.Position - _player.Start),
                 anchors,
-                InterpolationTypes.None, ti);
+                InterpolationTypes.none, ti);
 
             actions[(int)PZParam.y].ParameterID = (int)PZParam.y;
             // The anchors from x are reused for y when the position is not zero. This relies on x
@@ -1570,9 +1570,9 @@ namespace MediaEditor
             }
             AlignAnchors(_player.Position - _player.Start, ref anchors);
             actions[(int)PZParam.y].key = new Keyframe(
-                new ParameterPoint(new TypedParameterValue<double>(ParameterType.NormalNumber, param.y), _player.Position - _player.Start),
+                new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, param.y), _player.Position - _player.Start),
                 anchors,
-                InterpolationTypes.None, ti);
+                InterpolationTypes.none, ti);
             return actions;
         }
 
@@ -1701,7 +1701,7 @@ namespace MediaEditor
             // is reset to Static.
             if (parameter.Keyframes != null && parameter.Keyframes.Count != 0)
             {
-                if (parameter.Keyframes[0].Interpolation == InterpolationTypes.None)
+                if (parameter.Keyframes[0].Interpolation == InterpolationTypes.none)
                 {
                     // Error
                     SetMode(FormatterInterpolationMode.Static);
@@ -1793,7 +1793,7 @@ namespace MediaEditor
                                 pps[p] = key0.AnchorPoints[p];
                         }
                     }
-                    actions[i].type = OperatorInterpolationActionType.ModifyKeyframe;
+                    actions[i].type = OperatorInterpolationActionType.MofifyKeyframe;
                     actions[i].key = key0;
                     actions[i].ModifiedKey = new Keyframe(key0.key, pps.ToArray(), key0.Interpolation, key0.TimeInterpolation);
                     actions[i].ParameterID = i;
@@ -1830,11 +1830,11 @@ namespace MediaEditor
                 // x/y anchors change.
                 if (newTime.IsUnassigned)
                 {
-                    actions[(int)PZParam.zoom].type = OperatorInterpolationActionType.None;
+                    actions[(int)PZParam.zoom].type = OperatorInterpolationActionType.none;
                 }
                 else
                 {
-                    actions[(int)PZParam.zoom].type = OperatorInterpolationActionType.ModifyKeyframe;
+                    actions[(int)PZParam.zoom].type = OperatorInterpolationActionType.MofifyKeyframe;
                     actions[(int)PZParam.zoom].key = newKey;
                     actions[(int)PZParam.zoom].ModifiedKey = new Keyframe(new ParameterPoint(newKey.key.Value, newTime), null, 
                                                                             newKey.Interpolation, newKey.TimeInterpolation);
@@ -1900,9 +1900,9 @@ namespace MediaEditor
                 }
                 else
                 {
-                    InterpolationActions = CreateKeyframeActions(OperatorInterpolationActionType.AddKeyframeWithAnchorPoints,
+                    InterpolationActions = CreateKeyframeActions(OperatorInterpolationActionType.AddKeyframe,
                                                                  pa, 
-                                                                 SmoothInterpolation ? TimeInterpolation.Smooth : TimeInterpolation.Straight);
+                                                                 SmoothInterpolation ? TimeInterpolation.EaseInOutAtKey : TimeInterpolation.linear);
                 }
             }
         }
@@ -1915,8 +1915,8 @@ namespace MediaEditor
         {
             OperatorInterpolationAction[] actions = new OperatorInterpolationAction[3];
 
-            actions[0].type = OperatorInterpolationActionType.DeleteKeyframe;
-            actions[0].key = new Keyframe(new ParameterPoint(null, time), null, InterpolationTypes.Linear, TimeInterpolation.NoInterpolation);
+            actions[0].type = OperatorInterpolationActionType.RemoveKeyframe;
+            actions[0].key = new Keyframe(new ParameterPoint(null, time), null, InterpolationTypes.linear, TimeInterpolation.linear);
             actions[0].ParameterID = (int)PZParam.zoom;
 
             for (int i = (int)PZParam.x; i <= (int)PZParam.y; ++i)
@@ -1941,7 +1941,7 @@ namespace MediaEditor
 
                 AlignAnchors(time, ref pps);
                 
-                actions[i].type = OperatorInterpolationActionType.ModifyKeyframe;
+                actions[i].type = OperatorInterpolationActionType.MofifyKeyframe;
                 actions[i].key = key;
                 actions[i].ModifiedKey = new Keyframe(key.key,
 	                                                   pps.ToArray(),
@@ -1966,15 +1966,15 @@ namespace MediaEditor
 
         OperatorInterpolationAction CreateAnchorInterpolationAction(int ParameterID, MTime time, double value)
         {
-            ParameterPoint pp = new ParameterPoint(new TypedParameterValue<double>(ParameterType.NormalNumber, value), time);
+            ParameterPoint pp = new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, value), time);
             OperatorInterpolationAction ope = new OperatorInterpolationAction();
 
             // Zoom is stored as ordinary linear keyframes, not anchors, so a point is simply added
             // at this time.
             if (ParameterID == (int)PZParam.zoom)
             {
-                ope.type = OperatorInterpolationActionType.AddKeyframeWithAnchorPoints;
-                ope.key = new Keyframe(pp, null, InterpolationTypes.Linear, TimeInterpolation.NoInterpolation);
+                ope.type = OperatorInterpolationActionType.AddKeyframe;
+                ope.key = new Keyframe(pp, null, InterpolationTypes.linear, TimeInterpolation.linear);
                 ope.ParameterID = (int)PZParam.zoom;
 
                 return ope;
@@ -2019,7 +2019,7 @@ namespace MediaEditor
             }
             AlignAnchors(time, ref pps);
             
-            ope.type = OperatorInterpolationActionType.ModifyKeyframe;
+            ope.type = OperatorInterpolationActionType.MofifyKeyframe;
             ope.key = key;
             ope.ModifiedKey = new Keyframe(key.key,
                                                   pps.ToArray(),
@@ -2087,19 +2087,19 @@ namespace MediaEditor
                 // Start/end motion uses Smooth and free paths use SmoothCubic. Turning smoothing
                 // off writes NoInterpolation to the x and y keys.
                 TimeInterpolation newti = value ? (_mode == FormatterInterpolationMode.KeyframesStartEnd
-                                                   ? TimeInterpolation.Smooth : TimeInterpolation.SmoothCubic)
-                                                : TimeInterpolation.NoInterpolation;
+                                                   ? TimeInterpolation.EaseInOutAtKey : TimeInterpolation.EaseInOutAtAnchors)
+                                                : TimeInterpolation.linear;
                 OperatorInterpolationAction[] actions = new OperatorInterpolationAction[2];
                 actions[0].ParameterID = (int)PZParam.x;
                 Keyframe k = _FormatterProperty.Parameters[(int)PZParam.x].Keyframes[0];
                 actions[0].key = k;
                 actions[0].ModifiedKey = new Keyframe(k.key, k.AnchorPoints, k.Interpolation, newti);
-                actions[0].type = OperatorInterpolationActionType.ModifyKeyframe;
+                actions[0].type = OperatorInterpolationActionType.MofifyKeyframe;
                 actions[1].ParameterID = (int)PZParam.y;
                 k = _FormatterProperty.Parameters[(int)PZParam.y].Keyframes[0];
                 actions[1].key = k;
                 actions[1].ModifiedKey = new Keyframe(k.key, k.AnchorPoints, k.Interpolation, newti);
-                actions[1].type = OperatorInterpolationActionType.ModifyKeyframe;
+                actions[1].type = OperatorInterpolationActionType.MofifyKeyframe;
                 ModifyFormatterInterpolationGALROZA(actions);
             }
         }
@@ -2109,7 +2109,7 @@ namespace MediaEditor
             if (_FormatterProperty == null || _FormatterProperty.Parameters[(int)PZParam.zoom] == null) return;
             IList<Keyframe> keys = _FormatterProperty.Parameters[(int)PZParam.x].Keyframes;
             if (keys == null || keys.Count == 0) return;
-            _SmoothInterpolation = keys[0].TimeInterpolation == TimeInterpolation.NoInterpolation ? false : true;
+            _SmoothInterpolation = keys[0].TimeInterpolation == TimeInterpolation.linear ? false : true;
             OnPropertyChanged("SmoothInterpolation");
             OnPropertyChanged("CanSmoothInterpolation");
         }
@@ -2122,8 +2122,8 @@ namespace MediaEditor
         {
             TimeInterpolation newti = _SmoothInterpolation
                                     ? _mode == FormatterInterpolationMode.KeyframesStartEnd
-                                       ? TimeInterpolation.Smooth : TimeInterpolation.SmoothCubic
-                                    : TimeInterpolation.NoInterpolation;
+                                       ? TimeInterpolation.EaseInOutAtKey : TimeInterpolation.EaseInOutAtAnchors
+                                    : TimeInterpolation.linear;
             for (int i = 0; i < InterpolationActions.Length; ++i)
             {
                 if (IsPZPositionParameter(InterpolationActions[i].ParameterID))

@@ -83,7 +83,7 @@ namespace MediaEditor
         {
             // Outside keyframes mode nothing is rebuilt, and the previous geometries stay as they
             // are.
-            if (prop == null || _parentModel.IsKeyframesMode == false)
+            if (prop == null || _parentModel.IsKeyframesMode == 0)
             {
                 return;
             }

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Threading;
 using System.Drawing;
 using System.ComponentModel;
-using Braveren.ElrenoServices;
-using Braveren.ElrenoServices.EngineInterface;
+using Braveren.TaltaNia;
 
 namespace MediaEditor
 {
@@ -12,7 +11,7 @@ namespace MediaEditor
 	/// Pan-and-zoom preview player that plays by moving Position one frame per timer tick. Start,
 	/// End, Position and FrameLength must all be assigned before it leaves Init.
 	/// </summary>
-	class PanAndZoomPlayer : DispatcherObject, Braveren.ElrenoServices.IPlayer, INotifyPropertyChanged
+	class PanAndZoomPlayer : DispatcherObject, Braveren.TaltaNia.IPlayer, INotifyPropertyChanged
 	{
         public event PropertyChangedEventHandler PropertyChanged;
         private void OnPropertyChanged(String propname)
@@ -110,19 +109,19 @@ namespace MediaEditor
         private void CheckAllReady()
         { //  Start && End && Position && FrameLength
             bool allAssigned = _Start.IsAssigned && _End.IsAssigned && _Position.IsAssigned && _FrameLength.IsAssigned;
-            if (allAssigned && _State == PlayerStates.Init)
+            if (allAssigned && _State == PlayerStates.None)
             {
-                State = PlayerStates.Idle;
+                State = PlayerStates.Stop;
             }
-            else if (!allAssigned && _State != PlayerStates.Init)
+            else if (!allAssigned && _State != PlayerStates.None)
             {
                 // Pause sets Prepared, which the next line then replaces with Init.
                 Pause();
-                State = PlayerStates.Init;
+                State = PlayerStates.None;
             }
         }
 
-        private PlayerStates _State = PlayerStates.Init;
+        private PlayerStates _State = PlayerStates.None;
         public PlayerStates State
         {
             get { return _State; }
@@ -140,7 +139,7 @@ namespace MediaEditor
         private MTime _playEnd = MTime.Unassigned;
         private double _playspeed = 0d;
         private bool _playloop = false;
-        private PlayerStates _shuttleState = PlayerStates.Unknown;
+        private PlayerStates _shuttleState = PlayerStates.None;
         private System.Threading.Timer _PlayTimer = null;
 
         // Start  End  Position  FrameLength  Prepare/PrepareNoLD  Step/StepBack  Pause  Play/ShuttlePlay  Close
@@ -154,7 +153,7 @@ namespace MediaEditor
                 _PlayTimer = null;
             }
             _playspeed = 0d;
-            State = PlayerStates.Prepared;
+            State = PlayerStates.Pause;
             return true;
         }
 
@@ -169,23 +168,23 @@ namespace MediaEditor
             // otherwise it stops and returns false.
             if(speed==0d)
             {
-                if (_shuttleState == PlayerStates.Shuttling)
+                if (_shuttleState == PlayerStates.PlayFwd)
                 {
                     speed = 1d;
                     to = _End;
-                    _shuttleState = PlayerStates.Unknown;
+                    _shuttleState = PlayerStates.None;
                 }
                 else
                 {
                     Pause();
-                    _shuttleState = PlayerStates.Unknown;
+                    _shuttleState = PlayerStates.None;
                     return false;
                 }
             }
             Pause();
             // Only the first non-1x play records a state here; the record is cleared when speed 0
             // is requested.
-            if (speed != 1d && _shuttleState == PlayerStates.Unknown)
+            if (speed != 1d && _shuttleState == PlayerStates.None)
                 _shuttleState = State;
 
             _playStart = from;
@@ -196,7 +195,7 @@ namespace MediaEditor
             // divided by |speed|, capped at int.MaxValue so a tiny speed cannot overflow the int
             // cast: 40 ms at speed 0.5 gives 80 ms, and at -4 gives 10 ms.
             _PlayTimer = new System.Threading.Timer(PlayTick, this, 0, (int)Math.Min(int.MaxValue, (_FrameLength.Seconds * 1000) / Math.Abs(speed)));
-            State = PlayerStates.Shuttling;
+            State = PlayerStates.PlayFwd;
             return true;
         }
 

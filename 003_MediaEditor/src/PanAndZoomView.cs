@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.AppFramework.EditorComponents;
 using Braveren.TaltaNia;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 using Braveren.NGStudio.Api;
@@ -45,9 +44,9 @@ namespace MediaEditor
                  {
                      ITransportView tView = transportView as ITransportView;
                      // The inline transport is limited to frame, edit and jog stepping.
-                     tView.Elements = TransportElements.TeStepNextFrame | TransportElements.TeStepPrevFrame |
-                                      TransportElements.TeStepNextEdit | TransportElements.TeStepPrevEdit |
-                                      TransportElements.TeJogAny;
+                     tView.Elements = TransportElements.FrameStep | TransportElements.FrameStep |
+                                      TransportElements.ShortJump | TransportElements.ShortJump |
+                                      TransportElements.JogShuttle;
                  }
 
                 // Registered as a nested view before its element is placed in ButtonsHolder.
@@ -117,7 +116,7 @@ namespace MediaEditor
                     // The start, keyframe and end frames are stacked; the one on top (z index 2)
                     // matches the playhead: at zero seconds the start, at the display duration the
                     // end, otherwise the keyframe frame.
-                    if (model.IsKeyframesMode != MediaEditorModel.KeyframesMode.Disabled)
+                    if (model.IsKeyframesMode != 0)
                     {
                         Panel.SetZIndex(_UserControl.StartFrame, 1);
                         Panel.SetZIndex(_UserControl.KeyframesFrame, 1);
@@ -135,7 +134,7 @@ namespace MediaEditor
                     if (to_disable != null)
                     {
                         // START/END keyframes controls are accessible only at the beginning or end of the clip
-                        to_disable.IsEnabled = (model.IsKeyframesStartEndMode != MediaEditorModel.KeyframesStartEndMode.Disabled ? (model.PositionAtStartOrEnd) : true);
+                        to_disable.IsEnabled = (model.IsKeyframesStartEndMode != 0 ? (model.PositionAtStartOrEnd) : true);
                     }
                 }
             }

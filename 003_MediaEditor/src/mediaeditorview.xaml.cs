@@ -16,18 +16,12 @@ using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.EditorComponents;
 using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.ElromexTools;
-using Braveren.NGStudio.ElromexTools.Resources;
-using Braveren.NGStudio.MediaBrowserComponents;
+using Braveren.NGStudio.EditorComponents.MediaBrowser;
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.Typed;
-using Braveren.TaltaNia.Utilities;
 
 using System.Diagnostics;
 using System.Windows.Data;
 using System.Windows.Input;
-using Braveren.NGStudio.ClipEditor;
-using Braveren.NGStudio.MediaBrowser;
-using Braveren.TaltaNia.Engine;
 
 
 namespace MediaEditor

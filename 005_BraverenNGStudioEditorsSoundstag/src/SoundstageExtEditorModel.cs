@@ -456,7 +456,7 @@ namespace Braveren.NGStudio.Editors.SoundstageExtEditor
                      // The variation must be saved before the root id is inserted into the host.
                      SetVariation(null);
                      Log.Trace(false, "SoundstageExtEditorModel: OnTimer: AddClip: Target name is: " + host.HostName);
-                     var ids = new List<PinnacleServices.ID> {Document.RootObjectId};
+                     var ids = new List<Braveren.TaltaNia.ID> {Document.RootObjectId};
                      var res = host.InsertNewObject(ids);
                      Log.Trace(false, "SoundstageExtEditorModel: OnTimer: AddClip: Result of insert is " + res);
                   }
@@ -641,7 +641,7 @@ namespace Braveren.NGStudio.Editors.SoundstageExtEditor
          get
          {
             string prompt_str;
-            if (Provider.State == Braveren.TaltaNia.SoundstageProviderState.Ready)
+            if (Provider.State == Braveren.TaltaNia.SoundstageProviderState.OK)
             {
                string operation;
                if (_pendingOperation == PendingOperation.ModifyClip)
@@ -660,23 +660,23 @@ namespace Braveren.NGStudio.Editors.SoundstageExtEditor
             string error;
             switch (Provider.State)
             {
-               case Braveren.TaltaNia.SoundstageProviderState.InitializeFailed:
+               case Braveren.TaltaNia.SoundstageProviderState.InitFailed:
                   error = "SoundStage.ExtUi.InitFailed";
                   break;
 
-               case Braveren.TaltaNia.SoundstageProviderState.ApplicationNotValid:
+               case Braveren.TaltaNia.SoundstageProviderState.ExtUiAppNotValid:
                   error = "SoundStage.ExtUi.AppNotValid";
                   break;
 
-               case Braveren.TaltaNia.SoundstageProviderState.PluginNotValid:
+               case Braveren.TaltaNia.SoundstageProviderState.ExtUiPluginNotValid:
                   error = "SoundStage.ExtUi.PluginNotValid";
                   break;
 
-               case Braveren.TaltaNia.SoundstageProviderState.ApplicationCannotStart:
+               case Braveren.TaltaNia.SoundstageProviderState.ExtUiAppCannotStart:
                   error = "SoundStage.ExtUi.AppCannotStart";
                   break;
 
-               case Braveren.TaltaNia.SoundstageProviderState.ActivationBadData:
+               case Braveren.TaltaNia.SoundstageProviderState.ExtUiActivationBadData:
                   error = "SoundStage.ExtUi.ActivationBadData";
                   break;
 

@@ -130,7 +130,7 @@ namespace Braveren.NGStudio.Editors.SoundstageExtEditor
                 }
             }
 
-            return EditorModelRanking.NoMatch;
+            return EditorModelRanking.MisMatch;
         }
 
         public bool CanOpenWhenAdded(object objData, string Hint)

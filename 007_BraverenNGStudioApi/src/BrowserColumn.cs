@@ -21,7 +21,10 @@ namespace Braveren.NGStudio.Api
         AssetType = 9,
         FileExtension = 10,
         EffectGroup = 11,
-        Duration = 12
+        Duration = 12,
+        Usage = 13,
+        Library = 14,
+        Project = 15
     }
 
     public delegate IBrowserColumnModel BrowserColumnModelCreateDelegate();

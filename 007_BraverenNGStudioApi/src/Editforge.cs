@@ -98,7 +98,8 @@ namespace Braveren.NGStudio.Api
         StorylineSourceInsert,
         StorylineCut,
         StorylineCopy,
-        StorylinePaste
+        StorylinePaste,
+        DetachAudio
     }
 
    

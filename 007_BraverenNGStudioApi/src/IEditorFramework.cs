@@ -6,9 +6,6 @@ using Braveren.TaltaNia;
 
 namespace Braveren.NGStudio.Api
 {
-    /// <summary>
-    /// Bits 0x0100 to 0x0400 name no element.
-    /// </summary>
     [Flags]
     public enum EditorBottomBarElements
     {
@@ -20,6 +17,9 @@ namespace Braveren.NGStudio.Api
         Cancel = 0x0020,
         NavigatorPanel = 0x0040,
         GrabHandle = 0x0080,
+        SoloButton = 0x0100,				// the media editor's solo button and its reveal/search buttons
+        RevealAndSearchButtons = 0x0200,
+        LibraryButton = 0x0400,
         FullScreen = 0x0800,
         BeforeAfter = 0x1000,
         ZoomPanel = 0x2000,

@@ -43,7 +43,11 @@ namespace Braveren.NGStudio.Api
         /// <summary>
         /// NotUsedMediaItems = 0x8000 | 0x4000 | 0x2000 | 0x0040 = 0xE040.
         /// </summary>
-        NotUsedMediaItems       = RelinkMedia | DisplayInformation | DeleteSelected | EditCaption
+        NotUsedMediaItems       = RelinkMedia | DisplayInformation | DeleteSelected | EditCaption,
+        ActionNeedsOnline       = 0x10000,
+        Default                 = 0x20000,
+        More                    = 0x40000,
+        Primary                 = 0x80000
     }
 
     /// <summary>
@@ -56,7 +60,8 @@ namespace Braveren.NGStudio.Api
         /// <summary>
         /// IsGlobal marks an action that applies globally.
         /// </summary>
-        IsGlobal    = 0x1
+        IsGlobal    = 0x1,
+        Private     = 0x2       // kept in the list shared by every library model
     }
 
     /// <summary>
@@ -69,6 +74,8 @@ namespace Braveren.NGStudio.Api
         HideOffline = 0x01,
         Caption     = 0x02,
         Filename    = 0x04,
+        Favourites  = 0x08,
+        ContextNavigation = 0x10,
         /// <summary>
         /// Plain is the high bit 0x80 and stays apart from the text options.
         /// </summary>
@@ -87,7 +94,13 @@ namespace Braveren.NGStudio.Api
         Thumbnail,
         Text,
         SquareThumbnail,
-        EffectThumbnail
+        EffectThumbnail,
+        Video,
+        TV,
+        Classic,
+        HighDensity,
+        HorizontalNavigate,
+        Waveform
     }
 
     /// <summary>

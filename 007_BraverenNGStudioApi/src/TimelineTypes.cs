@@ -86,7 +86,13 @@ namespace Braveren.NGStudio.Api
         /// <summary>
         /// refreshall asks for a full redraw.
         /// </summary>
-        refreshall
+        refreshall,
+        // Finer states of the timeline's own views (clips, waveforms, trim handles, storyline thumbnails)
+        Initiated, UpdateMedia, UpdateComplete, ComplexChanged, ClipsSelectionChanged,
+        TrimAreaChanged, TrimPositionsChanged, TrimTypeChanged,
+        WFDataRetrieved, WFDataScaled, WFDataScrolled,
+        eFormatChanged, ePanningChanged, eScalingChanged, eTrackResolutionChanged,
+        eVerticalAxisMaximumChanged, eVerticalAxisMinimumChanged, eWaveformResolutionChanged
     }
 
     /// <summary>
@@ -125,6 +131,7 @@ namespace Braveren.NGStudio.Api
         AllVisible          = ZoomMenuVisible | ZoomSliderVisible,
         None                = 0x0,
         ZoomMenuVisible     = 0x1,
-        ZoomSliderVisible   = 0x2
+        ZoomSliderVisible   = 0x2,
+        ToFit               = 0x4       // the content is zoomed to fit the view (montage editor)
     }
 }

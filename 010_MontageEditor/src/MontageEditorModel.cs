@@ -10,11 +10,12 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.ElromexTools;
 using Braveren.NGStudio.Api;
-using Braveren.ElrenoServices;
-using Braveren.ElrenoServices.AssetDb;
-using Braveren.ElrenoServices.Commands.Sequence;
+using Braveren.TaltaNia;
+using Braveren.TaltaNia.AssetDb;
+using Braveren.TaltaNia.Commands.Sequence;
 using Braveren.NGStudio.EditorComponents.Util;
 using System.IO;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace MontageEditor
 {
@@ -49,7 +50,7 @@ namespace MontageEditor
 		private MTime _clipOut = MTime.PInfinity;
 		private MTime _markin = new MTime(0.0);
 		private MTime _markout = new MTime(0.0);
-		private SoloContextMode _SoloMode = SoloContextMode.WholeSourceContextMode;
+		private SoloContextMode _SoloMode = SoloContextMode.Solo;
 		private double _PreviewDuration;
 		private List<MTime> sectionpoints = new List<MTime>();
 		private List<bool> sectionadjust = new List<bool>();
@@ -82,7 +83,7 @@ namespace MontageEditor
 				_previewModel = ClassTypeImplementingInterface.CreateInstance<IPreviewMediaPlayerModel>();
 				if (null != _previewModel)
 				{
-					_previewModel.M_Player.PlaybackQualityMode = PlaybackQuality.BestQuality;
+					_previewModel.M_Player.PlaybackQualityMode = PlaybackQuality.PQ_Editing;
 					_previewModel.PropertyChanged += OnPreviewModelChanged;
 				}
 				this.AddNestedModel(_previewModel);
@@ -95,11 +96,7 @@ namespace MontageEditor
 				if (null != _editorBBModel.PanZoomModel)
 					_editorBBModel.PanZoomModel.PanZoomState = PanZoomStates.ToFit;
 				_editorBBModel.LibraryModel = _compactLibraryModel;
-				_editorBBModel.Elements = EditorBottomBarElements.Range |
-										  EditorBottomBarElements.Options|
-										  EditorBottomBarElements.Preview |
-										  EditorBottomBarElements.NextPrev |
-										  EditorBottomBarElements.Zoom;
+				_editorBBModel.Elements = EditorBottomBarElements.MontageEditor;
 				_editorBBModel.CancelCommand     = new StateModelCommand(CancelCommandExecute, null, false);
 				_editorBBModel.OkCommand         = new StateModelCommand(OkCommandExecute, null, false);
 				_editorBBModel.FullScreenCommand = new StateModelCommand(FullScreenCommandExecute, null, false);
@@ -521,7 +518,7 @@ namespace MontageEditor
 
 			// In whole-source mode all three IDs stay invalid, and the preview solos without a
 			// formatter, panner or edit.
-			if (SoloMode != SoloContextMode.WholeSourceContextMode)
+			if (SoloMode != SoloContextMode.Solo)
 			{
 				uint trackuid = _parentTrack.GetClipIndex(_sourceID);
 				formatterID = _parentTrack.GetFormatter(trackuid);
@@ -592,7 +589,7 @@ namespace MontageEditor
 										// instead.
 										List<string> hiddenelements = new List<string>();
 										hiddenelements.Add("Input");
-		                            	_settingsBagCreator.Init(op, desc, true, false, hiddenelements, OperatorPropertyBag.GroupUsageActions.HideAll);
+		                            	_settingsBagCreator.Init(op, desc, true, false, hiddenelements, OperatorPropertyBag.GroupUsageActions.Exclude);
 		                                ExpandGroups();
 
 		                                OnPropertyChanged("SettingsBag");
@@ -929,7 +926,7 @@ namespace MontageEditor
 				{
 					IOperatorEditorControlDescription control = e as IOperatorEditorControlDescription;
 
-					if (control.Type == ControlType.MediaDropZone_)						// only handle DropZones here
+					if (control.Type == ControlType.Input)						// only handle DropZones here
 					{
 						InputValueproperty ivp = new InputValueproperty("", control.name, "",	// For dynamic Media DropZone Controls
 								null, true, true, false, "DropZone", InputsChanged);
@@ -1247,7 +1244,7 @@ namespace MontageEditor
             // Scene records are inserted by their super-record and sub-ID path, all others by
             // GUID. In both cases in and out are left unassigned.
             if (dbRecord is DbSubRecord &&
-                ((dbRecord.StatusFlags & DbDocStatusFlags.AssetIsScene) == DbDocStatusFlags.AssetIsScene))
+                ((dbRecord.StatusFlags & DbRecordStatusFlags.Scene) == DbRecordStatusFlags.Scene))
             {// Insert a scene record.
                 DbSubRecord sceneRecord = (DbSubRecord)dbRecord;
                 

@@ -33,7 +33,7 @@ namespace MontageEditor
 			// inspected.
 			if (Hint != null && Hint.ToLower().Contains("montage"))
 			{
-				return EditorModelRanking.Preferred;
+				return EditorModelRanking.PerfectMatch;
 			}
 			if (ObjData is IObjectsInDocument)
 			{
@@ -44,7 +44,7 @@ namespace MontageEditor
 				// Objects that are not composites are never offered.
 				if (!IsMontage (viewedObjectQIAccess))
 				{
-					return EditorModelRanking.NotSupported;
+					return EditorModelRanking.MisMatch;
 				}
 				if (!viewingParams.ContainsEffect)
 				{
@@ -52,12 +52,12 @@ namespace MontageEditor
 					// with an effect, or opened with that hint, rank only Supported.
 					if (Hint == null || !Hint.Contains("Effects"))
 					{
-						return EditorModelRanking.Preferred;
+						return EditorModelRanking.PerfectMatch;
 					}
 				}
-				return EditorModelRanking.Supported;
+				return EditorModelRanking.GoodMatch;
 			}
-			return EditorModelRanking.NotSupported;
+			return EditorModelRanking.MisMatch;
 		}
 
 		public bool CanOpenWhenAdded(object objData, string Hint)
@@ -100,7 +100,7 @@ namespace MontageEditor
 				return false;
 			}
 
-			IOperatorProperty operatorProperty = properties.GetProperty(SourceCategories.kPrimaryInputCategory);
+			IOperatorProperty operatorProperty = properties.GetProperty(SourceCategories.Video);
 
 			if (operatorProperty == null)
 			{
@@ -118,11 +118,11 @@ namespace MontageEditor
 
 			if (operatorDescription != null)
 			{
-				return operatorDescription.Category == OperatorCategory.kComposite;
+				return operatorDescription.Category == OperatorCategory.Montage;
 			}
 			else
 			{
-				System.Xml.XmlDocument doc = properties.GetFullPropertyXML(SourceCategories.kPrimaryInputCategory);
+				System.Xml.XmlDocument doc = properties.GetFullPropertyXML(SourceCategories.Video);
 
 				if (doc != null)
 				{
@@ -130,7 +130,7 @@ namespace MontageEditor
 
 					if (operatorDescription != null)
 					{
-						return operatorDescription.Category == OperatorCategory.kComposite;
+						return operatorDescription.Category == OperatorCategory.Montage;
 					}
 				}
 			}
@@ -221,7 +221,7 @@ namespace MontageEditor
 			linkedToolTip.LinkedTooltipMediaCaption	= StringTranslator.GetString ("HelpTool.LinkedInfotips.Link1_Caption");
 			linkedToolTip.LinkedTooltipMediaLink	= StringTranslator.GetString ("HelpTool.LinkedInfotips.Lesson_09_1.Link");
 
-			CustomFilterUiHints uiHint          = new CustomFilterUiHints (name, "Skin_CreativeElementsMontage_Geometry", linkedToolTipTitle, linkedToolTipContent, CustomFilterUiHints.MainGroup.Media, linkedToolTip);
+			CustomFilterUiHints uiHint          = new CustomFilterUiHints (name, "Skin_CreativeElementsMontage_Geometry", linkedToolTipTitle, linkedToolTipContent, CustomFilterUiHints.MainGroup.AllMedia, linkedToolTip);
 			CustomFilterDescription desc        = new CustomFilterDescription (montageFilterTypes, uiHint);
 			IRichLibraryModel richLibraryModel  = PublicInterface.Get<IRichLibraryModel>();
             

@@ -2,6 +2,7 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
+using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
 using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.ElromexTools;
 using Braveren.TaltaNia;
@@ -21,7 +22,7 @@ namespace MontageEditor
 		private IProjectSettingsInspectorControlPanelModel _projectsettings = null;
 		private MontageEditorControl _uiElement;
 		private MontageEditorModel	 _model;
-		private IMediaLibraryView	 _mediaLibraryView;
+		private IRichLibraryView	 _mediaLibraryView;
 
 		public override string EstoreLink
 		{
@@ -220,7 +221,7 @@ namespace MontageEditor
 						if (transportControls is ITransportView) 
 						{
 							ITransportView transportView = transportControls as ITransportView;
-							transportView.Elements = TransportElements.PlayPauseStop | TransportElements.Step | TransportElements.JogShuttle;
+							transportView.Elements = TransportElements.PlayPause | TransportElements.Stop | TransportElements.FrameStep | TransportElements.JogShuttle;
 						}
 
 						FrameworkElement transportControlsElement = transportControls.UIElement;
@@ -337,7 +338,7 @@ namespace MontageEditor
 						{
 							IView mediaLibraryViewBase = ModelViewManager.GetView (m, new MvViewHint (MvExpertLevel.Rookie, "compact"));
 							mediaLibraryViewBase.Initialize (MVCInfo);
-							_mediaLibraryView = mediaLibraryViewBase as IMediaLibraryView;
+							_mediaLibraryView = mediaLibraryViewBase as IRichLibraryView;
 
 							if (_mediaLibraryView != null) 
 							{

@@ -26,6 +26,10 @@ namespace Braveren.TaltaNia
         /// <summary>
         /// Plugin initialization failed.
         /// </summary>
-        Smart_PluginInitializationFailed = 4
+        Smart_PluginInitializationFailed = 4,
+        /// <summary>
+        /// The smart generator could not adjust its parameters to the media.
+        /// </summary>
+        AdjustmentError = 5
     }
 }

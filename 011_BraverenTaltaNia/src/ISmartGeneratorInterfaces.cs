@@ -48,7 +48,12 @@ namespace Braveren.TaltaNia
     /// <summary>
     /// Finally create the target media. E.g. creating a DVD.
     /// </summary>
-    TargetMedia = 2
+    TargetMedia = 2,
+    /// <summary>
+    /// The exported file's audio and video data, and its container's own data.
+    /// </summary>
+    discSpaceType_EssenceData = 3,
+    discSpaceType_ContainerData = 4
   }
 
   /// <summary>

@@ -29,5 +29,6 @@ namespace Braveren.TaltaNia.AssetDb
 		TagAdded,			// a tag has been added.
 		TagDeleted,			// a tag has been deleted.
 		TagRenamed,			// a tag has been renamed.
+		MarkerRebuild,		// the scene markers of many records have been rebuilt
 		}
 }

@@ -31,5 +31,6 @@ namespace Braveren.TaltaNia.AssetDb
 		Transient = 0x00001000,	///< assets of the type are not kept across sessions
 		Fixed = 0x00002000,		///< the type's assets are supplied by the program, not by the user
 		InitializeGroupTagNames = 0x00004000,	///< the type's group tag names are set up on registration
+		MustInstantiateBeforeUsed = 0x00008000,	///< the type's assets are opened as a document before they are used
 		}
 }

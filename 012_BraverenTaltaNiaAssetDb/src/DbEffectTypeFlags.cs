@@ -8,6 +8,7 @@ namespace Braveren.TaltaNia.AssetDb
 		/// <summary>
 		/// Bits can be combined, for example Video | UseAsTransition for a video transition.
 		/// </summary>
+		None = 0x00000000,	// no effect type
 		Video = 0x00000001,	// DbRecord maybe used against video
 		Audio = 0x00000002,	// DbRecord maybe used against audio
 

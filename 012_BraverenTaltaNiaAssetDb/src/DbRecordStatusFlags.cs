@@ -37,6 +37,18 @@ namespace Braveren.TaltaNia.AssetDb
 		Live = 0x00010000,			// The record of a live source: removed when its file goes offline
 		Deleted = 0x00020000,		// The record is deleted
 		Preview = 0x00040000,		// The record is a preview, not shown among the effect groups
-		Intrinsic = 0x00080000		// The record is the program's own, not the user's
+		Intrinsic = 0x00080000,		// The record is the program's own, not the user's
+		Scene = 0x00100000,			// The record is a scene of its super record
+		Folder = 0x00200000,		// The record stands for a folder
+		SmartCollection = 0x00400000,	// The record stands for a smart collection
+		VirtualClip = 0x00800000,	// The record is a clip with no file of its own
+		Substantive = 0x01000000,	// The sub-record is a scene of its own, shown in the library
+		RetentionCompressed = 0x02000000,	// The record's media is kept only in compressed form
+		IsVariation = 0x04000000,	// The record is a variation (replacement) of another record
+		NoParent = 0x08000000,		// The record's scenes stand without their master record
+		NotForMontage = 0x10000000,	// The record cannot be used in the montage and index tabs
+		UserOwned = 0x20000000,		// The record belongs to a media pool that keeps it from the user
+		FromSoundLibrary = 0x40000000,	// The record is a sound effect of the sound library
+		HasBeenViewed = unchecked((int)0x80000000)	// The user has been told about the record's state
 		}
 	}

@@ -41,7 +41,12 @@ namespace Braveren.TaltaNia.AssetWatcherService
     /// combining them with OR.
     /// </summary>
     WatchAllMediaFiles = WatchAudioFiles +
-      WatchPictureFiles + WatchVideoFiles
+      WatchPictureFiles + WatchVideoFiles,
+
+    // Set by the first-time usage on the folders it adds; stored with them
+    NotifyHomeDescendants = 0x20,
+    NotifyOtherProcess = 0x40,
+    NotifyAllUsers = 0x80
   }
 
   public interface IFolderWatcher : IAssetWatcher

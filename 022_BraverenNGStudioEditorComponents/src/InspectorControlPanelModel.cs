@@ -8,7 +8,7 @@ namespace Braveren.NGStudio.EditorComponents.ControlPanelComponents
 	/// Base for settings pages stored as XML under section "ControlPanel" with key
 	/// "InspectorModel_" + Id. Id must be stable and unique per page.
 	/// </summary>
-	public abstract class InspectorControlPanelModel : Model, IApplyCancel
+	public abstract partial class InspectorControlPanelModel : Model, IApplyCancel
 	{
 		private ValuePropertyBag				_propertyBag;
 		private ISettings						_settings;

@@ -24,7 +24,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
             _mediaTypeMask = new AssetTypeSet();
             _rating = 0;
-            _ratingMode = RatingMode.GreaterThanOrEqual;
+            _ratingMode = RatingMode.GreaterOrEqual;
             _isRatingModifiable = true;
             _effectFlags = DbEffectTypeFlags.None;
             _isDateRangeApplied = false;
@@ -73,7 +73,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     // Qualifiers flagged InternalOnly (effectgroup) are hidden from the list
                     // offered to the user. Each entry carries its trailing colon, for example
                     // "file:".
-                    if (((int)qual.Value & (int)SearchQualifierFlags.InternalOnly) == 0)
+                    if (((int)qual.Value & (int)SearchQualifierFlags.Hidden) == 0)
                     {
                         qualifiers.Add(qual.Key + ":");
                     }
@@ -651,7 +651,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             // Rating and RatingMode are applied under the lock state in effect before loading. The
             // saved RatingModifiable is applied only afterwards.
             Rating = d.GetInt("Rating", Rating);
-            RatingMode = (RatingMode)d.GetInt("RatingMode", (int)RatingMode.GreaterThanOrEqual);
+            RatingMode = (RatingMode)d.GetInt("RatingMode", (int)RatingMode.GreaterOrEqual);
             IsRatingModifiable = d.GetBool("RatingModifiable", true);
             IsS3DContent = d.GetBool("S3DContent", false);
 
@@ -661,7 +661,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             EndDate = DateTime.FromBinary(d.GetInt64("EndDate", 0));
             IsDateRangeApplied = d.GetBool("DateRangeApplied", false);
             IsDateRangeEnabled = d.GetBool("DateRangeEnabled", true);
-            DateRangeMode = (DateRangeFilterMode)d.GetInt("DateRangeMode", (int)DateRangeFilterMode.ModifiedDate);
+            DateRangeMode = (DateRangeFilterMode)d.GetInt("DateRangeMode", (int)DateRangeFilterMode.Modified);
 
             ExcludedStatusFlags = (DbRecordStatusFlags)d.GetInt("ExcludedFlags", (int)DbRecordStatusFlags.None);
             RequiredStatusFlags = (DbRecordStatusFlags)d.GetInt("RequiredFlags", (int)DbRecordStatusFlags.None);
@@ -914,7 +914,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             {
                 IsRatingModifiable = true;
                 Rating = 0;
-                RatingMode = RatingMode.GreaterThanOrEqual;
+                RatingMode = RatingMode.GreaterOrEqual;
             }
             ScenesViewMasterRecordId = DbRecord.InvalidId;
         }
@@ -928,7 +928,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             if (IsRatingModifiable)
             {
                 Rating = 0;
-                RatingMode = RatingMode.GreaterThanOrEqual;
+                RatingMode = RatingMode.GreaterOrEqual;
             }
             SearchPattern = "";
             ClearNamedPatternGroup("tags:");
@@ -1080,13 +1080,13 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 string ratingQuery = "";
                 switch (_ratingMode)
                 {
-                    case RatingMode.LessThanOrEqual:
+                    case RatingMode.LessOrEqual:
                         ratingQuery += StartSelect("Rating", "LSE");
                         break;
-                    case RatingMode.GreaterThanOrEqual:
+                    case RatingMode.GreaterOrEqual:
                         ratingQuery += StartSelect("Rating", "GTE");
                         break;
-                    case RatingMode.Equals:
+                    case RatingMode.Equal:
                         ratingQuery += StartSelect("Rating", "EQU");
                         break;
                 }
@@ -1102,7 +1102,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 {
                     string s = "";
                     // Any mode other than CreatedDate filters on the modified date.
-                    string dateType = (DateRangeMode == DateRangeFilterMode.CreatedDate) ? "Created" : "Modified";
+                    string dateType = (DateRangeMode == DateRangeFilterMode.Created) ? "Created" : "Modified";
                     try
                     {
                         // The AND wrapper is needed only when both ends are set. With neither end
@@ -1181,7 +1181,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             // Hide filters & temp collections
             { 
                 // DoNotShow is always excluded, combined with any caller-supplied excluded flags.
-                DbRecordStatusFlags statusFlags = DbRecordStatusFlags.DoNotShow | _excludedStatusFlags;
+                DbRecordStatusFlags statusFlags = DbRecordStatusFlags.Hidden | _excludedStatusFlags;
 
                 xmlQuery += StartSelect("Status", "TNT");
                 xmlQuery += ((Enum)statusFlags).ToString("x");
@@ -1423,18 +1423,18 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         {
             SearchQualifierFlags qualifierFlags;
             string keyword;
-            KeywordMatchMode matchMode = KeywordMatchMode.Substring;
+            KeywordMatchMode matchMode = KeywordMatchMode.Partial;
             if (ParseToken(token, out keyword, out qualifierFlags))
             {
                 // Check if we have a match mode override
                 if ((qualifierFlags & SearchQualifierFlags.Exact) != 0)
                 {
-                    matchMode = KeywordMatchMode.ExactName;
+                    matchMode = KeywordMatchMode.Exact;
                     qualifierFlags &= ~SearchQualifierFlags.Exact;
                 }
                 else if ((qualifierFlags & SearchQualifierFlags.StartsWith) != 0)
                 {
-                    matchMode = KeywordMatchMode.Prefix;
+                    matchMode = KeywordMatchMode.StartsWith;
                     qualifierFlags &= ~SearchQualifierFlags.StartsWith;
                 }
 
@@ -1457,7 +1457,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                         case SearchQualifierFlags.None:
                             // Skip 'none' enum item
                             break;
-                        case SearchQualifierFlags.InternalOnly:
+                        case SearchQualifierFlags.Hidden:
                             // Skip 'InternalOnly' enum item
                             break;
                         default:
@@ -1530,18 +1530,18 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         {
             string keywordEscaped = AssetDbHelper.XmlEscape(keyword);
             string query = "";
-            bool exactMatch = (matchMode == KeywordMatchMode.ExactName);
+            bool exactMatch = (matchMode == KeywordMatchMode.Exact);
 
             string dbOp = "";
             switch (matchMode)
             {
-                case KeywordMatchMode.ExactName:
+                case KeywordMatchMode.Exact:
                     dbOp = "EQU";
                     break;
-                case KeywordMatchMode.Substring:
+                case KeywordMatchMode.Partial:
                     dbOp = "CNT";
                     break;
-                case KeywordMatchMode.Prefix:
+                case KeywordMatchMode.StartsWith:
                     dbOp = "PEQ";
                     break;
             }
@@ -1579,7 +1579,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     query += AssetDbHelper.XmlEscape("systag:" + SystemTagsClass.SysCollection + ":" + keyword);
                     query += EndSelect();
                     break;
-                case SearchQualifierFlags.Folder:
+                case SearchQualifierFlags.FolderName:
                     query += StartSelect("File.Path", dbOp);
                     query += keywordEscaped;
                     query += EndSelect();
@@ -1727,10 +1727,10 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             switch (filterMode)
             {
                 // MatchAll keeps And and MatchAny switches to Or.
-                case TagFilterMode.MatchAny:
+                case TagFilterMode.Any:
                     conjunction = BoolConjunction.Or;
                     break;
-                case TagFilterMode.MatchNone:
+                case TagFilterMode.NotAny:
                     if (tagNames.Count > 0)
                     {
                         not = true;
@@ -1760,7 +1760,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         private AssetTypeSet _mediaTypeMask = new AssetTypeSet();
         private bool _isMediaTypeMaskEnabled = true;
         private int _rating = 0;
-        private RatingMode _ratingMode = RatingMode.GreaterThanOrEqual;
+        private RatingMode _ratingMode = RatingMode.GreaterOrEqual;
         private bool _isRatingModifiable = true;
         private bool _isS3DContent;
         private DbEffectTypeFlags _effectFlags = DbEffectTypeFlags.None;
@@ -1771,7 +1771,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         /// <summary>
         /// Unqualified words search tags, names, folders and collections.
         /// </summary>
-        private SearchQualifierFlags _defaultKeywordQualifierFlags = SearchQualifierFlags.Tag | SearchQualifierFlags.FileName | SearchQualifierFlags.Folder | SearchQualifierFlags.Collection;
+        private SearchQualifierFlags _defaultKeywordQualifierFlags = SearchQualifierFlags.Tag | SearchQualifierFlags.FileName | SearchQualifierFlags.FolderName | SearchQualifierFlags.Collection;
 
         private DateTime _startDate;
         private DateTime _endDate;
@@ -1829,13 +1829,13 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             _qualifierMap = new Dictionary<string, SearchQualifierFlags>();
             _qualifierMap["file"] = SearchQualifierFlags.FileName;
             _qualifierMap["ext"] = SearchQualifierFlags.FileExtension;
-            _qualifierMap["folder"] = SearchQualifierFlags.Folder;
+            _qualifierMap["folder"] = SearchQualifierFlags.FolderName;
             _qualifierMap["tag"] = SearchQualifierFlags.Tag;
             _qualifierMap["collection"] = SearchQualifierFlags.Collection;
             _qualifierMap["rating"] = SearchQualifierFlags.Rating;
             // InternalOnly keeps effectgroup usable in stored patterns but hides it from the
             // Qualifiers list.
-            _qualifierMap["effectgroup"] = SearchQualifierFlags.EffectGroup | SearchQualifierFlags.InternalOnly;
+            _qualifierMap["effectgroup"] = SearchQualifierFlags.EffectGroup | SearchQualifierFlags.Hidden;
             _qualifierMap["exact"] = SearchQualifierFlags.Exact;
             _qualifierMap["starts"] = SearchQualifierFlags.StartsWith;
             _qualifierMap["syscollection"] = SearchQualifierFlags.SysCollection;

@@ -9,7 +9,6 @@ using System.Windows;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.MediaPlayer;
 using Braveren.NGStudio.ElromexTools;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
@@ -177,7 +176,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             // Always unregister just in case
             _assetDbQuery.AssetDbChanged -= OnAssetDbChanged;
 
-            if (_lod != AssetInspectorLevelOfDetail.Hidden)
+            if (_lod != AssetInspectorLevelOfDetail.None)
             {
                 _assetDbQuery.AssetDbChanged += OnAssetDbChanged;
             }
@@ -186,7 +185,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         // Construct property bag based on selected asset(s).
         private void CreatePropertyBag()
         {
-            if (_lod == AssetInspectorLevelOfDetail.Hidden)
+            if (_lod == AssetInspectorLevelOfDetail.None)
             {
                 // Ignore any changes
                 return;
@@ -231,7 +230,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
         private void UpdatePropertyBag()
         {
-            if (_lod == AssetInspectorLevelOfDetail.Hidden)
+            if (_lod == AssetInspectorLevelOfDetail.None)
             {
                 // Ignore any changes
                 return;
@@ -276,7 +275,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         private void DoUpdatePropertyBag(ValuePropertyBag newbag)
         {
             // For now it's single asset update - no support for multiple property bags.
-            foreach (ValuePropertyBase updatedProp in newbag)
+            foreach (ValuePropertyBase updatedProp in newbag.ValuePropertyList)
             {
                 if (updatedProp is ValuePropertyBag)
                 {
@@ -424,7 +423,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             // Only the BasicMeta level requests basic info, and every other level, including
             // AutoMeta, requests advanced info.
             string info = _infoProvider.GetDisplayInfoXml(asset,
-                            (_lod == AssetInspectorLevelOfDetail.BasicMeta
+                            (_lod == AssetInspectorLevelOfDetail.Compact
                             ? DisplayInfoDetailLevel.Basic : DisplayInfoDetailLevel.Advanced));
 
             // HACK: use try just in case
@@ -496,7 +495,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                             tags[tagIndex] = tags[tagIndex].Trim();
                         }
                                                         
-                        if (Detail == AssetInspectorLevelOfDetail.AdvancedMeta)
+                        if (Detail == AssetInspectorLevelOfDetail.Full)
                         {
                             vp = new ValuePropertyMultiEntryString(fullName, name, null, tags, true, true, false, null, 0, null);
                         }
@@ -520,7 +519,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     }
                     else if (typeAtrib != null && typeAtrib.InnerXml == "MultiLineEditBox")
                     {
-                        if (Detail == AssetInspectorLevelOfDetail.AdvancedMeta)
+                        if (Detail == AssetInspectorLevelOfDetail.Full)
                         {
                             vp = new ValuePropertyString(fullName, name, null, value, true, true, false, false, null, 3, 0, 0, null);
                         }
@@ -549,7 +548,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     // an edit is written before a refresh can overwrite it.
                     if (editable) // keep user's changes from being rolled back
                     {
-                        vp.UpDateOnEveryKey = true;
+                        if (vp is ValuePropertyString) ((ValuePropertyString)vp).UpDateOnEveryKey = true;
                         vp.ChangeEvent += OnBagPropertyChanged;
                     }
                     // After the first Header in AdvancedMeta, all following properties go into
@@ -568,7 +567,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     string val = info.InnerText;
                     string expKey = "Type" + val;
 
-                    if (Detail == AssetInspectorLevelOfDetail.AdvancedMeta)
+                    if (Detail == AssetInspectorLevelOfDetail.Full)
                     {
                         subtypeBag = new ValuePropertyBag(val);
                         subtypeBag.IsExpanded = true;
@@ -730,7 +729,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             // commit.
             bag.ChangeEvent -= OnBagPropertyChanged;
 
-            foreach (ValuePropertyBase p in bag)
+            foreach (ValuePropertyBase p in bag.ValuePropertyList)
             {
                 if (p is ValuePropertyBag)
                 {
@@ -772,10 +771,10 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 return;
             }
             
-            if (e.Action == AssetDbChangedAction.RecordEdited ||				
-                e.Action == AssetDbChangedAction.RecordSubixCountChanged ||
-                e.Action == AssetDbChangedAction.RecordSubClipCountChanged ||
-                e.Action == AssetDbChangedAction.RecordTitleChanged)
+            if (e.Action == AssetDbChangedAction.RecordChanged ||				
+                e.Action == AssetDbChangedAction.RecordChanged ||
+                e.Action == AssetDbChangedAction.RecordChanged ||
+                e.Action == AssetDbChangedAction.RecordChanged)
 			{
                 if (e.RecordIds == null ||
                     e.RecordIds.Contains((_assets[0] as IDbObject).Record.Id) == false)

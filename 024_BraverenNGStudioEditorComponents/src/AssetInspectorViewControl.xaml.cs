@@ -1,6 +1,5 @@
 using System.Windows;
 
-using Braveren.NGStudio.EditorComponents.MediaPlayer;
 
 using Braveren.AppFramework.WPF;
 using System.ComponentModel;

@@ -11,7 +11,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             switch (hint.level)
             {
                 case MvExpertLevel.Expert:
-                    return new AssetInspectorViewControl { Detail = Api.AssetInspectorLevelOfDetail.Standard };
+                    return new AssetInspectorViewControl { Detail = Api.AssetInspectorLevelOfDetail.Compact };
                 default:
                     return new AssetInspectorHorizontalViewControl();
             }

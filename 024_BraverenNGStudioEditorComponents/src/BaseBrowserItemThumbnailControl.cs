@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Windows.Media;
 using Braveren.TaltaNia.AssetDb;
 using Braveren.NGStudio.EditorComponents.Util;
+using Braveren.NGStudio.Api;
 
 namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 {
@@ -99,11 +100,11 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			// other items drop to Stopped, or to None when no clip is loaded.
 			if (Preview.IsClipLoaded)
 			{
-				Preview.SetState(showControls ? DbObjectPreview.State.Paused : DbObjectPreview.State.Stopped);
+				Preview.SetState(showControls ? DbObjectPreview.State.ReadyShowPreview : DbObjectPreview.State.ShowPreviewOnly);
 			}
 			else
 			{
-				Preview.SetState(showControls ? DbObjectPreview.State.Prepared : DbObjectPreview.State.None);
+				Preview.SetState(showControls ? DbObjectPreview.State.ReadyReset : DbObjectPreview.State.Inactive);
 			}
 		}
 
@@ -123,7 +124,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			if (Preview.IsPlaying)
 			{
 				// A second call while playing sends PlayStop and never opens a player window.
-				Preview.SetState(DbObjectPreview.State.PlayStop);
+				Preview.SetState(DbObjectPreview.State.ReadyShowPreview);
 				return;
 			}
 			AppFramework.DebugLog.Traceln(0x28a, 0, "Preview is not playing.", new object[0]);
@@ -131,9 +132,9 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			AppFramework.DebugLog.Traceln(0x28a, 0, "playMode is {0}", new object[] { playMode });
 			// Only InPlaceLoop plays inside the thumbnail; every other play mode opens the player
 			// window.
-			if (playMode == BrowserItemPlayMode.InPlaceLoop)
+			if (playMode == BrowserItemPlayMode.InPlacePlay)
 			{
-				Preview.SetState(Braveren.NGStudio.EditorComponents.Util.DbObjectPreview.State.LoopStart);
+				Preview.SetState(Braveren.NGStudio.EditorComponents.Util.DbObjectPreview.State.Playing);
 			}
 			else
 			{
@@ -149,7 +150,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			// Uses the field so that stopping never creates a preview that did not exist.
 			if (null != _preview)
 			{
-				_preview.SetState(DbObjectPreview.State.None);
+				_preview.SetState(DbObjectPreview.State.Inactive);
 			}
 		}
 
@@ -297,7 +298,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			{
 				// If item was selected, it will be stop()'ed when unselected (it may be stopped already
 				// because it's also being unloaded).  If item was unselected, it will be stopped at this time.
-				_preview.SetState(DbObjectPreview.State.Stop);
+				_preview.SetState(DbObjectPreview.State.ReadyShowPreview);
 			}
 		}
 

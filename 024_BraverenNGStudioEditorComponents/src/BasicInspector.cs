@@ -1,3 +1,4 @@
+using Braveren.NGStudio.Api;
 namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 {
     /// <summary>

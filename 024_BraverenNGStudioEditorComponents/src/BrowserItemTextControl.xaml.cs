@@ -199,7 +199,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
             // Size changes are ignored unless the details view is showing. UpdateTextSize runs
             // again on load and on init.
-            if (ItemModel == null || ItemModel.LibraryModel.ItemDisplay != ItemDisplayStyle.Details)
+            if (ItemModel == null || ItemModel.LibraryModel.ItemDisplay != ItemDisplayStyle.Text)
                 return;
 
             if (e.PropertyName == "ItemDisplaySize")

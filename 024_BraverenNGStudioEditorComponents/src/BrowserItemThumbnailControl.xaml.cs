@@ -4,16 +4,13 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Braveren.AppFramework;
-using Braveren.AppFramework.IO;
-using Braveren.AppFramework.Typing;
 using Braveren.AppFramework.WPF;
+using ICommand = System.Windows.Input.ICommand;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.MediaBrowser.Properties;
 using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
-using Braveren.TaltaNia.Types;
-using Braveren.TaltaNia.VideoEngine;
 
 using AP = Braveren.TaltaNia;
 
@@ -144,7 +141,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 // Preview can be null; the item then has no preview or scrubber set up.
                 Preview.Init(
                     ItemModel.LibraryModel.GetDbObject(ItemModel.RecordId),
-                    previewHolder, scrubberHolder);
+                    previewHolder, scrubberHolder, null);
             }
         }
 
@@ -190,7 +187,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 case ItemDisplayStyle.TV:
                     aspectRatio = 1.2;
                     break;
-                case ItemDisplayStyle.Square:
+                case ItemDisplayStyle.SquareThumbnail:
                     aspectRatio = 1;
                     break;
                 case ItemDisplayStyle.Classic:
@@ -230,7 +227,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         private void OnScrubberMouseUp(object sender, MouseButtonEventArgs e)
         {
             IsScrubbing = false;
-            Preview.SetState(DbObjectPreview.State.Waiting);
+            Preview.SetState(DbObjectPreview.State.ReadyShowPreview);
         }
 
         /// <summary>
@@ -253,7 +250,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             {
                 // Marking the event handled stops the press from going further once the running
                 // preview is stopped.
-                Preview.SetState(DbObjectPreview.State.Waiting);
+                Preview.SetState(DbObjectPreview.State.ReadyShowPreview);
                 e.Handled = true;
             }
         }

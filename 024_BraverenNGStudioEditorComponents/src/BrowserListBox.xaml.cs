@@ -13,7 +13,7 @@ using System.IO;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
-using Braveren.ElrenoServices.AssetDb;
+using Braveren.TaltaNia.AssetDb;
 
 namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 {
@@ -1222,10 +1222,10 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             mediaImportAccess.BeginJob(jobSummary);
             foreach (var filePath in filePaths)
             {
-                mediaImportAccess.PrepareFileImport(filePath);
+                mediaImportAccess.PrepareFileImport(filePath, null);
                 try
                 {
-                    mediaImportAccess.ImportFile();
+                    mediaImportAccess.ImportFile(null);
                 }
                 catch (MediaImportException)
                 {

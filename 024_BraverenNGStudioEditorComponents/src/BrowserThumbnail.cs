@@ -88,8 +88,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             }
 
             // Read once per process. Changing the debug setting later has no effect until restart.
-            ThumbnailsDisabled = ResDebug.Is_wPrintf_User_Level_Active(DebugUser.Perf.Disable.ThumbnailsUI.user,
-                                                                       DebugUser.Perf.Disable.ThumbnailsUI.level);
+            ThumbnailsDisabled = ResDebug.Is_wPrintf_User_Level_Active(DebugUser.Perf.Disable.Thumbnails.user,
+                                                                       DebugUser.Perf.Disable.Thumbnails.level);
         }
 
         #endregion
@@ -149,7 +149,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             // Offline effects and sub-records of effects skip this branch and still go through
             // normal thumbnail loading. Every other offline asset shows the locked audio or locked
             // video image, which may be null if not set.
-            if ((dbObject.Record.StatusFlags & StatusFlags.IS_OFFLINE) != 0 &&
+            if ((dbObject.Record.StatusFlags & DbRecordStatusFlags.Offline) != 0 &&
                 !isEffect && !subRecOfEffect)
             {
                 FreeCurrentSource();

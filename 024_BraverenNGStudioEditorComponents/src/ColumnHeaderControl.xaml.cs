@@ -87,7 +87,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
         void OnHeaderItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            Model.SaveOptions(LibraryOptionsBlock.ColumnLibrary);
+            Model.SaveOptions(LibraryOptionsBlock.Columns);
         }
         
         #region event handlers
@@ -95,8 +95,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         {
             BraverenListBox lb = columnHeaderListBox;
             // conect up draging and dropping
-            lb.AllowDragFlags = DragFlags.Change | DragFlags.Copy | DragFlags.Move;
-            lb.AllowDropFlags = DropFlags.Copy | DropFlags.Move;
+            lb.AllowDragFlags = DragFlags.Enable | DragFlags.CopySelf | DragFlags.RepositionSelf;
+            lb.AllowDropFlags = DropFlags.OntoChild | DropFlags.BesideChild;
         }
 
         void OnHeaderRightButtonDown(object sender, MouseButtonEventArgs e)
@@ -146,7 +146,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     col.IsVisible = (menu.Items[idx++] as MenuItem).IsChecked;
                 }
             }
-            Model.SaveOptions(LibraryOptionsBlock.ColumnLibrary);
+            Model.SaveOptions(LibraryOptionsBlock.Columns);
         }
 
         /// <summary>
@@ -220,7 +220,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         }
         void OnGridMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            Model.SaveOptions(LibraryOptionsBlock.ColumnLibrary);
+            Model.SaveOptions(LibraryOptionsBlock.Columns);
         }
 
         #endregion event handlers 

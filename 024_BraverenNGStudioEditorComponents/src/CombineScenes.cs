@@ -46,7 +46,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             {
                 DbSubRecord subItem = item.Record as DbSubRecord;
                 // Every selected item must be a subclip record; one plain record hides the entry.
-                if (subItem == null || (subItem.StatusFlags & DbRecord.DbRecordStatusFlag.kDbRecordStatusIsSubClip) == 0)
+                if (subItem == null || (subItem.StatusFlags & DbRecordStatusFlags.Scene) == 0)
                     return items;
             }
 

@@ -114,7 +114,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             if (((int)VisibleParts & ZoomSliderPart) == 0)
                 HideZoomSlider();
             else
-                ShowZoomSlider(LibModel.ItemDisplay != ItemDisplayStyle.Details);
+                ShowZoomSlider(LibModel.ItemDisplay != ItemDisplayStyle.Text);
 
             SetTaggingButtonState();
         }

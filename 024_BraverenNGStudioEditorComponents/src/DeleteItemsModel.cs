@@ -8,7 +8,6 @@ using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.ElromexTools;
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.Api;
 using Braveren.TaltaNia.AssetDb;
 using Braveren.TaltaNia.AssetWatcherService;
 

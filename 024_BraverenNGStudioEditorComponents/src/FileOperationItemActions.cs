@@ -49,7 +49,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			libraryModel.RegisterSeparatorAction(libraryModel.AllAssetTypes, 390);
 
 			libraryModel.RegisterDynamicItemAction(libraryModel.AllAssetTypes, "delete", "delete",
-				OnItemCreateDeleteSelected, 400, ItemActionOptions.None, ItemActionFlags.Delete);
+				OnItemCreateDeleteSelected, 400, ItemActionOptions.None, ItemActionFlags.DeleteSelected);
 		}
 
 		/// <summary>
@@ -294,7 +294,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 		List<ItemAction> OnItemCreateRelinkMediaAction(IDbObject dbobject, ItemAction action)
 		{
 			// Relink action is only available if media is missing
-			if ((dbobject.Record.StatusFlags & FileStatixFlags.FileIsMissingMask) == 0)
+			if ((dbobject.Record.StatusFlags & DbRecordStatusFlags.Offline) == 0)
 			{
 				return null;
 			}
@@ -330,7 +330,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			}
 
 			// Only selected items flagged as missing are passed on for relinking.
-			IEnumerable<IDbObject> offlineItems = _libraryModel.SelectedDbObjects.Where(dbObject => (dbObject.Record.StatusFlags & FileStatixFlags.FileIsMissingMask) != 0);
+			IEnumerable<IDbObject> offlineItems = _libraryModel.SelectedDbObjects.Where(dbObject => (dbObject.Record.StatusFlags & DbRecordStatusFlags.Offline) != 0);
 
 			IMissingMediaModel missingMediaModel = PublicInterface.Get<IMissingMediaModel>();
 			if (missingMediaModel != null)

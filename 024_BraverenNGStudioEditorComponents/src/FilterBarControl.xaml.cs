@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Media.Animation;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.UI;
 using Braveren.TaltaNia.AssetDb;
 using System;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser {
     using System.Windows.Threading;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.EditorComponents.Util;
-    using Braveren.NGStudio.SystemComponents.Api;
     
     /// <summary>
     /// FullSizeLibraryControl
@@ -248,11 +247,11 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser {
         }
 
         private void ActivateInspectorModel() {
-            LibModel.InspectorModel.Detail = AssetInspectorLevelOfDetail.Detailed;
+            LibModel.InspectorModel.Detail = AssetInspectorLevelOfDetail.Full;
         }
 
         private void DeactivateInspectorModel() {
-            LibModel.InspectorModel.Detail = AssetInspectorLevelOfDetail.Essentials;
+            LibModel.InspectorModel.Detail = AssetInspectorLevelOfDetail.Compact;
         }
 
         protected override void OnEditorModelActivated() {
@@ -299,25 +298,25 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser {
         }
 
         protected override void InitVisibleParts() {
-            if ((0 == (VisibleParts & LibraryComponents.FilterPane))) {
+            if ((0 == (VisibleParts & BrowserLayoutParts.FilterPanel))) {
                 HideFilterPane();
             }
             else {
                 ShowFilterPane();
             }
-            if ((0 == (VisibleParts & LibraryComponents.TopMenuArea))) {
+            if ((0 == (VisibleParts & BrowserLayoutParts.Menus))) {
                 HideMenus();
             }
             else {
                 ShowMenus();
             }
-            if ((0 == (VisibleParts & LibraryComponents.ZoomSlider))) {
+            if ((0 == (VisibleParts & BrowserLayoutParts.ZoomSlider))) {
                 HideZoomSlider();
             }
             else {
-                ShowZoomSlider((ItemDisplayStyle.RowView != LibModel.ItemDisplay));
+                ShowZoomSlider((ItemDisplayStyle.Text != LibModel.ItemDisplay));
             }
-            if ((0 == (VisibleParts & LibraryComponents.StatusText))) {
+            if ((0 == (VisibleParts & BrowserLayoutParts.StatusText))) {
                 HideStatusText();
             }
             else {

@@ -45,7 +45,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			}
 
 			// check excluded flags
-			if ( ( filter.ExcludedRecordFlags & record.StatusFlags ) != AssetDb.DbRecordStatusFlags.kNone )
+			if ( ( filter.ExcludedRecordFlags & record.StatusFlags ) != AssetDb.DbRecordStatusFlags.None )
 			{
 				return false;
 			}
@@ -78,16 +78,16 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			}
 
 			// always exclude virtual major groups
-			AssetDb.DbRecordStatusFlags excludedFlags = filter.ExcludedRecordFlags | AssetDb.DbRecordStatusFlags.kVirtualGroup;
+			AssetDb.DbRecordStatusFlags excludedFlags = filter.ExcludedRecordFlags | AssetDb.DbRecordStatusFlags.Hidden;
 
 			// status flags tests
-			if ( excludedFlags != AssetDb.DbRecordStatusFlags.kNone ) sb.Append( "<AND>" );
+			if ( excludedFlags != AssetDb.DbRecordStatusFlags.None ) sb.Append( "<AND>" );
 			// The TST select is always emitted, even when RecordFlags is kNone.
 			sb.Append( "<SELECT FIELD=\"Status\" CONDITION=\"TST\">" );
 			// The "x" enum format writes lowercase hex digits with no prefix.
 			sb.Append( filter.RecordFlags.ToString( "x" ) );
 			sb.Append( "</SELECT>" );
-			if ( excludedFlags != AssetDb.DbRecordStatusFlags.kNone )
+			if ( excludedFlags != AssetDb.DbRecordStatusFlags.None )
 			{
 				sb.Append( "<SELECT FIELD=\"Status\" CONDITION=\"TNT\">" );
 				sb.Append( excludedFlags.ToString( "x" ) );
@@ -108,9 +108,9 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			return _dbQuery.Query(
 				queryStr,
 				MediaBrowserBackEnd.ToDbSortKey( groupKey ),
-				AssetDb.DbRecordSortOrder.kAscending,
-				AssetDb.DbRecordSortKey.kNone,
-				AssetDb.DbRecordSortOrder.kAscending,
+				AssetDb.DbRecordSortOrder.Ascending,
+				AssetDb.DbRecordSortKey.Unsorted,
+				AssetDb.DbRecordSortOrder.Ascending,
 				-1 );
 		}
 
@@ -135,7 +135,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			// just the type and status query.
 			switch ( groupKey )
 			{
-				case BrowserSortKey.kSortByFolder:
+				case BrowserSortKey.DirectoryName:
 					// Assumes a GroupStringValueRange for folder grouping; any other range type
 					// reaches BuildFolderQuery as null.
 					queryStr = BuildFolderQuery( groupNode.ValueRange as AssetDb.GroupStringValueRange );

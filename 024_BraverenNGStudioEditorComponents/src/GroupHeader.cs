@@ -164,7 +164,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
       int      starCount = 0;   // how many starts to render in the main header
       string   path = "";
 
-      if (groupKey == BrowserSortKey.StarRating) {
+      if (groupKey == BrowserSortKey.Rating) {
         try {
           // A description that is not a number stays at 0 stars and is shown as "not rated". An
           // Int32 overflow is not caught here.
@@ -176,8 +176,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
           groupDesc = (String)Application.Current.FindResource("notRatedString");
       }
 
-      else if (groupKey == BrowserSortKey.Date 
-            || groupKey == BrowserSortKey.DateModified) {
+      else if (groupKey == BrowserSortKey.CreationDate 
+            || groupKey == BrowserSortKey.ModifiedDate) {
         // Splits "a\b\day" into a grey path "a\b" and the title "day". A description with no
         // separator is left whole.
         groupDesc = groupDesc.TrimEnd(Path.DirectorySeparatorChar);
@@ -188,7 +188,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         }
       }
       else if (groupKey == BrowserSortKey.Project 
-            || groupKey == BrowserSortKey.Bin) {
+            || groupKey == BrowserSortKey.Collections) {
         string[] words = groupDesc.Split(new Char[]{Path.DirectorySeparatorChar}, StringSplitOptions.RemoveEmptyEntries);
         // Exactly two parts are swapped, for example "X\Y" becomes "Y X". Any other count is shown
         // as "????".

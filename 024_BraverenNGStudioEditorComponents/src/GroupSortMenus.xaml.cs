@@ -4,7 +4,6 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.ElromexTools;
-using Braveren.NGStudio.SmartCollections;
 
 namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 {

@@ -26,8 +26,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             {
                 // Date is never reported publicly. Internally it stands for folder grouping of
                 // non-file media (see InternalGroupKey), so callers always see Folder for both.
-                if (_groupKey == BrowserSortKey.Date)
-                    return BrowserSortKey.Folder;
+                if (_groupKey == BrowserSortKey.CreationDate)
+                    return BrowserSortKey.DirectoryName;
                 return _groupKey;
             }
             set
@@ -74,8 +74,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 // This is the inverse of the getter above. For non-file media, Folder is stored
                 // and queried as Date. For example, with IsFileBased false, setting Folder stores
                 // Date, InternalGroupKey reads Date, and GroupKey reads Folder.
-                if (GroupKey == BrowserSortKey.Folder && !IsFileBased)
-                    return BrowserSortKey.Date;
+                if (GroupKey == BrowserSortKey.DirectoryName && !IsFileBased)
+                    return BrowserSortKey.CreationDate;
                 
                 return GroupKey;
             }
@@ -84,9 +84,9 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 // The setter writes the backing field directly, so no tree rebuild and no settings
                 // write happen here. Callers must call BuildGroupTree themselves, as
                 // InitFromLibrarySettings does.
-                if (IsFileBased == false &&  value == BrowserSortKey.Folder)
+                if (IsFileBased == false &&  value == BrowserSortKey.DirectoryName)
                 {
-                    _groupKey = BrowserSortKey.Date;
+                    _groupKey = BrowserSortKey.CreationDate;
                     return;
                 }
 
@@ -177,7 +177,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 // keys for the date groupings (see the switch in
                 // UpdateLibraryFilterFromSelectedGroups), which stay flat, so they always get the
                 // untrimmed builder root.
-                if (IsTreeTrimmed && InternalGroupKey != BrowserSortKey.Name && InternalGroupKey != BrowserSortKey.Usage)
+                if (IsTreeTrimmed && InternalGroupKey != BrowserSortKey.FileName && InternalGroupKey != BrowserSortKey.Usage)
                 {
                     if (_needRebuildTrimmedNodes)
                     {
@@ -331,7 +331,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             this.Name = name;
             IsFileBased = true;
             this.HideIfEmpty = false;
-            _groupKey = BrowserSortKey.Folder;
+            _groupKey = BrowserSortKey.DirectoryName;
         }
 
         public override void Initialize(AppFramework.WPF.MVCInfo info)
@@ -367,7 +367,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			{
                 var readString = _settings.ReadSettingString(LibraryModel.SettingsCategory,
                                                            GetGroupModeSettingsTag(presetName),
-                                                           System.Enum.GetName(typeof(BrowserSortKey), IsFileBased ? BrowserSortKey.Folder : BrowserSortKey.Date));
+                                                           System.Enum.GetName(typeof(BrowserSortKey), IsFileBased ? BrowserSortKey.DirectoryName : BrowserSortKey.CreationDate));
                 // Enum.Parse throws if the stored string is not a BrowserSortKey name.
                 var newGroupKey = (BrowserSortKey)System.Enum.Parse(typeof(BrowserSortKey), readString);
 
@@ -501,7 +501,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             // With more than one volume under the root, each volume is trimmed separately and its
             // nodes get the volume name appended, because the volume level itself is removed from
             // the display.
-            if (IsFileBased && GroupKey == BrowserSortKey.Folder && _treeBuilder.RootNode.Children.Count > 1)
+            if (IsFileBased && GroupKey == BrowserSortKey.DirectoryName && _treeBuilder.RootNode.Children.Count > 1)
             {
                 foreach (TreeNode rootNode in _treeBuilder.RootNode.Children)
                 {
@@ -686,7 +686,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         {
             // In theory, we should never run into this case, as this action is used for
             // compacting the DB or resetting it.
-            if (e.Action == AssetDbChangedAction.DeleteDatabase)
+            if (e.Action == AssetDbChangedAction.EndSession)
             {
                 DispatchClearTree();
                 return;
@@ -728,7 +728,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 				// in the UI, then handle filtering it in the selection code which extracts
 				// records from the _groups dictionary rather than here.
 
-                if (record is DbSubRecord && (record.StatusFlags & (uint)RecordFlag.Substantive) == 0)
+                if (record is DbSubRecord && (record.StatusFlags & DbRecordStatusFlags.Substantive) == 0)
                     continue;
 
                 //see if we match the filter
@@ -738,7 +738,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 // longer does is taken out of its group. For Add and Delete a mismatch is ignored.
                 if ((Filter.RecordFlags & record.StatusFlags) != Filter.RecordFlags)
                 {
-                    if (e.Action == AssetDbChangedAction.Modify)
+                    if (e.Action == AssetDbChangedAction.RecordChanged)
                     {
                         //hackish: It is going to get removed because it doesn't match RecordFlags
                         RemoveRecordFromGroupTree(record);
@@ -750,14 +750,14 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 {
                     continue;
                 }
-                if ((record.StatusFlags & (uint)RecordFlag.RetentionCompressed) != 0)
+                if ((record.StatusFlags & DbRecordStatusFlags.RetentionCompressed) != 0)
                 {
                     continue;
                 }
 
                 switch (e.Action)
                 {
-                    case AssetDbChangedAction.Modify: //changing record data, so might change the grouping
+                    case AssetDbChangedAction.RecordChanged: //changing record data, so might change the grouping
                         {
                             // The record's current group comes from the local dictionary, not the
                             // database, so it reflects where the record was last placed.
@@ -790,7 +790,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                             }
                             break;
                         }
-                    case AssetDbChangedAction.Add:
+                    case AssetDbChangedAction.RecordAdded:
                         {
                             string group = GetGroupPath(record.Id);
                             if (string.IsNullOrEmpty(group))
@@ -804,7 +804,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                             changedTree = true;
                             break;
                         }
-                    case AssetDbChangedAction.Delete:
+                    case AssetDbChangedAction.RecordDeleted:
                         {
                             string group = FindRecordGroup(record.Id);
                             if (!string.IsNullOrEmpty(group))
@@ -825,7 +825,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
         private void NotifyItemAdded(DbRecord record, string groupPath)
         {
-            if (ItemAdded != null && (record.StatusFlags & (uint)RecordFlag.EditorInternal) == 0)
+            if (ItemAdded != null && (record.StatusFlags & DbRecordStatusFlags.Intrinsic) == 0)
             {
                 ItemAdded(this, new GroupTreeItemAddedEventArgs(this, record, groupPath));
             }
@@ -1064,7 +1064,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             // Groups are ordered by sorting one representative record per group on the grouping
             // key, with record type as the tie-break. Nodes are added in that order, which sets
             // the sibling order in the tree.
-            var sortedRecordIds = _assetDbQuery.Sort(representativeRecordIds, MediaBrowserBackEnd.ToDbSortKey(InternalGroupKey), DbRecordSortOrder.ASC, DbRecordSortKey.RecordType, DbRecordSortOrder.ASC);
+            var sortedRecordIds = _assetDbQuery.Sort(representativeRecordIds, MediaBrowserBackEnd.ToDbSortKey(InternalGroupKey), DbRecordSortOrder.Ascending, DbRecordSortKey.AssetType, DbRecordSortOrder.Ascending);
 
             foreach (uint recordId in sortedRecordIds)
             {
@@ -1109,7 +1109,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
         string FormatGroupName(string groupName, DbRecordSortKey dbGroupKey)
         {
-            if (dbGroupKey == DbRecordSortKey.Folder)
+            if (dbGroupKey == DbRecordSortKey.DisplayGroup)
                 groupName = "*" + groupName;   // special prefix to make group node sort before normal subfolders
 
             return groupName;
@@ -1295,7 +1295,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             {
                 LibraryModel.CurrentViewFilter.IsRatingModifiable = true;
                 LibraryModel.CurrentViewFilter.Rating = 0;
-                LibraryModel.CurrentViewFilter.RatingMode = RatingMode.AtLeast;
+                LibraryModel.CurrentViewFilter.RatingMode = RatingMode.GreaterOrEqual;
             }
 
             // The library's key is set after the comparison above, which needs the previous value.
@@ -1306,19 +1306,19 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             {
                 switch (InternalGroupKey)
                 {
-                    case BrowserSortKey.Folder:
+                    case BrowserSortKey.DirectoryName:
                         UpdateFilterFromDirectoryNames(selectedNode.ValueRange);
                         break;
                     // Date is the internal key for the effect-group style grouping of non-file
                     // media, so it maps to the effect-group filter.
-                    case BrowserSortKey.Date:
+                    case BrowserSortKey.CreationDate:
                         UpdateFilterFromEffectGroups(selectedNode.ValueRange);
                         break;
                     case BrowserSortKey.Rating:
                         UpdateFilterFromRating(selectedNode.ValueRange);
                         break;
-                    case BrowserSortKey.Name:
-                        UpdateFilterFromDate(selectedNode.ValueRange, DateRangeFilterMode.Taken);
+                    case BrowserSortKey.FileName:
+                        UpdateFilterFromDate(selectedNode.ValueRange, DateRangeFilterMode.Created);
                         break;
                     case BrowserSortKey.Usage:
                         UpdateFilterFromDate(selectedNode.ValueRange, DateRangeFilterMode.Modified);
@@ -1329,7 +1329,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 }
             }
 
-            LibraryModel.SaveOptions(LibraryOptionsBlock.Filter);
+            LibraryModel.SaveOptions(LibraryOptionsBlock.CurrentPreset);
         }
 
         void InitFilterFromDescription()
@@ -1374,7 +1374,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 // due to the disjunctive search query.
                 LibraryModel.CurrentViewFilter.AddToNamedPatternGroup("effectgroup:", string.Format("exact:{0}\"{1}\"", "effectgroup:", strRange.RangeStart));
                 LibraryModel.CurrentViewFilter.AddToNamedPatternGroup("effectgroup:", string.Format("{0}\"{1}\"/", "effectgroup:", strRange.RangeStart));
-                LibraryModel.CurrentViewFilter.SetNamedPatternConjunction("effectgroup:", BoolConjunction.OperatorAll);
+                LibraryModel.CurrentViewFilter.SetNamedPatternConjunction("effectgroup:", BoolConjunction.And);
             }
         }
 
@@ -1386,7 +1386,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             // cannot change it while a rating group is selected.
             LibraryModel.CurrentViewFilter.IsRatingModifiable = true;
             LibraryModel.CurrentViewFilter.Rating = rateRange.RangeStart;
-            LibraryModel.CurrentViewFilter.RatingMode = RatingMode.Exact;
+            LibraryModel.CurrentViewFilter.RatingMode = RatingMode.Equal;
             LibraryModel.CurrentViewFilter.IsRatingModifiable = false;
         }
 

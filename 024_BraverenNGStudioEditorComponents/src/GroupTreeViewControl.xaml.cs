@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Braveren.NGStudio.Api;
-using Api;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using System.Windows.Media;

@@ -1,6 +1,5 @@
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.Utilities;
 
 namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 {

@@ -104,10 +104,10 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         /// </summary>
         public GroupingModeCombo()
         {
-            _groupKeys[BrowserSortKey.Folder] = new GroupComboItemInfo("groupNameFolderString");
+            _groupKeys[BrowserSortKey.DirectoryName] = new GroupComboItemInfo("groupNameFolderString");
             _groupKeys[BrowserSortKey.Rating] = new GroupComboItemInfo("groupNameRatingString");
-            _groupKeys[BrowserSortKey.DateCreated] = new GroupComboItemInfo("groupNameCreationDateString");
-			_groupKeys[BrowserSortKey.Type] = new GroupComboItemInfo("groupNameFileExtensionString");
+            _groupKeys[BrowserSortKey.CreationDate] = new GroupComboItemInfo("groupNameCreationDateString");
+			_groupKeys[BrowserSortKey.FileExtension] = new GroupComboItemInfo("groupNameFileExtensionString");
             InitializeComponent();
         }
         

@@ -125,8 +125,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             }
             _isLoaded = true;
             
-             treeView.AllowDragFlags = DragFlags.MoveActions;
-            treeView.AllowDropFlags = DropFlags.AllTargets;
+             treeView.AllowDragFlags = DragFlags.DefaultPresetReposSelf;
+            treeView.AllowDropFlags = DropFlags.Child;
             treeView.CanDrag += new CanDragEventHandler(OnTagListCanDrag);
             treeView.BeginDrag += new DraggingEventHandler(OnTagListBeginDrag);
             treeView.Dropped += new DroppedEventHandler(OnDropped);
@@ -147,7 +147,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 // Clicking cannot clear the only selected tag, and only one tag can be selected by
                 // hand. The filter therefore always has a single tag when one is selected.
                 _selectionAdorner.CanClearSingleSelection = false;
-                _selectionAdorner.ManualSelectionMode = SelectionAdornerSelectionMode.SingleOnly;
+                _selectionAdorner.ManualSelectionMode = SelectionAdornerSelectionMode.Single;
                 _selectionAdorner.IsNavigationEnabled = false;
 
                 selModel.SelectionChanged += OnTagSelectionChanged;
@@ -295,7 +295,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 {
                         // A paste adds the selected tag to the objects and removes no tag, like a
                         // copy drop.
-                        PasteData(e.DataObject, _selectedTag, null,DropFlags.OntoTarget);
+                        PasteData(e.DataObject, _selectedTag, null,DropFlags.OntoChild);
 
                 }
         }
@@ -389,7 +389,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             }
             
             // Dragging
-            if ((int)dropFlags == (int)DropFlags.BetweenTargets)
+            if ((int)dropFlags == (int)DropFlags.BesideChild)
             {
                 tag = null;
             }
@@ -458,7 +458,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             var validDrag = false;
 
             // Media can only be dropped onto a tree item, never between items.
-            if (e.DropFlags != DropFlags.OntoTarget)
+            if (e.DropFlags != DropFlags.OntoChild)
             {
                 validDrag = false;
             }
@@ -470,8 +470,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             if (!validDrag)
             {
                 e.DragEventArgs.Effects = DragDropEffects.None;
-                e.DropFlags = DropFlags.Invalid;
-                e.FeedbackDropFlags = DropFlags.Invalid;
+                e.DropFlags = DropFlags.None;
+                e.FeedbackDropFlags = DropFlags.None;
                 return;
             }
 
@@ -517,7 +517,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             }
             // determine if dropping at the root
             bool rootDrop = false;
-            if ((int)e.DropFlags == (int)DropFlags.BetweenTargets)
+            if ((int)e.DropFlags == (int)DropFlags.BesideChild)
             {
                 // A root drop is recognised only when the drop falls between items next to the
                 // first top-level tag. That tag's Label is compared with that child's FullPath.
@@ -541,8 +541,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             if (!possibleDropTarget)
             {
                 e.DragEventArgs.Effects = DragDropEffects.None;
-                e.DropFlags = DropFlags.Invalid;
-                e.FeedbackDropFlags = DropFlags.Invalid;
+                e.DropFlags = DropFlags.None;
+                e.FeedbackDropFlags = DropFlags.None;
                 topDrop.Visibility = Visibility.Hidden;
                 return;
             }
@@ -550,8 +550,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             {
                 // Every other accepted self drop is turned into an onto-target drop, even if it
                 // started between items. The tags are then nested under the item.
-                e.DropFlags = DropFlags.OntoTarget;
-                e.FeedbackDropFlags = DropFlags.OntoTarget;                        
+                e.DropFlags = DropFlags.OntoChild;
+                e.FeedbackDropFlags = DropFlags.OntoChild;                        
                 topDrop.Visibility = Visibility.Hidden;
             }
             else
@@ -586,7 +586,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         {
             var model = this.DataContext as HierarchicalTagEditorModel;
             // XOR flips only the untagged flag and keeps the other check-mode bits.
-            model.CheckMode ^= TagCheckMode.ShowUntagged;
+            model.CheckMode ^= TagCheckMode.NotTagged;
         }
         #endregion
 

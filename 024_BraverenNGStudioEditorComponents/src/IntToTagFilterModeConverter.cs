@@ -22,11 +22,11 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
             switch (filterMode)
             {
-                case TagFilterMode.FilterModeSelectable:
+                case TagFilterMode.Any:
                     return 0;
-                case TagFilterMode.FilterModeNotSelectable:
+                case TagFilterMode.NotAny:
                     return 1;
-                case TagFilterMode.FilterModeDontCare:
+                case TagFilterMode.All:
                     return 2;
                 default:
                     return -1;
@@ -43,11 +43,11 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             switch (Selection)
             {
                 case 0:
-                    return TagFilterMode.FilterModeSelectable;
+                    return TagFilterMode.Any;
                 case 1:
-                    return TagFilterMode.FilterModeNotSelectable;
+                    return TagFilterMode.NotAny;
                 case 2:
-                    return TagFilterMode.FilterModeDontCare;
+                    return TagFilterMode.All;
                 default:
                     return null;
             }

@@ -11,7 +11,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 	public partial class IntervalToolWindow : Braveren.AppFramework.WPF.BraverenWindow, INotifyPropertyChanged
 	{
         private double _frameRate;
-        private PinnacleServices.MTime _time = (PinnacleServices.MTime)1.0;
+        private Braveren.TaltaNia.MTime _time = (Braveren.TaltaNia.MTime)1.0;
         /// <summary>
         /// Set once closing starts, so OK, accept and reject stop setting DialogResult or calling
         /// Close.
@@ -25,7 +25,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			okButton.Click += OnOKClicked;
 		}
 
-        public PinnacleServices.MTime Time
+        public Braveren.TaltaNia.MTime Time
         {
 			get { return _time; }
 			set

@@ -5,7 +5,6 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.TaltaNia.AssetDb;
-using Braveren.TaltaNia.Query;
 
 namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 {

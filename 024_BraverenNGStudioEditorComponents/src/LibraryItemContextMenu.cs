@@ -4,7 +4,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Ink;
 
 using Braveren.NGStudio.Api;
-using Api;
 using Braveren.AppFramework.WPF;
 using Braveren.TaltaNia.AssetDb;
 

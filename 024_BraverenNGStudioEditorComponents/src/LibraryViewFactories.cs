@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using Braveren.TaltaNia.AssetDb;
 using Braveren.AppFramework.WPF;
-using Braveren.NGStudio.LocalizedStrings.EditorComponents.MediaBrowser;
 using Braveren.NGStudio.Api;
 using Braveren.TaltaNia;
 

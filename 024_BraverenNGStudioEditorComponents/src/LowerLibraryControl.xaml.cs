@@ -9,7 +9,6 @@ using Braveren.TaltaNia.AssetDb;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.EditorComponents.MediaPlayer;
 
 namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 {

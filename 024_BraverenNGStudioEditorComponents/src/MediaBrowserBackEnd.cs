@@ -3,10 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading;
-using Braveren.NGStudio.EditorComponents.MediaPlayer;
 using Braveren.NGStudio.ElromexTools;
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.Api;
 using Braveren.TaltaNia.AssetDb;
 using Braveren.TaltaNia.AssetWatcherService;
 using Braveren.AppFramework;
@@ -101,25 +99,25 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         /// </summary>
         private void OnAssetDbChanged(object sender, AssetDbChangedEventArgs e)
         {
-            if (e.Action == AssetDbChangedAction.Reset)
+            if (e.Action == AssetDbChangedAction.StartSessionCompleted)
             {
                 RefreshRecordView(true);
             }
-            else if (e.Action == AssetDbChangedAction.Add)
+            else if (e.Action == AssetDbChangedAction.RecordAdded)
             {
                 if (e.RecordIds.Count > 0)
                 {
                     AddRecordsToView(e.RecordIds);
                 }
             }
-            else if (e.Action == AssetDbChangedAction.Remove)
+            else if (e.Action == AssetDbChangedAction.RecordDeleted)
             {
                 RemoveRecordsFromView(e.RecordIds);
             }
-            else if (e.Action == AssetDbChangedAction.Update ||
-                     e.Action == AssetDbChangedAction.Commit ||
-                     e.Action == AssetDbChangedAction.Online ||
-                     e.Action == AssetDbChangedAction.Offline)
+            else if (e.Action == AssetDbChangedAction.RecordChanged ||
+                     e.Action == AssetDbChangedAction.RecordChanged ||
+                     e.Action == AssetDbChangedAction.RecordChanged ||
+                     e.Action == AssetDbChangedAction.RecordChanged)
             {
                 if (e.RecordIds.Count > 0)
                 {
@@ -220,40 +218,39 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         }
 
         /// <summary>
-        /// Maps the browser key to the database sort key. Unknown values fall back to record id;
-        /// DisplayNameKey and ExplicitName both sort by display name.
+        /// Maps the browser key to the database sort key. Unknown values fall back to the
+        /// unsorted record order; folder and effect group both sort by the display group.
         /// </summary>
         public static DbRecordSortKey ToDbSortKey(BrowserSortKey key)
         {
             switch (key)
             {
                 default:
-                case BrowserSortKey.CalculatedRecordKey:
-                    return DbRecordSortKey.DbSortKey_RecordId;
-                case BrowserSortKey.DisplayNameKey:
-                    return DbRecordSortKey.DbSortKey_DisplayName;
-                case BrowserSortKey.ExplicitName:
-                    return DbRecordSortKey.DbSortKey_DisplayName;
-                case BrowserSortKey.UserLabelKey:
-                    return DbRecordSortKey.DbSortKey_UserLabel;
-                case BrowserSortKey.LastReferenceKey:
-                    return DbRecordSortKey.DbSortKey_LastUseTime;
-                case BrowserSortKey.DateCreatedKey:
-                    return DbRecordSortKey.DbSortKey_CreateDate;
-                case BrowserSortKey.DateModifiedKey:
-                    return DbRecordSortKey.DbSortKey_ModifyDate;
-                case BrowserSortKey.RecordKindKey:
-                    return DbRecordSortKey.DbSortKey_RecordKind;
-                case BrowserSortKey.DurationKey:
-                    return DbRecordSortKey.DbSortKey_Duration;
-                case BrowserSortKey.ClipInKey:
-                    return DbRecordSortKey.DbSortKey_ClipIn;
-                case BrowserSortKey.ClipOutKey:
-                    return DbRecordSortKey.DbSortKey_ClipOut;
-                case BrowserSortKey.TypeKey:
-                    return DbRecordSortKey.DbSortKey_Source;
-                case BrowserSortKey.AutoSaveCounterKey:
-                    return DbRecordSortKey.DbSortKey_CalculatedRecordKey;
+                case BrowserSortKey.None:
+                    return DbRecordSortKey.Unsorted;
+                case BrowserSortKey.FileName:
+                    return DbRecordSortKey.DisplayName;
+                case BrowserSortKey.DirectoryName:
+                case BrowserSortKey.EffectGroup:
+                    return DbRecordSortKey.DisplayGroup;
+                case BrowserSortKey.Rating:
+                    return DbRecordSortKey.Rating;
+                case BrowserSortKey.FileSize:
+                    return DbRecordSortKey.FileSize;
+                case BrowserSortKey.CreationDate:
+                    return DbRecordSortKey.CreationDate;
+                case BrowserSortKey.ModifiedDate:
+                    return DbRecordSortKey.ModifiedDate;
+                case BrowserSortKey.Tags:
+                    return DbRecordSortKey.Tags;
+                case BrowserSortKey.Collections:
+                    return DbRecordSortKey.SystemTags;
+                case BrowserSortKey.AssetType:
+                    return DbRecordSortKey.AssetType;
+                case BrowserSortKey.FileExtension:
+                    return DbRecordSortKey.FileExtension;
+                case BrowserSortKey.Duration:
+                    return DbRecordSortKey.Duration;
             }
         }
 
@@ -262,11 +259,11 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             switch (direction)
             {
                 case ListSortDirection.Ascending:
-                    return DbRecordSortOrder.Asc;
+                    return DbRecordSortOrder.Ascending;
                 case ListSortDirection.Descending:
-                    return DbRecordSortOrder.Desc;
+                    return DbRecordSortOrder.Descending;
                 default:
-                    return DbRecordSortOrder.Asc;
+                    return DbRecordSortOrder.Ascending;
             }
         }
 
@@ -333,7 +330,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         public void MoveRecordInView(UInt32 recordId, int currentRecordIndex)
         {
             Dbg.Traceln("MoveRecordInView(" + recordId + ")");
-            int recordIndex = _assetDbQuery.Locate(BrowserViewQueryId, (UInt32)recordId, LocateAction.Focus);
+            int recordIndex = _assetDbQuery.Locate(BrowserViewQueryId, (UInt32)recordId, LocateAction.None);
             if (currentRecordIndex != recordIndex)
             {
                 Dbg.Traceln("MoveRecordInView(" + recordId + "): moving");
@@ -366,7 +363,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             if (isQualified || _assetDbQuery.Qualify(newRecordId, _currentFilter.XmlQuery))
             {
                 // Add it
-                int recordIndex = _assetDbQuery.Locate(BrowserViewQueryId, newRecordId, LocateAction.Insert);
+                int recordIndex = _assetDbQuery.Locate(BrowserViewQueryId, newRecordId, LocateAction.AddToQueryResults);
                 lock (_currentView)
                 {
                     Dbg.Traceln("Adding record (id=" + newRecordId + ") to view");
@@ -401,7 +398,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             lock (_currentView)
             {
                 Dbg.Traceln("Removing record (id=" + recordId + ") from view");
-                _assetDbQuery.Locate(BrowserViewQueryId, (UInt32)recordId, LocateAction.Delete);
+                _assetDbQuery.Locate(BrowserViewQueryId, (UInt32)recordId, LocateAction.RemoveFromQueryResults);
                 _currentView.Remove(recordId);
                 MediaBrowserSharedBackEnd.Instance.DeleteDbObjectFromCache(recordId);
             }
@@ -419,7 +416,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 foreach (var recordId in recordIds)
                 {
                     Dbg.Traceln("Removing record (id=" + recordId + ") from view");
-                    _assetDbQuery.Locate(BrowserViewQueryId, recordId, LocateAction.Delete);
+                    _assetDbQuery.Locate(BrowserViewQueryId, recordId, LocateAction.RemoveFromQueryResults);
                     _currentView.Remove(recordId);
                     MediaBrowserSharedBackEnd.Instance.DeleteDbObjectFromCache(recordId);
                 }
@@ -623,9 +620,9 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         private AssetFilter _currentFilter;
         private IAssetDbQuery _assetDbQuery;
         private IAssetDb _assetDb;
-        private BrowserSortKey _sortKey = BrowserSortKey.UserLabelKey; 
+        private BrowserSortKey _sortKey = BrowserSortKey.FileName; 
         private ListSortDirection _sortOrder = ListSortDirection.Ascending;
-        private BrowserSortKey _groupKey = BrowserSortKey.DisplayNameKey;
+        private BrowserSortKey _groupKey = BrowserSortKey.FileName;
         private ListSortDirection _groupOrder = ListSortDirection.Ascending;
         private bool _needViewReset = false;
         private bool _refreshRecordViewReset = false;

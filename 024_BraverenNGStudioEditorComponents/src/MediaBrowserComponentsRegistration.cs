@@ -22,7 +22,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                                                          "IPreviewMediaPlayerModel", "IMediaImportTracker",
                                                          "IDesktop", "ILinkedToolTip"};
 
-        private static string[] publish = new string[] {"MediaBrowserComponents"};
+        private static string[] publish = new string[] {"MediaBrowserComponents", "IRichLibraryModel"};
 
         #region ExtenderRegistration
         public override Error GetDependencies(out string[] depending, out string[] publishing)
@@ -58,6 +58,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
             ModelViewManager.RegisterView(new CompactLibraryViewFactory());
             ModelViewManager.RegisterView(new LowerLibraryViewFactory());
+            ModelViewManager.RegisterView(new MediaPlayer.MediaPlayerViewFactory());
 
             // Detail view's
             ModelViewManager.RegisterView(new DeleteItemsViewFactory());
@@ -130,7 +131,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
             // The match ignores case because both sides are lowercased. For example,
             // "Blur.EFFECTCOMPOSITION.axp" matches.
-            var videoEffectType = PublicInterface.Get<IAssetTypeRegistry>().RegisterAssetType("EffectComposition", AssetTypeOption.EffectAsset, filename =>
+            var videoEffectType = PublicInterface.Get<IAssetTypeRegistry>().RegisterAssetType("EffectComposition", AssetTypeOption.FxAsset, filename =>
                 (filename.ToLower().EndsWith(".EffectComposition.AXP".ToLower())));
 
             MediaLibraryViewConfig.Instance.SetThumbnailPlaceholderFromAppResources(new AssetTypeSet(videoEffectType), "Skin02_LibThumbEffects_Image");
@@ -149,7 +150,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             var custFilterEffects = new CustomFilterDescription(new AssetTypeSet(AssetDbHelper.GetTypeId("Filter"), videoEffectType),
                 new CustomFilterUiHints(StringTranslator.GetString("customFilterLabelEffectsString"),
                                         "Skin_CreativeElementsEffects_Geometry", titleToolTipEffect, contentToolTipEffect,
-                                        CustomFilterUiHints.MainGroup.Additional, infoButton));
+                                        CustomFilterUiHints.MainGroup.CreativeElements, infoButton));
             libModel.LibraryModel.RegisterCustomFilter(custFilterEffects);
 
             // tooltip for transitions search filter
@@ -166,7 +167,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             var custFilterTransitions = new CustomFilterDescription(new AssetTypeSet(AssetDbHelper.GetTypeId("Transition")),
                 new CustomFilterUiHints(StringTranslator.GetString("customFilterLabelTransitionsString"),
                                         "Skin_CreativeElementsTransitions_Geometry", titleToolTipEffect, contentToolTipEffect,
-                                        CustomFilterUiHints.MainGroup.Additional, infoButton));
+                                        CustomFilterUiHints.MainGroup.CreativeElements, infoButton));
             libModel.LibraryModel.RegisterCustomFilter(custFilterTransitions);
 
             // Sound effects are audio records carrying the FromSoundLibrary status flag. This

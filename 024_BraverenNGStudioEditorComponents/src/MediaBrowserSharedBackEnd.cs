@@ -75,10 +75,10 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         {
             // These actions make cached objects stale. An empty RecordIds list is not tied to
             // specific records, so the whole cache is dropped.
-            if (e.Action == FS3.AssetDbChangedAction.Update ||
-                e.Action == FS3.AssetDbChangedAction.flush ||
-                e.Action == FS3.AssetDbChangedAction.RelativePathChanged ||
-                e.Action == FS3.AssetDbChangedAction.ResetStatus)
+            if (e.Action == FS3.AssetDbChangedAction.RecordChanged ||
+                e.Action == FS3.AssetDbChangedAction.RecordChanged ||
+                e.Action == FS3.AssetDbChangedAction.RecordChanged ||
+                e.Action == FS3.AssetDbChangedAction.RecordChanged)
             {
                 if (e.RecordIds.Count > 0)
                 {
@@ -93,7 +93,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
             // Runs after the invalidation above, so GetDbObject reloads fresh objects from the
             // database and caches them again.
-            if (e.Action == FS3.AssetDbChangedAction.Update)
+            if (e.Action == FS3.AssetDbChangedAction.RecordChanged)
             {
                 foreach (var recordId in e.RecordIds)
                 {
@@ -113,8 +113,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             // Warns only for damaged records not yet marked as viewed. The warning text is
             // generic; the path goes only to the log, using FullPath for file records and
             // DisplayName otherwise.
-            if ((record.StatusFlags & FS3.RecordStatus.EditorDBEntryFileIsDamaged) != 0 &&
-                (record.StatusFlags & FS3.RecordStatus.EditorDBEntryHasBeenViewed) == 0 &&
+            if ((record.StatusFlags & FS3.DbRecordStatusFlags.Damaged) != 0 &&
+                (record.StatusFlags & FS3.DbRecordStatusFlags.HasBeenViewed) == 0 &&
                 _errorHandler != null)
             {
                 var fileName = record.DisplayName;

@@ -303,7 +303,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     case SceneDetectionType.DateAndTime:
                         detectionType = StringTranslator.GetString("SceneDetection.DateAndTimeString");
                         break;
-                    case SceneDetectionType.Timecode:
+                    case SceneDetectionType.Interval:
                         detectionType = String.Format(StringTranslator.GetString("SceneDetection.TimeIntervalString"), 
 							TimeStringFormatter.SecondsToTimeStringWithFrames(DetectionModel.TimeIntervalSeconds, DetectionModel.TimeIntervalFrameRate));
                         break;

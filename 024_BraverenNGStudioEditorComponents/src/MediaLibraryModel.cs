@@ -9,7 +9,6 @@ using Braveren.NGStudio.ElromexTools;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.Proxies;
 using Braveren.NGStudio.Api;
 
 namespace Braveren.NGStudio.EditorComponents.MediaBrowser
@@ -125,8 +124,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 				for(int i=assetTypes.Count-1; i >= 0; i--)
 				{
 					var assetType = assetTypes.ElementAt(i);
-					AssetTypeOptions opt = assetTypeReg.GetAssetTypeOptions(assetType);
-					if ((opt & (AssetTypeOptions.Playable | AssetTypeOptions.Previewable))==0)
+					AssetTypeOption opt = assetTypeReg.GetAssetTypeOptions(assetType);
+					if ((opt & (AssetTypeOption.Playable | AssetTypeOption.Previewable))==0)
 						assetTypes.Remove(assetType);
 				}
 				return assetTypes;
@@ -221,7 +220,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 				// stored value itself is kept.
 				if ((!IsFeatureEnabled[PixieFeatureenum.DetailsView.ToString()]) && 
 					_currentViewSettings.ItemDisplay == ItemDisplayStyle.Text)
-					return ItemDisplayStyle.Media;
+					return ItemDisplayStyle.Thumbnail;
 				
 				return _currentViewSettings.ItemDisplay; 
 			}
@@ -234,7 +233,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 					if (IsFeatureEnabled[PixieFeatureenum.DetailsView.ToString()] || (value != ItemDisplayStyle.Text))
 					{
 					_currentViewSettings.ItemDisplay = value;
-						SaveOptions(LibraryOptionsBlock.View);
+						SaveOptions(LibraryOptionsBlock.CurrentPreset);
 					}
 					OnPropertyChanged("ItemDisplay");
 					OnPropertyChanged("ItemDisplayMinSize");
@@ -290,7 +289,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 				if (chng)
 					_backEnd.RefreshRecordView(false);
 				
-				SaveOptions(LibraryOptionsBlock.View);
+				SaveOptions(LibraryOptionsBlock.CurrentPreset);
 				OnPropertyChanged("ItemDisplayOptions");
 			}
 		}
@@ -328,7 +327,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 					return;
 
 				_itemDisplaySize[_currentViewSettings.ItemDisplay] = val;
-				SaveOptions(LibraryOptionsBlock.View);
+				SaveOptions(LibraryOptionsBlock.CurrentPreset);
 				OnPropertyChanged("ItemDisplaySize");
 			}
 		}
@@ -364,7 +363,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			{
 				switch (_currentViewSettings.ItemDisplay)
 				{
-					case ItemDisplayStyle.Media: return 128;
+					case ItemDisplayStyle.Thumbnail: return 128;
 					case ItemDisplayStyle.Video: return 16;
 					case ItemDisplayStyle.Text: return 10;
 				}
@@ -378,7 +377,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			{
 				switch (_currentViewSettings.ItemDisplay)
 				{
-					case ItemDisplayStyle.Media:
+					case ItemDisplayStyle.Thumbnail:
 					case ItemDisplayStyle.Video: return 298;
 					case ItemDisplayStyle.Text: return 24;
 				}
@@ -589,7 +588,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			try
 			{
 				var dict = new DictionaryString(strDisplaySettings);
-				ItemDisplayOptions = (ItemDisplayOptions)dict.GetInt("ItemDisplayOptions", (int)ItemDisplayOptions.Standard);
+				ItemDisplayOptions = (ItemDisplayOptions)dict.GetInt("ItemDisplayOptions", (int)ItemDisplayOptions.Caption);
 				IList<int> types = dict.GetIntList("ItemDisplayStyles", new List<int>());
 				IList<double> sizes = dict.GetDoubleList("ItemDisplaySizes", new List<double>());
 
@@ -605,7 +604,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 					SetItemDisplaySizes(itemDisplaySizeMap);
 				}
 
-				ItemDisplay = (ItemDisplayStyle)dict.GetInt("ItemDisplay", (int)ItemDisplayStyle.Media);
+				ItemDisplay = (ItemDisplayStyle)dict.GetInt("ItemDisplay", (int)ItemDisplayStyle.Thumbnail);
 
 				Columns = ReadBrowserColumnsFromSettings(_settings);
 
@@ -738,7 +737,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			{
 				_currentViewSettings.SortKey = value;
 				ConfigBackEndFromCurrentViewFilter();
-				SaveOptions(LibraryOptionsBlock.View);
+				SaveOptions(LibraryOptionsBlock.CurrentPreset);
 				OnPropertyChanged("SortKey");
 			}
 		}
@@ -750,7 +749,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			{
 				_currentViewSettings.SortOrder = value;
 				ConfigBackEndFromCurrentViewFilter();
-				SaveOptions(LibraryOptionsBlock.View);
+				SaveOptions(LibraryOptionsBlock.CurrentPreset);
 				OnPropertyChanged("SortOrder");
 			}
 		}
@@ -764,7 +763,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 				{
 					_currentViewSettings.GroupKey = value;
 					ConfigBackEndFromCurrentViewFilter();
-					SaveOptions(LibraryOptionsBlock.View);
+					SaveOptions(LibraryOptionsBlock.CurrentPreset);
 					OnPropertyChanged("GroupKey");
 				}
 			}
@@ -777,7 +776,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			{
 				_currentViewSettings.GroupOrder = value;
 				ConfigBackEndFromCurrentViewFilter();
-				SaveOptions(LibraryOptionsBlock.View);
+				SaveOptions(LibraryOptionsBlock.CurrentPreset);
 				OnPropertyChanged("GroupOrder");
 			}
 		}
@@ -816,7 +815,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 		
 		public bool IsItemPlayable(IDbObject dbObject)
 		{
-			if (!IsItemPlayEnabled || ((ItemDisplayOptions & ItemDisplayOptions.Offline) != 0))
+			if (!IsItemPlayEnabled || ((ItemDisplayOptions & ItemDisplayOptions.HideOffline) != 0))
 				return false;
 
 			if(dbObject==null)
@@ -829,12 +828,12 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			else
 				record = dbObject.Record;
 
-			return record != null && ((_assetTypeRegistry.GetAssetTypeOptions(record.AssetType) & AssetTypeOptions.Playable) != 0);
+			return record != null && ((_assetTypeRegistry.GetAssetTypeOptions(record.AssetType) & AssetTypeOption.Playable) != 0);
 		}
 
 		public bool IsItemPreviewable(IDbObject dbObject)
 		{
-			if (!IsItemPlayEnabled || ((ItemDisplayOptions & ItemDisplayOptions.Offline) != 0))
+			if (!IsItemPlayEnabled || ((ItemDisplayOptions & ItemDisplayOptions.HideOffline) != 0))
 				return false;
 
 			if (dbObject == null)
@@ -847,7 +846,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			else
 				record = dbObject.Record;
 
-			return record != null && ((_assetTypeRegistry.GetAssetTypeOptions(record.AssetType) & AssetTypeOptions.Previewable) != 0);
+			return record != null && ((_assetTypeRegistry.GetAssetTypeOptions(record.AssetType) & AssetTypeOption.Previewable) != 0);
 		}
 
 		public bool IsItemPlayEnabled { get { return _isItemPlayEnabled; } 
@@ -1239,7 +1238,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			if (td.IsOptional && td.IsEnabled != isEnabled)
 			{
 				td.IsEnabled = isEnabled;
-				SaveOptions(LibraryOptionsBlock.ItemTools);
+				SaveOptions(LibraryOptionsBlock.ItemToolStates);
 				RaiseItemToolsChanged();
 			}
 		}
@@ -1342,7 +1341,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 				return;
 			}
 
-			if ((_optionSavePending & LibraryOptionsBlock.View) != 0)
+			if ((_optionSavePending & LibraryOptionsBlock.CurrentPreset) != 0)
 			{
 				var strDisplaySettings = new DictionaryString();
 				strDisplaySettings.AddInt("ItemDisplay", (int)ItemDisplay);
@@ -1369,27 +1368,27 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 				_settings.WriteSettingString(_settingsCategory, "ThumbnailsView", strThumbViewSettings.ToString());
 			}
 
-			if ((_optionSavePending & LibraryOptionsBlock.ViewPresetLabels) != 0)
+			if ((_optionSavePending & LibraryOptionsBlock.PresetLabels) != 0)
 			{
 				_presets.SaveLabelsToSettings(_settingsCategory);
 			}
 
-			if ((_optionSavePending & LibraryOptionsBlock.View) != 0)
+			if ((_optionSavePending & LibraryOptionsBlock.CurrentPreset) != 0)
 			{
 				_presets.SaveCurrentPresetToSettings(_settingsCategory, this);
 			}
 
-			if ((_optionSavePending & LibraryOptionsBlock.ViewPresets) != 0)
+			if ((_optionSavePending & LibraryOptionsBlock.AllPresets) != 0)
 			{
 				_presets.SaveToSettings(_settingsCategory, this);
 			}
 
-			if ((_optionSavePending & LibraryOptionsBlock.ViewColumns) != 0)
+			if ((_optionSavePending & LibraryOptionsBlock.Columns) != 0)
 			{
 				SaveBrowserColumnsToSettings(_settings);
 			}
 
-			if ((_optionSavePending & LibraryOptionsBlock.ItemTools) != 0)
+			if ((_optionSavePending & LibraryOptionsBlock.ItemToolStates) != 0)
 			{
 				SaveBrowserItemToolStatesToSettings(_settings);
 			}
@@ -1415,18 +1414,18 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 		{
 			// The setters below write into _currentViewSettings, so it must be replaced first.
 			_currentViewSettings = new ViewSettings();
-			ItemDisplay = ItemDisplayStyle.Media;
-			ItemDisplayOptions = ItemDisplayOptions.Standard;
+			ItemDisplay = ItemDisplayStyle.Thumbnail;
+			ItemDisplayOptions = ItemDisplayOptions.Caption;
 
 			var itemDisplaySizeMap = new Dictionary<ItemDisplayStyle, double>();
 			itemDisplaySizeMap[ItemDisplayStyle.Text] = 12;
-			itemDisplaySizeMap[ItemDisplayStyle.Media] = 128;
+			itemDisplaySizeMap[ItemDisplayStyle.Thumbnail] = 128;
 			itemDisplaySizeMap[ItemDisplayStyle.Video] = 64;
 			SetItemDisplaySizes(itemDisplaySizeMap);
 
-			GroupKey = BrowserSortKey.Folder;
+			GroupKey = BrowserSortKey.DirectoryName;
 			GroupOrder = ListSortDirection.Ascending;
-			SortKey = BrowserSortKey.Name;
+			SortKey = BrowserSortKey.FileName;
 			SortOrder = ListSortDirection.Ascending;
 
 			CurrentViewFilter.MediaTypeMask = AllMediaAssetTypes;
@@ -1457,7 +1456,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			set
 			{
 				_backEnd.CurrentFilter.SearchPatternFlags = value;
-				SaveOptions(LibraryOptionsBlock.View);
+				SaveOptions(LibraryOptionsBlock.CurrentPreset);
 				SendNotifyPropertyChanged("SearchPatternKeywordConjunction");
 			}
 		}
@@ -1551,7 +1550,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 					else
 					{
 						if (IsScenesViewActive && dbObject.Record != null &&
-							((dbObject.Record.StatusFlags & DbRecordStatusFlags.ContainsScenes) != 0))
+							((dbObject.Record.StatusFlags & DbRecordStatusFlags.HasSceneInformation) != 0))
 						{
 							// We need to create a library clip
 							if (!IsFeatureEnabled[PixieFeatureenum.SceneView.ToString()])
@@ -1579,7 +1578,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
 
 						}
-						BrowserItemExecute(this, new BrowserItemExecuteEventArgs(new List<IDbObject> { dbObject }));
+						BrowserItemExecute(this, new BrowserItemExecuteEventArgs(new List<IDbObject> { dbObject }, null));
 					}
 				}
 			}
@@ -2239,7 +2238,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 		{
 			// A change to the active record only marks it dirty. The notification is sent after
 			// the next view sync.
-			if (e.Action == AssetDbChangedAction.Modified)
+			if (e.Action == AssetDbChangedAction.RecordChanged)
 			{
 				// Invalidate cache
 				if (_selectionModel != null && e.RecordIds.Contains(_selectionModel.ActiveItem))
@@ -2276,7 +2275,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			if (UseStoredSettings && !_readingOptions)
 			{
 				_presets.SaveCurrentSelectionToPreset(CurrentViewFilterPreset.Name, this);			
-				SaveOptions(LibraryOptionsBlock.View);
+				SaveOptions(LibraryOptionsBlock.CurrentPreset);
 			}
 
 			if (BrowserSelectionChanged != null)
@@ -2311,7 +2310,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
 			UpdateSceneStatus();
 			UpdateView(false);
-			SaveOptions(LibraryOptionsBlock.View);
+			SaveOptions(LibraryOptionsBlock.CurrentPreset);
 		}
 		#endregion
 
@@ -2332,7 +2331,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 		{
 			_presets.CurrentPreset.Label = label;
 			_presets.CurrentPreset.IconGeometryResourceKey = categoryIcon;
-			SaveOptions(LibraryOptionsBlock.ViewPresetLabels);
+			SaveOptions(LibraryOptionsBlock.PresetLabels);
 			NotifyPropertyChanged("CurrentViewFilterPresetLabel");
 		}
 
@@ -2347,7 +2346,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 		public void AddViewFilterPreset(string presetName)
 		{
 			_presets.AddPreset(presetName, this);
-			SaveOptions(LibraryOptionsBlock.ViewPresetLabels | LibraryOptionsBlock.ViewPresets);
+			SaveOptions(LibraryOptionsBlock.PresetLabels | LibraryOptionsBlock.AllPresets);
 			NotifyPropertyChanged("ViewFilterPresets");
 		}
 
@@ -2466,7 +2465,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 				SwitchViewFilterPreset(newPresetSelectedName);
 			}
 
-			SaveOptions(LibraryOptionsBlock.ViewPresetLabels | LibraryOptionsBlock.ViewPresets);
+			SaveOptions(LibraryOptionsBlock.PresetLabels | LibraryOptionsBlock.AllPresets);
 		}
 
 		private void MakePresetCurrent(string presetName)
@@ -2537,7 +2536,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 						if (SelectedRecords.Count > 0)
 							CurrentViewFilter.ScenesViewMasterRecordId = SelectedRecords[0];
 						OnPropertyChanged("IsScenesViewActive");
-						SaveOptions(LibraryOptionsBlock.ViewPresets);
+						SaveOptions(LibraryOptionsBlock.AllPresets);
 					}
 				}
 				else
@@ -2550,7 +2549,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 						// When scenes view is left, the master record is selected again once the
 						// next view change finishes.
 						_triggerSelectItem = masterRecordId;
-						SaveOptions(LibraryOptionsBlock.ViewPresets);
+						SaveOptions(LibraryOptionsBlock.AllPresets);
 					}
 				}
 			}
@@ -2609,9 +2608,9 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			// The ContainsScenes flag is changed directly on the record before sub-clips are
 			// rebuilt.
 			if (hasScenes)
-				masterRecord.StatusFlags |= DbRecordStatusFlags.ContainsScenes;
+				masterRecord.StatusFlags |= DbRecordStatusFlags.HasSceneInformation;
 			else
-				masterRecord.StatusFlags &= ~DbRecordStatusFlags.ContainsScenes;
+				masterRecord.StatusFlags &= ~DbRecordStatusFlags.HasSceneInformation;
 
 			// Always fire an update. This causes the view to refresh and change visuals
 			_backEnd.CreateSubClips(masterRecord);

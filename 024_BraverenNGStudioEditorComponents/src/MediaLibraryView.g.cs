@@ -23,11 +23,6 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser {
     using Braveren.NGStudio.Shared.Utilities.Impl;
     using Braveren.NGStudio.Shared.Utilities.Impl.Composite;
     using Braveren.NGStudio.Shared.VideoEngine;
-    using Microsoft.Practices.CompositeUI;
-    using Microsoft.Practices.CompositeUI.Commands;
-    using Microsoft.Practices.CompositeUI.EventBroker;
-    using Microsoft.Practices.CompositeUI.Utility;
-    using Microsoft.Practices.CompositeUI.WinForms;
     using System;
     using System.ComponentModel;
     using System.Diagnostics;

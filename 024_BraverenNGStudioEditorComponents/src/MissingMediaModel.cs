@@ -228,7 +228,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 var dbRecord = missingRecord[i];
                 // Only a file with the record's own name in the folder of the path just relinked
                 // counts as a match.
-                string possiblepath = string.Format(@"{0}\{1}", dirPath, (dbRecord as DbFileRecord).FileName);
+                string possiblepath = Path.Combine(dirPath, (dbRecord as DbFileRecord).FileName);
                 if (File.Exists(possiblepath) && IsPathMatchToMissingMedia(possiblepath, dbRecord as DbFileRecord, true))
                 {
                     // Add throws if the record is already in the relinked dictionary; the callers
@@ -359,7 +359,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 					{
 						var fileRecord = dbObject.Record as DbFileRecord;
 						if (fileRecord != null)
-							if ((fileRecord.StatusFlags & FileStatus.kOffline) != 0)
+							if ((fileRecord.StatusFlags & DbRecordStatusFlags.Offline) != 0)
 						{
 							missingObjects.Add(_assetDbQuery.GetDbObject(fileRecord.Id));
 						}
@@ -425,7 +425,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 // The record is re-imported from its new path; non-file records are skipped but
                 // are still reported as relinked.
                 if (record != null)
-                    assetDbImport.ImportFile(path, true, out record);
+                    assetDbImport.ImportFile(path, true, ref record);
             }
 
             // Cleared so the next relink run starts empty.

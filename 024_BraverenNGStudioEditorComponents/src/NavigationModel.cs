@@ -256,13 +256,13 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser {
       allMediaTrees.Clear();
       allMediaTrees.Add(AddCategory("Picture", "Picture", true));
       allMediaTrees.Add(AddCategory("Video", "Video", true));
-      var audioFilter = new CustomFilterDescription(new AssetTypeSet("Audio", _assetTypeRegistry.GetTypeIdByName("Audio")));
+      var audioFilter = new CustomFilterDescription(new AssetTypeSet("Audio", _assetTypeRegistry.GetTypeIdByName("Audio")), null);
       // Audio records whose file is missing locally are kept out of the Audio tree.
-      audioFilter.ExcludedRecordFlags = DbRecordStatusFlags.FileMissingLocal;
+      audioFilter.ExcludedRecordFlags = DbRecordStatusFlags.Offline;
       allMediaTrees.Add(AddCategory(audioFilter, "Audio", true));
       // Covers every file asset type whose record carries FileMissing, and the tree stays hidden
       // while it has no items.
-      var missingMediaGroup = AddCategory(new CustomFilterDescription(_libraryModel.FileAssetTypes, DbRecordStatusFlags.FileMissing), "MissingMedia", true);
+      var missingMediaGroup = AddCategory(new CustomFilterDescription(_libraryModel.FileAssetTypes, DbRecordStatusFlags.Offline, null), "MissingMedia", true);
       missingMediaGroup.HideIfEmpty = true;
       allMediaTrees.Add(missingMediaGroup);
 
@@ -307,7 +307,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser {
     }
 
     private GroupTreeModel AddCategory(uint assetTypeId, string name, bool isFileBased) {
-      var categoryFilter = new CustomFilterDescription(new AssetTypeSet(name, assetTypeId));
+      var categoryFilter = new CustomFilterDescription(new AssetTypeSet(name, assetTypeId), null);
       return AddCategory(categoryFilter, name, isFileBased);
     }
 
@@ -317,7 +317,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser {
       treeModel.IsTreeTrimmed = true;
       treeModel.Filter = filter;
       treeModel.IsFileBased = isFileBased;
-      treeModel.Initialize();
+      treeModel.Initialize(new MVCInfo());
       // Registering here subscribes the tree's events and lets ShutdownGroupTrees release them
       // later.
       AddGroupTreeModel(treeModel);
@@ -365,7 +365,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser {
         // on the same key. A category with no trees reports Name.
         return groupTreeModelList[0].GroupKey;
       }
-      return BrowserSortKey.Name;
+      return BrowserSortKey.FileName;
     }
 
     /// <summary>
@@ -512,7 +512,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser {
             }
           }
         }
-        var combinedFilter = new CustomFilterDescription(allTypes, requiredStates);
+        var combinedFilter = new CustomFilterDescription(allTypes, requiredStates, null);
         combinedFilter.ExcludedRecordFlags = excludedStates;
         combinedFilter.AssetTypeExcludedStatusFlags = assetTypeExcludedStatusFlags;
         combinedFilter.AssetTypeRequiredStatusFlags = assetTypeRequiredStatusFlags;

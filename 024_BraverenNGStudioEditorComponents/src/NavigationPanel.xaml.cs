@@ -7,9 +7,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
+using ICommand = System.Windows.Input.ICommand;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.ElromexTools;
-using Braveren.NGStudio.SmartCollections;
 using Braveren.TaltaNia.AssetDb;
 
 namespace Braveren.NGStudio.EditorComponents.MediaBrowser
@@ -143,17 +143,17 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             photosSubcategoryLinkedInfotip.LinkedTooltipMediaCaption = StringTranslator.GetString("HelpTool.LinkedInfotips.Link1_Caption");
             photosSubcategoryLinkedInfotip.LinkedTooltipMediaLink = StringTranslator.GetString("HelpTool.LinkedInfotips.Lesson_17_1.Link");
             var photosSubcategoryUiHints = new CustomFilterUiHints(StringTranslator.GetString("NavigationPanel.photosSubCategoryString"),
-                "Skin_Image_Geometry", null, photosSubcategoryTip, CustomFilterUiHints.MainGroup.All, photosSubcategoryLinkedInfotip);
+                "Skin_Image_Geometry", null, photosSubcategoryTip, CustomFilterUiHints.MainGroup.AllMedia, photosSubcategoryLinkedInfotip);
             this.AttachGroupTreeToUi("Picture", photosSubcategoryUiHints, this.allMediaTreesRoot);
 
             var videoSubcategoryUiHints = new CustomFilterUiHints(StringTranslator.GetString("NavigationPanel.videoSubCategoryString"),
                 "Skin_Video_Geometry", null,
-                StringTranslator.GetString("NavigationPanel.videoSubCategoryTooltipString"), CustomFilterUiHints.MainGroup.All, null);
+                StringTranslator.GetString("NavigationPanel.videoSubCategoryTooltipString"), CustomFilterUiHints.MainGroup.AllMedia, null);
             this.AttachGroupTreeToUi("Video", videoSubcategoryUiHints, this.allMediaTreesRoot);
 
             var audioSubcategoryUiHints = new CustomFilterUiHints(StringTranslator.GetString("NavigationPanel.audioSubCategoryString"),
                 "Skin_Music_Geometry", null,
-                StringTranslator.GetString("NavigationPanel.audioSubCategoryTooltipString"), CustomFilterUiHints.MainGroup.All, null);
+                StringTranslator.GetString("NavigationPanel.audioSubCategoryTooltipString"), CustomFilterUiHints.MainGroup.AllMedia, null);
             this.AttachGroupTreeToUi("Audio", audioSubcategoryUiHints, this.allMediaTreesRoot);
 
             var missingMediaTip = StringTranslator.GetString("NavigationPanel.missingMediaSubCategoryTooltipString");
@@ -162,7 +162,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             missingMediaLinkedInfotip.LinkedTooltipMediaLink = StringTranslator.GetString("HelpTool.LinkedInfotips.Lesson_06_2.Link");
             var missingMediaSubcategoryUiHints = new CustomFilterUiHints(StringTranslator.GetString("NavigationPanel.missingMediaSubcategoryString"),
                 "Skin_ExplanationMark2_Geometry", null,
-                missingMediaTip, CustomFilterUiHints.MainGroup.All, missingMediaLinkedInfotip);
+                missingMediaTip, CustomFilterUiHints.MainGroup.AllMedia, missingMediaLinkedInfotip);
             this.AttachGroupTreeToUi("MissingMedia", missingMediaSubcategoryUiHints, this.allMediaTreesRoot);
 
             #endregion All Media categories
@@ -175,7 +175,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             // type name of the first asset type, and First throws if AssetTypes is empty.
             foreach(var cf in _libraryModel.CustomFilters)
             {
-                if(cf.UiHints == null || cf.UiHints.ParentGroup != CustomFilterUiHints.MainGroup.Project)
+                if(cf.UiHints == null || cf.UiHints.ParentGroup != CustomFilterUiHints.MainGroup.Projects)
                 {
                     // null condition: the CD has no matching UI control tree
                     continue;
@@ -189,7 +189,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
             foreach (var cf in _libraryModel.CustomFilters)
             {
-                if (cf.UiHints == null || cf.UiHints.ParentGroup != CustomFilterUiHints.MainGroup.CreativeElement)
+                if (cf.UiHints == null || cf.UiHints.ParentGroup != CustomFilterUiHints.MainGroup.CreativeElements)
                 {
                     continue;
                 }

@@ -11,6 +11,7 @@ using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
+using ICommand = System.Windows.Input.ICommand;
 using Braveren.NGStudio.Api.Desktop;
 
 namespace Braveren.NGStudio.EditorComponents.MediaBrowser
@@ -443,7 +444,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 				if (LibraryModel != null)
 				{
 					// NoGroupKey is reported as Type so the UI always shows a grouping.
-					return (LibraryModel.GroupKey != BrowserSortKey.NoGroupKey) ? LibraryModel.GroupKey : BrowserSortKey.Type;
+					return (LibraryModel.GroupKey != BrowserSortKey.None) ? LibraryModel.GroupKey : BrowserSortKey.FileExtension;
 				}
 				return BrowserSortKey.None;
 			}
@@ -620,7 +621,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 		#region Properties
 		public void ResetFilters()
 		{
-			_libraryModel.CurrentViewFilter.RatingMode = RatingMode.FilterOnRatingOrBetter;
+			_libraryModel.CurrentViewFilter.RatingMode = RatingMode.GreaterOrEqual;
 			_libraryModel.CurrentViewFilter.Rating = 0;
 			_libraryModel.CurrentViewFilter.SearchPattern = "";
 			_taggingConnector.ClearTagEditorFilterSelection();
@@ -884,11 +885,11 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 								List<object> editorConfiguration = new List<object>();
 								editorConfiguration.Add(editedObjects);
 								editorConfiguration.Add(previewTime);
-								editorModel = editorModelManager.GetEditorModel(editorConfiguration);
+								editorModel = editorModelManager.GetEditorModel(editorConfiguration, null, null);
 							}
 							if (editorModel == null)
 							{
-								editorModel = editorModelManager.GetEditorModel(editedObjects);
+								editorModel = editorModelManager.GetEditorModel(editedObjects, null, null);
 							}
 						}
 					}
@@ -980,7 +981,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 		{
 			_libraryModel.CurrentViewFilterPreset.IsTabPinned = !_libraryModel.CurrentViewFilterPreset.IsTabPinned;
 			// Pin state is persisted immediately so it survives restore.
-			LibraryModel.SaveOptions(LibraryOptionsBlock.TabState);
+			LibraryModel.SaveOptions(LibraryOptionsBlock.CurrentPreset);
 		}
 
 		private void SelectAllItemsExec(object param)

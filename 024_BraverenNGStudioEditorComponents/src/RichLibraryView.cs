@@ -38,11 +38,11 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         /// </summary>
         private static Dictionary<BrowserSortKey, string> _sortKeyStringDict = new Dictionary<BrowserSortKey, string>()
         {
-            { BrowserSortKey.Name, StringTranslator.GetString("columnLabelNameString") },
+            { BrowserSortKey.FileName, StringTranslator.GetString("columnLabelNameString") },
             { BrowserSortKey.FileExtension, StringTranslator.GetString("columnLabelFileExtensionString") },
             { BrowserSortKey.FileSize, StringTranslator.GetString("columnLabelFileSizeString") },
-            { BrowserSortKey.LastChange, StringTranslator.GetString("columnLabelLastChangeString") },
-            { BrowserSortKey.CreationTime, StringTranslator.GetString("columnLabelCreationTimeString") },
+            { BrowserSortKey.ModifiedDate, StringTranslator.GetString("columnLabelLastChangeString") },
+            { BrowserSortKey.CreationDate, StringTranslator.GetString("columnLabelCreationTimeString") },
             { BrowserSortKey.Tags, StringTranslator.GetString("columnLabelTagsString") },
             { BrowserSortKey.Rating, StringTranslator.GetString("columnLabelRatingString") },
             { BrowserSortKey.Duration, StringTranslator.GetString("columnLabelDurationString") }
@@ -430,10 +430,10 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         /// </summary>
         private void OnItemShowPreview(IDbObject dbObject, object tag, IMediaLibraryModel libraryModel)
         {
-            BrowserItemPlayMode mode = libraryModel.IsItemPlayable(dbObject) ? BrowserItemPlayMode.PlayJog : BrowserItemPlayMode.SingleClip;
+            BrowserItemPlayMode mode = libraryModel.IsItemPlayable(dbObject) ? BrowserItemPlayMode.WindowPlay : BrowserItemPlayMode.WindowPreview;
             BrowserItemPlayEventArgs args = new BrowserItemPlayEventArgs(dbObject, mode);
             RaiseItemPlayStarting(args);
-            if (args.Mode == BrowserItemPlayMode.PlayJog || args.Mode == BrowserItemPlayMode.SingleClip)
+            if (args.Mode == BrowserItemPlayMode.WindowPlay || args.Mode == BrowserItemPlayMode.WindowPreview)
             {
                 Window window = VisualTree.FindAssignableParent<Window>(UIElement);
                 InfoPlayerWindow.EnsureVisible(libraryModel, InfoPlayerMode.Player, window);
@@ -453,7 +453,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         {
             List<ItemAction> actions = new List<ItemAction>();
 
-            if ((dbObject.Record.StatusFlags & (int)DbFileRecordStatusFlags.VirtualClip) != 0)
+            if ((dbObject.Record.StatusFlags & DbRecordStatusFlags.VirtualClip) != 0)
                 return actions;
 
             ItemAction captionAction = new ItemAction();
@@ -461,7 +461,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             captionAction.Label = StringTranslator.GetString("editCaptionString");
             // Editing is only enabled when captions are actually visible: either titles are
             // displayed or the high-density layout is in use.
-            captionAction.IsEnabled = (_libraryModel.ItemDisplayOptions & ItemDisplayOptions.Title) != 0 || _libraryModel.ItemDisplay == ItemDisplayStyle.HighDensity;
+            captionAction.IsEnabled = (_libraryModel.ItemDisplayOptions & ItemDisplayOptions.Caption) != 0 || _libraryModel.ItemDisplay == ItemDisplayStyle.HighDensity;
             // The generated entry copies the registered action's flags, so it keeps the Primary
             // flag set at registration.
             captionAction.Flags = action.Flags;
@@ -515,6 +515,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 StringTranslator.GetString("removeSelectedFromCollectionString"),
                 StringTranslator.GetString("removeSelectedFromCollectionCaptionString"),
                 MessageBoxButton.OKCancel,
+                MessageBoxImage.Question,
                 MessageBoxResult.Cancel);
 
             if (result != MessageBoxResult.OK)

@@ -400,11 +400,11 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 switch (sceneTypeId)
                 {
                     case "C": // by content
-                        model.DetectionType = SceneDetectionType.DetectionTypeContent;
+                        model.DetectionType = SceneDetectionType.Content;
                         break;
 
                     case "D": // by captureDateTime
-                        model.DetectionType = SceneDetectionType.DetectionTypeCaptureDateTime;
+                        model.DetectionType = SceneDetectionType.DateAndTime;
                         break;
 
                     case "I": // time interval
@@ -420,7 +420,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                                 return;
                             }
 
-                            model.DetectionType = SceneDetectionType.DetectionTypeInterval;
+                            model.DetectionType = SceneDetectionType.Interval;
                             model.TimeIntervalSeconds = timeIntervalSeconds;
                             model.TimeIntervalFrameRate = timeIntervalFrameRate;
 
@@ -547,7 +547,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         void OnImportStatusChanged(object sender, ImportFileStatusEventArgs e)
         {
             // Only the AfterImport stage can start auto detection; the other stages are ignored.
-            if (e.Stage != ImportFileStage.AfterImport)
+            if (e.Stage != ImportFileStage.Finished)
             {
                 return;
             }

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using Braveren.NGStudio.Api;
 using Braveren.TaltaNia.AssetDb;
-using X_MediaBrowserComponents.Properties;
+using Braveren.NGStudio.EditorComponents.MediaBrowser.Properties;
 using Braveren.NGStudio.ElromexTools;
 using Braveren.AppFramework.WPF;
 using Braveren.AppFramework;

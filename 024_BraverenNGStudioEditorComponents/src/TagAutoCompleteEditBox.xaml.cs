@@ -129,7 +129,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         private void OnAssetDbChanged(object sender, AssetDbChangedEventArgs e)
         {
             if ((e.Action == AssetDbChangedAction.TagAdded) ||
-                (e.Action == AssetDbChangedAction.TagRemoved) ||
+                (e.Action == AssetDbChangedAction.TagDeleted) ||
                 (e.Action == AssetDbChangedAction.TagRenamed)
                 )
             {

@@ -11,7 +11,6 @@ using Braveren.AppFramework.WPF.Controls.FloatingWindow;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.ElromexTools;
 using Braveren.TaltaNia.AssetDb;
-using Braveren.NGStudio.EditorComponents.MediaPlayer.Api;
 using System.Windows.Threading;
 
 using ICommand = System.Windows.Input.ICommand;
@@ -42,7 +41,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         #region Fields
         private ObservableCollection<Tag> _tags = new ObservableCollection<Tag>();
 
-        private TagCheckMode _checkMode = TagCheckMode.StudioTags;
+        private TagCheckMode _checkMode = TagCheckMode.List;
         private TagFilterMode _filterMode;
 
         private DispatcherTimer _initTagCountsTimer;
@@ -683,7 +682,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
         public void OnAssetDbChanged(object sender, AssetDbChangedEventArgs e)
         {
-            if (e.Action == AssetDbChangedAction.TagCreated ||
+            if (e.Action == AssetDbChangedAction.TagAdded ||
                 e.Action == AssetDbChangedAction.TagDeleted ||
                 e.Action == AssetDbChangedAction.TagRenamed)
             {
@@ -1045,7 +1044,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         {
             switch (e.Action)
             {
-                case AssetDbChangedAction.TagCreated:
+                case AssetDbChangedAction.TagAdded:
                     {
                         Tag tag = FindTag(e.TagName);
                         if (tag == null)
@@ -1356,9 +1355,9 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 }
 
                 // The status flag is written as lower-case hex, as the TNT condition expects here.
-                // The value comes from DbRecordStatusFlags.Normal.
+                // The value comes from DbRecordStatusFlags.None.
                 curTagClause += "<SELECT FIELD=\"Status\" CONDITION=\"TNT\">"
-                            + ((int)DbRecordStatusFlags.Normal).ToString("x")
+                            + ((int)DbRecordStatusFlags.None).ToString("x")
                             + "</SELECT></AND>";
 
                 IAssetDbQuery assetDbQuery = PublicInterface.Get<IAssetDbQuery>();
@@ -1400,7 +1399,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             string curTagClause = "<AND><SELECT FIELD=\"Tag\" CONDITION=\"EQU\">"
                                   + AssetDbHelper.XmlEscape(ApplySystemTagClassId(tag.Label))
                                   + "</SELECT><SELECT FIELD=\"Status\" CONDITION=\"TNT\">"
-                                  + ((int)DbRecordStatusFlags.Normal).ToString("x")
+                                  + ((int)DbRecordStatusFlags.None).ToString("x")
                                   + "</SELECT></AND>";
 
             List<uint> objects = _assetDbQuery.Query(curTagClause);

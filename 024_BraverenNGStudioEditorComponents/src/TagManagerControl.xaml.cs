@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Threading;
 using Braveren.AppFramework.WPF;
-using Braveren.NGStudio.Api_1_1.Tagging;
 using Braveren.NGStudio.EditorComponents.MediaBrowser.Properties;
 using Braveren.TaltaNia.AssetDb;
 
@@ -65,7 +64,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 _selectionAdorner.IsLassoEnabled = false;
 
                 // Temporarily set the selection mode to checkboxes for easier selection without the tags controls
-                _selectionAdorner.ManualSelectionMode = SelectionAdornerSelectionMode.AutomaticWithCheckbox;
+                _selectionAdorner.ManualSelectionMode = SelectionAdornerSelectionMode.Auto;
 
                 // Select the item on any click on the thumbnail.
                 _selectionAdorner.SelectOnPreviewMouseDown = true;

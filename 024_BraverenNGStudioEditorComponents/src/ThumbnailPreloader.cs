@@ -9,14 +9,11 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
-using Braveren.TaltaNia.Interop;
-using Braveren.KNM;
-
 using Braveren.AppFramework.Caches;
+
 using Braveren.NGStudio.Api;
 
 
-using Api;
 
 
 namespace Braveren.NGStudio.EditorComponents.MediaBrowser
@@ -147,7 +144,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 						continue;
 
 					// Do not create thumbnails for folders
-					if ((dbObject.Record.StatusFlags & (DbRecordFlags.DbRecordFolder | DbRecordFlags.DbRecordSmartCollection)) != 0
+					if ((dbObject.Record.StatusFlags & (DbRecordStatusFlags.Folder | DbRecordStatusFlags.SmartCollection)) != 0
 						&& (dbObject.Record is DbFxRecord) == false)
 						continue;
 

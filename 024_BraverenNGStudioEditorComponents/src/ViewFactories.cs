@@ -2,11 +2,9 @@ using System.Windows;
 using Braveren.NGStudio.Api;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.NGStudio.UI;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
 
-using Braveren.TaltaNia.Interop;
 
 
 namespace Braveren.NGStudio.EditorComponents.MediaBrowser
@@ -120,7 +118,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
 		public BrowserSortKey SortKey
 		{
-			get { return BrowserSortKey.ModificationTime; }
+			get { return BrowserSortKey.ModifiedDate; }
 		}
 
 
@@ -146,7 +144,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
 		public BrowserSortKey SortKey
 		{
-			get { return BrowserSortKey.CreationTime; }
+			get { return BrowserSortKey.CreationDate; }
 		}
 
 
@@ -172,7 +170,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
 		public BrowserSortKey SortKey
 		{
-			get { return BrowserSortKey.Tag; }
+			get { return BrowserSortKey.Tags; }
 		}
 
 

@@ -31,11 +31,11 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
     public ViewSettings()
     {
-      ItemDisplay = ItemDisplayStyle.FileName;
-      DisplayOptions      = ItemDisplayOptions.Thumbnail;
-      GroupKey            = BrowserSortKey.Date;
+      ItemDisplay = ItemDisplayStyle.Text;
+      DisplayOptions      = ItemDisplayOptions.None;
+      GroupKey            = BrowserSortKey.CreationDate;
       GroupOrder          = ListSortDirection.Ascending;
-      SortKey             = BrowserSortKey.Name;
+      SortKey             = BrowserSortKey.FileName;
       SortOrder           = ListSortDirection.Ascending;
     }
 
@@ -63,7 +63,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
     {
       // Only the "Audio" preset defaults to waveform display; every other preset defaults to file
       // names.
-      ItemDisplayStyle viewModeDefault = preset == "Audio" ? ItemDisplayStyle.Waveform : ItemDisplayStyle.FileName;
+      ItemDisplayStyle viewModeDefault = preset == "Audio" ? ItemDisplayStyle.Waveform : ItemDisplayStyle.Text;
 
       // One string per preset, stored under the key preset + "_view". When the key is missing, the
       // empty string makes every field take the default given below.
@@ -72,12 +72,12 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
       // Stored integers are cast back to the enums without a range check.
       ItemDisplay = (ItemDisplayStyle)dict.GetInt("ItemDisplay",     (int)viewModeDefault);
-      DisplayOptions           = (ItemDisplayOptions)dict.GetInt("ItemDisplayOptions",     (int)ItemDisplayOptions.Thumbnail);
+      DisplayOptions           = (ItemDisplayOptions)dict.GetInt("ItemDisplayOptions",     (int)ItemDisplayOptions.None);
 
-      GroupKey                 = (BrowserSortKey) dict.GetInt("GroupKey",        (int)BrowserSortKey.Date);
+      GroupKey                 = (BrowserSortKey) dict.GetInt("GroupKey",        (int)BrowserSortKey.CreationDate);
       GroupOrder               = (ListSortDirection) dict.GetInt("GroupOrder",   (int)ListSortDirection.Ascending);
 
-      SortKey                  = (BrowserSortKey) dict.GetInt("SortKey",         (int)BrowserSortKey.Name);
+      SortKey                  = (BrowserSortKey) dict.GetInt("SortKey",         (int)BrowserSortKey.FileName);
       SortOrder                = (ListSortDirection) dict.GetInt("SortOrder",    (int)ListSortDirection.Ascending);
     }
 

@@ -507,7 +507,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
       UpdateViewFilter(_tagEditorModel.FilterSelectionModel.SelectedItems, hasSelectionChanged);
 
       // Save the options as soon as the filter changes
-      _libraryModel.SaveOptions(LibraryOptionsBlock.CurrentState);
+      _libraryModel.SaveOptions(LibraryOptionsBlock.CurrentPreset);
     }
 
 
@@ -613,7 +613,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
       IEnumerable<string> tagNames = _libraryModel.CurrentViewFilter.GetNamedPatterns("collections:");
 
       // Default to treat all found collections with same type.
-      _tagEditorModel.CheckMode = TagCheckMode.Union;
+      _tagEditorModel.CheckMode = TagCheckMode.List;
 
       // Cleared before the enabled check, so a disabled "collections:" category leaves nothing
       // selected.
@@ -636,16 +636,16 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             else if (collectionName.Contains('*'))
             {
               // Wildcard search. Match any collections...
-              _tagEditorModel.CheckMode = TagCheckMode.Intersection;
+              _tagEditorModel.CheckMode = TagCheckMode.All;
               // A wildcard entry ends the scan with no tags selected and Intersection mode.
               _tagEditorModel.FilterSelectionModel.ClearSelectedItems();
               break;
             }
             else
             {
-                _tagEditorModel.CheckMode |= TagCheckMode.Union;
+                _tagEditorModel.CheckMode |= TagCheckMode.List;
                 // Display the selected collection only(for now), do not select child collections even if they exists
-                if (!_tagEditorModel.FilterSelectTag(AssetFilter.ExtractExactPattern(SearchQualifierFlags.PropCollections, collectionName)))
+                if (!_tagEditorModel.FilterSelectTag(AssetFilter.ExtractExactPattern(SearchQualifierFlags.Collection, collectionName)))
                 {
                     // Tag specified didn't exist. We could just clear the tag selection.
                     // Because the previous filter was contained in our library root,
@@ -732,7 +732,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
     public void OnBrowserSelectionChanged(object sender, BrowserSelectionChangedEventArgs e)
     {
         // Resets the tag creation state whenever the navigation selection changes.
-        _tagEditorModel.TagCreationInfo = TagCreationInfo.None;
+        _tagEditorModel.TagCreationInfo = TagCreationInfo.Create;
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 using System.Windows.Controls;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
+using Braveren.NGStudio.ElromexTools;
 using System.Collections.ObjectModel;
 using System.Windows;
 
@@ -42,20 +43,20 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
       // The order of these calls is the display order. The text option sits before the shortcut
       // option.
       this.AddThumbnailOption(ThumbnailOptions.Rating, "Thumbnailview.Ratings", "Path_Rating");
-      this.AddThumbnailOption(ThumbnailOptions.StereoscopicIndicator, "Thumbnailview.StereoscopicIndicator", "Path_Stereoscopic");
-      this.AddThumbnailOption(ThumbnailOptions.InfoIconOverlay, "Thumbnailview.Infoicon", "Path_Infoicon");
-      this.AddThumbnailOption(ThumbnailOptions.CorrectionsIndicator, "Thumbnailview.CorrectionsIndicator", "Path_Corrections");
+      this.AddThumbnailOption(ThumbnailOptions.Stereoscopic, "Thumbnailview.StereoscopicIndicator", "Path_Stereoscopic");
+      this.AddThumbnailOption(ThumbnailOptions.Infoicon, "Thumbnailview.Infoicon", "Path_Infoicon");
+      this.AddThumbnailOption(ThumbnailOptions.Corrections, "Thumbnailview.CorrectionsIndicator", "Path_Corrections");
       this.AddThumbnailOption(ThumbnailOptions.Collections, "Thumbnailview.Collectionindicator", "Path_Collections");
       // The tags indicator is offered only when this feature is enabled.
       if (LibModel.IsFeatureEnabled[PixieFeatureenum.tags.ToString()])
       {
           this.AddThumbnailOption(ThumbnailOptions.Tags, "Thumbnailview.tagindicator", "Path_Tags");
       }
-      this.AddThumbnailOption(ThumbnailOptions.UsedMediaIndicator, "Thumbnailview.UsedMediaIndicator", "Path_UsedMedia");
+      this.AddThumbnailOption(ThumbnailOptions.Checkmark, "Thumbnailview.UsedMediaIndicator", "Path_UsedMedia");
 
-      this.OptionsList.Add(new ItemDisplayItem(ItemDisplayOptions.Text, StringTranslator.GetString("libraryViewTextOptionString"), this.LibModel, this.TryFindResource("Path_Filename") as System.Windows.Media.Geometry));
+      this.OptionsList.Add(new ItemDisplayItem(ItemDisplayOptions.Filename, StringTranslator.GetString("libraryViewTextOptionString"), this.LibModel, this.TryFindResource("Path_Filename") as System.Windows.Media.Geometry));
 
-      this.AddThumbnailOption(ThumbnailOptions.ShortcutIndicator, "Thumbnailview.ShortcutIndicator", "Path_Shortcut");
+      this.AddThumbnailOption(ThumbnailOptions.Shortcut, "Thumbnailview.ShortcutIndicator", "Path_Shortcut");
     }
 
     private void AddThumbnailOption(ThumbnailOptions option, string translationKey, string iconKey)

@@ -38,7 +38,7 @@ namespace Braveren.NGStudio.EditorComponents.Export
         /// </summary>
         private void OnExportEditorClosing(object sender, CancelEventArgs e)
         {
-            WindowSettings.SaveWindowBounds(this, "ExportWindowSize");
+            WindowSettings.SaveWindowBounds(this, "ExportWindowSize", false);
         }
         #endregion
     }

@@ -11,6 +11,7 @@ namespace Braveren.NGStudio.EditorComponents.Export
     using System.Windows.Interop;
 
     using mshtml;
+    using ICommand = System.Windows.Input.ICommand;
 
     using Braveren.AppFramework;
     using Braveren.AppFramework.WPF;

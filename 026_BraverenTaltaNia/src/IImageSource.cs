@@ -21,6 +21,9 @@ namespace Braveren.TaltaNia
         LowQuality              =0x100,  // a quick, low quality thumbnail is enough
         WillBeReplaced          =0x200,  // the answer is shown only until a better one arrives
         InvalidateOnModified    =0x400,  // the cached thumbnail is dropped when the source changes
+        WantMediaUri            =0x800,  // the media's URI is returned beside the thumbnail
+        TimeOptional            =0x1000, // any frame of the clip may answer when the exact time has none
+        ExplicitThumbnailSpecified =0x2000, // the user chose the clip's thumbnail himself
     }
     
     public interface IImageSource

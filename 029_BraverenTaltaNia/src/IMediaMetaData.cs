@@ -12,7 +12,8 @@ namespace Braveren.TaltaNia
         Resolution,
         StreamInfo,
         EXIF,
-        ID3
+        ID3,
+        Asset
     }
     public interface IMediaMetaData
 	{

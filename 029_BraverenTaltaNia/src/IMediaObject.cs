@@ -14,7 +14,11 @@ namespace Braveren.TaltaNia
         /// </summary>
         AV = Video | Audio,
 
-        Flags = Video | Audio
+        Flags = Video | Audio,
+        // How a video source carries its views (the video lock state of a track)
+        MonoMedia = 0x4,
+        StereoMedia = 0x8,
+        PlanarStereoMedia = 0x10
     }
 
     /// <summary>

@@ -329,7 +329,7 @@ namespace Braveren.NGStudio.DevTools
       // The watcher is stopped before it is started again, so there is no overlap between two
       // running watchers.
       svc.Stop();
-      svc.Start(AssetWatcherStartupMode.StartupManual);
+      svc.Start(AssetWatcherStartupMode.Normal);
     }
 
     static bool RunGALROZATestsCanExec(object param)

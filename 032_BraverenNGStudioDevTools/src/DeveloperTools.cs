@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Braveren.NGStudio.MediaBrowser.Components;
 
 using Braveren.NGStudio;
 using Braveren.NGStudio.Api;

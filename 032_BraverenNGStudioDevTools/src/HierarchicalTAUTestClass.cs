@@ -139,7 +139,7 @@ namespace Braveren.NGStudio.DevTools
             {
                 if (v.IsTestWasExecuted)
                 {
-                    if (v.Result == TestResult.Failed.ToString())
+                    if (v.Result == TestResult.Error.ToString())
                     {
                         ret.FailedCounter++;
                     }
@@ -147,7 +147,7 @@ namespace Braveren.NGStudio.DevTools
                     {
                         ret.SkippedCounter++;
                     }
-                    else if (v.Result == TestResult.Successful.ToString())
+                    else if (v.Result == TestResult.Success.ToString())
                     {
                         ret.SuccessfulCounter++;
                     }
@@ -184,16 +184,16 @@ namespace Braveren.NGStudio.DevTools
                 {
                     // Runs on the same thread and without the per-test TestFinished event.
                     var runResult = checkable.RunTest();
-                    if (runResult == TestResult.Failed)
-                        result = TestResult.Failed;
+                    if (runResult == TestResult.Error)
+                        result = TestResult.Error;
                     else
                         hasOk = true;
                 }
                     
             }
 
-            if (hasOk && result != TestResult.Failed)
-                result = TestResult.Successful;
+            if (hasOk && result != TestResult.Error)
+                result = TestResult.Success;
 
             if (isRaiseEvent)
                 OnTestFinished();
@@ -257,16 +257,16 @@ namespace Braveren.NGStudio.DevTools
                 // A group with nothing ticked returns Skipped, which counts as ok here. If every
                 // group has nothing ticked, the root reports Successful.
                 var runResult = checkable.RunTest();
-                if (runResult == TestResult.Failed)
-                    result = TestResult.Failed;
+                if (runResult == TestResult.Error)
+                    result = TestResult.Error;
                 else
                     hasOk = true;
                 
             }
 
             res = null;
-            if (hasOk && result != TestResult.Failed)
-                result = TestResult.Successful;
+            if (hasOk && result != TestResult.Error)
+                result = TestResult.Success;
             if (isRaiseEvent)
                 OnTestFinished();
 

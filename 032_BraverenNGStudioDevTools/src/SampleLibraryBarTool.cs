@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.MediaBrowser.Components;
-using Braveren.NGStudio.MediaBrowserServices;
 using Braveren.TaltaNia.AssetDb;
 using System.Windows.Controls;
 using System;

@@ -38,7 +38,7 @@ namespace Braveren.NGStudio
 		void OnImportJobStarted(object sender, ImportStatusEventArgs e)
 		{
 			string jobDescription = StringTranslator.GetString("ANG.Importing");
-			_displayJobId = _bgDisplay.StartBackgroundJob(jobDescription, "import", BackgroundJobOptions.Cancelable | BackgroundJobOptions.ShowProgress | BackgroundJobOptions.ShowText);
+			_displayJobId = _bgDisplay.StartBackgroundJob(jobDescription, "import", BackgroundJobOptions.CanCancel | BackgroundJobOptions.ShowProgressBar | BackgroundJobOptions.ShowProgressText);
 		}
 
 		void OnImportJobEnded(object sender, ImportJobEndedEventArgs e)

@@ -114,7 +114,7 @@ namespace Braveren.NGStudio
 			// would undercount the job total.
 			_currentJobBytesTransferred = _jobBytesTransferredBeforeFile + fileBytesTransferred;
 			_fileBytesTransferred = fileBytesTransferred;
-			NotifyProgress(FileImportStatus.Progress);
+			NotifyProgress(FileImportStatus.Running);
 		}
 
 		void NotifyProgress(FileImportStatus status)
@@ -186,7 +186,7 @@ namespace Braveren.NGStudio
 
 			// The ignored-file removal and the Completed notification run even when the import
 			// fails, and only then is the failure thrown.
-			bool success = _importer.ImportFile(_currentImportFile, true, importInfo, out importedRecord);
+			bool success = _importer.ImportFile(_currentImportFile, true, importInfo, ref importedRecord);
 
 			if ( success )
 				_importedRecordIds.Add(importedRecord.Id);
@@ -196,7 +196,7 @@ namespace Braveren.NGStudio
 			if ( folderWatcher != null )
 				folderWatcher.RemoveFromIgnoredFiles(_currentImportFile);
 
-			NotifyProgress(FileImportStatus.Completed);
+			NotifyProgress(FileImportStatus.Finished);
 
 			if ( !success )
 				throw new MediaImportException("DB import failed for file " + _currentImportFile);
@@ -237,9 +237,9 @@ namespace Braveren.NGStudio
 			// Only the FullCrcMatch bit is kept, so any full-CRC match counts as imported and
 			// other flags are ignored.
 			var importResult = _importer.IsFileImportedFullCrcCheck(fileMediaObject.Crc, false) &
-				AssetDbImportCheckResult.FullCrcMatch;
+				AssetDbImportCheckResult.DbEntryExists;
 
-			return importResult != AssetDbImportCheckResult.OK;
+			return importResult != AssetDbImportCheckResult.NotImported;
 		}
 
 		/// <summary>
@@ -263,7 +263,7 @@ namespace Braveren.NGStudio
 		/// </summary>
 		public FileImportCheckResult IsFileAlreadyImported(string filePath, bool checkDuplicates)
 		{
-			FileImportCheckResult result = FileImportCheckResult.OK;
+			FileImportCheckResult result = FileImportCheckResult.NotImported;
 
 			AssetDbImportCheckResult res;
 			
@@ -275,16 +275,16 @@ namespace Braveren.NGStudio
 			}
 			catch
 			{
-				res = AssetDbImportCheckResult.OK;
+				res = AssetDbImportCheckResult.NotImported;
 			}
 
 			// AlreadyImported needs both the CRC and the path to match; a CRC match on its own
 			// only shows up through the duplicate flag below.
-			if ( (res & (AssetDbImportCheckResult.FullCrcMatch | AssetDbImportCheckResult.PathMatch)) == (AssetDbImportCheckResult.FullCrcMatch | AssetDbImportCheckResult.PathMatch) )
-				result |= FileImportCheckResult.AlreadyImported;
+			if ( (res & (AssetDbImportCheckResult.DbEntryExists | AssetDbImportCheckResult.FileExists)) == (AssetDbImportCheckResult.DbEntryExists | AssetDbImportCheckResult.FileExists) )
+				result |= FileImportCheckResult.FileExists;
 
-			if ( (res & AssetDbImportCheckResult.SelectedOrNearCrcWithNewPath) != 0 )
-				result |= FileImportCheckResult.DuplicateIdent;
+			if ( (res & AssetDbImportCheckResult.DuplicateDbEntryExists) != 0 )
+				result |= FileImportCheckResult.DuplicateExists;
 
 			return result;
 		}
@@ -294,12 +294,12 @@ namespace Braveren.NGStudio
 		/// </summary>
 		public IMediaObject GetMediaObjectForFile(string filePath)
 		{
-			IMediaObject mob = _mediaManager.GetMediaObject(NormalizedPath(filePath), SourceCategories.Available);
+			IMediaObject mob = _mediaManager.GetMediaObject(NormalizedPath(filePath), SourceCategories.Video);
 
 			// Falls back to the play-from-media category when the file isn't found among available
 			// sources.
 			if ( mob == null )
-				mob = _mediaManager.GetMediaObject(NormalizedPath(filePath), SourceCategories.PlayFromMedia);	// What category should we specify?
+				mob = _mediaManager.GetMediaObject(NormalizedPath(filePath), SourceCategories.Audio);	// What category should we specify?
 
 			return mob;
 		}
@@ -370,21 +370,21 @@ namespace Braveren.NGStudio
 
 			// Audio extensions come from the play-from-media category, which can include video
 			// formats; those are removed again below unless video was requested.
-			if ( (fileType & AssetImportFileType.Audio) != AssetImportFileType.None )
-				result.UnionWith(_mediaManager.GetExtensions(SourceCategories.PlayFromMedia, FileSupportTypes.Importable));
+			if ( (fileType & AssetImportFileType.Audio) != 0 )
+				result.UnionWith(_mediaManager.GetExtensions(SourceCategories.Audio, FileSupportTypes.Stream));
 
-			if ( (fileType & AssetImportFileType.Video) != AssetImportFileType.None )
-				result.UnionWith(_mediaManager.GetExtensions(SourceCategories.Available, FileSupportTypes.Importable));
+			if ( (fileType & AssetImportFileType.Video) != 0 )
+				result.UnionWith(_mediaManager.GetExtensions(SourceCategories.Video, FileSupportTypes.Stream));
 			else
 			{	// Remove any video file types that may have been picked up by audio check above...
-				IList<string> videoFormats = _mediaManager.GetExtensions(SourceCategories.Available, FileSupportTypes.Importable);
+				IList<string> videoFormats = _mediaManager.GetExtensions(SourceCategories.Video, FileSupportTypes.Stream);
 				result.RemoveWhere(s => videoFormats.Contains(s));
 			}
 
-			if ( (fileType & AssetImportFileType.VideoAndAudio) != AssetImportFileType.None )
-				result.UnionWith(_mediaManager.GetExtensions(SourceCategories.Available, FileSupportTypes.Library));
+			if ( (fileType & AssetImportFileType.Picture) != 0 )
+				result.UnionWith(_mediaManager.GetExtensions(SourceCategories.Video, FileSupportTypes.Still));
 
-			if ( (fileType & AssetImportFileType.Project) != AssetImportFileType.None )
+			if ( (fileType & AssetImportFileType.Project) != 0 )
 			{
 				result.Add(ProjectFileTypes.ProjectExt);
 				result.Add(ProjectFileTypes.ProjectBundleExt);
@@ -474,13 +474,13 @@ namespace Braveren.NGStudio
 
 		FileImportCheckResult ConvertCheckResult(AssetDbImportCheckResult result)
 		{
-			var cleanupResult = FileImportCheckResult.OK;
+			var cleanupResult = FileImportCheckResult.NotImported;
 
-			if ( (result & AssetDbImportCheckResult.FullCrcMatch) != 0 )
-				cleanupResult |= FileImportCheckResult.DuplicateIdent;
+			if ( (result & AssetDbImportCheckResult.DbEntryExists) != 0 )
+				cleanupResult |= FileImportCheckResult.DuplicateExists;
 
-			if ( (result & AssetDbImportCheckResult.PathMatch) != 0 )
-				cleanupResult |= FileImportCheckResult.AlreadyImported;
+			if ( (result & AssetDbImportCheckResult.FileExists) != 0 )
+				cleanupResult |= FileImportCheckResult.FileExists;
 
 			return cleanupResult;
 		}

@@ -18,7 +18,7 @@ namespace Braveren.NGStudio.EditorComponents.WatchFolderEditor
         private const FolderWatcherOptions NoMedia = 0;
 
         private const FolderWatcherOptions AllMedia =
-            FolderWatcherOptions.ImportAudio | FolderWatcherOptions.ImportPictures | FolderWatcherOptions.ImportVideo;
+            FolderWatcherOptions.WatchAudioFiles | FolderWatcherOptions.WatchPictureFiles | FolderWatcherOptions.WatchVideoFiles;
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -28,11 +28,11 @@ namespace Braveren.NGStudio.EditorComponents.WatchFolderEditor
             // selection unchanged.
             switch (options & AllMedia)
             {
-                case FolderWatcherOptions.ImportAudio:
+                case FolderWatcherOptions.WatchAudioFiles:
                     return 0;
-                case FolderWatcherOptions.ImportVideo:
+                case FolderWatcherOptions.WatchVideoFiles:
                     return 1;
-                case FolderWatcherOptions.ImportPictures:
+                case FolderWatcherOptions.WatchPictureFiles:
                     return 2;
                 case AllMedia:
                     return 3;
@@ -51,11 +51,11 @@ namespace Braveren.NGStudio.EditorComponents.WatchFolderEditor
             switch (index)
             {
                 case 0:
-                    return FolderWatcherOptions.ImportAudio;
+                    return FolderWatcherOptions.WatchAudioFiles;
                 case 1:
-                    return FolderWatcherOptions.ImportVideo;
+                    return FolderWatcherOptions.WatchVideoFiles;
                 case 2:
-                    return FolderWatcherOptions.ImportPictures;
+                    return FolderWatcherOptions.WatchPictureFiles;
                 case 3:
                     return AllMedia;
                 case 4:

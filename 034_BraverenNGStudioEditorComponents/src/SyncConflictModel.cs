@@ -38,7 +38,7 @@ namespace Braveren.NGStudio.EditorComponents.WatchFolderEditor
             this._dbValue = dbValue;
             // The resolution stays None until a SyncConflictViewControl bound to this model loads
             // and sets Override file.
-            _resolution = ConflictResolution.None;
+            _resolution = ConflictResolution.Unspecified;
         }
     }
 }

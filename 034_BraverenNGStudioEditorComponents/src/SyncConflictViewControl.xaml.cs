@@ -28,9 +28,9 @@ namespace Braveren.NGStudio.EditorComponents.WatchFolderEditor
             // DataContext is the SyncConflictModel that SyncConflictView assigns.
             var model = DataContext as SyncConflictModel;
             if (overrideDb.IsChecked == true)
-                model.Resolution = Braveren.TaltaNia.AssetWatcherService.ConflictResolution.OverrideDb;
+                model.Resolution = Braveren.TaltaNia.AssetWatcherService.ConflictResolution.OverrideDbEntry;
             else if (overrideFile.IsChecked == true)
-                model.Resolution = Braveren.TaltaNia.AssetWatcherService.ConflictResolution.OverrideFile;
+                model.Resolution = Braveren.TaltaNia.AssetWatcherService.ConflictResolution.OverrideExternal;
 
             // Apply to all is OR-ed onto the resolution chosen above. Because a radio button
             // always reassigns the resolution first, unticking the box clears the flag again.

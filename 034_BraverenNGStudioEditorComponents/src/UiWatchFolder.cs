@@ -38,8 +38,8 @@ namespace Braveren.NGStudio.EditorComponents.WatchFolderEditor
         {
             get
             {
-                // NoRecursion is hidden from the UI, so the converter sees only media flags.
-                return _watchFolder.Options & (~FolderWatcherOptions.NoRecursion);
+                // Recursive is hidden from the UI, so the converter sees only media flags.
+                return _watchFolder.Options & (~FolderWatcherOptions.Recursive);
             }
 
             set

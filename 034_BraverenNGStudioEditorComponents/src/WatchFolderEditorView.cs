@@ -146,9 +146,9 @@ namespace Braveren.NGStudio.EditorComponents.WatchFolderEditor
                 var wf = new Braveren.TaltaNia.AssetWatcherService.WatchFolder
                 {
                     Path = folderSelectDialog.SelectedPath,
-                    Options = Braveren.TaltaNia.AssetWatcherService.FolderWatcherOptions.ImportPictures
-                              | Braveren.TaltaNia.AssetWatcherService.FolderWatcherOptions.ImportVideo
-                              | Braveren.TaltaNia.AssetWatcherService.FolderWatcherOptions.ImportAudio
+                    Options = Braveren.TaltaNia.AssetWatcherService.FolderWatcherOptions.WatchPictureFiles
+                              | Braveren.TaltaNia.AssetWatcherService.FolderWatcherOptions.WatchVideoFiles
+                              | Braveren.TaltaNia.AssetWatcherService.FolderWatcherOptions.WatchAudioFiles
                 };
 
                 var uiWatchFolder = new UiWatchFolder(wf, WFModel);

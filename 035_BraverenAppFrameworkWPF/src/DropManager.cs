@@ -29,7 +29,7 @@ namespace Braveren.AppFramework.WPF
     /// Makes its target a drop target: entering raises CanDrop, moving over it CanDropRepeated and
     /// dropping Dropped. While the drop is allowed, a DropFeedbackControl marks where it lands.
     /// </summary>
-    public class DropManager
+    public partial class DropManager
     {
         private readonly UIElement _Target;
         private DropFeedbackControl _Feedback;
@@ -65,11 +65,13 @@ namespace Braveren.AppFramework.WPF
         private void OnDragOver(object sender, DragEventArgs e)
         {
             Raise(CanDropRepeated, e);
+            RaiseDrag(DragOver, e);
         }
 
         private void OnDragLeave(object sender, DragEventArgs e)
         {
             HideFeedback();
+            RaiseDrag(DragLeave, e);
         }
 
         private void OnDrop(object sender, DragEventArgs e)

@@ -75,7 +75,9 @@ namespace Braveren.AppFramework.WPF
     {
         None = 0,
         PresetFeedbackChild = 0x40,
-        UseElementAdoner = 0x80
+        UseElementAdoner = 0x80,
+        ShiftKey = 0x1,                 // Shift held while dropping changes the drop
+        ControlKey = 0x2                // Control held while dropping changes the drop
     }
 
     /// <summary>
@@ -122,7 +124,9 @@ namespace Braveren.AppFramework.WPF
         CopySelf = 0x200,
         DefaultPreset = Enable | PresetData | PresetFeedbackRoot,
         DefaultPresetReposSelf = DefaultPreset | RepositionSelf,
-        DefaultPresetReposCopySelf = DefaultPresetReposSelf | CopySelf
+        DefaultPresetReposCopySelf = DefaultPresetReposSelf | CopySelf,
+        StringListData = 0x1000,        // the drag carries a list of strings (tag names)
+        DbObjectListData = 0x2000       // the drag carries a list of asset DB objects
     }
 
     /// <summary>
@@ -138,7 +142,9 @@ namespace Braveren.AppFramework.WPF
         AboveChild = 0x4000,
         BelowChild = 0x8000,
         BesideChild = LeftHandChild | RightHandChild | AboveChild | BelowChild,
-        Child = OntoChild | BesideChild
+        Child = OntoChild | BesideChild,
+        StringListData = 0x10000,       // a drop of a list of strings (tag names)
+        ControlKey = 0x20000            // the drop is made with the Control key held
     }
 
     /// <summary>
@@ -286,7 +292,8 @@ namespace Braveren.AppFramework.WPF
         PageDown,
         First,
         Last,
-        TowardVisual
+        TowardVisual,
+        MoveItemTo
     }
 
     public enum SelectionAdornerSelectionMode

@@ -10,7 +10,7 @@ namespace Braveren.AppFramework.WPF
     /// Slider whose position in -1..1 maps to a play speed on a power-of-ten curve, snapping to the
     /// speeds in PlaySpeedTicks while the user drags or holds an arrow key.
     /// </summary>
-    public class JogShuttle : Slider
+    public partial class JogShuttle : Slider
     {
         public JogShuttle()
         {

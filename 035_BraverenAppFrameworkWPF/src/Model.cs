@@ -8,7 +8,7 @@ namespace Braveren.AppFramework.WPF
     /// Base of the models. Models form a tree through ParentModel and NestedModels; Initialize and
     /// Shutdown walk that tree, and the Find methods search it.
     /// </summary>
-    public class Model : IModel
+    public partial class Model : IModel
     {
         private readonly List<IModel> _nestedModels = new List<IModel>();
         private IModel _parentModel;

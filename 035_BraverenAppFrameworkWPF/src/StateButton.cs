@@ -8,7 +8,7 @@ namespace Braveren.AppFramework.WPF
     /// A button that shows a state set by its owner (States.UnChecked or States.Checked, or any
     /// other number the owner's template knows) and carries a Value for its template.
     /// </summary>
-    public class StateButton : Button
+    public partial class StateButton : Button
     {
         public enum States
         {

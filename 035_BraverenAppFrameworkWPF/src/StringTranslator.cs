@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 
 namespace Braveren.AppFramework.WPF
@@ -19,12 +20,20 @@ namespace Braveren.AppFramework.WPF
 
         public static bool TryGetString(string key, out string value)
         {
-            value = null;
-            if (key != null && Application.Current != null)
-            {
-                value = Application.Current.TryFindResource(key) as string;
-            }
+            value = key != null && IsPresentationFrameworkLoaded ? FindString(key) : null;
             return value != null;
+        }
+
+        /// <summary>
+        /// Without WPF's own assemblies loaded there is no application to hold resources; the
+        /// check keeps WPF's types out of the lookup then (a runtime without WPF can't load them).
+        /// </summary>
+        private static readonly bool IsPresentationFrameworkLoaded =
+            System.AppDomain.CurrentDomain.GetAssemblies().Any(a => a.GetName().Name == "PresentationFramework");
+
+        private static string FindString(string key)
+        {
+            return Application.Current == null ? null : Application.Current.TryFindResource(key) as string;
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Braveren.AppFramework
     /// id and leaves the others alone. A change of any property below is raised again by the bag.
     /// </summary>
     [Serializable]
-    public class ValuePropertyBag : ValuePropertyBase
+    public partial class ValuePropertyBag : ValuePropertyBase
     {
         private const string BagElement = "Bag";
         private const string ValueElement = "Value";

@@ -88,7 +88,7 @@ namespace Braveren.AppFramework
     /// Granularity.
     /// </summary>
     [Serializable]
-    public class ValuePropertyDouble : ValueProperty<double>
+    public class ValuePropertyDouble : ValueProperty<double>, ValuePropertyRange<double, double>
     {
         public ValuePropertyDouble(string name)
             : this(null, name, null, double.MinValue, double.MaxValue, 0, 0, true, true, false, null, null)

@@ -13,11 +13,11 @@ using Braveren.AppFramework.WPF;
 
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.Commands.Sequence;
-using Braveren.TaltaNia.Translate;
 
 using Braveren.AppFramework;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.ElromexTools;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -176,8 +176,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             _clipContextMenuModel = new ClipContextMenuModel(this);
             _filtersContextMenuModel = new ClipFiltersContextMenuModel(this);
             // The left menu works on the fade-in, and the right menu works on the fade-out.
-            _leftTransitionContextMenuModel = new ClipTransitionMenuModel(this, TransitionType.TransitionTypeFadeIn);
-            _rightTransitionContextMenuModel = new ClipTransitionMenuModel(this, TransitionType.TransitionTypeFadeOut);
+            _leftTransitionContextMenuModel = new ClipTransitionMenuModel(this, TransitionType.FadeIn);
+            _rightTransitionContextMenuModel = new ClipTransitionMenuModel(this, TransitionType.FadeOut);
 
             _clipContextMenuView = ModelViewManager.GetView(_clipContextMenuModel as IModel) as BaseContextMenuView;
             _filterContextMenuView = ModelViewManager.GetView(_filtersContextMenuModel as IModel) as BaseContextMenuView;
@@ -457,7 +457,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if (Track != null)
             {
-                var trimType = Track.GetTrimType(ClipIndex, TrimPosition.Head);
+                var trimType = Track.GetTrimType(ClipIndex, TrimPosition.In);
                 // TrimType is handled as a set of bit flags. The head of the clip counts as
                 // fade-selected when the Fade bit is set, together with any other bits.
                 return (((int)trimType) & ((int)TrimType.Fade)) > 0;
@@ -495,7 +495,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if (Track != null)
             {
-                var trimType = Track.GetTrimType(ClipIndex, TrimPosition.Tail);
+                var trimType = Track.GetTrimType(ClipIndex, TrimPosition.Out);
                 return (((int)trimType) & ((int)TrimType.Fade)) > 0;
             }
 
@@ -907,7 +907,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     SourceCategories categories = cats.Categories;
 
-                    if ((categories & SourceCategories.BRAVEREN_SOURCE_CATEGORY_AUDIO) == 0)
+                    if ((categories & SourceCategories.Audio) == 0)
                     {
                         isVisible = false;
                     }
@@ -995,7 +995,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     SourceCategories categories = cats.Categories;
 
-                    if ((categories & SourceCategories.BRAVEREN_SOURCE_CATEGORY_VIDEO) == 0)
+                    if ((categories & SourceCategories.Video) == 0)
                     {
                         isVisible = false;
                     }
@@ -1589,7 +1589,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // the current one are ignored.
                 if (_rightTransitionDuration != value && value.IsAssigned == true)
                 {
-                    DoSetTransitionDuration(TransitionType.TransitionTypeFadeOut, value);
+                    DoSetTransitionDuration(TransitionType.FadeOut, value);
                 }
             }
         }
@@ -1762,14 +1762,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         void DoSetTransitionDuration(TransitionType transitionType, MTime duration)
         {
-            MTime recFade = transitionType == TransitionType.TransitionTypeFadeIn ? Track.GetRecFadeIn(ClipIndex) : Track.GetRecFadeOut(ClipIndex);
-            MTime oldDuration = transitionType == TransitionType.TransitionTypeFadeIn ? recFade - Track.GetRecIn(ClipIndex) : Track.GetRecIn(ClipIndex) + Track.GetDuration(ClipIndex) - recFade;
-            MTime shift = transitionType == TransitionType.TransitionTypeFadeIn ? duration - oldDuration : oldDuration - duration;
+            MTime recFade = transitionType == TransitionType.FadeIn ? Track.GetRecFadeIn(ClipIndex) : Track.GetRecFadeOut(ClipIndex);
+            MTime oldDuration = transitionType == TransitionType.FadeIn ? recFade - Track.GetRecIn(ClipIndex) : Track.GetRecIn(ClipIndex) + Track.GetDuration(ClipIndex) - recFade;
+            MTime shift = transitionType == TransitionType.FadeIn ? duration - oldDuration : oldDuration - duration;
 
             // The edit is sent as one finished action, with the current fade position as the
             // editing point on this track.
-            SequenceModel.DoEditAction(EditActions.EditActionResizeEditingPoint
-                                            , EditActionType.EditActionTypeFinished
+            SequenceModel.DoEditAction(EditActions.clipAdjustFade
+                                            , EditActionType.doIt
                     , new EditActionParameterClipAdjust((double)shift, (double)recFade, TrackIndex, false));
         }
 
@@ -1786,7 +1786,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // the value.
                 if (_leftTransitionDuration != value && value.IsAssigned == true)
                 {
-                    DoSetTransitionDuration(TransitionType.TransitionTypeFadeIn, value);
+                    DoSetTransitionDuration(TransitionType.FadeIn, value);
                 }
             }
         }
@@ -2019,26 +2019,26 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             ObjectType objectType = this.BaseClip.ObjectType;
             switch (objectType)
             {
-                case ObjectType.ObjectTypeAudio:
+                case ObjectType.Audio_Clip:
                     this.ClipType = "Audio";
                     break;
-                case ObjectType.ObjectTypeMontage:
+                case ObjectType.Montage:
                     this.ClipType = "Montage";
                     break;
-                case ObjectType.ObjectTypeSequence:
+                case ObjectType.Sequence:
                     this.ClipType = "Sequence";
                     break;
-                case ObjectType.ObjectTypeSoundStage:
+                case ObjectType.Soundstage:
                     this.ClipType = "Soundstage";
                     break;
-                case ObjectType.ObjectTypeStill:
+                case ObjectType.Still:
                     this.ClipType = "Still";
                     break;
-                case ObjectType.ObjectTypeTitle:
+                case ObjectType.Title:
                     this.ClipType = "Title";
                     break;
-                case ObjectType.ObjectTypeMaster:
-                case ObjectType.ObjectTypeTimelineFill:
+                case ObjectType.Video_Clip:
+                case ObjectType.AV_Clip:
                     this.ClipType = "Video";
                     break;
                 default:
@@ -2205,7 +2205,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         #region Refresh implementation
 
-        public override void Refresh(IList<PinnacleServices.ObjectChangedInfo> changeInfos, ViewChangeStates viewChangeState, bool bForceRefresh)
+        public override void Refresh(IList<Braveren.TaltaNia.ObjectChangedInfo> changeInfos, ViewChangeStates viewChangeState, bool bForceRefresh)
         {
             ResDebug.wPrintf(RD.User, RD.Controls, "BasicClipControl::Refresh viewChangeState=" + viewChangeState.ToString() + "\n");
             // An inactive track is never refreshed. Its controls keep their last values until the
@@ -2225,8 +2225,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // group.
                 switch (viewChangeState)
                 {
-                    case ViewChangeStates.ClipSizeChanged:
-                    case ViewChangeStates.ViewModelChanged:
+                    case ViewChangeStates.changeViewSize:
+                    case ViewChangeStates.changeProperty:
                     case ViewChangeStates.WFDataScaled:
                     case ViewChangeStates.WFDataScrolled:
                         zoomOrSize = true;
@@ -2270,7 +2270,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         // The wave control is re-laid out only when the visible time frame
                         // changed, because its layout is otherwise frozen by
                         // Refresh_WaveFormControl.
-                        if (viewChangeState == ViewChangeStates.VisibleTimeFrameChanged)
+                        if (viewChangeState == ViewChangeStates.changeVisible)
                         {
                             Refresh_WaveFormControl();
                         }
@@ -2310,7 +2310,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         Refresh_IsSelected();
                         Refresh_MarkersPositions();
                     }
-                    else if (viewChangeState == ViewChangeStates.ClipSizeChanged)
+                    else if (viewChangeState == ViewChangeStates.changeViewSize)
                     {
                         Refresh_IsAudioVisible();
                         Refresh_WaveFormProperties();
@@ -2385,21 +2385,21 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             switch (objectType)
             {
-                case ObjectType.ObjectTypeAudio:
+                case ObjectType.Audio_Clip:
                     return _clipTypeAudioBrush;
-                case ObjectType.ObjectTypeSequence:
+                case ObjectType.Sequence:
                     return _clipSequenceBrush;
-                case ObjectType.ObjectTypeMontage:
+                case ObjectType.Montage:
                     return _clipMontageBrush;
-                case ObjectType.ObjectTypeSoundStage:
+                case ObjectType.Soundstage:
                     return _clipScorefitterBrush;
-                case ObjectType.ObjectTypeTitle:
+                case ObjectType.Title:
                     return _clipMotienTitleBrush;
-                case ObjectType.ObjectTypeStill:
+                case ObjectType.Still:
                     return _clipStillBrush;
-                case ObjectType.ObjectTypeMenu:
+                case ObjectType.DVD:
                     return _clipMenuBrush;
-                case ObjectType.ObjectTypeUnknown:
+                case ObjectType.NGObject:
                 default:
                     return _clipTypeVideoBrush;
             }
@@ -2571,7 +2571,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // Every volume keyframe action from the panel becomes one edit action on this track
             // and clip. The actionType is passed along, so drag steps and their end stay separate.
-            SequenceModel.DoEditAction(EditActions.EditActionTypeChanged
+            SequenceModel.DoEditAction(EditActions.volumeKeyFrame
                 , actionType
                 , new EditActionParameterVolumeKeyFrame(action, position, shift, value, TrackStructure.TrackIndex, ClipIndex, 0.0)
                 );
@@ -2636,12 +2636,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 switch (faderKeys.GetType(ref position, snap))
                 {
-                    case FaderKeyType.ramp_to:
+                    case FaderKeyType.Ramp:
                         return ViewKeyFrameListAction.Ramp;
-                    case FaderKeyType.value:
+                    case FaderKeyType.Level:
                         return ViewKeyFrameListAction.Level;
-                    case FaderKeyType.ramp_from:
-                        return ViewKeyFrameListAction.Ramp;
                     default:
                         break;
                 }
@@ -2970,7 +2968,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         void ExecuteEditLeftTransition(object parameter)
         {
-            EditTransitionCore(TransitionType.TransitionTypeFadeIn);
+            EditTransitionCore(TransitionType.FadeIn);
             // The hover flag is cleared after editing. The edit UI can take the mouse away, so no
             // leave event may arrive.
             IsOverLeftTransitionArea = false;
@@ -2988,7 +2986,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         void ExecuteEditRightTransition(object parameter)
         {
-            EditTransitionCore(TransitionType.TransitionTypeFadeOut);
+            EditTransitionCore(TransitionType.FadeOut);
             IsOverRightTransitionArea = false;
         }
 

@@ -2,8 +2,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.AmaEditMgmt;
 using Braveren.NGStudio.Api;
+using Braveren.AppFramework;
+using Braveren.AppFramework.WPF;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -110,23 +111,23 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
         else
         {
-          if (objectType != Braveren.TaltaNia.ObjectType.NONE)
+          if (objectType != Braveren.TaltaNia.ObjectType.NGObject)
           {
             switch (objectType)
             {
-              case Braveren.TaltaNia.ObjectType.AUDIO:
+              case Braveren.TaltaNia.ObjectType.Audio_Clip:
                 return _clipTypeAudioBrush;
-              case Braveren.TaltaNia.ObjectType.SEQUENCE:
+              case Braveren.TaltaNia.ObjectType.Sequence:
                 return _clipSequenceBrush;
-              case Braveren.TaltaNia.ObjectType.MONTAGE:
+              case Braveren.TaltaNia.ObjectType.Montage:
                 return _clipMontageBrush;
-              case Braveren.TaltaNia.ObjectType.SCORE_FITTER_ETE:
+              case Braveren.TaltaNia.ObjectType.Soundstage:
                 return _clipScorefitterBrush;
-              case Braveren.TaltaNia.ObjectType.MOTION_TITLE:
+              case Braveren.TaltaNia.ObjectType.Title:
                 return _clipMotienTitleBrush;
-              case Braveren.TaltaNia.ObjectType.IAS:
+              case Braveren.TaltaNia.ObjectType.Still:
                 return _clipStillBrush;
-              case Braveren.TaltaNia.ObjectType.PDZ3:
+              case Braveren.TaltaNia.ObjectType.DVD:
                 return _clipMenuBrush;
             }
           }

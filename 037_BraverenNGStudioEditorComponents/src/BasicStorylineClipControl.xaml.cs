@@ -8,7 +8,6 @@ using System.Windows.Input;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.Api;
 
 using Math = System.Math;
 using SpeedMode = Braveren.TaltaNia.SpeedMode;
@@ -484,11 +483,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			if (clipCategories != null && clipCategories.Valid)
 			{
 				SourceCategories categories = clipCategories.Categories;
-				if ((categories & SourceCategories.AUDIO) == 0)
+				if ((categories & SourceCategories.Audio) == 0)
 				{
 					isAudioVisible = false;
 				}
-				if ((categories & SourceCategories.VIDEO) == 0)
+				if ((categories & SourceCategories.Video) == 0)
 				{
 					isVideoVisible = false;
 				}
@@ -582,7 +581,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		{
 			get
 			{
-				return Track.GetSpeedMode(ClipIndex) != SpeedMode.NONE;
+				return Track.GetSpeedMode(ClipIndex) != SpeedMode.None;
 			}
 		}
 
@@ -946,8 +945,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		{
 			// A single-clip selection: anchor, start and end all equal this storyline index.
 			this.StorylineModel.DoEditAction(
-				EditActions.Storyline_SelectionSet,
-				EditActionType.SelectSet,
+				EditActions.StorylineSelectionSet,
+				EditActionType.doIt,
 				new EditActionStorylineSelectionSetParameter(StorylineClipIndex, StorylineClipIndex, StorylineClipIndex, KeyboardSelectionType));
 		}
 

@@ -64,7 +64,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private Int32 _minTrackIndex;
         private Int32 _maxTrackIndex;
         private Boolean _viewHasChanged;
-        private EditActions _insertAction = EditActions.None;
+        private EditActions _insertAction = EditActions.doNothing;
         private String _tlToolTipInfo = String.Empty;
         private Boolean _allowDropOnRuler;
 
@@ -107,9 +107,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // The XAML enables both the move and the copy flag, so each subtraction clears exactly
             // one flag that is known to be set.
             if (!_pixie.IsFeatureEnabled(PixieFeatureenum.AMA_TRACK_COPY))
-                trackHeaderTree.AllowDragFlags -= DragFlags.IsBeingDraggedCopyFrameWork;
+                trackHeaderTree.AllowDragFlags -= DragFlags.CopySelf;
             if (!_pixie.IsFeatureEnabled(PixieFeatureenum.AMA_TRACK_REORDER))
-                trackHeaderTree.AllowDragFlags -= DragFlags.IsBeingDraggedMoveFrameWork;
+                trackHeaderTree.AllowDragFlags -= DragFlags.RepositionSelf;
 
             _editStateMachine.EditStateChangeEvent += OnEditStateChanged;
 
@@ -332,10 +332,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // _maxTrackIndex is then negative, so no selection is sent.
                 if ((_maxTrackIndex >= 0) && (_minTrackIndex >= 0))
                 {
-                    SequenceModel.DoEditAction(EditActions.TrackSelect, EditActionType.ExecuteComplete, new EditActionParameterSelect((UInt32)_minTrackIndex, (UInt32)_maxTrackIndex, startTime, endTime, KeyboardSelectionType));
+                    SequenceModel.DoEditAction(EditActions.clipSelect, EditActionType.doIt, new EditActionParameterSelect((UInt32)_minTrackIndex, (UInt32)_maxTrackIndex, startTime, endTime, KeyboardSelectionType));
                 }
             }
-            else SequenceModel.DoEditAction(EditActions.TrackDeselectAll, EditActionType.ExecuteComplete);
+            else SequenceModel.DoEditAction(EditActions.clearClipSelection, EditActionType.doIt);
         }
 
         /// <summary>
@@ -505,22 +505,22 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                                 trackIndex = _editStateMachine.MouseDownTrackIndex;
                             }
 
-                            SequenceModel.DoEditAction(EditActions.ClipTrim, EditActionType.Execute, new EditActionParameterTrim(time, fadeArea, mouseDownTime, trackIndex));
+                            SequenceModel.DoEditAction(EditActions.clipTrim, EditActionType.simulateIt, new EditActionParameterTrim(time, fadeArea, mouseDownTime, trackIndex));
                         }
                         break;
                     case EditStates.clipAdjustingLeft:
                     case EditStates.clipAdjustingRight:
                     case EditStates.clipAdjustBothing:
                         _editStateMachine.MouseToTime = GetMouseTime(null);
-                        SequenceModel.DoEditAction(EditActions.ClipAdjust, EditActionType.Execute, new EditActionParameterClipAdjust(_editStateMachine.MouseToTime - _editStateMachine.MouseDownTime, _editStateMachine.MouseDownTime, _editStateMachine.MouseDownTrackIndex, _editStateMachine.EditState == EditStates.clipAdjustBothing));
+                        SequenceModel.DoEditAction(EditActions.clipAdjust, EditActionType.simulateIt, new EditActionParameterClipAdjust(_editStateMachine.MouseToTime - _editStateMachine.MouseDownTime, _editStateMachine.MouseDownTime, _editStateMachine.MouseDownTrackIndex, _editStateMachine.EditState == EditStates.clipAdjustBothing));
                         break;
                     case EditStates.clipAdjustFadeing:
                         _editStateMachine.MouseToTime = GetMouseTime(null);
-                        SequenceModel.DoEditAction(EditActions.ClipAdjustFade, EditActionType.Execute, new EditActionParameterClipAdjust(_editStateMachine.MouseToTime - _editStateMachine.MouseDownTime, _editStateMachine.MouseDownTime, _editStateMachine.MouseDownTrackIndex, false));
+                        SequenceModel.DoEditAction(EditActions.clipAdjustFade, EditActionType.simulateIt, new EditActionParameterClipAdjust(_editStateMachine.MouseToTime - _editStateMachine.MouseDownTime, _editStateMachine.MouseDownTime, _editStateMachine.MouseDownTrackIndex, false));
                         break;
                     case EditStates.clipMoving:
                         _editStateMachine.MouseToTime = GetMouseTime(null);
-                        SequenceModel.DoEditAction(EditActions.ClipMove, EditActionType.Execute, new EditActionParameterClipMove(_editStateMachine.MouseDownTrackIndex, _editStateMachine.MouseToTrackIndex, _editStateMachine.MouseDownTime, _editStateMachine.MouseToTime, false));
+                        SequenceModel.DoEditAction(EditActions.clipMove, EditActionType.simulateIt, new EditActionParameterClipMove(_editStateMachine.MouseDownTrackIndex, _editStateMachine.MouseToTrackIndex, _editStateMachine.MouseDownTime, _editStateMachine.MouseToTime, false));
                         break;
                     case EditStates.selectionRectSelecting:
                         UpdateSelectionRect(null);
@@ -581,18 +581,18 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private void masterLockStateButton_Click(Object sender, RoutedEventArgs e)
         {
-            SequenceModel.DoEditAction(EditActions.TrackProtectAll, EditActionType.ExecuteComplete, new EditActionParameterBool(!AllTracksLocked));
+            SequenceModel.DoEditAction(EditActions.trackProtectAll, EditActionType.doIt, new EditActionParameterBool(!AllTracksLocked));
         }
 
         private void masterRedEyeStateButton_Click(Object sender, RoutedEventArgs e)
         {
-            SequenceModel.DoEditAction(EditActions.TrackSetSourcesAll, EditActionType.ExecuteComplete,
+            SequenceModel.DoEditAction(EditActions.trackSourceSet, EditActionType.doIt,
                 new EditActionParameterTrackSourceSet(SourceCategories.Video, Sequence.GetTrackCount(), AllTracksVideoOffMonitoring));
         }
 
         private void masterAudioStateButton_Click(Object sender, RoutedEventArgs e)
         {
-            SequenceModel.DoEditAction(EditActions.TrackSetSourcesAll, EditActionType.ExecuteComplete,
+            SequenceModel.DoEditAction(EditActions.trackSourceSet, EditActionType.doIt,
                 new EditActionParameterTrackSourceSet(SourceCategories.Audio, Sequence.GetTrackCount(), AllTracksAudioOffMonitoring));
         }
 
@@ -680,27 +680,27 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void OnCut(Object sender, ClipboardEventArgs e)
         {
-            SequenceModel.DoEditAction(EditActions.SelectionCut);
+            SequenceModel.DoEditAction(EditActions.selectionCut);
             
             // need to simulate clipboard change here since no BasicTimeline is listening to the clipboard switch from IClipboardRelatedModel
             ClipboardManager msender = sender as ClipboardManager;
             // Queried after the cut, so that it reflects what the cut just placed on the
             // clipboard.
-            msender.CanPaste = SequenceModel.CanDoEditAction(EditActions.SelectionPaste).CanDo;
+            msender.CanPaste = SequenceModel.CanDoEditAction(EditActions.selectionPaste).CanDo;
         }
 
 
         private void OnCopy(Object sender, ClipboardEventArgs e)
         {
-            SequenceModel.DoEditAction(EditActions.SelectionCopy);
+            SequenceModel.DoEditAction(EditActions.selectionCopy);
             // need to simulate clipboard change here since no BasicTimeline is listening to the clipboard switch from IClipboardRelatedModel
             ClipboardManager msender = sender as ClipboardManager;
-            msender.CanPaste = SequenceModel.CanDoEditAction(EditActions.SelectionPaste).CanDo;
+            msender.CanPaste = SequenceModel.CanDoEditAction(EditActions.selectionPaste).CanDo;
         }
 
         private void OnPaste(Object sender, ClipboardEventArgs e)
         {
-            SequenceModel.DoEditAction(EditActions.SelectionPaste);
+            SequenceModel.DoEditAction(EditActions.selectionPaste);
         }
         #endregion
 
@@ -807,7 +807,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void trackHeaderTree_Dropped(object sender, Braveren.AppFramework.WPF.DropEventArgs e)
         {
-            if (e.DropFlags == DropFlags.Blocked)
+            if (e.DropFlags == DropFlags.None)
                 return;
 
             // Self-drop format of the tree view. The payload itself is read under a different key
@@ -836,11 +836,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     {
                         // For example, dragging item 1 to "next" of item 3 gives 3 - 1 = 2 once
                         // item 1 is removed.
-                        if (itemIndexToChange < newItemIndex && e.DropFlags == DropFlags.InsertAsNext)
+                        if (itemIndexToChange < newItemIndex && e.DropFlags == DropFlags.BelowChild)
                         {
                             newItemIndex--;
                         }
-                        else if (newItemIndex < itemIndexToChange && e.DropFlags == DropFlags.InsertAfter)
+                        else if (newItemIndex < itemIndexToChange && e.DropFlags == DropFlags.BelowChild)
                         {
                             newItemIndex++;
                         }
@@ -849,12 +849,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                             return; // we don't need to move anything if the target and the list index is the same
                         }
                     }
-                    else if (e.DropFlags == DropFlags.InsertAfter)
+                    else if (e.DropFlags == DropFlags.BelowChild)
                     {
                         newItemIndex++; // insert below of the current position
                     }
 
-                    SequenceModel.DoEditAction(EditActions.TrackMove, EditActionType.ExecuteComplete, new EditActionParameterTrackMove(itemIndexToChange, newItemIndex, isCloneMode));
+                    SequenceModel.DoEditAction(EditActions.trackMove, EditActionType.doIt, new EditActionParameterTrackMove(itemIndexToChange, newItemIndex, isCloneMode));
                     e.DragEventArgs.Handled = true;
                 }
             }
@@ -1019,7 +1019,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 DropFeedbackOn(e);
                 IsInDragSimulateMode = true;
-                DoDragInsert(e, EditActionType.Execute);
+                DoDragInsert(e, EditActionType.simulateIt);
                 e.Handled = true;
             }
             else if (IsInDragSimulateMode)
@@ -1039,11 +1039,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private void DoDragInsertCancel()
         {
-            if (_insertAction != EditActions.None)
+            if (_insertAction != EditActions.doNothing)
             {
-                SequenceModel.DoEditAction(_insertAction, EditActionType.ExecuteCancel);
+                SequenceModel.DoEditAction(_insertAction, EditActionType.cancel);
                 ResetDrag();
-                _insertAction = EditActions.None;
+                _insertAction = EditActions.doNothing;
             }
         }
 
@@ -1051,7 +1051,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             this.Focus();
 
-            if (actionType == EditActionType.ExecuteCancel)
+            if (actionType == EditActionType.cancel)
             {
                 DoDragInsertCancel();
                 return;
@@ -1069,7 +1069,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     UInt32 trackIndex = trackControl.TrackStructure.TrackIndex;
 
-                    _insertAction = EditActions.EffectAdd;
+                    _insertAction = EditActions.effectAdd;
                     SequenceModel.DoEditActionHandleErrors(_insertAction, actionType, new EditActionParameterEffectAdd(trackIndex, mouseTime, e.Data));
 
                     e.Handled = true;
@@ -1081,7 +1081,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     Boolean magneticMode = MyModel.IsMagneticMode;
                     Boolean linkedMode = SequenceModel.KeyboardModeShift;
 
-                    _insertAction = EditActions.ClipInsert;
+                    _insertAction = EditActions.clipInsert;
                     SequenceModel.DoEditActionHandleErrors(_insertAction, actionType, new EditActionParameterClipInsert(trackIndex, e.Data, mouseTime, false, true, wasShiftDown, magneticMode, linkedMode));
 
                     e.Handled = true;
@@ -1093,7 +1093,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             this.Focus();
 
-            if (actionType == EditActionType.ExecuteCancel)
+            if (actionType == EditActionType.cancel)
             {
                 DoDragInsertCancel();
                 return;
@@ -1104,7 +1104,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 IsInDragSimulateMode = true;
                 Double mouseTime = GetMouseTime(null);
 
-                _insertAction = EditActions.ClipInsert;
+                _insertAction = EditActions.clipInsert;
                 // The new-track insert is sent without the error handling used by the other insert
                 // paths.
                 SequenceModel.DoEditAction(_insertAction, actionType, new EditActionParameterClipInsert(trackIndex, e.Data, mouseTime, true, true, false));
@@ -1166,7 +1166,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if (_dragOverInsertTrack >= 0)
                 {
-                    DoDragInsertNewTrack(_dragOverArgs, EditActionType.Execute, (UInt32)_dragOverInsertTrack);
+                    DoDragInsertNewTrack(_dragOverArgs, EditActionType.simulateIt, (UInt32)_dragOverInsertTrack);
                 }
                 else
                 {
@@ -1296,7 +1296,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             IsListenToDragging = false;
             ReceiveDragOver = false;
-            DoDragInsert(e, EditActionType.ExecuteComplete);
+            DoDragInsert(e, EditActionType.doIt);
             e.Handled = true;
             // The field is set directly rather than through IsInDragArea, so that the insert just
             // completed is not cancelled.
@@ -1861,7 +1861,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             switch (viewChangeState)
             {
                 case ViewChangeStates.Initiated:
-                case ViewChangeStates.UpdateSequence:
+                case ViewChangeStates.document:
                 case ViewChangeStates.UpdateMedia:
                 case ViewChangeStates.UpdateComplete:
                     if (RefreshDetection.IsSequenceInChangedInfos(this.Sequence, changeInfos))
@@ -2545,15 +2545,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // While auto-scroll is active, live updates come from OnStartTimeChanged instead. The
             // complete and cancel steps always go through.
-            if (!this.IsAutoScrolling || (editActionType != EditActionType.Execute))
+            if (!this.IsAutoScrolling || (editActionType != EditActionType.simulateIt))
             {
-                SequenceModel.DoEditAction(EditActions.ClipTrim, editActionType, new EditActionParameterTrim(time, fadeArea, mouseday, trackIndex));
+                SequenceModel.DoEditAction(EditActions.clipTrim, editActionType, new EditActionParameterTrim(time, fadeArea, mouseday, trackIndex));
             }
         }
 
         private void MoveTimerTick(object sender, EventArgs e)
         {           
-            SequenceModel.DoEditAction(EditActions.ClipMove, EditActionType.Execute, new EditActionParameterClipMove(_editStateMachine.MouseDownTrackIndex, _editStateMachine.MouseToTrackIndex, _editStateMachine.MouseDownTime, _editStateMachine.MouseToTime, false));
+            SequenceModel.DoEditAction(EditActions.clipMove, EditActionType.simulateIt, new EditActionParameterClipMove(_editStateMachine.MouseDownTrackIndex, _editStateMachine.MouseToTrackIndex, _editStateMachine.MouseDownTime, _editStateMachine.MouseToTime, false));
             _moveTimer.Stop();
         }
 
@@ -2585,12 +2585,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 DoAutoScroll();
 
-                if (!this.IsAutoScrolling || (editActionType != EditActionType.Execute))
+                if (!this.IsAutoScrolling || (editActionType != EditActionType.simulateIt))
                 {
-                    SequenceModel.DoEditAction(EditActions.ClipMove, editActionType, new EditActionParameterClipMove(_editStateMachine.MouseDownTrackIndex, _editStateMachine.MouseToTrackIndex, _editStateMachine.MouseDownTime, _editStateMachine.MouseToTime, noMove));
+                    SequenceModel.DoEditAction(EditActions.clipMove, editActionType, new EditActionParameterClipMove(_editStateMachine.MouseDownTrackIndex, _editStateMachine.MouseToTrackIndex, _editStateMachine.MouseDownTime, _editStateMachine.MouseToTime, noMove));
                     // A fast mouse sends a light preview (noMove). The timer then sends a full
                     // move 50 ms later, unless another step stops it first.
-                    if (noMove && editActionType == EditActionType.Execute)
+                    if (noMove && editActionType == EditActionType.simulateIt)
                     {
                         _moveTimer.Start();
                     }
@@ -2609,11 +2609,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             DoAutoScroll();
 
-            if (!this.IsAutoScrolling || (editActionType != EditActionType.Execute))
+            if (!this.IsAutoScrolling || (editActionType != EditActionType.simulateIt))
             {
                 _editStateMachine.MouseToTime = GetMouseTime(e);
 
-                SequenceModel.DoEditAction(EditActions.ClipAdjust, editActionType, new EditActionParameterClipAdjust(_editStateMachine.MouseToTime - _editStateMachine.MouseDownTime, _editStateMachine.MouseDownTime, _editStateMachine.MouseDownTrackIndex, both));
+                SequenceModel.DoEditAction(EditActions.clipAdjust, editActionType, new EditActionParameterClipAdjust(_editStateMachine.MouseToTime - _editStateMachine.MouseDownTime, _editStateMachine.MouseDownTime, _editStateMachine.MouseDownTrackIndex, both));
             }
         }
 
@@ -2621,11 +2621,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             DoAutoScroll();
 
-            if (!this.IsAutoScrolling || (editActionType != EditActionType.Execute))
+            if (!this.IsAutoScrolling || (editActionType != EditActionType.simulateIt))
             {
                 _editStateMachine.MouseToTime = GetMouseTime(e);
 
-                SequenceModel.DoEditAction(EditActions.ClipAdjustFade, editActionType, new EditActionParameterClipAdjust(_editStateMachine.MouseToTime - _editStateMachine.MouseDownTime, _editStateMachine.MouseDownTime, _editStateMachine.MouseDownTrackIndex, false));
+                SequenceModel.DoEditAction(EditActions.clipAdjustFade, editActionType, new EditActionParameterClipAdjust(_editStateMachine.MouseToTime - _editStateMachine.MouseDownTime, _editStateMachine.MouseDownTime, _editStateMachine.MouseDownTrackIndex, false));
             }
         }
 
@@ -2704,7 +2704,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     {
                         Boolean fade = IsMouseInFadeArea(e);
 
-                        SequenceModel.DoEditAction(EditActions.ClipSetTrimpoint, EditActionType.ExecuteComplete, new EditActionParameterSetTrimPoint(_editStateMachine.MouseDownTime, _editStateMachine.MouseDownTrackIndex, fade, false));
+                        SequenceModel.DoEditAction(EditActions.setTrimPoint, EditActionType.doIt, new EditActionParameterSetTrimPoint(_editStateMachine.MouseDownTime, _editStateMachine.MouseDownTrackIndex, fade, false));
                         _skipMouseUp = true;
                     }
                     _editStateMachine.SwitchToNextState();
@@ -2792,11 +2792,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             switch (_editStateMachine.EditState)
             {
                 case EditStates.trimMovingRec:
-                    DoClipTrim(e, EditActionType.Execute, false);
+                    DoClipTrim(e, EditActionType.simulateIt, false);
                     e.Handled = true;
                     break;
                 case EditStates.trimMovingFade:
-                    DoClipTrim(e, EditActionType.Execute, true);
+                    DoClipTrim(e, EditActionType.simulateIt, true);
                     e.Handled = true;
                     break;
                 case EditStates.clipMoveWaitForMove:
@@ -2821,7 +2821,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         // affects the clip under the pointer.
                         if (!_editStateMachine.Selected && GetClipIndexUnderMouse(e, out clipIndex, trackIndexUnderMouse))
                         {
-                            SequenceModel.DoEditAction(EditActions.TrackSelect, EditActionType.ExecuteComplete,
+                            SequenceModel.DoEditAction(EditActions.clipSelect, EditActionType.doIt,
                                 new EditActionParameterSelect(_editStateMachine.MouseDownTrackIndex,
                                                               _editStateMachine.MouseDownTrackIndex,
                                                               _editStateMachine.MouseDownTime,
@@ -2829,7 +2829,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                                                               KeyboardSelectionType));
                         }
 
-                        if (DoClipMove(e, EditActionType.Execute, false, true))
+                        if (DoClipMove(e, EditActionType.simulateIt, false, true))
                         {
                             _editStateMachine.SwitchToNextState();
                             CaptureMouse();
@@ -2853,7 +2853,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         if (_editStateMachine.EditState == EditStates.clipMoving)
                         {
                             _moveTimer.Stop();
-                            SequenceModel.DoEditAction(EditActions.ClipMove, EditActionType.ExecuteCancel);
+                            SequenceModel.DoEditAction(EditActions.clipMove, EditActionType.cancel);
                         }
                         _editStateMachine.EditState = EditStates.clipMovingCancel;
                         AutoScroll = 0;
@@ -2863,7 +2863,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                     _editStateMachine.EditState = EditStates.clipMoving;
 
-                    if (DoClipMove(e, EditActionType.Execute, IsMouseFast(), false))
+                    if (DoClipMove(e, EditActionType.simulateIt, IsMouseFast(), false))
                     {
                         e.Handled = true;
                     }
@@ -2897,7 +2897,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                             IsMouseOverTrimHandles(e, out fadeArea);
                         }
 
-                        DoClipTrim(e, EditActionType.Execute, fadeArea);
+                        DoClipTrim(e, EditActionType.simulateIt, fadeArea);
 
                         if (fadeArea)
                         {
@@ -2910,7 +2910,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     }
                     else
                     {
-                        DoClipAdjust(e, EditActionType.Execute, _editStateMachine.EditState == EditStates.clipAdjustBothWaitForMove);
+                        DoClipAdjust(e, EditActionType.simulateIt, _editStateMachine.EditState == EditStates.clipAdjustBothWaitForMove);
 
                         _editStateMachine.SwitchToNextState();
                     }
@@ -2927,12 +2927,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         break;
                     }
 
-                    DoClipAdjust(e, EditActionType.Execute, _editStateMachine.EditState == EditStates.clipAdjustBothing);
+                    DoClipAdjust(e, EditActionType.simulateIt, _editStateMachine.EditState == EditStates.clipAdjustBothing);
                     e.Handled = true;
                     break;
                 case EditStates.clipAdjustFadeWaitForMoveLeft:
                 case EditStates.clipAdjustFadeWaitForMoveRight:
-                    DoClipAdjustFade(e, EditActionType.Execute);
+                    DoClipAdjustFade(e, EditActionType.simulateIt);
                     _editStateMachine.SwitchToNextState();
                     CaptureMouse();
                     e.Handled = true;
@@ -2944,7 +2944,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         break;
                     }
 
-                    DoClipAdjustFade(e, EditActionType.Execute);
+                    DoClipAdjustFade(e, EditActionType.simulateIt);
                     break;
                 case EditStates.selectionRectSelecting:
                     UpdateSelectionRect(e);
@@ -2991,7 +2991,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                                 IBaseClip baseClip = currentTrack.GetClip(clipIndex);
 
                                 // get default to open editor
-                                if (baseClip.ObjectType != ObjectType.EffectClip || FeatureServiceHelper == null || FeatureServiceHelper.IsFeatureEnabled[PixieFeatureenum.AMA_TIMELINEFX_USERINTERFACE.ToString()])
+                                if (baseClip.ObjectType != ObjectType.Filter || FeatureServiceHelper == null || FeatureServiceHelper.IsFeatureEnabled[PixieFeatureenum.AMA_TIMELINEFX_USERINTERFACE.ToString()])
                                 {
                                     SequenceModel.OpenEditor(_editStateMachine.MouseDownTrackIndex, clipIndex, null, null);
                                 }
@@ -3003,13 +3003,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     break;
                 case EditStates.trimMovingRec:
                     {
-                        DoClipTrim(e, EditActionType.ExecuteComplete, false);
+                        DoClipTrim(e, EditActionType.doIt, false);
                         e.Handled = true;
                     }
                     break;
                 case EditStates.trimMovingFade:
                     {
-                        DoClipTrim(e, EditActionType.ExecuteComplete, true);
+                        DoClipTrim(e, EditActionType.doIt, true);
                         e.Handled = true;
                     }
                     break;
@@ -3017,7 +3017,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     e.Handled = true;
                     break;
                 case EditStates.clipMoving:
-                    if (DoClipMove(e, EditActionType.ExecuteComplete, false, false))
+                    if (DoClipMove(e, EditActionType.doIt, false, false))
                     {
                         e.Handled = true;
                     }
@@ -3025,11 +3025,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 case EditStates.clipAdjustingLeft:
                 case EditStates.clipAdjustingRight:
                 case EditStates.clipAdjustBothing:
-                    DoClipAdjust(e, EditActionType.ExecuteComplete, _editStateMachine.EditState == EditStates.clipAdjustBothing);
+                    DoClipAdjust(e, EditActionType.doIt, _editStateMachine.EditState == EditStates.clipAdjustBothing);
                     e.Handled = true;
                     break;
                 case EditStates.clipAdjustFadeing:
-                    DoClipAdjustFade(e, EditActionType.ExecuteComplete);
+                    DoClipAdjustFade(e, EditActionType.doIt);
                     e.Handled = true;
                     break;
                 case EditStates.selectionRectSelecting:
@@ -3058,7 +3058,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                             if (MyModel.ProjectSettings.IsDynamicTrimMode || MyModel.IsTrimMode)
                             {
-                                SequenceModel.DoEditAction(EditActions.ClipSetTrimpoint, EditActionType.ExecuteComplete, new EditActionParameterSetTrimPoint(_editStateMachine.MouseDownTime, _editStateMachine.MouseDownTrackIndex, fade, false));
+                                SequenceModel.DoEditAction(EditActions.setTrimPoint, EditActionType.doIt, new EditActionParameterSetTrimPoint(_editStateMachine.MouseDownTime, _editStateMachine.MouseDownTrackIndex, fade, false));
                                 // Setting the trim point changes the layout. The next move is
                                 // ignored so that it does not start a drag from the old hover
                                 // state.
@@ -3074,7 +3074,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                    {
                      if (MyModel.ProjectSettings.IsDynamicTrimMode || MyModel.IsTrimMode)
                      {
-                         SequenceModel.DoEditAction(EditActions.ClipSetTrimpoint, EditActionType.ExecuteComplete, new EditActionParameterSetTrimPoint(_editStateMachine.MouseDownTime, _editStateMachine.MouseDownTrackIndex, true,true));
+                         SequenceModel.DoEditAction(EditActions.setTrimPoint, EditActionType.doIt, new EditActionParameterSetTrimPoint(_editStateMachine.MouseDownTime, _editStateMachine.MouseDownTrackIndex, true,true));
                      }
                      e.Handled = true;
                  }
@@ -3084,7 +3084,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     {
                         if (MyModel.ProjectSettings.IsDynamicTrimMode || MyModel.IsTrimMode)
                         {
-                            SequenceModel.DoEditAction(EditActions.ClipSetTrimpoint, EditActionType.ExecuteComplete, new EditActionParameterSetTrimPoint(_editStateMachine.MouseDownTime, _editStateMachine.MouseDownTrackIndex, false, true));
+                            SequenceModel.DoEditAction(EditActions.setTrimPoint, EditActionType.doIt, new EditActionParameterSetTrimPoint(_editStateMachine.MouseDownTime, _editStateMachine.MouseDownTrackIndex, false, true));
                         }
                         e.Handled = true;
                     }
@@ -3098,7 +3098,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                         if (GetClipIndexUnderMouse(e, out clipIndex, _editStateMachine.MouseDownTrackIndex))
                         {
-                            SequenceModel.DoEditAction(EditActions.TrackSelect, EditActionType.ExecuteComplete,
+                            SequenceModel.DoEditAction(EditActions.clipSelect, EditActionType.doIt,
                                 new EditActionParameterSelect(_editStateMachine.MouseDownTrackIndex,
                                                               _editStateMachine.MouseDownTrackIndex,
                                                               _editStateMachine.MouseDownTime,
@@ -3244,12 +3244,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (this.SequenceModel != null)
             {
                 TimelineFeatures features = (this.SequenceModel as TimelineModel).Features;
-                if ((features & TimelineFeatures.DisableTrackHeaders) != 0)
+                if ((features & TimelineFeatures.HideTrackHeader) != 0)
                 {
                     DisableTrackHeaders();
                 }
 
-                AllowDropOnRuler = ((features & TimelineFeatures.AllowRulerDrop) != 0);
+                AllowDropOnRuler = ((features & TimelineFeatures.AllowDropOnRuler) != 0);
             }
         }
 

@@ -11,10 +11,9 @@ using Braveren.NGStudio.ElromexTools;
 using Braveren.AppFramework.WPF;
 using Braveren.TaltaNia;
 using Braveren.AppFramework.WPF.Controls.AudioControls;
-using Braveren.NGStudio.Api.ExtendedFeatures;
-using Braveren.NGStudio.EditorComponents.EditorComponentsUtil.UseTemplates;
 using System.ComponentModel;
 using System.Windows.Controls.Primitives;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -214,7 +213,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // Every drag-over sends a Simulate action. The flag records that one is
                 // outstanding and must be cancelled if the drag leaves or is aborted.
                 _isTrackEffectSimulating = true;
-                SequenceModel.DoEditAction(EditActions.CommandIdEEffectAdd, EditActionType.Simulate, new EditActionParameterEffectAdd(TrackStructure.TrackIndex, e.DragEventArgs.Data));
+                SequenceModel.DoEditAction(EditActions.effectAdd, EditActionType.simulateIt, new EditActionParameterEffectAdd(TrackStructure.TrackIndex, e.DragEventArgs.Data));
                 _dropManager.IsShowingDropFeedback = true;
                 e.DragEventArgs.Effects = DragDropEffects.Copy | DragDropEffects.Move;
                 e.Handled = true;
@@ -226,7 +225,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (SequenceModel.IsFilterDragData(e.DragEventArgs.Data))
             {
                 _isTrackEffectSimulating = false;
-                SequenceModel.DoEditAction(EditActions.CommandIdEEffectAdd, EditActionType.Do, new EditActionParameterEffectAdd(TrackStructure.TrackIndex, e.DragEventArgs.Data));
+                SequenceModel.DoEditAction(EditActions.effectAdd, EditActionType.doIt, new EditActionParameterEffectAdd(TrackStructure.TrackIndex, e.DragEventArgs.Data));
                 _dropManager.IsShowingDropFeedback = false;
                 e.Handled = true;
             }
@@ -248,7 +247,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // example on Escape during a drag aimed elsewhere.
             if (_isTrackEffectSimulating)
             {
-                SequenceModel.DoEditAction(EditActions.CommandIdEEffectAdd, EditActionType.Cancel);
+                SequenceModel.DoEditAction(EditActions.effectAdd, EditActionType.cancel);
                 _isTrackEffectSimulating = false;
                 _dropManager.IsShowingDropFeedback = false;
             }
@@ -272,7 +271,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ExecuteStoreTrackMetadata(object parameter)
         {
-            SequenceModel.DoEditAction(EditActions.CommandIdETrackMetadataStore, EditActionType.Do, new EditActionParameterTrackMetadataStore(TrackStructure.TrackIndex, TrackStructure.PropertyBag.XMLValueTree));
+            SequenceModel.DoEditAction(EditActions.trackMetadataStore, EditActionType.doIt, new EditActionParameterTrackMetadataStore(TrackStructure.TrackIndex, TrackStructure.PropertyBag.XMLValueTree));
         }
 
         protected override void OnTrackStructureChanged(DependencyPropertyChangedEventArgs e)
@@ -340,7 +339,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 return;
 
             var id = track.GetVolumeID();
-            var nodeId = Sequence.GetNodeIdentifier(id, IdentifierType.UniqueTransient);
+            var nodeId = Sequence.GetNodeIdentifier(id, IdentifierType.Main);
             float[] peakList;
             // PeakList is keyed by the transient node id of the track's volume. The meter keeps
             // its previous levels when there is no entry.
@@ -450,7 +449,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     str = StringTranslator.GetString("MECNS.NewTrackName");
                 }
-                SequenceModel.DoEditAction(EditActions.CommandIdETrackRename, EditActionType.Do, new EditActionParameterName(str, TrackStructure.TrackIndex));
+                SequenceModel.DoEditAction(EditActions.trackEditName, EditActionType.doIt, new EditActionParameterName(str, TrackStructure.TrackIndex));
             }
         }
 
@@ -465,11 +464,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // of toggling only this track.
             if (Keyboard.Modifiers == ModifierKeys.Control)
             {
-                SequenceModel.DoEditAction(EditActions.CommandIdEAllTracksLockDoToggle, EditActionType.Do, new EditActionParameterBool(!IsTrackLocked));
+                SequenceModel.DoEditAction(EditActions.trackProtectAll, EditActionType.doIt, new EditActionParameterBool(!IsTrackLocked));
             }
             else
             {
-                SequenceModel.DoEditAction(EditActions.CommandIdETrackLockDoToggle, EditActionType.Do, new EditActionParameterTrackIndex(TrackStructure.TrackIndex));
+                SequenceModel.DoEditAction(EditActions.trackIsProtectedToggle, EditActionType.doIt, new EditActionParameterTrackIndex(TrackStructure.TrackIndex));
             }
         }
 
@@ -499,7 +498,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 return;
             }
-            SequenceModel.DoEditAction(EditActions.CommandIdEAllTracksLockDoToggle, EditActionType.Do, new EditActionParameterBool(value));
+            SequenceModel.DoEditAction(EditActions.trackProtectAll, EditActionType.doIt, new EditActionParameterBool(value));
         }
 
         private bool CanExecuteSetAllTracksLockState(object parameter)
@@ -529,7 +528,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // flips only the video part.
                 switch (categories)
                 {
-                    case SourceCategories.Mixed:
+                    case SourceCategories.AV:
                         categories = SourceCategories.Audio;
                         break;
 
@@ -538,7 +537,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         break;
 
                     case SourceCategories.Audio:
-                        categories = SourceCategories.Mixed;
+                        categories = SourceCategories.AV;
                         break;
 
                     default:
@@ -549,11 +548,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     // Control+click sets video on every track to the opposite of this track's
                     // video state. The track count passed here stands in for the track index.
-                    SequenceModel.DoEditAction(EditActions.CommandIdETShowTypeDoSetCat, EditActionType.Do, new EditActionParameterTrackSourceSet(SourceCategories.Video, Sequence.GetTrackCount(), !IsVideoEnabled));
+                    SequenceModel.DoEditAction(EditActions.trackSourceSet, EditActionType.doIt, new EditActionParameterTrackSourceSet(SourceCategories.Video, Sequence.GetTrackCount(), !IsVideoEnabled));
                 }
                 else
                 {
-                    SequenceModel.DoEditAction(EditActions.CommandIdETShowTypeDoSetCat, EditActionType.Do, new EditActionParameterTrackSourceSet(categories, TrackStructure.TrackIndex));
+                    SequenceModel.DoEditAction(EditActions.trackSourceSet, EditActionType.doIt, new EditActionParameterTrackSourceSet(categories, TrackStructure.TrackIndex));
                 }
 
             }
@@ -571,7 +570,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 return;
             }
-            SequenceModel.DoEditAction(EditActions.CommandIdETShowTypeDoSetCat, EditActionType.Do, new EditActionParameterTrackSourceSet(SourceCategories.Video, Sequence.GetTrackCount(), value));
+            SequenceModel.DoEditAction(EditActions.trackSourceSet, EditActionType.doIt, new EditActionParameterTrackSourceSet(SourceCategories.Video, Sequence.GetTrackCount(), value));
         }
 
         public ICommand SwitchAudioStateCommand
@@ -588,12 +587,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // Audio becomes None, and any other value becomes Audio.
                 switch (categories)
                 {
-                    case SourceCategories.Mixed:
+                    case SourceCategories.AV:
                         categories = SourceCategories.Video;
                         break;
 
                     case SourceCategories.Video:
-                        categories = SourceCategories.Mixed;
+                        categories = SourceCategories.AV;
                         break;
 
                     case SourceCategories.Audio:
@@ -606,11 +605,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 }
                 if (Keyboard.Modifiers == ModifierKeys.Control)
                 {
-                    SequenceModel.DoEditAction(EditActions.CommandIdETShowTypeDoSetCat, EditActionType.Do, new EditActionParameterTrackSourceSet(SourceCategories.Audio, Sequence.GetTrackCount(), !IsAudioEnabled));
+                    SequenceModel.DoEditAction(EditActions.trackSourceSet, EditActionType.doIt, new EditActionParameterTrackSourceSet(SourceCategories.Audio, Sequence.GetTrackCount(), !IsAudioEnabled));
                 }
                 else
                 {
-                    SequenceModel.DoEditAction(EditActions.CommandIdETShowTypeDoSetCat, EditActionType.Do, new EditActionParameterTrackSourceSet(categories, TrackStructure.TrackIndex));
+                    SequenceModel.DoEditAction(EditActions.trackSourceSet, EditActionType.doIt, new EditActionParameterTrackSourceSet(categories, TrackStructure.TrackIndex));
                 }
             }
         }
@@ -627,7 +626,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 return;
             }
-            SequenceModel.DoEditAction(EditActions.CommandIdETShowTypeDoSetCat, EditActionType.Do, new EditActionParameterTrackSourceSet(SourceCategories.Audio, Sequence.GetTrackCount(), value));
+            SequenceModel.DoEditAction(EditActions.trackSourceSet, EditActionType.doIt, new EditActionParameterTrackSourceSet(SourceCategories.Audio, Sequence.GetTrackCount(), value));
         }
 
         private bool IsDataValid
@@ -657,7 +656,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (IsDataValid)
                 {
                     var categories = Sequence.GetTrackSourceCategories(TrackStructure.TrackIndex);
-                    if (categories == SourceCategories.Mixed || categories == SourceCategories.Video)
+                    if (categories == SourceCategories.AV || categories == SourceCategories.Video)
                     {
                         return true;
                     }
@@ -690,7 +689,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (IsDataValid)
                 {
                     var categories = Sequence.GetTrackSourceCategories(TrackStructure.TrackIndex);
-                    if (categories == SourceCategories.Mixed || categories == SourceCategories.Audio)
+                    if (categories == SourceCategories.AV || categories == SourceCategories.Audio)
                     {
                         return true;
                     }
@@ -757,7 +756,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // The height is applied locally first, then the track metadata is stored with the same
             // action type, Simulate while dragging and Do on completion.
             Height = value;
-            SequenceModel.DoEditAction(EditActions.CommandIdETrackMetadataStore, actionType, new EditActionParameterTrackMetadataStore(TrackStructure.TrackIndex, TrackStructure.PropertyBag.XMLValueTree));
+            SequenceModel.DoEditAction(EditActions.trackMetadataStore, actionType, new EditActionParameterTrackMetadataStore(TrackStructure.TrackIndex, TrackStructure.PropertyBag.XMLValueTree));
         }
  
         private void Thumb_DragStarted(object sender, DragStartedEventArgs e)
@@ -781,11 +780,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 double dragDelta = dragY - dragStartY;
                 // The height is clamped to at least 1 px so a fast upward drag cannot make it zero
                 // or negative.
-                SetHeight(Math.Max(dragStartHeight + dragDelta, 1), EditActionType.Simulate);
+                SetHeight(Math.Max(dragStartHeight + dragDelta, 1), EditActionType.simulateIt);
             }
             else
             {
-                SetHeight(Math.Max(Height + e.VerticalChange, 1), EditActionType.Simulate);
+                SetHeight(Math.Max(Height + e.VerticalChange, 1), EditActionType.simulateIt);
             }
             e.Handled = true;
         }
@@ -793,7 +792,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private void Thumb_DragCompleted(object sender, DragCompletedEventArgs e)
         {
             // Commits the final height with a single Do after the simulated steps.
-            SetHeight(Height, EditActionType.Do);
+            SetHeight(Height, EditActionType.doIt);
             e.Handled = true;
         }
 
@@ -822,7 +821,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ExecuteSetMainTrack(object parameter)
         {
-            SequenceModel.DoEditAction(EditActions.CommandIdETrackSetMain, EditActionType.Do, new EditActionParameterTrackIndex(TrackStructure.TrackIndex));
+            SequenceModel.DoEditAction(EditActions.setMainTrack, EditActionType.doIt, new EditActionParameterTrackIndex(TrackStructure.TrackIndex));
         }
 
         private bool CanExecuteSetMainTrack(object parameter)
@@ -841,7 +840,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ExecuteSetStoryTrack(object parameter)
         {
-            SequenceModel.DoEditAction(EditActions.CommandIdETrackSetStory, EditActionType.Do, new EditActionParameterTrackIndex(TrackStructure.TrackIndex));
+            SequenceModel.DoEditAction(EditActions.SetStoryTrack, EditActionType.doIt, new EditActionParameterTrackIndex(TrackStructure.TrackIndex));
         }
 
         private bool CanExecuteSetStoryTrack(object parameter)
@@ -993,7 +992,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         // The key frame goes at the scrubber time captured when the knob started
                         // changing, not the current scrubber time, so the whole drag edits one
                         // key.
-                        DoFadeKeyframeAction(EditActions.CommandIdEKeyFrameListInsert, ViewKeyFrameListAction.AdjustKey, _isSimulationMode ? EditActionType.Simulate : EditActionType.Do, _keyFrameInsertTime, 0, _keyFrameLevel);
+                        DoFadeKeyframeAction(EditActions.volumeKeyFrame, ViewKeyFrameListAction.AdjustKey, _isSimulationMode ? EditActionType.simulateIt : EditActionType.doIt, _keyFrameInsertTime, 0, _keyFrameLevel);
                     }
                     OnPropertyChanged("KeyFrameLevel");
                 }
@@ -1144,7 +1143,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     // A single click on the knob adds a key at the start time with the value read
                     // when changing began.
-                    DoFadeKeyframeAction(EditActions.CommandIdEKeyFrameListAdd, ViewKeyFrameListAction.AddKey, EditActionType.Do, _keyFrameInsertTime, 0, _keyFrameCurrentValue);
+                    DoFadeKeyframeAction(EditActions.volumeKeyFrame, ViewKeyFrameListAction.AddKey, EditActionType.doIt, _keyFrameInsertTime, 0, _keyFrameCurrentValue);
                 }
                 else
                 {
@@ -1170,7 +1169,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     _trackLevel = value;
                     if (_forceUpdating)
                     {
-                        SequenceModel.DoEditAction(EditActions.CommandIdETrackLevelSet, _isSimulationMode ? EditActionType.Simulate : EditActionType.Do, new EditActionParameterTrackLevel(TrackStructure.TrackIndex, value));
+                        SequenceModel.DoEditAction(EditActions.trackLevel, _isSimulationMode ? EditActionType.simulateIt : EditActionType.doIt, new EditActionParameterTrackLevel(TrackStructure.TrackIndex, value));
                     }
                     OnPropertyChanged("TrackLevel");
                 }

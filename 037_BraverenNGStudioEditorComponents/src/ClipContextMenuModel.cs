@@ -7,10 +7,9 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.Commands.Media;
 using Braveren.TaltaNia.Commands.Sequence;
-using Braveren.TaltaNia.Media;
 using Braveren.NGStudio.ElromexTools;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -203,7 +202,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				ObjectType type = ClipModel.BaseClip.ObjectType;
 				// Media, motion effect events, nested sequences and nestings never show the
 				// generic Edit entry.
-				return type != ObjectType.Media && type != ObjectType.MotionEffectEvent && type != ObjectType.NestedSequence && type != ObjectType.Nesting;
+				return type != ObjectType.AV_Clip && type != ObjectType.Title && type != ObjectType.Sequence && type != ObjectType.Montage;
 			}
 		}
 
@@ -225,7 +224,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				}
 				ObjectType type = ClipModel.BaseClip.ObjectType;
 				// Speed is offered for the same types Edit excludes, except Nesting.
-				return type == ObjectType.Media || type == ObjectType.MotionEffectEvent || type == ObjectType.NestedSequence;
+				return type == ObjectType.AV_Clip || type == ObjectType.Title || type == ObjectType.Sequence;
 			}
 		}
 
@@ -240,7 +239,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				ObjectType type = ClipModel.BaseClip.ObjectType;
 				// Detach is limited to media and motion effect events; nested sequences are left
 				// out, unlike in IsSpeedVisible.
-				return type == ObjectType.Media || type == ObjectType.MotionEffectEvent;
+				return type == ObjectType.AV_Clip || type == ObjectType.Title;
 			}
 		}
 
@@ -254,7 +253,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				}
 				ObjectType type = ClipModel.BaseClip.ObjectType;
 				// Nesting is allowed here but excluded from IsActiveStreamsVisible.
-				return type != ObjectType.Transition && type != ObjectType.Effect && type != ObjectType.Filler;
+				return type != ObjectType.Transition && type != ObjectType.Filter && type != ObjectType.NGObject;
 		}
 		}
 
@@ -267,7 +266,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 					return false;
 				}
 				ObjectType type = ClipModel.BaseClip.ObjectType;
-				return type != ObjectType.Transition && type != ObjectType.Nesting && type != ObjectType.Effect && type != ObjectType.Filler;
+				return type != ObjectType.Transition && type != ObjectType.Montage && type != ObjectType.Filter && type != ObjectType.NGObject;
 			}
 		}
 
@@ -422,7 +421,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			// clip as trimmed rather than in the middle of a trim.
 			if (ClipModel.SequenceModel.IsTrimMode)
 			{
-				ClipModel.SequenceModel.DoEditAction(EditActions.Ok);
+				ClipModel.SequenceModel.DoEditAction(EditActions.clearTrimPoints);
 			}
 			ClipModel.SequenceModel.OpenEditor(ClipModel.TrackIndex, ClipModel.ClipIndex, id, hint);
 		}
@@ -523,7 +522,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		{
 			// The parameter takes the clip index first and the track index second, the same order
 			// as ClipRouting and CopyTransition.
-			ClipModel.SequenceModel.DoEditAction(EditActions.RemoveSpeedClip, EditActionType.Immediate, new EditActionParameterTrackClipIndex(ClipModel.ClipIndex, ClipModel.TrackIndex));
+			ClipModel.SequenceModel.DoEditAction(EditActions.clipSpeedDelete, EditActionType.doIt, new EditActionParameterTrackClipIndex(ClipModel.ClipIndex, ClipModel.TrackIndex));
 		}
 		private bool CanExecuteRemoveSpeed(object parameter)
 		{
@@ -543,7 +542,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // Alpha and scaler modes are always set together, which is why each caller supplies
             // the mode it keeps.
-            ClipModel.SequenceModel.DoEditAction(EditActions.ClipSetFormatter, EditActionType.Immediate, new EditActionParameterClipSetFormatter(alphaMode, aspectMode, trackIndexes, clipIndexes));
+            ClipModel.SequenceModel.DoEditAction(EditActions.clipSetFormatter, EditActionType.doIt, new EditActionParameterClipSetFormatter(alphaMode, aspectMode, trackIndexes, clipIndexes));
             return true;
 		}
 
@@ -580,7 +579,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		}
 		private void ExecuteSetFillScaling(object parameter)
 		{
-			SetScalingCore(SequenceHelper.GetClipCurrentFormatterAlphaMode(ClipModel.Track, ClipModel.ClipIndex), FormatterScalerModes.Fill);
+			SetScalingCore(SequenceHelper.GetClipCurrentFormatterAlphaMode(ClipModel.Track, ClipModel.ClipIndex), FormatterScalerModes.FitAspectCrop);
 		}
 		private bool CanExecuteSetFillScaling(object parameter)
 		{
@@ -620,7 +619,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		}
 		private void ExecuteRemoveAlphaScaling(object parameter)
 		{
-			SetScalingCore(FormatterAlphaModes.RemoveAlpha, SequenceHelper.GetClipCurrentFormatterScalerModes(ClipModel.Track, ClipModel.ClipIndex));
+			SetScalingCore(FormatterAlphaModes.Remove, SequenceHelper.GetClipCurrentFormatterScalerModes(ClipModel.Track, ClipModel.ClipIndex));
 		}
 		private bool CanExecuteRemoveAlphaScaling(object parameter)
 		{
@@ -639,7 +638,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		}
 		private void ExecuteGenerateAlphaScaling(object parameter)
 		{
-			SetScalingCore(FormatterAlphaModes.GenerateAlpha, SequenceHelper.GetClipCurrentFormatterScalerModes(ClipModel.Track, ClipModel.ClipIndex));
+			SetScalingCore(FormatterAlphaModes.Generate, SequenceHelper.GetClipCurrentFormatterScalerModes(ClipModel.Track, ClipModel.ClipIndex));
 		}
 		private bool CanExecuteGenerateAlphaScaling(object parameter)
 		{
@@ -650,7 +649,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		{
 			// One edit action serves both streams. Only the category differs between video and
 			// audio.
-			ClipModel.SequenceModel.DoEditAction(EditActions.ClipRouting, EditActionType.Immediate, new EditActionParameterClipRouting(streamCategory, ClipModel.ClipIndex, ClipModel.TrackIndex));
+			ClipModel.SequenceModel.DoEditAction(EditActions.clipRouting, EditActionType.doIt, new EditActionParameterClipRouting(streamCategory, ClipModel.ClipIndex, ClipModel.TrackIndex));
 		}
 
 		/// <summary>
@@ -709,7 +708,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // sent.
             if (newDuration.IsAssigned)
             {
-                ClipModel.SequenceModel.DoEditAction(EditActions.ClipAdjustDuration, EditActionType.Immediate, new EditActionParameterTime((double)newDuration));
+                ClipModel.SequenceModel.DoEditAction(EditActions.clipSetDuration, EditActionType.doIt, new EditActionParameterTime((double)newDuration));
             }
 		}
 		private bool CanExecuteAdjustDuration(object parameter)
@@ -756,7 +755,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		{
 			// Non-effect clips are always enabled. Effect clips need a non-empty media Guid to
 			// have a source.
-			return IsClipModelValid && ((ClipModel.BaseClip.ObjectType != ObjectType.Effect) || (SequenceHelper.GetClipMediaGuid(ClipModel.Track, ClipModel.ClipIndex) != Guid.Empty));
+			return IsClipModelValid && ((ClipModel.BaseClip.ObjectType != ObjectType.Filter) || (SequenceHelper.GetClipMediaGuid(ClipModel.Track, ClipModel.ClipIndex) != Guid.Empty));
 		}
 
 		/// <summary>
@@ -795,7 +794,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		{
 			// Cut, Copy, Paste and Delete pass no clip index. They act on whatever the sequence
 			// model treats as the current selection.
-			ClipModel.SequenceModel.DoEditAction(EditActions.Cut);
+			ClipModel.SequenceModel.DoEditAction(EditActions.selectionCut);
 		}
 		private bool CanExecuteCut(object parameter)
 		{
@@ -814,7 +813,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		}
 		private void ExecuteCopy(object parameter)
 		{
-			ClipModel.SequenceModel.DoEditAction(EditActions.Copy);
+			ClipModel.SequenceModel.DoEditAction(EditActions.selectionCopy);
 		}
 		private bool CanExecuteCopy(object parameter)
 		{
@@ -833,13 +832,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		}
 		private void ExecutePaste(object parameter)
 		{
-			ClipModel.SequenceModel.DoEditAction(EditActions.Paste);
+			ClipModel.SequenceModel.DoEditAction(EditActions.selectionPaste);
 		}
 		private bool CanExecutePaste(object parameter)
 		{
 			// Paste also asks the sequence model, so it stays disabled when there is nothing to
 			// paste.
-			return IsClipModelValid && ClipModel.SequenceModel.CanDoEditAction(EditActions.Paste).CanDo;
+			return IsClipModelValid && ClipModel.SequenceModel.CanDoEditAction(EditActions.selectionPaste).CanDo;
 		}
 		
 		/// <summary>
@@ -854,7 +853,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		}
 		private void ExecuteDelete(object parameter)
 		{
-			ClipModel.SequenceModel.DoEditAction(EditActions.Delete);
+			ClipModel.SequenceModel.DoEditAction(EditActions.clipDelete);
 		}
 		private bool CanExecuteDelete(object parameter)
 		{
@@ -873,17 +872,17 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		}
 		private void ExecuteRemoveRippleTransition(object parameter)
 		{
-			ClipModel.SequenceModel.DoEditAction(EditActions.DeleteTransitions);
+			ClipModel.SequenceModel.DoEditAction(EditActions.removeTransition);
 		}
 		private bool CanExecuteRemoveRippleTransition(object parameter)
 		{
             // Enabled only when the sequence model reports that DeleteTransitions can be done.
-            return IsClipModelValid && ClipModel.SequenceModel.CanDoEditAction(EditActions.DeleteTransitions).CanDo;
+            return IsClipModelValid && ClipModel.SequenceModel.CanDoEditAction(EditActions.removeTransition).CanDo;
 		}
 
 		private void RippleTransitionCore(TransitionType transitionType)
 		{
-			ClipModel.SequenceModel.DoEditAction(EditActions.CopyTransition, EditActionType.Immediate, new EditActionParameterCopyTransition(ClipModel.ClipIndex, ClipModel.TrackIndex, transitionType));
+			ClipModel.SequenceModel.DoEditAction(EditActions.copyTransition, EditActionType.doIt, new EditActionParameterCopyTransition(ClipModel.ClipIndex, ClipModel.TrackIndex, transitionType));
 		}
 		private bool CanRippleTransitionCore()
 		{
@@ -901,14 +900,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 }
             }
 
-            // The check uses TransitionType.Cut as a probe, so fade-in, fade-out and single ripple
+            // The check uses TransitionType.None as a probe, so fade-in, fade-out and single ripple
             // all get the same enabled state whatever edge they act on.
             return (IsClipModelValid && 
-                    ClipModel.SequenceModel.CanDoEditAction(EditActions.CopyTransition,
-                                                            EditActionType.Immediate,
+                    ClipModel.SequenceModel.CanDoEditAction(EditActions.copyTransition,
+                                                            EditActionType.doIt,
                                                             new EditActionParameterCopyTransition(ClipModel.ClipIndex,
                                                                                                   ClipModel.TrackIndex,
-                                                                                                  TransitionType.Cut)).CanDo);
+                                                                                                  TransitionType.None)).CanDo);
 		}
 
 		/// <summary>

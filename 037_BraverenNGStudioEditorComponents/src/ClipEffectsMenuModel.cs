@@ -7,6 +7,7 @@ using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.ElromexTools;
 using Braveren.TaltaNia;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -136,8 +137,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public ICommand EffectCutAllCommand { get { return _effectCutAllCommand; } }
         private void ExecuteEffectCutAll(object parameter)
         {
-            this.ClipModel.SequenceModel.DoEditAction(EditActions.APP_ACT_CUTFXS,
-                                    EditActionType.SingleCommand,
+            this.ClipModel.SequenceModel.DoEditAction(EditActions.cutAllEffects,
+                                    EditActionType.doIt,
                                     new EditActionParameterTrackClipIndex(this.ClipModel.ClipIndex, this.ClipModel.TrackIndex));
         }
 
@@ -163,8 +164,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public ICommand EffectCopyAllCommand { get { return _effectCopyAllCommand; } }
         private void ExecuteEffectCopyAll(object parameter)
         {
-            this.ClipModel.SequenceModel.DoEditAction(EditActions.APP_ACT_COPYFXS,
-                                    EditActionType.SingleCommand,
+            this.ClipModel.SequenceModel.DoEditAction(EditActions.copyAllEffects,
+                                    EditActionType.doIt,
                                     new EditActionParameterTrackClipIndex(this.ClipModel.ClipIndex, this.ClipModel.TrackIndex));
         }
 
@@ -188,8 +189,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public ICommand EffectDeleteAllCommand { get { return _effectDeleteAllCommand; } }
         private void ExecuteEffectDeleteAll(object parameter)
         {
-            this.ClipModel.SequenceModel.DoEditAction(EditActions.APP_ACT_DELETEFXS,
-                                    EditActionType.SingleCommand,
+            this.ClipModel.SequenceModel.DoEditAction(EditActions.deleteAllEffects,
+                                    EditActionType.doIt,
                                     new EditActionParameterTrackClipIndex(this.ClipModel.ClipIndex, this.ClipModel.TrackIndex));
         }
 
@@ -210,7 +211,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             IEffectCollection effectCollection = this.ClipModel.Track.GetClipEffects(this.ClipModel.ClipIndex);
             EffectCompositionModel model = new EffectCompositionModel(string.Empty, effectCollection);
-            model.BagFromEffects(SourceCategories.EFFECT_COLLECTIONS);
+            model.BagFromEffects(SourceCategories.AV);
 
             EffectCompositionSaveDialog.RunDialog(model);
         }

@@ -5,6 +5,7 @@ using Braveren.AppFramework.WPF;
 
 using Braveren.TaltaNia;
 using Braveren.NGStudio.Api;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -106,7 +107,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       // Trim mode is left before the editor opens.
       if (ClipModel.SequenceModel.IsTrimMode == true)
       {
-        ClipModel.SequenceModel.DoEditAction(EditActions.TRIM_EXIT);
+        ClipModel.SequenceModel.DoEditAction(EditActions.clearTrimPoints);
       }
 
       // The editor is addressed by track and clip index, not by clip object, so the indexes must
@@ -136,7 +137,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     private void ExecuteCorrectionsRevertToOriginal(object parameter)
     {
       // Note the parameter order: clip index first, then track index.
-      ClipModel.SequenceModel.DoEditAction(EditActions.REVERT_CLIP, EditActionType.NONE, new EditActionParameterTrackClipIndex(ClipModel.ClipIndex, ClipModel.TrackIndex));
+      ClipModel.SequenceModel.DoEditAction(EditActions.deleteAllCorrections, EditActionType.doIt, new EditActionParameterTrackClipIndex(ClipModel.ClipIndex, ClipModel.TrackIndex));
     }   
     private bool CanExecuteCorrectionsRevertToOriginal(object parameter)
     {

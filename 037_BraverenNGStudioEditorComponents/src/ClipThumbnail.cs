@@ -58,7 +58,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (this.InvalidateTrigger)
             {
                 // if (external) invalidation is requested, don't use delayed image loading
-                loadOptions = DelayImageLoadOptions._Default;
+                loadOptions = DelayImageLoadOptions.LoadNew;
                 this.InvalidateTrigger = false;
             }
 

@@ -271,9 +271,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     return false;
                 switch (TransitionType)
                 {
-                    case TransitionType.Left:
+                    case TransitionType.FadeIn:
                         return ClipModel.IsLeftTransitionAssigned;
-                    case TransitionType.Right:
+                    case TransitionType.FadeOut:
                         return ClipModel.IsRightTransitionAssigned;
                     default:
                         return false;
@@ -299,8 +299,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         void ExecuteCopyTransition(object parameter)
         {
             ClipModel.SequenceModel.DoEditAction(
-                EditActions.CopyTransition, 
-                EditActionType.Modifying,
+                EditActions.copyTransition, 
+                EditActionType.doIt,
                 new EditActionParameterCopyTransition(ClipModel.ClipIndex, ClipModel.TrackIndex, TransitionType));
         }
 
@@ -333,8 +333,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // Remove sets the transition duration to zero rather than using a separate delete
             // action.
             ClipModel.SequenceModel.DoEditAction(
-                EditActions.SetTransitionDuration,
-                EditActionType.Modifying,
+                EditActions.clipTransitionDuration,
+                EditActionType.doIt,
                 new EditActionParameterSetTransitionDuration(ClipModel.ClipIndex, ClipModel.TrackIndex,
                                                                     TransitionType, new MTime(0)));
         }
@@ -358,8 +358,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // Ripple takes the same parameter type as copy: clip index, track index and side.
             ClipModel.SequenceModel.DoEditAction(
-                EditActions.RippleTransition,
-                EditActionType.Modifying,
+                EditActions.rippleTransition,
+                EditActionType.doIt,
                 new EditActionParameterCopyTransition(ClipModel.ClipIndex, ClipModel.TrackIndex, TransitionType));
         }
 
@@ -375,8 +375,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // ExecuteRippleTransition, so the menu is enabled exactly when that edit would be
             // accepted. Unlike the other commands, this does not require an assigned transition.
             return IsClipModelValid && ClipModel.SequenceModel.CanDoEditAction(
-                                            EditActions.RippleTransition,
-                                            EditActionType.Modifying,
+                                            EditActions.rippleTransition,
+                                            EditActionType.doIt,
                                             new EditActionParameterCopyTransition(ClipModel.ClipIndex, ClipModel.TrackIndex, TransitionType)).CanDo;
         }
         #endregion
@@ -393,7 +393,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         void ExecuteFindSourceTransition(object parameter)
         {
             // Left maps to the clip's fade-in and any other side to its fade-out.
-            ITransition transition = (TransitionType == TransitionType.Left)
+            ITransition transition = (TransitionType == TransitionType.FadeIn)
                                          ? ClipModel.Track.GetFadeIn(ClipModel.ClipIndex)
                                          : ClipModel.Track.GetFadeOut(ClipModel.ClipIndex);
             ClipModel.SequenceModel.OnNavigateToDbGuid(SequenceHelper.GetTransitionGuid(transition),
@@ -435,7 +435,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // Left inserts at the clip's rec in. Right inserts one frame before the clip end,
             // passed through Align with the frame length. Example: rec in 10, duration 5, frame
             // length 0.04 gives clip end 15 and a position of 14.96 before alignment.
-            if (TransitionType == TransitionType.Right)
+            if (TransitionType == TransitionType.FadeOut)
             {
                 recInToUse = new MTime((double)(clipEnd - (MTime)editPositionTime)).Align(editPositionTime);
             }
@@ -444,8 +444,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // If we don't use default we can't get the destination track for clip insert, so we need to do it this way right now since
             // we don't want to modify the MTime yet and present it in the hint
             ClipModel.SequenceModel.DoEditAction(
-                EditActions.InsertClipOverwrite,
-                EditActionType.Modifying,
+                EditActions.insertTransition,
+                EditActionType.doIt,
                 new EditActionParameterClipInsert(
                 ClipModel.TrackIndex,
                 dataObject,

@@ -1,6 +1,5 @@
 using Braveren.NGStudio.Api;
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.Commands.Assets;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Braveren.NGStudio.Api;
 using Braveren.TaltaNia.AssetDb;
-using Braveren.TaltaNia.SourceDescription;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.EditorComponents.Util;
@@ -22,12 +21,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             string nameRef = string.Empty;
             switch (editAction)
             {
-                case EditActions.APP_ACT_CLIPINSERT:
-                case EditActions.APP_ACT_SPLICEATTRACKSTART:
+                case EditActions.clipInsert:
                     StringTranslator.TryGetString("MECNS.EditAction_ClipInsert", out nameRef);
                     break;
-                case EditActions.APP_ACT_APPENDERBATCH:
-                case EditActions.APP_ACT_EFFECT:
+                case EditActions.effectAdd:
                     StringTranslator.TryGetString("MECNS.EditAction_EffectAdd", out nameRef);
                     break;
                 default:

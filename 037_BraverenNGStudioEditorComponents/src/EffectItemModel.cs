@@ -47,7 +47,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // A pending trim is committed before the editor opens.
             if (_clipModel.SequenceModel.IsTrimMode)
-                _clipModel.SequenceModel.DoEditAction(EditActions.CommitTrim);
+                _clipModel.SequenceModel.DoEditAction(EditActions.clearTrimPoints);
 
             _clipModel.SequenceModel.OpenEditor(_clipModel.TrackIndex, _clipModel.ClipIndex, _effectObject.ObjectId, null);
         }
@@ -72,7 +72,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // The effect is deleted by track, clip and effect index rather than by object id, so
             // all three must still be current.
-            _clipModel.SequenceModel.DoEditAction(EditActions.DeleteEffect, EditActionType.Do,
+            _clipModel.SequenceModel.DoEditAction(EditActions.effectDelete, EditActionType.doIt,
                 new EditActionParameterEffectDelete(_clipModel.TrackIndex, _clipModel.ClipIndex, _effectIndex));
         }
 

@@ -3,7 +3,6 @@ using System.Windows.Media;
 
 using Braveren.AppFramework;
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.AmaEditMgmt;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows;
 
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.AmaEditMgmt;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {

@@ -1,6 +1,5 @@
 using System.Windows;
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.AmaEditMgmt;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {

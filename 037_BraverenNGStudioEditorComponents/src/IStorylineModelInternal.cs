@@ -11,7 +11,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     /// Storyline contract for the editor's own views; adds gaps, visible range, selection and drag
     /// and drop to the public model.
     /// </summary>
-    internal interface IStorylineModelInternal : IStorylineModel
+    internal interface IStorylineModelInternal : IStorylineModel, IEditActions
     {
         /// <summary>
         /// Raised with the storyline indices whose items must be rebuilt.

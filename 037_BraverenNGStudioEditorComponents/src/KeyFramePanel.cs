@@ -545,7 +545,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         ActionMode == ViewKeyFrameListAction.Set;
                     if (!onlyMove)
                     {
-                        KeyFrameList.OnActionEvent(ActionMode, _mouseStartTime, mouseCurrentTime - _mouseStartTime, mouseCurrentValue, EditActionType.Done);
+                        KeyFrameList.OnActionEvent(ActionMode, _mouseStartTime, mouseCurrentTime - _mouseStartTime, mouseCurrentValue, EditActionType.doIt);
                     }
                 }
                 ReleaseMouseCapture();
@@ -769,7 +769,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 case Key.Delete:
                     if (CurrentHighlightIndex >= 0)
                     {
-                        KeyFrameList.OnActionEvent(ViewKeyFrameListAction.DeleteKey, CurrentSnappedTime, new MTime(0), 0, EditActionType.Done);
+                        KeyFrameList.OnActionEvent(ViewKeyFrameListAction.DeleteKey, CurrentSnappedTime, new MTime(0), 0, EditActionType.doIt);
                     }
 
                     // Flag the event as being handled so that any event handlers
@@ -946,7 +946,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 // Every move sends an InProgress event with the delta from the start. The matching
                 // Done event comes from OnMouseUp.
-                KeyFrameList.OnActionEvent(ActionMode, _mouseStartTime, mouseCurrentTime - _mouseStartTime, mouseCurrentValue, EditActionType.InProgress);
+                KeyFrameList.OnActionEvent(ActionMode, _mouseStartTime, mouseCurrentTime - _mouseStartTime, mouseCurrentValue, EditActionType.simulateIt);
                 e.Handled = true;
             }
             else
@@ -1119,7 +1119,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 double val = GetValueFromY(mousePos.Y);
                 // The time is aligned to a frame, and the span is zero because adding a key is a
                 // point operation.
-                KeyFrameList.OnActionEvent(ViewKeyFrameListAction.AddKey, time, 0, val, EditActionType.Done);
+                KeyFrameList.OnActionEvent(ViewKeyFrameListAction.AddKey, time, 0, val, EditActionType.doIt);
             }
         }
 
@@ -1139,7 +1139,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // Unlike the keyboard and mouse paths, this time is not aligned to the frame length.
             KeyFrameList.OnActionEvent(ViewKeyFrameListAction.AddKey, new MTime(GetTimeFromX(_contextMenuMousePos.X)), 0,
-                GetValueFromY(_contextMenuMousePos.Y), EditActionType.Done);
+                GetValueFromY(_contextMenuMousePos.Y), EditActionType.doIt);
             return true;
         }
 
@@ -1151,7 +1151,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // Deletes by CurrentSnappedTime, not by index, so the snapped time must still belong
             // to the highlighted keyframe.
-            KeyFrameList.OnActionEvent(ViewKeyFrameListAction.DeleteKey, CurrentSnappedTime, 0, 0, EditActionType.Done);
+            KeyFrameList.OnActionEvent(ViewKeyFrameListAction.DeleteKey, CurrentSnappedTime, 0, 0, EditActionType.doIt);
             return true;
         }
 
@@ -1160,7 +1160,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (testOnly)
                 return true;
 
-            KeyFrameList.OnActionEvent(ViewKeyFrameListAction.DeleteAllKeys, new MTime(0), new MTime(0), 0, EditActionType.Done);
+            KeyFrameList.OnActionEvent(ViewKeyFrameListAction.DeleteAllKeys, new MTime(0), new MTime(0), 0, EditActionType.doIt);
             return true;
         }
 

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Automation;
 
 using Braveren.AppFramework.WPF;
-using Braveren.Framework.Utilities;
 using Braveren.NGStudio.Api;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents

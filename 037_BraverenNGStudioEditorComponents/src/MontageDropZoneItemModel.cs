@@ -5,7 +5,7 @@ using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.TaltaNia.ConversionTypesCSharp;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -122,7 +122,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // Pastes into this drop zone, addressed by the clip's position in its track and the
             // zone index.
-            _clipModel.SequenceModel.DoEditAction( EditActions.PasteInputToMontage, EditActionType.EditActionTypeEdit, new EditActionParameterPasteInputToMontage( _clipModel.ClipIndex, _clipModel.TrackIndex, _index ) );
+            _clipModel.SequenceModel.DoEditAction( EditActions.PasteInputToMontage, EditActionType.doIt, new EditActionParameterPasteInputToMontage( _clipModel.ClipIndex, _clipModel.TrackIndex, _index ) );
         }
 
         public bool CanDrop

@@ -4,7 +4,6 @@ using System.Windows;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 
-using Braveren.Framework.Utilities;
 
 using Braveren.NGStudio.Api;
 
@@ -24,11 +23,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             return ExtenderRegistration.Error.NoError;
         }
 
-        /// <summary>
-        /// This is a single string holding both names separated by a comma, not two array entries.
-        /// </summary>
-        static string[] dependon = new string[] { "ISettings, IPixieHandler" };
-        static string[] publish = new string[] { "ITimelineModel", "INavigatorModel", "IStorylineModel", "IStorylineNavigationModel", "ITrimEditorModel" };
+        static string[] dependon = new string[] { "ISettings", "IPixieHandler" };
+        static string[] publish = new string[] { "ITimelineModel", "INavigatorModel", "IStorylineModel", "IStorylineNavigationModel", "ITrimEditorModel", "IPreviewMediaPlayerModel", "IClipControlRegister" };
 
         /// <summary>
         /// Resources.xaml is merged into the application resources first, so skin keys such as the
@@ -71,12 +67,18 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             ClassTypeImplementingInterface.Publish<IStorylineModel>(typeof(Braveren.NGStudio.EditorComponents.MovieEditorComponents.StorylineModel));
             ClassTypeImplementingInterface.Publish<IStorylineNavigationModel>(typeof(Braveren.NGStudio.EditorComponents.MovieEditorComponents.StorylineNavigationModel));
             ClassTypeImplementingInterface.Publish<ITrimEditorModel>(typeof(Braveren.NGStudio.EditorComponents.MovieEditorComponents.TrimEditorModel));
+            ClassTypeImplementingInterface.Publish<IPreviewMediaPlayerModel>(typeof(Braveren.NGStudio.EditorComponents.MovieEditorComponents.PreviewMediaPlayerModel));
+
+            // The clip control registers add their factories to this register; the track panels
+            // create their clip controls through it.
+            PublicInterface.Publish<IClipControlRegister>(new ClipControlRegister());
 
             // Factories are offered to the model-view manager, which picks one through each
             // factory's GetRanking for a given model and hint.
             ModelViewManager.RegisterView(new Braveren.NGStudio.EditorComponents.MovieEditorComponents.GenericPreviewFactory());
 
             ModelViewManager.RegisterView(new Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineViewFactory());
+            ModelViewManager.RegisterView(new Braveren.NGStudio.EditorComponents.MovieEditorComponents.TrackHeaderViewFactory());
             ModelViewManager.RegisterView(new Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineToolBarViewFactory());
             ModelViewManager.RegisterView(new Braveren.NGStudio.EditorComponents.MovieEditorComponents.NavigatorViewFactory());
             ModelViewManager.RegisterView(new Braveren.NGStudio.EditorComponents.MovieEditorComponents.NavigatorScrollerViewFactory());

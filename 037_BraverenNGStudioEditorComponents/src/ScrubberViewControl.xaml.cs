@@ -12,14 +12,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     {
         #region Dependency Properties
         public static readonly DependencyProperty ScrubberTypeProperty =
-            DependencyProperty.Register("ScrubberType", typeof(ScrubberView), typeof(ScrubberViewControl), new PropertyMetadata(ScrubberView.NormalBubble));
+            DependencyProperty.Register("ScrubberType", typeof(Braveren.AppFramework.WPF.ScrubberView), typeof(ScrubberViewControl), new PropertyMetadata(Braveren.AppFramework.WPF.ScrubberView.Base));
         #endregion
 
         #region Property Methods
 
-        public ScrubberView ScrubberType
+        public Braveren.AppFramework.WPF.ScrubberView ScrubberType
         {
-            get { return (ScrubberView)GetValue(ScrubberTypeProperty); }
+            get { return (Braveren.AppFramework.WPF.ScrubberView)GetValue(ScrubberTypeProperty); }
             set { SetValue(ScrubberTypeProperty, value); }
         }
         #endregion

@@ -13,7 +13,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             return new ScrubberView(model)
             {
-                ScrubberType = (string)hint.config == "ScrubberViewNoBubble" ? ScrubberView.NoBubble : ScrubberView.NormalBubble
+                ScrubberType = (string)hint.config == "ScrubberViewNoBubble" ? Braveren.AppFramework.WPF.ScrubberView.Simple : Braveren.AppFramework.WPF.ScrubberView.Base
             };
         }
 

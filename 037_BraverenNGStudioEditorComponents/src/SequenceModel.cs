@@ -95,7 +95,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             else
                 _maxAllowedTracks = 3;
 
-            ScrollState = ViewChangeStates.None;
+            ScrollState = ViewChangeStates.notspecified;
             IsListenToSimulation = true;
         }
 
@@ -119,7 +119,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         public IEditActionResult DoEditAction(EditActions action)
         {
-            return DoEditAction(action, EditActionType.Do);
+            return DoEditAction(action, EditActionType.doIt);
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 PreviewDoEditAction(action, actionType);
 
             // Hide simulation parts if there is a cancel command
-            if (actionType == EditActionType.Cancel && IsSimulationMode)
+            if (actionType == EditActionType.cancel && IsSimulationMode)
             {
                 CancelSimulation();
             }
@@ -143,7 +143,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // Cancel simulation if inital simulation wasn't valid
             // this happens if we try something that is not possible and shows an error message
-            if (actionType == EditActionType.Simulate && IsSimulationMode)
+            if (actionType == EditActionType.simulateIt && IsSimulationMode)
                 if (!result.CanDo)
                     CancelSimulation();
 
@@ -168,7 +168,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         public IEditActionResult CanDoEditAction(EditActions action)
         {
-            return CanDoEditAction(action, EditActionType.Do);
+            return CanDoEditAction(action, EditActionType.doIt);
         }
 
         public IEditActionResult CanDoEditAction(EditActions action, EditActionType actionType, EditActionParameterBase parameter)
@@ -183,7 +183,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         public IEditActionResult DoEditActionHandleErrors(EditActions action)
         {
-            return DoEditActionHandleErrors(action, EditActionType.Do);
+            return DoEditActionHandleErrors(action, EditActionType.doIt);
         }
 
         public IEditActionResult DoEditActionHandleErrors(EditActions action, EditActionType actionType)
@@ -197,10 +197,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // Only a failed Do is handled here; failed Simulate or Cancel results are returned
             // untouched. The Cancel goes out before the error is processed, so the simulation is
             // hidden before the error is shown.
-            if (!result.CanDo && actionType == EditActionType.Do)
+            if (!result.CanDo && actionType == EditActionType.doIt)
             {
                 // to cancel simulation mode we send a cancel for this command
-                DoEditAction(action, EditActionType.Cancel, parameter);
+                DoEditAction(action, EditActionType.cancel, parameter);
                 result.GetProcessor().ProcessError();
             }
 
@@ -479,7 +479,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 }
                 switch (info.ChangeType)
                 {
-                    case ObjectChangeType.Changed:
+                    case ObjectChangeType.Modified:
                         if(UpdateGetVideoFormat())
                             PostDocumentChangedAction(RefreshView);
                         break;
@@ -502,8 +502,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             switch (changeInfo.ChangeType)
             {
-                case ListElementChangeType.ElementRemoved:
-                case ListElementChangeType.TrimmedEdit:
+                case ListElementChangeType.Removed:
+                case ListElementChangeType.Modified:
                 {
                     if (changeInfo.ChildListChanges != null)
                     {
@@ -512,9 +512,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     }
                     break;
                 }
-                case ListElementChangeType.ElementMoved:
-                case ListElementChangeType.TrackLockChanged:
-                case ListElementChangeType.ElementAdded:
+                case ListElementChangeType.Moved:
+                case ListElementChangeType.MovedModified:
+                case ListElementChangeType.Added:
                     return true;
             }
 
@@ -750,7 +750,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (Sequence == null || Document == null)
                     return;
 
-                var changeType = (changedArgs != null) ? changedArgs.ChangeType : DocumentChangeType.Changed;
+                var changeType = (changedArgs != null) ? changedArgs.ChangeType : DocumentChangeType.Modified;
 
                 // When not listening to simulations, simulation changes are ignored completely:
                 // the document is not refreshed and no events are raised.
@@ -758,8 +758,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     switch (changeType)
                     {
-                        case DocumentChangeType.Simulation:
-                        case DocumentChangeType.StartSimulation:
+                        case DocumentChangeType.Modifed_Simulate:
+                        case DocumentChangeType.Simulate_Start:
                             return;
                     }
                 }
@@ -786,8 +786,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             switch (changeType)
             {
-                case DocumentChangeType.Simulation:
-                case DocumentChangeType.StartSimulation:
+                case DocumentChangeType.Modifed_Simulate:
+                case DocumentChangeType.Simulate_Start:
                     IsDocumentSimulating = true;
                     break;
                 default:
@@ -842,23 +842,23 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             switch (changeType)
             {
-                case DocumentChangeType.StartSimulation:
-                    viewChangeState = ViewChangeStates.Refresh | ViewChangeStates.Simulate;
+                case DocumentChangeType.Simulate_Start:
+                    viewChangeState = ViewChangeStates.refreshall | ViewChangeStates.documentSimulating;
                     break;
-                case DocumentChangeType.Simulation:
-                    viewChangeState = ViewChangeStates.Simulate;
+                case DocumentChangeType.Modifed_Simulate:
+                    viewChangeState = ViewChangeStates.documentSimulating;
                     break;
-                case DocumentChangeType.Undo:
-                    viewChangeState = ViewChangeStates.Undo;
+                case DocumentChangeType.UndoRedo:
+                    viewChangeState = ViewChangeStates.document;
                     break;
                 default:
-                    viewChangeState = ViewChangeStates.Refresh;
+                    viewChangeState = ViewChangeStates.refreshall;
                     break;
             }
 
             // Views are refreshed only when something changed, or for InvalidateAll and Undo,
             // which can arrive with an empty change list.
-            if (changedInfos.Count > 0 || changeType == DocumentChangeType.InvalidateAll || changeType == DocumentChangeType.Undo)
+            if (changedInfos.Count > 0 || changeType == DocumentChangeType.Modified || changeType == DocumentChangeType.UndoRedo)
             {
                 OnRefreshView(changedInfos, viewChangeState, bForceRefresh);
                 OnGlobalRefreshView(changedInfos, viewChangeState, bForceRefresh);
@@ -912,8 +912,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         public void RefreshView()
         {
-            OnRefreshView(null, ViewChangeStates.Simulate | ViewChangeStates.Undo | ViewChangeStates.Scroll, false);
-            OnGlobalRefreshView(null, ViewChangeStates.Simulate | ViewChangeStates.Undo | ViewChangeStates.Scroll, false);
+            OnRefreshView(null, ViewChangeStates.documentSimulating | ViewChangeStates.document | ViewChangeStates.scrolling, false);
+            OnGlobalRefreshView(null, ViewChangeStates.documentSimulating | ViewChangeStates.document | ViewChangeStates.scrolling, false);
         }
 
         public virtual void OnRefreshView(IList<ObjectChangedInfo> changeInfos, ViewChangeStates viewChangeState, bool bForceRefresh)
@@ -1415,7 +1415,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     OnTrackStructureUpdate();
                     UpdateSequenceStartEnd();
                     OnSequenceMetaDataRestore();
-                    OnRefreshView(null, ViewChangeStates.Refresh, false);
+                    OnRefreshView(null, ViewChangeStates.refreshall, false);
 
                     this.OnPropertyChanged("Sequence");
                 }

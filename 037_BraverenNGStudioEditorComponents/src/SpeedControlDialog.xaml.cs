@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.EditorRuntime;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -50,7 +49,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // The speed effect is applied as a Real edit before the dialog closes; Cancel applies
             // nothing from here.
-            speedControl.ApplySpeedEffect(EditActionType.Real);
+            speedControl.ApplySpeedEffect(EditActionType.doIt);
             this.DialogResult = true;
         }
 

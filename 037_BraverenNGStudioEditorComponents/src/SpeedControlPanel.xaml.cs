@@ -203,14 +203,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			{
 				// The speed flag is set only for Set and is cleared by any other action type.
 				// CancelSimulations later cancels it through SetSpeed.
-				_setSpeedInSimulation = editaction == EditActionType.Set;
+				_setSpeedInSimulation = editaction == EditActionType.simulateIt;
 
 				// For example, 250 percent becomes 2.5, or -2.5 when reverse is checked. The
 				// reverse flag is also sent on its own.
 				double speed = this.SliderSpeedValue / 100;
 				if (this.cbReverse.IsChecked == true)
 					speed = -speed;
-				this.SequenceModel.DoEditAction(EditActions.ApplySpeedEffect, editaction, new EditActionParameterApplySpeedEffect((uint)this.ClipIndex, (uint)this.TrackIndex, GetAnchorPosition(), speed, speedMode, this.cbReverse.IsChecked == true, this.cbSmoothMotion.IsChecked == true, this.cbHoldPitch.IsChecked == true));
+				this.SequenceModel.DoEditAction(EditActions.clipApplySpeedEffect, editaction, new EditActionParameterApplySpeedEffect((uint)this.ClipIndex, (uint)this.TrackIndex, GetAnchorPosition(), speed, speedMode, this.cbReverse.IsChecked == true, this.cbSmoothMotion.IsChecked == true, this.cbHoldPitch.IsChecked == true));
 			}
 		}
 		
@@ -222,12 +222,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				// value.
 				if (this.rbConstant.IsChecked == true)
 				{
-					_setSpeedInSimulation = editaction == EditActionType.Set;
+					_setSpeedInSimulation = editaction == EditActionType.simulateIt;
 
 					double speed = this.SliderSpeedValue / 100;
 					if (this.cbReverse.IsChecked == true)
 						speed = -speed;
-					this.SequenceModel.DoEditAction(EditActions.SetSpeed, editaction, new EditActionParameterSetSpeed((uint) this.ClipIndex, (uint) this.TrackIndex, speed, GetAnchorPosition()));
+					this.SequenceModel.DoEditAction(EditActions.clipSetSpeed, editaction, new EditActionParameterSetSpeed((uint) this.ClipIndex, (uint) this.TrackIndex, speed, GetAnchorPosition()));
 				}
 			}
 		}
@@ -238,8 +238,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
 			if (this.SequenceModel != null && this.Sequence != null)
 			{
-				_setModeInSiumation = editaction == EditActionType.Set;
-				this.SequenceModel.DoEditAction(EditActions.SetSpeedMode, editaction, new EditActionParameterSetSpeedMode((uint) this.ClipIndex, (uint) this.TrackIndex, speedMode));
+				_setModeInSiumation = editaction == EditActionType.simulateIt;
+				this.SequenceModel.DoEditAction(EditActions.clipSetSpeedMode, editaction, new EditActionParameterSetSpeedMode((uint) this.ClipIndex, (uint) this.TrackIndex, speedMode));
 			}
 		}
 
@@ -247,8 +247,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		{
 			if (this.SequenceModel != null && this.Sequence != null)
 			{
-				_setOptionsInSimulation = editaction == EditActionType.Set;
-				this.SequenceModel.DoEditAction(EditActions.SetSpeedOptions, editaction, new EditActionParameterSetSpeedOptions((uint) this.ClipIndex, (uint) this.TrackIndex, this.cbReverse.IsChecked == true, this.cbSmoothMotion.IsChecked == true, this.cbHoldPitch.IsChecked == true));
+				_setOptionsInSimulation = editaction == EditActionType.simulateIt;
+				this.SequenceModel.DoEditAction(EditActions.clipSetSpeedOptions, editaction, new EditActionParameterSetSpeedOptions((uint) this.ClipIndex, (uint) this.TrackIndex, this.cbReverse.IsChecked == true, this.cbSmoothMotion.IsChecked == true, this.cbHoldPitch.IsChecked == true));
 			}
 		}
 
@@ -259,11 +259,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		public void CancelSimulations()
 		{
 			if (_setSpeedInSimulation)
-				SetSpeed(EditActionType.CancelSimulation);
+				SetSpeed(EditActionType.cancel);
 			if (_setModeInSiumation)
-				SetMode(EditActionType.CancelSimulation);
+				SetMode(EditActionType.cancel);
 			if (_setOptionsInSimulation)
-				SetOptions(EditActionType.CancelSimulation);
+				SetOptions(EditActionType.cancel);
 		}
 
 		public void DeleteSpeed()
@@ -271,7 +271,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			// This runs at once with Do, not as a simulation, so no flag is recorded and
 			// CancelSimulations cannot undo it.
 			if (this.SequenceModel != null && this.Sequence != null)
-				this.SequenceModel.DoEditAction(EditActions.Unapply, EditActionType.Do, new EditActionParameterTrackClipIndex((uint)this.ClipIndex, (uint)this.TrackIndex));
+				this.SequenceModel.DoEditAction(EditActions.clipSpeedDelete, EditActionType.doIt, new EditActionParameterTrackClipIndex((uint)this.ClipIndex, (uint)this.TrackIndex));
 		}
 
 		public void Reset()
@@ -329,10 +329,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			rbStretch.IsChecked = (speedMode == SpeedMode.Stretch);
 			// Hold pitch also shows as checked when the clip has no speed mode, which matches the
 			// Reset default.
-			this.cbHoldPitch.IsChecked = (((int)speedOptions & (int)SpeedOptions.Frames) > 0 || speedMode == SpeedMode.None);
+			this.cbHoldPitch.IsChecked = (((int)speedOptions & (int)SpeedOptions.HoldPitch) > 0 || speedMode == SpeedMode.None);
 
 			this.cbReverse.IsChecked = (speed < 0);
-			this.cbSmoothMotion.IsChecked = (((int)speedOptions & (int)SpeedOptions.Interpolation) > 0);
+			this.cbSmoothMotion.IsChecked = (((int)speedOptions & (int)SpeedOptions.Smooth) > 0);
 		}
 		#endregion // Update public method
 	}

@@ -1,7 +1,6 @@
 using System.Linq;
 
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.AmaEditMgmt;
 using Braveren.NGStudio.Api;
 using System.Windows;
 

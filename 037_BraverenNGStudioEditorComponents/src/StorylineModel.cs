@@ -5,16 +5,13 @@ using System.Windows.Input;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.EditorComponents.EditorComponentsUtil;
+using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.ElromexTools;
-using Braveren.NGStudio.MediaManager;
-using Braveren.ResourceAccess;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
 using Braveren.TaltaNia.Commands;
 using Braveren.TaltaNia.Commands.Sequence;
-using Braveren.TaltaNia.Debug;
-using Braveren.TaltaNia.Tracks;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -256,7 +253,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             ObjectChangeType type = info.ChangeType;
 
-            if (type == ObjectChangeType.Changed &&
+            if (type == ObjectChangeType.Modified &&
                 UpdateGetVideoFormat())
             {
                 PostDocumentChangedAction(RefreshView);
@@ -282,7 +279,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // An undo that reports no changed objects still refreshes everything and forces a view
             // refresh, because nothing else would trigger it.
-            if (changeType == DocumentChangeType.Undo)
+            if (changeType == DocumentChangeType.UndoRedo)
             {
                 if (changedInfos == null || changedInfos.Count == 0)
                 {
@@ -469,7 +466,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void UpdateOnSelectionChanged(SelectionType selectionType, uint trackIndex, MTime position)
         {
-            if (selectionType == SelectionType.SetSelection && trackIndex == TrackIndex)
+            if (selectionType == SelectionType.Exclusive && trackIndex == TrackIndex)
             {
                 MoveView(position, true);
             }
@@ -558,26 +555,26 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 bool isStaticTrimMode = Sequence.IsTrimMode() && !_projectSettings.IsDynamicTrimMode;
                 switch (_smartEditingMode)
                 {
-                    case SmartButtonModes.NormalMode:
+                    case SmartButtonModes.Insert:
                         if (!isStaticTrimMode)
                         {
                             return SequenceEditMode.Ripple;
                         }
-                        return SequenceEditMode.Trim;
+                        return SequenceEditMode.Ripple_Trim;
                        
-                    case SmartButtonModes.FitToFillMode:
+                    case SmartButtonModes.SmartEditing:
                         if (!isStaticTrimMode)
                         {
-                            return SequenceEditMode.FitToFill;
+                            return SequenceEditMode.Smart;
                         }
-                        return SequenceEditMode.StaticTrim;
+                        return SequenceEditMode.Smart_Trim;
                         
-                    case SmartButtonModes.OverwriteMode:
+                    case SmartButtonModes.Overwrite:
                         if (!isStaticTrimMode)
                         {
                             return SequenceEditMode.Overwrite;
                         }
-                        return SequenceEditMode.StaticOwr;
+                        return SequenceEditMode.Overwrite_Trim;
                       
                     default:
                         return SequenceEditMode.Ripple;
@@ -934,7 +931,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             MoveView(GetFirstSelectedClipStart(TrackIndex), true);
             if (SelectionChanged != null)
             {
-                SelectionChanged(SelectionType.SetSelection, TrackIndex, GetFirstSelectedClipStart(TrackIndex));
+                SelectionChanged(SelectionType.Exclusive, TrackIndex, GetFirstSelectedClipStart(TrackIndex));
             }
             if (FocusChanged != null)
             {
@@ -1051,7 +1048,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             DebugLog.Traceln(DL.StorylineUser, DL.StorylineModel,
                               "DoDragDrop. DropZoneInfo: ActionType={0}, InsertIndex={1}, IsReplaceMode={2}",
                               actionType, dropInfo.StorylineClipIndex, dropInfo.IsTryToReplace);
-            EditActions actionID = EditActions.None;
+            EditActions actionID = EditActions.doNothing;
             EditActionParameterBase dropParameter;
             bool bReplace = false;
             switch (_dragDropAction)
@@ -1066,7 +1063,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     // back to a plain insert when replace cannot be done there.
                     bReplace = KeyboardModeShift || dropInfo.IsTryToReplace;
                     dropParameter = new EditActionStorylineSourceInsertParameter(dropInfo.StorylineClipIndex, dataObject, bReplace, true );
-                    if (bReplace && !KeyboardModeShift && !CanDoEditAction(actionID, EditActionType.DoIt, dropParameter).CanDo)
+                    if (bReplace && !KeyboardModeShift && !CanDoEditAction(actionID, EditActionType.doIt, dropParameter).CanDo)
                     {
                         bReplace = false;
                         dropParameter = new EditActionStorylineSourceInsertParameter(dropInfo.StorylineClipIndex, dataObject, bReplace, true);
@@ -1083,7 +1080,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // A repeated hover over the same drop zone is skipped, so the simulated command is not
             // re-run on every mouse move.
-            if (actionType == EditActionType.Hover && dropInfo.Equals(_lastDropInfo))
+            if (actionType == EditActionType.simulateIt && dropInfo.Equals(_lastDropInfo))
             {
                 //skip the same
                 return;
@@ -1101,8 +1098,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // are all reset.
             switch (actionType)
             {
-                case EditActionType.DoIt:
-                case EditActionType.Undo:
+                case EditActionType.doIt:
+                case EditActionType.cancel:
                     IsDragDropMode = false;
                     IsReplaceMode = false;
                     _lastDropInfo = StorylineDropZoneInfo.Invalid;
@@ -1145,7 +1142,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             switch (action)
             {
-                case EditActions.StorylineSetFocus:
+                case EditActions.SetFocus:
                     return DoStorylineSetFocus(actionType, parameter, testOnly);
                 case EditActions.StorylineAddFilter:
                     return DoStorylineAddFilter(actionType, parameter, testOnly);
@@ -1155,7 +1152,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     return DoStorylineSelectionMove(actionType, parameter, testOnly);
                 case EditActions.StorylineSourceInsert:
                     return DoStorylineSourceInsert(actionType, parameter, testOnly);
-                case EditActions.StorylineClearSelection:
+                case EditActions.clearClipSelection:
                     return DoStorylineClearSelection(actionType, parameter, testOnly);
                 case EditActions.StorylineCut:
                     return DoStorylineCut(actionType, testOnly);
@@ -1199,7 +1196,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private IEditActionResult DoStorylineAddFilter(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.Undo)
+            if (actionType == EditActionType.cancel)
             {
                 if (!testOnly)
                 {
@@ -1265,20 +1262,20 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                             command.AddInsertInfo(dbObject.Record.Guid);
                         }
                     }
-                    result.CanDo = ExecuteCommand(command, actionType == EditActionType.Hover, testOnly);
+                    result.CanDo = ExecuteCommand(command, actionType == EditActionType.simulateIt, testOnly);
                 }
             }
 
             if (!testOnly)
             {
-                IsInsertAllowed = result.CanDo && actionType == EditActionType.Hover;
+                IsInsertAllowed = result.CanDo && actionType == EditActionType.simulateIt;
             }
             return result;
         }
 
         private IEditActionResult DoStorylineSetFocus(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.Undo)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -1291,9 +1288,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetEditMode(EditMode);
             cmd.TrackIndex = clipIndex.TrackIndex;
             cmd.ClipIndex = StorylineIndexToClipIndex(clipIndex.ClipIndex);
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Hover, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
 
-            if (result.CanDo && actionType == EditActionType.DoIt  && !testOnly && FocusChanged != null)
+            if (result.CanDo && actionType == EditActionType.doIt  && !testOnly && FocusChanged != null)
             {
                 FocusChanged(StorylineIndexToClipIndex(clipIndex.ClipIndex));
             }   
@@ -1302,7 +1299,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         
         private IEditActionResult DoStorylineSelectionSet(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.Undo)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -1333,8 +1330,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
 
             cmd.SelectType = selectionParameter.SelectionType;
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Hover, testOnly);
-            if (result.CanDo && actionType == EditActionType.DoIt && !testOnly)
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
+            if (result.CanDo && actionType == EditActionType.doIt && !testOnly)
             {
                 if (bFocusOnOneClip)
                 {
@@ -1372,7 +1369,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private IEditActionResult DoStorylineSourceInsert(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.Undo)
+            if (actionType == EditActionType.cancel)
             {
                 if (!testOnly)
                 {
@@ -1496,7 +1493,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         {
                             // A sub-record that contains scenes is inserted as a scene: its parent
                             // record id plus the sub-id path.
-                            if (dbObject.Record is DbSubRecord && ((dbObject.Record.StatusFlags & DbObjectFlags.ContainsScenes) == DbObjectFlags.ContainsScenes))
+                            if (dbObject.Record is DbSubRecord && ((dbObject.Record.StatusFlags & DbRecordStatusFlags.Scene) == DbRecordStatusFlags.Scene))
                             {
                                 DbSubRecord subRecord = (DbSubRecord)dbObject.Record;
                                 uint[] path = new uint[subRecord.SubIdPath.Length];
@@ -1504,7 +1501,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                                 {
                                     path[i] = (uint)subRecord.SubIdPath[i];
                                 }
-                                info = new Braveren.TaltaNia.Commands.Sequence.SceneInsertInfo(subRecord.SuperRecordId, path, markIn, markOut - markIn);
+                                info = new SceneInsertInfo(subRecord.SuperRecordId, path, markIn, markOut - markIn);
                             }
                             else
                             {
@@ -1528,11 +1525,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
 
             // Runs the command only if no earlier step cleared IsInsertAllowed.
-            result.CanDo = IsInsertAllowed ? ExecuteCommand(command, actionType == EditActionType.Hover, testOnly) : false;
+            result.CanDo = IsInsertAllowed ? ExecuteCommand(command, actionType == EditActionType.simulateIt, testOnly) : false;
             
             if (!testOnly)
             {
-                IsInsertAllowed = result.CanDo && actionType == EditActionType.Hover;
+                IsInsertAllowed = result.CanDo && actionType == EditActionType.simulateIt;
             }
 
             return result;
@@ -1540,7 +1537,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private IEditActionResult DoStorylineSelectionMove(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.Undo)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -1567,7 +1564,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.DestGridIndex = moveParameter.DestinationStorylineIndex;
             // Holding Ctrl while dropping copies the selection instead of moving it.
             cmd.Copy = KeyboardModeControl;
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Hover, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             if (!testOnly)
             {
                 IsInsertAllowed = result.CanDo;
@@ -1577,7 +1574,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private IEditActionResult DoStorylineClearSelection(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.Undo)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -1586,7 +1583,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             var clearSequenceSelectionCommand = CreateCommand<ISequenceSelectionClearCommand>();
             clearSequenceSelectionCommand.SetSequence(Sequence.ObjectId);
             clearSequenceSelectionCommand.SetEditMode(EditMode);
-            result.CanDo = ExecuteCommand(clearSequenceSelectionCommand, actionType == EditActionType.Hover, testOnly);
+            result.CanDo = ExecuteCommand(clearSequenceSelectionCommand, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
 
@@ -1596,24 +1593,24 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private IEditActionResult DoStorylineCut(EditActionType actionType, bool testOnly)
         {
-            if (actionType == EditActionType.Undo)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
 
-            IEditActionResult result = ExecuteEditAction(EditActions.StorylineCopy, EditActionType.DoIt, null, testOnly);
+            IEditActionResult result = ExecuteEditAction(EditActions.StorylineCopy, EditActionType.doIt, null, testOnly);
             if (!result.CanDo)
             {
                 return result;
             }
 
-            return ExecuteEditAction(EditActions.DeleteSelection, EditActionType.DoIt, null, testOnly);
+            return ExecuteEditAction(EditActions.clipDelete, EditActionType.doIt, null, testOnly);
                
         }
 
         private IEditActionResult DoStorylineCopy(EditActionType actionType, bool testOnly)
         {
-            if (actionType == EditActionType.Undo)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -1641,7 +1638,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         
         private IEditActionResult DoStorylinePaste(EditActionType actionType, bool testOnly)
         {
-            if (actionType == EditActionType.Undo)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -1666,7 +1663,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             command.Clipboard = clipboard;
             // Paste inserts at the current scrubber time.
             command.Position = ScrubberTime;
-            result.CanDo = ExecuteCommand(command, actionType == EditActionType.Hover, testOnly);
+            result.CanDo = ExecuteCommand(command, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
         #endregion end of private methods
@@ -1680,7 +1677,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ExecuteClearSelection(object parameter)
         {
-            DoEditAction(EditActions.StorylineClearSelection, EditActionType.DoIt);
+            DoEditAction(EditActions.clearClipSelection, EditActionType.doIt);
         }
         #endregion
 
@@ -1697,7 +1694,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 return;
             }
-            DoEditAction(EditActions.StorylineSelectionSet, EditActionType.DoIt, new EditActionStorylineSelectionSetParameter(0, ClipsCount - 1));
+            DoEditAction(EditActions.StorylineSelectionSet, EditActionType.doIt, new EditActionStorylineSelectionSetParameter(0, ClipsCount - 1));
         }
         #endregion
 
@@ -1710,7 +1707,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ExecuteDeleteSelection(object parameter)
         {
-            DoEditAction(EditActions.DeleteSelection);
+            DoEditAction(EditActions.clipDelete);
         }
         #endregion
 
@@ -1782,7 +1779,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // the selection, and a plain key replaces the selection.
             if (KeyboardModeControl)
             {
-                DoEditAction(EditActions.StorylineSetFocus, EditActionType.DoIt, new EditActionParameterTrackClipIndex(focusStorylineIndex, TrackIndex));
+                DoEditAction(EditActions.SetFocus, EditActionType.doIt, new EditActionParameterTrackClipIndex(focusStorylineIndex, TrackIndex));
                 return;
             }
 
@@ -1790,19 +1787,19 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             uint selectEndIndex;
             if (KeyboardModeShift)
             {
-                selectionType = SelectionType.AddToSelection;
+                selectionType = SelectionType.Extend;
                 selectStartIndex = focusStorylineIndex;
                 selectEndIndex = focusStorylineIndex;
             }
             else
             {
-                selectionType = SelectionType.SetSelection;
+                selectionType = SelectionType.Exclusive;
                 selectStartIndex = focusStorylineIndex;
                 selectEndIndex = focusStorylineIndex;
             }
 
             DebugLog.Trace(DL.StorylineUser, DL.StorylineNavigation, "selectStartIndex={0}, selectEndIndex={1}\n", selectStartIndex, selectEndIndex);
-            DoEditAction(EditActions.StorylineSelectionSet, EditActionType.DoIt, 
+            DoEditAction(EditActions.StorylineSelectionSet, EditActionType.doIt, 
                          new EditActionStorylineSelectionSetParameter(selectStartIndex, selectEndIndex, focusStorylineIndex, selectionType));
         }
         #endregion
@@ -1816,8 +1813,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ExecuteToggleFocusedClipSelection(object parameter)
         {
-            DoEditAction(EditActions.StorylineSelectionSet, EditActionType.DoIt,
-                         new EditActionStorylineSelectionSetParameter(_focusedIndex, _focusedIndex, FocusedIndex, SelectionType.ToggleSelection));
+            DoEditAction(EditActions.StorylineSelectionSet, EditActionType.doIt,
+                         new EditActionStorylineSelectionSetParameter(_focusedIndex, _focusedIndex, FocusedIndex, SelectionType.Toggle));
         }
         #endregion
 

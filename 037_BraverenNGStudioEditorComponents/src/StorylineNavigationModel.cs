@@ -1,11 +1,8 @@
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
-using Braveren.NGStudio.EditorComponents.EditCommands;
 using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.EditorComponents.Util.AggregatorEvents;
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.AssetDatabase;
-using Braveren.TaltaNia.MediaManager;
 using System;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
@@ -19,7 +16,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public StorylineNavigationModel()
             : base()
         {
-            this.SmartEditingMode = SmartButtonModes.Smart_EditMode; //smart mode per default in this timeline
+            this.SmartEditingMode = SmartButtonModes.SmartEditing; //smart mode per default in this timeline
             this.IsListenToSimulation = false;  // simulation not allowed here
             this.IsDragDropAllowed = false;
             this.IsActive = true;
@@ -47,7 +44,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             switch ((int)action)
             {
-                case (int)EditActions.Selection_Set:
+                case (int)EditActions.StorylineSelectionSet:
                 {
                     var selectionParam = parameter as EditActionStorylineSelectionSetParameter;
                     return (CheckSelectionValid(selectionParam) == true) ? base.OnCanEditAction(action, actionType, parameter) : EditActionResultBase.ErrorResult;
@@ -82,7 +79,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private bool CheckSelectionValid(EditActionStorylineSelectionSetParameter selectionParam)
         {
             // check start and end of selection is set
-            if (selectionParam.SelectionType != SelectionType.SelectionType_Track ||
+            if (selectionParam.SelectionType != SelectionType.Exclusive ||
                 selectionParam.StorylineStartIndex == uint.MaxValue ||
                 selectionParam.StorylineStartIndex != selectionParam.StorylineEndIndex)
             {

@@ -4,7 +4,6 @@ using System.Windows;
 using System.ComponentModel;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.EditorRuntime;
 using Braveren.TaltaNia;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
@@ -322,8 +321,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // position is in reference to the track
                 double p = (double)(timePosition - Track.GetRecIn(startClipIndex) + Track.GetMarkIn(startClipIndex));
 
-                TimelineModel.DoEditAction(EditActions.ViewKeyFrameListCommand,
-                    IsSimulationMode ? EditActionType.Preview : EditActionType.Real,
+                TimelineModel.DoEditAction(EditActions.panKeyFrame,
+                    IsSimulationMode ? EditActionType.simulateIt : EditActionType.doIt,
                     new EditActionParameterPanKeyFrame(
                         ViewKeyFrameListAction.SetFocus,
                         new MTime(p),
@@ -366,11 +365,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 // An edit on an existing keyframe during preview is a Preview action; adding a new
                 // key is always Real, so it stays as an undoable edit.
-                EditActionType editActionType = IsOverKeyFrame(timePosition) && IsSimulationMode ? EditActionType.Preview : EditActionType.Real;
+                EditActionType editActionType = IsOverKeyFrame(timePosition) && IsSimulationMode ? EditActionType.simulateIt : EditActionType.doIt;
                 // If a keyframe is already within a frame of this time, it is updated instead of a
                 // second one being added.
                 bool addKey = !IsOverKeyFrame(timePosition);
-                TimelineModel.DoEditAction(EditActions.ViewKeyFrameListCommand, editActionType, 
+                TimelineModel.DoEditAction(EditActions.panKeyFrame, editActionType, 
                     new EditActionParameterPanKeyFrame(
                         ViewKeyFrameListAction.AddKey,
                         new MTime(p),
@@ -404,8 +403,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     // The found keyframe's own position is used, not the requested time, so a
                     // delete within one frame of a key removes that exact key.
-                    TimelineModel.DoEditAction(EditActions.ViewKeyFrameListCommand,
-                        IsSimulationMode ? EditActionType.Preview : EditActionType.Real,
+                    TimelineModel.DoEditAction(EditActions.panKeyFrame,
+                        IsSimulationMode ? EditActionType.simulateIt : EditActionType.doIt,
                         new EditActionParameterPanKeyFrame(
                             ViewKeyFrameListAction.DeleteKey,
                             foundKeyFrame.Position,
@@ -432,8 +431,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 // Position and X/Y are zero because DeleteAllKeys clears the whole key list of the
                 // clip under the time.
-                TimelineModel.DoEditAction(EditActions.ViewKeyFrameListCommand, 
-                    IsSimulationMode ? EditActionType.Preview : EditActionType.Real,
+                TimelineModel.DoEditAction(EditActions.panKeyFrame, 
+                    IsSimulationMode ? EditActionType.simulateIt : EditActionType.doIt,
                     new EditActionParameterPanKeyFrame(
                         ViewKeyFrameListAction.DeleteAllKeys,
                         new MTime(0.0),

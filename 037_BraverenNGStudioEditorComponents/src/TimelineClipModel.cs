@@ -3,7 +3,6 @@ using System;
 using Braveren.AppFramework.WPF;
 
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.AmaEditMgmt;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -326,7 +325,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
       IsEffectAssigned = SequenceHelper.IsClipEffectAssigned(Track, ClipIndex);
       IsCorrectionsAssigned = SequenceHelper.IsClipCorrectionsAssigned(BaseClip);
       // Any speed mode other than SPEED_MODE_NONE counts as speed assigned.
-      IsSpeedAssigned = (Track.GetSpeedMode(ClipIndex) != Braveren.TaltaNia.SpeedMode.SPEED_MODE_NONE);
+      IsSpeedAssigned = (Track.GetSpeedMode(ClipIndex) != Braveren.TaltaNia.SpeedMode.None);
 
       LeftTransitionSource = Track.GetFadeIn(ClipIndex);
       RightTransitionSource = Track.GetFadeOut(ClipIndex);

@@ -303,7 +303,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private void ExecuteLockTrack(object parameter)
         {
             // The lock is applied to the main track only.
-            DoEditAction(EditActions.TrackLockUpdate, EditActionType.Normal, new EditActionParameterTrackIndex(Sequence.GetMainTrackIndex()));
+            DoEditAction(EditActions.trackIsProtectedToggle, EditActionType.doIt, new EditActionParameterTrackIndex(Sequence.GetMainTrackIndex()));
         }
 
         private bool CanExecuteLockTrack(object parameter)
@@ -325,16 +325,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             Pinnacle.SourceCategories sourceCategories = Sequence.GetTrackSourceCategories(mainTrackIndex);
             // Video is toggled while audio is kept: AudioVideo becomes Audio, Video becomes None,
             // Audio becomes AudioVideo, and None becomes Video.
-            if (sourceCategories == Pinnacle.SourceCategories.kSourceCategory_AudioVideo)
-                sourceCategories = Pinnacle.SourceCategories.kSourceCategory_Audio;
-            else if (sourceCategories == Pinnacle.SourceCategories.kSourceCategory_Video)
-                sourceCategories = Pinnacle.SourceCategories.kSourceCategory_None;
-            else if (sourceCategories == Pinnacle.SourceCategories.kSourceCategory_Audio)
-                sourceCategories = Pinnacle.SourceCategories.kSourceCategory_AudioVideo;
+            if (sourceCategories == Pinnacle.SourceCategories.AV)
+                sourceCategories = Pinnacle.SourceCategories.Audio;
+            else if (sourceCategories == Pinnacle.SourceCategories.Video)
+                sourceCategories = Pinnacle.SourceCategories.None;
+            else if (sourceCategories == Pinnacle.SourceCategories.Audio)
+                sourceCategories = Pinnacle.SourceCategories.AV;
             else // kSourceCategory_None
-                sourceCategories = Pinnacle.SourceCategories.kSourceCategory_Video;
+                sourceCategories = Pinnacle.SourceCategories.Video;
 
-            DoEditAction(EditActions.TrackSourceSet, EditActionType.Normal, new EditActionParameterTrackSourceSet(sourceCategories, mainTrackIndex));
+            DoEditAction(EditActions.trackSourceSet, EditActionType.doIt, new EditActionParameterTrackSourceSet(sourceCategories, mainTrackIndex));
         }
 
         public ICommand ToggleAudioCommand
@@ -348,16 +348,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             Pinnacle.SourceCategories sourceCategories = Sequence.GetTrackSourceCategories(mainTrackIndex);
             // Audio is toggled while video is kept: AudioVideo becomes Video, Audio becomes None,
             // Video becomes AudioVideo, and None becomes Audio.
-            if (sourceCategories == Pinnacle.SourceCategories.kSourceCategory_AudioVideo)
-                sourceCategories = Pinnacle.SourceCategories.kSourceCategory_Video;
-            else if (sourceCategories == Pinnacle.SourceCategories.kSourceCategory_Audio)
-                sourceCategories = Pinnacle.SourceCategories.kSourceCategory_None;
-            else if (sourceCategories == Pinnacle.SourceCategories.kSourceCategory_Video)
-                sourceCategories = Pinnacle.SourceCategories.kSourceCategory_AudioVideo;
+            if (sourceCategories == Pinnacle.SourceCategories.AV)
+                sourceCategories = Pinnacle.SourceCategories.Video;
+            else if (sourceCategories == Pinnacle.SourceCategories.Audio)
+                sourceCategories = Pinnacle.SourceCategories.None;
+            else if (sourceCategories == Pinnacle.SourceCategories.Video)
+                sourceCategories = Pinnacle.SourceCategories.AV;
             else // kSourceCategory_None
-                sourceCategories = Pinnacle.SourceCategories.kSourceCategory_Audio;
+                sourceCategories = Pinnacle.SourceCategories.Audio;
 
-            DoEditAction(EditActions.TrackSourceSet, EditActionType.Normal, new EditActionParameterTrackSourceSet(sourceCategories, mainTrackIndex));
+            DoEditAction(EditActions.trackSourceSet, EditActionType.doIt, new EditActionParameterTrackSourceSet(sourceCategories, mainTrackIndex));
         }
 
         public ICommand SelectAllCommand
@@ -367,7 +367,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ExecuteSelectAll(object parameter)
         {
-            OnEditAction(EditActions.SelectAllClips, EditActionType.Normal, null);
+            OnEditAction(EditActions.selectAllClips, EditActionType.doIt, null);
         }
 
         public ICommand ClearSelectionCommand
@@ -377,7 +377,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ExecuteClearSelection(object parameter)
         {
-            OnEditAction(EditActions.ClearSelection, EditActionType.Normal, null);
+            OnEditAction(EditActions.clearClipSelection, EditActionType.doIt, null);
         }
 
         public ICommand SliceCommand
@@ -387,7 +387,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ExecuteSlice(object parameter)
         {
-            OnEditAction(EditActions.ClipSlice, EditActionType.Normal, null);
+            OnEditAction(EditActions.slice, EditActionType.doIt, null);
         }
 
         public ICommand DeleteSelectedClipsCommand
@@ -397,7 +397,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ExecuteDeleteSelectedClips(object parameter)
         {
-            OnEditAction(EditActions.ClipDelete, EditActionType.Normal, null);
+            OnEditAction(EditActions.clipDelete, EditActionType.doIt, null);
         }
 
         public ICommand DisbandCommand
@@ -407,7 +407,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ExecuteDisband(object parameter)
         {
-            OnEditAction(EditActions.ClipDisband, EditActionType.Normal, null);
+            OnEditAction(EditActions.disband, EditActionType.doIt, null);
         }
 
         public ICommand ResolutionCommand
@@ -526,7 +526,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (paramBase != null)
                 {
                     // Only CanDo of the result is returned.
-                    return DoEditActionHandleErrors(EditActions.ClipInsert, EditActionType.Normal, paramBase).CanDo;
+                    return DoEditActionHandleErrors(EditActions.clipInsert, EditActionType.doIt, paramBase).CanDo;
                 }
             }
             return false;
@@ -673,7 +673,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ExecuteFitSequencetoWindow(object parameter)
         {
-            ScrollState = ViewChangeStates.Fit;
+            ScrollState = ViewChangeStates.zoomingEnd;
             VisibleStartTime = TimelineStart;
             // With an empty sequence (SequenceEnd of 0 or less), the full TimelineEnd is used as
             // the span.
@@ -721,11 +721,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // Either one alone selects one point, and both together cancel back to selecting
                 // all.
                 Pinnacle.TrimSelectType selectType = (ctlKeyDown ^ isDynamicMode) ?
-                    Pinnacle.TrimSelectType.TRIM_SELECT_ONE : Pinnacle.TrimSelectType.TRIM_SELECT_ALL;
+                    Pinnacle.TrimSelectType.Exclusive : Pinnacle.TrimSelectType.Add;
 
                 // uint.MaxValue is passed as the track argument to the trim-point setup at the
                 // scrubber time.
-                DoEditAction(EditActions.InOut, EditActionType.Normal, new EditActionParameterSetTrimPoint(this.ScrubberTime, uint.MaxValue, false, false, selectType));
+                DoEditAction(EditActions.setTrimPoint, EditActionType.doIt, new EditActionParameterSetTrimPoint(this.ScrubberTime, uint.MaxValue, false, false, selectType));
             }
             else
             {
@@ -733,7 +733,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // reading _isLeavingTrimMode during that call sees true, and it is cleared
                 // afterwards on a normal return.
                 _isLeavingTrimMode = true;
-                DoEditAction(EditActions.ExitTrimMode, EditActionType.Normal);
+                DoEditAction(EditActions.clearTrimPoints, EditActionType.doIt);
                 _isLeavingTrimMode = false;
             }
         }
@@ -758,7 +758,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 return;
             if (GetTrimPointsCount() > 0)
             {
-                DoEditAction(EditActions.Trim, EditActionType.Normal, new EditActionParameterTrim(-VideoFormat.FrameLength * 10, null, null, null, true));
+                DoEditAction(EditActions.clipTrim, EditActionType.doIt, new EditActionParameterTrim(-VideoFormat.FrameLength * 10, null, null, null, true));
             }
         }
 
@@ -773,7 +773,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 return;
             if (GetTrimPointsCount() > 0)
             {
-                DoEditAction(EditActions.Trim, EditActionType.Normal, new EditActionParameterTrim(VideoFormat.FrameLength * 10, null, null, null, true));
+                DoEditAction(EditActions.clipTrim, EditActionType.doIt, new EditActionParameterTrim(VideoFormat.FrameLength * 10, null, null, null, true));
             }
         }
 
@@ -793,7 +793,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
             if (GetTrimPointsCount() > 0)
             {
-                DoEditAction(EditActions.Trim, EditActionType.Normal, new EditActionParameterTrim(-VideoFormat.FrameLength, null, null, null, true));
+                DoEditAction(EditActions.clipTrim, EditActionType.doIt, new EditActionParameterTrim(-VideoFormat.FrameLength, null, null, null, true));
             }
         }
 
@@ -812,7 +812,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
             if (GetTrimPointsCount() > 0)
             {
-                DoEditAction(EditActions.Trim, EditActionType.Normal, new EditActionParameterTrim(VideoFormat.FrameLength, null, null, null, true));
+                DoEditAction(EditActions.clipTrim, EditActionType.doIt, new EditActionParameterTrim(VideoFormat.FrameLength, null, null, null, true));
             }
         }
 
@@ -829,7 +829,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if (GetTrimPointsCount() > 0)
                 {
-                    DoEditAction(EditActions.Trim, EditActionType.Normal, new EditActionParameterTrim(VideoFormat.FrameLength, null, null, null, true));
+                    DoEditAction(EditActions.clipTrim, EditActionType.doIt, new EditActionParameterTrim(VideoFormat.FrameLength, null, null, null, true));
                     ScrollView();
                 }
             }
@@ -855,7 +855,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if (GetTrimPointsCount() > 0)
                 {
-                    DoEditAction(EditActions.Trim, EditActionType.Normal, new EditActionParameterTrim(-VideoFormat.FrameLength, null, null, null, true));
+                    DoEditAction(EditActions.clipTrim, EditActionType.doIt, new EditActionParameterTrim(-VideoFormat.FrameLength, null, null, null, true));
                     ScrollView();
                 }
             }
@@ -880,7 +880,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if (GetTrimPointsCount() > 0)
                 {
-                    DoEditAction(EditActions.Trim, EditActionType.Normal, new EditActionParameterTrim(VideoFormat.FrameLength * 10, null, null, null, true));
+                    DoEditAction(EditActions.clipTrim, EditActionType.doIt, new EditActionParameterTrim(VideoFormat.FrameLength * 10, null, null, null, true));
                     ScrollView();
                 }
             }
@@ -904,7 +904,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if (GetTrimPointsCount() > 0)
                 {
-                    DoEditAction(EditActions.Trim, EditActionType.Normal, new EditActionParameterTrim(-VideoFormat.FrameLength * 10, null, null, null, true));
+                    DoEditAction(EditActions.clipTrim, EditActionType.doIt, new EditActionParameterTrim(-VideoFormat.FrameLength * 10, null, null, null, true));
                     ScrollView();
                 }
             }
@@ -925,7 +925,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private void ExecuteGotoNextEdit(object parameter)
         {
             // This searches the video tracks only. When no later edit exists, it jumps to the end.
-            Pinnacle.MTime time = Sequence.SnapToNonGap(new Pinnacle.MTime(ScrubberTime), Pinnacle.TrackSelector.kTrackSelector_Video,
+            Pinnacle.MTime time = Sequence.SnapToNonGap(new Pinnacle.MTime(ScrubberTime), Pinnacle.TrackSelector.MainTrack,
                     true);   // next edit
 
             if (time.IsAssigned)
@@ -952,7 +952,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // Unlike the edit commands, the gap jumps do not call MoveView. The view does not
             // follow the scrubber here.
-            Pinnacle.MTime time = Sequence.SnapToGap(new Pinnacle.MTime(ScrubberTime), Pinnacle.TrackSelector.kTrackSelector_Video, true);
+            Pinnacle.MTime time = Sequence.SnapToGap(new Pinnacle.MTime(ScrubberTime), Pinnacle.TrackSelector.MainTrack, true);
             if (time.IsAssigned)
             {
                 IsScrubbing = true;
@@ -973,7 +973,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private void ExecuteGotoPreviousEdit(object parameter)
         {
             // When no earlier edit exists, this jumps to home.
-            Pinnacle.MTime time = Sequence.SnapToNonGap(new Pinnacle.MTime(ScrubberTime), Pinnacle.TrackSelector.kTrackSelector_Video, false);
+            Pinnacle.MTime time = Sequence.SnapToNonGap(new Pinnacle.MTime(ScrubberTime), Pinnacle.TrackSelector.MainTrack, false);
             // previous edit
 
             if (time.IsAssigned)
@@ -996,7 +996,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ExecuteGotoPreviousGap(object parameter)
         {
-            Pinnacle.MTime time = Sequence.SnapToGap(new Pinnacle.MTime(ScrubberTime), Pinnacle.TrackSelector.kTrackSelector_Video, false);
+            Pinnacle.MTime time = Sequence.SnapToGap(new Pinnacle.MTime(ScrubberTime), Pinnacle.TrackSelector.MainTrack, false);
 
             if (time.IsAssigned)
             {

@@ -7,15 +7,12 @@ using System.Linq;
 using Braveren.NGStudio.Api;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.AppFramework.Services;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.Commands;
-using Braveren.TaltaNia.Commands.SequenceTracking;
 using Braveren.TaltaNia.Commands.Sequence;
 using Braveren.TaltaNia.AssetDb;
-using Braveren.TaltaNia.IO;
 using Braveren.NGStudio.ElromexTools;
-using Braveren.NGStudio.EditorComponents.EditorComponentsUtil;
+using Braveren.NGStudio.EditorComponents.Util;
 using ICommand = System.Windows.Input.ICommand;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
@@ -108,7 +105,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 // These only pass with a Test action type while trim mode is on. The bool chooses
                 // forward (true) or backward (false).
-                OnEditAction(EditActions.DoTabToEdit, EditActionType.Test, new EditActionParameterBool(true));
+                OnEditAction(EditActions.clipTrimNextMonitorPosition, EditActionType.doIt, new EditActionParameterBool(true));
             }
         }
         #endregion
@@ -122,7 +119,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if (IsTrimMode)
             {
-                OnEditAction(EditActions.DoTabToEdit, EditActionType.Test, new EditActionParameterBool(false));
+                OnEditAction(EditActions.clipTrimNextMonitorPosition, EditActionType.doIt, new EditActionParameterBool(false));
             }
         }
         #endregion
@@ -168,7 +165,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // This marks the change as a zoom and asks for notifications to be suppressed while
             // the range is recomputed.
-            ScrollState = ViewChangeStates.Zoom | ViewChangeStates.SuppressNotification;
+            ScrollState = ViewChangeStates.zooming | ViewChangeStates.notspecified;
 
             //the anchor is forced into [VisibleStartTime; VisibleStartTime+TimelineLength[
             //because the zoom calculations do not respect the anchor otherwise
@@ -348,7 +345,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private IEditActionResult DoEditAction_slice(EditActionType actionType, bool testOnly)
         {
             // The view action always succeeds without building a command, so the UI stays enabled.
-            if (actionType == EditActionType.ExecuteViewAction)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult; // We always want to enable buttons and menus
 
             IEditActionResult result = EditActionResultBase.ErrorResult;
@@ -360,7 +357,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             sliceTime = sliceTime.Align(VideoFormat.FrameLength); //Quantize
             sliceCmd.SetPosition(sliceTime);
 
-            result.CanDo = ExecuteCommand(sliceCmd, actionType == EditActionType.Execute, testOnly);
+            result.CanDo = ExecuteCommand(sliceCmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
         #endregion
@@ -381,7 +378,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Execute, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
         #endregion
@@ -398,7 +395,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private IEditActionResult DoEditAction_effectDelete(EditActionType actionType,
                                                             EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.ExecuteViewAction)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult; // We always want to enable buttons and menus
 
             IEditActionResult result = EditActionResultBase.ErrorResult;
@@ -406,7 +403,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             EditActionParameterEffectDelete effectDelParam = parameter as EditActionParameterEffectDelete;
             ResDebug.wPrintf(RD.User, RD.EditAction, "DoEditAction_effectDelete: actionType: " + actionType.ToString() + "\n");
 
-            IDeleteTrackEffectCommand cmd = CreateCommand<IDeleteTrackEffectCommand>();
+            IRemoveTrackEffectCommand cmd = CreateCommand<IRemoveTrackEffectCommand>();
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
             cmd.TrackIndex = effectDelParam.TrackIndex;
@@ -418,7 +415,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 cmd.ClipIndex = (uint)effectDelParam.ClipIndex;
             }
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Execute, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
         #endregion
@@ -427,7 +424,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private IEditActionResult DoEditAction_deleteAllCorrections(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.ExecuteViewAction)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult; // We always want to enable buttons and menus
 
             IEditActionResult result = EditActionResultBase.ErrorResult;
@@ -440,7 +437,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             IResetSourceCorrectionsCommand cmd = CreateCommand<IResetSourceCorrectionsCommand>();
             cmd.SourceId = track.GetClipId(param.ClipIndex);
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Execute, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
 
@@ -458,7 +455,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private IEditActionResult DoEditAction_effectAdd(EditActionType actionType, EditActionParameterBase parameter,
             bool testOnly)
         {
-            if (actionType == EditActionType.ExecuteViewAction)
+            if (actionType == EditActionType.cancel)
             {
                 // Entering the view action clears any leftover insert state, unless this is only a
                 // test.
@@ -475,7 +472,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             if (Sequence.IsTrackProtected(effectAddParam.TrackIndex))
             {
-                result = new EditActionMessageError(EditActionErrorTypes.LockedTrackError, EditActions.DoEffectDrop);
+                result = new EditActionMessageError(EditActionErrorTypes.LockedTrackError, EditActions.effectAdd);
             }
 
             bool bExecute = false;
@@ -553,14 +550,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 // In the Execute branch the command is run in test form, with execute false and
                 // test true. Every other type passes its own flags through.
-                if (actionType == EditActionType.Execute)
+                if (actionType == EditActionType.simulateIt)
                 {
                     result.CanDo = addTrackEffectCommand != null && ExecuteCommand(addTrackEffectCommand, false, true);
                 }
                 else
                 {
                     result.CanDo = addTrackEffectCommand != null &&
-                                   ExecuteCommand(addTrackEffectCommand, (actionType == EditActionType.Execute), testOnly);
+                                   ExecuteCommand(addTrackEffectCommand, (actionType == EditActionType.simulateIt), testOnly);
                 }
             }
 
@@ -568,7 +565,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // for an Execute carrying a drop time, and IsInsertAllowed also needs CanDo.
             if (!testOnly)
             {
-                IsInsertMode = !bExecute && (actionType == EditActionType.Execute);
+                IsInsertMode = !bExecute && (actionType == EditActionType.simulateIt);
                 IsInsertAllowed = IsInsertMode && result.CanDo;
             }
             return result;
@@ -578,7 +575,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #region Speed Effect
         private IEditActionResult DoEditAction_clipSpeedDelete(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.ExecuteViewAction)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult; // We always want to enable buttons and menus
 
             IEditActionResult result = EditActionResultBase.ErrorResult;
@@ -590,7 +587,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
             
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Execute, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
         #endregion
@@ -705,7 +702,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // gets the frame-aligned time.
             if (!testOnly)
             {
-                IsInsertMode = actionType == EditActionType.Execute;
+                IsInsertMode = actionType == EditActionType.simulateIt;
                 IsTransitionInsertMode = IsInsertMode;
                 IsScrubbing = true;
                 InsertScrubberTime = param.ToTime;
@@ -714,7 +711,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // Once a locked track has swapped in an error result, the command is not run at all.
             if (result.CanDo)
             {
-                result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Execute, testOnly);
+                result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             }
 
             if (!testOnly)
@@ -722,15 +719,15 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 IsInsertAllowed = result.CanDo;
                 // The callback gets the record Id only during a Test pass whose insert is allowed,
                 // and only outside testOnly.
-                if (actionType == EditActionType.Test)
+                if (actionType == EditActionType.doIt)
                 {
-                    if (IsInsertAllowed && ap != null)
-                        ap.Invoke(fxRecord.Id);
+                    if (IsInsertAllowed && TransitionInserted != null)
+                        TransitionInserted.Invoke(fxRecord.Id);
                 }
 
                 // Only Execute keeps IsInsertAllowed and scrubbing set after this call. Test and
                 // view passes reset them before returning.
-                if (actionType != EditActionType.Execute)
+                if (actionType != EditActionType.simulateIt)
                 {
                     IsInsertAllowed = false;
                     IsScrubbing = false;

@@ -4,12 +4,10 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.ElromexTools;
-using Braveren.NGStudio.EditorComponentsUtil.IEditCommandFeature;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
 using Braveren.TaltaNia.Commands;
 using Braveren.TaltaNia.Commands.Sequence;
-using Braveren.TaltaNia.Media;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 
@@ -27,7 +25,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             IEditActionResult result = EditActionResultBase.SuccessResult;
 
-            if (actionType == EditActionType.Undo)
+            if (actionType == EditActionType.cancel)
             {
                 if (!testOnly)
                 {
@@ -150,7 +148,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                             // returns at once. The remaining items in the list are not processed.
                             return DoEditAction_transitionInsert(actionType, parameter_, testOnly);
                         }
-                        else if (item.Record is DbSubRecord && (item.Record.StatusFlags & RecordStatusFlag.CleanRecordExtract) == RecordStatusFlag.CleanRecordExtract)
+                        else if (item.Record is DbSubRecord && (item.Record.StatusFlags & DbRecordStatusFlags.Scene) == DbRecordStatusFlags.Scene)
                         {
                             DbSubRecord subrecord = (DbSubRecord)item.Record;
                             uint[] subpath = new uint[subrecord.SubIdPath.Length];
@@ -169,7 +167,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     }
                     else
                     {
-                        if (item.Record is DbSubRecord && (item.Record.StatusFlags & RecordStatusFlag.CleanRecordExtract) == RecordStatusFlag.CleanRecordExtract)
+                        if (item.Record is DbSubRecord && (item.Record.StatusFlags & DbRecordStatusFlags.Scene) == DbRecordStatusFlags.Scene)
                         {
                             DbSubRecord subrecord = (DbSubRecord)item.Record;
                             uint[] subpath = new uint[subrecord.SubIdPath.Length];
@@ -248,7 +246,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // During Do the new track is named for the count plus one, because it does not exist
             // yet. In other phases the track has already been added, so the current count is used.
-            cmd.NewTrackName = GetNewTrackName(((actionType == EditActionType.Do) ? (Sequence.GetTrackCount() + 1U) : Sequence.GetTrackCount()));
+            cmd.NewTrackName = GetNewTrackName(((actionType == EditActionType.simulateIt) ? (Sequence.GetTrackCount() + 1U) : Sequence.GetTrackCount()));
             cmd.TrackIndex = parameter_.ToTrackIndex;
             // Zero snap frames turns magnetic snapping off for this insert only.
             cmd.SnapFrames = parameter_.UseMagnetic ? MagneticFrames : 0;
@@ -261,7 +259,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (parameter_.ToTrackIndex < Sequence.GetTrackCount() &&
                 Sequence.IsTrackProtected(parameter_.ToTrackIndex))
             {
-                result = new EditActionMessageError(EditActionErrorTypes.LockedTrackError, EditActions.InsertClip);
+                result = new EditActionMessageError(EditActionErrorTypes.LockedTrackError, EditActions.clipInsert);
             }
 
 
@@ -270,7 +268,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // The preview state is updated even when the command is later refused, so the UI
                 // can show the attempted drop position.
                 InsertScrubberTime = parameter_.ToTime;
-                IsInsertMode = (actionType == EditActionType.Do);
+                IsInsertMode = (actionType == EditActionType.simulateIt);
 
                 // force scrubbing
                 if (parameter_.ForceScrubbing)
@@ -281,7 +279,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             if (result.CanDo)
             {
-                result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+                result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             }
 
             // After any phase other than Do, the insert-allowed flag and the scrubbing flag are
@@ -290,7 +288,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (!testOnly)
             {
                 IsInsertAllowed = result.CanDo;
-                if (actionType != EditActionType.Do)
+                if (actionType != EditActionType.simulateIt)
                 {
                     IsInsertAllowed = false;
                     IsScrubbing = false;
@@ -306,7 +304,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private IEditActionResult DoEditAction_setTrimPoint(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.Undo)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -327,24 +325,24 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             ((ISequenceEditCommand)cmd).SetSequence(GetSequence());
 
             // about select type
-            TrimSelectType selectType = TrimSelectType.CurrentPoint;
+            TrimSelectType selectType = TrimSelectType.Normal;
             if (parameter_.SelectType != null)
             {
                 selectType = parameter_.SelectType.Value;
             }
             else if (KeyboardModeControl)
             {
-                selectType = KeyboardModeShift ? TrimSelectType.BackToAll : TrimSelectType.BackToCurrent;
+                selectType = KeyboardModeShift ? TrimSelectType.ClosestAll : TrimSelectType.Closest;
             }
             else if (KeyboardModeShift)
             {
-                selectType = TrimSelectType.ForwardToAll;
+                selectType = TrimSelectType.Add;
             }
             cmd.SelectType = selectType;
 
             if (!testOnly)
             {
-                TimelineEditModes = TimelineEditModes.Trim;
+                TimelineEditModes = TimelineEditModes.clipTrimming;
             }
 
             // With the custom interim trim feature off, a track that already has trim points
@@ -355,17 +353,17 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 ITrack iTrack = Sequence.GetTrack(parameter_.TrackIndex);
                 if (GetTrimPoints(iTrack).Count >= 1)
                 {
-                    cmd.SelectType = TrimSelectType.CurrentPoint;
+                    cmd.SelectType = TrimSelectType.Normal;
                 }
             }
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
 
             return result;
         }
 
         private IEditActionResult DoEditAction_clipTrim(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.Undo)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -380,7 +378,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             if (!testOnly)
             {
-                TimelineEditModes = TimelineEditModes.ClipTrim;
+                TimelineEditModes = TimelineEditModes.clipTrimming;
             }
 
             cmd.TrimTime = m;
@@ -404,14 +402,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // magnetic
             cmd.SnapFrames = parameter_.MagneticOff ? 0 : MagneticFrames;
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
 
             return result;
         }
 
         private IEditActionResult DoEditAction_clipTrimNextMonitorPosition(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.Undo)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -427,7 +425,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             ((ISequenceEditCommand)cmd).SetEditMode(EditMode);
             ((ISequenceEditCommand)cmd).SetSequence(GetSequence());
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
 
@@ -436,9 +434,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private IEditActionResult DoEditAction_clipAdjust(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.Undo)
+            if (actionType == EditActionType.cancel)
             {
-                TimelineEditModes = TimelineEditModes.None;
+                TimelineEditModes = TimelineEditModes.none;
                 return EditActionResultBase.SuccessResult;
             }
             IEditActionResult result = EditActionResultBase.ErrorResult;
@@ -461,16 +459,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // force Set time to adjust mode.
             if (!testOnly)
             {
-                TimelineEditModes = TimelineEditModes.ClipAdjust;
+                TimelineEditModes = TimelineEditModes.clipAdjusting;
             }
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
 
             // The adjust mode stays active only while the Do phase runs. Any other phase resets it
             // to None.
             if (!testOnly)
             {
-                TimelineEditModes = actionType == EditActionType.Do ? TimelineEditModes.ClipAdjust : TimelineEditModes.None;
+                TimelineEditModes = actionType == EditActionType.simulateIt ? TimelineEditModes.clipAdjusting : TimelineEditModes.none;
             }
 
             return result;
@@ -478,7 +476,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private IEditActionResult DoEditAction_clipAdjustFade(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.Undo)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -494,7 +492,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 // The mode is set before the command runs, so the view reflects the fade
                 // adjustment during the preview.
-                TimelineEditModes = (actionType == EditActionType.Do ? TimelineEditModes.ClipAdjustFade : TimelineEditModes.None);
+                TimelineEditModes = (actionType == EditActionType.simulateIt ? TimelineEditModes.fadeAdjusting : TimelineEditModes.none);
             }
 
             cmd.Position = new MTime(parameter_.Position);
@@ -504,7 +502,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             ((ISequenceEditCommand)cmd).SetSequence(GetSequence());
             cmd.SnapFrames = MagneticFrames;
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
 
             return result;
         }
@@ -512,7 +510,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #region Clip Slip & Slide Editing
         private IEditActionResult DoEditAction_clipSetDuration(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.Undo)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -528,7 +526,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             ((ISequenceEditCommand)cmd).SetEditMode(EditMode);
             ((ISequenceEditCommand)cmd).SetSequence(GetSequence());
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
 
             return result;
         }
@@ -536,7 +534,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #region Routing
         private IEditActionResult DoEditAction_clipRouting(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.Undo)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -552,14 +550,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             ((ISequenceEditCommand)cmd).SetEditMode(EditMode);
             ((ISequenceEditCommand)cmd).SetSequence(GetSequence());
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
 
             return result;
         }
         #endregion
         private IEditActionResult DoEditAction_clipTransitionDuration(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.Undo)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -578,7 +576,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             ((ISequenceEditCommand)cmd).SetEditMode(EditMode);
             ((ISequenceEditCommand)cmd).SetSequence(GetSequence());
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
 
             return result;
         }
@@ -596,7 +594,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private void UpdateOnSelectionChanged(SelectionType selectionType, uint trackIndex, MTime position, bool bMoveView)
         {
-            if (selectionType != SelectionType.None)
+            if (selectionType != SelectionType.Exclusive)
             {
                 return;
             }
@@ -656,9 +654,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // not in transition
             if (transitionId < track.GetClipCount())
             {
-                if (an != null)
+                if (FocusChanged != null)
                 {
-                    an(focusTrackIndex, transitionId);
+                    FocusChanged(focusTrackIndex, transitionId);
                 }
             }
         }
@@ -666,7 +664,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #region Selection
         private IEditActionResult DoEditAction_clipSelect(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.Undo)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -690,10 +688,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             if (!testOnly)
             {
-                TimelineEditModes = TimelineEditModes.TimelineNav;
+                TimelineEditModes = TimelineEditModes.clipSelecting;
             }
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
 
             // after command
             if (!testOnly)
@@ -701,9 +699,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 UpdateOnSelectionChanged(parameter_.SelectionType, parameter_.StartTrack, new MTime(parameter_.StartTime), true);
 
                 // invoke event
-                if (am != null)
+                if (SelectionChanged != null)
                 {
-                    am(parameter_.SelectionType, parameter_.StartTrack, new MTime(parameter_.StartTime));
+                    SelectionChanged(parameter_.SelectionType, parameter_.StartTrack, new MTime(parameter_.StartTime));
                 }
 
                 // special handler
@@ -719,7 +717,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         #region selection
         private IEditActionResult DoEditAction_SelectionPasteToMovie(EditActionType actionType, bool testOnly)
         {
-            if (actionType == EditActionType.Undo)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -735,7 +733,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
         private IEditActionResult DoEditAction_PasteToMovie(EditActionType actionType, IDataObject iDO, bool testOnly)
         {
-            if (actionType == EditActionType.Undo)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -768,7 +766,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 cmd.Position = ScrubberTime;
                 cmd.Clipboard = item;
 
-                result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+                result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             }
 
             return result;

@@ -5,15 +5,12 @@ using System.Windows;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.Commands.Sequence;
 using Braveren.TaltaNia.Commands;
-using Braveren.TaltaNia.ApiUtils;
 
 using Braveren.AppFramework.WPF;
 
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.ElromexTools;
-using Braveren.TaltaNia.ApiUtils.Sequence;
 using System.Collections.Concurrent;
-using Braveren.TaltaNia.ApiUtils.Logging;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -28,7 +25,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // A UI property change only needs a status answer, so it reports success and builds no
             // command. The other actions here return early the same way.
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             // The result starts as an error, so every early return below reports that the paste
@@ -47,7 +44,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             IClipboardObject clipboard = DataObjectHelper.GetData(dataObject, DragDropFormats.Braveren_PinnacleServices_IClipboardObject) as IClipboardObject;
             if (clipboard == null) return result;
 
-            Api.EditActionParameterTrackTime trackTimeParams = parameter as Api.EditActionParameterTrackTime;
+            EditActionParameterTrackTime trackTimeParams = parameter as EditActionParameterTrackTime;
 
             IPasteToTrackPositionCommand cmd = CreateCommand<IPasteToTrackPositionCommand>();
 
@@ -62,7 +59,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // The same path serves queries and real edits. The command runs only for Do, and
             // testOnly asks only whether it could run.
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
 
             return result;
         }
@@ -89,7 +86,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // object is reused, so the clipboard is not read a second time.
             return DoEditAction_clipInsert(
                 actionType,
-                new Api.EditActionParameterClipInsert(Sequence.GetMainTrackIndex(), dataObject, ScrubberTime, false, false, false),
+                new EditActionParameterClipInsert(Sequence.GetMainTrackIndex(), dataObject, ScrubberTime, false, false, false),
                 testOnly);
         }
 
@@ -110,7 +107,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private IEditActionResult DoEditAction_SelectionCopy(EditActionType actionType, bool testOnly)
         {
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult result = EditActionResultBase.ErrorResult;
@@ -141,12 +138,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private IEditActionResult DoEditAction_clipSetFormatter(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult result = EditActionResultBase.ErrorResult;
 
-            var formatterParam = parameter as Api.EditActionParameterClipSetFormatter;
+            var formatterParam = parameter as EditActionParameterClipSetFormatter;
 
             // Alpha and scaler modes are applied to the clips picked out by the track and clip
             // index lists.
@@ -160,17 +157,17 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.TrackIndices = formatterParam.TrackIndices;
             cmd.ClipIndices = formatterParam.ClipIndices;
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
 
         private IEditActionResult DoEditAction_trackMove(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult result = EditActionResultBase.ErrorResult;
-            var trackMoveParam = parameter as Api.EditActionParameterTrackMove;
+            var trackMoveParam = parameter as EditActionParameterTrackMove;
 
             ISequenceMoveCopyTracksCommand cmd = CreateCommand <ISequenceMoveCopyTracksCommand>();
 
@@ -184,7 +181,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
 
@@ -197,7 +194,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private IEditActionResult DoEditAction_trackInsert(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult result = EditActionResultBase.ErrorResult;
@@ -210,7 +207,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             ISequenceInsertTrackCommand cmd = CreateCommand<ISequenceInsertTrackCommand>();
 
-            var trackIndex = parameter as Api.EditActionParameterTrackIndex;
+            var trackIndex = parameter as EditActionParameterTrackIndex;
             // A new track starts at level 0.
             cmd.Level = 0;
             // The number is the current track count plus one. With 3 tracks, the new track is
@@ -221,13 +218,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
 
         private IEditActionResult DoEditAction_trackEffectsPaste(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult result = EditActionResultBase.ErrorResult;
@@ -242,7 +239,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             IClipboardObject clipboard = DataObjectHelper.GetData(dataObject, DragDropFormats.Braveren_PinnacleServices_IClipboardObject) as IClipboardObject;
             if (clipboard == null) return result;
 
-            var argument = parameter as Api.EditActionParameterTrackIndex;
+            var argument = parameter as EditActionParameterTrackIndex;
             var command = CreateCommand<IPasteTrackEffectsCommand>();
 
             // The command is null-checked here. If it is null, the result stays an error.
@@ -252,7 +249,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 command.SetEditMode(EditMode);
                 command.Clipboard = clipboard;
                 command.TrackIndex = argument.TrackIndex;
-                result.CanDo = ExecuteCommand(command, actionType == EditActionType.Do, testOnly);
+                result.CanDo = ExecuteCommand(command, actionType == EditActionType.simulateIt, testOnly);
             }
 
             return result;
@@ -260,7 +257,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private IEditActionResult DoEditAction_trackDelete(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult result = EditActionResultBase.ErrorResult;
@@ -270,24 +267,24 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (Sequence.GetTrackCount() <= 1)
                 return result;
 
-            var trackIndex = parameter as Api.EditActionParameterTrackIndex;
+            var trackIndex = parameter as EditActionParameterTrackIndex;
             ISequenceDeleteTracksCommand cmd = CreateCommand<ISequenceDeleteTracksCommand>();
             cmd.AddTrackIndex(trackIndex.TrackIndex);
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
 
         private IEditActionResult DoEditAction_trackEditName(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult result = EditActionResultBase.ErrorResult;
 
-            var nameParam = parameter as Api.EditActionParameterName;
+            var nameParam = parameter as EditActionParameterName;
             ISequenceModifyTrackCommand cmd = CreateCommand<ISequenceModifyTrackCommand>();
             cmd.TrackIndex = nameParam.TrackIndex;
             cmd.TrackName = nameParam.Name;
@@ -295,18 +292,18 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
 
-        private IEditActionResult DoEditAction_trackSourceSet(EditActionType actionType, Api.EditActionParameterBase parameter, bool testOnly)
+        private IEditActionResult DoEditAction_trackSourceSet(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult result = EditActionResultBase.ErrorResult;
 
-            var categoriesParam = parameter as Api.EditActionParameterTrackSourceSet;
+            var categoriesParam = parameter as EditActionParameterTrackSourceSet;
             ISequenceModifyTrackCommand cmd = CreateCommand<ISequenceModifyTrackCommand>();
             cmd.TrackIndex = categoriesParam.TrackIndex;
             cmd.Categories = categoriesParam.Categories;
@@ -317,18 +314,18 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
 
-        private IEditActionResult DoEditAction_trackLevel(EditActionType actionType, Api.EditActionParameterBase parameter, bool testOnly)
+        private IEditActionResult DoEditAction_trackLevel(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult result = EditActionResultBase.ErrorResult;
 
-            var levelParam = parameter as Api.EditActionParameterTrackLevel;
+            var levelParam = parameter as EditActionParameterTrackLevel;
             ISequenceSetTrackVolumeCommand cmd = CreateCommand<ISequenceSetTrackVolumeCommand>();
             cmd.TrackIndex = levelParam.TrackIndex;
             // The track's level is sent to the command as its volume.
@@ -337,19 +334,19 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
 
-        private IEditActionResult DoEditAction_trackIsProtectedToggle(EditActionType actionType, Api.EditActionParameterBase parameter, bool testOnly)
+        private IEditActionResult DoEditAction_trackIsProtectedToggle(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult result = EditActionResultBase.ErrorResult;
 
             ISequenceModifyTrackCommand cmd = CreateCommand<ISequenceModifyTrackCommand>();
-            var indexParam = parameter as Api.EditActionParameterTrackIndex;
+            var indexParam = parameter as EditActionParameterTrackIndex;
             cmd.TrackIndex = indexParam.TrackIndex;
             // The new state is read from the sequence when the command is built, so each call
             // flips whatever the track's current protection is.
@@ -358,19 +355,19 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
 
-        private IEditActionResult DoEditAction_trackProtectedAll(EditActionType actionType, Api.EditActionParameterBase parameter, bool testOnly)
+        private IEditActionResult DoEditAction_trackProtectedAll(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult result = EditActionResultBase.ErrorResult;
 
             ISequenceModifyTrackCommand cmd = CreateCommand<ISequenceModifyTrackCommand>();
-            var valueParam = parameter as Api.EditActionParameterBool;
+            var valueParam = parameter as EditActionParameterBool;
             // The track count is used as the index, which is one past the last valid index. For 4
             // tracks the value is 4.
             cmd.TrackIndex = Sequence.GetTrackCount();
@@ -378,61 +375,61 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
 
-        private IEditActionResult DoEditAction_trackMetadataStore(EditActionType actionType, Api.EditActionParameterBase parameter, bool testOnly)
+        private IEditActionResult DoEditAction_trackMetadataStore(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             // Unlike the track actions above, this one starts from a success result. CanDo is
             // still overwritten by the command outcome below.
             IEditActionResult result = EditActionResultBase.SuccessResult;
 
-            var metadataParam = parameter as Api.EditActionParameterTrackMetadataStore;
+            var metadataParam = parameter as EditActionParameterTrackMetadataStore;
             ISequenceModifyTrackCommand cmd = CreateCommand<ISequenceModifyTrackCommand>();
             cmd.Metadata = metadataParam.Metadata;
             cmd.TrackIndex = metadataParam.TrackIndex;
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
 
         private IEditActionResult DoEditAction_SetVideoFormat(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult result = EditActionResultBase.SuccessResult;
 
-            var videoFormatParameter = parameter as Api.EditActionParameterVideoFormat;
+            var videoFormatParameter = parameter as EditActionParameterVideoFormat;
             ISetVideoFormatCommand cmd = CreateCommand<ISetVideoFormatCommand>();
 
             cmd.VideoFormat = videoFormatParameter.VideoFormat;
             // The video format is set on the sequence's object ID and not through SetSequence.
             cmd.SetObject(Sequence.ObjectId);
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
 
         private IEditActionResult DoEditAction_clipMove(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
             // A UI property change ends any drag state as well as reporting success.
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
             {
-                TimelineEditModes = TimelineEditModes.None;
+                TimelineEditModes = TimelineEditModes.none;
 
                 return EditActionResultBase.SuccessResult;
             }
 
             IEditActionResult result = EditActionResultBase.SuccessResult;
 
-            var moveCopyParams = parameter as Api.EditActionParameterClipMove;
+            var moveCopyParams = parameter as EditActionParameterClipMove;
             // The time distance is aligned to the video format's frame length, so clips are
             // shifted by whole frames.
             var distance = new MTime(moveCopyParams.ToTime - moveCopyParams.FromTime).Align((double)VideoFormat.FrameLength);
@@ -456,16 +453,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             // Dragging is set only for a real move. A query or other action type leaves the
             // timeline with no edit mode.
-            TimelineEditModes = actionType == EditActionType.Do ? TimelineEditModes.Dragging : TimelineEditModes.None;
+            TimelineEditModes = actionType == EditActionType.simulateIt ? TimelineEditModes.clipMoving : TimelineEditModes.none;
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
 
             return result;
         }
 
         private IEditActionResult DoEditAction_selectAllClips(EditActionType actionType, bool testOnly)
         {
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult result = EditActionResultBase.SuccessResult;
@@ -478,16 +475,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 0,
                 (uint)(TrackStructure.Count - 1),
                 new MTime(TimelineStart),
-                new MTime(TimelineEnd));
+                new MTime(TimelineEnd), SelectionType.Exclusive, true);
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly); ;
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly); ;
             return result;
         }
 
         private IEditActionResult DoEditAction_clearTrimPoints(EditActionType actionType, bool testOnly)
         {
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult result = EditActionResultBase.SuccessResult;
@@ -495,13 +492,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly); ;
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly); ;
             return result;
         }
 
         private IEditActionResult DoEditAction_clearClipSelection(EditActionType actionType, bool testOnly)
         {
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult result = EditActionResultBase.SuccessResult;
@@ -509,13 +506,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly); ;
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly); ;
             return result;
         }
 
         private IEditActionResult DoEditAction_clipDelete(EditActionType actionType, bool testOnly)
         {
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult result = EditActionResultBase.SuccessResult;
@@ -523,13 +520,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Do, testOnly); ;
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly); ;
             return result;
         }
 
-        private IEditActionResult DoEditAction_rangeSet(EditActionType actionType, Api.EditActionParameterBase parameter, bool testOnly)
+        private IEditActionResult DoEditAction_rangeSet(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult result = EditActionResultBase.SuccessResult;
@@ -557,14 +554,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             command.End = endTime;
             command.SnapFrames = MagneticFrames;
 
-            result.CanDo = ExecuteCommand(command, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(command, actionType == EditActionType.simulateIt, testOnly);
 
             return result;
         }
 
         private IEditActionResult DoEditAction_rangeMoveCopy(EditActionType actionType, bool copy, bool testOnly)
         {
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult result = EditActionResultBase.ErrorResult;
@@ -584,7 +581,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 command.SetSequence(GetSequence());
                 command.SetEditMode(EditMode);
 
-                result.CanDo = ExecuteCommand(command, actionType == EditActionType.Do, testOnly);
+                result.CanDo = ExecuteCommand(command, actionType == EditActionType.simulateIt, testOnly);
             }
 
             return result;
@@ -592,7 +589,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private IEditActionResult DoEditAction_rangeDeleteGaps(EditActionType actionType, bool testOnly)
         {
-            if (actionType == EditActionType.UIPropertyChanged)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             // Whether there are gaps to remove is decided by the command. This method adds no
@@ -604,7 +601,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             command.SetSequence(GetSequence());
             command.SetEditMode(EditMode);
 
-            result.CanDo = ExecuteCommand(command, actionType == EditActionType.Do, testOnly);
+            result.CanDo = ExecuteCommand(command, actionType == EditActionType.simulateIt, testOnly);
 
             return result;
         }

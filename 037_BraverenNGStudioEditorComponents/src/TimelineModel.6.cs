@@ -5,12 +5,10 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
-using Braveren.NGStudio.Tools.Localize;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.Commands.Sequence;
 using System;
 using Braveren.TaltaNia.AssetDb;
-using PinnacleServicesTypes.com.braveren.NGStudio.RendererHost.Click;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -28,7 +26,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private IEditActionResult DoEditAction_rangeDelete(EditActionType actionType, bool testOnly)
 		{
 			// A description query reports success without building or running a command.
-			if(actionType == EditActionType.QueryDescription)
+			if(actionType == EditActionType.cancel)
 			{
 				return EditActionResultBase.SuccessResult;
 			}
@@ -37,7 +35,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			cmmd.SetSequence(GetSequence());
 			cmmd.SetEditMode(EditMode);
 			// Only Normal runs the command for real; testOnly limits the call to the can-do check.
-			result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.Normal), testOnly);
+			result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.simulateIt), testOnly);
 			return result;
 		}
 		
@@ -53,7 +51,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns>The result of the edit command</returns>
 		private IEditActionResult DoEditAction_rangeClear(EditActionType actionType, bool testOnly)
 		{
-			if(actionType == EditActionType.QueryDescription)
+			if(actionType == EditActionType.cancel)
 			{
 				return EditActionResultBase.SuccessResult;
 			}
@@ -63,7 +61,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			var cmmd = CreateCommand<ISequenceClearRangeCommand>();
 			cmmd.SetSequence(GetSequence());
 			cmmd.SetEditMode(EditMode);
-			result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.Normal), testOnly);
+			result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.simulateIt), testOnly);
 			return result;
 		}
 
@@ -76,7 +74,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns>The result of the edit command</returns>
         private IEditActionResult DoEditAction_setMainTrack(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.QueryDescription)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -88,7 +86,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmmd.SetSequence(GetSequence());
             cmmd.SetEditMode(EditMode);
             cmmd.TrackIndex = parameters.TrackIndex;
-            result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.Normal), testOnly);
+            result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.simulateIt), testOnly);
             return result;
         }
 
@@ -101,7 +99,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns>The result of the edit command</returns>
         private IEditActionResult DoEditAction_setStoryTrack(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.QueryDescription)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -112,7 +110,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmmd.SetSequence(GetSequence());
             cmmd.SetEditMode(EditMode);
             cmmd.TrackIndex = parameters.TrackIndex;
-            result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.Normal), testOnly);
+            result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.simulateIt), testOnly);
             return result;
         }
 
@@ -125,7 +123,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns>The result of the edit command</returns>
 		private IEditActionResult DoEditAction_volumeKeyFrame(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
 		{
-            if (actionType == EditActionType.QueryDescription)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -150,39 +148,39 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			switch(parameters.Action)
 			{
 				case ViewKeyFrameListAction.DeleteAllKeys:
-					cmmd.Action = SequenceVolumeKeyframeAction.VOLUME_KEYFRAME_DELETE_ALL;
+					cmmd.Action = SequenceVolumeKeyframeAction.DeleteAllKeys;
 					break;
 				case ViewKeyFrameListAction.Set:
-					cmmd.Action = SequenceVolumeKeyframeAction.VOLUME_KEYFRAME_SET;
+					cmmd.Action = SequenceVolumeKeyframeAction.Set;
 					break;
 				case ViewKeyFrameListAction.AddKey:
-					cmmd.Action = SequenceVolumeKeyframeAction.VOLUME_KEYFRAME_ADD_KEY;
+					cmmd.Action = SequenceVolumeKeyframeAction.AddKey;
 					break;
 				case ViewKeyFrameListAction.Level:
-					cmmd.Action = SequenceVolumeKeyframeAction.VOLUME_KEYFRAME_LEVEL;
+					cmmd.Action = SequenceVolumeKeyframeAction.Level;
 					break;
 				case ViewKeyFrameListAction.Ramp:
-					cmmd.Action = SequenceVolumeKeyframeAction.VOLUME_KEYFRAME_RAMP;
+					cmmd.Action = SequenceVolumeKeyframeAction.Ramp;
 					break;
 				case ViewKeyFrameListAction.Slip:
-					cmmd.Action = SequenceVolumeKeyframeAction.VOLUME_KEYFRAME_SLIP;
+					cmmd.Action = SequenceVolumeKeyframeAction.Slip;
 					break;
 				case ViewKeyFrameListAction.SlipAll:
-					cmmd.Action = SequenceVolumeKeyframeAction.VOLUME_KEYFRAME_SLIP_ALL;
+					cmmd.Action = SequenceVolumeKeyframeAction.SlipAll;
 					break;
                 case ViewKeyFrameListAction.LevelAll:
-                    cmmd.Action = SequenceVolumeKeyframeAction.VOLUME_KEYFRAME_LEVEL_ALL;
+                    cmmd.Action = SequenceVolumeKeyframeAction.LevelAll;
 					break;
 				case ViewKeyFrameListAction.DeleteKey:
-					cmmd.Action = SequenceVolumeKeyframeAction.VOLUME_KEYFRAME_DELETE;
+					cmmd.Action = SequenceVolumeKeyframeAction.DeleteKey;
 					break;
 				case ViewKeyFrameListAction.Move:
-					cmmd.Action = SequenceVolumeKeyframeAction.VOLUME_KEYFRAME_MOVE;
+					cmmd.Action = SequenceVolumeKeyframeAction.Move;
 					break;
 				default:
 					return result; // can-do false
 			}
-			result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.Normal), testOnly);
+			result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.simulateIt), testOnly);
 			return result;
 		}
 
@@ -195,7 +193,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns>The result of the edit command</returns>
         private IEditActionResult DoEditAction_volumeKeyFrameAdjust(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.QueryDescription)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -211,7 +209,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmmd.ObjectIndex = parameters.ClipIndex;
             cmmd.Volume = parameters.Value;
             cmmd.SnapRange = parameters.SnapRange;
-            result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.Normal), testOnly);
+            result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.simulateIt), testOnly);
             return result;
         }
 
@@ -224,7 +222,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns>The result of the edit command</returns>
         private IEditActionResult DoEditAction_panKeyFrame(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.QueryDescription)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -295,7 +293,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // cmmd is non-null after every branch of the switch, so the command always runs here.
             if (cmmd != null)
             {
-                result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.Normal), testOnly);
+                result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.simulateIt), testOnly);
             }
             return result;
         }
@@ -309,7 +307,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns>The result of the edit command</returns>
 		private IEditActionResult DoEditAction_clipApplySpeedEffect(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
 		{
-			if(actionType == EditActionType.QueryDescription)
+			if(actionType == EditActionType.cancel)
 			{
 				return EditActionResultBase.SuccessResult;
 			}
@@ -332,7 +330,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			cmmd.HoldPitch = parameters.HoldPitch;
 			cmmd.Reverse = parameters.Reverse;
 			cmmd.Smooth = parameters.Smooth;
-			result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.Normal), testOnly);
+			result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.simulateIt), testOnly);
 			return result;
 		}
 
@@ -345,7 +343,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns>The result of the edit command</returns>
 		private IEditActionResult DoEditAction_clipSetSpeed(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
 		{
-			if(actionType == EditActionType.QueryDescription)
+			if(actionType == EditActionType.cancel)
 			{
 				return EditActionResultBase.SuccessResult;
 			}
@@ -361,7 +359,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			// The anchor has the same role here as in the apply-speed action.
 			cmmd.AnchorPosition = parameters.AnchorPosition;
 			cmmd.Speed = parameters.Speed;
-			result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.Normal), testOnly);
+			result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.simulateIt), testOnly);
 			return result;
 		}
 
@@ -374,7 +372,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns>The result of the edit command</returns>
 		private IEditActionResult DoEditAction_clipSetSpeedMode(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
 		{
-			if(actionType == EditActionType.QueryDescription)
+			if(actionType == EditActionType.cancel)
 			{
                 return EditActionResultBase.SuccessResult;
 			}
@@ -389,7 +387,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			cmmd.TrackIndex = parameters.TrackIndex;
 			// Only the mode is sent, so speed and options are left as they are.
 			cmmd.Mode = parameters.SpeedMode;
-			result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.Normal), testOnly);
+			result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.simulateIt), testOnly);
 			return result;
 		}
 
@@ -402,7 +400,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns>The result of the edit command</returns>
 		private IEditActionResult DoEditAction_clipSetSpeedOptions(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
 		{
-			if(actionType == EditActionType.QueryDescription)
+			if(actionType == EditActionType.cancel)
 			{
 				return EditActionResultBase.SuccessResult;
 			}
@@ -420,7 +418,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			cmmd.HoldPitch = parameters.HoldPitch;
 			cmmd.Reverse = parameters.Reverse;
 			cmmd.Smooth = parameters.Smooth;
-			result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.Normal), testOnly);
+			result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.simulateIt), testOnly);
 			return result;
 		}
 
@@ -435,7 +433,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns>The result of the edit command</returns>
 		private IEditActionResult DoEditAction_copyTransition(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
 		{
-			if(actionType == EditActionType.QueryDescription)
+			if(actionType == EditActionType.cancel)
 			{
 				return EditActionResultBase.SuccessResult;
 			}
@@ -452,7 +450,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     IClipboardObject keep;
                     // Any type other than FadeIn, including None, takes the fade-out clipboard.
-                    if (param.TransitionType == TransitionType.kTransition_FadeIn)
+                    if (param.TransitionType == TransitionType.FadeIn)
                     {
                         keep = track.GetFadeInClipboard(param.ClipIndex);
                     }
@@ -484,7 +482,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns>The result of the edit command</returns>
 		private IEditActionResult DoEditAction_rippleTransition(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
 		{
-			if(actionType == EditActionType.QueryDescription)
+			if(actionType == EditActionType.cancel)
 			{
 				return EditActionResultBase.SuccessResult;
 			}
@@ -499,19 +497,19 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             TransitionType type = param.TransitionType;
             // With no type given, the clip's fade-in is used first and its fade-out second; if it
             // has neither, type stays None and no command is run.
-            if (param.TransitionType == TransitionType.kTransition_None)
+            if (param.TransitionType == TransitionType.None)
             {
                 ITransition fadeIn = track.GetFadeIn(param.ClipIndex);
                 if (fadeIn != null)
                 {
-                    type = TransitionType.kTransition_FadeIn;
+                    type = TransitionType.FadeIn;
                 }
                 else
                 {
                     ITransition fadeOut = track.GetFadeOut(param.ClipIndex);
                     if (fadeOut != null)
                     {
-                        type = TransitionType.kTransition_FadeOut;
+                        type = TransitionType.FadeOut;
                     }
                 }
             }
@@ -523,7 +521,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 return result;
             }
             // CanDo stays false when the clip has no transition to ripple.
-            if (type != TransitionType.kTransition_None)
+            if (type != TransitionType.None)
             {
 
                 var cmmd = CreateCommand<ISequenceRippleTransitionCommand>();
@@ -535,7 +533,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     cmmd.TrackIndex = param.TrackIndex;
                     cmmd.ClipIndex = param.ClipIndex;
                     cmmd.Type = type;
-                    result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.Normal), testOnly);
+                    result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.simulateIt), testOnly);
                 }
             }
 			return result;
@@ -550,7 +548,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns>The result of the edit command</returns>
 		private IEditActionResult DoEditAction_removeTransition(EditActionType actionType, bool testOnly)
 		{
-			if(actionType == EditActionType.QueryDescription)
+			if(actionType == EditActionType.cancel)
 			{
 				return EditActionResultBase.SuccessResult;
 			}
@@ -562,7 +560,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 cmmd.SetSequence(GetSequence());
                 cmmd.SetEditMode(EditMode);
-                result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.Normal), testOnly);
+                result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.simulateIt), testOnly);
             }
 			return result;
 		}
@@ -577,7 +575,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns>The result of the edit command</returns>
 		private IEditActionResult DoEditAction_copyAllEffects(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
 		{
-			if(actionType == EditActionType.QueryDescription)
+			if(actionType == EditActionType.cancel)
 			{
 				return EditActionResultBase.SuccessResult;
 			}
@@ -627,7 +625,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns>The result of the edit command</returns>
 		private IEditActionResult DoEditAction_deleteAllEffects(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
 		{
-			if(actionType == EditActionType.QueryDescription)
+			if(actionType == EditActionType.cancel)
 			{
 				return EditActionResultBase.SuccessResult;
 			}
@@ -649,7 +647,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 EditActionParameterTrackIndex parameterTrackIndex = parameter as EditActionParameterTrackIndex;
                 uTrackIndex = parameterTrackIndex.TrackIndex;
             }
-            var cmmd = CreateCommand<IDeleteTrackEffectCommand>();
+            var cmmd = CreateCommand<IRemoveTrackEffectCommand>();
             cmmd.SetSequence(GetSequence());
             cmmd.SetEditMode(EditMode);
             cmmd.TrackIndex = uTrackIndex;
@@ -661,7 +659,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 cmmd.ClipIndex = uClipIndex.Value;
             }
-            result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.Normal), testOnly);
+            result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.simulateIt), testOnly);
 			return result;
 		}
 
@@ -738,9 +736,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 // The handler is optional; when it is set it gets the track and clip indices of
                 // the clip the view moved to.
-                if (an != null)
+                if (FocusChanged != null)
                 {
-                    an(firstSelectedClipTrackIndex, firstSelectedClipClipIndex);
+                    FocusChanged(firstSelectedClipTrackIndex, firstSelectedClipClipIndex);
                 }
             }
         }
@@ -754,7 +752,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <returns>The result of the edit command</returns>
         public IEditActionResult DoEditAction_findMedia(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.QueryDescription)
+            if (actionType == EditActionType.cancel)
             {
                 return EditActionResultBase.SuccessResult;
             }
@@ -783,7 +781,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
             // CanDo reports the command's own result; the view move below is still posted even
             // when the command could not run.
-            result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.Normal), testOnly);
+            result.CanDo = ExecuteCommand(cmmd, (actionType == EditActionType.simulateIt), testOnly);
 
             // Go to the selected clip.
             if (!testOnly)

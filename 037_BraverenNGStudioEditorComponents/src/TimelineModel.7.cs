@@ -6,19 +6,14 @@ using System.Linq;
 using System.Windows.Input;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.AppFramework.WPF.Drawing.WriteableBitmap;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
-using Braveren.NGStudio.EditorComponents.EditorComponentsUtil;
+using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
 using Braveren.NGStudio.ElromexTools;
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.Commands.CutList;
 using Braveren.TaltaNia.Commands.Sequence;
-using Braveren.TaltaNia.Commands.SubSequence;
-using Braveren.TaltaNia.Commands.Track;
-using Braveren.TaltaNia.Util.Misc;
-using UINotification = Braveren.AppFramework.WPF.Notification;
+using ICommand = System.Windows.Input.ICommand;
 
 #region TimelineModel
 
@@ -33,7 +28,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         public IEditActionResult DoEditAction_PasteInputToMontage(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.CanExecute)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult result = EditActionResultBase.ErrorResult;
@@ -64,7 +59,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // A Drag action type is passed to ExecuteCommand as its Drag flag, and testOnly is
             // passed through unchanged.
-            result.CanDo = ExecuteCommand(command, actionType == EditActionType.Drag, testOnly);
+            result.CanDo = ExecuteCommand(command, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
 
@@ -74,7 +69,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private IEditActionResult DoEditAction_SetMasterVolume(EditActionType actionType, EditActionParameterBase parameter, bool testOnly)
         {
-            if (actionType == EditActionType.CanExecute)
+            if (actionType == EditActionType.cancel)
                 return EditActionResultBase.SuccessResult;
 
             IEditActionResult result = EditActionResultBase.ErrorResult;
@@ -86,7 +81,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             var cmd = CreateCommand<ISourceSetVolumeCommand>();
             cmd.Volume = p.Value;
             cmd.SourceId = GetSequence();
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.Drag, testOnly);
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
 
@@ -107,177 +102,177 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 case EditActions.SetVideoFormat:
                     return DoEditAction_SetVideoFormat(actionType,
                                                        parameter, testOnly);
-                case EditActions.ClipDelete:
+                case EditActions.clipDelete:
                     // Delete, slice, select-all, the clipboard actions and the range actions that
                     // take no parameter work on the current selection or range. Any parameter
                     // passed for them is ignored.
                     return DoEditAction_clipDelete(actionType, testOnly);
-                case EditActions.ClipInsert:
+                case EditActions.clipInsert:
                     return DoEditAction_clipInsert(actionType,
                                                    parameter, testOnly);
-                case EditActions.ClipInsertTransition:
+                case EditActions.insertTransition:
                     return DoEditAction_transitionInsert(actionType,
                                                          parameter, testOnly);
-                case EditActions.ClipSelect:
+                case EditActions.clipSelect:
                     return DoEditAction_clipSelect(actionType,
                                                    parameter, testOnly);
-                case EditActions.ClipSetFormatter:
+                case EditActions.clipSetFormatter:
                     return DoEditAction_clipSetFormatter(actionType,
                                                          parameter, testOnly);
-                case EditActions.TrackEffectsPaste:
+                case EditActions.trackEffectsPaste:
                     return DoEditAction_trackEffectsPaste(actionType,
                                                           parameter, testOnly);
-                case EditActions.TrackMove:
+                case EditActions.trackMove:
                     return DoEditAction_trackMove(actionType,
                                                   parameter, testOnly);
-                case EditActions.TrackInsert:
+                case EditActions.trackInsert:
                     return DoEditAction_trackInsert(actionType,
                                                     parameter, testOnly);
-                case EditActions.TrackDelete:
+                case EditActions.trackDelete:
                     return DoEditAction_trackDelete(actionType,
                                                     parameter, testOnly);
-                case EditActions.TrackEditName:
+                case EditActions.trackEditName:
                     return DoEditAction_trackEditName(actionType, parameter, testOnly);
 
-                case EditActions.TrackSourceSet:
+                case EditActions.trackSourceSet:
                     return DoEditAction_trackSourceSet(actionType, parameter, testOnly);
 
-                case EditActions.TrackLevel:
+                case EditActions.trackLevel:
                     return DoEditAction_trackLevel(actionType, parameter, testOnly);
 
-                case EditActions.TrackIsProtectedToggle:
+                case EditActions.trackIsProtectedToggle:
                     return DoEditAction_trackIsProtectedToggle(actionType,
                                                                parameter, testOnly);
-                case EditActions.TrackProtectedAll:
+                case EditActions.trackProtectAll:
                     return DoEditAction_trackProtectedAll(actionType,
                                                           parameter, testOnly);
-                case EditActions.SetMainTrack:
+                case EditActions.setMainTrack:
                     return DoEditAction_setMainTrack(actionType, parameter, testOnly);
-                case EditActions.SetStoryTrackClip:
+                case EditActions.SetStoryTrack:
                     return DoEditAction_setStoryTrack(actionType, parameter, testOnly);
 
-                case EditActions.TrackMetaDataStore:
+                case EditActions.trackMetadataStore:
                     return DoEditAction_trackMetadataStore(actionType,
                                                            parameter, testOnly);
 
-                case EditActions.ClipMove:
+                case EditActions.clipMove:
                     return DoEditAction_clipMove(actionType,
                                                  parameter, testOnly);
-                case EditActions.ClipTrim:
+                case EditActions.clipTrim:
                     return DoEditAction_clipTrim(actionType,
                                                  parameter, testOnly);
 
-                case EditActions.ClipTrimSetPoint:
+                case EditActions.setTrimPoint:
                     return DoEditAction_setTrimPoint(actionType,
                                                      parameter, testOnly);
-                case EditActions.ClipTrimClearPoints:
+                case EditActions.clearTrimPoints:
                     return
                         DoEditAction_clearTrimPoints(actionType, testOnly);
 
-                case EditActions.ClipTrimNextMonitorPosition:
+                case EditActions.clipTrimNextMonitorPosition:
                     return DoEditAction_clipTrimNextMonitorPosition(
                         actionType, parameter, testOnly);
 
-                case EditActions.ClipSlice:
+                case EditActions.slice:
                     return DoEditAction_slice(actionType, testOnly);
-                case EditActions.TimelineSelectAllClips:
+                case EditActions.selectAllClips:
                     return DoEditAction_selectAllClips(actionType, testOnly);
-                case EditActions.SelectionPasteToMovie:
+                case EditActions.selectionPasteToMovie:
                     return DoEditAction_SelectionPasteToMovie(actionType, testOnly);
-                case EditActions.SelectionPasteToTrack:
+                case EditActions.selectionPasteToTrack:
                     return DoEditAction_SelectionPasteToTrack(actionType, parameter, testOnly);
-                case EditActions.SelectionPaste:
+                case EditActions.selectionPaste:
                     return DoEditAction_SelectionPaste(actionType, testOnly);
-                case EditActions.SelectionCopy:
+                case EditActions.selectionCopy:
                     return DoEditAction_SelectionCopy(actionType, testOnly);
-                case EditActions.SelectionCut:
+                case EditActions.selectionCut:
                     return DoEditAction_SelectionCut(actionType, testOnly);
 
-                case EditActions.ClipTrimClearPointOrSelection:
+                case EditActions.clearClipSelection:
                     return
                         DoEditAction_clearClipSelection(actionType, testOnly);
 
-                case EditActions.EffectAdd:
+                case EditActions.effectAdd:
                     return
                         DoEditAction_effectAdd(actionType, parameter, testOnly);
-                case EditActions.ClipSpeedDelete:
+                case EditActions.clipSpeedDelete:
                     return
                         DoEditAction_clipSpeedDelete(actionType, parameter, testOnly);
-                case EditActions.EffectDelete:
+                case EditActions.effectDelete:
                     return DoEditAction_effectDelete(actionType,
                                                      parameter, testOnly);
-                case EditActions.ClipDisband:
+                case EditActions.disband:
                     return DoEditAction_disband(actionType, testOnly);
-                case EditActions.ClipAdjust:
+                case EditActions.clipAdjust:
                     return DoEditAction_clipAdjust(actionType,
                                                    parameter, testOnly);
-                case EditActions.ClipAdjustFade:
+                case EditActions.clipAdjustFade:
                     return DoEditAction_clipAdjustFade(actionType,
                                                        parameter, testOnly);
-                case EditActions.ClipSetTransitionDuration:
+                case EditActions.clipTransitionDuration:
                     return DoEditAction_clipTransitionDuration(actionType,
                                                                parameter, testOnly);
-                case EditActions.RangeSet:
+                case EditActions.rangeSet:
                     return DoEditAction_rangeSet(actionType,
                                                  parameter, testOnly);
-                case EditActions.RangeClear:
+                case EditActions.rangeClear:
                     return DoEditAction_rangeClear(actionType, testOnly);
-                case EditActions.RangeDelete:
+                case EditActions.rangeDelete:
                     return DoEditAction_rangeDelete(actionType, testOnly);
-                case EditActions.RangeDeleteGaps:
+                case EditActions.rangeDeleteGaps:
                     return DoEditAction_rangeDeleteGaps(actionType, testOnly);
-                case EditActions.RangeMove:
+                case EditActions.rangeMove:
                     // Move and copy share one handler. The bool argument is true only for
                     // RangeCopy.
                     return DoEditAction_rangeMoveCopy(actionType, false,
                                                       testOnly);
-                case EditActions.RangeCopy:
+                case EditActions.rangeCopy:
                     return DoEditAction_rangeMoveCopy(actionType, true, testOnly);
 
-                case EditActions.SetVolumeKeyFrame:
+                case EditActions.volumeKeyFrame:
                     return DoEditAction_volumeKeyFrame(actionType, parameter,
                                                        testOnly);
-                case EditActions.VolumeAdjust:
+                case EditActions.volumeKeyFrameAdjust:
                     return DoEditAction_volumeKeyFrameAdjust(actionType, parameter,
                                                              testOnly);
 
-                case EditActions.SetPanKeyFrame:
+                case EditActions.panKeyFrame:
                     return DoEditAction_panKeyFrame(actionType, parameter,
                                                     testOnly);
 
                 #region ClipSpeed
 
-                case EditActions.ClipSetDuration:
+                case EditActions.clipSetDuration:
                     return DoEditAction_clipSetDuration(actionType, parameter, testOnly);
-                case EditActions.ClipApplySpeedEffect:
+                case EditActions.clipApplySpeedEffect:
                     return DoEditAction_clipApplySpeedEffect(actionType, parameter, testOnly);
-                case EditActions.ClipSetSpeed:
+                case EditActions.clipSetSpeed:
                     return DoEditAction_clipSetSpeed(actionType, parameter, testOnly);
-                case EditActions.ClipSetSpeedMode:
+                case EditActions.clipSetSpeedMode:
                     return DoEditAction_clipSetSpeedMode(actionType, parameter, testOnly);
-                case EditActions.ClipSetSpeedOptions:
+                case EditActions.clipSetSpeedOptions:
                     return DoEditAction_clipSetSpeedOptions(actionType, parameter, testOnly);
 
                 #endregion
 
-                case EditActions.CopyTransition:
+                case EditActions.copyTransition:
                     return DoEditAction_copyTransition(actionType, parameter, testOnly);
-                case EditActions.RippleTransition:
+                case EditActions.rippleTransition:
                     return DoEditAction_rippleTransition(actionType, parameter, testOnly);
-                case EditActions.TransitionRemove:
+                case EditActions.removeTransition:
                     return DoEditAction_removeTransition(actionType, testOnly);
-                case EditActions.CopyAllEffects:
+                case EditActions.copyAllEffects:
                     return DoEditAction_copyAllEffects(actionType, parameter, testOnly);
-                case EditActions.CutAllEffects:
+                case EditActions.cutAllEffects:
                     return DoEditAction_cutAllEffects(actionType, parameter, testOnly);
-                case EditActions.TransclipDelete:
+                case EditActions.deleteAllEffects:
                     return DoEditAction_deleteAllEffects(actionType, parameter, testOnly);
-                case EditActions.DeleteAllCorrections:
+                case EditActions.deleteAllCorrections:
                     return DoEditAction_deleteAllCorrections(actionType, parameter, testOnly);
-                case EditActions.FindMedia:
+                case EditActions.findMedia:
                     return DoEditAction_findMedia(actionType, parameter, testOnly);
 
-                case EditActions.ClipRouting:
+                case EditActions.clipRouting:
                     return DoEditAction_clipRouting(actionType, parameter, testOnly);
 
                 case EditActions.PasteInputToMontage:
@@ -286,7 +281,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     return DoEditAction_SetMasterVolume(actionType, parameter, testOnly);
                 // RefreshTimeline has no edit of its own. Marker_ModifyMarker sends it, so a
                 // DoAction or Drag call still goes through the edit-action path.
-                case EditActions.RefreshTimeline:
+                case EditActions.ModifyMarker:
                     return EditActionResultBase.SuccessResult;
             }
             return EditActionResultBase.SuccessResult;
@@ -567,7 +562,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 // Markers are stored in sequence metadata, so they are rebuilt only when the
                 // metadata changes.
-                case ObjectChangeType.MetaDataChangedInternal:
+                case ObjectChangeType.Modified:
                     Marker_Update();
                     break;
 
@@ -628,7 +623,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             // When bCommit is false, the edit is sent as a Drag action type, and the marker change
             // is passed on with the same commit flag.
-            DoEditAction(EditActions.RefreshTimeline, (bCommit ? EditActionType.DoAction : EditActionType.Drag));
+            DoEditAction(EditActions.ModifyMarker, (bCommit ? EditActionType.doIt : EditActionType.simulateIt));
             // The position and duration are aligned to the frame length of the video format before
             // the marker is changed.
             var absolutePosition = position.Align(VideoFormat.FrameLength);
@@ -711,7 +706,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             switch (action)
             {
-                case EditActions.ClipTrim:
+                case EditActions.clipTrim:
                     ControlMode = false;
                     break;
             }
@@ -820,9 +815,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // Trim is allowed when setting a trim point at the timeline start could be done. The
             // probe uses the CanDo path, so it makes no edit.
-            IsTrimModeAllowed = CanDoEditAction(EditActions.ClipTrimSetPoint,
-                EditActionType.DoAction,
-                new EditActionParameterSetTrimPoint(TimelineStart, 0))
+            IsTrimModeAllowed = CanDoEditAction(EditActions.setTrimPoint,
+                EditActionType.doIt,
+                new EditActionParameterSetTrimPoint(TimelineStart, 0, false, false))
                 .CanDo;
         }
 

@@ -10,12 +10,7 @@ using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
-using Braveren.TaltaNia.EditCommands;
-using Braveren.TaltaNia.MediaManager;
-using Braveren.TaltaNia.Types;
-using Braveren.NGStudio.EditorComponents.MovieEditorComponents.Extensibility;
-using Braveren.NGStudio.EditorComponents.MovieEditorComponents.Preference;
-using Braveren.NGStudio.EditorComponents.MovieEditorComponents.QuickTransition;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -33,12 +28,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // the category Program.
             markIn = MTime.Unassigned;
             markOut = MTime.Unassigned;
-            sourceCategory = SourceCategories.Program;
+            sourceCategory = SourceCategories.AV;
             
-            // When aq is attached, its out values replace the defaults.
-            if (aq != null)
+            // When GetMarkInMarkOut is attached, its out values replace the defaults.
+            if (GetMarkInMarkOut != null)
             {
-                aq(out markIn, out markOut, out sourceCategory);
+                GetMarkInMarkOut(out markIn, out markOut, out sourceCategory);
             }
         }
         public bool IsTrackHeaderExpanded
@@ -162,32 +157,32 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // gives OverwriteMode, or SlideMode when static trim is on.
                 switch (SmartEditingMode)
                 {
-                    case SmartButtonModes.ModeTBM:
+                    case SmartButtonModes.SmartEditing:
                         if (AltMode)
                         {
-                            return IsStaticTrimMode ? SequenceEditMode.StaticTrimMode : SequenceEditMode.TrimMode;
+                            return IsStaticTrimMode ? SequenceEditMode.Alternate_Trim : SequenceEditMode.Alternate;
                         }
 
-                        return IsStaticTrimMode ? SequenceEditMode.SlipMode : SequenceEditMode.RollMode;
-                    case SmartButtonModes.ModeRFX:
+                        return IsStaticTrimMode ? SequenceEditMode.Smart_Trim : SequenceEditMode.Smart;
+                    case SmartButtonModes.Overwrite:
                         if (!AltMode && !InsMode)
                         {
-                            return IsStaticTrimMode ? SequenceEditMode.SlideMode : SequenceEditMode.OverwriteMode;
+                            return IsStaticTrimMode ? SequenceEditMode.Overwrite_Trim : SequenceEditMode.Overwrite;
                         }
 
-                        return IsStaticTrimMode ? SequenceEditMode.SpliceMode : SequenceEditMode.InsertMode;
+                        return IsStaticTrimMode ? SequenceEditMode.Ripple_Trim : SequenceEditMode.Ripple;
                     // ModeScrub yields the same modes as ModeRFX, with the Alt/Ins test inverted.
-                    case SmartButtonModes.ModeScrub:
+                    case SmartButtonModes.Insert:
                         if (!AltMode && !InsMode)
                         {
-                            return IsStaticTrimMode ? SequenceEditMode.SpliceMode : SequenceEditMode.InsertMode;
+                            return IsStaticTrimMode ? SequenceEditMode.Ripple_Trim : SequenceEditMode.Ripple;
                         }
 
-                        return IsStaticTrimMode ? SequenceEditMode.SlideMode : SequenceEditMode.OverwriteMode;
+                        return IsStaticTrimMode ? SequenceEditMode.Overwrite_Trim : SequenceEditMode.Overwrite;
                 }
                 
                 // Any other tool value falls back to RollMode.
-                return SequenceEditMode.RollMode;
+                return SequenceEditMode.Smart;
             }
         }
 
@@ -203,8 +198,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
             set
             {
-                // SmartEditingMode never be SmartButtonModes.None because it means no selected tool. 
-                if (value == SmartButtonModes.None || _smartEditingMode == value)
+                // SmartEditingMode never be SmartButtonModes.Undefined because it means no selected tool. 
+                if (value == SmartButtonModes.Undefined || _smartEditingMode == value)
                     return;
             
                 _smartEditingMode = value;
@@ -270,7 +265,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (isScrubbing)
             {
                 // set all the edit modes off
-                TimelineEditModes = TimelineEditModes.None;
+                TimelineEditModes = TimelineEditModes.none;
             }
         }
         public TimelineEditModes TimelineEditModes
@@ -321,11 +316,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // On the start side, RightEdge yields the clip end (rec-in + duration), Stitch
                 // yields the fade-in position, and other types yield the rec-in. For example,
                 // rec-in 10 and duration 4 with RightEdge gives 14.
-                if (startTrimType == TrimType.RightEdge)
+                if (startTrimType == TrimType.Gap)
                 {
                     result.Add(new KeyValuePair<double, bool>(track.GetRecIn(startClip) + track.GetDuration(startClip), true));
                 }
-                else if (startTrimType == TrimType.Stitch)
+                else if (startTrimType == TrimType.Fade)
                 {
                     result.Add(new KeyValuePair<double, bool>(track.GetRecFadeIn(startClip), true));
                 }
@@ -335,11 +330,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 }
                 // The end side is mirrored: Stitch yields the fade-out, RightEdge yields the
                 // clip's rec-in, and other types yield its end.
-                if (endTrimType == TrimType.Stitch)
+                if (endTrimType == TrimType.Fade)
                 {
                     result.Add(new KeyValuePair<double, bool>(track.GetRecFadeOut(endClip), false));
                 }
-                else if (endTrimType == TrimType.RightEdge)
+                else if (endTrimType == TrimType.Gap)
                 {
                     result.Add(new KeyValuePair<double, bool>(track.GetRecIn(endClip), false));
                 }
@@ -413,11 +408,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             if (track.Trim_GetSelection(out startClip, out startTrimType, out endClip, out endTrimType))
             {
-                if (startTrimType == TrimType.RightEdge)
+                if (startTrimType == TrimType.Gap)
                 {
                     result.Add(new KeyValuePair<double, bool>(track.GetRecIn(startClip) + track.GetDuration(startClip), true));
                 }
-                if (endTrimType == TrimType.RightEdge)
+                if (endTrimType == TrimType.Gap)
                 {
                     result.Add(new KeyValuePair<double, bool>(track.GetRecIn(endClip), false));
                 }
@@ -425,6 +420,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             return result;
         }
+
+        private TimelineInsertMenuItemHandler ar;
 
         public event TimelineInsertMenuItemHandler InsertMenu
         {
@@ -471,12 +468,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ProcessInsertedClipsCore(IList<ID> objs)
         {
-            // Without a document or an ao handler nothing is raised, and the caller still clears
+            // Without a document or a ClipInserted handler nothing is raised, and the caller still clears
             // the pending list.
             if (Document == null)
                 return;
 
-            if (ao == null)
+            if (ClipInserted == null)
                 return;
 
             bool isInsertionStart = true;
@@ -498,7 +495,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     {
                         var eventArgs = new ClipInsertedEventArgs(
                             IsDocumentSimulating, isInsertionStart, objId, trackIndex, clipIndex);
-                        ao(this, eventArgs);
+                        ClipInserted(this, eventArgs);
                         if (eventArgs.Handled)
                             break;
                     }
@@ -577,7 +574,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 else
                 {
                     if (Volume != _preSimulateVolume)
-                        DoEditAction(EditActions.Volume, EditActionType.Do, new EditActionParameterDouble(Volume));
+                        DoEditAction(EditActions.SetMasterVolume, EditActionType.doIt, new EditActionParameterDouble(Volume));
                 }
             }
         }
@@ -602,8 +599,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     if (Sequence != null && _forceUpdateSourceVolume)
                     {
                         DoEditAction(
-                            EditActions.Volume,
-                            IsSimulateVolumeMode ? EditActionType.Simulate : EditActionType.Do,
+                            EditActions.SetMasterVolume,
+                            IsSimulateVolumeMode ? EditActionType.simulateIt : EditActionType.doIt,
                             new EditActionParameterDouble(_volume));
                     }
 
@@ -629,8 +626,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     // Muting sends 0 but leaves Volume untouched, so unmuting sends the stored
                     // slider value again.
                     DoEditAction(
-                        EditActions.Volume, 
-                        EditActionType.Do,
+                        EditActions.SetMasterVolume, 
+                        EditActionType.doIt,
                         new EditActionParameterDouble(_isMuted ? 0.0 : Volume));
 
                     OnPropertyChanged("IsMuted");
@@ -685,8 +682,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private void ExecuteInsertFirstTrack(object parameter)
         {
             DoEditAction(
-                EditActions.InsertTrack,
-                EditActionType.Do,
+                EditActions.trackInsert,
+                EditActionType.doIt,
                 new EditActionParameterTrackIndex(0));
         }
 

@@ -7,10 +7,7 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.TaltaNia;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.Tools;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
-using Braveren.NGStudio.EditorComponents.Notifications;
-using Braveren.NGStudio.AssetManager;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -88,11 +85,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private bool _controlMode;
         private bool _shiftMode;
         private ID[] _insertedClips;
-        private bool _resolutionEditMode;
         private ZoomCalculator _zoomCalculator;
         private ObservableCollection<TrackHeaderModel> _trackHeaderModels;
         private IPlayer _timelinePlayer;
-        private string _toolTipTrackInfo;
         private bool _prevIsVolumeKeyFrameMode;
         private bool _isTrimModeAllowed;
         private bool _isLeavingTrimMode;
@@ -124,7 +119,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private bool _magneticMode = true;
         private bool _isMagneticToolMode = true;
         private bool _isDynamicTransitionToolMode = true;
-        private SmartButtonModes _smartEditingMode = SmartButtonModes.Smart;
+        private SmartButtonModes _smartEditingMode = SmartButtonModes.SmartEditing;
         private AudioMeterLevels _masterAudioLevels = new AudioMeterLevels(new double[1]);
         private bool _forceUpdateSourceVolume = true;
 
@@ -244,12 +239,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             switch (changeInfo.ChangeType)
             {
-                case ListElementChangeType.Add:
+                case ListElementChangeType.Added:
                     // A newly added track is scrolled into view on the next refresh. After a
                     // removal, the view scrolls to the main track.
                     _scrollToTrackIndexOnRefresh = (int)changeInfo.NewIndex;
                     break;
-                case ListElementChangeType.Remove:
+                case ListElementChangeType.Removed:
                     _scrollToTrackIndexOnRefresh = (int)Sequence.GetMainTrackIndex();
                     break;
             }
@@ -273,7 +268,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     }
         }
 
-        private int _scrollToTrackIndex = -1;
         private int _scrollToTrackIndexOnRefresh = -1;
         #endregion
 
@@ -379,7 +373,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if ((((position < TimelineEnd) && (position > (VisibleStartTime + VisibleTimespan)))
                         || ((position >= TimelineStart) && (position < VisibleStartTime))))
                 {
-                    ScrollState = ViewChangeStates.VIEWCHANGE_TYPE_SCROLL | ViewChangeStates.VIEWCHANGE_TYPE_MOVE;
+                    ScrollState = ViewChangeStates.scrolling | ViewChangeStates.scrolling;
 
                     if (setToCenter)
                     {
@@ -453,7 +447,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                     if (SelectionChanged != null)
                     {
-                        SelectionChanged(SelectionType.NORMAL, trackIndex, recIn);
+                        SelectionChanged(SelectionType.Exclusive, trackIndex, recIn);
                     }
                     break;
                 }

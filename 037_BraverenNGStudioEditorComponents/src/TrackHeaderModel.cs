@@ -8,8 +8,7 @@ using Braveren.AppFramework.WPF;
 using Braveren.AppFramework;
 using Braveren.NGStudio.Api;
 using Braveren.TaltaNia;
-using Braveren.NGStudio.Api.SourceBrowser;
-using Braveren.NGStudio.EditorComponents.ElromexUtil.SourceContentViews;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -433,7 +432,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     newName = StringTranslator.GetString("MECNS.NewTrackName");
                 }
 
-                SequenceModel.DoEditAction(EditActions.TRACK_SET_NAME, EditActionType.Action, new EditActionParameterName(newName, TrackStructure.TrackIndex));
+                SequenceModel.DoEditAction(EditActions.trackEditName, EditActionType.doIt, new EditActionParameterName(newName, TrackStructure.TrackIndex));
             }
         }
 
@@ -460,7 +459,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             Height = value;
 
             SequenceModel.DoEditAction(
-                EditActions.TRACK_SET_METADATA, 
+                EditActions.trackMetadataStore, 
                 actionType, 
                 new EditActionParameterTrackMetadataStore(TrackStructure.TrackIndex, TrackStructure.PropertyBag.XMLValueTree));
         }
@@ -477,7 +476,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // double, leaves the height unchanged without an error.
             if (double.TryParse(parameter as string, out value))
             {
-                SetHeight(value, EditActionType.Action);
+                SetHeight(value, EditActionType.doIt);
             }
         }
 
@@ -486,7 +485,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             // The new track takes this index and existing tracks from that index onward sit below
             // it.
-            SequenceModel.DoEditAction(EditActions.TRACK_INSERT, EditActionType.Action, new EditActionParameterTrackIndex(trackIndex));
+            SequenceModel.DoEditAction(EditActions.trackInsert, EditActionType.doIt, new EditActionParameterTrackIndex(trackIndex));
         }
 
         public ICommand InsertTrackAboveCommand
@@ -518,7 +517,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void ExecuteRemoveTrack(object parameter)
         {
-            SequenceModel.DoEditAction(EditActions.TRACK_REMOVE, EditActionType.Action, new EditActionParameterTrackIndex(TrackStructure.TrackIndex));
+            SequenceModel.DoEditAction(EditActions.trackDelete, EditActionType.doIt, new EditActionParameterTrackIndex(TrackStructure.TrackIndex));
         }
 
         /// <summary>
@@ -546,7 +545,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private void ExecuteStoreTrackMetadata(object parameter)
         {
-            SequenceModel.DoEditAction(EditActions.TRACK_SET_METADATA, EditActionType.Action, new EditActionParameterTrackMetadataStore(TrackStructure.TrackIndex, TrackStructure.PropertyBag.XMLValueTree));
+            SequenceModel.DoEditAction(EditActions.trackMetadataStore, EditActionType.doIt, new EditActionParameterTrackMetadataStore(TrackStructure.TrackIndex, TrackStructure.PropertyBag.XMLValueTree));
         }
     }
 

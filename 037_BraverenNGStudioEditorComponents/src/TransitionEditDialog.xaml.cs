@@ -242,9 +242,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			OperatorInterpolationAction[] actions = new OperatorInterpolationAction[1];
 			// A single non-interpolated keyframe at time zero sets the parameter for the whole
 			// transition.
-			actions[0].key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Int, value), (MTime)0), null, InterpolationTypes.None, TimeInterpolation.Extrapolate);
+			actions[0].key = new Keyframe(new ParameterPoint(new TypedParameterValue<int>(ParameterType.Int32, value), (MTime)0), null, InterpolationTypes.none, TimeInterpolation.linear);
 			actions[0].ParameterID = _InvertParameterID;
-			actions[0].type = OperatorInterpolationActionType.SetParameter;
+			actions[0].type = OperatorInterpolationActionType.SetValue;
 			effectInterpolationCommand.SetActions(actions);
 
 			try
@@ -293,7 +293,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			// and 13 for a fade out.
 			MTime newDuration = _transitionType == TransitionType.FadeIn ? TransitionDuration - unUpdatedDuration : unUpdatedDuration - TransitionDuration;
 			
-			_editingHandler.DoEditActionHandleErrors(EditActions.DveSlideCommand, EditActionType.Void, new EditActionParameterClipAdjust((double)newDuration, (double)currentDuration, _trackIndex, false));
+			_editingHandler.DoEditActionHandleErrors(EditActions.clipAdjustFade, EditActionType.doIt, new EditActionParameterClipAdjust((double)newDuration, (double)currentDuration, _trackIndex, false));
 		}
 
 		/// <summary>
@@ -380,7 +380,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		private void UpdateProperty(IObjectSnapshot Transition)
 		{
 			// Level is the default when the transition exposes no categories.
-			SourceCategories categories = SourceCategories.Level;
+			SourceCategories categories = SourceCategories.Video;
 
 			ICategories categoriesInt = Transition.As<ICategories>();
 			if (categoriesInt != null)
@@ -401,7 +401,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
 			// Reverse is offered only for Level transitions whose invert parameter exists and is
 			// an int.
-			CanRevertTransition = (categories == SourceCategories.Level) && (_invertParameter != null) && (_invertParameter.ValueType == ParameterType.Int);
+			CanRevertTransition = (categories == SourceCategories.Video) && (_invertParameter != null) && (_invertParameter.ValueType == ParameterType.Int32);
 			// The && short-circuits, so the cast runs only when _invertParameter exists and holds
 			// an int.
 			RevertTransition = CanRevertTransition && ((TypedParameterValue<int>)_invertParameter.InterpolatedValue((MTime)0)).Value != 0;
@@ -433,11 +433,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		{
 			if (_transitionType == TransitionType.FadeIn)
 			{
-				TransitionSource = _track.GetFadeIn(_clipIndex);
+				TransitionSource = _track.GetFadeIn(_clipIndex) as IImageSource;
 			}
 			else if (_transitionType == TransitionType.FadeOut)
 			{
-				TransitionSource = _track.GetFadeOut(_clipIndex);
+				TransitionSource = _track.GetFadeOut(_clipIndex) as IImageSource;
 			}
 		}
 
@@ -562,7 +562,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				{
 					IOperatorEditorDescription description = operatorManager.GetEditorDescription(dialog._property.ID);
 					// We only allow editing the transition if we know how to do this.
-					if (description != null && description.CustomEditor == CustomEditorType.Value)
+					if (description != null && description.CustomEditor == CustomEditorType.Modal)
 					{
 						dialog.CanEditTransition = true;
 					}

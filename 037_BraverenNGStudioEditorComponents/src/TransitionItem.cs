@@ -3,6 +3,7 @@ using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using System.Windows.Input;
 using Braveren.NGStudio.EditorComponents.Util;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {

@@ -6,7 +6,7 @@ using Braveren.NGStudio.Api;
 using Braveren.NGStudio.ElromexTools;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.TaltaNia.ConversionTypesCSharp;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -102,11 +102,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if(pixieHandler.IsFeatureEnabled(PixieFeatureenum.MECaptureTool))
                 {
-                    transportView.Elements = TransportElements.TransportElementNavigation | TransportElements.TransportElementMark | TransportElements.TransportElementCue | TransportElements.TransportElementLoop;
+                    transportView.Elements = TransportElements.Timeline | TransportElements.MarkInOut | TransportElements.ASSET_TC | TransportElements.Loop;
                 }
                 else
                 {
-                    transportView.Elements = TransportElements.TransportElementNavigation | TransportElements.TransportElementMark | TransportElements.TransportElementLoop;
+                    transportView.Elements = TransportElements.Timeline | TransportElements.MarkInOut | TransportElements.Loop;
                 }
 
                 AddNestedView(transportView);
@@ -178,11 +178,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             if (transportModel.IsTrimMode)
             {
-                transportView.Elements = TransportElements.TransportElementTrimExtendButtons | TransportElements.TransportElementNavigation | TransportElements.TransportElementMark;
+                transportView.Elements = TransportElements.TimelineTrim | TransportElements.Timeline | TransportElements.MarkInOut;
                 // Loop button is irregular on access, so we don't check if it was present before. Just remove it when present.
-                if ((transportView.Elements & TransportElements.TransportElementLoop) != 0)
+                if ((transportView.Elements & TransportElements.Loop) != 0)
                 {
-                    transportView.Elements &= ~TransportElements.TransportElementLoop;
+                    transportView.Elements &= ~TransportElements.Loop;
                 }
             }
             else
@@ -260,23 +260,23 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     // view preview feature is on.
                     if (pixieHandler.IsFeatureEnabled(PixieFeatureenum.MECaptureTool))
                     {
-                        transportView.Elements = (TransportElements.TransportElementNavigation
-                                                    | TransportElements.TransportElementMark
-                                                    | TransportElements.TransportElementCue
-                                                    | TransportElements.TransportElementLoop
-                                                    | TransportElements.TransportElementMultiTrackPlatter);
+                        transportView.Elements = (TransportElements.Timeline
+                                                    | TransportElements.MarkInOut
+                                                    | TransportElements.ASSET_TC
+                                                    | TransportElements.Loop
+                                                    | TransportElements.ModeSwitcher);
                     }
                     else
                     {
-                        transportView.Elements = (TransportElements.TransportElementNavigation
-                                                    | TransportElements.TransportElementMark
-                                                    | TransportElements.TransportElementLoop
-                                                    | TransportElements.TransportElementMultiTrackPlatter);
+                        transportView.Elements = (TransportElements.Timeline
+                                                    | TransportElements.MarkInOut
+                                                    | TransportElements.Loop
+                                                    | TransportElements.ModeSwitcher);
                     }
 
                     if (!pixieHandler.IsFeatureEnabled(PixieFeatureenum.PreviewSplitView))
                     {
-                        transportView.Elements &= ~TransportElements.TransportElementMultiTrackPlatter;
+                        transportView.Elements &= ~TransportElements.ModeSwitcher;
                     }
 
                     AddNestedView(transportView);
@@ -364,14 +364,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             if (transportView != null)
             {
-                transportView.Elements = TransportElements.TransportElementTrimExtendButtons
-                    | TransportElements.TransportElementNavigation
-                    | TransportElements.TransportElementMark; // Trim Mode: no playhead access, not loop
+                transportView.Elements = TransportElements.TimelineTrim
+                    | TransportElements.Timeline
+                    | TransportElements.MarkInOut; // Trim Mode: no playhead access, not loop
 
                 // Loop button is irregular on access, so we don't check if it was present before. Just remove it when present.
-                if ((transportView.Elements & TransportElements.TransportElementLoop) != 0)
+                if ((transportView.Elements & TransportElements.Loop) != 0)
                 {
-                    transportView.Elements &= ~TransportElements.TransportElementLoop;
+                    transportView.Elements &= ~TransportElements.Loop;
                 }
 
                 AddNestedView( transportView );

@@ -5,7 +5,6 @@ using System.Windows.Data;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
-using Braveren.Framework.Utilities;
 
 using Braveren.TaltaNia;
 
@@ -141,7 +140,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// position and its trim type shares a bit with typ. The sides are crossed: the left arrow
         /// marks the edge of the clip that precedes the cut.
         /// </summary>
-        private System.Windows.Media.Brush GetLeftBrush(PinnacleServices.TrimType typ)
+        private System.Windows.Media.Brush GetLeftBrush(Braveren.TaltaNia.TrimType typ)
         {
             if (SequenceModel == null)
                 return _trimHandleAdjustBrushLeft;
@@ -151,12 +150,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if ((SequenceModel as ITimelineModel).IsTrimMode)
             {
                 uint trackIndex = 0, iFrameOffset = 0;
-                PinnacleServices.TrimType trimType = PinnacleServices.TrimType.kTrimType_Trim;
-                PinnacleServices.TrimPosition trimPosition = PinnacleServices.TrimPosition.kTrimPosition_In;
+                Braveren.TaltaNia.TrimType trimType = Braveren.TaltaNia.TrimType.Rec;
+                Braveren.TaltaNia.TrimPosition trimPosition = Braveren.TaltaNia.TrimPosition.In;
                 Sequence.GetTrimFocus(out trackIndex, out iFrameOffset, out trimType, out trimPosition);
                 // The trim type is a flag set, so a bitwise test is used; for example a focus of
                 // Trim|Fade highlights both the trim and the fade handle.
-                if ((trackIndex == TrackStructure.TrackIndex) && (trimPosition == PinnacleServices.TrimPosition.kTrimPosition_Out) && (((int)trimType & (int)typ) > 0))
+                if ((trackIndex == TrackStructure.TrackIndex) && (trimPosition == Braveren.TaltaNia.TrimPosition.Out) && (((int)trimType & (int)typ) > 0))
                     return _trimHandleTrimFocusBrushLeft;
                 else
                     return _trimHandleTrimBrushLeft;
@@ -165,10 +164,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 switch ((SequenceModel as ITimelineModel).TimelineEditModes)
                 {
-                    case TimelineEditModes.NavigateEdit:
-                    case TimelineEditModes.FilmStrip:
+                    case TimelineEditModes.clipAdjusting:
+                    case TimelineEditModes.fadeAdjusting:
                         return _trimHandleAdjustBrushLeft;
-                    case TimelineEditModes.Trim:
+                    case TimelineEditModes.clipTrimming:
                     default:
                         return _trimHandleTrimBrushLeft;
                 }
@@ -179,7 +178,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// Mirror of GetLeftBrush: the right-side handle is focused when the trim focus is at the
         /// In position on this track.
         /// </summary>
-        private System.Windows.Media.Brush GetRightBrush(PinnacleServices.TrimType typ)
+        private System.Windows.Media.Brush GetRightBrush(Braveren.TaltaNia.TrimType typ)
         {
             if (SequenceModel == null)
                 return _trimHandleAdjustBrushRight;
@@ -187,10 +186,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if ((SequenceModel as ITimelineModel).IsTrimMode)
             {
                 uint trackIndex = 0, iFrameOffset = 0;
-                PinnacleServices.TrimType trimType = PinnacleServices.TrimType.kTrimType_Trim;
-                PinnacleServices.TrimPosition trimPosition = PinnacleServices.TrimPosition.kTrimPosition_In;
+                Braveren.TaltaNia.TrimType trimType = Braveren.TaltaNia.TrimType.Rec;
+                Braveren.TaltaNia.TrimPosition trimPosition = Braveren.TaltaNia.TrimPosition.In;
                 Sequence.GetTrimFocus(out trackIndex, out iFrameOffset, out trimType, out trimPosition);
-                if ((trackIndex == TrackStructure.TrackIndex) && (trimPosition == PinnacleServices.TrimPosition.kTrimPosition_In) && (((int)trimType & (int)typ) > 0))
+                if ((trackIndex == TrackStructure.TrackIndex) && (trimPosition == Braveren.TaltaNia.TrimPosition.In) && (((int)trimType & (int)typ) > 0))
                     return _trimHandleTrimFocusBrushRight;
                 else
                     return _trimHandleTrimBrushRight;
@@ -199,10 +198,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 switch ((SequenceModel as ITimelineModel).TimelineEditModes)
                 {
-                    case TimelineEditModes.NavigateEdit:
-                    case TimelineEditModes.FilmStrip:
+                    case TimelineEditModes.clipAdjusting:
+                    case TimelineEditModes.fadeAdjusting:
                         return _trimHandleAdjustBrushRight;
-                    case TimelineEditModes.Trim:
+                    case TimelineEditModes.clipTrimming:
                     default:
                         return _trimHandleTrimBrushRight;
                 }
@@ -218,7 +217,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <value>The trimhandle brush left.</value>
         public System.Windows.Media.Brush TrimhandleBrushLeft
         {
-            get { return GetLeftBrush(PinnacleServices.TrimType.kTrimType_Trim); }
+            get { return GetLeftBrush(Braveren.TaltaNia.TrimType.Rec); }
         }
 
         /// <summary>
@@ -227,7 +226,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <value>The trimhandle fade brush left.</value>
         public System.Windows.Media.Brush TrimhandleFadeBrushLeft
         {
-            get { return GetLeftBrush(PinnacleServices.TrimType.kTrimType_Fade); }
+            get { return GetLeftBrush(Braveren.TaltaNia.TrimType.Fade); }
         }
 
         /// <summary>
@@ -236,7 +235,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <value>The trimhandle gap brush left.</value>
         public System.Windows.Media.Brush TrimhandleGapBrushLeft
         {
-            get { return GetLeftBrush(PinnacleServices.TrimType.kTrimType_Gap); }
+            get { return GetLeftBrush(Braveren.TaltaNia.TrimType.Gap); }
         }
 
         /// <summary>
@@ -245,7 +244,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <value>The trimhandle brush right.</value>
         public System.Windows.Media.Brush TrimhandleBrushRight
         {
-            get { return GetRightBrush(PinnacleServices.TrimType.kTrimType_Trim); }
+            get { return GetRightBrush(Braveren.TaltaNia.TrimType.Rec); }
         }
 
         /// <summary>
@@ -254,7 +253,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <value>The trimhandle fade brush right.</value>
         public System.Windows.Media.Brush TrimhandleFadeBrushRight
         {
-            get { return GetRightBrush(PinnacleServices.TrimType.kTrimType_Fade); }
+            get { return GetRightBrush(Braveren.TaltaNia.TrimType.Fade); }
         }
 
         /// <summary>
@@ -263,7 +262,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <value>The trimhandle gap brush right.</value>
         public System.Windows.Media.Brush TrimhandleGapBrushRight
         {
-            get { return GetRightBrush(PinnacleServices.TrimType.kTrimType_Gap); }
+            get { return GetRightBrush(Braveren.TaltaNia.TrimType.Gap); }
         }
         #endregion
 
@@ -298,11 +297,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             uint visibleStartOffset, visibleEndOffset;
             // Converts the visible time window into the frame-offset range [visibleStartOffset,
             // visibleEndOffset), against which the selection offsets are tested.
-            Track.GetRange((PinnacleServices.MTime)(double)VisibleStartTime, (PinnacleServices.MTime)(double)VisibleEndTime, out visibleStartOffset, out visibleEndOffset);
+            Track.GetRange((Braveren.TaltaNia.MTime)(double)VisibleStartTime, (Braveren.TaltaNia.MTime)(double)VisibleEndTime, out visibleStartOffset, out visibleEndOffset);
 
             // Determine the visual selection and the visual extensions
             uint selectionInOffset, selectionOutOffset;     // Offset 
-            PinnacleServices.TrimType selectionInTrimType, selectionOutTrimType;
+            Braveren.TaltaNia.TrimType selectionInTrimType, selectionOutTrimType;
             // When there is no selection, every flag stays false and all markers are collapsed
             // below.
             if (Track.Trim_GetSelection(out selectionInOffset, out selectionInTrimType, out selectionOutOffset, out selectionOutTrimType))
@@ -312,19 +311,19 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 {
                     // Fade is tested independently of Gap and Trim, so a fade marker can show
                     // together with an arrow.
-                    if (((int)(selectionInTrimType & PinnacleServices.TrimType.kTrimType_Fade)) > 0)
+                    if (((int)(selectionInTrimType & Braveren.TaltaNia.TrimType.Fade)) > 0)
                     {
                         bShowFadeLeft = true;
                         dFadeLeftTime = Track.GetRecFadeIn(selectionInOffset);
                     }
                     // Gap takes precedence over Trim. A gap arrow sits at the end of the clip at
                     // the In offset (rec in + duration), while a trim arrow sits at its start.
-                    if (((int)(selectionInTrimType & PinnacleServices.TrimType.kTrimType_Gap)) > 0)
+                    if (((int)(selectionInTrimType & Braveren.TaltaNia.TrimType.Gap)) > 0)
                     {
                         bShowArrowLeftGap = true;
                         dArrowLeftTime = Track.GetRecIn(selectionInOffset) + Track.GetDuration(selectionInOffset);
                     }
-                    else if (((int)(selectionInTrimType & PinnacleServices.TrimType.kTrimType_Trim)) > 0)
+                    else if (((int)(selectionInTrimType & Braveren.TaltaNia.TrimType.Rec)) > 0)
                     {
                         bShowArrowLeft = true;
                         dArrowLeftTime = Track.GetRecIn(selectionInOffset);
@@ -334,7 +333,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // Determine the visual extension
                 if ((visibleStartOffset <= selectionOutOffset) && (selectionOutOffset < visibleEndOffset))
                 {
-                    if (((int)(selectionOutTrimType & PinnacleServices.TrimType.kTrimType_Fade)) > 0)
+                    if (((int)(selectionOutTrimType & Braveren.TaltaNia.TrimType.Fade)) > 0)
                     {
                         bShowFadeRight = true;
                         dFadeRightTime = Track.GetRecFadeOut(selectionOutOffset);
@@ -342,12 +341,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     // For the out side the positions are swapped: a gap arrow sits at the clip's
                     // rec in, and a trim arrow at its end. For example, rec in 100 and duration 50
                     // put the trim arrow at 150.
-                    if (((int)(selectionOutTrimType & PinnacleServices.TrimType.kTrimType_Gap)) > 0)
+                    if (((int)(selectionOutTrimType & Braveren.TaltaNia.TrimType.Gap)) > 0)
                     {
                         bShowArrowRightGap = true;
                         dArrowRightTime = Track.GetRecIn(selectionOutOffset);
                     }
-                    else if (((int)(selectionOutTrimType & PinnacleServices.TrimType.kTrimType_Trim)) > 0)
+                    else if (((int)(selectionOutTrimType & Braveren.TaltaNia.TrimType.Rec)) > 0)
                     {
                         bShowArrowRight = true;
                         dArrowRightTime = Track.GetRecIn(selectionOutOffset) + Track.GetDuration(selectionOutOffset);

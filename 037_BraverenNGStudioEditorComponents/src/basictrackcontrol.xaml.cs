@@ -174,7 +174,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        public override void Refresh(IList<PinnacleServices.ObjectChangedInfo> changeInfos, ViewChangeStates viewChangeState, bool bForceRefresh)
+        public override void Refresh(IList<Braveren.TaltaNia.ObjectChangedInfo> changeInfos, ViewChangeStates viewChangeState, bool bForceRefresh)
         {
             if (Sequence == null || TrackStructure == null)
             {
@@ -218,7 +218,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private void Thumb_DragCompleted(object sender, DragCompletedEventArgs e)
         {
-            SequenceModel.DoEditAction(EditActions.EditActionResizeTrack__SetMetaData, EditActionType.Complete, new EditActionParameterTrackMetadataStore(TrackStructure.TrackIndex, TrackStructure.PropertyBag.XMLValueTree));
+            SequenceModel.DoEditAction(EditActions.trackMetadataStore, EditActionType.doIt, new EditActionParameterTrackMetadataStore(TrackStructure.TrackIndex, TrackStructure.PropertyBag.XMLValueTree));
             e.Handled = true;
         }
 
@@ -244,7 +244,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
             // Each move sends an Update carrying the track's current metadata, so the model
             // follows the new height live during the drag.
-            SequenceModel.DoEditAction(EditActions.EditActionResizeTrack__SetMetaData, EditActionType.Update, new EditActionParameterTrackMetadataStore(TrackStructure.TrackIndex, TrackStructure.PropertyBag.XMLValueTree));
+            SequenceModel.DoEditAction(EditActions.trackMetadataStore, EditActionType.simulateIt, new EditActionParameterTrackMetadataStore(TrackStructure.TrackIndex, TrackStructure.PropertyBag.XMLValueTree));
         }
         #endregion
 
@@ -278,7 +278,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
         private void ExecutePaste(object parameter)
         {
-            SequenceModel.DoEditAction(EditActions.EditActionPaste);
+            SequenceModel.DoEditAction(EditActions.selectionPaste);
         }
         /// <summary>
         /// Paste availability is taken from the edit-action model each time the command is asked,
@@ -286,7 +286,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         private bool CanExecutePaste(object parameter)
         {
-            return SequenceModel.CanDoEditAction(EditActions.EditActionPaste).CanDo;
+            return SequenceModel.CanDoEditAction(EditActions.selectionPaste).CanDo;
         }
     }
 }

@@ -26,7 +26,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		  IMediaLibraryModel browserViewModel = ClassTypeImplementingInterface.CreateInstance<IMediaLibraryModel>();
 		  if ( browserViewModel != null )
 		  {
-			  browserViewModel.ItemDisplay = ItemDisplayStyle.iconwithtext;
+			  browserViewModel.ItemDisplay = ItemDisplayStyle.Thumbnail;
 			  browserViewModel.ItemDisplaySize = 32;
 			  browserViewModel.IsItemPlayEnabled = false;
 			  // The filter limits the browser to the transition asset type only.

@@ -10,7 +10,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     {
         public TrimPreviewModel()
         {
-            TrimType = TrimType.TrimTypeNone;
+            TrimType = TrimType.None;
         }
         /// <summary>
         /// Raising IsTrimMode also raises ShowTrimModeFrame here, because the override below
@@ -123,7 +123,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         public bool IsOverTrimPoint
         {
-            get { return TrimType != TrimType.TrimTypeNone; }
+            get { return TrimType != TrimType.None; }
         }
 
         /// <summary>

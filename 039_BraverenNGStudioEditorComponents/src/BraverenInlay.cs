@@ -215,15 +215,15 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 		}
 
 		// PlaybackDisplayMode property
-		public static readonly DependencyProperty DisplayModeProperty = DependencyProperty.Register("DisplayMode", typeof(PinnacleServices.PlaybackDisplayMode), typeof(BraverenInlay),
-																																	new UIPropertyMetadata(PinnacleServices.PlaybackDisplayMode.REGULAR,
+		public static readonly DependencyProperty DisplayModeProperty = DependencyProperty.Register("DisplayMode", typeof(Braveren.TaltaNia.PlaybackDisplayMode), typeof(BraverenInlay),
+																																	new UIPropertyMetadata(Braveren.TaltaNia.PlaybackDisplayMode.PS_Default,
 																																							OnPlaybackDisplayModeChanged));
 
-		public PinnacleServices.PlaybackDisplayMode DisplayMode
+		public Braveren.TaltaNia.PlaybackDisplayMode DisplayMode
 		{
 			get
 			{
-				return (PinnacleServices.PlaybackDisplayMode)GetValue(DisplayModeProperty);
+				return (Braveren.TaltaNia.PlaybackDisplayMode)GetValue(DisplayModeProperty);
 			}
 			set
 			{
@@ -276,11 +276,11 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 										inlay.hWnd, e.OldValue.ToString(), e.NewValue.ToString()));
 			}
 
-			// A zero JobID always puts the display mode back to REGULAR. Queues and the image are
+			// A zero JobID always puts the display mode back to PS_Default. Queues and the image are
 			// cleared only when ClearOnZeroJobID is set.
 			if (newValue == 0)
 			{
-				InlayConnector.SetDisplayMode(inlay.hWnd, PinnacleServices.PlaybackDisplayMode.REGULAR);
+				InlayConnector.SetDisplayMode(inlay.hWnd, Braveren.TaltaNia.PlaybackDisplayMode.PS_Default);
 
 				// Clear the inlay
 				if (inlay.ClearOnZeroJobID)
@@ -350,7 +350,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 			}
 
 			BraverenInlay owner = d as BraverenInlay;
-			PinnacleServices.PlaybackDisplayMode mode = (PinnacleServices.PlaybackDisplayMode)e.NewValue;
+			Braveren.TaltaNia.PlaybackDisplayMode mode = (Braveren.TaltaNia.PlaybackDisplayMode)e.NewValue;
 
 			InlayConnector.SetDisplayMode(owner.hWnd, mode);
 		}

@@ -9,7 +9,6 @@ using System.Windows.Data;
 using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.NGStudio.BaseClasses;
 
 using System.Collections.ObjectModel;
 using Braveren.NGStudio.Api;
@@ -162,7 +161,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                         // Conditions are evaluated at time zero with a fresh, empty environment,
                         // not the bag's Environment, so presets are hidden or shown only according
                         // to that default context.
-                        if (per_pr.CheckConditions(null, MTime.Zero, cenv) != ConditionAction.ConditionAction_Show)
+                        if (per_pr.CheckConditions(null, MTime.Zero, cenv) != ConditionAction.None)
                         {
                             // don't show presets that are not allowed
                             continue;
@@ -243,7 +242,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         private bool _pixieLocked = false;
         protected OperatorPropertyBag _EffectPropertyBag;
         protected IOperatorProperty __iEP;
-        private OperatorId _ID = null;
+        private OperatorId _ID;
 
         /// <summary>
         /// Gets or sets the IgnoreParameterIDs list

@@ -2,7 +2,6 @@ using System;
 using Braveren.TaltaNia;
 using Braveren.AppFramework;
 
-using Braveren.TaltaNia.Utilities;
 
 namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 {
@@ -130,7 +129,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                     {
                         // The property is read in the entry's video category if its categories
                         // have the video bit, otherwise in audio.
-                        Braveren.TaltaNia.SourceCategories pSourceCat = (collection[i].Categories & Braveren.TaltaNia.SourceCategories.SourceCategory_Video) != 0 ? Braveren.TaltaNia.SourceCategories.SourceCategory_Video : Braveren.TaltaNia.SourceCategories.SourceCategory_Audio;
+                        Braveren.TaltaNia.SourceCategories pSourceCat = (collection[i].Categories & Braveren.TaltaNia.SourceCategories.Video) != 0 ? Braveren.TaltaNia.SourceCategories.Video : Braveren.TaltaNia.SourceCategories.Audio;
 					    IOperatorProperty prop = collection[i].GetProperty(pSourceCat);
                         // A null property leaves the slot as it is, so nothing is added there.
                         if (prop != null && prop.ID != StaticCorrections[i])
@@ -409,7 +408,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
                 // Track effects are switched through the sequence and track, not through _Source.
                 if (iIndex >= 0 && bActivate != Effects.IsActive(iIndex))
-                    EffectCollectionHandler.SetEffectActive(_ParentSequence, _ParentTrack, iIndex, bActivate, _CommandSequence, SubCommand);
+                    EffectCollectionHandler.SetEffectActive(_ParentSequence, _ParentTrack, _iClip, iIndex, bActivate, _CommandSequence, SubCommand);
             }
         }
 

@@ -64,13 +64,13 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents {
             Braveren.NGStudio.Api.ShowVideoPreviewMode mode=preview_settings.GetVideoPreviewMode();
 
             // on a dual screen system, just stay where you are!!!
-            if (mode==Braveren.NGStudio.Api.ShowVideoPreviewMode.This) {
+            if (mode==Braveren.NGStudio.Api.ShowVideoPreviewMode.SameAsApp) {
                 screen=System.Windows.Forms.Screen.FromHandle(handle);
             } else
 
                 if ((screens.Length==2)
                     // on a dual screen system, just switch screen
-                    && (mode==Braveren.NGStudio.Api.ShowVideoPreviewMode.Other)) {
+                    && (mode==Braveren.NGStudio.Api.ShowVideoPreviewMode.OtherThanApp)) {
                     screen=System.Windows.Forms.Screen.FromHandle(handle);
                     if (screens[0].DeviceName==screen.DeviceName) {
                         screen=screens[1];
@@ -81,21 +81,21 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents {
 
                     // user may not choose a screen that does not exist
                     int screen_dist=0;
-                    // Screen2 to Screen4 mean the 1st to 3rd non-primary screen in AllScreens
+                    // SecondMonitor to FourthMonitor mean the 1st to 3rd non-primary screen in AllScreens
                     // order. Any other mode keeps 0, which means the primary screen. Too few
                     // screens leaves the window where it is.
                     switch (mode) {
-                        case Braveren.NGStudio.Api.ShowVideoPreviewMode.Screen2:
+                        case Braveren.NGStudio.Api.ShowVideoPreviewMode.SecondMonitor:
                             screen_dist=1;
                             if (screens.Length<2)
                                 return;
                             break;
-                        case Braveren.NGStudio.Api.ShowVideoPreviewMode.Screen3:
+                        case Braveren.NGStudio.Api.ShowVideoPreviewMode.ThirdMonitor:
                             screen_dist=2;
                             if (screens.Length<3)
                                 return;
                             break;
-                        case Braveren.NGStudio.Api.ShowVideoPreviewMode.Screen4:
+                        case Braveren.NGStudio.Api.ShowVideoPreviewMode.FourthMonitor:
                             screen_dist=3;
                             if (screens.Length<4)
                                 return;
@@ -107,7 +107,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents {
                     int nonpri_count=1;
 
                     // The primary screen is neither counted nor chosen when a distance is set. For
-                    // example, with [A, primary B, C] and Screen3 (distance 2), A counts as 1, B
+                    // example, with [A, primary B, C] and ThirdMonitor (distance 2), A counts as 1, B
                     // is skipped and C matches as 2.
                     for (; i<screens.Length; i++) {
                         if (screens[i].Primary) {

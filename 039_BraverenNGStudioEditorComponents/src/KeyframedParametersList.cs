@@ -250,7 +250,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents {
                     continue;
                 OperatorInterpolationAction action=new OperatorInterpolationAction();
 
-                action.type=OperatorInterpolationActionType.Move;
+                action.type=OperatorInterpolationActionType.MofifyKeyframe;
 
                 // -1 means the keys may come from several parameters, so each one takes the id of
                 // its own parent list.
@@ -302,13 +302,13 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents {
                                       bool bCommit) {
 
             Braveren.TaltaNia.OperatorInterpolationAction[] actions=new OperatorInterpolationAction[1];
-            actions[0].type=OperatorInterpolationActionType.Move;
+            actions[0].type=OperatorInterpolationActionType.MofifyKeyframe;
             actions[0].ParameterID=ParameterID;
             actions[0].key=key;
             actions[0].ModifiedKey=new Keyframe(new Braveren.TaltaNia.ParameterPoint(key.key.Value,pos),
                                                 key.AnchorPoints,
                                                 key.Interpolation,
-                                                Braveren.TaltaNia.TimeInterpolation.Linear);
+                                                Braveren.TaltaNia.TimeInterpolation.linear);
 
             if (ExecuteModifyKeyframesCommand(actions, bCommit)) {
                 return true;
@@ -326,10 +326,10 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents {
                     // Array elements are written in place without new, which relies on
                     // OperatorInterpolationAction being a value type.
                     OperatorInterpolationAction[] actions=new OperatorInterpolationAction[1];
-                    actions[0].type=OperatorInterpolationActionType.Insert;
+                    actions[0].type=OperatorInterpolationActionType.InsertKeyFrame;
                     actions[0].ParameterID=kff.ParameterID;
                     Braveren.TaltaNia.ParameterValue param=prop.GetParameter(kff.ParameterID).InterpolatedValue(pos);
-                    actions[0].key=new Keyframe(new Braveren.TaltaNia.ParameterPoint(param,pos),null,InterpolationTypes.Linear,Braveren.TaltaNia.TimeInterpolation.Linear);
+                    actions[0].key=new Keyframe(new Braveren.TaltaNia.ParameterPoint(param,pos),null,InterpolationTypes.linear,Braveren.TaltaNia.TimeInterpolation.linear);
 
 
                     ExecuteModifyKeyframesCommand(actions, true);
@@ -350,14 +350,14 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents {
             bool keysadded=false;
             for (int i=0; i<this.Count; i++) {
                 if (this.Items[i].KeyAtPos(pos)==null) {
-                    actions[i].type=OperatorInterpolationActionType.Insert;
+                    actions[i].type=OperatorInterpolationActionType.InsertKeyFrame;
                     actions[i].ParameterID=this.Items[i].ParameterID;
                     Braveren.TaltaNia.ParameterValue param=prop.GetParameter(this.Items[i].ParameterID).InterpolatedValue(pos);
-                    actions[i].key=new Keyframe(new Braveren.TaltaNia.ParameterPoint(param,pos),null,Braveren.TaltaNia.InterpolationTypes.Linear,Braveren.TaltaNia.TimeInterpolation.Linear);
+                    actions[i].key=new Keyframe(new Braveren.TaltaNia.ParameterPoint(param,pos),null,Braveren.TaltaNia.InterpolationTypes.linear,Braveren.TaltaNia.TimeInterpolation.linear);
 
                     keysadded=true;
                 } else {
-                    actions[i].type=OperatorInterpolationActionType.NoOp;
+                    actions[i].type=OperatorInterpolationActionType.none;
                 }
             }
             if (keysadded) {
@@ -376,13 +376,13 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents {
             for (int i=0; i<this.Count; i++) {
                 KeyframeListItem key=this.Items[i].KeyAtPos(pos);
                 if (key!=null) {
-                    actions[i].type=OperatorInterpolationActionType.Delete;
+                    actions[i].type=OperatorInterpolationActionType.RemoveKeyframe;
                     actions[i].ParameterID=this.Items[i].ParameterID;
                     actions[i].key=key.Key;
 
                     keysdeleted=true;
                 } else {
-                    actions[i].type=OperatorInterpolationActionType.NoOp;
+                    actions[i].type=OperatorInterpolationActionType.none;
                 }
             }
 
@@ -514,7 +514,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents {
                 for (int i=0; i<Properties.SelectedKeyframeList.Count; i++) {
                     if (Properties.SelectedKeyframeList[i].IsSelected && Properties.SelectedKeyframeList[i].IsKey) {
                         OperatorInterpolationAction action=new OperatorInterpolationAction();
-                        action.type=OperatorInterpolationActionType.Delete;
+                        action.type=OperatorInterpolationActionType.RemoveKeyframe;
                         action.ParameterID=id;
                         action.key=Properties.SelectedKeyframeList[i].Key;
                         actions.Add(action);

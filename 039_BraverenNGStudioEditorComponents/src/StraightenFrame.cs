@@ -7,7 +7,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Input;
 using Braveren.AppFramework.WPF;
-using Braveren.NGStudio.EditorComponents.Utility;
 
 namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 {

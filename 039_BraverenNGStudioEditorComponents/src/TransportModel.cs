@@ -12,6 +12,7 @@ using Braveren.NGStudio.EditorComponents.Util.AggregatorEvents;
 using Braveren.NGStudio.EditorComponents.Util.AggregatorEventArgs;
 using Braveren.TaltaNia;
 using Braveren.NGStudio.ElromexTools;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 {
@@ -310,7 +311,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
             if (null != Player)
             {
-                if (0 != ((int)Player.State & (int)PlayerState.PS_PLAYING))
+                if (0 != ((int)Player.State & (int)PlayerStates.Playing))
                     Player.Pause();
                 else
                 {
@@ -353,7 +354,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         {
             if (null != Player)
             {
-                if (0 != ((int)Player.State & (int)PlayerState.PS_PLAYING))
+                if (0 != ((int)Player.State & (int)PlayerStates.Playing))
                     Player.Pause();
                 else
                 {
@@ -481,37 +482,37 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         public ICommand DVDMenuCommand { get { return _dvdMenuCmd; } }
         private void ExecuteDVDMenu(object parameter)
         {
-            Player.RemoteControl(eRCCmd.Root);
+            Player.RemoteControl(eRCCmd.RCC_MainMenu);
         }
         public ICommand DVDReturnCommand { get { return _dvdReturnCmd; } }
         private void ExecuteDVDReturn(object parameter)
         {
-            Player.RemoteControl(eRCCmd.Return);
+            Player.RemoteControl(eRCCmd.RCC_Back);
         }
         public ICommand DVDEnterCommand { get { return _dvdEnterCmd; } }
         private void ExecuteDVDEnter(object parameter)
         {
-            Player.RemoteControl(eRCCmd.Enter);
+            Player.RemoteControl(eRCCmd.RCC_OK);
         }
         public ICommand DVDLeftCommand { get { return _dvdLeftCmd; } }
         private void ExecuteDVDLeft(object parameter)
         {
-            Player.RemoteControl(eRCCmd.Left);
+            Player.RemoteControl(eRCCmd.RCC_Left);
         }
         public ICommand DVDRightCommand { get { return _dvdRightCmd; } }
         private void ExecuteDVDRight(object parameter)
         {
-            Player.RemoteControl(eRCCmd.Right);
+            Player.RemoteControl(eRCCmd.RCC_Right);
         }
         public ICommand DVDUpCommand { get { return _dvdUpCmd; } }
         private void ExecuteDVDUp(object parameter)
         {
-            Player.RemoteControl(eRCCmd.Up);
+            Player.RemoteControl(eRCCmd.RCC_Up);
         }
         public ICommand DVDDownCommand { get { return _dvdDownCmd; } }
         private void ExecuteDVDDown(object parameter)
         {
-            Player.RemoteControl(eRCCmd.Down);
+            Player.RemoteControl(eRCCmd.RCC_Down);
         }
 
         #endregion
@@ -699,7 +700,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                         // While playing, the seek is deferred. The target is stored in _jumpPos
                         // and is applied when the "State" change reports that playback has
                         // stopped.
-                        if (0 != ((int)Player.State & (int)PlayerState.PS_PLAYING))
+                        if (0 != ((int)Player.State & (int)PlayerStates.Playing))
                         {
                             PausePlayer();
                             _jumpPos = newPosition;
@@ -734,7 +735,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                                 newPosition = Player.End;
                         }
 
-                        if (0 != ((int)Player.State & (int)PlayerState.PS_PLAYING))
+                        if (0 != ((int)Player.State & (int)PlayerStates.Playing))
                         {
                             PausePlayer();
                             _jumpPos = newPosition;
@@ -756,7 +757,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                         else
                             newPosition = MarkOut;
 
-                        if (0 != ((int)Player.State & (int)PlayerState.PS_PLAYING))
+                        if (0 != ((int)Player.State & (int)PlayerStates.Playing))
                         {
                             PausePlayer();
                             _jumpPos = newPosition;
@@ -779,7 +780,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
                         if (null != Player)
                         {
-                            if (0 != ((int)Player.State & (int)PlayerState.PS_PLAYING))
+                            if (0 != ((int)Player.State & (int)PlayerStates.Playing))
                             {
                                 PausePlayer();
                                 _jumpPos = newPosition;
@@ -801,9 +802,9 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                 return;
             int newChap = Convert.ToInt32(parameter);
             if (newChap == 1)
-                Player.RemoteControl(eRCCmd.Next);
+                Player.RemoteControl(eRCCmd.RCC_Next);
             if (newChap == -1)
-                Player.RemoteControl(eRCCmd.Prev);
+                Player.RemoteControl(eRCCmd.RCC_Prev);
         }
        
         #endregion
@@ -924,7 +925,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             if (null != Player)
             {
                 // A shuttle press while paused always starts counting from zero.
-                if ((0 == ((int)Player.State & (int)PlayerState.PS_PLAYING)))
+                if ((0 == ((int)Player.State & (int)PlayerStates.Playing)))
                     ResetCurrentJKLSpeed();
 
                 double oldSpeed = _currentJKLSpeed;
@@ -1033,7 +1034,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         {
             if (null != Player)
             {
-                if ((0 == ((int)Player.State & (int)PlayerState.PS_PLAYING)))
+                if ((0 == ((int)Player.State & (int)PlayerStates.Playing)))
                     ResetCurrentJKLSpeed();
 
                 int oldSpeed = _currentSlowJKLSpeed;
@@ -1202,11 +1203,11 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                         break;
                     case "State":
                         // if playing has finished/paused/stopped/whatever, go back to looping off state
-                        if (0 == ((int)(sender as IPlayer).State & (int)PlayerState.PS_PLAYING))
+                        if (0 == ((int)(sender as IPlayer).State & (int)PlayerStates.Playing))
                         {
                             // LoopState is reset only when playback has stopped and is not
                             // looping.
-                            if (0 == ((int)(sender as IPlayer).State & (int)PlayerState.PS_LOOPING))   // don't reset whilst looping
+                            if (0 == ((int)(sender as IPlayer).State & (int)PlayerStates.Range))   // don't reset whilst looping
                                 LoopState = 0;
 
                             // This applies a jump that was deferred while playback was still
@@ -1612,7 +1613,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                 {
                     return Player.Playback_DisplayMode;
                 }
-                return PlaybackDisplayMode.None;
+                return PlaybackDisplayMode.PS_Default;
             }
 
             set
@@ -1662,7 +1663,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             get
             {
                 IRuntime runtime = PublicInterface.Get<IRuntime>();
-                return runtime != null && runtime.StereoHardware == RTStereoHardware.NvidiaGl;
+                return runtime != null && runtime.StereoHardware == RTStereoHardware.StereoAvailable;
             }
         }
     }

@@ -13,7 +13,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         /// <summary>
         /// Snapshot of the player state taken when jogging starts; ShuttleStartingSpeed reads it.
         /// </summary>
-        private PlayerStates _playerState = PlayerStates.Stopped;
+        private PlayerStates _playerState = PlayerStates.Stop;
 
         public TransportView_Controls_UserControl()
         {
@@ -33,7 +33,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                     if (_isJogging)
                     {
                         TransportModel model = this.DataContext as TransportModel;
-                        _playerState = model != null && model.Player != null ? model.Player.State : PlayerStates.Stopped;
+                        _playerState = model != null && model.Player != null ? model.Player.State : PlayerStates.Stop;
                     }
 
                     OnPropertyChanged("IsJogging");

@@ -10,6 +10,7 @@ using System.Diagnostics;
 
 using Braveren.NGStudio.Api;
 using Braveren.AppFramework;
+using AID = Braveren.AppFramework.ResDebug;
 
 namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 {

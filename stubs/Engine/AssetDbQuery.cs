@@ -10,7 +10,7 @@ using Braveren.TaltaNia.AssetDb;
 
 namespace EngineStandIn
 {
-    public class AssetDbQuery : IAssetDbQuery
+    public partial class AssetDbQuery : IAssetDbQuery
     {
         /// <summary>
         /// A record handed out by the database.
@@ -22,7 +22,7 @@ namespace EngineStandIn
                 Record = record;
             }
 
-            public DbRecord Record { get; private set; }
+            public DbRecord Record { get; set; }
 
             public ImageParameterUsageFlags[] SupportedParameterUsages
             {
@@ -133,15 +133,6 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// The records of the query, sorted; the stand-in keeps no results for Locate.
-        /// </summary>
-        public List<uint> Query(string queryExpression, DbRecordSortKey level1SortKey, DbRecordSortOrder level1SortOrder,
-                                DbRecordSortKey level2SortKey, DbRecordSortOrder level2SortOrder, int queryResultsId)
-        {
-            return Sort(Query(queryExpression), level1SortKey, level1SortOrder, level2SortKey, level2SortOrder);
-        }
-
-        /// <summary>
         /// Sorts by the first key, then by the second; Unsorted keeps the order. Ids of no record are left out.
         /// </summary>
         public List<uint> Sort(IEnumerable<uint> recordIds, DbRecordSortKey level1SortKey, DbRecordSortOrder level1SortOrder,
@@ -156,11 +147,6 @@ namespace EngineStandIn
                     sorted = level.Item2 == DbRecordSortOrder.Descending ? sorted.ThenByDescending(key) : sorted.ThenBy(key);
             }
             return sorted.Select(r => r.Id).ToList();
-        }
-
-        public int Locate(int queryResultsId, uint recordId, LocateAction action)
-        {
-            throw new NotSupportedException();
         }
 
         public bool Qualify(uint recordId, string queryExpression)
@@ -192,16 +178,6 @@ namespace EngineStandIn
         {
             DbRecord found = Where(r => r.Guid == recordGuid).FirstOrDefault();
             return found == null ? null : new DbObject(found);
-        }
-
-        public void RefreshDbObject(IDbObject dbObject)
-        {
-            throw new NotSupportedException();
-        }
-
-        public void RefreshDbObject(IDbObject dbObject, AssetDbChangedEventArgs e)
-        {
-            throw new NotSupportedException();
         }
 
         public string GetRecordDocumentFileName(uint recordId)
@@ -239,21 +215,6 @@ namespace EngineStandIn
         {
             lock (_db.Lock)
                 return _db.TagsOf(systemTagId).Contains(tag);
-        }
-
-        public string GetGroupNameForRecord(uint recordId, DbRecordSortKey groupKey)
-        {
-            throw new NotSupportedException();
-        }
-
-        public string GetGroupNameForRecord(DbRecord record, DbRecordSortKey groupKey)
-        {
-            throw new NotSupportedException();
-        }
-
-        public IList<GroupValueRange> GetGroupValueRangeForRecord(uint recordId, DbRecordSortKey groupKey)
-        {
-            throw new NotSupportedException();
         }
 
         public uint VirtualIdForGuid(Guid recordGuid)
@@ -295,6 +256,8 @@ namespace EngineStandIn
                 case DbRecordSortKey.AssetType: return r => r.AssetType;
                 case DbRecordSortKey.FileExtension: return r => QueryExpression.FilePart(r, 2).FirstOrDefault() ?? "";
                 case DbRecordSortKey.Duration: return r => r.Duration.IsAssigned ? r.Duration.Seconds : -1;
+                case DbRecordSortKey.Tags: return r => r.Tags.FirstOrDefault() ?? "";
+                case DbRecordSortKey.SystemTags: return r => r.SystemTagClassIds.SelectMany(r.GetSystemTags).FirstOrDefault() ?? "";
             }
             throw new NotSupportedException();
         }

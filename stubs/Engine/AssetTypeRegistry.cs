@@ -24,7 +24,7 @@ namespace EngineStandIn
         {
             foreach (string name in new[] { "Video", "Audio", "Picture" })
                 RegisterAssetType(name, AssetTypeOption.FileAsset | AssetTypeOption.Playable);
-            foreach (string name in new[] { "Filter", "Transition", "Title", "DVDMenu", "Montage", "TitleLook", "TitleMotion", "MenuButton", "SmartMovie" })
+            foreach (string name in new[] { "Filter", "Transition", "Title", "DVDMenu", "Montage", "TitleLook", "TitleMotion", "MenuButton", "SmartMovie", "SoundStage", "SoundStageExtUi" })
                 RegisterAssetType(name, AssetTypeOption.FxAsset);
         }
 

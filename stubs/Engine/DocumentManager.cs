@@ -1,24 +1,21 @@
 // Stand-in for the native media engine, which is outside this code: its document manager. It
-// reads no project files (the engine's document formats are not in this code) and so holds no
-// documents; what the code calls of it answers that no document is there.
+// reads no project files (the engine's document formats are not in this code); it holds the
+// documents made in memory (DocumentManager.smart.cs), and what the code calls of it otherwise
+// answers that no document is there.
 using System;
 using System.Collections.Generic;
 using Braveren.TaltaNia;
 
 namespace EngineStandIn
 {
-    public class DocumentManager : IDocumentManager
+    public partial class DocumentManager : IDocumentManager
     {
         public string Description
         {
             get { return "DocumentManager"; }
         }
 
-        public IDocument GetDocument(uint documentId) { throw new NotSupportedException(); }
-
         public IDocument GetDocument(ID documentObjectID) { throw new NotSupportedException(); }
-
-        public uint NewSequenceDocument(uint trackCount, VideoFormat videoFormat, AudioFormat audioFormat, string tempName) { throw new NotSupportedException(); }
 
         public uint NewSequenceDocumentHDSKU(VideoFormat videoFormat, AudioFormat audioFormat, string tempName) { throw new NotSupportedException(); }
 
@@ -27,10 +24,6 @@ namespace EngineStandIn
         public uint NewDVDProjectDocumentHDSKU(VideoFormat videoFormat, AudioFormat audioFormat, string tempName) { throw new NotSupportedException(); }
 
         public uint NewDVDProjectDocument( ID sequenceId, string tempName) { throw new NotSupportedException(); }
-
-        public uint NewSmartCollectionDocument(uint listCount, string tempName) { throw new NotSupportedException(); }
-
-        public uint NewExportCollectionDocument(uint sourceDocumentId, string tempName) { throw new NotSupportedException(); }
 
         public uint NewObjectIDDocument(ID objectID) { throw new NotSupportedException(); }
 
@@ -52,8 +45,6 @@ namespace EngineStandIn
 
         public IDocument OpenReadOnlyDocument(string filePath) { throw new NotSupportedException(); }
 
-        public uint OpenDocument(Guid dbRecord, bool bRecover) { throw new NotSupportedException(); }
-
         public uint OpenDocument(Guid superDbRecord, int[] subIdPath) { throw new NotSupportedException(); }
 
         public uint OpenDocument(string filePath, bool bRecover) { throw new NotSupportedException(); }
@@ -61,14 +52,6 @@ namespace EngineStandIn
         public uint CopyDocument(uint documentId) { throw new NotSupportedException(); }
 
         public uint CopyAsSequenceDocument(uint documentId) { throw new NotSupportedException(); }
-
-        /// <summary>
-        /// No document is open, so there is none to close.
-        /// </summary>
-        public bool CloseDocument(uint documentId)
-        {
-            return false;
-        }
 
         public bool SaveDocument(uint documentId, string filePath, bool move, bool overwrite, bool isTemporary) { throw new NotSupportedException(); }
 

@@ -95,12 +95,16 @@ namespace EngineStandIn
             return null;
         }
 
+        /// <summary>
+        /// It has no operators: none is described (the media editor asks when it lists effects).
+        /// </summary>
+        public IOperatorTypeDescription GetOperatorTypeDescription(OperatorId ID) { return null; }
+
         public IEffect GetEffectInstance(OperatorId ID) { throw new NotSupportedException(); }
         public IEffect GetEffectInstance(OperatorId ID, string PresetName) { throw new NotSupportedException(); }
         public IEffect GetEffectInstance(OperatorId ID, int PresetID) { throw new NotSupportedException(); }
         public object GetThumbnailSource(OperatorId ID, int presetId) { throw new NotSupportedException(); }
         public Bitmap GetDefaultStreamBitmap(int streamNumber) { throw new NotSupportedException(); }
-        public IOperatorTypeDescription GetOperatorTypeDescription(OperatorId ID) { throw new NotSupportedException(); }
         public IOperatorEditorDescription GetEditorDescription(OperatorId ID, int EditorID) { throw new NotSupportedException(); }
         public IOperatorProperty GetOperatorProperties(OperatorId ID) { throw new NotSupportedException(); }
         public IOperatorProperty GetOperatorProperties(OperatorId ID, int PresetID) { throw new NotSupportedException(); }

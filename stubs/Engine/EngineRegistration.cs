@@ -14,6 +14,13 @@ namespace EngineStandIn
             "IEffectManager", "IArchiverService",
             "IDocumentMgr",     // the desktop's name for the document manager
             "ISystem", "IOperatorManager", "ICache",
+            "IOperatorProperty",    // the operators' properties (the media editor waits for them)
+            "IObjectToDisplayInfo",
+            "ITauLauncher",
+            "ITransformerService",
+            "ISoundstageService",
+            "IExportSettingsManager", "IExportModuleManager",
+            "IVoiceOverRecorder",
         };
 
         private AssetDb _assetDb;
@@ -21,7 +28,7 @@ namespace EngineStandIn
 
         public override Error GetDependencies(out string[] depending, out string[] publishing)
         {
-            depending = new string[0];
+            depending = new[] { "ICommandRegistry" };   // the stand-in's commands join the command registry
             publishing = publish;
             return Error.NoError;
         }
@@ -44,6 +51,18 @@ namespace EngineStandIn
             PublicInterface.Publish<IArchiverService>(new ArchiverService());
             PublicInterface.Publish<IOperatorManager>(new OperatorManager());
             PublicInterface.Publish<ICache>(new ThumbnailCache());
+            PublicInterface.Publish<IObjectToDisplayInfo>(new ObjectToDisplayInfo());
+            PublicInterface.Publish<SYTALOR.ITauLauncher>(new TauLauncher());
+            PublicInterface.Publish<ITransformerService>(new TransformerService());
+            SmartEditCommand.Register();
+            AssetDbCommand.Register();
+            PublicInterface.Publish<ISoundstageService>(new SoundstageService());
+            SetSoundstageVariationCommand.Register();
+            PublicInterface.Publish<IExportSettingsManager>(new ExportSettingsManager());
+            PublicInterface.Publish<IExportModuleManager>(new ExportModuleManager());
+            ExportEditCommand.Register();
+            PublicInterface.Publish<IVoiceOverRecorder>(new VoiceOverRecorder());
+            SequenceInsertCommand.Register();
             _system = new EngineSystem();
             PublicInterface.Publish<ISystem>(_system);
             _assetDb.StartUp();

@@ -5,6 +5,7 @@ using Braveren.TaltaNia;
 
 namespace EngineStandIn
 {
+    [Serializable]
     public class MTimeImplementation : IMTimeImplementation
     {
         private double _seconds;

@@ -13,7 +13,7 @@ using Braveren.TaltaNia;
 
 namespace EngineStandIn
 {
-    public class MediaManager : IMediaManager
+    public partial class MediaManager : IMediaManager
     {
         /// <summary>
         /// A file's stream of one category.
@@ -83,7 +83,6 @@ namespace EngineStandIn
         public bool QueryMediaObject(string filename, SourceCategories category) { throw new NotSupportedException(); }
         public bool QueryMediaObject(string filename, SourceCategories category, uint stream) { throw new NotSupportedException(); }
         public bool QueryMediaObject(string filename, SourceCategories category, uint stream, uint index) { throw new NotSupportedException(); }
-        public bool QueryMediaObject(Guid mediaGuid, SourceCategories category) { throw new NotSupportedException(); }
         public bool QueryMediaObject(Guid mediaGuid, SourceCategories category, uint stream) { throw new NotSupportedException(); }
         public bool QueryMediaObject(Guid mediaGuid, SourceCategories category, uint stream, uint index) { throw new NotSupportedException(); }
 

@@ -6,7 +6,7 @@
 // Conditions: EQU (equal), PEQ (starts with), CNT (contains), LSE (at most), GTE (at least),
 // TST (every bit of the value set), TNT (no bit of the value set). Text compares ignore case.
 // Numbers are decimal, except Status, FX.TypeFlags, Created and Modified (file time), which are
-// hexadecimal. File.Path is the folder with '/' and no trailing '/', File.Name the name without
+// hexadecimal. FX.Path is the effect group of an effect record. File.Path is the folder with '/' and no trailing '/', File.Name the name without
 // extension, File.Extension the extension with its dot. A field, condition or element it doesn't
 // know is an error of the query (ArgumentException).
 using System;
@@ -71,6 +71,8 @@ namespace EngineStandIn
                     return Text(condition, value, r => r.Tags);
                 case "File.Path":
                     return Text(condition, value, r => FilePart(r, 0));
+                case "FX.Path":     // the effect group an effect record is shown in
+                    return Text(condition, value, r => r is DbFxRecord ? new[] { r.DisplayGroupName } : new string[0]);
                 case "File.Name":
                     return Text(condition, value, r => FilePart(r, 1));
                 case "File.Extension":

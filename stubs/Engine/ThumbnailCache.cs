@@ -7,7 +7,7 @@ using Braveren.AppFramework;
 
 namespace EngineStandIn
 {
-    public class ThumbnailCache : ICache
+    public partial class ThumbnailCache : ICache
     {
         private int _lastRequestId;
 

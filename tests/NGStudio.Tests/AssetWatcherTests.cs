@@ -25,6 +25,8 @@ namespace NGStudio.Tests
             public string Description { get { return "IdleStatistics"; } }
             public double GetLastActivity(ActivityType type) { return double.MaxValue; }
             public MemoryInfo GetMemoryInfo() { throw new NotSupportedException(); }
+            public double QueryUptime() { throw new NotSupportedException(); }
+            public void GetMouseStatistics(out double distance, out int movesPerSecond) { throw new NotSupportedException(); }
         }
 
         private readonly ExtenderHost _host = new ExtenderHost();

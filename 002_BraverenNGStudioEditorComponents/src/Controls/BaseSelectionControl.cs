@@ -322,15 +322,15 @@ namespace Braveren.NGStudio.EditorComponents.Smart.Controls
             uint targetWrapPanelIndex = originItem;
             switch (nav)
             {
-                case SelectionAdornerNavigationPoint.PreviousItem:
+                case SelectionAdornerNavigationPoint.Previous:
                     if (targetWrapPanelIndex > 0) targetWrapPanelIndex--;
                     break;
-                case SelectionAdornerNavigationPoint.NextItem:
+                case SelectionAdornerNavigationPoint.Next:
                     // With Clips empty, Count - 1 is -1 and the uint comparison widens to long, so
                     // the index is not increased.
                     if (targetWrapPanelIndex < Clips.Count - 1) targetWrapPanelIndex++;
                     break;
-                case SelectionAdornerNavigationPoint.UpRow:
+                case SelectionAdornerNavigationPoint.Up:
                     // Example: 4 items per row, going up from index 6 gives 2; from index 2 it is
                     // clamped to 0.
                     int itemsPerRow = Panel.CalculateChildrenPerRow(Panel.RenderSize.Width);
@@ -344,7 +344,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart.Controls
                         targetWrapPanelIndex = 0;
                     }
                     break;
-                case SelectionAdornerNavigationPoint.DownRow:
+                case SelectionAdornerNavigationPoint.Down:
                     int itemsPerRow2 = Panel.CalculateChildrenPerRow(Panel.RenderSize.Width);
                     int newIndex2 = (int)targetWrapPanelIndex + itemsPerRow2;
                     if (newIndex2 > Clips.Count - 1)
@@ -356,10 +356,10 @@ namespace Braveren.NGStudio.EditorComponents.Smart.Controls
                         targetWrapPanelIndex = (uint)(newIndex2);
                     }
                     break;
-                case SelectionAdornerNavigationPoint.Home:
+                case SelectionAdornerNavigationPoint.First:
                     targetWrapPanelIndex = 0;
                     break;
-                case SelectionAdornerNavigationPoint.End:
+                case SelectionAdornerNavigationPoint.Last:
                     // End uses the panel's padded count, not Clips.Count, so the result can differ
                     // from the last clip.
                     if (Panel.GetPaddedItemsCount() > 0)

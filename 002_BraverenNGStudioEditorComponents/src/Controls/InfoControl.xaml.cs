@@ -32,7 +32,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart.Controls
         /// </summary>
         public void Opening()
         {
-            if (SmartModel.Mode == SmartModel.SmartMode.Slide)
+            if (SmartModel.Mode == BarTool.Mode.SmartSlide)
             {
                 headerTextBlock1.Text = _smartHeader;
                 headerTextBlock2.Text = _smartSlideHeader;

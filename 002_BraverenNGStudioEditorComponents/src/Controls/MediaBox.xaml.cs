@@ -13,7 +13,6 @@ using System.Windows.Threading;
 using Braveren.AppFramework.WPF;
 using Braveren.LocalizationTools;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.Api.DragDrop;
 using Braveren.NGStudio.EditorComponents.Smart;
 using Braveren.TaltaNia.AssetDb;
 

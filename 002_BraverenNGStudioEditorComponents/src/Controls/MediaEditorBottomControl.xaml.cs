@@ -6,7 +6,6 @@ using System.Windows.Threading;
 using Braveren.AppFramework.WPF;
 using System.Linq;
 using Braveren.AppFramework;
-using Braveren.NGStudio.Api.Media;
 
 
 namespace Braveren.NGStudio.EditorComponents.Smart.Controls

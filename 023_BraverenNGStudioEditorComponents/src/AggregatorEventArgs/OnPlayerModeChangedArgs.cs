@@ -10,7 +10,7 @@ namespace Braveren.NGStudio.EditorComponents.Util.AggregatorEventArgs
         public PlaybackDisplayMode DisplayMode { get; private set; }
         public long InvokedID { get; private set; }
 
-        public OnPlayerModeChangedArgs(PlaybackDisplayMode displayMode, uint jobID)
+        public OnPlayerModeChangedArgs(PlaybackDisplayMode displayMode, int jobID)
         {
             DisplayMode = displayMode;
             InvokedID = jobID;

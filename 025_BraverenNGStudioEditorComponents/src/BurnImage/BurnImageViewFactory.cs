@@ -1,7 +1,5 @@
 using Braveren.AppFramework.WPF;
-using Braveren.NGStudio.EditorComponents.Export.ExportComposite;
 using Braveren.NGStudio.EditorComponents.Export.Settings.PresetFormat;
-using Braveren.NGStudio.EditorComponents.Export.TargetDrive;
 
 namespace Braveren.NGStudio.EditorComponents.Export.BurnImage
 {

@@ -83,9 +83,9 @@ namespace Braveren.NGStudio.EditorComponents.Export.Controls
         private void OnChangeFolderClick(object sender, RoutedEventArgs args)
         {
             ShellFolderSelectDialog dlg = new ShellFolderSelectDialog();
-            dlg.DetailsFlags = ShellFolderSelectDialog.BrowseInfoFlag.NewDialogStyle |
-                               ShellFolderSelectDialog.BrowseInfoFlag.ReturnOnlyFSDirs |
-                               ShellFolderSelectDialog.BrowseInfoFlag.Validate;
+            dlg.DetailsFlags = ShellFolderSelectDialog.BrowseInfoFlag.BIF_NEWDIALOGSTYLE |
+                               ShellFolderSelectDialog.BrowseInfoFlag.BIF_RETURNONLYFSDIRS |
+                               ShellFolderSelectDialog.BrowseInfoFlag.BIF_VALIDATE;
 
             // Set the initial folder when browsing is done:
             dlg.OnInitialized += delegate(ShellFolderSelectDialog o, ShellFolderSelectDialog.InitializedEventArgs e)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using Braveren.AppFramework.WPF;
 using System.Windows;
-using Braveren.NGStudio.EditorComponents.Export.TargetDrive;
 using System.Collections.ObjectModel;
 using Braveren.TaltaNia;
 
@@ -142,7 +141,7 @@ namespace Braveren.NGStudio.EditorComponents.Export.ExportDVD
             }
         }
 
-        public PinnacleServices.IExportDeviceWriter SelectedExportDeviceWriter
+        public Braveren.TaltaNia.IExportDeviceWriter SelectedExportDeviceWriter
         {
             get
             {

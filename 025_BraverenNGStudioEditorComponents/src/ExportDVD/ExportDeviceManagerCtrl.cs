@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using Braveren.AppFramework.InterOp;
@@ -178,7 +179,7 @@ namespace Braveren.NGStudio.EditorComponents.Export.ExportDVD
                     if (!oldDrives.Contains(drive))
                     {
                         _detectedDrives.Add(drive, IsDriveReady(drive));
-                        _deviceManagerControl.NotifyDeviceChanged(NotifyReason.Add, drive);
+                        _deviceManagerControl.NotifyDeviceChanged(NotifyReason.Mounted, drive);
                         ExportDebug.Write(ExportDebugUser.ExportDeviceManagerCtrl, ExportDebugLevel.Trace, String.Format("Add device:{0}", drive));
                     }
                 }
@@ -189,7 +190,7 @@ namespace Braveren.NGStudio.EditorComponents.Export.ExportDVD
                     if (!currentDrives.Contains(oldDrive))
                     {
                         _detectedDrives.Remove(oldDrive);
-                        _deviceManagerControl.NotifyDeviceChanged(NotifyReason.Remove, oldDrive);
+                        _deviceManagerControl.NotifyDeviceChanged(NotifyReason.Removed, oldDrive);
                         ExportDebug.Write(ExportDebugUser.ExportDeviceManagerCtrl, ExportDebugLevel.Trace, String.Format("Remove device:{0}", oldDrive));
                     }
                 }
@@ -215,13 +216,13 @@ namespace Braveren.NGStudio.EditorComponents.Export.ExportDVD
                         // Ready true means a disc was mounted, false means it was removed.
                         if (currentDrives[drive])
                         {
-                            _deviceManagerControl.NotifyMediaChanged(NotifyReason.Add, drive);
+                            _deviceManagerControl.NotifyMediaChanged(NotifyReason.Mounted, drive);
                             ExportDebug.Write(ExportDebugUser.ExportDeviceManagerCtrl, ExportDebugLevel.Trace,
                                               String.Format("Mount media:{0}", drive));
                         }
                         else
                         {
-                            _deviceManagerControl.NotifyMediaChanged(NotifyReason.Remove, drive);
+                            _deviceManagerControl.NotifyMediaChanged(NotifyReason.Removed, drive);
                             ExportDebug.Write(ExportDebugUser.ExportDeviceManagerCtrl, ExportDebugLevel.Trace,
                                               String.Format("Unmount media:{0}", drive));
                         }

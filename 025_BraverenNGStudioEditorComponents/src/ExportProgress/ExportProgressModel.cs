@@ -212,7 +212,7 @@ namespace Braveren.NGStudio.EditorComponents.Export.ExportProgress
                 ProgressStatus = String.Format(LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Export.ExportProgress.TextBlock.Status/Autonaming"), Path.GetFileName(_exportModel.ControlPanelModel.TargetFilePath), e.Text);
             }
             // Remember the uploaded file link for web export
-            else if (e.Stage == UpdateEventArgs.UpdateEventArgsStage.WebUploaded)
+            else if (e.Stage == UpdateEventArgs.UpdateEventArgsStage.UploadCompleted)
             {
                 // The link is stored and the status text is left unchanged for this update.
                 _linkToUploadedFile = e.Text;

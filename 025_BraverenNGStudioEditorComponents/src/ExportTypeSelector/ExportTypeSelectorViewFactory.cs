@@ -3,7 +3,6 @@ using Braveren.NGStudio.EditorComponents.Export.ExportTypeSelector.Uc;
 namespace Braveren.NGStudio.EditorComponents.Export.ExportTypeSelector
 {
     using Braveren.AppFramework.WPF;
-    using Braveren.NGStudio.EditorComponents.Export.ExportTypeSelector.Target.Uc;
     using System;
 
     /// <summary>

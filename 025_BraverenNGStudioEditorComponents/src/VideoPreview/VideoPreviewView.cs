@@ -116,20 +116,20 @@ namespace Braveren.NGStudio.EditorComponents.Export.VideoPreview
             {
                 // The restrictions are combined as bit flags and replace any Elements value the
                 // view already had.
-                tv.Elements = TransportElements.NoNestedTransport |
-                              TransportElements.DisableEditMarks |
-                              TransportElements.DisableSpeedLists |
-                              TransportElements.DisableShuttleIndicator;
+                tv.Elements = TransportElements.Compact |
+                              TransportElements.MarkInOut |
+                              TransportElements.JogShuttle |
+                              TransportElements.JogShuttle;
 
                 ElromexTools.IPixieHandler pix = PublicInterface.Get<ElromexTools.IPixieHandler>();
                 if (pix != null && !pix.IsFeatureEnabled(ElromexTools.PixieFeatureenum.ePixieFeature_SeekMarks))
                 {
-                    tv.Elements = tv.Elements & ~TransportElements.DisableEditMarks;
+                    tv.Elements = tv.Elements & ~TransportElements.MarkInOut;
                 }
 
                 if (pix != null && !pix.IsFeatureEnabled(ElromexTools.PixieFeatureenum.ePixieFeature_VariableSpeed))
                 {
-                    tv.Elements = tv.Elements & ~TransportElements.DisableSpeedLists;
+                    tv.Elements = tv.Elements & ~TransportElements.JogShuttle;
                 }
             }
 

@@ -3,7 +3,7 @@ using System.Windows;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 
-using X_ElromexTools;
+using Braveren.NGStudio.ElromexTools;
 
 namespace MyFirstTimeUsage
 {
@@ -18,7 +18,8 @@ namespace MyFirstTimeUsage
         }
 
         /// <summary>
-        /// Handler for the Close button; the dialog sets no result and stores nothing.
+        /// Handler for the Close button, which closes the dialog; the button's command (the model's
+        /// StartStudio) applies the choices. The dialog sets no result.
         /// </summary>
         private void CloseDialog(object sender, RoutedEventArgs e)
         {

@@ -19,7 +19,7 @@ namespace MySmartMessage
             _message_url = message_url;
             // GoGetIt is the default, so closing with the caption button reports GoGetIt. Esc
             // presses the Remind button, which is IsCancel, and reports RemindLater.
-            _message_disposition = Braveren.SmartMessage.MessageDisposition.GoGetIt;
+            _message_disposition = Braveren.SmartMessage.MessageDisposition.View;
         }
 
         public Braveren.SmartMessage.MessageDisposition Disposition
@@ -37,20 +37,20 @@ namespace MySmartMessage
         void OnGoGetIt(object sender, RoutedEventArgs e)
         {
             // tells manager it can display messages
-            _message_disposition = Braveren.SmartMessage.MessageDisposition.GoGetIt;
+            _message_disposition = Braveren.SmartMessage.MessageDisposition.View;
             Close();
         }
 
         void OnRemindLater(object sender, RoutedEventArgs e)
         {
             // tells manager it can display messages
-            _message_disposition = Braveren.SmartMessage.MessageDisposition.RemindLater;
+            _message_disposition = Braveren.SmartMessage.MessageDisposition.Postpone;
             Close();
         }
 
         void OnDontShowAgain(object sender, RoutedEventArgs e)
         {
-            _message_disposition = Braveren.SmartMessage.MessageDisposition.DontShow;
+            _message_disposition = Braveren.SmartMessage.MessageDisposition.Discard;
             Close();
         }
 

@@ -399,7 +399,7 @@ namespace Braveren.AppFramework.WPF.Shell
     /// The shell's folder browser dialog. OnInitialized is raised once its window exists, so the
     /// caller can preselect a folder with SetSelection.
     /// </summary>
-    public class ShellFolderSelectDialog
+    public partial class ShellFolderSelectDialog
     {
         [Flags]
         public enum BrowseInfoFlag : uint
@@ -474,7 +474,7 @@ namespace Braveren.AppFramework.WPF.Shell
             try
             {
                 BROWSEINFO info = new BROWSEINFO();
-                info.hwndOwner = owner != null ? new WindowInteropHelper(owner).Handle : IntPtr.Zero;
+                info.hwndOwner = HwndOwner != IntPtr.Zero ? HwndOwner : owner != null ? new WindowInteropHelper(owner).Handle : IntPtr.Zero;
                 info.pszDisplayName = displayName;
                 info.lpszTitle = Title;
                 info.ulFlags = (uint)DetailsFlags;

@@ -7,7 +7,7 @@ namespace Braveren.TaltaNia
     /// (MTime.Unassigned for the whole record).
     /// </summary>
     [Serializable]
-    public class RecordInsertInfo
+    public partial class RecordInsertInfo
     {
         public RecordInsertInfo(Guid recordGuid) : this(recordGuid, MTime.Unassigned, MTime.Unassigned) { }
 
@@ -28,7 +28,7 @@ namespace Braveren.TaltaNia
     /// optional mark in and duration (MTime.Unassigned for the whole scene).
     /// </summary>
     [Serializable]
-    public class SceneInsertInfo
+    public partial class SceneInsertInfo
     {
         public SceneInsertInfo(Guid superRecordId, uint[] subIdPath) : this(superRecordId, subIdPath, MTime.Unassigned, MTime.Unassigned) { }
 
@@ -51,7 +51,7 @@ namespace Braveren.TaltaNia
     /// duration (MTime.Unassigned for the whole object).
     /// </summary>
     [Serializable]
-    public class IDInsertInfo
+    public partial class IDInsertInfo
     {
         public IDInsertInfo(ID objectId, MTime markIn, MTime duration)
         {

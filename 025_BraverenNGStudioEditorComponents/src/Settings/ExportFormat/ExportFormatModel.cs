@@ -1,7 +1,4 @@
 using Braveren.NGStudio.EditorComponents.Export.Settings.Stereoscopic;
-using InformationCenter;
-using InformationCenter.Export;
-using InformationCenterPlugins.ProjectInfo;
 
 namespace Braveren.NGStudio.EditorComponents.Export.Settings.ExportFormat
 {
@@ -12,14 +9,11 @@ namespace Braveren.NGStudio.EditorComponents.Export.Settings.ExportFormat
     using Braveren.AppFramework;
     using Braveren.AppFramework.WPF;
     using Braveren.NGStudio.EditorComponents.Export.ExportTypeSelector;
-    using Braveren.NGStudio.EditorComponents.Export.Project;
     using Braveren.NGStudio.EditorComponents.Export.Tools;
     using Braveren.NGStudio.EditorComponents.Util;
     using Braveren.NGStudio.ElromexTools;
     using Braveren.TaltaNia;
-    using IExportModel = Export.Project.IExportModel;
-    using Braveren.Settings;
-    using Braveren.AppFramework.LogManagement;
+    using IExportModel = Export.IExportModel;
     using Braveren.LocalizationTools;
 
     /// <summary>
@@ -367,7 +361,7 @@ namespace Braveren.NGStudio.EditorComponents.Export.Settings.ExportFormat
                     if (savedPreset.HasValue &&
                         savedPreset.Value != -1 &&
                         preset.PresetID == savedPreset.Value &&
-                        preset.CheckConditions(null, MTime.Zero, _env) == Braveren.TaltaNia.ConditionAction.Enable)
+                        preset.CheckConditions(null, MTime.Zero, _env) == Braveren.TaltaNia.ConditionAction.None)
                     {
                         targetPreset = preset;
                         break;
@@ -380,7 +374,7 @@ namespace Braveren.NGStudio.EditorComponents.Export.Settings.ExportFormat
                     // choose first one which meets the context.
                     foreach (IOperatorPreset preset in GetPresets())
                     {
-                        if (preset.CheckConditions(null, MTime.Zero, _env) == Braveren.TaltaNia.ConditionAction.Enable)
+                        if (preset.CheckConditions(null, MTime.Zero, _env) == Braveren.TaltaNia.ConditionAction.None)
                         {
                             targetPreset = preset;
                             break;

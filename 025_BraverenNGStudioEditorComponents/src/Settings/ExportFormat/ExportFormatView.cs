@@ -15,9 +15,11 @@ using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.Export.AdvancedSettings;
 using Braveren.NGStudio.EditorComponents.Export.Controls;
 using Braveren.NGStudio.EditorComponents.Export.ExportTypeSelector;
+using Braveren.NGStudio.EditorComponents.Export.Settings.Stereoscopic;
 using Braveren.NGStudio.EditorComponents.Export.Settings.TriggerAction;
 using Braveren.NGStudio.ElromexTools;
 using Braveren.TaltaNia;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Braveren.NGStudio.EditorComponents.Export.Settings.ExportFormat
 {
@@ -275,7 +277,7 @@ namespace Braveren.NGStudio.EditorComponents.Export.Settings.ExportFormat
             Presets.Clear();
             foreach (IOperatorPreset preset in ExportFormatModel.GetPresets())
             {
-                if (preset.CheckConditions(null, PinnacleServices.MTime.Zero, ExportFormatModel.ConditionEnvironment) == ConditionAction.Show)
+                if (preset.CheckConditions(null, Braveren.TaltaNia.MTime.Zero, ExportFormatModel.ConditionEnvironment) == ConditionAction.None)
                 {
                     Presets.Add(new PresetUIEntity(preset));
                 }
@@ -413,7 +415,7 @@ namespace Braveren.NGStudio.EditorComponents.Export.Settings.ExportFormat
                     int count = 0;
                     foreach (IOperatorPreset preset in presets)
                     {
-                        if (preset.CheckConditions(null, PinnacleServices.MTime.Zero, this.ExportFormatModel.ConditionEnvironment) == ConditionAction.Show)
+                        if (preset.CheckConditions(null, Braveren.TaltaNia.MTime.Zero, this.ExportFormatModel.ConditionEnvironment) == ConditionAction.None)
                         {
                             count++;
                         }

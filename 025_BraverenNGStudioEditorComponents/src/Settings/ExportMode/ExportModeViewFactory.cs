@@ -1,7 +1,6 @@
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 
-using Braveren.TaltaNia.Export;
 
 namespace Braveren.NGStudio.EditorComponents.Export.Settings.ExportMode
 {

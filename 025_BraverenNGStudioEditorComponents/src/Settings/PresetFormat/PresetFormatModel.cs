@@ -88,21 +88,21 @@ namespace Braveren.NGStudio.EditorComponents.Export.Settings.PresetFormat
         /// </summary>
         private ParameterValue ParmeterValueFromIParameter(IParameter par, double val)
         {
-            if (par.ValueType == ParameterType.eDouble)
+            if (par.ValueType == ParameterType.Double)
             {
-                return new TypedParameterValue<double>(ParameterType.eDouble, val);
+                return new TypedParameterValue<double>(ParameterType.Double, val);
             }
-            else if (par.ValueType == ParameterType.eInt)
+            else if (par.ValueType == ParameterType.Int32)
             {
-                return new TypedParameterValue<int>(ParameterType.eInt, (int)val);
+                return new TypedParameterValue<int>(ParameterType.Int32, (int)val);
             }
-            else if (par.ValueType == ParameterType.eBoolean)
+            else if (par.ValueType == ParameterType.Boolean)
             {
-                return new TypedParameterValue<bool>(ParameterType.eBoolean, val != 0);
+                return new TypedParameterValue<bool>(ParameterType.Boolean, val != 0);
             }
-            else if (par.ValueType == ParameterType.eEnum)
+            else if (par.ValueType == ParameterType.Enumeration)
             {
-                return new TypedParameterValue<int>(ParameterType.eEnum, (int)val);
+                return new TypedParameterValue<int>(ParameterType.Enumeration, (int)val);
             }
             return null;
         }
@@ -164,8 +164,8 @@ namespace Braveren.NGStudio.EditorComponents.Export.Settings.PresetFormat
             {
                 ValuePropertySize sizeValuePropty = (ValuePropertySize)e.ValueProperty;
                 e.ValuesList = new List<ParameterValue>();
-                e.ValuesList.Add(new TypedParameterValue<double>(ParameterType.eDouble, sizeValuePropty.Value.Width));
-                e.ValuesList.Add(new TypedParameterValue<double>(ParameterType.eDouble, sizeValuePropty.Value.Height));
+                e.ValuesList.Add(new TypedParameterValue<double>(ParameterType.Double, sizeValuePropty.Value.Width));
+                e.ValuesList.Add(new TypedParameterValue<double>(ParameterType.Double, sizeValuePropty.Value.Height));
                 e.Handled = true;
                 return;
             }
@@ -173,7 +173,7 @@ namespace Braveren.NGStudio.EditorComponents.Export.Settings.PresetFormat
             {
                 ValuePropertyFramerate framerateProperty = (ValuePropertyFramerate)e.ValueProperty;
                 e.ValuesList = new List<ParameterValue>();
-                e.ValuesList.Add(new TypedParameterValue<double>(ParameterType.eDouble, framerateProperty.Value));
+                e.ValuesList.Add(new TypedParameterValue<double>(ParameterType.Double, framerateProperty.Value));
                 e.Handled = true;
                 return;
             }
@@ -444,7 +444,7 @@ namespace Braveren.NGStudio.EditorComponents.Export.Settings.PresetFormat
 
             // A missing parameter set or editor description, or a preset that is not editable,
             // gives an empty bag.
-            if (OperatorProperty == null || OperatorEditorDescription == null || (OperatorPreset != null && OperatorPreset.PresetEditable == false))
+            if (OperatorProperty == null || OperatorEditorDescription == null || (OperatorPreset != null && OperatorPreset.PresetEditable == 0))
             {
                 PropertyBag.Init(null, null, false, false);
             }
@@ -552,7 +552,7 @@ namespace Braveren.NGStudio.EditorComponents.Export.Settings.PresetFormat
         }
         
 
-        PinnacleServices.ITransformerService _transformerService;
+        Braveren.TaltaNia.ITransformerService _transformerService;
         /// <summary>
         /// Fixed parameter IDs used to read width, height and frame rate from the presets.
         /// </summary>

@@ -308,10 +308,10 @@ namespace Braveren.NGStudio.EditorComponents.Export.Settings.TargetDrive
             var esEstimation = _transformerService.EstimateDiskSpace(DiscSpaceEstimationType.discSpaceType_EssenceData);
             // A null estimate counts as zero bytes, so a missing estimate never triggers the space
             // warnings.
-            long estimatedEssenceDataSize = (esEstimation != null) ? esEstimation.SpaceNeeded : 0;
+            long estimatedEssenceDataSize = (esEstimation != null) ? (long)esEstimation.SpaceNeeded : 0;
 
             var estimationContainer = _transformerService.EstimateDiskSpace(DiscSpaceEstimationType.discSpaceType_ContainerData);
-            long estimatedContainerDataSize = (estimationContainer != null) ? estimationContainer.SpaceNeeded : 0;
+            long estimatedContainerDataSize = (estimationContainer != null) ? (long)estimationContainer.SpaceNeeded : 0;
 
             ExportedSize = estimatedEssenceDataSize + estimatedContainerDataSize;
 

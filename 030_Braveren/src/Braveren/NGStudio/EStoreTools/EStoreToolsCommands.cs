@@ -5,7 +5,7 @@ using System.Windows.Input;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.HelpTools;
-using X_ElromexTools;
+using Braveren.NGStudio.ElromexTools;
 
 namespace Braveren.NGStudio.EStoreTools
 {

@@ -9,7 +9,7 @@ using mshtml;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.EStoreTools;
 
-using X_ElromexTools;
+using Braveren.NGStudio.ElromexTools;
 
 namespace Braveren.NGStudio.HelpTools
 {

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 
 
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using System.Windows.Controls;
 
 using Braveren.AppFramework;
@@ -210,15 +211,15 @@ namespace Braveren.NGStudio.HelpTools
                 {
                     lstPaths.Add(new System.Tuple<string, FolderWatcherOptions>
                             (RestoreSymbolicPath(pSettings, "?{UserVideo}"),
-                            FolderWatcherOptions.NotifyDescendantFolders | FolderWatcherOptions.NotifyHomeDescendants | FolderWatcherOptions.NotifyOtherProcess));
+                            FolderWatcherOptions.Recursive | FolderWatcherOptions.NotifyHomeDescendants | FolderWatcherOptions.NotifyOtherProcess));
 
                     lstPaths.Add(new System.Tuple<string, FolderWatcherOptions>
                             (RestoreSymbolicPath(pSettings, "?{UserMusic}"),
-                            FolderWatcherOptions.NotifyFolder | FolderWatcherOptions.NotifyHomeDescendants | FolderWatcherOptions.NotifyOtherProcess));
+                            FolderWatcherOptions.None | FolderWatcherOptions.NotifyHomeDescendants | FolderWatcherOptions.NotifyOtherProcess));
 
                     lstPaths.Add(new System.Tuple<string, FolderWatcherOptions>
                             (RestoreSymbolicPath(pSettings, "?{UserPictures}"),
-                            FolderWatcherOptions.NotifyDescendantsFolders | FolderWatcherOptions.NotifyHomeDescendants | FolderWatcherOptions.NotifyOtherProcess));
+                            FolderWatcherOptions.Recursive | FolderWatcherOptions.NotifyHomeDescendants | FolderWatcherOptions.NotifyOtherProcess));
                 }
 
                 // Public folders additionally carry NotifyAllUsers.
@@ -226,15 +227,15 @@ namespace Braveren.NGStudio.HelpTools
                 {
                     lstPaths.Add(new System.Tuple<string, FolderWatcherOptions>
                             ((RestoreSymbolicPath(pSettings, "?{AllVideo}")),
-                            FolderWatcherOptions.NotifyDescendantFolders | FolderWatcherOptions.NotifyHomeDescendants | FolderWatcherOptions.NotifyOtherProcess | FolderWatcherOptions.NotifyAllUsers));
+                            FolderWatcherOptions.Recursive | FolderWatcherOptions.NotifyHomeDescendants | FolderWatcherOptions.NotifyOtherProcess | FolderWatcherOptions.NotifyAllUsers));
 
                     lstPaths.Add(new System.Tuple<string, FolderWatcherOptions>
                             ((RestoreSymbolicPath(pSettings, "?{AllPictures}")),
-                            FolderWatcherOptions.NotifyDescendantsFolders | FolderWatcherOptions.NotifyHomeDescendants | FolderWatcherOptions.NotifyOtherProcess | FolderWatcherOptions.NotifyAllUsers));
+                            FolderWatcherOptions.Recursive | FolderWatcherOptions.NotifyHomeDescendants | FolderWatcherOptions.NotifyOtherProcess | FolderWatcherOptions.NotifyAllUsers));
 
                     lstPaths.Add(new System.Tuple<string, FolderWatcherOptions>
                             ((RestoreSymbolicPath(pSettings, "?{AllMusic}")),
-                            FolderWatcherOptions.NotifyFolder | FolderWatcherOptions.NotifyHomeDescendants | FolderWatcherOptions.NotifyOtherProcess | FolderWatcherOptions.NotifyAllUsers));
+                            FolderWatcherOptions.None | FolderWatcherOptions.NotifyHomeDescendants | FolderWatcherOptions.NotifyOtherProcess | FolderWatcherOptions.NotifyAllUsers));
                 }
 
                 // Paths already watched are skipped by exact string match, so repeated calls add
@@ -251,7 +252,7 @@ namespace Braveren.NGStudio.HelpTools
 
                 if (bStartWatcher)
                 {
-                    watcher.Start(Braveren.TaltaNia.AssetWatcherService.AssetWatcherStartupMode.Manual);
+                    watcher.Start(Braveren.TaltaNia.AssetWatcherService.AssetWatcherStartupMode.Normal);
                 }
             }
         }

@@ -20,7 +20,6 @@ using Braveren.PassportBox;
 using Braveren.Pixie;
 using Braveren.NGStudio.ElromexTools;
 using MyFirstTimeUsage;
-using Braveren.NGStudio.Movie;
 
 #endregion
 

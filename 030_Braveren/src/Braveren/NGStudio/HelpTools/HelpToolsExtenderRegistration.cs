@@ -1,6 +1,5 @@
 using System;
 
-using Braveren.NGStudio.HTMLPegaCtrl;
 using System.Windows.Threading;
 using System.Windows;
 using System.Windows.Controls;

@@ -373,14 +373,14 @@ namespace Braveren.NGStudio.HelpTools
                     Braveren.SmartMessage.CSmartMessage msg = _MyCSmartMessageManager.get_Message(i);
                     // Stays RemindLater for a message whose dialog failed, so the GoGetIt branch
                     // below is not taken.
-                    Braveren.SmartMessage.MessageDisposition disposition = Braveren.SmartMessage.MessageDisposition.RemindLater;
+                    Braveren.SmartMessage.MessageDisposition disposition = Braveren.SmartMessage.MessageDisposition.Postpone;
 
                     ResDebug.wPrintf(DEBUG_MODULE_HELPTOOLS, DEBUG_LEVEL_SMARTMESSAGE, "SmartMessageManager::ShowSmartMessages: " + msg.Type + " message \n");
                     ResDebug.wPrintf(DEBUG_MODULE_HELPTOOLS, DEBUG_LEVEL_SMARTMESSAGE, "    URL: " + msg.MessageURL + " \n");
                     ResDebug.wPrintf(DEBUG_MODULE_HELPTOOLS, DEBUG_LEVEL_SMARTMESSAGE, "    Page: " + msg.PageURL + " \n");
 
                     // only show if we're either showing updates OR this is not an update message
-                    if (_show_updates || msg.Type != Braveren.SmartMessage.MessageType.UPDATE)
+                    if (_show_updates || msg.Type != Braveren.SmartMessage.MessageType.Update)
                     {
                         MySmartMessage.SmartMessageDialog dlg = new MySmartMessage.SmartMessageDialog(msg.MessageURL);
 
@@ -404,16 +404,16 @@ namespace Braveren.NGStudio.HelpTools
                             dlg.Close();
 
                             // suppress the message if anything went wrong
-                            disposition = Braveren.SmartMessage.MessageDisposition.RemindLater;
+                            disposition = Braveren.SmartMessage.MessageDisposition.Postpone;
                             ResDebug.wPrintf(DEBUG_MODULE_HELPTOOLS, DEBUG_LEVEL_SMARTMESSAGE, "DoSmartMessageCheck: exception occurred during message display - message ignored\n");
                         }
 
                         // if they chose to go, we exit the loop so as to handle only one message at a time
-                        if (disposition == Braveren.SmartMessage.MessageDisposition.GoGetIt)
+                        if (disposition == Braveren.SmartMessage.MessageDisposition.View)
                         {
                             // Update pages open in the system browser; all other message pages
                             // open in the in-app eStore window.
-                            if(msg.Type == Braveren.SmartMessage.MessageType.UPDATE)
+                            if(msg.Type == Braveren.SmartMessage.MessageType.Update)
                             {
                                 HelpToolsCommands.OpenLinkInDefaultBrowser(msg.PageURL);
                             }

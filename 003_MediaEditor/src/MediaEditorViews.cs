@@ -1,0 +1,206 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Input;
+using System.Windows.Media.Animation;
+using Braveren.AppFramework.WPF;
+using Braveren.NGStudio.Api;
+
+namespace MediaEditor
+{
+    /// <summary>
+    /// The view of the audio/video sub-editor (ClipEditorAVModel): the ClipEditorVControl.
+    /// </summary>
+    public class ClipEditorVView : MediaEditorSubEditorView
+    {
+        private ClipEditorVControl _UserControl;
+
+        public ClipEditorVView()
+        {
+            _UserControl = new ClipEditorVControl();
+            _UserControl._View = this;
+        }
+
+        public ClipEditorAVModel _FCModel
+        {
+            get { return Model as ClipEditorAVModel; }
+        }
+
+        /// <summary>
+        /// The view of the effect library below the editor, when one is nested.
+        /// </summary>
+        public ILowerLibraryView V_LowerLibrary
+        {
+            get
+            {
+                foreach (IView view in NestedViews)
+                {
+                    if (view is ILowerLibraryView)
+                        return (ILowerLibraryView)view;
+                }
+                return null;
+            }
+        }
+
+        public override string ViewName { get { return "ClipEditorV"; } }
+
+        public override FrameworkElement UIElement { get { return _UserControl; } }
+
+        public override void Initialize(MVCInfo info)
+        {
+            base.Initialize(info);
+            if (_UserControl != null)
+                _UserControl.DataContext = Model;
+        }
+
+        public override void Shutdown()
+        {
+            if (_UserControl != null)
+            {
+                _UserControl.DataContext = null;
+                _UserControl._View = null;
+            }
+            base.Shutdown();
+        }
+    }
+
+    /// <summary>
+    /// The audio/video sub-editor in audio mode has the same view; it is the better match there.
+    /// </summary>
+    public class ClipEditorAViewFactory : IViewFactory
+    {
+        public IView Create(IModel model, MvViewHint hint)
+        {
+            return new ClipEditorVView();
+        }
+
+        public MvRanking GetRanking(IModel model, MvViewHint hint)
+        {
+            ClipEditorAVModel m = model as ClipEditorAVModel;
+            if (m == null)
+                return MvRanking.MisMatch;
+            return m.bVideoMode ? MvRanking.PartialMatch : MvRanking.GoodMatch;
+        }
+    }
+
+    /// <summary>
+    /// The keyframes of the audio/video sub-editor, asked for with the hint "ClipEditorTimeline".
+    /// </summary>
+    public class ClipEditorTimelineViewFactory : IViewFactory
+    {
+        private class TimelineView : View
+        {
+            private readonly Braveren.NGStudio.EditorComponents.ClipEditorComponents.KeyframesControl _control =
+                new Braveren.NGStudio.EditorComponents.ClipEditorComponents.KeyframesControl();
+
+            public override FrameworkElement UIElement { get { return _control; } }
+
+            public override void Initialize(MVCInfo info)
+            {
+                base.Initialize(info);
+                ClipEditorAVModel m = Model as ClipEditorAVModel;
+                _control.ItemsSource = m == null ? null : m.Keyframes;
+            }
+        }
+
+        public IView Create(IModel model, MvViewHint hint)
+        {
+            return new TimelineView();
+        }
+
+        public MvRanking GetRanking(IModel model, MvViewHint hint)
+        {
+            return model is ClipEditorAVModel && "ClipEditorTimeline".Equals(hint.config) ? MvRanking.PerfectMatch : MvRanking.MisMatch;
+        }
+    }
+
+    /// <summary>
+    /// The view of the image corrections sub-editor (ClipEditorImgModel).
+    /// </summary>
+    public class ClipEditorImgView : MediaEditorSubEditorView
+    {
+        private ClipEditorImgControl _UserControl = new ClipEditorImgControl();
+
+        public override string ViewName { get { return "ImageEditor"; } }
+
+        public override FrameworkElement UIElement { get { return _UserControl; } }
+
+        public override void Initialize(MVCInfo info)
+        {
+            base.Initialize(info);
+            _UserControl.DataContext = Model;
+        }
+
+        public override void Shutdown()
+        {
+            _UserControl.DataContext = null;
+            base.Shutdown();
+        }
+
+        /// <summary>
+        /// Fades the editor in after the delay (ms); in init-only mode it is just shown.
+        /// </summary>
+        public void InitEaseIn(int AnimationIndex, int Delay, bool bInitOnly, Rect? MediaRect)
+        {
+            _UserControl.BeginAnimation(System.Windows.UIElement.OpacityProperty, null);
+            if (bInitOnly)
+            {
+                _UserControl.Opacity = 1.0;
+                return;
+            }
+            DoubleAnimation fade = new DoubleAnimation(0.0, 1.0, TimeSpan.FromMilliseconds(400));
+            fade.BeginTime = TimeSpan.FromMilliseconds(Math.Max(0, Delay));
+            _UserControl.BeginAnimation(System.Windows.UIElement.OpacityProperty, fade);
+        }
+    }
+
+    /// <summary>
+    /// The caption entry of the heads-up display: Enter (or leaving the box) enters the caption.
+    /// </summary>
+    public class MediaEditorHeadsUpCaption : UserControl
+    {
+        private readonly TextBox _box = new TextBox { MinWidth = 200 };
+
+        public MediaEditorHeadsUpCaption()
+        {
+            Content = _box;
+            _box.KeyDown += (sender, e) => { if (e.Key == Key.Enter) OnCaptionEntered(); };
+            _box.LostKeyboardFocus += (sender, e) => OnCaptionEntered();
+        }
+
+        public string Caption
+        {
+            get { return _box.Text; }
+            set { _box.Text = value; }
+        }
+
+        public event EventHandler CaptionEntered;
+
+        private void OnCaptionEntered()
+        {
+            if (CaptionEntered != null)
+                CaptionEntered(this, EventArgs.Empty);
+        }
+    }
+
+    /// <summary>
+    /// The place of the RGB panel (levels of the colour channels) over the editor.
+    /// </summary>
+    public class MediaEditorRGBPanel : UserControl
+    {
+    }
+
+    /// <summary>
+    /// The pan and zoom preview: the preview frame of the model in its data context.
+    /// </summary>
+    public class PanAndZoomPreviewControl : UserControl
+    {
+        public PanAndZoomPreviewControl()
+        {
+            Image image = new Image();
+            image.SetBinding(Image.SourceProperty, new Binding("PreviewFrame"));
+            Content = image;
+        }
+    }
+}

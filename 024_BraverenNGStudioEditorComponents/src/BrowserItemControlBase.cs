@@ -1,0 +1,210 @@
+using System;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using Braveren.AppFramework.WPF;
+using Braveren.NGStudio.Api;
+using Braveren.NGStudio.EditorComponents.Util;
+using Braveren.TaltaNia.AssetDb;
+
+namespace Braveren.NGStudio.EditorComponents.MediaBrowser
+{
+    /// <summary>
+    /// Base of the library's item controls (thumbnail, text row). Its DataContext is the record
+    /// id the library list shows; the library model is the DataContext of the BrowserListBox that
+    /// holds the item. From both it builds ItemModel and keeps it current: the record, selection,
+    /// current and active state, and the library's display settings reach the derived control
+    /// through the virtual On... methods.
+    /// </summary>
+    public class BrowserItemControlBase : UserControl
+    {
+        /// <summary>
+        /// Raised (bubbling) before an item is played, so that a host can change the play mode.
+        /// </summary>
+        public static readonly RoutedEvent ItemPlayStartingEvent =
+            EventManager.RegisterRoutedEvent("ItemPlayStarting", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(BrowserItemControlBase));
+
+        private IBrowserItemModel _itemModel;
+        private IMediaLibraryModel _libraryModel;
+
+        public BrowserItemControlBase()
+        {
+            Loaded += OnLoaded;
+            Unloaded += OnUnloaded;
+            DataContextChanged += (s, e) => InitFromItemModel();
+        }
+
+        public IBrowserItemModel ItemModel
+        {
+            get { return _itemModel; }
+        }
+
+        public IMediaLibraryModel LibraryModel
+        {
+            get { return _libraryModel; }
+        }
+
+        public virtual void PreviewItem(bool inPlacePlay, bool fullScreen)
+        {
+        }
+
+        public void PreviewItem(bool inPlacePlay)
+        {
+            PreviewItem(inPlacePlay, false);
+        }
+
+        /// <summary>
+        /// Fills the item's context menu with the actions registered for its record.
+        /// </summary>
+        public virtual void FillActionMenu(ContextMenu contextMenu)
+        {
+            if (_itemModel == null)
+                return;
+            new ActionMenuBuilder(contextMenu, _libraryModel, _itemModel.RecordId);
+        }
+
+        /// <summary>
+        /// The mode the item plays in: in place when asked and playable, else in the player window
+        /// (previewable items as a preview); a handler of ItemPlayStarting may change it.
+        /// </summary>
+        protected BrowserItemPlayMode GetPlayModeForItem(IBrowserItemModel itemModel, bool inPlacePlay)
+        {
+            if (itemModel == null)
+                return BrowserItemPlayMode.None;
+
+            BrowserItemPlayRoutedEventArgs args = new BrowserItemPlayRoutedEventArgs(ItemPlayStartingEvent);
+            args.DbObject = itemModel.LibraryModel.GetDbObject(itemModel.RecordId);
+            if (itemModel.IsPlayable)
+                args.Mode = inPlacePlay ? BrowserItemPlayMode.InPlacePlay : BrowserItemPlayMode.WindowPlay;
+            else if (itemModel.IsPreviewable)
+                args.Mode = BrowserItemPlayMode.WindowPreview;
+            else
+                args.Mode = BrowserItemPlayMode.None;
+            RaiseEvent(args);
+            return args.Mode;
+        }
+
+        protected void OpenPlayerWindowWithItem(IBrowserItemModel itemModel, BrowserItemPlayMode playMode, bool fullScreen)
+        {
+            if (itemModel == null || playMode == BrowserItemPlayMode.None)
+                return;
+            itemModel.LibraryModel.SingleSelect(itemModel.RecordId);
+            InfoPlayerWindow.EnsureVisible(itemModel.LibraryModel, InfoPlayerMode.Player, Window.GetWindow(this));
+        }
+
+        /// <summary>
+        /// Reloads the item's content from the asset DB, and the control from the item.
+        /// </summary>
+        protected void InvalidateContent()
+        {
+            if (_itemModel == null)
+                return;
+            _itemModel.UpdateContentFromDb();
+            UpdateUiFromItemModel(true);
+        }
+
+        protected virtual void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            InitFromItemModel();
+        }
+
+        protected virtual void OnUnloaded(object sender, RoutedEventArgs e)
+        {
+            AttachLibraryModel(null);
+            AttachItemModel(null);
+        }
+
+        protected virtual void InitFromItemModelOverride() { }
+        protected virtual void UpdateUiFromItemModel(bool forceReload) { }
+        protected virtual void StopPreview() { }
+        protected virtual void ChangeCaption() { }
+        protected virtual void OnLibraryModelChanged() { }
+        protected virtual void OnItemSelectionStateChanged() { }
+        protected virtual void OnItemCurrentStateChanged(bool currentItemChanged, bool activeItemChanged) { }
+
+        protected virtual void OnItemModelRecordChanged(object sender, EventArgs e)
+        {
+            UpdateUiFromItemModel(true);
+        }
+
+        protected virtual void OnLibraryModelPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+        }
+
+        protected virtual void OnLibraryModelColumnsChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+        }
+
+        protected virtual DragFeedbackControl CreateCustomFeedbackControl(ref Point? offset)
+        {
+            return null;
+        }
+
+        private void InitFromItemModel()
+        {
+            BrowserListBox listBox = VisualTree.FindAssignableParent<BrowserListBox>(this);
+            IMediaLibraryModel libraryModel = listBox == null ? null : listBox.DataContext as IMediaLibraryModel;
+            if (!(DataContext is uint) || libraryModel == null)
+                return;
+
+            uint recordId = (uint)DataContext;
+            if (_itemModel != null && _itemModel.RecordId == recordId && _libraryModel == libraryModel)
+                return;
+
+            AttachLibraryModel(libraryModel);
+            AttachItemModel(new BrowserItemModel(libraryModel, recordId));
+            OnLibraryModelChanged();
+            InitFromItemModelOverride();
+            UpdateUiFromItemModel(true);
+        }
+
+        private void AttachLibraryModel(IMediaLibraryModel libraryModel)
+        {
+            if (_libraryModel != null)
+            {
+                _libraryModel.PropertyChanged -= OnLibraryModelPropertyChangedCore;
+                if (_libraryModel.Columns != null)
+                    _libraryModel.Columns.CollectionChanged -= OnLibraryModelColumnsChanged;
+            }
+            _libraryModel = libraryModel;
+            if (_libraryModel != null)
+            {
+                _libraryModel.PropertyChanged += OnLibraryModelPropertyChangedCore;
+                if (_libraryModel.Columns != null)
+                    _libraryModel.Columns.CollectionChanged += OnLibraryModelColumnsChanged;
+            }
+        }
+
+        private void AttachItemModel(IBrowserItemModel itemModel)
+        {
+            if (_itemModel != null)
+            {
+                _itemModel.RecordChanged -= OnItemModelRecordChanged;
+                _itemModel.PropertyChanged -= OnItemModelPropertyChanged;
+                _itemModel.Shutdown();
+            }
+            _itemModel = itemModel;
+            if (_itemModel != null)
+            {
+                _itemModel.RecordChanged += OnItemModelRecordChanged;
+                _itemModel.PropertyChanged += OnItemModelPropertyChanged;
+            }
+        }
+
+        private void OnLibraryModelPropertyChangedCore(object sender, PropertyChangedEventArgs e)
+        {
+            OnLibraryModelPropertyChanged(sender, e);
+        }
+
+        private void OnItemModelPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "IsSelected")
+                OnItemSelectionStateChanged();
+            else if (e.PropertyName == "IsCurrent")
+                OnItemCurrentStateChanged(true, false);
+            else if (e.PropertyName == "IsActive")
+                OnItemCurrentStateChanged(false, true);
+        }
+    }
+}

@@ -1,0 +1,338 @@
+// Stand-in for the native media engine, which is outside this code: the sequence edit commands
+// that the movie editor's timeline and voice-over run (part 004's ISequenceInsertCommand,
+// ISequenceInsertNarrationCommand, ISequenceSetTransitionDurationCommand) on the movie document
+// of SequenceDocument.moviecomps.cs. A command remembers the track it changed and puts it back on
+// undo.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Braveren.AppFramework;
+using Braveren.TaltaNia;
+using Braveren.TaltaNia.AssetDb;
+using Braveren.TaltaNia.Commands.Sequence;
+
+namespace EngineStandIn
+{
+    /// <summary>
+    /// What the sequence edits share: the sequence they edit, the edit mode, and undo by putting
+    /// the touched tracks back as they were.
+    /// </summary>
+    [Serializable]
+    public abstract class SequenceEditCommandBase : ISequenceEditCommand, ICommandControl, ICommandContextOperator, ICommandInfo
+    {
+        private ObjectIdentifier _sequence;
+        private bool _success;
+        private List<SequenceTrackState> _before;
+        private List<SequenceTrackState> _after;
+
+        protected SequenceEditMode EditMode { get; private set; }
+
+        public bool SetSequence(ID id)
+        {
+            _sequence = id as ObjectIdentifier;
+            return _sequence != null;
+        }
+
+        public void SetEditMode(SequenceEditMode editMode)
+        {
+            EditMode = editMode;
+        }
+
+        public abstract Type CommandType { get; }
+        public string Name { get { return CommandType.Name; } }
+        public string UniqueName { get { return Name; } }
+        public string Description { get { return Name; } }
+        public bool Simulate { get; set; }
+        public double TriggerTime { get; set; }
+        public ICommandInfo CustomCommandInfo { get { return this; } }
+        public ICommand CancelSimulationCommand { get { return null; } }
+        public bool IsPurged { get { return false; } }
+        public bool SubCommand { get { return false; } }
+        public bool IsWindable { get { return true; } }
+        public bool ProvidesProgress { get { return false; } }
+        public bool Success { get { return _success; } }
+        public CommandExecutionMode ExecutionMode { get { return CommandExecutionMode.Execute; } }
+
+        [field: NonSerialized]
+        public event EventHandler<CommandExecutionProgressedEventArgs> Progress;
+
+        protected SequenceDocument Document
+        {
+            get
+            {
+                return _sequence == null ? null
+                    : PublicInterface.Get<IDocumentManager>().GetDocument(_sequence.DocumentId) as SequenceDocument;
+            }
+        }
+
+        protected StandInSequence Sequence
+        {
+            get
+            {
+                SequenceDocument document = Document;
+                return document != null && document.Sequence.ObjectId.Equals(_sequence) ? document.Sequence : null;
+            }
+        }
+
+        public CommandContext OperationContext
+        {
+            get { return Document == null ? CommandContext.Empty : Document.Context; }
+        }
+
+        public bool CanDo()
+        {
+            return Sequence != null && CanEdit(Sequence);
+        }
+
+        protected abstract bool CanEdit(StandInSequence sequence);
+
+        /// <summary>
+        /// Makes the edit; returns the objects it changed.
+        /// </summary>
+        protected abstract IEnumerable<ID> Edit(StandInSequence sequence);
+
+        public void Do()
+        {
+            StandInSequence sequence = Sequence;
+            _before = sequence.GetState();
+            ID[] changed = Edit(sequence).ToArray();
+            _after = sequence.GetState();
+            _success = true;
+            Document.OnChanged(DocumentChangeType.Modified, changed);
+        }
+
+        public void Undo()
+        {
+            Restore(_before);
+        }
+
+        public void Redo()
+        {
+            Restore(_after);
+        }
+
+        private void Restore(List<SequenceTrackState> state)
+        {
+            StandInSequence sequence = Sequence;
+            sequence.SetState(state);
+            Document.OnChanged(DocumentChangeType.UndoRedo, sequence.Tracks.Select(t => t.ObjectId).ToArray());
+        }
+
+        public bool QuerySuccess() { return _success; }
+        public ICommandError GetExecutionError() { return null; }
+        public Dictionary<Type, object> GetAttachments() { return new Dictionary<Type, object>(); }
+        public void Prologue() { }
+        public void Epilogue() { }
+        public bool CalculateCRC(out uint crc) { crc = 0; return false; }
+
+        /// <summary>
+        /// A clip of the library record (its media from its start), or null for records the
+        /// library doesn't hold.
+        /// </summary>
+        protected static StandInClip NewClip(SequenceDocument document, Guid recordGuid, MTime markIn, MTime duration)
+        {
+            IDbObject item = PublicInterface.Get<IAssetDbQuery>().GetDbObject(recordGuid);
+            if (item == null || item.Record == null)
+                return null;
+            DbRecord record = item.Record;
+            string typeName = PublicInterface.Get<IAssetTypeRegistry>().GetTypeNameById(record.AssetType);
+            ObjectType type = typeName == "Audio" ? ObjectType.Audio_Clip : typeName == "Picture" ? ObjectType.Still : ObjectType.AV_Clip;
+            SourceCategories categories = typeName == "Audio" ? SourceCategories.Audio : typeName == "Picture" ? SourceCategories.Video : SourceCategories.AV;
+            DbFileRecord fileRecord = record as DbFileRecord;
+            StandInClip clip = new StandInClip(document, document.NewId(), fileRecord != null ? fileRecord.DisplayName : record.Comment, type, record.Guid, categories);
+            clip.MarkIn = markIn.IsAssigned ? markIn : MTime.Zero;
+            clip.Duration = duration.IsAssigned ? duration : record.Duration;
+            return clip;
+        }
+
+        /// <summary>
+        /// Puts the clips one after the other at the position: with a ripple edit the clips from
+        /// there on move later by the inserted length, otherwise the inserted clips lie over them.
+        /// </summary>
+        protected IEnumerable<ID> InsertClips(StandInTrack track, MTime position, IList<StandInClip> clips)
+        {
+            double length = clips.Sum(c => (double)c.Duration);
+            bool ripple = EditMode == SequenceEditMode.Ripple || EditMode == SequenceEditMode.Smart || EditMode == SequenceEditMode.None;
+            if (ripple)
+            {
+                foreach (StandInClip later in track.Clips.Where(c => c.RecIn >= position))
+                    later.RecIn = later.RecIn + length;
+            }
+            MTime recIn = position;
+            foreach (StandInClip clip in clips)
+            {
+                clip.RecIn = recIn;
+                recIn = recIn + clip.Duration;
+            }
+            track.Clips.AddRange(clips);
+            track.Clips = track.Clips.OrderBy(c => (double)c.RecIn).ToList();
+            return clips.Select(c => c.ObjectId).Concat(new ID[] { track.ObjectId });
+        }
+    }
+
+    /// <summary>
+    /// Inserts library records as clips into a track at a position (or into a new track).
+    /// </summary>
+    [Serializable]
+    public class SequenceInsertCommand : SequenceEditCommandBase, ISequenceInsertCommand
+    {
+        private readonly List<RecordInsertInfo> _records = new List<RecordInsertInfo>();
+        private MTime _position;
+        private uint _trackIndex;
+        private bool _insertNewTrack;
+        private string _newTrackName;
+
+        public override Type CommandType { get { return typeof(ISequenceInsertCommand); } }
+
+        public MTime Position { set { _position = value; } }
+        public uint TrackIndex { set { _trackIndex = value; } }
+        public bool InsertNewTrack { set { _insertNewTrack = value; } }
+        public string NewTrackName { set { _newTrackName = value; } }
+        public bool ReplaceExistingClip { set { } }
+        public int SnapFrames { set { } }
+        public bool AutoSnapFirstClip { set { } }
+        public bool Is3DEnable { set { } }
+        public SourceCategories Categories { set { } }
+        public bool DeduceFormatFromFirstClip { set { } }
+
+        public bool AddInsertInfo(RecordInsertInfo info)
+        {
+            _records.Add(info);
+            return true;
+        }
+
+        public bool AddInsertInfo(IDInsertInfo info) { throw new NotSupportedException(); }
+        public bool AddInsertInfo(SceneInsertInfo info) { throw new NotSupportedException(); }
+
+        /// <summary>
+        /// Something to insert from the library, at a time, into a track that exists.
+        /// </summary>
+        protected override bool CanEdit(StandInSequence sequence)
+        {
+            return _records.Count > 0 && _position.IsAssigned && _position >= 0
+                && (_insertNewTrack || _trackIndex < sequence.Tracks.Count)
+                && _records.All(r => PublicInterface.Get<IAssetDbQuery>().GetDbObject(r.RecordGuid) != null);
+        }
+
+        protected override IEnumerable<ID> Edit(StandInSequence sequence)
+        {
+            StandInTrack track;
+            if (_insertNewTrack)
+            {
+                track = new StandInTrack(sequence, sequence.Document.NewId(), _newTrackName ?? "Track " + (sequence.Tracks.Count + 1));
+                sequence.Tracks.Add(track);
+            }
+            else
+            {
+                track = sequence.Tracks[(int)_trackIndex];
+            }
+            List<StandInClip> clips = _records.Select(r => NewClip(sequence.Document, r.RecordGuid, r.MarkIn, r.Duration)).ToList();
+            return InsertClips(track, _position, clips);
+        }
+
+        public static void Register()
+        {
+            ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
+            if (registry != null)
+            {
+                registry.RegisterCommandClass(typeof(SequenceInsertCommand));
+                registry.RegisterCommandClass(typeof(SequenceInsertNarrationCommand));
+                registry.RegisterCommandClass(typeof(SequenceSetTransitionDurationCommand));
+            }
+        }
+    }
+
+    /// <summary>
+    /// Inserts a recorded narration at a position, onto the narrator track (a new one named as
+    /// asked, or the first narrator track), over what lies there.
+    /// </summary>
+    [Serializable]
+    public class SequenceInsertNarrationCommand : SequenceEditCommandBase, ISequenceInsertNarrationCommand
+    {
+        private readonly List<RecordInsertInfo> _records = new List<RecordInsertInfo>();
+        private MTime _position;
+        private bool _insertNewTrack;
+        private string _newTrackName;
+
+        public override Type CommandType { get { return typeof(ISequenceInsertNarrationCommand); } }
+
+        public MTime Position { set { _position = value; } }
+        public bool InsertNewTrack { set { _insertNewTrack = value; } }
+        public string NewTrackName { set { _newTrackName = value; } }
+        public bool ReplaceExistingClip { set { } }
+        public int SnapFrames { set { } }
+
+        public bool AddInsertInfo(RecordInsertInfo info)
+        {
+            _records.Add(info);
+            return true;
+        }
+
+        protected override bool CanEdit(StandInSequence sequence)
+        {
+            return _records.Count > 0 && _position.IsAssigned && _position >= 0
+                && (_insertNewTrack || sequence.Tracks.Any(t => t.IsNarrator))
+                && _records.All(r => PublicInterface.Get<IAssetDbQuery>().GetDbObject(r.RecordGuid) != null);
+        }
+
+        protected override IEnumerable<ID> Edit(StandInSequence sequence)
+        {
+            StandInTrack track = _insertNewTrack ? null : sequence.Tracks.First(t => t.IsNarrator);
+            if (track == null)
+            {
+                track = new StandInTrack(sequence, sequence.Document.NewId(), _newTrackName ?? "Narration") { IsNarrator = true };
+                sequence.Tracks.Add(track);
+            }
+            SetEditMode(SequenceEditMode.Overwrite);
+            List<StandInClip> clips = _records.Select(r => NewClip(sequence.Document, r.RecordGuid, r.MarkIn, r.Duration)).ToList();
+            return InsertClips(track, _position, clips);
+        }
+    }
+
+    /// <summary>
+    /// Sets how long a clip's fade in or fade out transition lasts. A transition lies within its
+    /// clip: it is at least nothing and at most the clip's length less the other transition.
+    /// </summary>
+    [Serializable]
+    public class SequenceSetTransitionDurationCommand : SequenceEditCommandBase, ISequenceSetTransitionDurationCommand
+    {
+        private uint _trackIndex;
+        private uint _objectIndex;
+        private MTime _duration;
+        private TransitionType _type;
+
+        public override Type CommandType { get { return typeof(ISequenceSetTransitionDurationCommand); } }
+
+        public uint TrackIndex { set { _trackIndex = value; } }
+        public uint ObjectIndex { set { _objectIndex = value; } }
+        public MTime Duration { set { _duration = value; } }
+        public TransitionType Type { set { _type = value; } }
+
+        private StandInClip Clip(StandInSequence sequence)
+        {
+            if (_trackIndex >= sequence.Tracks.Count)
+                return null;
+            List<StandInClip> clips = sequence.Tracks[(int)_trackIndex].Clips;
+            return _objectIndex < clips.Count ? clips[(int)_objectIndex] : null;
+        }
+
+        protected override bool CanEdit(StandInSequence sequence)
+        {
+            StandInClip clip = Clip(sequence);
+            if (clip == null || _type == TransitionType.None || !_duration.IsAssigned || _duration < 0)
+                return false;
+            MTime other = _type == TransitionType.FadeIn ? clip.FadeOut : clip.FadeIn;
+            return _duration + other <= clip.Duration;
+        }
+
+        protected override IEnumerable<ID> Edit(StandInSequence sequence)
+        {
+            StandInClip clip = Clip(sequence);
+            if (_type == TransitionType.FadeIn)
+                clip.FadeIn = _duration;
+            else
+                clip.FadeOut = _duration;
+            return new[] { clip.ObjectId };
+        }
+    }
+}

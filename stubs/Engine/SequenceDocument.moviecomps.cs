@@ -1,0 +1,523 @@
+// Stand-in for the native media engine, which is outside this code: the movie document (a
+// sequence with its tracks and clips) that the movie editor's timeline edits. The document keeps
+// the sequence in memory; each change is reported to Changed and to the next Refresh, and the
+// edit commands (SequenceCommands.moviecomps.cs) put a track back as it was on undo. Members that
+// no code calls throw NotSupportedException.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Braveren.AppFramework;
+using Braveren.TaltaNia;
+using Braveren.TaltaNia.AssetDb;
+
+namespace EngineStandIn
+{
+    public class SequenceDocument : IDocument
+    {
+        private class ChangedArgs : DocumentChangedEventArgs
+        {
+            private readonly DocumentChangeType _type;
+            private readonly uint _version;
+            private readonly IList<ObjectChangedInfo> _changes;
+
+            public ChangedArgs(DocumentChangeType type, uint version, IList<ObjectChangedInfo> changes)
+            {
+                _type = type;
+                _version = version;
+                _changes = changes;
+            }
+
+            public override DocumentChangeType ChangeType { get { return _type; } }
+            public override uint DocumentVersion { get { return _version; } }
+            public override IList<ObjectChangedInfo> ChangedObjectIds { get { return _changes; } }
+        }
+
+        private readonly CommandContext _context;
+        private readonly List<ObjectChangedInfo> _pending = new List<ObjectChangedInfo>();
+        private uint _lastObjectNumber = 1;
+        private uint _version;
+
+        public SequenceDocument(uint documentId, uint trackCount, VideoFormat videoFormat, string name)
+        {
+            DocumentId = documentId;
+            Name = name;
+            _context = new CommandContext(this);
+            Sequence = new StandInSequence(this, NewId(), videoFormat);
+            for (uint t = 0; t < trackCount; t++)
+                Sequence.Tracks.Add(new StandInTrack(Sequence, NewId(), "Track " + (t + 1)));
+        }
+
+        public event EventHandler<DocumentChangedEventArgs> Changed;
+        public event EventHandler<DocumentStoredEventArgs> Stored { add { } remove { } }
+
+        internal StandInSequence Sequence { get; private set; }
+
+        public uint DocumentId { get; private set; }
+        public string Name { get; private set; }
+        public string FileName { get { return Name; } }
+        public CommandContext Context { get { return _context; } }
+        public uint DocumentVersion { get { return _version; } }
+        public uint InstanceId { get { return DocumentId; } }
+        public ID RootObjectId { get { return Sequence.ObjectId; } }
+        public bool Modified { get { return _version > 0; } }
+        public bool IsReadOnly { get { return false; } }
+
+        internal ObjectIdentifier NewId()
+        {
+            return new ObjectIdentifier(DocumentId, ++_lastObjectNumber);
+        }
+
+        public IObjectSnapshot GetObject(ID objectId)
+        {
+            if (Sequence.ObjectId.Equals(objectId))
+                return Sequence;
+            foreach (StandInTrack track in Sequence.Tracks)
+            {
+                if (track.ObjectId.Equals(objectId))
+                    return track;
+                StandInClip clip = track.Clips.FirstOrDefault(c => c.ObjectId.Equals(objectId));
+                if (clip != null)
+                    return clip;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Reports the objects as changed (the sequence with them), in a new document version.
+        /// </summary>
+        internal void OnChanged(DocumentChangeType type, params ID[] objects)
+        {
+            List<ObjectChangedInfo> changes = objects.Concat(new ID[] { Sequence.ObjectId }).Distinct()
+                .Select(id => new ObjectChangedInfo { ObjectId = id, ChangeType = ObjectChangeType.Modified }).ToList();
+            lock (_pending)
+            {
+                ++_version;
+                _pending.AddRange(changes);
+            }
+            if (Changed != null)
+                Changed(this, new ChangedArgs(type, _version, changes));
+        }
+
+        public List<ObjectChangedInfo> Refresh()
+        {
+            lock (_pending)
+            {
+                List<ObjectChangedInfo> changes = new List<ObjectChangedInfo>(_pending);
+                _pending.Clear();
+                return changes;
+            }
+        }
+
+        public bool IsChangedFromVersion(uint version) { return _version > version; }
+        public bool HasLockedContent() { return false; }
+        public bool SetVersionProtection(uint version, bool bProtected) { throw new NotSupportedException(); }
+        public uint GetPreviousVersion() { throw new NotSupportedException(); }
+        public bool PurgeBetween(uint purgeAfterVersion, uint purgeBeforeVersion) { throw new NotSupportedException(); }
+        public int OwningThreadId { get { throw new NotSupportedException(); } }
+        public IMediaContainer GetUsedMedia() { throw new NotSupportedException(); }
+    }
+
+    /// <summary>
+    /// What every object of the movie document has: its id, name, kind and metadata.
+    /// </summary>
+    public abstract class StandInObject : IObjectSnapshot
+    {
+        private readonly Dictionary<string, string> _metadata = new Dictionary<string, string>();
+
+        protected StandInObject(SequenceDocument document, ID id, string name)
+        {
+            Document = document;
+            ObjectId = id;
+            Name = name;
+        }
+
+        internal SequenceDocument Document { get; private set; }
+
+        public ID ObjectId { get; private set; }
+        public string Name { get; internal set; }
+        public abstract ObjectType ObjectType { get; }
+        public uint DocumentInstanceId { get { return Document.InstanceId; } }
+        public bool Valid { get { return true; } }
+
+        public string GetMetadata(string tagName)
+        {
+            string value;
+            return _metadata.TryGetValue(tagName, out value) ? value : null;
+        }
+
+        internal void SetMetadata(string tagName, string value)
+        {
+            _metadata[tagName] = value;
+        }
+
+        public uint GetNumberOfMarkers() { return 0; }
+        public MTime GetMarkerPosition(uint index) { throw new ArgumentOutOfRangeException("index"); }
+        public MTime GetMarkerDuration(uint index) { throw new ArgumentOutOfRangeException("index"); }
+        public string GetMarkerProperty(uint index, string tagName) { throw new ArgumentOutOfRangeException("index"); }
+
+        public T As<T>() { return this is T ? (T)(object)this : default(T); }
+        public bool Is<T>() { return this is T; }
+
+        public bool IsVersioned { get { throw new NotSupportedException(); } }
+        public ChangeCount ObjectVersion { get { throw new NotSupportedException(); } }
+        public int OwningThreadId { get { throw new NotSupportedException(); } }
+    }
+
+    /// <summary>
+    /// A clip on a track: a stretch of a library record's media (mark-in, duration) with its fade
+    /// in and fade out lengths.
+    /// </summary>
+    public class StandInClip : StandInObject, IBaseClip, IMediaExtern, ICategories
+    {
+        public StandInClip(SequenceDocument document, ID id, string name, ObjectType type, Guid mediaGuid, SourceCategories categories)
+            : base(document, id, name)
+        {
+            Type = type;
+            MediaGuid = mediaGuid;
+            Categories = categories;
+        }
+
+        internal ObjectType Type;
+        internal MTime RecIn;
+        internal MTime MarkIn;
+        internal MTime Duration;
+        internal MTime FadeIn;
+        internal MTime FadeOut;
+        internal bool Selected;
+
+        public override ObjectType ObjectType { get { return Type; } }
+        public Guid MediaGuid { get; private set; }
+        public SourceCategories Categories { get; private set; }
+        public MTime ClipIn { get { return MarkIn; } }
+        public MTime ClipDuration { get { return Duration; } }
+        public MTime ClipOut { get { return MarkIn + Duration; } }
+
+        public IMediaObject GetMediaObject(SourceCategories category) { return null; }
+        public IMediaObject GetMediaObject(SourceCategories category, uint stream) { return null; }
+        public IMediaObject GetMediaObject(SourceCategories category, uint stream, uint index) { return null; }
+    }
+
+    /// <summary>
+    /// The fade in or fade out of a clip (a plain dissolve).
+    /// </summary>
+    public class StandInTransition : StandInObject, ITransition
+    {
+        public StandInTransition(StandInClip clip, string name)
+            : base(clip.Document, clip.ObjectId, name)
+        {
+        }
+
+        public override ObjectType ObjectType { get { return ObjectType.Transition; } }
+    }
+
+    /// <summary>
+    /// The effects of a clip: a clip of the stand-in has none.
+    /// </summary>
+    public class StandInEffects : List<IEffect>, IEffectCollection
+    {
+        public bool IsActive() { return false; }
+        public bool IsActive(int index) { throw new ArgumentOutOfRangeException("index"); }
+        public IClipboardObject Clipboard { get { throw new NotSupportedException(); } }
+        public ID ObjectId { get { throw new NotSupportedException(); } }
+        public string Name { get { return "Effects"; } }
+        public ObjectType ObjectType { get { return ObjectType.NGObject; } }
+        public uint DocumentInstanceId { get { throw new NotSupportedException(); } }
+        public bool Valid { get { return true; } }
+        public bool IsVersioned { get { throw new NotSupportedException(); } }
+        public ChangeCount ObjectVersion { get { throw new NotSupportedException(); } }
+        public int OwningThreadId { get { throw new NotSupportedException(); } }
+        public string GetMetadata(string tagName) { return null; }
+        public uint GetNumberOfMarkers() { return 0; }
+        public MTime GetMarkerPosition(uint index) { throw new ArgumentOutOfRangeException("index"); }
+        public MTime GetMarkerDuration(uint index) { throw new ArgumentOutOfRangeException("index"); }
+        public string GetMarkerProperty(uint index, string tagName) { throw new ArgumentOutOfRangeException("index"); }
+        public T As<T>() { return this is T ? (T)(object)this : default(T); }
+        public bool Is<T>() { return this is T; }
+    }
+
+    public class StandInTrack : StandInObject, ITrack
+    {
+        public StandInTrack(StandInSequence sequence, ID id, string name)
+            : base(sequence.Document, id, name)
+        {
+            Sequence = sequence;
+        }
+
+        internal StandInSequence Sequence { get; private set; }
+        internal List<StandInClip> Clips = new List<StandInClip>();
+        internal bool IsNarrator;
+
+        public override ObjectType ObjectType { get { return ObjectType.NGObject; } }
+
+        private StandInClip Clip(uint clipIndex)
+        {
+            if (clipIndex >= Clips.Count)
+                throw new ArgumentOutOfRangeException("clipIndex");
+            return Clips[(int)clipIndex];
+        }
+
+        public uint GetClipCount() { return (uint)Clips.Count; }
+        public ID GetClipId(uint clipIndex) { return Clip(clipIndex).ObjectId; }
+        public IBaseClip GetClip(uint clipIndex) { return Clip(clipIndex); }
+        public MTime GetRecIn(uint clipIndex) { return Clip(clipIndex).RecIn; }
+        public MTime GetDuration(uint clipIndex) { return Clip(clipIndex).Duration; }
+        public MTime GetMarkIn(uint clipIndex) { return Clip(clipIndex).MarkIn; }
+        public MTime GetMarkOut(uint clipIndex) { return Clip(clipIndex).MarkIn + Clip(clipIndex).Duration; }
+        public MTime GetClipIn(uint clipIndex) { return GetMarkIn(clipIndex); }
+        public MTime GetClipOut(uint clipIndex) { return GetMarkOut(clipIndex); }
+        public bool IsSelected(uint clipIndex) { return Clip(clipIndex).Selected; }
+        public bool HasFadeIn(uint clipIndex) { return Clip(clipIndex).FadeIn > 0; }
+        public bool HasFadeOut(uint clipIndex) { return Clip(clipIndex).FadeOut > 0; }
+        public MTime GetRecFadeIn(uint clipIndex) { return Clip(clipIndex).RecIn + Clip(clipIndex).FadeIn; }
+        public MTime GetRecFadeOut(uint clipIndex) { return Clip(clipIndex).RecIn + Clip(clipIndex).Duration - Clip(clipIndex).FadeOut; }
+        public MTime GetOverlapIn(uint clipIndex) { Clip(clipIndex); return MTime.Zero; }
+        public MTime GetOverlapOut(uint clipIndex) { Clip(clipIndex); return MTime.Zero; }
+        public ITransition GetFadeIn(uint clipIndex) { return Clip(clipIndex).FadeIn > 0 ? new StandInTransition(Clip(clipIndex), "Fade in") : null; }
+        public ITransition GetFadeOut(uint clipIndex) { return Clip(clipIndex).FadeOut > 0 ? new StandInTransition(Clip(clipIndex), "Fade out") : null; }
+        public IEffectCollection GetClipEffects(uint clipIndex) { Clip(clipIndex); return new StandInEffects(); }
+        public bool IsRippleTrim(uint clipIndex) { return false; }
+        public bool IsOverwriteTrim(uint clipIndex) { return false; }
+        public SpeedMode GetSpeedMode(uint clipIndex) { Clip(clipIndex); return SpeedMode.None; }
+        public double GetSpeedValue(uint clipIndex) { Clip(clipIndex); return 1.0; }
+        public SpeedOptions GetSpeedOptions(uint clipIndex) { Clip(clipIndex); return SpeedOptions.None; }
+        public IList<ITrackSection> GetFreezeSections(uint clipIndex) { Clip(clipIndex); return new List<ITrackSection>(); }
+
+        public uint GetClipIndex(ID id)
+        {
+            int index = Clips.FindIndex(c => c.ObjectId.Equals(id));
+            return index < 0 ? uint.MaxValue : (uint)index;
+        }
+
+        /// <summary>
+        /// The clips that lie in the time range: from the first that ends after the start to the
+        /// one past the last that starts before the end (start == end: none).
+        /// </summary>
+        public bool GetRange(MTime startTime, MTime endTime, out uint startClipIndex, out uint endClipIndex)
+        {
+            int first = Clips.FindIndex(c => c.RecIn + c.Duration > startTime);
+            if (first < 0)
+                first = Clips.Count;
+            int past = first;
+            while (past < Clips.Count && (Clips[past].RecIn < endTime || (Clips[past].RecIn == startTime && startTime == endTime)))
+                past++;
+            startClipIndex = (uint)first;
+            endClipIndex = (uint)past;
+            return true;
+        }
+
+        public bool GetMinMax(out MTime startTime, out MTime endTime)
+        {
+            startTime = Clips.Count > 0 ? Clips[0].RecIn : MTime.Zero;
+            endTime = Clips.Count > 0 ? Clips.Max(c => (double)(c.RecIn + c.Duration)) : 0.0;
+            return Clips.Count > 0;
+        }
+
+        public ID GetVolumeID() { throw new NotSupportedException(); }
+        public ID GetClipEntryId(uint clipIndex) { throw new NotSupportedException(); }
+        public uint GetClipEntryIndex(uint clipEntryId) { throw new NotSupportedException(); }
+        public ISuggestions GetSuggestions(uint clipIndex) { throw new NotSupportedException(); }
+        public MTime GetPhysIn(uint clipIndex) { throw new NotSupportedException(); }
+        public MTime GetPhysOut(uint clipIndex) { throw new NotSupportedException(); }
+        public int GetZOrder(uint clipIndex) { throw new NotSupportedException(); }
+        public ID GetAudioPannerId(uint clipIndex) { throw new NotSupportedException(); }
+        public ID GetVideoFormatterId(uint clipIndex) { throw new NotSupportedException(); }
+        public ID GetFadeInId(uint clipIndex) { throw new NotSupportedException(); }
+        public ID GetFadeOutId(uint clipIndex) { throw new NotSupportedException(); }
+        public TrimType GetTrimType(uint clipIndex, TrimPosition position) { throw new NotSupportedException(); }
+        public IEffectCollection Effects { get { throw new NotSupportedException(); } }
+        public bool Trim_GetSelection(out uint uIn, out TrimType TypeIn, out uint uOut, out TrimType TypeOut) { throw new NotSupportedException(); }
+        public IFaderKeyFrameList GetFaderKeys(uint clipIndex) { throw new NotSupportedException(); }
+        public IPannerKeyFrameList GetPannerKeys(uint clipIndex) { throw new NotSupportedException(); }
+        public IList<ITrackSection> GetClipRangeInfo(uint clipIndex) { throw new NotSupportedException(); }
+        public IList<ITrackSection> GetGaps() { throw new NotSupportedException(); }
+        public ID GetFormatter(uint clipIndex) { throw new NotSupportedException(); }
+        public IOperatorProperty GetFormatterCustomProperty(uint clipIndex) { throw new NotSupportedException(); }
+        public FormatterScalerModes GetFormatterScalerMode(uint clipIndex) { throw new NotSupportedException(); }
+        public FormatterAlphaModes GetFormatterAlphaMode(uint clipIndex) { throw new NotSupportedException(); }
+        public IClipboardObject GetFadeInClipboard(uint clipIndex) { throw new NotSupportedException(); }
+        public IClipboardObject GetFadeOutClipboard(uint clipIndex) { throw new NotSupportedException(); }
+        public IClipboardObject GetEffectsClipboard(uint clipIndex) { throw new NotSupportedException(); }
+    }
+
+    public class StandInSequence : StandInObject, ISequence, ISource
+    {
+        public StandInSequence(SequenceDocument document, ID id, VideoFormat videoFormat)
+            : base(document, id, document.Name)
+        {
+            VideoFormat = videoFormat;
+        }
+
+        internal List<StandInTrack> Tracks = new List<StandInTrack>();
+        internal VideoFormat VideoFormat;
+
+        public override ObjectType ObjectType { get { return ObjectType.Sequence; } }
+
+        private StandInTrack Track(uint trackIndex)
+        {
+            if (trackIndex >= Tracks.Count)
+                throw new ArgumentOutOfRangeException("trackIndex");
+            return Tracks[(int)trackIndex];
+        }
+
+        public MTime ClipIn { get { return MTime.Zero; } }
+        public MTime ClipOut { get { MTime min, max; GetMinMax(out min, out max); return max; } }
+        public MTime ClipDuration { get { return ClipOut; } }
+
+        /// <summary>
+        /// The movie's video format, the same all through.
+        /// </summary>
+        public bool GetVideoSourceInfo(MTime position, out VideoSourceInfo info)
+        {
+            info = new VideoSourceInfo { VideoFormat = VideoFormat, FrameStart = MTime.Zero };
+            return true;
+        }
+
+        public SourceCategories Categories { get { return SourceCategories.AV; } }
+
+        public uint GetTrackCount() { return (uint)Tracks.Count; }
+        public uint GetMainTrackIndex() { return 0; }
+        public uint GetStoryTrackIndex() { return 0; }
+        public ID GetTrackId(uint trackIndex) { return Track(trackIndex).ObjectId; }
+        public ITrack GetTrack(uint trackIndex) { return trackIndex < Tracks.Count ? Tracks[(int)trackIndex] : null; }
+        public string GetTrackName(uint trackIndex) { return Track(trackIndex).Name; }
+        public bool IsTrackProtected(uint trackIndex) { Track(trackIndex); return false; }
+        public bool IsTrackCollapsed(uint trackIndex) { Track(trackIndex); return false; }
+        public bool IsTrackNarrator(uint trackIndex) { return Track(trackIndex).IsNarrator; }
+        public SourceCategories GetTrackAllowedSourceCategories(uint trackIndex) { Track(trackIndex); return SourceCategories.AV; }
+        public SourceCategories GetTrackSourceCategories(uint trackIndex) { Track(trackIndex); return SourceCategories.AV; }
+        public uint GetTrackSubLevel(uint trackIndex) { Track(trackIndex); return 0; }
+        public double GetTrackLevel(uint trackIndex) { Track(trackIndex); return 0; }
+        public string GetTrackLanguage(uint trackIndex) { Track(trackIndex); return string.Empty; }
+        public bool IsTrimMode() { return false; }
+        public bool Selection_IsActive() { return Tracks.Any(t => t.Clips.Any(c => c.Selected)); }
+        public bool GetFocus(out uint trackIndex, out uint clipIndex) { trackIndex = 0; clipIndex = 0; return false; }
+        public bool GetActiveRange(out MTime start, out MTime end) { start = MTime.Zero; end = MTime.Zero; return false; }
+        public bool GetSelectedRange(out MTime start, out MTime end) { start = MTime.Zero; end = MTime.Zero; return false; }
+
+        public void GetMinMax(out MTime min, out MTime max)
+        {
+            min = MTime.Zero;
+            max = MTime.Zero;
+            foreach (StandInTrack track in Tracks)
+            {
+                MTime start, end;
+                if (track.GetMinMax(out start, out end) && end > max)
+                    max = end;
+            }
+        }
+
+        public bool GetTrackAndIndex(ID id, out uint trackIndex, out uint clipIndex)
+        {
+            for (trackIndex = 0; trackIndex < Tracks.Count; trackIndex++)
+            {
+                clipIndex = Tracks[(int)trackIndex].GetClipIndex(id);
+                if (clipIndex != uint.MaxValue)
+                    return true;
+            }
+            trackIndex = 0;
+            clipIndex = 0;
+            return false;
+        }
+
+        public bool GetRange(uint trackIndex, MTime startTime, MTime endTime, out uint startClipIndex, out uint endClipIndex)
+        {
+            return Track(trackIndex).GetRange(startTime, endTime, out startClipIndex, out endClipIndex);
+        }
+
+        /// <summary>
+        /// The tracks and their clips as they are now, as a command keeps them for undo.
+        /// </summary>
+        internal List<SequenceTrackState> GetState()
+        {
+            return Tracks.Select(t => new SequenceTrackState
+            {
+                Id = (ObjectIdentifier)t.ObjectId,
+                Name = t.Name,
+                IsNarrator = t.IsNarrator,
+                Clips = t.Clips.Select(c => new SequenceClipState
+                {
+                    Id = (ObjectIdentifier)c.ObjectId, Name = c.Name, Type = c.Type, MediaGuid = c.MediaGuid, Categories = c.Categories,
+                    RecIn = c.RecIn, MarkIn = c.MarkIn, Duration = c.Duration, FadeIn = c.FadeIn, FadeOut = c.FadeOut, Selected = c.Selected,
+                }).ToList(),
+            }).ToList();
+        }
+
+        internal void SetState(List<SequenceTrackState> state)
+        {
+            Tracks = state.Select(t => new StandInTrack(this, t.Id, t.Name)
+            {
+                IsNarrator = t.IsNarrator,
+                Clips = t.Clips.Select(c => new StandInClip(Document, c.Id, c.Name, c.Type, c.MediaGuid, c.Categories)
+                {
+                    RecIn = c.RecIn, MarkIn = c.MarkIn, Duration = c.Duration, FadeIn = c.FadeIn, FadeOut = c.FadeOut, Selected = c.Selected,
+                }).ToList(),
+            }).ToList();
+        }
+
+        public uint GetTrackIndex(uint trackEntryId) { throw new NotSupportedException(); }
+        public Routings GetAllowedRoutings(SourceCategories categories) { throw new NotSupportedException(); }
+        public Routings GetRoutings(SourceCategories categories) { throw new NotSupportedException(); }
+        public ImageParameterUsageFlags[] SupportedParameterUsages { get { throw new NotSupportedException(); } }
+        public ICacheRequest GetImage(ICacheDataTarget target, ImageParameters parameters, ThumbnailRequestOptions options, object state) { throw new NotSupportedException(); }
+        public bool GetWavInfo(double SamplesPerSec, out Wavform WavInfo) { throw new NotSupportedException(); }
+        public ICacheRequest GetWav(ICacheDataTarget target, Wavform WavInfo, ThumbnailRequestOptions options, object state) { throw new NotSupportedException(); }
+        public bool GetAudioSourceInfo(MTime position, out AudioSourceInfo info) { throw new NotSupportedException(); }
+        public MTime GetMediaStart() { throw new NotSupportedException(); }
+        public MTime GetMediaEnd() { throw new NotSupportedException(); }
+        public IClipboardObject EffectsClipboard { get { throw new NotSupportedException(); } }
+        public IEffectCollection SourceEffects { get { throw new NotSupportedException(); } }
+        public double Volume { get { throw new NotSupportedException(); } }
+        public uint GetTrackEntryId(uint trackIndex) { throw new NotSupportedException(); }
+        public IClipboardObject GetTrackEffectsClipboard(uint trackIndex) { throw new NotSupportedException(); }
+        public IClipboardObject Clipboard { get { throw new NotSupportedException(); } }
+        public IClipboardObject StorylineClipboard { get { throw new NotSupportedException(); } }
+        public bool GetTrimFocus(out uint trackindex, out uint clipIndex, out TrimType trimType, out TrimPosition trimPosition) { throw new NotSupportedException(); }
+        public bool GetTrimFocusInfo(out uint trackindex, out uint clipIndexPrime, out uint clipIndexSecond, out TrimType trimTypePrime, out TrimType trimTypeSecond, out TrimPosition trimPositionPrime, out TrimPosition trimPositionSecond) { throw new NotSupportedException(); }
+        public MTime GetTrimFocusPosition() { throw new NotSupportedException(); }
+        public bool GetTrimMonitorPositions(out MTime timePrime, out ID idPrime, out MTime timeSecond, out ID idSecond) { throw new NotSupportedException(); }
+        public bool GetTrimmedAmounts(uint referenceDocVersion, ID objectIdCompare, out MTime trimIn, out MTime trimFadeIn, out MTime trimOut, out MTime trimFadeOut, out MTime trimRecIn, out MTime trimRecOut) { throw new NotSupportedException(); }
+        public uint GetNodeIdentifier(ID obj, IdentifierType eType) { throw new NotSupportedException(); }
+        public IKeyFrameList GetMagneticPoints(MagneticPointType type) { throw new NotSupportedException(); }
+        public IList<IStoryItem> GetStorylineItems(bool bIgnoreSelection) { throw new NotSupportedException(); }
+        public ITransitionToken QueryTransition(ITransitionToken token, uint trackIndex, MTime MTRecIn, MTime MTDuration, SequenceEditMode mode, bool bStaticBehaviour, uint snap) { throw new NotSupportedException(); }
+        public MTime SnapToMagnetic(MTime position, int snapFrames) { throw new NotSupportedException(); }
+        public MTime SnapToGap(MTime position, TrackSelector track, bool forwards) { throw new NotSupportedException(); }
+        public MTime SnapToNonGap(MTime position, TrackSelector track, bool forwards) { throw new NotSupportedException(); }
+    }
+
+    [Serializable]
+    public class SequenceTrackState
+    {
+        public ObjectIdentifier Id;
+        public string Name;
+        public bool IsNarrator;
+        public List<SequenceClipState> Clips;
+    }
+
+    [Serializable]
+    public class SequenceClipState
+    {
+        public ObjectIdentifier Id;
+        public string Name;
+        public ObjectType Type;
+        public Guid MediaGuid;
+        public SourceCategories Categories;
+        public MTime RecIn;
+        public MTime MarkIn;
+        public MTime Duration;
+        public MTime FadeIn;
+        public MTime FadeOut;
+        public bool Selected;
+    }
+
+    public partial class DocumentManager
+    {
+        /// <summary>
+        /// A new, empty movie with the number of tracks.
+        /// </summary>
+        public uint NewSequenceDocument(uint trackCount, VideoFormat videoFormat, AudioFormat audioFormat, string tempName)
+        {
+            return Add(id => new SequenceDocument(id, trackCount, videoFormat, tempName)).DocumentId;
+        }
+    }
+}

@@ -1,0 +1,139 @@
+namespace NGStudio.Tests
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using Braveren.AppFramework;
+    using Braveren.NGStudio.Api;
+    using Braveren.TaltaNia;
+    using Braveren.TaltaNia.AssetDb;
+    using Braveren.TaltaNia.AssetWatcherService;
+    using Xunit;
+
+    /// <summary>
+    /// Media import access (part 033), the object that MediaImportRegistration publishes as
+    /// IMediaImportAccess and IMediaImportTracker, on the asset watcher service and the engine
+    /// stand-in as the program's start joins them.
+    /// </summary>
+    [Collection("Engine")]
+    public class MediaImportTests : IDisposable
+    {
+        private readonly ExtenderHost _host = new ExtenderHost();
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "import-" + Guid.NewGuid().ToString("N"));
+        private readonly IMediaImportAccess _access;
+        private readonly IMediaImportTracker _tracker;
+
+        public MediaImportTests()
+        {
+            Directory.CreateDirectory(_folder);
+            PublicInterface.Publish<IStatistics>(new IdleStatistics());
+            _host.Start(Extenders.TypeNames.Where(n => n.StartsWith("EngineStandIn.") || n.StartsWith("Braveren.TaltaNia.AssetWatcherService.")));
+            // The registration's Init merges WPF resources first, which don't load here; it
+            // creates the access object as the start creates the internal registrations.
+            _access = (IMediaImportAccess)Activator.CreateInstance(Type.GetType("Braveren.NGStudio.MediaImportAccess, X_MediaImportAccess", true), true);
+            _tracker = (IMediaImportTracker)_access;
+        }
+
+        public void Dispose()
+        {
+            _host.ShutDown();
+            Directory.Delete(_folder, true);
+        }
+
+        [Fact]
+        public void An_import_job_reports_its_progress_file_by_file_until_it_ends()
+        {
+            List<ImportStatusEventArgs> progress = new List<ImportStatusEventArgs>();
+            ImportJobEndedEventArgs ended = null;
+            _tracker.ImportProgressChanged += (sender, e) => progress.Add(e);
+            _tracker.ImportJobEnded += (sender, e) => ended = e;
+            MediaImportJobSummary summary = new MediaImportJobSummary { TotalByteCount = 400, TotalFileCount = 2 };
+
+            _access.BeginJob(summary);
+            Assert.True(_tracker.IsImportActive);
+            _access.PrepareFileImport(@"D:\Import\beach.jpg", new MediaImportFileMetaData { FileSize = 300 });
+            _access.ReportProgress(300);
+            _access.PrepareFileImport("D:/Import//dive.mp4", new MediaImportFileMetaData { FileSize = 100 });
+            _access.ReportProgress(50);
+            _access.EndJob();
+
+            Assert.Equal(new[] { FileImportStatus.Started, FileImportStatus.Running, FileImportStatus.Started, FileImportStatus.Running }, progress.Select(p => p.Status).ToArray());
+            ImportStatusEventArgs last = progress.Last();
+            Assert.Equal(@"D:\Import\dive.mp4", last.CurrentFile);
+            Assert.Equal(2, last.JobItemNumber);
+            Assert.Equal(350, last.CurrentJobByteCount);
+            Assert.Equal(87.5f, last.CurrentJobPercentageCompleted);
+            Assert.Equal(50f, last.CurrentFilePercentageCompleted);
+            Assert.False(_tracker.IsImportActive);
+            Assert.Same(summary, ended.JobSummary);
+        }
+
+        [Fact]
+        public void File_steps_outside_a_job_and_a_second_job_are_refused_and_cancel_needs_a_listener()
+        {
+            Assert.Throws<MediaImportException>(() => _access.PrepareFileImport(@"D:\Import\beach.jpg", null));
+            Assert.Throws<MediaImportException>(() => _access.ReportProgress(1));
+            Assert.Throws<MediaImportException>(() => _access.EndJob());
+            MediaImportJobSummary summary = new MediaImportJobSummary();
+            _access.BeginJob(summary);
+            Assert.Throws<MediaImportException>(() => _access.BeginJob(new MediaImportJobSummary()));
+
+            _tracker.Cancel();
+            Assert.False(summary.IsCanceled);
+            int cancels = 0;
+            _access.Cancel += (sender, e) => cancels++;
+            _tracker.Cancel();
+            Assert.True(summary.IsCanceled);
+            Assert.Equal(1, cancels);
+            _access.EndJob();
+        }
+
+        [Fact]
+        public void Imported_media_is_known_by_its_checksums_and_without_its_file_only_as_a_duplicate()
+        {
+            string beach = Path.Combine(_folder, "beach.jpg");
+            File.WriteAllText(beach, "beach");
+            IMediaManager mediaManager = PublicInterface.Get<IMediaManager>();
+            IMediaObject media = mediaManager.GetMediaObject(beach, SourceCategories.Video);
+            Assert.False(_access.IsMediaImportedFullCrcCheck(media));
+            Assert.Equal(FileImportCheckResult.NotImported, _access.IsMediaImportedFullCrcAndFileCheck(media));
+
+            DbFileRecord record = null;
+            Assert.True(PublicInterface.Get<IAssetDbImport>().ImportFile(beach, false, ref record));
+            Assert.True(_access.IsMediaImportedQuickCrcCheck(media));
+            Assert.True(_access.IsMediaImportedFullCrcCheck(media));
+            Assert.Equal(FileImportCheckResult.FileExists | FileImportCheckResult.DuplicateExists, _access.IsMediaImportedFullCrcAndFileCheck(media));
+
+            string moved = Path.Combine(_folder, "moved.jpg");
+            File.Move(beach, moved);
+            Assert.Equal(FileImportCheckResult.DuplicateExists, _access.IsMediaImportedFullCrcAndFileCheck(mediaManager.GetMediaObject(moved, SourceCategories.Video)));
+        }
+
+        [Fact]
+        public void Supported_extensions_are_those_of_the_kinds_asked_for()
+        {
+            IEnumerable<string> audio = _access.GetSupportedFileExtensions(AssetImportFileType.Audio | AssetImportFileType.Project);
+            IEnumerable<string> video = _access.GetSupportedFileExtensions(AssetImportFileType.Video);
+            IEnumerable<string> pictures = _access.GetSupportedFileExtensions(AssetImportFileType.Picture);
+
+            Assert.Contains(".wav", audio);
+            Assert.Contains(ProjectFileTypes.ProjectExt, audio);
+            Assert.DoesNotContain(".mp4", audio);
+            Assert.Contains(".mp4", video);
+            Assert.DoesNotContain(".jpg", video);
+            Assert.Contains(".jpg", pictures);
+            Assert.DoesNotContain(".wav", pictures.Concat(video));
+        }
+
+        [Fact]
+        public void A_watch_folder_covers_its_subfolders_whatever_the_separators()
+        {
+            _access.AddWatchFolder(@"D:\Media\");
+
+            Assert.True(_access.IsWatchFolder("D:/Media"));
+            Assert.True(_access.IsWatchFolder(@"D:\\Media\Clips\"));
+            Assert.False(_access.IsWatchFolder(@"D:\Mediathek"));
+        }
+    }
+}

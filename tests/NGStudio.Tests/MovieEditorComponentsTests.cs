@@ -1,0 +1,182 @@
+namespace NGStudio.Tests
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using Braveren.AppFramework;
+    using Braveren.NGStudio.Api;
+    using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
+    using Braveren.NGStudio.ElromexTools;
+    using Braveren.TaltaNia;
+    using Braveren.TaltaNia.AssetDb;
+    using Braveren.TaltaNia.Commands.Sequence;
+    using EngineStandIn;
+    using Xunit;
+
+    /// <summary>
+    /// The movie editor components (part 037) on the engine stand-in's movie document: the
+    /// voice-over that records a narration into the movie, and the clip menu's transition rule.
+    /// The timeline model itself can't load under Mono (its interface names WPF's IDataObject).
+    /// </summary>
+    [Collection("Engine")]
+    public class MovieEditorComponentsTests : IDisposable
+    {
+        /// <summary>
+        /// The sequence model of a timeline, as far as a clip's menu talks to it: it keeps the
+        /// edit actions it is asked for.
+        /// </summary>
+        private class Timeline : SequenceModel
+        {
+            public readonly List<Tuple<EditActions, EditActionType, EditActionParameterBase>> Actions = new List<Tuple<EditActions, EditActionType, EditActionParameterBase>>();
+
+            protected override void OnTrackStructureUpdate()
+            {
+            }
+
+            protected override IEditActionResult OnEditAction(EditActions action, EditActionType actionType, EditActionParameterBase parameter)
+            {
+                Actions.Add(Tuple.Create(action, actionType, parameter));
+                return EditActionResultBase.SuccessResult;
+            }
+        }
+
+        private readonly ExtenderHost _host = new ExtenderHost();
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "voiceover-" + Guid.NewGuid().ToString("N"));
+        private readonly IDocument _movie;
+        private readonly ISequence _sequence;
+        private readonly ICommandSequence _commands;
+
+        public MovieEditorComponentsTests()
+        {
+            _host.Start(Extenders.TypeNames.Where(n => n.StartsWith("Braveren.TaltaNia.Registration,") || n.StartsWith("EngineStandIn.")
+                || n.StartsWith("Braveren.TaltaNia.AssetWatcherService.AssetWatcherServiceRegistration,")));
+            PixieHandler.Instance.Init();
+            PublicInterface.Publish<IPixieHandler>(PixieHandler.Instance);
+            IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
+            _movie = documents.GetDocument(documents.NewSequenceDocument(2, new VideoFormat(), new AudioFormat(), "Holiday"));
+            _sequence = _movie.GetObject(_movie.RootObjectId).As<ISequence>();
+            _commands = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Movie", true, null);
+        }
+
+        public void Dispose()
+        {
+            PublicInterface.Revoke<IPixieHandler>(PixieHandler.Instance);
+            _host.ShutDown();
+            if (Directory.Exists(_folder))
+                Directory.Delete(_folder, true);
+        }
+
+        /// <summary>
+        /// The model of a clip as the timeline makes it for the clip's context menu.
+        /// </summary>
+        private static ISequenceClipModel ClipModel(SequenceModel timeline, uint trackIndex, uint clipIndex)
+        {
+            Type type = typeof(SequenceModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineClipModel");
+            return (ISequenceClipModel)Activator.CreateInstance(type, timeline, trackIndex, clipIndex);
+        }
+
+        private VoiceOverModel NewVoiceOver()
+        {
+            return new VoiceOverModel { Directory = _folder, Sequence = _sequence, RecordingPosition = 4.0, CommandSequence = _commands };
+        }
+
+        [Fact]
+        public void A_voice_over_goes_into_the_movie_as_a_narration_clip_and_undo_takes_it_out()
+        {
+            VoiceOverModel voiceOver = NewVoiceOver();
+            voiceOver.SetDefaultFileName();
+            string fileName = voiceOver.FileName;
+
+            voiceOver.StartRecording();
+            voiceOver.StopRecording();
+
+            Assert.Equal(3u, _sequence.GetTrackCount());
+            Assert.True(_sequence.IsTrackNarrator(2));
+            ITrack narration = _sequence.GetTrack(2);
+            Assert.Equal(1u, narration.GetClipCount());
+            Assert.Equal(4.0, narration.GetRecIn(0).Seconds);
+            DbFileRecord record = PublicInterface.Get<IAssetDbQuery>().GetDbObject(narration.GetClip(0).As<IMediaExtern>().MediaGuid).Record as DbFileRecord;
+            Assert.Equal(Path.Combine(_folder, fileName + ".wav"), record.FullPath);
+
+            Assert.True(_commands.Wind(-1));
+            Assert.Equal(2u, _sequence.GetTrackCount());
+        }
+
+        [Fact]
+        public void The_voice_over_records_pauses_and_stops_in_turn()
+        {
+            VoiceOverModel voiceOver = NewVoiceOver();
+            voiceOver.FileName = "Take";
+            List<string> states = new List<string>();
+            voiceOver.PropertyChanged += (sender, e) => { if (e.PropertyName == "State") states.Add(voiceOver.State.ToString()); };
+
+            Assert.ThrowsAny<Exception>(() => voiceOver.StopRecording());
+            voiceOver.StartRecording();
+            Assert.ThrowsAny<Exception>(() => voiceOver.StartRecording());
+            voiceOver.PauseRecording();
+            Assert.ThrowsAny<Exception>(() => voiceOver.PauseRecording());
+            voiceOver.StartRecording();
+            voiceOver.StopRecording();
+
+            Assert.Equal(new[] { "Recording", "Paused", "Recording", "Idle" }, states);
+            Assert.Null(voiceOver.FileName);
+        }
+
+        [Fact]
+        public void A_voice_over_does_not_start_over_an_existing_file_or_without_a_movie()
+        {
+            VoiceOverModel voiceOver = NewVoiceOver();
+            Directory.CreateDirectory(_folder);
+            File.WriteAllText(Path.Combine(_folder, "Voice-over 1.wav"), "taken");
+            voiceOver.FileName = "Voice-over 1";
+
+            Assert.ThrowsAny<Exception>(() => voiceOver.StartRecording());
+            Assert.Equal(VoiceOverState.Idle, voiceOver.State);
+            voiceOver.SetDefaultFileName();
+            Assert.Equal("Voice-over 2", voiceOver.FileName);
+
+            voiceOver.Sequence = null;
+            Assert.ThrowsAny<Exception>(() => voiceOver.StartRecording());
+            Assert.Equal(VoiceOverState.Idle, voiceOver.State);
+        }
+
+        [Fact]
+        public void Removing_a_transition_sets_its_duration_to_zero_on_its_side_of_the_clip()
+        {
+            string file = Path.Combine(_folder, "beach.avi");
+            Directory.CreateDirectory(_folder);
+            File.WriteAllText(file, "video");
+            DbFileRecord record = null;
+            Assert.True(PublicInterface.Get<Braveren.TaltaNia.AssetWatcherService.IAssetDbImport>().ImportFile(file, false, ref record));
+            ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
+            ISequenceInsertCommand insert = registry.CreateCommand<ISequenceInsertCommand>();
+            insert.SetSequence(_sequence.ObjectId);
+            insert.Position = new MTime(0);
+            insert.TrackIndex = 0;
+            insert.AddInsertInfo(new RecordInsertInfo(record.Guid, new MTime(0), new MTime(10)));
+            Assert.True(_commands.Execute(insert));
+            ISequenceSetTransitionDurationCommand fade = registry.CreateCommand<ISequenceSetTransitionDurationCommand>();
+            fade.SetSequence(_sequence.ObjectId);
+            fade.Type = TransitionType.FadeOut;
+            fade.Duration = new MTime(2);
+            Assert.True(_commands.Execute(fade));
+
+            Timeline timeline = new Timeline { Document = _movie, Sequence = _sequence };
+            ClipTransitionMenuModel fadeIn = new ClipTransitionMenuModel(ClipModel(timeline, 0, 0), TransitionType.FadeIn);
+            ClipTransitionMenuModel fadeOut = new ClipTransitionMenuModel(ClipModel(timeline, 0, 0), TransitionType.FadeOut);
+
+            Assert.False(fadeIn.RemoveTransitionCommand.CanExecute(null));
+            Assert.True(fadeOut.RemoveTransitionCommand.CanExecute(null));
+            fadeOut.RemoveTransitionCommand.Execute(null);
+
+            var action = Assert.Single(timeline.Actions);
+            Assert.Equal(EditActions.clipTransitionDuration, action.Item1);
+            Assert.Equal(EditActionType.doIt, action.Item2);
+            EditActionParameterSetTransitionDuration duration = Assert.IsType<EditActionParameterSetTransitionDuration>(action.Item3);
+            Assert.Equal(TransitionType.FadeOut, duration.TransitionType);
+            Assert.Equal(0.0, duration.Duration.Seconds);
+            Assert.Equal(0u, duration.ClipIndex);
+        }
+    }
+}
