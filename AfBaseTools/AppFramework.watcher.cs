@@ -9,7 +9,8 @@ namespace Braveren.AppFramework
 	/// </summary>
 	public enum ActivityType
 	{
-		UserActivity
+		UserActivity,
+		MainWindowActivity
 	}
 
 	/// <summary>
@@ -30,7 +31,7 @@ namespace Braveren.AppFramework
 	/// Program-wide events, one per delegate type: the handlers attached to a type are kept
 	/// together.
 	/// </summary>
-	public static class PublicEvent
+	public static partial class PublicEvent
 	{
 		private static readonly Dictionary<Type, Delegate> _handlers = new Dictionary<Type, Delegate>();
 

@@ -31,6 +31,7 @@ namespace NGStudio
 			"Braveren.NGStudio.EditorComponents.Export.ExportPlugin, X_ExportComponents",	// 025: export (types, formats, presets, target drive, DVD burn, upload, progress)
 			"Braveren.NGStudio.DevTools.DevToolsExtenderRegistration, X_DevTools",	// 032: developer tools (test viewer, UI thread observer, sample library tool)
 			"Braveren.NGStudio.Editors.SoundstageExtEditor.SoundstageExtEditorRegistration, X_SoundstageExtEditor",	// 005: soundstage editor (extended): music of an outside provider
+			"Braveren.NGStudio.Editors.SoundstageEditor.SoundstageEditorRegistration, X_SoundstageEditor",	// 019: soundstage editor: songs of the soundstage's own providers
 			"Braveren.NGStudio.Editors.InlayEditor.InlayEditorRegistration, InlayEditor",	// 016: inlay editor: the view of the inlay window
 			"Braveren.NGStudio.EditorComponents.MovieEditorComponents.MovieEditorComponentsRegistration, X_MovieEditorComponents",	// 037: timeline, storyline, navigator, trim editor, previews (models, views, commands, clip control register)
 			"Braveren.NGStudio.EditorComponents.MovieEditorComponents.VoiceOverRegistration, X_MovieEditorComponents",	// 037: voice-over model and view
@@ -39,6 +40,9 @@ namespace NGStudio
 			"Braveren.NGStudio.EditorComponents.MovieEditorComponents.BasicNavigatorClipControlRegister, X_MovieEditorComponents",	// 037: the navigator's clip control
 			"Braveren.NGStudio.EditorComponents.Util.BasePlayerRegistration, X_EditorComponentsUtil",	// 023: the editors' player model (IBasePlayerModel)
 			"MediaEditor.MediaEditorComponent, X_MediaEditor",	// 003: media (photo/video/audio) editor
+			"Braveren.NGStudio.EditorComponents.ClipEditorComponents.TransportModelRegistration, X_ClipEditorComponents",	// 039: the editors' transport model (ITransportModel)
+			"MovieEditorNS.MovieEditorRegistration, X_MovieEditor",	// 028: movie editor (model and view factories, commands, the movie project asset types)
+			"Braveren.NGStudio.EditorComponents.DVDEditorComponents.DVDEditorComponentsRegistration, X_DVDEditorComponents",	// 027: DVD menu list, chapter list, menu overlay, tool bar, menu preview (models, views, commands)
 		};
 	}
 }

@@ -16,7 +16,14 @@ namespace Braveren.NGStudio.Api
         ShowProgressBar = 0x04,
         ShowProgressText = 0x08,
         ShowImage = 0x10,
-        Shortlived = 0x20
+        Shortlived = 0x20,
+        Indeterminate = 0x40,
+        InteractiveJob = 0x80,
+        ModalTask = 0x100,
+        ShowAsWarning = 0x200,
+        ShowAsError = 0x400,
+        AddOnTop = 0x800,
+        AddAfterOtherTopTaskJobs = 0x1000
     };
 
     public interface IBackgroundJobDisplay : IPublicInterface

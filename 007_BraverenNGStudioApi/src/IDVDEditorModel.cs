@@ -4,7 +4,7 @@ using Braveren.AppFramework;
 
 namespace Braveren.NGStudio.Api
 {
-    public interface IDVDEditorModel : IMovieEditorModel
+    public partial interface IDVDEditorModel : IMovieEditorModel
     {
         void UpdatePlayerPosition(MTime newPosition);
         bool IsPlayerOpen();

@@ -58,7 +58,15 @@ namespace Braveren.NGStudio.Api
         fadeAdjusting,
         clipTrimming,
         clipSelecting,
-        trimPointSelecting
+        trimPointSelecting,
+        // The trim tools (the movie editor sets the player's seek monitor by them) and the
+        // storyboard mode, which the movie editor turns back to none.
+        TrimLeft,
+        TrimRight,
+        Slip,
+        Slide,
+        TrimSlip,
+        Storyboard
     }
 
     /// <summary>

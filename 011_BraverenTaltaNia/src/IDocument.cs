@@ -18,7 +18,18 @@ namespace Braveren.TaltaNia
 		Simulate_Start,
 		Simulate_End,
 		UndoRedo = 8,
-		Failed
+		Failed,
+		ClipAssetListAttached,	// the assets of the document's clips are attached
+		ClipAssetDestroyed,		// an asset of a clip is gone
+		ArrangeDisplay,			// only the display arrangement of objects changed
+		ObjectsMoved,			// objects were moved
+		ObjectModifyComplete,	// a modification of an object is complete
+		SelectionChanged,		// only the selection changed
+		BufferCopy,				// objects were copied to the clipboard
+		AssetDbChanged,			// the asset database changed, not the document
+		EditSerialNumberChanged,	// only the edit serial number changed
+		ToolBarListChanged,		// the tool bar's list changed, not the document
+		ToolBarStatusChanged	// the tool bar's state changed, not the document
 	}
 
 	#endregion

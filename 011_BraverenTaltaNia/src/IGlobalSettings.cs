@@ -4,7 +4,7 @@ namespace Braveren.TaltaNia
 {
     #region public interface
     /// <summary>
-    /// Members carry implicit values 0, 1, 2.
+    /// Members carry implicit values 0, 1, 2, 3.
     /// </summary>
     public enum GlobalSetting
     {
@@ -19,7 +19,11 @@ namespace Braveren.TaltaNia
         /// <summary>
         /// Used as a key for Set and Get.
         /// </summary>
-        GS_SEWPDuration
+        GS_SEWPDuration,
+        /// <summary>
+        /// Used as a key for Set and Get.
+        /// </summary>
+        GS_TitleDuration
     }
 
     /// <summary>

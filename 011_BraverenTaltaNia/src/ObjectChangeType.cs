@@ -10,5 +10,6 @@ namespace Braveren.TaltaNia
         Deleted,
         Modified,
         DependentModified,
+        TreeReload,         // the object's tree was loaded again
     }
 }

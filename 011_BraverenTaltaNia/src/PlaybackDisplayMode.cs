@@ -21,6 +21,8 @@ namespace Braveren.TaltaNia
         PS_Stereo_Difference, // Display the difference between the left and right views of the player output (in stereoscopic 2D)
         PS_Stereo_Checkerboard, // Use each eye of the player output (in stereoscopic 2D) as alternating checkerboards
 
-        PS_AlphaChannel = 0x00000020
+        PS_AlphaChannel = 0x00000020,
+
+        DisplayImage = 0x00000040 // Display a still image of the player output during playback
     }
 }

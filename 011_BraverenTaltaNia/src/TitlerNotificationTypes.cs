@@ -32,6 +32,10 @@ namespace Braveren.TaltaNia
         ShowSafeAreas,
         BackgroundAudioChanged,
         ObjectsCreated,
+        DetailAdded,
+        DetailOrderChanged,
+        DVDButtonChanged,
+        TextDepthChanged,
         Unknown,
     }
 }

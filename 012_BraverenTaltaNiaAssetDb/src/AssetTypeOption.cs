@@ -32,5 +32,6 @@ namespace Braveren.TaltaNia.AssetDb
 		Fixed = 0x00002000,		///< the type's assets are supplied by the program, not by the user
 		InitializeGroupTagNames = 0x00004000,	///< the type's group tag names are set up on registration
 		MustInstantiateBeforeUsed = 0x00008000,	///< the type's assets are opened as a document before they are used
+		IncludesNestedFiles = 0x00010000,	///< an asset of the type is a bundle that holds other files
 		}
 }

@@ -7,10 +7,10 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.Smart;
+using Braveren.NGStudio.Editors.SoundstageExtEditor;
 using Braveren.NGStudio.ElromexTools;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
-using Braveren.TaltaNia.Commands.Core;
 using Braveren.TaltaNia.Commands.Sequence;
 using System.ComponentModel;
 using System.Windows;
@@ -247,9 +247,9 @@ namespace Braveren.NGStudio.Editors.SoundstageEditor
             cmd.VariationId = iObj.ObjectID;
 
             cmd.SetSequence(sequenceId);
-            // Replace mode swaps the clip in place in the sequence rather than inserting a new
+            // Overwrite mode swaps the clip in place in the sequence rather than inserting a new
             // one.
-            cmd.SetEditMode(SequenceEditMode.Replace);
+            cmd.SetEditMode(SequenceEditMode.Overwrite);
 
             Log.Trace(false, "SE: Organization: " + Provider.Organization);
             cmd.Organization = Provider.Organization;

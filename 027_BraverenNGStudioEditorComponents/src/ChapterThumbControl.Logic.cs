@@ -7,7 +7,6 @@ using System.Windows.Resources;
 using Braveren.AppFramework.WPF;
 using Braveren.TaltaNia;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.Api.Player;
 
 namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
 {

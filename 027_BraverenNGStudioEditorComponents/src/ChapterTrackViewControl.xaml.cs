@@ -10,7 +10,6 @@ using System.Windows.Resources;
 using Braveren.AppFramework.WPF;
 using Braveren.TaltaNia;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.Api.Player;
 
 namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
 {
@@ -144,11 +143,11 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
         public void Navigate(ChapterThumbControl originElement, IChapterListItem originItem, SelectionAdornerNavigationPoint nav, object param, out ChapterThumbControl visual, out IChapterListItem item)
         {
             DependencyObject focusedElement = null;
-            if (nav == SelectionAdornerNavigationPoint.Left)
+            if (nav == SelectionAdornerNavigationPoint.Previous)
             {
                 focusedElement = originElement.PredictFocus(FocusNavigationDirection.Left);
             }
-            else if (nav == SelectionAdornerNavigationPoint.Right)
+            else if (nav == SelectionAdornerNavigationPoint.Next)
             {
                 focusedElement = originElement.PredictFocus(FocusNavigationDirection.Right);
             }

@@ -226,7 +226,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                     double fXtoDraw = GetXFromTime(item.StartTime, finalSize.Width) - ThumbOffset;
 
                     // Only items of type Chapter count towards the intro marker width.
-                    if (item.ItemType == ChapterListItemType.Chapter)
+                    if (item.ItemType == ChapterListItemType.Start)
                     {
                         dFirstX = Math.Min(fXtoDraw, dFirstX);
                     }

@@ -15,7 +15,6 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.TaltaNia;
 using Braveren.NGStudio.Api;
-using Braveren.TaltaNia.Logging;
 using ICommand = System.Windows.Input.ICommand;
 #endregion
 
@@ -324,7 +323,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             // A selection of exactly one return item is deleted as a return rather than as a
             // chapter anchor. Two or more items, even if all returns, go through the chapter
             // delete command.
-            if ((list.Count == 1) && (singleItem != null) && (singleItem.ItemType == ChapterListItemType.Return))
+            if ((list.Count == 1) && (singleItem != null) && (singleItem.ItemType == ChapterListItemType.End))
             {
                 DeleteReturn(singleItem.UID, false);
                 return;
@@ -478,7 +477,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
         /// </summary>
         private bool DoMoveAnchorCommand(IChapterListItem Item, MTime position, bool bCommit, bool CanDoCheckOnly)
         {
-            if (Item.ItemType != ChapterListItemType.BucketChapter)
+            if (Item.ItemType != ChapterListItemType.Unlinked)
             {
                 using (new GBMess(RD.User, RD.DVDEditorPerformance, "DoMoveAnchorCmd Exec"))
                 {
@@ -487,12 +486,12 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                     MTime pos = position.Align(TimelineModel.VideoFormat.FrameLength);
 
                     IDVDAdjustProgramCommand command = CreateCommand<IDVDAdjustProgramCommand>();
-                    if (Item.ItemType == ChapterListItemType.BucketChapter)
+                    if (Item.ItemType == ChapterListItemType.Unlinked)
                         return false;
                     command.BucketId = BucketId;
                     command.DVDProjectId = Document.RootObjectId;
                     // Chapter moves the program start; Return moves its end.
-                    command.AdjustStart = Item.ItemType == ChapterListItemType.Chapter ? true : false;
+                    command.AdjustStart = Item.ItemType == ChapterListItemType.Start ? true : false;
                     command.NewPosition = pos;
                     command.AnchorUID = Item.UID;
                     // A non-committing move is a simulation run asynchronously, giving live drag
@@ -819,8 +818,8 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
 
             // After an undo or a completed simulation the update runs in simulation mode. The
             // selection model, scrubber and too-many-chapters warning are left untouched.
-            bool simulation = (changedArgs.ChangeType == DocumentChangeType.AfterUndoCommand ||
-                        changedArgs.ChangeType == DocumentChangeType.CommandSimulationComplete);
+            bool simulation = (changedArgs.ChangeType == DocumentChangeType.UndoRedo ||
+                        changedArgs.ChangeType == DocumentChangeType.Simulate_End);
 
             // update chapter markers with new bucket data and all that
             DocumentUpdate(simulation);
@@ -846,7 +845,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             {
                 switch (oci.ChangeType)
                 {
-                    case ObjectChangeType.Changed:
+                    case ObjectChangeType.Modified:
                         thisObject = Document.GetObject(oci.ObjectId);
                         if (thisObject == null)
                             break;
@@ -963,10 +962,10 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             command.DVDProjectId = Document.RootObjectId;
             // Replace selection: the document's anchor and program chain selection becomes exactly
             // the items listed here.
-            command.AnchorSelectionType = SelectionType.Replace;
+            command.AnchorSelectionType = SelectionType.Exclusive;
             foreach (IChapterListItem theItem in ChapterSelectionModel.SelectedItems)
             {
-                if (theItem.ItemType == ChapterListItemType.BucketChapter)
+                if (theItem.ItemType == ChapterListItemType.Unlinked)
                 {
                     command.AddAnchor(theItem.UID);
                 }
@@ -974,7 +973,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                 {
                     // The flag tells a chapter start apart from a return end of the same program
                     // chain.
-                    command.AddProgramChain(theItem.UID, (theItem.ItemType == ChapterListItemType.Chapter));
+                    command.AddProgramChain(theItem.UID, (theItem.ItemType == ChapterListItemType.Start));
                 }
             }
             if (command.CanDo() && CommandSequence.TryLockContext(command))
@@ -1083,7 +1082,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                     // PinnacleServices is already whacking the anchor and we __don't__ then we get an exception
                     if (double.IsInfinity((double)newPos))
                         continue;
-                    if (ai[i].AnchorType == eAnchorType.BucketPGCAnchor)
+                    if (ai[i].AnchorType == eAnchorType.Chapter)
                     {
                         IChapterListItem item = new ChapterListItem(this);
                         item.UID = ai[i].AnchorUID;
@@ -1107,12 +1106,12 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                         item.ToolTip = toolTip;
                         item.Label = ai[i].Label;
                         item.MultipleItems = ai[i].MultipleMenuSequences;
-                        item.ItemType = ChapterListItemType.Chapter;
+                        item.ItemType = ChapterListItemType.Start;
                         ReconcileItem(item);
                         UpdateSelectedItemPosition(item, ref startingPos);
                     }
 
-                    else if (ai[i].AnchorType == eAnchorType.ReturnAnchor)
+                    else if (ai[i].AnchorType == eAnchorType.Return)
                     {
                         IChapterListItem item = new ChapterListItem(this);
                         item.UID = ai[i].AnchorUID;
@@ -1145,7 +1144,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                         string toolTip = _returnChapterMarker_translation + ": " + item.Label;
                         item.ToolTip = toolTip;
                         item.MultipleItems = ai[i].MultipleMenuSequences;
-                        item.ItemType = ChapterListItemType.Return;
+                        item.ItemType = ChapterListItemType.End;
                         ReconcileItem(item);
                         UpdateSelectedItemPosition(item, ref startingPos);
                     }
@@ -1164,7 +1163,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                         item.ToolTip = _unlikedChapterMarker_translation;
                         item.Label = "  ";
                         item.MultipleItems = false;
-                        item.ItemType = ChapterListItemType.BucketChapter;
+                        item.ItemType = ChapterListItemType.Unlinked;
                         ReconcileItem(item);
                         UpdateSelectedItemPosition(item, ref startingPos);
                     }

@@ -341,11 +341,11 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             // Only Leftmost and Rightmost move focus; any other navigation point leaves
             // predictedFocus null and returns the origin.
             DependencyObject predictedFocus = null;
-            if (nav == SelectionAdornerNavigationPoint.Leftmost)
+            if (nav == SelectionAdornerNavigationPoint.First)
             {
                 predictedFocus = originElement.PredictFocus(FocusNavigationDirection.Left);
             }
-            else if (nav == SelectionAdornerNavigationPoint.Rightmost)
+            else if (nav == SelectionAdornerNavigationPoint.Last)
             {
                 predictedFocus = originElement.PredictFocus(FocusNavigationDirection.Right);
             }
@@ -361,7 +361,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                 DependencyObject nextPredictedFocus = null;
                 // When the new focus target is the last one in this direction, the viewer is
                 // scrolled one line ahead so the next step has an element to land on.
-                if (nav == SelectionAdornerNavigationPoint.Leftmost)
+                if (nav == SelectionAdornerNavigationPoint.First)
                 {
                     nextPredictedFocus = predictedElement.PredictFocus(FocusNavigationDirection.Left);
                     DVDMenuListBoxItem tryItem = nextPredictedFocus as DVDMenuListBoxItem;
@@ -371,7 +371,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                         _scrollViewer.LineLeft();
                     }
                 }
-                else if (nav == SelectionAdornerNavigationPoint.Rightmost)
+                else if (nav == SelectionAdornerNavigationPoint.Last)
                 {
                     nextPredictedFocus = predictedElement.PredictFocus(FocusNavigationDirection.Right);
                     DVDMenuListBoxItem tryItem = nextPredictedFocus as DVDMenuListBoxItem;
@@ -395,11 +395,11 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             {
                 // scrolling will begin, so prepare the scroll viewer to do so
                 //  Navigation needs to take place in DVD Editor, at same time!
-                if (nav == SelectionAdornerNavigationPoint.Leftmost)
+                if (nav == SelectionAdornerNavigationPoint.First)
                 {
                     _scrollViewer.LineLeft();
                 }
-                else if (nav == SelectionAdornerNavigationPoint.Rightmost)
+                else if (nav == SelectionAdornerNavigationPoint.Last)
                 {
                     _scrollViewer.LineRight();
                 }

@@ -7,6 +7,7 @@ using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using System.ComponentModel;
 using System.Linq;
 
@@ -350,11 +351,11 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                 for (uint i = 0; i < buttonCount; i++)
                 {
                     eMenuButtonType type = buttons.Type(i);
-                    if (type == eMenuButtonType.eMenuButtonType_ReturnTo)
+                    if (type == eMenuButtonType.Root)
                     {
                         hasReturn = true;
                     }
-                    else if (type == eMenuButtonType.eMenuButtonType_LinkTo)
+                    else if (type == eMenuButtonType.Regular)
                     {
                         hasLinkTo = true;
                     }
@@ -528,10 +529,10 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             double oneFrame = 0.0;
             if (TimelineModel != null)
             {
-                IVideoFormatInfo fmt = TimelineModel.VideoFormat;
+                VideoFormat fmt = TimelineModel.VideoFormat;
                 // oneFrame stays 0 without a timeline model or with a zero frame length. This also
                 // avoids a division by zero.
-                if (TimelineModel.VideoFormat.FrameLength != 0)
+                if (TimelineModel.VideoFormat.FrameLength != 0.0)
                 {
                     oneFrame = (double)(1.0 / TimelineModel.VideoFormat.FrameLength);
                 }
@@ -1017,7 +1018,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             {
                 IDVDSelectMenuCommand cmd = CreateCommand<IDVDSelectMenuCommand>();
                 cmd.DVDProjectId = this.Project.ObjectId;
-                cmd.MenuSelectionType = Braveren.TaltaNia.SelectionType.SingleSelect;
+                cmd.MenuSelectionType = Braveren.TaltaNia.SelectionType.Exclusive;
 
                 foreach (IMenuListItem item in MenuSelectionModel.SelectedItems)
                 {
@@ -1145,7 +1146,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
         public override void OnDocumentChangedUIThread(IDocument SenderDocument, DocumentChangedEventArgs ChangedArgs)
         {
             base.OnDocumentChangedUIThread(SenderDocument, ChangedArgs);
-            if (ChangedArgs.ChangeType == DocumentChangeType.Selection || ChangedArgs.ChangeType == DocumentChangeType.BufferCopy)
+            if (ChangedArgs.ChangeType == DocumentChangeType.SelectionChanged || ChangedArgs.ChangeType == DocumentChangeType.BufferCopy)
             {
                 // Don't need to update the document for these changes
                 return;
@@ -1208,7 +1209,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                         }
 
                     // New Item
-                    case ObjectChangeType.New:
+                    case ObjectChangeType.Added:
                         {
                             IObjectSnapshot NewObject = Document.GetObject(ChangedInfo.ObjectId);
                             if (NewObject != null && NewObject.Is<IDVDMenu>())
@@ -1253,7 +1254,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                         break;
 
                     // Sub Document Changed
-                    case ObjectChangeType.SubDocumentChanged:
+                    case ObjectChangeType.DependentModified:
                         {
                             // Get the changed object
                             IObjectSnapshot Object = Document.GetObject(ChangedInfo.ObjectId);
@@ -1545,7 +1546,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             /// </summary>
             private void ToggleGroupLinkLeftCommandExecute(object Parameter)
             {
-                bool doConnected = (NextButtonState != eNextPreviousButtonState.eNextPreviousButton_Disconnected);
+                bool doConnected = (NextButtonState != eNextPreviousButtonState.Inactive);
                 int index = _model.MenuList.IndexOf(this) - 1;
                 if (index >= 0)
                 {
@@ -1567,7 +1568,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             /// </summary>
             private void ToggleGroupLinkRightCommandExecute(object Parameter)
             {
-                bool doConnected = (NextButtonState != eNextPreviousButtonState.eNextPreviousButton_Disconnected);
+                bool doConnected = (NextButtonState != eNextPreviousButtonState.Inactive);
                 int index = _model.MenuList.IndexOf(this) + 1;
                 if (_model.MenuList.Count > index)
                 {

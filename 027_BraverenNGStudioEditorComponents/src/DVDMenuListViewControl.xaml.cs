@@ -8,13 +8,8 @@ using System.Windows.Input;
 using Braveren.AppFramework.WPF;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
-using Braveren.TaltaNia.Common;
-using Braveren.TaltaNia.VideoEngine;
-using Braveren.WinCore;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.Common.InOut;
 using Braveren.NGStudio.EditorComponents.Util;
-using Braveren.AppFramework.WPF.VisualTools;
 
 namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
 {
@@ -178,12 +173,12 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             // We always drop as an add at the end - plus we provide feedback
             // if dropping on a copy of a menu in this list. [Same rule as used
             // by edit library]
-            MenuListBox.AllowDropFlags = ( DropFlags.Add
-                                         | DropFlags.End
-                                         | DropFlags.Composite);
+            MenuListBox.AllowDropFlags = ( DropFlags.OntoRoot
+                                         | DropFlags.OntoRoot
+                                         | DropFlags.RightHandChild);
 
             // D&D
-            MenuListBox.AllowDragFlags     = DragFlags.Copy;//Drag and drop link disabled
+            MenuListBox.AllowDragFlags     = DragFlags.Enable;//Drag and drop link disabled
             // Outgoing data is described as a DbObjectList, though OnBeginDrag replaces the
             // payload with a DVDMenu list.
             MenuListBox.DragDataFormat     = DragDropFormats.DbObjectList;
@@ -216,13 +211,13 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             {
                 // Buttons and chapter markers can only land on an existing menu, so only on-target
                 // drops are offered.
-                MenuListBox.AllowDropFlags = DropFlags.AfterTarget;
+                MenuListBox.AllowDropFlags = DropFlags.OntoChild;
             }
             else
             {
                 // Library items and menus may be added at the end, inserted, or linked; this
                 // restores the wider set a button or marker drag narrowed.
-                MenuListBox.AllowDropFlags = (DropFlags.Add | DropFlags.End | DropFlags.Link | DropFlags.Composite);
+                MenuListBox.AllowDropFlags = (DropFlags.OntoRoot | DropFlags.OntoRoot | DropFlags.LeftHandChild | DropFlags.RightHandChild);
             }
         }
         //-------------------------------------------------
@@ -236,7 +231,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             {
                 // A drag starting from an item restores the full flag set, since a prior button or
                 // marker drag may have left only AfterTarget.
-                MenuListBox.AllowDropFlags = (DropFlags.Add | DropFlags.End | DropFlags.Link | DropFlags.Composite);
+                MenuListBox.AllowDropFlags = (DropFlags.OntoRoot | DropFlags.OntoRoot | DropFlags.LeftHandChild | DropFlags.RightHandChild);
                 DVDMenuListBoxItem dvdMenuListBoxItem = e.RelatedSource as DVDMenuListBoxItem;
                 if (dvdMenuListBoxItem.Content is IMenuListItem)
                 {
@@ -284,7 +279,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                         e.AllowedEffects = DragDropEffects.Link;
                         e.DataObject = new DataObject(DragDropFormats.DVDMenu, dvdMenuList);
                         e.DragFeedback = new DragFeedbackControl(dragFeedbackMenuThumbnails, menusForDrag.Count);
-                        e.DragFeedbackLayoutType = LayoutType.Stacked;
+                        e.DragFeedbackLayoutType = LayoutType.Pile;
                         e.DragFeedbackOffset = new Point(0,0);
                     }
                 }
@@ -310,7 +305,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                 if (dbObjectList != null && MyModel != null)
                 {
                    
-                    if (e.DropFlags == DropFlags.AfterTarget)
+                    if (e.DropFlags == DropFlags.OntoChild)
                     {
                         int targetIndex = this.GetTargetIndex(e);
                         // On-target drop of library items replaces the menu under the pointer;
@@ -321,7 +316,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                             return;
                         }
                     }
-                    else if (e.DropFlags == DropFlags.Add)
+                    else if (e.DropFlags == DropFlags.OntoRoot)
                     {
                         // Add always appends, so the candidate index is the current item count.
                         int mewindex = MenuListBox.Items.Count;
@@ -336,7 +331,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                         int targetIndex = this.GetTargetIndex(e);
 						// Composite means after the target, so index 2 becomes 3; -1 stays -1 and
 						// is left to CanAddMenu.
-						if (targetIndex >= 0 && e.DropFlags == DropFlags.Composite)
+						if (targetIndex >= 0 && e.DropFlags == DropFlags.RightHandChild)
 						{
 							targetIndex++;
 						}
@@ -355,7 +350,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             {
                 IChapterListItem marker = DataObjectHelper.GetData(e.DragEventArgs.Data, DragDropFormats.DVDMarker) as IChapterListItem;
                 // Only a drop on a menu can set the chain return for a marker.
-                if (marker != null && e.DropFlags == DropFlags.AfterTarget && OnCanDropMarker(sender, e) == true)
+                if (marker != null && e.DropFlags == DropFlags.OntoChild && OnCanDropMarker(sender, e) == true)
                 {
                     e.DragEventArgs.Effects = DragDropEffects.Link;
                     return;
@@ -364,7 +359,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             else if (e.DragEventArgs.Data.GetDataPresent(DragDropFormats.DVDButton))
             {
                 IDVDButtonInfo buttonInfo = DataObjectHelper.GetData(e.DragEventArgs.Data, DragDropFormats.DVDButton) as IDVDButtonInfo;
-                if (e.DropFlags == DropFlags.AfterTarget && DoLinkButtonToMenuCommand(e, buttonInfo, true) == true)
+                if (e.DropFlags == DropFlags.OntoChild && DoLinkButtonToMenuCommand(e, buttonInfo, true) == true)
                 {
                     e.DragEventArgs.Effects = DragDropEffects.Link;
                     return;
@@ -375,10 +370,10 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                 e.DragEventArgs.Effects = DragDropEffects.Link;
                 return;
             }
-            // Every path that did not return refuses the drop; DropFlags.Past signals no valid
+            // Every path that did not return refuses the drop; DropFlags.None signals no valid
             // drop site.
             e.DragEventArgs.Effects = DragDropEffects.None;
-            e.DropFlags = DropFlags.Past;
+            e.DropFlags = DropFlags.None;
         }
         //-------------------------------------------------
         private bool DoMoveMenu( object sender, DropEventArgs e, bool CanDoTestOnly)
@@ -405,7 +400,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                         ++movingIndacesStart;
                     }
 
-                    if (e.DropFlags == DropFlags.Add)
+                    if (e.DropFlags == DropFlags.OntoRoot)
                     {
                         // Add position follows the pointer, not the end, so reordering by Add can
                         // still land mid-list.
@@ -428,7 +423,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                         }
 						// After-target and composite drops insert after the hit item, so target 2
 						// becomes 3.
-						if (e.DropFlags == DropFlags.AfterTarget || e.DropFlags == DropFlags.Composite)
+						if (e.DropFlags == DropFlags.OntoChild || e.DropFlags == DropFlags.RightHandChild)
                         {
 							targetIndex = targetIndex + 1;
                         }
@@ -447,7 +442,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             // Only ChapterProgram markers may set a return; other marker types are refused before
             // the model is asked.
             return (marker != null) &&
-                   (marker.ItemType == ChapterListItemType.ChapterProgram) &&
+                   (marker.ItemType == ChapterListItemType.Start) &&
                    (DoSetProgramChainReturnCommand(marker.LinkUID, GetTargetIndex(e), true));
         }
         //-------------------------------------------------
@@ -476,12 +471,12 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                 List<IDbObject> dbObjectList = DataObjectHelper.GetData(e.DragEventArgs.Data, DragDropFormats.DbObjectList) as List<IDbObject>;
                 // This branch mirrors OnCanDrop for the same flags; keep the index rules identical
                 // in both or drops accepted there may act differently here.
-                if (e.DropFlags == DropFlags.AfterTarget)
+                if (e.DropFlags == DropFlags.OntoChild)
                 {
                     int targetIndex = this.GetTargetIndex(e);                  
                     MyModel.ReplaceMenuCommand(dbObjectList, targetIndex );
                 }
-                else if (e.DropFlags == DropFlags.Add)
+                else if (e.DropFlags == DropFlags.OntoRoot)
                 {
                     int? targetIndex = GetElementIndexRightOfDropPoint(e);
                     if (targetIndex != null)
@@ -492,7 +487,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                 else//Drag and drop link disabled
                 {
                     int targetIndex = this.GetTargetIndex(e);
-                    if (targetIndex >= 0 && e.DropFlags == DropFlags.Composite)
+                    if (targetIndex >= 0 && e.DropFlags == DropFlags.RightHandChild)
                     {
                         targetIndex++;
                     }
@@ -502,7 +497,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             else if (e.DragEventArgs.Data.GetDataPresent(DragDropFormats.DVDMarker))
             {
                 IChapterListItem marker = DataObjectHelper.GetData(e.DragEventArgs.Data, DragDropFormats.DVDMarker) as IChapterListItem;
-                if (marker != null && e.DropFlags == DropFlags.AfterTarget)
+                if (marker != null && e.DropFlags == DropFlags.OntoChild)
                 {
                     DoSetProgramChainReturnCommand(marker.LinkUID, GetTargetIndex(e), false);
                 }
@@ -510,7 +505,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             else if (e.DragEventArgs.Data.GetDataPresent(DragDropFormats.DVDButton))
             {
                 IDVDButtonInfo buttonInfo = DataObjectHelper.GetData(e.DragEventArgs.Data, DragDropFormats.DVDButton) as IDVDButtonInfo;
-                if (e.DropFlags == DropFlags.AfterTarget)
+                if (e.DropFlags == DropFlags.OntoChild)
                 {
                     DoLinkButtonToMenuCommand(e, buttonInfo, false);
                 }
@@ -520,8 +515,8 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                 IList<IDVDMenu> dvdMenus = DataObjectHelper.GetData(e.DragEventArgs.Data, DragDropFormats.DVDMenu) as IList<IDVDMenu>;
                 if (dvdMenus != null)
                 {
-                    if ((e.DropFlags == DropFlags.Add) || (e.DropFlags == DropFlags.AfterTarget) || (e.DropFlags == DropFlags.Link) ||
-                        (e.DropFlags == DropFlags.Composite))
+                    if ((e.DropFlags == DropFlags.OntoRoot) || (e.DropFlags == DropFlags.OntoChild) || (e.DropFlags == DropFlags.LeftHandChild) ||
+                        (e.DropFlags == DropFlags.RightHandChild))
                         
                     {
                         DoMoveMenu(sender, e, false);
@@ -535,7 +530,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
         private int? GetElementIndexRightOfDropPoint(DropEventArgs e)
         {
             // Get the drop location in our coordinates
-            if (e.DropFlags != DropFlags.Add)
+            if (e.DropFlags != DropFlags.OntoRoot)
             {
                 // Only Add drops are placed by pointer position; other flags go through
                 // GetTargetIndex.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
@@ -226,8 +227,8 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             {
                 switch (change.ChangeType)
                 {
-                    case ObjectChangeType.Created:
-                    case ObjectChangeType.Changed:
+                    case ObjectChangeType.Added:
+                    case ObjectChangeType.Modified:
                         {
                             IObjectSnapshot objInQuestion = Document.GetObject(change.ObjectId);
                             if (objInQuestion == null)
@@ -569,7 +570,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             cmd.MenuIndex = (UInt32)sMenuIndex;
             // The command identifies the button by its render ID, not its link UID.
             cmd.RefID = (int)Project.Link_GetRenderID((UInt32)selectLinkUid);
-            cmd.ButtonSelectionType = SelectionType.Select;
+            cmd.ButtonSelectionType = SelectionType.Exclusive;
             CommandSequence.Execute(cmd);
         }
 
@@ -580,7 +581,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             for (uint i = 0; i < nButtons; ++i)
             {
                 UInt32 linkUId = menu.Page_GetLinkUID(GetPageIndex, i);
-                if (Project.Link_GetType(linkUId) == eMenuButtonType.Link)
+                if (Project.Link_GetType(linkUId) == eMenuButtonType.Regular)
                 {
                     links.Add(linkUId);
                 }

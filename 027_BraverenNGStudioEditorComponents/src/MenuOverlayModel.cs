@@ -63,7 +63,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             private int _buttonId;
             private int _buttonRefId;
             private bool _moreThanOneMenu;
-            private Braveren.TaltaNia.eMenuButtonType _buttonType = Braveren.TaltaNia.eMenuButtonType.LinkType_SingleAction;
+            private Braveren.TaltaNia.eMenuButtonType _buttonType = Braveren.TaltaNia.eMenuButtonType.Regular;
 
             public OverlayInfoItem(IMenuOverlayModel model, Cursor _moveCursor)
             {
@@ -255,7 +255,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                 }
             }
 
-            public PinnacleServices.eMenuButtonType ButtonType
+            public Braveren.TaltaNia.eMenuButtonType ButtonType
             {
                 get { return _buttonType; }
                 set
@@ -559,12 +559,12 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             cmd.DVDProjectId = Project.ObjectId;
             cmd.MenuIndex = Project.GetMenuIndex(_currSelectedMenu.ObjectId);
             cmd.RefID = targetItem.ButtonRefId;
-            cmd.ButtonSelectionType = SelectionType.ReplaceCurrentSelection;
+            cmd.ButtonSelectionType = SelectionType.Exclusive;
 
             bool ctrlOrShiftDown = (Keyboard.Modifiers == ModifierKeys.Control) || (Keyboard.Modifiers == ModifierKeys.Shift);
             if (ctrlOrShiftDown)
             {
-                cmd.ButtonSelectionType = SelectionType.AdditiveSelectionToggle;
+                cmd.ButtonSelectionType = SelectionType.Toggle;
             }
 
             CommandSequence.Execute(cmd);
@@ -710,7 +710,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                 ObjectChangeType type = changedInfo.ChangeType;
                 switch (type)
                 {
-                    case ObjectChangeType.Changed:
+                    case ObjectChangeType.Modified:
                         {
                             IObjectSnapshot obj = Document.GetObject(changedInfo.ObjectId);
                             if (obj != null)
@@ -813,7 +813,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
 
 
                     eMenuButtonType eLayerType = Project.Link_GetType(linkUID);
-                    if (eLayerType != PinnacleServices.eMenuButtonType.LinkType_SingleAction)
+                    if (eLayerType != Braveren.TaltaNia.eMenuButtonType.Regular)
                         continue;
 
                     bool createNew = false;

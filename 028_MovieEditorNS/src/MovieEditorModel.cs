@@ -13,22 +13,19 @@ namespace MovieEditorNS
     using System.Windows.Threading;
     using System.Windows.Forms;
     using Application = System.Windows.Application;
+    using ICommand = System.Windows.Input.ICommand;
+    using MovieEditorComponents = Braveren.NGStudio.EditorComponents.MovieEditorComponents;
 
     using Braveren.AppFramework;
     using Braveren.AppFramework.WPF;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.Api.Desktop;
-    using Braveren.NGStudio.SourceFileReader;
-    using Braveren.NGStudio.EditorComponents.AudioSDK;
     using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
     using Braveren.NGStudio.EditorComponents.Util;
     using Braveren.NGStudio.ElromexTools;
-    using Braveren.NGStudio.Studio;
     using Braveren.TaltaNia;
     using Braveren.TaltaNia.AssetDb;
-    using IMoS = Braveren.TaltaNia.Motionscape;
     using Braveren.TaltaNia.Commands.Documents;
-    using Braveren.TaltaNia.Commands.Project;
     using Braveren.TaltaNia.Commands.Sequence;
     using Braveren.TaltaNia.AssetWatcherService;
 
@@ -42,7 +39,7 @@ namespace MovieEditorNS
 
             _snapshotDetailsList = new List<SnapshotDetails>();
             _navigationHeight = double.NaN;
-            _smartButtonMode = SmartButtonModes.Normal;
+            _smartButtonMode = SmartButtonModes.SmartEditing;
             _sourceViewerClipGuid = Guid.Empty;
             _initialDocumentVersion = UInt32.MaxValue;
             _trimReferenceDocVersion = UInt32.MaxValue;
@@ -227,8 +224,8 @@ namespace MovieEditorNS
                 {
                     _editorBBModel = ClassTypeImplementingInterface.CreateInstance<IEditorBottomBarModel>();
                     _editorBBModel.Elements =
-                        EditorBottomBarElements.OkButton
-                        | EditorBottomBarElements.CancelButton;
+                        EditorBottomBarElements.Ok
+                        | EditorBottomBarElements.Cancel;
                     _editorBBModel.CancelCommand = new StateModelCommand(CancelCommandExecute, null, false);
                     _editorBBModel.OkCommand = new StateModelCommand(OkCommandExecute, null, false);
                     
@@ -246,8 +243,8 @@ namespace MovieEditorNS
 
             ISettings settings = PublicInterface.Get<ISettings>();
             SmartButtonMode = (SmartButtonModes)(settings != null
-                ? settings.ReadSettingInt(GetSettingsPath(), "SmartButtonMode", (int)SmartButtonModes.Normal) 
-                : (int)SmartButtonModes.Normal);
+                ? settings.ReadSettingInt(GetSettingsPath(), "SmartButtonMode", (int)SmartButtonModes.SmartEditing) 
+                : (int)SmartButtonModes.SmartEditing);
 
             _surroundPanelModel = new SurroundPanelModel(TimelineModel);
             this.AddNestedModel(_surroundPanelModel);
@@ -310,7 +307,7 @@ namespace MovieEditorNS
 
         private void InitActiveTimelinePreviewModel()
         {
-            ActiveTimelinePreviewModel.PlaybackQualityMode = PlaybackQuality.Preview;
+            ActiveTimelinePreviewModel.PlaybackQualityMode = PlaybackQuality.PQ_Preview;
             OpenPlayerWithDocument(ActiveTimelinePreviewModel, Document);
             InitPlayer(ActiveTimelinePreviewModel);
             ActiveTimelinePreviewModel.Name = Name;
@@ -732,8 +729,8 @@ namespace MovieEditorNS
             if (documentManager != null)
             {
                 AudioFormat audioFormat = new AudioFormat();
-                audioFormat.AudioType = AudioType.Way24;
-                audioFormat.Channels = Routings.Mono;
+                audioFormat.AudioType = AudioType.None;
+                audioFormat.Channels = Routings.Channel0;
                 audioFormat.SamplesPerSecond = 44100;
 
                 IPixieHandler pixieHandler = PublicInterface.Get<IPixieHandler>();
@@ -782,10 +779,10 @@ namespace MovieEditorNS
         {
 
             if (ActiveTimelinePreviewModel != null)
-                ActiveTimelinePreviewModel.SetSeekMonitor(eSeekMonitor.SEEK_SELECTED_SOUND_PEAKS);
+                ActiveTimelinePreviewModel.SetSeekMonitor(eSeekMonitor.SM_SeekAudio);
 
-            _timelineModel.DoEditAction(MovieEditorComponents.EditActions.Insert,
-                                            MovieEditorComponents.EditActionType.Physical,
+            _timelineModel.DoEditAction(EditActions.clipInsert,
+                                            EditActionType.doIt,
                                             new MovieEditorComponents.EditActionParameterClipInsert(Sequence.GetMainTrackIndex(), dbObjList, _timelineModel.ScrubberTime, false, false, false));
         }
 
@@ -1001,14 +998,12 @@ namespace MovieEditorNS
             Document.Refresh();
             NotifyDirtyStateChanged();
 
-            // A null argument (as in the call from OnNestedEditorClosed) is handled as a Generic
+            // A null argument (as in the call from OnNestedEditorClosed) is handled as a Modified
             // change and skips the metadata check.
-            var docChange = changedArgs != null ? changedArgs.ChangeType : DocumentChangeType.Generic;
+            var docChange = changedArgs != null ? changedArgs.ChangeType : DocumentChangeType.Modified;
             switch (docChange)
             {
-                case DocumentChangeType.Generic:
-                case DocumentChangeType.Elementary:
-                case DocumentChangeType.AudioMix:
+                case DocumentChangeType.Modified:
                     RefreshUsedMediaAsync();
                     if (changedArgs != null && RefreshDetection.IsSequenceInChangedInfos(Sequence, changedArgs.ChangedObjectIds))
                     {
@@ -1021,7 +1016,7 @@ namespace MovieEditorNS
                     }
                     break;
 
-                case DocumentChangeType.GenerateVersion:
+                case DocumentChangeType.UndoRedo:
                     // do nothing. (undo don't need version and don't need refresh used media.)
                     break;
             }
@@ -1190,7 +1185,7 @@ namespace MovieEditorNS
             // simulations. A physical edit turns listening back on.
             switch (actionType)
             {
-                case EditActionType.Simulation:
+                case EditActionType.simulateIt:
                     if (actionResult.CanDo)
                     {
                         if (StorylineModel != null && StorylineModel.IsActive)
@@ -1200,8 +1195,7 @@ namespace MovieEditorNS
                     }
                     break;
 
-                case EditActionType.Physical:
-                case EditActionType.PhysicalAppend:
+                case EditActionType.doIt:
                     if (StorylineModel != null && StorylineModel.IsActive)
                     {
                         StorylineModel.IsListenToSimulation = true;
@@ -1214,7 +1208,7 @@ namespace MovieEditorNS
         {
             switch (actionType)
             {
-                case EditActionType.Simulation:
+                case EditActionType.simulateIt:
                     if (actionResult.CanDo)
                     {
                         if (TimelineModel != null)
@@ -1224,8 +1218,7 @@ namespace MovieEditorNS
                     }
                     break;
 
-                case EditActionType.Physical:
-                case EditActionType.PhysicalAppend:
+                case EditActionType.doIt:
                     if (TimelineModel != null)
                     {
                         TimelineModel.IsListenToSimulation = true;
@@ -1259,7 +1252,7 @@ namespace MovieEditorNS
                 case "IsDragDropMode":
                     if (StorylineModel.IsDragDropMode)
                     {
-                        ViewerMode = MovieEditorComponents.PlayerBarViewModes.TimelinePreview;
+                        ViewerMode = MovieEditorComponents.PlayerBarViewModes.Timeline;
                     }
                     break;
             }
@@ -1346,8 +1339,8 @@ namespace MovieEditorNS
                     break;
 
                 case "Peaks":
-                    AudioMeterLevels masterAudioLevels = new AudioMeterLevels(ActiveTimelinePreviewModel.Player.Peaks[0],
-                        ActiveTimelinePreviewModel.Player.Peaks[1]);
+                    AudioMeterLevels masterAudioLevels = new AudioMeterLevels(new double[] { ActiveTimelinePreviewModel.Player.Peaks[0],
+                        ActiveTimelinePreviewModel.Player.Peaks[1] });
                     if (TimelineModel != null)
                     {
                         TimelineModel.MasterAudioLevels = masterAudioLevels;
@@ -1628,17 +1621,17 @@ namespace MovieEditorNS
 		{
 			IDbObject dbo = CurrentBrowserObject;
 
-            if (ViewerMode == MovieEditorComponents.PlayerBarViewModes.TimelinePreview)
+            if (ViewerMode == MovieEditorComponents.PlayerBarViewModes.Timeline)
             {
                 if (ActiveTimelinePreviewModel != null && ActiveTimelinePreviewModel.IsPlaying)
                 {
                     ActiveTimelinePreviewModel.Player.Pause();
                 }
 
-                ViewerMode = MovieEditorComponents.PlayerBarViewModes.SourcePreview;
+                ViewerMode = MovieEditorComponents.PlayerBarViewModes.Source;
             }
 
-            if (ViewerMode == MovieEditorComponents.PlayerBarViewModes.SourcePreview)
+            if (ViewerMode == MovieEditorComponents.PlayerBarViewModes.Source)
 			{
 				if (SourcePreviewModel.IsPlaying && _sourcePreviewModel.ClipGuid == dbo.Record.Guid)
 				{
@@ -1680,7 +1673,7 @@ namespace MovieEditorNS
                 {
                     if (!IsDualMode)
                     {
-                        ViewerMode = MovieEditorComponents.PlayerBarViewModes.SourcePreview;
+                        ViewerMode = MovieEditorComponents.PlayerBarViewModes.Source;
                     }
 
                     // The clip is reloaded only when forced, or when the selected record's guid or
@@ -1715,7 +1708,7 @@ namespace MovieEditorNS
                                     _oldPreviewMode = SourcePreviewModel.M_Player.PlaybackDisplayMode;
                                 }
 
-                                SourcePreviewModel.M_Player.PlaybackDisplayMode = PlaybackDisplayMode.Image;
+                                SourcePreviewModel.M_Player.PlaybackDisplayMode = PlaybackDisplayMode.PS_Stereo_Force2D;
                             }
                         }
 
@@ -1730,7 +1723,7 @@ namespace MovieEditorNS
                 _sourceViewerClipGuid = Guid.Empty;
                 if (SourcePreviewModel != null)
                 {
-                    SourcePreviewModel.SetClip(null);
+                    SourcePreviewModel.SetClip((IDbObject)null);
                 }
             }
 
@@ -1765,7 +1758,7 @@ namespace MovieEditorNS
         {
             switch (viewerMode)
             {
-                case MovieEditorComponents.PlayerBarViewModes.SourcePreview:
+                case MovieEditorComponents.PlayerBarViewModes.Source:
                     SetSourceViewer(false);
                     break;
             }
@@ -1930,9 +1923,9 @@ namespace MovieEditorNS
         {
             switch (viewerMode)
             {
-                case MovieEditorComponents.PlayerBarViewModes.SourcePreview:
+                case MovieEditorComponents.PlayerBarViewModes.Source:
                     return SourcePreviewModel;
-                case MovieEditorComponents.PlayerBarViewModes.TimelinePreview:
+                case MovieEditorComponents.PlayerBarViewModes.Timeline:
                     return ActiveTimelinePreviewModel;
             }
             return null;
@@ -2001,7 +1994,7 @@ namespace MovieEditorNS
 
             // During an IsActive change, a selection only loads the source viewer when dual mode
             // is on or the source preview is already showing, so the active view is not switched.
-            if (!_isActiveChanging || IsDualMode || ViewerMode == MovieEditorComponents.PlayerBarViewModes.SourcePreview)
+            if (!_isActiveChanging || IsDualMode || ViewerMode == MovieEditorComponents.PlayerBarViewModes.Source)
             {
                 SetSourceViewer(false);
             }
@@ -2043,13 +2036,13 @@ namespace MovieEditorNS
             if (browserSelectedDbObject != null
                 && e.RecordIds != null
                 && e.RecordIds.Contains(browserSelectedDbObject.Record.Id)
-                && e.Action == AssetDbChangedAction.Edited)
+                && e.Action == AssetDbChangedAction.RecordChanged)
             {
                 // We must reselect the item, because it's guid might change when changed (metadata & proxy files)
                 SetSourceViewer(true);
             }
 
-            if (e.RecordIds != null && e.RecordIds.Count > 0 && e.Action == AssetDbChangedAction.Edited)
+            if (e.RecordIds != null && e.RecordIds.Count > 0 && e.Action == AssetDbChangedAction.RecordChanged)
             {
                 OnRefreshTimelineDbObjects(e.RecordIds);
             }
@@ -2068,7 +2061,7 @@ namespace MovieEditorNS
                     // this is a child MovieEditor. No double click to open more
                     // child MovieEditors; Studio doesn't support multiple
                     // depth of MovieEditors
-                    IList<IEditorModelFactory> factories = emm.GetMatchingEditors(e.ExecutedDbObjects);
+                    IList<IEditorModelFactory> factories = emm.GetMatchingEditors(e.ExecutedDbObjects, null);
                     // A nested movie editor does not open another movie editor, because only one
                     // level of nesting is supported.
                     if (factories == null || factories.Count == 0 || IsThisMyFactory(factories[0]))
@@ -2090,7 +2083,7 @@ namespace MovieEditorNS
                                         }
                                     }));
 
-                IEditorModel model = emm.GetEditorModel(e.ExecutedDbObjects, null);
+                IEditorModel model = emm.GetEditorModel(e.ExecutedDbObjects, null, null);
 
                 if (model == null)
                 {
@@ -2110,7 +2103,7 @@ namespace MovieEditorNS
                     {
                         if (!model.IsInitialized)
                         {
-                            model.Initialize();
+                            model.Initialize(new MVCInfo());
                         }
                         desktop.ShowFullsizedEditorView(model, false);
                     }
@@ -2118,11 +2111,11 @@ namespace MovieEditorNS
                 else
                 {
                     IModel contextModel = _browserModel.CreateContextNavigator();
-                    model.SetContextNavigationModel(contextModel);
+                    model.SetContextNavigationModel(contextModel, true);
 
                     if (!model.IsInitialized)
                     {
-                        model.Initialize();
+                        model.Initialize(new MVCInfo());
                     }
                     AddNestedEditorModel(model);
                 }
@@ -2146,7 +2139,7 @@ namespace MovieEditorNS
         {
             if (ActiveTimelinePreviewModel != null)
             {
-                ActiveTimelinePreviewModel.SetSeekMonitor( eSeekMonitor.SEEK_HIDE );
+                ActiveTimelinePreviewModel.SetSeekMonitor( eSeekMonitor.SM_NoSeek );
                 // if we are not staying suspended, suspend
                 if (!SuspendClosed)
                 {
@@ -2313,7 +2306,7 @@ namespace MovieEditorNS
                     }
                     if (TimelineModel.IsScrubbing)
                     {
-                        ViewerMode = MovieEditorComponents.PlayerBarViewModes.TimelinePreview;
+                        ViewerMode = MovieEditorComponents.PlayerBarViewModes.Timeline;
                     }
 
                     if (TimelineModel.IsScrubbing || TimelineModel.IsInsertMode)
@@ -2335,7 +2328,7 @@ namespace MovieEditorNS
                 case "IsInsertMode":
                     if (TimelineModel.IsInsertMode)
                     {
-                        ViewerMode = MovieEditorComponents.PlayerBarViewModes.TimelinePreview;
+                        ViewerMode = MovieEditorComponents.PlayerBarViewModes.Timeline;
                     }
                     break;
                 case "IsAudioScrubbing":
@@ -2360,7 +2353,7 @@ namespace MovieEditorNS
 					if (TimelineModel.TimelineEditModes == TimelineEditModes.Storyboard)
 					{
 						// Storyboard mode isn't implemented, so we switch back to normal mode
-						TimelineModel.TimelineEditModes = TimelineEditModes.Normal;
+						TimelineModel.TimelineEditModes = TimelineEditModes.none;
 					}
 					break;
 				case "SequenceEnd":
@@ -2397,36 +2390,36 @@ namespace MovieEditorNS
             switch (TimelineModel.TimelineEditModes)
             {
                 case TimelineEditModes.TrimLeft: //Trim left is like trim and roll left
-                    monitor |= eSeekMonitor.SEEK_SELECTED_TRIMLEFT_ROLLLEFT;
+                    monitor |= eSeekMonitor.SM_LeftTrim;
                     if( TimelineModel.IsAudioScrubbing )
-                        monitor |= eSeekMonitor.SEEK_SELECTED_AUDIOTRIM_LEFT;
-                    simulatemode |= eSimulateMode.SIMULATE_TRIMLEFT_SELECTION; 
+                        monitor |= eSeekMonitor.SM_SeekAudio;
+                    simulatemode |= eSimulateMode.SM_Compile; 
                     break;
 
                 case TimelineEditModes.TrimRight: //Trim right is like trim and roll right
-                    monitor |= eSeekMonitor.SEEK_SELECTED_TRIMRIGHT_ROLLRIGHT;
+                    monitor |= eSeekMonitor.SM_RightTrim;
                     if( TimelineModel.IsAudioScrubbing )
-                        monitor |= eSeekMonitor.SEEK_SELECTED_AUDIOTRIM_RIGHT;
-                    simulatemode |= eSimulateMode.SIMULATE_TRIMLEFT_SELECTION; 
+                        monitor |= eSeekMonitor.SM_SeekAudio;
+                    simulatemode |= eSimulateMode.SM_Compile; 
                     break;
 
                 case TimelineEditModes.Slip:
-                    monitor |= eSeekMonitor.SEEK_SELECTED_TRIMLEFT_ROLLLEFT;
+                    monitor |= eSeekMonitor.SM_LeftTrim;
                     if( TimelineModel.IsAudioScrubbing )
-                        monitor |= eSeekMonitor.SEEK_SELECTED_AUDIOTRIM_LEFT;
+                        monitor |= eSeekMonitor.SM_SeekAudio;
                     break;
 
                 case TimelineEditModes.Slide:
-                    monitor |= eSeekMonitor.SEEK_SELECTED_TRIMLEFT_ROLLRIGHT;
+                    monitor |= eSeekMonitor.SM_Trim;
                     if( TimelineModel.IsAudioScrubbing )
-                        monitor |= eSeekMonitor.SEEK_SELECTED_AUDIOTRIM_LEFT;
-                    simulatemode |= eSimulateMode.SIMULATE_TRIMLEFT_SELECTION; 
+                        monitor |= eSeekMonitor.SM_SeekAudio;
+                    simulatemode |= eSimulateMode.SM_Compile; 
                     break;
 
                 case TimelineEditModes.TrimSlip:
-                    monitor |= eSeekMonitor.SEEK_SELECTED_TRIMLEFT_ROLLRIGHT;
+                    monitor |= eSeekMonitor.SM_Trim;
                     if (TimelineModel.IsAudioScrubbing)
-                        monitor |= eSeekMonitor.SEEK_SELECTED_AUDIOTRIM_LEFT;
+                        monitor |= eSeekMonitor.SM_SeekAudio;
                     break;
 
             }
@@ -2704,7 +2697,7 @@ namespace MovieEditorNS
                     if (!String.IsNullOrEmpty(info.DisplayName))
                     {
                         result = importer.ImportFile(bundleFileName, true, info,
-                                                     out importedRecord);
+                                                     ref importedRecord);
                     }
                     return result;
                 }
@@ -3087,7 +3080,7 @@ namespace MovieEditorNS
 					ICreateDVDFromSequence m = ClassTypeImplementingInterface.CreateInstance<ICreateDVDFromSequence>();
 					m.Sequence = Sequence;
 					m.InsertMenu = parameter as IDbObject;
-					desktop.OpenNewEditor(m, @"DVD", false, null);
+					desktop.OpenNewEditor(m, @"DVD", false, null, false, null);
                 }
             }
         }
@@ -3185,10 +3178,10 @@ namespace MovieEditorNS
         private void InsertToTimeline(object insertObject)
         {
             if (ActiveTimelinePreviewModel != null)
-                ActiveTimelinePreviewModel.SetSeekMonitor(eSeekMonitor.SEEK_SELECTED_SOUND_PEAKS);
-            _timelineModel.DoEditActionHandleErrors(MovieEditorComponents.EditActions.Insert,
-                                                   MovieEditorComponents.EditActionType.Physical,
-                                                   new MovieEditorComponents.EditActionParameterClipInsert(TimelineModel.Sequence.GetMainTrackIndex(), insertObject, TimelineModel.ScrubberTime, false));
+                ActiveTimelinePreviewModel.SetSeekMonitor(eSeekMonitor.SM_SeekAudio);
+            _timelineModel.DoEditActionHandleErrors(EditActions.clipInsert,
+                                                   EditActionType.doIt,
+                                                   new MovieEditorComponents.EditActionParameterClipInsert(TimelineModel.Sequence.GetMainTrackIndex(), insertObject, TimelineModel.ScrubberTime, false, false, false));
          }
 
         virtual protected bool CanExecuteInsertToTimeline(object parameter)
@@ -3196,9 +3189,9 @@ namespace MovieEditorNS
             bool retVal = false;
             if (TimelineModel != null && TimelineModel.Sequence != null)
             {
-                retVal = _timelineModel.CanDoEditAction(MovieEditorComponents.EditActions.Insert,
-                                                   MovieEditorComponents.EditActionType.Physical,
-                                                   new MovieEditorComponents.EditActionParameterClipInsert(TimelineModel.Sequence.GetMainTrackIndex(), SourcePlayerData, TimelineModel.ScrubberTime, false)).CanDo;
+                retVal = _timelineModel.CanDoEditAction(EditActions.clipInsert,
+                                                   EditActionType.doIt,
+                                                   new MovieEditorComponents.EditActionParameterClipInsert(TimelineModel.Sequence.GetMainTrackIndex(), SourcePlayerData, TimelineModel.ScrubberTime, false, false, false)).CanDo;
             }
 
             return retVal;
@@ -3228,12 +3221,12 @@ namespace MovieEditorNS
         private void OnBrowserItemAction(IDbObject dbObject, object tag, IMediaLibraryModel libraryModel)
         {
             if (ActiveTimelinePreviewModel != null)
-                ActiveTimelinePreviewModel.SetSeekMonitor(eSeekMonitor.SEEK_SELECTED_SOUND_PEAKS);
+                ActiveTimelinePreviewModel.SetSeekMonitor(eSeekMonitor.SM_SeekAudio);
 
-            _timelineModel.DoEditActionHandleErrors(MovieEditorComponents.EditActions.Insert,
-                                                    MovieEditorComponents.EditActionType.Physical,
+            _timelineModel.DoEditActionHandleErrors(EditActions.clipInsert,
+                                                    EditActionType.doIt,
                                                     new MovieEditorComponents.EditActionParameterClipInsert(TimelineModel.Sequence.GetMainTrackIndex(), 
-                                                                                                            libraryModel.SelectedDbObjects, TimelineModel.ScrubberTime, false));
+                                                                                                            libraryModel.SelectedDbObjects, TimelineModel.ScrubberTime, false, false, false));
         }
 
 
@@ -3254,7 +3247,7 @@ namespace MovieEditorNS
                 {
                     parameter = new MovieEditorComponents.EditActionParameterFindMedia(dbObject);
                 }
-                _timelineModel.DoEditAction(MovieEditorComponents.EditActions.FindMedia, MovieEditorComponents.EditActionType.Physical, parameter);
+                _timelineModel.DoEditAction(EditActions.findMedia, EditActionType.doIt, parameter);
             }
         }
 
@@ -3281,10 +3274,10 @@ namespace MovieEditorNS
         protected virtual void ExecuteSendToTimeline(object parameter)
         {
             if (ActiveTimelinePreviewModel != null)
-                ActiveTimelinePreviewModel.SetSeekMonitor(eSeekMonitor.SEEK_SELECTED_SOUND_PEAKS);
-            _timelineModel.DoEditAction(MovieEditorComponents.EditActions.Insert,
-                                        MovieEditorComponents.EditActionType.Physical,
-                                        new MovieEditorComponents.EditActionParameterClipInsert(TimelineModel.Sequence.GetMainTrackIndex(), _browserModel.LibraryModel.SelectedDbObjects, TimelineModel.ScrubberTime, false));
+                ActiveTimelinePreviewModel.SetSeekMonitor(eSeekMonitor.SM_SeekAudio);
+            _timelineModel.DoEditAction(EditActions.clipInsert,
+                                        EditActionType.doIt,
+                                        new MovieEditorComponents.EditActionParameterClipInsert(TimelineModel.Sequence.GetMainTrackIndex(), _browserModel.LibraryModel.SelectedDbObjects, TimelineModel.ScrubberTime, false, false, false));
         }
 
         ModelCommand _toggleDualModeCommand;
@@ -3412,7 +3405,7 @@ namespace MovieEditorNS
         private void ExecuteViewerModeToggle(object parameter)
         {
             _timelineModel.DoFocusOnTimeline = true;
-            ViewerMode = (ViewerMode == MovieEditorComponents.PlayerBarViewModes.SourcePreview) ? MovieEditorComponents.PlayerBarViewModes.TimelinePreview : MovieEditorComponents.PlayerBarViewModes.SourcePreview;
+            ViewerMode = (ViewerMode == MovieEditorComponents.PlayerBarViewModes.Source) ? MovieEditorComponents.PlayerBarViewModes.Timeline : MovieEditorComponents.PlayerBarViewModes.Source;
         }
 
         bool _dualModeBeforeTrimModeOn;
@@ -3543,11 +3536,11 @@ namespace MovieEditorNS
             if (_timelineModel != null)
             {
                 EditActionParameterBase parameterBase = e.KeepExistingTrimPoints ?
-                    new MovieEditorComponents.EditActionParameterSetTrimPoint(e.Position, e.TrackIndex, false, true, TrimSelectType.RightSide)
+                    new MovieEditorComponents.EditActionParameterSetTrimPoint(e.Position, e.TrackIndex, false, true, TrimSelectType.Add)
                     :
                     new MovieEditorComponents.EditActionParameterSetTrimPoint(e.Position, e.TrackIndex, false, true);
 
-            _timelineModel.DoEditAction(MovieEditorComponents.EditActions.SetTrimPoint, MovieEditorComponents.EditActionType.Physical, parameterBase);
+            _timelineModel.DoEditAction(EditActions.setTrimPoint, EditActionType.doIt, parameterBase);
             }
         }
 
@@ -3555,7 +3548,7 @@ namespace MovieEditorNS
         {
             if (_timelineModel != null)
             {
-                _timelineModel.DoEditAction(MovieEditorComponents.EditActions.Trim, e.ActionType, new MovieEditorComponents.EditActionParameterTrim(e.TrimmedTime, focusPosition: e.FocusPosition, trackIndex: e.TrackIndex));
+                _timelineModel.DoEditAction(EditActions.clipTrim, e.ActionType, new MovieEditorComponents.EditActionParameterTrim(e.TrimmedTime, null, e.FocusPosition, e.TrackIndex));
             }
         }
 
@@ -3707,7 +3700,7 @@ namespace MovieEditorNS
                     this._saveAsCommand.OnCanExecuteChanged();
                     this._exportCommand.OnCanExecuteChanged();
                     this._closeCommand.OnCanExecuteChanged();
-                    if (_activeViewers.Contains(MovieEditorComponents.PlayerBarViewModes.SourcePreview))
+                    if (_activeViewers.Contains(MovieEditorComponents.PlayerBarViewModes.Source))
                     {
                         SetSourceViewer(false);
                     }
@@ -3749,7 +3742,7 @@ namespace MovieEditorNS
                 IEditorModelManager emm = PublicInterface.Get<IEditorModelManager>();
                 ObjectsInDocument dataToEdit =
                     new ObjectsInDocument(TimelineModel.Document, new[] {e.ClipId, track.ObjectId, Sequence.ObjectId}, MTime.Unassigned);
-                IList<IEditorModelFactory> matchingEditors = emm.GetMatchingEditors(dataToEdit);
+                IList<IEditorModelFactory> matchingEditors = emm.GetMatchingEditors(dataToEdit, null);
                 if (matchingEditors != null && matchingEditors.Count > 0)
                 {
                     // The hint tells the matching editor whether this clip came from
@@ -3785,9 +3778,9 @@ namespace MovieEditorNS
                 }
                 
                 IModel contextModel = _browserModel.CreateContextNavigator();
-                eModel.SetContextNavigationModel(contextModel);
+                eModel.SetContextNavigationModel(contextModel, true);
                 if(!eModel.IsInitialized)
-                    eModel.Initialize();
+                    eModel.Initialize(new MVCInfo());
                 if (TimelineModel != null)
                 {
                     ((IModel)eModel).ShuttingDown += OnEditorShuttingDown;
@@ -3820,12 +3813,12 @@ namespace MovieEditorNS
         {
             if (TimelineModel != null)
             {
-                if (ViewerMode == MovieEditorComponents.PlayerBarViewModes.SourcePreview)
+                if (ViewerMode == MovieEditorComponents.PlayerBarViewModes.Source)
                 {
-                    ViewerMode = MovieEditorComponents.PlayerBarViewModes.TimelinePreview;
+                    ViewerMode = MovieEditorComponents.PlayerBarViewModes.Timeline;
                 }
                 if (ActiveTimelinePreviewModel != null)
-                    ActiveTimelinePreviewModel.SetSeekMonitor(eSeekMonitor.SEEK_SELECTED_SOUND_PEAKS);
+                    ActiveTimelinePreviewModel.SetSeekMonitor(eSeekMonitor.SM_SeekAudio);
 
                 // The scrubber position is kept so that a cancelled nested editor can restore it.
                 _scrubberPosBeforeInsert = _timelineModel.ScrubberTime;

@@ -13,6 +13,7 @@ using Braveren.NGStudio.ElromexTools;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
 using Microsoft.Win32;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace MovieEditorNS
 {
@@ -492,7 +493,7 @@ namespace MovieEditorNS
             // Send-to requests in compact mode are never handled by this editor.
             if (!String.IsNullOrEmpty(Hint) && Hint == "compact:sendTo")
             {
-                return EditorModelRanking.NotSupported;
+                return EditorModelRanking.MisMatch;
             }
 
             IList<IDbObject> objs = null;
@@ -521,8 +522,8 @@ namespace MovieEditorNS
                 if (objs.Count == 0)
                 {
                     if (!String.IsNullOrEmpty(Hint) && Hint.Contains("Movie"))
-                        return EditorModelRanking.Supported;
-                    return EditorModelRanking.Preferred;
+                        return EditorModelRanking.GoodMatch;
+                    return EditorModelRanking.PerfectMatch;
                 }
                 foreach (IDbObject obj in objs)
                 {
@@ -533,7 +534,7 @@ namespace MovieEditorNS
                         {
                             // A single matching project ranks Preferred; a matching project among
                             // several ranks Supported.
-                            return objs.Count == 1 ? EditorModelRanking.Preferred : EditorModelRanking.Supported;
+                            return objs.Count == 1 ? EditorModelRanking.PerfectMatch : EditorModelRanking.GoodMatch;
                         }
                     }
                     else
@@ -543,7 +544,7 @@ namespace MovieEditorNS
                         {
                             // A sub-record counts when its parent file record is a movie project.
                             if (IsSupportedAssetType(subRecord.SuperRecord as DbFileRecord))
-                                return objs.Count == 1 ? EditorModelRanking.Preferred : EditorModelRanking.Supported;
+                                return objs.Count == 1 ? EditorModelRanking.PerfectMatch : EditorModelRanking.GoodMatch;
                         }
                     }
                 }
@@ -553,7 +554,7 @@ namespace MovieEditorNS
                 if (!String.IsNullOrEmpty(Hint))
                 {
                     if (Hint.Contains("Movie"))
-                        return EditorModelRanking.Supported;
+                        return EditorModelRanking.GoodMatch;
                     // With hint File, a sequence project ranks Supported and a DVD project
                     // Preferred, since it gets converted on open.
                     if (Hint == "File")
@@ -563,9 +564,9 @@ namespace MovieEditorNS
                         string docClass;
                         docMgr.QueryDocumentClass(path, out docClass);
                         if (docClass == ProjectFileTypes.SequenceProjectFileType)
-                            return EditorModelRanking.Supported;
+                            return EditorModelRanking.GoodMatch;
                         else if (docClass == ProjectFileTypes.DVDProjectFileType)
-                            return EditorModelRanking.Preferred;
+                            return EditorModelRanking.PerfectMatch;
                     }
                 }
             }
@@ -581,10 +582,10 @@ namespace MovieEditorNS
                     var seq = doc.GetObject(doc.RootObjectId).As<ISequence>();
                     if (seq == null)
                     {
-                        return EditorModelRanking.NotSupported;
+                        return EditorModelRanking.MisMatch;
                     }
                 }
-                return EditorModelRanking.Supported;
+                return EditorModelRanking.GoodMatch;
             }
             if (objData is ObjectsInDocument) // the sequencePropertiesViewer for example returns this one as a dragDropData
             {
@@ -598,16 +599,16 @@ namespace MovieEditorNS
                     // Preferred.
                     if (!(objData as IObjectsInDocument).ContainsEffect && ((null == Hint) || !Hint.Contains("Effects")))
                     {
-                        return EditorModelRanking.Supported;
+                        return EditorModelRanking.GoodMatch;
                     }
                     else
                     {
-                        return EditorModelRanking.Preferred;
+                        return EditorModelRanking.PerfectMatch;
                     } 
                 }
             }
 
-            return EditorModelRanking.NotSupported;
+            return EditorModelRanking.MisMatch;
         }
 
         /// <summary>

@@ -7,7 +7,6 @@ using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
-using Braveren.NGStudio.WPF.Controls;
 
 namespace MovieEditorNS
 {
@@ -19,7 +18,7 @@ namespace MovieEditorNS
         static string[] dependon = {
             "MediaBrowserComponents",
             "IBasePlayerModel",
-            "ITransportEditorModel",
+            "ITransportModel",
             "ITimelineModel",
             "IStorylineModel",
             "ITrimEditorModel",
@@ -100,10 +99,10 @@ namespace MovieEditorNS
             // The filter accepts only names with the project extension whose document class is the
             // sequence project type; extension matching uses ToLower, so it is case-insensitive
             // only when the extension constant is lower case.
-            uint am_assetType = typeReg.RegisterAssetType("MovieProject", AssetTypeOption.Persistable
-                                                            | AssetTypeOption.IsProject
-                                                            | AssetTypeOption.MustExtractPropertiesAndChunks
-                                                            | AssetTypeOption.MustExtractPreview, (s) =>
+            uint am_assetType = typeReg.RegisterAssetType("MovieProject", AssetTypeOption.FileAsset
+                                                            | AssetTypeOption.ProjectAsset
+                                                            | AssetTypeOption.DocumentAsset
+                                                            | AssetTypeOption.Previewable, (s) =>
                     {
                         if (!s.ToLower().EndsWith(ProjectFileTypes.ProjectExt))
                             return false;
@@ -120,7 +119,7 @@ namespace MovieEditorNS
             // Bundle files match either the bundle extension or the mobile app project extension,
             // ignoring case.
             uint am_bundleAssetType = typeReg.RegisterAssetType(ProjectFileTypes.ProjectBundleAssetName, 
-                                                                                AssetTypeOption.Persistable
+                                                                                AssetTypeOption.FileAsset
                                                                                 | AssetTypeOption.IncludesNestedFiles,
                                                                                 delegate(String fn)
                                                                                 {
@@ -138,7 +137,7 @@ namespace MovieEditorNS
                     CustomFilterDescription(new AssetTypeSet(am_assetType, am_bundleAssetType),
                                             new CustomFilterUiHints(StringTranslator.GetString("MNS.MovieProjects"),
                                                 "Skin02_BraverenProject_Geometry", null, null,
-                                                CustomFilterUiHints.MainGroup.PredefinedShowByDefault, null)));
+                                                CustomFilterUiHints.MainGroup.Projects, null)));
             }
 
             IMediaLibraryViewConfig mmvc = PublicInterface.Get<Braveren.NGStudio.Api.IMediaLibraryViewConfig>();

@@ -16,12 +16,12 @@ using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
 using Braveren.NGStudio.Core;
 using Braveren.NGStudio.ElromexTools;
 using MovieEditorNS;
-using CommandCategory = Braveren.NGStudio.EditorComponents.MovieEditorComponents.CommandCategory;
+using ICommand = System.Windows.Input.ICommand;
 
 
 using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
 
-using Braveren.ElrenoServices;
+using Braveren.TaltaNia;
 namespace MovieEditorNS
 {
     public class MovieEditorView : EditorView,IPreviewEditorExtender
@@ -454,7 +454,7 @@ namespace MovieEditorNS
                         // Library.
                         IView libView = ModelViewManager.GetView(MovieEditorModel.BrowserModel, new MvViewHint(default(MvExpertLevel), "compact"));
                         _libView = libView as IRichLibraryView;
-                        _libView.VisibleParts = BrowserLayoutParts.SearchBar | BrowserLayoutParts.TreeView | BrowserLayoutParts.Footer;
+                        _libView.VisibleParts = BrowserLayoutParts.SearchBox | BrowserLayoutParts.FilterPanel | BrowserLayoutParts.StatusText;
                         _libView.ItemPlayStarting += OnLibraryItemPlayStarting;
                         libView.Initialize(MVCInfo);
 
@@ -536,11 +536,11 @@ namespace MovieEditorNS
         #region Private Methods
         private void OnLibraryItemPlayStarting(object sender, BrowserItemPlayEventArgs e)
         {
-            if (e.Mode == BrowserItemPlayMode.Browser || e.Mode == BrowserItemPlayMode.BrowserForceTemp)
+            if (e.Mode == BrowserItemPlayMode.InPlacePlay || e.Mode == BrowserItemPlayMode.WindowPreview)
             {
                 // The play mode is changed to Player on the event args, which the library reads
                 // back. Playback goes to the source player here.
-                e.Mode = BrowserItemPlayMode.Player;
+                e.Mode = BrowserItemPlayMode.WindowPlay;
                 if (MovieEditorModel != null)
                 {
                     MovieEditorModel.PlayPauseSelectedSourceClip();

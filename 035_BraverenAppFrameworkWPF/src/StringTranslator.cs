@@ -31,9 +31,14 @@ namespace Braveren.AppFramework.WPF
         private static readonly bool IsPresentationFrameworkLoaded =
             System.AppDomain.CurrentDomain.GetAssemblies().Any(a => a.GetName().Name == "PresentationFramework");
 
+        /// <summary>
+        /// The dictionaries hold plain strings or LocalizableString entries.
+        /// </summary>
         private static string FindString(string key)
         {
-            return Application.Current == null ? null : Application.Current.TryFindResource(key) as string;
+            object resource = Application.Current == null ? null : Application.Current.TryFindResource(key);
+            Braveren.LocalizationTools.LocalizableString localizable = resource as Braveren.LocalizationTools.LocalizableString;
+            return localizable != null ? localizable.Content : resource as string;
         }
     }
 }

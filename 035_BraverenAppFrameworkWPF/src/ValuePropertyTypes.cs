@@ -5,7 +5,7 @@ using System.Globalization;
 namespace Braveren.AppFramework
 {
     [Serializable]
-    public class ValuePropertyBool : ValueProperty<bool>
+    public partial class ValuePropertyBool : ValueProperty<bool>
     {
         public ValuePropertyBool(string name, string hint)
             : this(null, name, hint, false, true, true, false, null, null)
@@ -153,7 +153,7 @@ namespace Braveren.AppFramework
     /// UpDateOnEveryKey the value follows each key stroke instead of the end of the edit.
     /// </summary>
     [Serializable]
-    public class ValuePropertyString : ValueProperty<string>
+    public partial class ValuePropertyString : ValueProperty<string>
     {
         protected ValuePropertyString()
         {
@@ -253,7 +253,7 @@ namespace Braveren.AppFramework
     /// A choice among Items; SelectedItem is the index of the chosen one (-1: none).
     /// </summary>
     [Serializable]
-    public class ValuePropertyItemList : ValueProperty<int>
+    public partial class ValuePropertyItemList : ValueProperty<int>
     {
         private readonly ObservableCollection<string> _items = new ObservableCollection<string>();
 

@@ -12,6 +12,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// Kind is timeline/control panel is an instance of TimelinePanel
         Timeline,
         /// Kind is menu/control panel is an instance of MenuPanel
-        Menu
+        Menu,
+        /// Kind is presenter (a player tab of the movie editor's TabItemDataView)
+        Presenter
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the native media engine, which is outside this code: its document manager. It
-// reads no project files (the engine's document formats are not in this code); it holds the
-// documents made in memory (DocumentManager.smart.cs), and what the code calls of it otherwise
-// answers that no document is there.
+// reads only the project files it wrote itself (DocumentFiles.movieeditor.cs: the engine's document
+// formats are not in this code); it holds the documents made in memory (DocumentManager.smart.cs),
+// and what the code calls of it otherwise answers that no document is there.
 using System;
 using System.Collections.Generic;
 using Braveren.TaltaNia;
@@ -18,8 +18,6 @@ namespace EngineStandIn
         public IDocument GetDocument(ID documentObjectID) { throw new NotSupportedException(); }
 
         public uint NewSequenceDocumentHDSKU(VideoFormat videoFormat, AudioFormat audioFormat, string tempName) { throw new NotSupportedException(); }
-
-        public uint NewDVDProjectDocument(uint trackCount, VideoFormat videoFormat, AudioFormat audioFormat, string tempName) { throw new NotSupportedException(); }
 
         public uint NewDVDProjectDocumentHDSKU(VideoFormat videoFormat, AudioFormat audioFormat, string tempName) { throw new NotSupportedException(); }
 
@@ -47,28 +45,18 @@ namespace EngineStandIn
 
         public uint OpenDocument(Guid superDbRecord, int[] subIdPath) { throw new NotSupportedException(); }
 
-        public uint OpenDocument(string filePath, bool bRecover) { throw new NotSupportedException(); }
-
         public uint CopyDocument(uint documentId) { throw new NotSupportedException(); }
 
         public uint CopyAsSequenceDocument(uint documentId) { throw new NotSupportedException(); }
 
-        public bool SaveDocument(uint documentId, string filePath, bool move, bool overwrite, bool isTemporary) { throw new NotSupportedException(); }
-
         public bool IsDocumentOpen(string file ) { throw new NotSupportedException(); }
 
         public bool IsDocumentEdited(string file) { throw new NotSupportedException(); }
-
-        public bool SaveVariation(uint documentId, Guid dbRecord, out Guid dbSubRecord) { throw new NotSupportedException(); }
-
-        public bool SaveNewVariation(uint documentId, Guid dbRecord, out Guid dbSubRecord) { throw new NotSupportedException(); }
 
         public bool SaveNewVariationOfEmbeddedObject(uint documentId, ID objectID, out Guid dbSubRecord) { throw new NotSupportedException(); }
 
         public bool HasReplacement(Guid dbRecord) { throw new NotSupportedException(); }
 
         public bool RemoveReplacement(Guid dbRecord) { throw new NotSupportedException(); }
-
-        public bool QueryDocumentClass(string filePath, out string type) { throw new NotSupportedException(); }
     }
 }

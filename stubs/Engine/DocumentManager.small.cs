@@ -15,14 +15,14 @@ namespace EngineStandIn
         /// </summary>
         public uint OpenDocument(Guid dbRecord, bool bRecover)
         {
-            IDbObject item = PublicInterface.Get<IAssetDbQuery>().GetDbObject(dbRecord);
+            IDbObject item = PublicInterface.Get<IAssetDbQuery>().GetDbObject(SongOf(dbRecord));    // a saved variation opens on its song
             DbFxRecord record = item == null ? null : item.Record as DbFxRecord;
             IAssetTypeRegistry types = PublicInterface.Get<IAssetTypeRegistry>();
             if (record == null || (record.AssetType != types.GetTypeIdByName("SoundStage") && record.AssetType != types.GetTypeIdByName("SoundStageExtUi")))
             {
                 return uint.MaxValue;
             }
-            return Add(id => new SoundstageVariationDocument(id, record)).DocumentId;
+            return Add(id => new SoundstageVariationDocument(id, record, SavedVariation(dbRecord))).DocumentId;
         }
     }
 }

@@ -63,6 +63,9 @@ namespace EngineStandIn
             ExportEditCommand.Register();
             PublicInterface.Publish<IVoiceOverRecorder>(new VoiceOverRecorder());
             SequenceInsertCommand.Register();
+            TitleCommandBase.Register();
+            DocumentCommand.Register();
+            DVDCommandBase.Register();
             _system = new EngineSystem();
             PublicInterface.Publish<ISystem>(_system);
             _assetDb.StartUp();

@@ -48,14 +48,15 @@ namespace EngineStandIn
         private uint _version;
 
         /// <summary>
-        /// The variation of the record: its provider is the record's effect, its name the record's.
+        /// The variation saved under the record (DocumentManager.soundstage.cs); without one, the
+        /// record's: its provider is the record's effect, its name the record's.
         /// </summary>
-        public SoundstageVariationDocument(uint documentId, DbFxRecord record)
+        public SoundstageVariationDocument(uint documentId, DbFxRecord record, VariationState saved)
         {
             DocumentId = documentId;
             _context = new CommandContext(this);
             _root = new SoundstageVariation(this, new ObjectIdentifier(documentId, 1));
-            State = new VariationState
+            State = saved ?? new VariationState
             {
                 ProviderID = record.EffectGuid,
                 Name = record.DisplayName,
@@ -150,7 +151,10 @@ namespace EngineStandIn
         public T As<T>() { return this is T ? (T)(object)this : default(T); }
         public bool Is<T>() { return this is T; }
 
-        public bool IsNewVariation { get { throw new NotSupportedException(); } }
+        /// <summary>
+        /// A variation whose selection was never set.
+        /// </summary>
+        public bool IsNewVariation { get { return string.IsNullOrEmpty(SelectionCookie); } }
         public bool IsVersioned { get { throw new NotSupportedException(); } }
         public ChangeCount ObjectVersion { get { throw new NotSupportedException(); } }
         public int OwningThreadId { get { throw new NotSupportedException(); } }

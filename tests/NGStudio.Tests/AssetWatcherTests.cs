@@ -27,6 +27,8 @@ namespace NGStudio.Tests
             public MemoryInfo GetMemoryInfo() { throw new NotSupportedException(); }
             public double QueryUptime() { throw new NotSupportedException(); }
             public void GetMouseStatistics(out double distance, out int movesPerSecond) { throw new NotSupportedException(); }
+            public void ReportUptimeActivity(ActivityType type) { throw new NotSupportedException(); }
+            public void FlushCacheRequest(object hint) { throw new NotSupportedException(); }
         }
 
         private readonly ExtenderHost _host = new ExtenderHost();

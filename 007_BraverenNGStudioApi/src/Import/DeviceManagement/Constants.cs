@@ -33,6 +33,7 @@ namespace Braveren.NGStudio.Api.Import.DeviceManagement
     [SetLocalizationDictionaryAttribute(null, "Import/LocalizableStrings.xaml")]
     public enum ItemActions
     {
+        None = 0,
         /// <summary>
         /// COPY and LINK start at 1, so a default zero value matches no action.
         /// </summary>

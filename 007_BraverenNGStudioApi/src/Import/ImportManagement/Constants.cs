@@ -16,7 +16,8 @@ namespace Braveren.NGStudio.Api.Import.ImportManagement
         /// YES is 0, so a default value means yes.
         /// </summary>
         YES,
-        NO
+        NO,
+        None
     }
 
     /// <summary>
@@ -33,6 +34,7 @@ namespace Braveren.NGStudio.Api.Import.ImportManagement
         ContinuousNumber,
         Shotdate,
         TimeOfDay,
+        DefaultNames,
     }
 
     /// <summary>
@@ -47,7 +49,8 @@ namespace Braveren.NGStudio.Api.Import.ImportManagement
         /// Custom uses the user's name instead of the source file name.
         /// </summary>
         Original,
-        Custom
+        Custom,
+        DateTime
     }
 
     /// <summary>
@@ -61,7 +64,8 @@ namespace Braveren.NGStudio.Api.Import.ImportManagement
         /// YES is 0, so a default value means yes.
         /// </summary>
         YES,
-        NO
+        NO,
+        None
     }
 
     /// <summary>

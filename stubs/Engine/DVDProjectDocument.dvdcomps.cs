@@ -1,0 +1,591 @@
+// Stand-in for the native media engine, which is outside this code: the DVD project document
+// that the DVD editor and its components (parts 014, 027) show and edit. It keeps the project in
+// memory: its menus in order, each with its buttons; its one bucket, which holds the movie (a
+// movie document of its own) and the chapters (anchors) set on it, in time order; and the program
+// chains that link a button to a chapter (played from there to the next chapter or to the end) or
+// to a menu. Each menu is a menu sequence of its own. The stand-in knows no menu templates (the
+// engine's content), so a menu made from a template has no buttons until scene selection fills
+// it, and it renders no images. Each change is reported to Changed with the objects it changed;
+// Refresh answers the changes of the document's last version to every model that asks (the DVD
+// editor's components each ask). The commands (DVDCommands.dvdcomps.cs) put the project back as it
+// was on undo. Members that no code calls throw NotSupportedException.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
+using Braveren.AppFramework;
+using Braveren.TaltaNia;
+
+namespace EngineStandIn
+{
+    [Serializable]
+    public class DVDProjectState
+    {
+        public List<DVDMenuState> Menus = new List<DVDMenuState>();
+        public List<DVDAnchorState> Anchors = new List<DVDAnchorState>();   // in time order
+        public List<DVDChainState> Chains = new List<DVDChainState>();
+        public uint LastUID;
+        public uint LastObjectNumber = 2;   // 1: the project, 2: its bucket
+
+        public DVDProjectState Copy()
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+                BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Serialize(stream, this);
+                stream.Position = 0;
+                return (DVDProjectState)formatter.Deserialize(stream);
+            }
+        }
+
+        public DVDMenuState Menu(uint uid) { return Menus.FirstOrDefault(m => m.UID == uid); }
+        public DVDButtonState Button(uint uid) { return Menus.SelectMany(m => m.Buttons).FirstOrDefault(b => b.UID == uid); }
+        public DVDMenuState MenuOf(uint buttonUID) { return Menus.FirstOrDefault(m => m.Buttons.Any(b => b.UID == buttonUID)); }
+        public DVDAnchorState Anchor(uint uid) { return Anchors.FirstOrDefault(a => a.UID == uid); }
+        public DVDChainState Chain(uint uid) { return Chains.FirstOrDefault(c => c.UID == uid); }
+
+        /// <summary>
+        /// The anchor at the position, made (in time order) when there is none yet.
+        /// </summary>
+        public DVDAnchorState AnchorAt(double position, string name)
+        {
+            DVDAnchorState anchor = Anchors.FirstOrDefault(a => a.Position == position);
+            if (anchor == null)
+            {
+                anchor = new DVDAnchorState { UID = ++LastUID, Position = position, Name = name };
+                Anchors.Insert(Anchors.Count(a => a.Position < position), anchor);
+            }
+            return anchor;
+        }
+
+        /// <summary>
+        /// Links the button to a new chain (its old one goes).
+        /// </summary>
+        public void Link(DVDButtonState button, uint startAnchorUID, uint targetMenuUID)
+        {
+            Unlink(button);
+            DVDChainState chain = new DVDChainState { UID = ++LastUID, ButtonUID = button.UID, StartAnchorUID = startAnchorUID, TargetMenuUID = targetMenuUID };
+            Chains.Add(chain);
+            button.ChainUID = chain.UID;
+        }
+
+        public void Unlink(DVDButtonState button)
+        {
+            Chains.RemoveAll(c => c.UID == button.ChainUID);
+            button.ChainUID = 0;
+        }
+    }
+
+    [Serializable]
+    public class DVDMenuState
+    {
+        public uint Number;
+        public uint UID;
+        public Guid Template;
+        public double Duration;
+        public bool Selected;
+        public bool IsSceneSelection;
+        public List<DVDButtonState> Buttons = new List<DVDButtonState>();
+    }
+
+    /// <summary>
+    /// A button (link) of a menu; its render id is its UID.
+    /// </summary>
+    [Serializable]
+    public class DVDButtonState
+    {
+        public uint UID;
+        public string Name;
+        public string TemplateName;
+        public bool Selected;
+        public uint ChainUID;
+    }
+
+    [Serializable]
+    public class DVDAnchorState
+    {
+        public uint UID;
+        public double Position;
+        public string Name;
+        public bool Selected;
+    }
+
+    /// <summary>
+    /// A program chain of a button: to a menu (TargetMenuUID), or one program from a chapter to
+    /// the return (EndAnchorUID; 0: the movie's end).
+    /// </summary>
+    [Serializable]
+    public class DVDChainState
+    {
+        public uint UID;
+        public uint ButtonUID;
+        public uint StartAnchorUID;
+        public uint EndAnchorUID;
+        public uint TargetMenuUID;
+    }
+
+    public class DVDProjectDocument : IDocument
+    {
+        private class ChangedArgs : DocumentChangedEventArgs
+        {
+            private readonly DocumentChangeType _type;
+            private readonly uint _version;
+            private readonly IList<ObjectChangedInfo> _changes;
+
+            public ChangedArgs(DocumentChangeType type, uint version, IList<ObjectChangedInfo> changes)
+            {
+                _type = type;
+                _version = version;
+                _changes = changes;
+            }
+
+            public override DocumentChangeType ChangeType { get { return _type; } }
+            public override uint DocumentVersion { get { return _version; } }
+            public override IList<ObjectChangedInfo> ChangedObjectIds { get { return _changes; } }
+        }
+
+        private readonly CommandContext _context;
+        private readonly Dictionary<DVDMenuState, StandInDVDMenu> _menus = new Dictionary<DVDMenuState, StandInDVDMenu>();
+        private List<ObjectChangedInfo> _lastChanges = new List<ObjectChangedInfo>();
+        private uint _version;
+
+        public DVDProjectDocument(uint documentId, SequenceDocument movie, string name)
+        {
+            DocumentId = documentId;
+            Name = name;
+            Movie = movie;
+            State = new DVDProjectState();
+            _context = new CommandContext(this);
+            Project = new StandInDVDProject(this, new ObjectIdentifier(documentId, 1));
+            Bucket = new StandInDVDBucket(this, new ObjectIdentifier(documentId, 2));
+        }
+
+        public event EventHandler<DocumentChangedEventArgs> Changed;
+        public event EventHandler<DocumentStoredEventArgs> Stored { add { } remove { } }
+
+        internal DVDProjectState State { get; private set; }
+        internal SequenceDocument Movie { get; private set; }
+        internal StandInDVDProject Project { get; private set; }
+        internal StandInDVDBucket Bucket { get; private set; }
+
+        public uint DocumentId { get; private set; }
+        public string Name { get; private set; }
+        public string FileName { get { return Name; } }
+        public CommandContext Context { get { return _context; } }
+        public uint DocumentVersion { get { return _version; } }
+        public uint InstanceId { get { return DocumentId; } }
+        public ID RootObjectId { get { return Project.ObjectId; } }
+        public bool Modified { get { return _version > 0; } }
+        public bool IsReadOnly { get { return false; } }
+
+        internal ObjectIdentifier MenuId(DVDMenuState menu)
+        {
+            return new ObjectIdentifier(DocumentId, menu.Number);
+        }
+
+        internal StandInDVDMenu Menu(DVDMenuState menu)
+        {
+            StandInDVDMenu snapshot;
+            if (!_menus.TryGetValue(menu, out snapshot))
+                _menus.Add(menu, snapshot = new StandInDVDMenu(this, menu));
+            return snapshot;
+        }
+
+        public IObjectSnapshot GetObject(ID objectId)
+        {
+            if (Project.ObjectId.Equals(objectId))
+                return Project;
+            if (Bucket.ObjectId.Equals(objectId))
+                return Bucket;
+            DVDMenuState menu = State.Menus.FirstOrDefault(m => MenuId(m).Equals(objectId));
+            return menu != null ? Menu(menu) : Movie.GetObject(objectId);
+        }
+
+        /// <summary>
+        /// The project takes the state; the menus added, gone and changed, and the project and its
+        /// bucket are reported changed, in a new version.
+        /// </summary>
+        internal void SetState(DVDProjectState before, DVDProjectState after, DocumentChangeType type)
+        {
+            State = after;
+            _menus.Clear();
+            List<ObjectChangedInfo> changes = new List<ObjectChangedInfo>();
+            foreach (DVDMenuState menu in after.Menus.Where(m => !before.Menus.Any(b => b.Number == m.Number)))
+                changes.Add(new ObjectChangedInfo { ObjectId = MenuId(menu), ChangeType = ObjectChangeType.Added });
+            foreach (DVDMenuState menu in before.Menus.Where(m => !after.Menus.Any(a => a.Number == m.Number)))
+                changes.Add(new ObjectChangedInfo { ObjectId = MenuId(menu), ChangeType = ObjectChangeType.Deleted });
+            foreach (DVDMenuState menu in after.Menus.Where(m => before.Menus.Any(b => b.Number == m.Number)))
+            {
+                changes.Add(new ObjectChangedInfo { ObjectId = MenuId(menu), ChangeType = ObjectChangeType.Modified });
+                changes.Add(new ObjectChangedInfo { ObjectId = MenuId(menu), ChangeType = ObjectChangeType.DependentModified });
+            }
+            changes.Add(new ObjectChangedInfo { ObjectId = Bucket.ObjectId, ChangeType = ObjectChangeType.Modified });
+            changes.Add(new ObjectChangedInfo { ObjectId = Project.ObjectId, ChangeType = ObjectChangeType.Modified });
+            changes.Add(new ObjectChangedInfo { ObjectId = Project.ObjectId, ChangeType = ObjectChangeType.DependentModified });
+            _lastChanges = changes;
+            ++_version;
+            if (Changed != null)
+                Changed(this, new ChangedArgs(type, _version, changes));
+        }
+
+        public List<ObjectChangedInfo> Refresh()
+        {
+            return new List<ObjectChangedInfo>(_lastChanges);
+        }
+
+        public bool IsChangedFromVersion(uint version) { return _version > version; }
+        public bool HasLockedContent() { return false; }
+        public bool SetVersionProtection(uint version, bool bProtected) { throw new NotSupportedException(); }
+        public uint GetPreviousVersion() { throw new NotSupportedException(); }
+        public bool PurgeBetween(uint purgeAfterVersion, uint purgeBeforeVersion) { throw new NotSupportedException(); }
+        public int OwningThreadId { get { throw new NotSupportedException(); } }
+        public IMediaContainer GetUsedMedia() { throw new NotSupportedException(); }
+    }
+
+    /// <summary>
+    /// What the project's objects share: their document, id and kind.
+    /// </summary>
+    public abstract class StandInDVDObject : IObjectSnapshot
+    {
+        protected StandInDVDObject(DVDProjectDocument document, ID id)
+        {
+            Document = document;
+            ObjectId = id;
+        }
+
+        internal DVDProjectDocument Document { get; private set; }
+        internal DVDProjectState State { get { return Document.State; } }
+
+        public ID ObjectId { get; private set; }
+        public uint DocumentInstanceId { get { return Document.InstanceId; } }
+        public string Name { get { return Document.Name; } }
+        public ObjectType ObjectType { get { return ObjectType.NGObject; } }
+        public bool Valid { get { return true; } }
+
+        public string GetMetadata(string tagName) { return null; }
+        public uint GetNumberOfMarkers() { return 0; }
+        public MTime GetMarkerPosition(uint index) { throw new ArgumentOutOfRangeException("index"); }
+        public MTime GetMarkerDuration(uint index) { throw new ArgumentOutOfRangeException("index"); }
+        public string GetMarkerProperty(uint index, string tagName) { throw new ArgumentOutOfRangeException("index"); }
+
+        /// <summary>
+        /// The stand-in renders no images: its objects are no image sources.
+        /// </summary>
+        public T As<T>() { return Is<T>() ? (T)(object)this : default(T); }
+        public bool Is<T>() { return this is T && typeof(T) != typeof(IImageSource); }
+
+        public bool IsVersioned { get { throw new NotSupportedException(); } }
+        public ChangeCount ObjectVersion { get { throw new NotSupportedException(); } }
+        public int OwningThreadId { get { throw new NotSupportedException(); } }
+    }
+
+    public class StandInDVDBucket : StandInDVDObject, IDVDBucket
+    {
+        public StandInDVDBucket(DVDProjectDocument document, ID id) : base(document, id) { }
+
+        public ISequence GetSequence() { return Document.Movie.Sequence; }
+        public ID GetSequenceID() { return Document.Movie.Sequence.ObjectId; }
+    }
+
+    public class StandInDVDMenu : StandInDVDObject, IDVDMenu
+    {
+        private readonly DVDMenuState _menu;
+
+        public StandInDVDMenu(DVDProjectDocument document, DVDMenuState menu)
+            : base(document, document.MenuId(menu))
+        {
+            _menu = menu;
+        }
+
+        private DVDButtonState Button(uint index)
+        {
+            if (index >= _menu.Buttons.Count)
+                throw new ArgumentOutOfRangeException("index");
+            return _menu.Buttons[(int)index];
+        }
+
+        private uint Index(uint linkUID)
+        {
+            int index = _menu.Buttons.FindIndex(b => b.UID == linkUID);
+            return index < 0 ? uint.MaxValue : (uint)index;
+        }
+
+        public uint UID { get { return _menu.UID; } }
+        public ID PageRendererId { get { return ObjectId; } }
+        public uint LinkCount { get { return (uint)_menu.Buttons.Count; } }
+        public MTime Duration { get { return _menu.Duration; } }
+        public bool Selected { get { return _menu.Selected; } }
+        public bool IsSceneSelection { get { return _menu.IsSceneSelection; } }
+        public bool IsAutoSceneLinkingMode { get { return true; } }
+        public eNextPreviousButtonState NextButtonState { get { return eNextPreviousButtonState.None; } }
+        public eNextPreviousButtonState PreviousButtonState { get { return eNextPreviousButtonState.None; } }
+        public uint PageCount { get { return 1; } }
+
+        public uint GetLinkUID(uint uIndex) { return Button(uIndex).UID; }
+        public uint GetLinkIndex(uint linkUID) { return Index(linkUID); }
+        public uint Links_GetRenderID(uint uIndex) { return Button(uIndex).UID; }
+        public uint Link_GetTargetUID(uint uIndex) { return Button(uIndex).ChainUID; }
+
+        public bool Links_GetPageAndButtonIndex(uint uLinkIndex, out uint uPageIndex, out uint uButtonIndex)
+        {
+            uPageIndex = 0;
+            uButtonIndex = uLinkIndex;
+            return uLinkIndex < _menu.Buttons.Count;
+        }
+
+        public bool Page_Button_IsAutoplay(uint uPageIndex, uint uButtonIndex) { Button(uButtonIndex); return false; }
+        public bool Page_Button_IsDefault(uint uPageIndex, uint uButtonIndex) { Button(uButtonIndex); return uButtonIndex == 0; }
+        public bool Page_Button_IsSelected(uint uPageIndex, uint uButtonIndex) { return Button(uButtonIndex).Selected; }
+        public string Page_Button_GetName(uint uPageIndex, uint uButtonIndex) { return Button(uButtonIndex).Name; }
+        public string Page_Button_GetTemplateName(uint uPageIndex, uint uButtonIndex) { return Button(uButtonIndex).TemplateName; }
+        public uint Page_GetNButtons(uint uPageIndex) { return uPageIndex == 0 ? (uint)_menu.Buttons.Count : 0; }
+        public uint Page_GetLinkIndex(uint uPageIndex, uint uButtonIndex) { Button(uButtonIndex); return uButtonIndex; }
+        public uint Page_GetLinkUID(uint uPageIndex, uint uButtonIndex) { return Button(uButtonIndex).UID; }
+
+        public uint Page_GetDefaultLinkUID(uint uPageIndex, bool bIncludeUnlinkedButtons)
+        {
+            DVDButtonState button = _menu.Buttons.FirstOrDefault(b => bIncludeUnlinkedButtons || b.ChainUID != 0);
+            return button == null ? 0 : button.UID;
+        }
+
+        public bool Page_GetNonDefaultRange(uint uPageIndex, out MTime tStart, out MTime tEnd)
+        {
+            tStart = MTime.Zero;
+            tEnd = MTime.Zero;
+            return false;
+        }
+    }
+
+    public class StandInDVDProject : StandInDVDObject, IDVDProject
+    {
+        public StandInDVDProject(DVDProjectDocument document, ID id) : base(document, id) { }
+
+        private const uint None = uint.MaxValue;
+
+        private DVDMenuState MenuAt(uint index)
+        {
+            if (index >= State.Menus.Count)
+                throw new ArgumentOutOfRangeException("index");
+            return State.Menus[(int)index];
+        }
+
+        private DVDChainState ChainAt(uint index)
+        {
+            if (index >= State.Chains.Count)
+                throw new ArgumentOutOfRangeException("index");
+            return State.Chains[(int)index];
+        }
+
+        private DVDAnchorState AnchorAt(uint bucketIndex, uint index)
+        {
+            if (bucketIndex != 0 || index >= State.Anchors.Count)
+                throw new ArgumentOutOfRangeException("index");
+            return State.Anchors[(int)index];
+        }
+
+        private uint MenuIndex(DVDMenuState menu) { return menu == null ? None : (uint)State.Menus.IndexOf(menu); }
+
+        public uint BucketCount { get { return 1; } }
+        public IDVDBucket GetBucket(uint index) { return index == 0 ? Document.Bucket : null; }
+        public uint GetBucketIndex(ID bucketId) { return Document.Bucket.ObjectId.Equals(bucketId) ? 0 : None; }
+
+        public uint MenuCount { get { return (uint)State.Menus.Count; } }
+        public IDVDMenu GetMenu(uint index) { return Document.Menu(MenuAt(index)); }
+        public uint GetMenuIndex(ID menuId) { return MenuIndex(State.Menus.FirstOrDefault(m => Document.MenuId(m).Equals(menuId))); }
+
+        public bool UID_IsMenuLink(uint linkUID) { return State.Button(linkUID) != null; }
+        public bool UID_IsMenu(uint menuUID) { return State.Menu(menuUID) != null; }
+
+        /// <summary>
+        /// Takes a button's UID, or a menu's (then its first link index).
+        /// </summary>
+        public bool MenuLinkUID_GetMenuAndLinkIndex(uint linkUID, out uint menuIndex, out uint linkIndex)
+        {
+            DVDMenuState menu = State.MenuOf(linkUID) ?? State.Menu(linkUID);
+            menuIndex = MenuIndex(menu);
+            linkIndex = menu == null ? None : (uint)Math.Max(0, menu.Buttons.FindIndex(b => b.UID == linkUID));
+            return menu != null;
+        }
+
+        public bool MenuRenderID_GetLink(uint uMenuIndex, uint renderID, out uint linkUID, out uint uLinkIndex)
+        {
+            DVDMenuState menu = uMenuIndex < State.Menus.Count ? State.Menus[(int)uMenuIndex] : null;
+            int index = menu == null ? -1 : menu.Buttons.FindIndex(b => b.UID == renderID);
+            linkUID = index < 0 ? 0 : renderID;
+            uLinkIndex = index < 0 ? None : (uint)index;
+            return index >= 0;
+        }
+
+        /// <summary>
+        /// The first menu is where the disc starts; another is reached through a button linked to it.
+        /// </summary>
+        public bool Menu_IsUnreachable(uint uMenuIndex)
+        {
+            DVDMenuState menu = MenuAt(uMenuIndex);
+            return uMenuIndex != 0 && !State.Chains.Any(c => c.TargetMenuUID == menu.UID);
+        }
+
+        public bool Link_IsSelected(uint linkUID) { return State.Button(linkUID) != null && State.Button(linkUID).Selected; }
+        public uint Link_GetRenderID(uint linkUID) { return linkUID; }
+        public string Link_GetName(uint linkUID) { return State.Button(linkUID) == null ? null : State.Button(linkUID).Name; }
+        public uint Link_GetTargetUID(uint linkUID) { return State.Button(linkUID) == null ? 0 : State.Button(linkUID).ChainUID; }
+        public eMenuButtonType Link_GetType(uint linkUID) { return State.Button(linkUID) == null ? eMenuButtonType.None : eMenuButtonType.Regular; }
+
+        public uint Menu_GetMenuSequenceIndex(uint menuIndex) { MenuAt(menuIndex); return menuIndex; }
+        public uint MenuSequenceCount { get { return MenuCount; } }
+        public uint MenuSequence_GetFirst(uint sequenceIndex) { return sequenceIndex; }
+        public uint MenuSequence_GetLast(uint sequenceIndex) { return sequenceIndex; }
+        public uint MenuSequence_GetActive() { return MenuIndex(State.Menus.FirstOrDefault(m => m.Selected)); }
+
+        public uint ProgramChainCount { get { return (uint)State.Chains.Count; } }
+        public uint PGC_GetIndex(uint pgcUID) { int index = State.Chains.FindIndex(c => c.UID == pgcUID); return index < 0 ? None : (uint)index; }
+        public bool UID_IsPGC(uint pgcUID) { return State.Chain(pgcUID) != null; }
+
+        /// <summary>
+        /// A chain to a menu leads to the menu's UID, one with a program to its chapter.
+        /// </summary>
+        public uint PGC_GetTargetUID(uint uPGCIndex)
+        {
+            DVDChainState chain = ChainAt(uPGCIndex);
+            return chain.TargetMenuUID != 0 ? chain.TargetMenuUID : chain.StartAnchorUID;
+        }
+
+        public uint PGC_GetOriginUID(uint uPGCIndex, out uint uMenuIndex, out uint uLinkIndex)
+        {
+            DVDChainState chain = ChainAt(uPGCIndex);
+            MenuLinkUID_GetMenuAndLinkIndex(chain.ButtonUID, out uMenuIndex, out uLinkIndex);
+            return chain.ButtonUID;
+        }
+
+        public bool PGC_IsStartSelected(uint uPGCIndex) { DVDAnchorState a = State.Anchor(ChainAt(uPGCIndex).StartAnchorUID); return a != null && a.Selected; }
+        public bool PGC_IsEndSelected(uint uPGCIndex) { DVDAnchorState a = State.Anchor(ChainAt(uPGCIndex).EndAnchorUID); return a != null && a.Selected; }
+        public uint PGC_GetNPrograms(uint uPGCIndex) { return ChainAt(uPGCIndex).TargetMenuUID != 0 ? 0u : 1u; }
+        public uint PGC_Program_GetStartUID(uint uPGCIndex, uint uPGIndex) { return ChainAt(uPGCIndex).StartAnchorUID; }
+        public uint PGC_Program_GetEndUID(uint uPGCIndex, uint uPGIndex) { return ChainAt(uPGCIndex).EndAnchorUID; }
+
+        public uint PGC_GetMenuSequenceIndex(uint pgcUID)
+        {
+            DVDChainState chain = State.Chain(pgcUID);
+            return chain == null ? None : MenuIndex(State.MenuOf(chain.ButtonUID));
+        }
+
+        public bool Anchor_GetLinks(uint uAnchorUID, out List<uint> StartLinkUIDs, out List<uint> EndLinkUIDs)
+        {
+            StartLinkUIDs = State.Chains.Where(c => c.StartAnchorUID == uAnchorUID).Select(c => c.ButtonUID).ToList();
+            EndLinkUIDs = State.Chains.Where(c => c.EndAnchorUID == uAnchorUID).Select(c => c.ButtonUID).ToList();
+            return State.Anchor(uAnchorUID) != null;
+        }
+
+        public bool Anchor_GetProgramChains(uint uAnchorUID, out List<uint> StartProgramChainUIDs, out List<uint> EndProgramChainUIDs)
+        {
+            StartProgramChainUIDs = State.Chains.Where(c => c.StartAnchorUID == uAnchorUID).Select(c => c.UID).ToList();
+            EndProgramChainUIDs = State.Chains.Where(c => c.EndAnchorUID == uAnchorUID).Select(c => c.UID).ToList();
+            return State.Anchor(uAnchorUID) != null;
+        }
+
+        public bool Anchor_GetTopmostProgramChains(uint uAnchorUID, out List<uint> StartProgramChainUIDs, out List<uint> EndProgramChainUIDs)
+        {
+            return Anchor_GetProgramChains(uAnchorUID, out StartProgramChainUIDs, out EndProgramChainUIDs);
+        }
+
+        /// <summary>
+        /// In time order: a chapter for each chain that starts at an anchor, a return for each one
+        /// that ends there, else the anchor as a mark.
+        /// </summary>
+        public bool AnchorList_GetInfo(out List<IAnchorInfo> Info)
+        {
+            Info = new List<IAnchorInfo>();
+            foreach (DVDAnchorState anchor in State.Anchors)
+            {
+                string label = Anchor_GetLabel(anchor.UID, true);
+                List<DVDChainState> starts = State.Chains.Where(c => c.StartAnchorUID == anchor.UID).ToList();
+                List<DVDChainState> ends = State.Chains.Where(c => c.EndAnchorUID == anchor.UID).ToList();
+                foreach (DVDChainState chain in starts)
+                    Info.Add(new AnchorInfo(eAnchorType.Chapter, anchor, label, chain, State.Button(chain.ButtonUID).Name, PGC_GetMenuSequenceIndex(chain.UID), starts.Count > 1));
+                foreach (DVDChainState chain in ends)
+                    Info.Add(new AnchorInfo(eAnchorType.Return, anchor, label, chain, State.Button(chain.ButtonUID).Name, PGC_GetMenuSequenceIndex(chain.UID), ends.Count > 1));
+                if (starts.Count == 0 && ends.Count == 0)
+                    Info.Add(new AnchorInfo(eAnchorType.Mark, anchor, label, null, string.Empty, None, false));
+            }
+            return true;
+        }
+
+        public List<uint> Anchor_FindPGStart(uint uAnchorUID) { return State.Chains.Where(c => c.StartAnchorUID == uAnchorUID).Select(c => c.UID).ToList(); }
+        public List<uint> Anchor_FindPGEnd(uint uAnchorUID) { return State.Chains.Where(c => c.EndAnchorUID == uAnchorUID).Select(c => c.UID).ToList(); }
+        public bool UID_IsAnchor(uint UID) { return State.Anchor(UID) != null; }
+
+        public bool AnchorUID_GetBucketAndAnchorIndex(uint anchorUID, out uint bucketIndex, out uint anchorIndex)
+        {
+            bucketIndex = 0;
+            anchorIndex = Anchor_GetIndex(0, anchorUID);
+            return anchorIndex != None;
+        }
+
+        /// <summary>
+        /// An anchor is labelled with its number in time order.
+        /// </summary>
+        public string Anchor_GetLabel(uint anchorUID, bool start)
+        {
+            uint index = Anchor_GetIndex(0, anchorUID);
+            return index == None ? string.Empty : (index + 1).ToString();
+        }
+
+        public uint Anchor_GetTopmostMenuSequenceIndex(uint anchorUID, bool start)
+        {
+            DVDChainState chain = State.Chains.FirstOrDefault(c => (start ? c.StartAnchorUID : c.EndAnchorUID) == anchorUID);
+            return chain == null ? None : PGC_GetMenuSequenceIndex(chain.UID);
+        }
+
+        public uint Anchor_GetCount(uint uBucketIndex) { return uBucketIndex == 0 ? (uint)State.Anchors.Count : 0; }
+        public MTime Anchor_GetPosition(uint uBucketIndex, uint uIndex) { return AnchorAt(uBucketIndex, uIndex).Position; }
+        public bool Anchor_IsSelected(uint uBucketIndex, uint uIndex) { return AnchorAt(uBucketIndex, uIndex).Selected; }
+        public uint Anchor_GetUID(uint uBucketIndex, uint uIndex) { return AnchorAt(uBucketIndex, uIndex).UID; }
+        public uint Anchor_GetIndex(uint uBucketIndex, uint uAnchorUID) { int index = State.Anchors.FindIndex(a => a.UID == uAnchorUID); return index < 0 || uBucketIndex != 0 ? None : (uint)index; }
+
+        public ImageParameterUsageFlags[] SupportedParameterUsages { get { throw new NotSupportedException(); } }
+        public ICacheRequest GetImage(ICacheDataTarget target, ImageParameters parameters, ThumbnailRequestOptions options, object state) { throw new NotSupportedException(); }
+
+        private class AnchorInfo : IAnchorInfo
+        {
+            public AnchorInfo(eAnchorType type, DVDAnchorState anchor, string label, DVDChainState chain, string linkName, uint menuSequenceIndex, bool multiple)
+            {
+                AnchorType = type;
+                AnchorUID = anchor.UID;
+                LinkUID = chain == null ? 0 : chain.ButtonUID;
+                LinkName = linkName;
+                Position = anchor.Position;
+                IsSelected = anchor.Selected;
+                Label = label;
+                MenuSequenceIndex = menuSequenceIndex;
+                MultipleMenuSequences = multiple;
+                ReturnMenuIndex = menuSequenceIndex;
+                ReturnMenuSequenceIndex = menuSequenceIndex;
+            }
+
+            public eAnchorType AnchorType { get; private set; }
+            public uint AnchorUID { get; private set; }
+            public uint LinkUID { get; private set; }
+            public string LinkName { get; private set; }
+            public MTime Position { get; private set; }
+            public bool IsSelected { get; private set; }
+            public string Label { get; private set; }
+            public uint MenuSequenceIndex { get; private set; }
+            public bool MultipleMenuSequences { get; private set; }
+            public uint ReturnMenuIndex { get; private set; }
+            public uint ReturnMenuSequenceIndex { get; private set; }
+        }
+    }
+
+    public partial class DocumentManager
+    {
+        /// <summary>
+        /// A new DVD project with no menus, whose movie is a new movie with the number of tracks.
+        /// </summary>
+        public uint NewDVDProjectDocument(uint trackCount, VideoFormat videoFormat, AudioFormat audioFormat, string tempName)
+        {
+            SequenceDocument movie = Add(id => new SequenceDocument(id, trackCount, videoFormat, tempName));
+            return Add(id => new DVDProjectDocument(id, movie, tempName)).DocumentId;
+        }
+    }
+}

@@ -1,0 +1,255 @@
+// Stand-in for the native media engine, which is outside this code: its document manager's project
+// files, and the commands that save a document and set an object's metadata (part 004's
+// ISaveDocumentCommand and IObjectSetMetadataCommand), as the movie editor uses them. The engine's
+// file formats are not in this code: the stand-in writes a document as its class name and its
+// state (for a movie: the video format and the tracks with their clips), reads back what it wrote,
+// and answers for other files that they hold no document.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Xml;
+using Braveren.AppFramework;
+using Braveren.TaltaNia;
+using Braveren.TaltaNia.Commands;
+using Braveren.TaltaNia.Commands.Documents;
+
+namespace EngineStandIn
+{
+    /// <summary>
+    /// What a project file holds: the document's class and its state.
+    /// </summary>
+    [Serializable]
+    public class SavedDocument
+    {
+        public const string SequenceClass = "CNGSequence";  // the engine's class of a movie document
+
+        public string DocumentClass;
+        public VideoFormat VideoFormat;
+        public List<SequenceTrackState> Tracks;
+
+        /// <summary>
+        /// The document in the file; null for a file the stand-in did not write.
+        /// </summary>
+        internal static SavedDocument Read(string filePath)
+        {
+            try
+            {
+                using (FileStream stream = File.OpenRead(filePath))
+                {
+                    return new BinaryFormatter().Deserialize(stream) as SavedDocument;
+                }
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is SerializationException)
+            {
+                return null;
+            }
+        }
+    }
+
+    public partial class DocumentManager
+    {
+        public bool SaveDocument(uint documentId, string filePath, bool move, bool overwrite, bool isTemporary)
+        {
+            SequenceDocument document = GetDocument(documentId) as SequenceDocument;
+            if (document == null || (File.Exists(filePath) && !overwrite))
+                return false;
+            SavedDocument saved = new SavedDocument
+            {
+                DocumentClass = SavedDocument.SequenceClass,
+                VideoFormat = document.Sequence.VideoFormat,
+                Tracks = document.Sequence.GetState(),
+            };
+            using (FileStream stream = File.Create(filePath))
+            {
+                new BinaryFormatter().Serialize(stream, saved);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// A movie saved by SaveDocument opens as a new document (its objects get ids of their
+        /// own); other files open none (uint.MaxValue).
+        /// </summary>
+        public uint OpenDocument(string filePath, bool bRecover)
+        {
+            SavedDocument saved = SavedDocument.Read(filePath);
+            if (saved == null || saved.DocumentClass != SavedDocument.SequenceClass)
+                return uint.MaxValue;
+            return Add(id =>
+            {
+                SequenceDocument document = new SequenceDocument(id, 0, saved.VideoFormat, filePath);
+                foreach (SequenceTrackState track in saved.Tracks)
+                {
+                    track.Id = document.NewId();
+                    foreach (SequenceClipState clip in track.Clips)
+                        clip.Id = document.NewId();
+                }
+                document.Sequence.SetState(saved.Tracks);
+                return document;
+            }).DocumentId;
+        }
+
+        public bool QueryDocumentClass(string filePath, out string type)
+        {
+            SavedDocument saved = SavedDocument.Read(filePath);
+            type = saved == null ? null : saved.DocumentClass;
+            return type != null;
+        }
+    }
+
+    /// <summary>
+    /// What the document commands share: they run once, as the command sequence asks.
+    /// </summary>
+    [Serializable]
+    public abstract class DocumentCommand : ICommandControl, ICommandContextOperator, ICommandInfo
+    {
+        protected bool success;
+
+        public static void Register()
+        {
+            ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
+            if (registry == null)
+                return;
+            registry.RegisterCommandClass(typeof(SaveDocumentCommand));
+            registry.RegisterCommandClass(typeof(ObjectSetMetadataCommand));
+        }
+
+        public abstract Type CommandType { get; }
+        public string Name { get { return CommandType.Name; } }
+        public string UniqueName { get { return Name; } }
+        public string Description { get { return Name; } }
+        public bool Simulate { get; set; }
+        public double TriggerTime { get; set; }
+        public ICommandInfo CustomCommandInfo { get { return this; } }
+        public ICommand CancelSimulationCommand { get { return null; } }
+        public bool IsPurged { get { return false; } }
+        public bool SubCommand { get { return false; } }
+        public bool IsWindable { get { return true; } }
+        public bool ProvidesProgress { get { return false; } }
+        public bool Success { get { return success; } }
+        public CommandExecutionMode ExecutionMode { get { return CommandExecutionMode.Execute; } }
+        public abstract CommandContext OperationContext { get; }
+
+        [field: NonSerialized]
+        public event EventHandler<CommandExecutionProgressedEventArgs> Progress;
+
+        protected static DocumentManager Documents
+        {
+            get { return PublicInterface.Get<IDocumentManager>() as DocumentManager; }
+        }
+
+        public abstract bool CanDo();
+        public abstract void Do();
+        public abstract void Undo();
+        public abstract void Redo();
+        public bool QuerySuccess() { return success; }
+        public ICommandError GetExecutionError() { return null; }
+        public Dictionary<Type, object> GetAttachments() { return new Dictionary<Type, object>(); }
+        public void Prologue() { }
+        public void Epilogue() { }
+        public bool CalculateCRC(out uint crc) { crc = 0; return false; }
+    }
+
+    /// <summary>
+    /// Saves a document into its file; a saved file is not taken back on undo.
+    /// </summary>
+    [Serializable]
+    public class SaveDocumentCommand : DocumentCommand, ISaveDocumentCommand
+    {
+        private uint _documentId;
+        private string _filePath;
+        private bool _overwrite;
+
+        public override Type CommandType { get { return typeof(ISaveDocumentCommand); } }
+        public uint DocumentId { set { _documentId = value; } }
+        public string FilePath { set { _filePath = value; } }
+        public bool Overwrite { set { _overwrite = value; } }
+        public uint ProjectAssetTypeId { set { } }     // the library finds the saved project through its watched folders
+        public bool ImportDocumentFile { set { } }
+
+        public override CommandContext OperationContext { get { return CommandContext.Empty; } }
+
+        public override bool CanDo()
+        {
+            return Documents != null && !string.IsNullOrEmpty(_filePath);
+        }
+
+        public override void Do()
+        {
+            success = Documents.SaveDocument(_documentId, _filePath, false, _overwrite, false);
+        }
+
+        public override void Undo() { }
+        public override void Redo() { }
+    }
+
+    /// <summary>
+    /// Sets an object's metadata: an XML tree, kept under the name of its root bag (its ID).
+    /// Undo puts back what was kept under that name before.
+    /// </summary>
+    [Serializable]
+    public class ObjectSetMetadataCommand : DocumentCommand, IObjectSetMetadataCommand
+    {
+        private ObjectIdentifier _object;
+        private string _metadata;
+        private string _before;
+
+        public override Type CommandType { get { return typeof(IObjectSetMetadataCommand); } }
+        public string Metadata { set { _metadata = value; } }
+
+        public bool SetObject(ID clipId)
+        {
+            _object = clipId as ObjectIdentifier;
+            return _object != null;
+        }
+
+        private SequenceDocument Document
+        {
+            get { return _object == null || Documents == null ? null : Documents.GetDocument(_object.DocumentId) as SequenceDocument; }
+        }
+
+        private StandInObject Target
+        {
+            get { return Document == null ? null : Document.GetObject(_object) as StandInObject; }
+        }
+
+        private string Tag
+        {
+            get
+            {
+                XmlDocument xml = new XmlDocument();
+                xml.LoadXml(_metadata);
+                XmlElement root = xml.DocumentElement;
+                return root.HasAttribute("ID") ? root.GetAttribute("ID") : root.Name;
+            }
+        }
+
+        public override CommandContext OperationContext
+        {
+            get { return Document == null ? CommandContext.Empty : Document.Context; }
+        }
+
+        public override bool CanDo()
+        {
+            return Target != null && !string.IsNullOrEmpty(_metadata);
+        }
+
+        public override void Do()
+        {
+            _before = Target.GetMetadata(Tag);
+            Set(_metadata);
+            success = true;
+        }
+
+        public override void Undo() { Set(_before); }
+        public override void Redo() { Set(_metadata); }
+
+        private void Set(string metadata)
+        {
+            Target.SetMetadata(Tag, metadata);
+            Document.OnChanged(DocumentChangeType.Metadata, _object);
+        }
+    }
+}

@@ -1,0 +1,472 @@
+// Stand-in for the native media engine, which is outside this code: the title commands that the
+// title editor runs on the titler of a title (Titler.title.cs): creating a text layer, changing the
+// font of the selected text, selecting, grouping, moving, reordering, hiding and deleting layers, and typing
+// into the text being edited. A command finds its titler by its InstanceId, and puts the titler back
+// as it was on undo.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Braveren.AppFramework;
+using Braveren.TaltaNia;
+
+namespace EngineStandIn
+{
+    /// <summary>
+    /// What the title commands share: the titler they change (by instance id), and undo by putting
+    /// the titler's layers and selection back as they were.
+    /// </summary>
+    [Serializable]
+    public abstract class TitleCommandBase : ITitleCommand, ICommandControl, ICommandContextOperator, ICommandInfo
+    {
+        private int _instanceId;
+        private bool _success;
+        [NonSerialized]
+        private Titler.State _before;
+        [NonSerialized]
+        private Titler.State _after;
+
+        public ID SourceId { private get; set; }
+        public Int32 InstanceId { set { _instanceId = value; } }
+
+        public abstract Type CommandType { get; }
+        public string Name { get { return CommandType.Name; } }
+        public string UniqueName { get { return Name; } }
+        public string Description { get { return Name; } }
+        public bool Simulate { get; set; }
+        public double TriggerTime { get; set; }
+        public ICommandInfo CustomCommandInfo { get { return this; } }
+        public ICommand CancelSimulationCommand { get { return null; } }
+        public bool IsPurged { get { return false; } }
+        public bool SubCommand { get { return false; } }
+        public bool IsWindable { get { return true; } }
+        public bool ProvidesProgress { get { return false; } }
+        public bool Success { get { return _success; } }
+        public CommandExecutionMode ExecutionMode { get { return CommandExecutionMode.Execute; } }
+
+        [field: NonSerialized]
+        public event EventHandler<CommandExecutionProgressedEventArgs> Progress;
+
+        protected Titler Titler
+        {
+            get { return Titler.FromInstance(_instanceId); }
+        }
+
+        public CommandContext OperationContext
+        {
+            get { return Titler == null ? CommandContext.Empty : new CommandContext(Titler); }
+        }
+
+        public bool CanDo()
+        {
+            return Titler != null && CanEdit(Titler);
+        }
+
+        protected abstract bool CanEdit(Titler titler);
+
+        /// <summary>
+        /// Makes the change; returns what the titler's listeners are told.
+        /// </summary>
+        protected abstract IEnumerable<TitleChangedInfo> Edit(Titler titler);
+
+        public void Do()
+        {
+            Titler titler = Titler;
+            _before = titler.GetState();
+            TitleChangedInfo[] changes = Edit(titler).ToArray();
+            _after = titler.GetState();
+            _success = true;
+            titler.Notify(changes);
+        }
+
+        public void Undo()
+        {
+            Titler.SetState(_before);
+        }
+
+        public void Redo()
+        {
+            Titler.SetState(_after);
+        }
+
+        public bool QuerySuccess() { return _success; }
+        public ICommandError GetExecutionError() { return null; }
+        public Dictionary<Type, object> GetAttachments() { return new Dictionary<Type, object>(); }
+        public void Prologue() { }
+        public void Epilogue() { }
+        public bool CalculateCRC(out uint crc) { crc = 0; return false; }
+
+        /// <summary>
+        /// The given objects, or the selection when none are given.
+        /// </summary>
+        protected static IList<int> ObjectsOrSelection(Titler titler, IList<int> ids)
+        {
+            return (ids ?? titler.Selection).Where(id => titler[id] != null).ToList();
+        }
+
+        public static void Register()
+        {
+            ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
+            if (registry == null)
+                return;
+            foreach (Type type in new[] { typeof(CreateTextLayerTitleCommand), typeof(SetTextLayerFontTitleCommand), typeof(SelectObjectsTitleCommand),
+                typeof(ClearObjectSelectionTitleCommand), typeof(ReconnectObjectTitleCommand), typeof(OrderObjectTitleCommand),
+                typeof(SetObjectVisibilityTitleCommand), typeof(DestroyObjectsTitleCommand), typeof(InsertStringIntoTextLayerTitleCommand),
+                typeof(GroupObjectsTitleCommand) })
+            {
+                registry.RegisterCommandClass(type);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Makes a text layer in front of the others at a point of the scene, with a font of the font
+    /// table (or a plain one), and selects it.
+    /// </summary>
+    [Serializable]
+    public class CreateTextLayerTitleCommand : TitleCommandBase, ICreateTextLayerTitleCommand
+    {
+        private string _text = "Your Text Here";
+        private int _fontId;
+        private int _lookId;
+        private double _x;
+        private double _y;
+        private TextAlignTypes _align = TextAlignTypes.Center;
+        private TextFlowTypes _flow = TextFlowTypes.LeftToRightTopToBottom;
+
+        public override Type CommandType { get { return typeof(ICreateTextLayerTitleCommand); } }
+
+        public string InitialText { set { _text = value; } }
+        public Int32 FontId { set { _fontId = value; } }
+        public Int32 LookId { set { _lookId = value; } }
+        public double PositionX { set { _x = value; } }
+        public double PositionY { set { _y = value; } }
+        public TextAlignTypes TextAlignType { set { _align = value; } }
+        public TextFlowTypes TextFlowType { set { _flow = value; } }
+
+        protected override bool CanEdit(Titler titler)
+        {
+            return _text != null;
+        }
+
+        protected override IEnumerable<TitleChangedInfo> Edit(Titler titler)
+        {
+            Titler.TitleObject layer = titler.NewObject(TitlerObjectTypes.Text, _text, titler.GetScene());
+            layer.Text = _text;
+            layer.Font = titler.FontOf(_fontId) ?? new Titler.Font { FontFamily = "Arial", PointsHeight = 48 };
+            layer.LookId = _lookId;
+            layer.X = _x;
+            layer.Y = _y;
+            layer.Width = Math.Max(0.05, 0.02 * _text.Length);
+            layer.Height = 0.1;
+            layer.TextAlign = _align;
+            layer.TextFlow = _flow;
+            titler.SetSelection(new[] { layer.Id });
+            return new[]
+            {
+                Titler.Info(TitlerNotificationTypes.ObjectsCreated, layer.Id),
+                Titler.Info(TitlerNotificationTypes.ObjectAdded, layer.Id),
+                Titler.Info(TitlerNotificationTypes.SelectSet, layer.Id)
+            };
+        }
+    }
+
+    /// <summary>
+    /// Changes the font of the selected text: what is set is changed, the rest stays.
+    /// </summary>
+    [Serializable]
+    public class SetTextLayerFontTitleCommand : TitleCommandBase, ISetTextLayerFontTitleCommand
+    {
+        private string _family;
+        private int? _size;
+        private bool _grow;
+        private bool _shrink;
+        private bool? _italic;
+        private bool? _bold;
+        private bool? _underline;
+        private bool? _strikeout;
+
+        public override Type CommandType { get { return typeof(ISetTextLayerFontTitleCommand); } }
+
+        public string FontFamily { set { _family = value; } }
+        public Int32 FontSize { set { _size = value; } }
+        public bool FontSizeGrowRelative { set { _grow = value; } }
+        public bool FontSizeShrinkRelative { set { _shrink = value; } }
+        public bool IsItalic { set { _italic = value; } }
+        public bool IsBold { set { _bold = value; } }
+        public bool IsUnderline { set { _underline = value; } }
+        public bool IsStrikeout { set { _strikeout = value; } }
+
+        protected override bool CanEdit(Titler titler)
+        {
+            return titler.SelectedTextLayers().Any() && (_size == null || _size > 0);
+        }
+
+        protected override IEnumerable<TitleChangedInfo> Edit(Titler titler)
+        {
+            List<TitleChangedInfo> changes = new List<TitleChangedInfo>();
+            foreach (Titler.TitleObject layer in titler.SelectedTextLayers().ToList())
+            {
+                Titler.Font font = layer.Font;
+                if (!string.IsNullOrEmpty(_family))
+                    font.FontFamily = _family;
+                if (_size.HasValue)
+                    font.PointsHeight = _size.Value;
+                else if (_grow)
+                    font.PointsHeight = titler.GrowFontSize(font.PointsHeight, 1);
+                else if (_shrink)
+                    font.PointsHeight = titler.GrowFontSize(font.PointsHeight, -1);
+                font.IsItalic = _italic ?? font.IsItalic;
+                font.IsBold = _bold ?? font.IsBold;
+                font.IsUnderline = _underline ?? font.IsUnderline;
+                font.IsStrikeThrough = _strikeout ?? font.IsStrikeThrough;
+                changes.Add(Titler.Info(TitlerNotificationTypes.FontCurrent, layer.Id));
+                changes.Add(Titler.Info(TitlerNotificationTypes.ParameterChange, layer.Id, "Font"));
+            }
+            return changes;
+        }
+    }
+
+    /// <summary>
+    /// Selects the objects (replacing the selection), or toggles them in the selection.
+    /// </summary>
+    [Serializable]
+    public class SelectObjectsTitleCommand : TitleCommandBase, ISelectObjectsTitleCommand
+    {
+        private IList<int> _ids;
+        private bool _toggle;
+
+        public override Type CommandType { get { return typeof(ISelectObjectsTitleCommand); } }
+
+        public IList<Int32> ObjectIds { set { _ids = value == null ? null : new List<int>(value); } }
+        public bool Toggle { set { _toggle = value; } }
+
+        protected override bool CanEdit(Titler titler)
+        {
+            return _ids != null;
+        }
+
+        protected override IEnumerable<TitleChangedInfo> Edit(Titler titler)
+        {
+            IEnumerable<int> selection = _ids;
+            if (_toggle)
+                selection = titler.Selection.Except(_ids).Concat(_ids.Where(id => !titler.Selection.Contains(id))).ToList();
+            titler.SetSelection(selection);
+            return new[] { Titler.Info(titler.Selection.Count > 0 ? TitlerNotificationTypes.SelectSet : TitlerNotificationTypes.SelectClear, 0) };
+        }
+    }
+
+    [Serializable]
+    public class ClearObjectSelectionTitleCommand : TitleCommandBase, IClearObjectSelectionTitleCommand
+    {
+        public override Type CommandType { get { return typeof(IClearObjectSelectionTitleCommand); } }
+
+        protected override bool CanEdit(Titler titler)
+        {
+            return true;
+        }
+
+        protected override IEnumerable<TitleChangedInfo> Edit(Titler titler)
+        {
+            titler.SetSelection(new int[0]);
+            return new[] { Titler.Info(TitlerNotificationTypes.SelectClear, 0) };
+        }
+    }
+
+    /// <summary>
+    /// Moves objects into a parent (the scene or a group), right behind an object of it (or in
+    /// front of all), in their order. An object can't go into itself.
+    /// </summary>
+    [Serializable]
+    public class ReconnectObjectTitleCommand : TitleCommandBase, IReconnectObjectTitleCommand
+    {
+        private IList<int> _ids;
+        private int _afterId;
+        private int _parentId;
+
+        public override Type CommandType { get { return typeof(IReconnectObjectTitleCommand); } }
+
+        public IList<Int32> ObjectIds { set { _ids = value == null ? null : new List<int>(value); } }
+        public Int32 AfterObjectId { set { _afterId = value; } }
+        public Int32 NewParentId { set { _parentId = value; } }
+
+        protected override bool CanEdit(Titler titler)
+        {
+            IList<int> ids = ObjectsOrSelection(titler, _ids);
+            Titler.TitleObject parent = titler[_parentId];
+            return ids.Count > 0 && parent != null && (_parentId == titler.GetScene() || parent.Type == TitlerObjectTypes.Group)
+                && !ids.Any(id => titler.IsInside(_parentId, id))
+                && (_afterId == 0 || (parent.Children.Contains(_afterId) && !ids.Contains(_afterId)));
+        }
+
+        protected override IEnumerable<TitleChangedInfo> Edit(Titler titler)
+        {
+            IList<int> ids = ObjectsOrSelection(titler, _ids);
+            titler.MoveObjects(ids, _parentId, _afterId);
+            return ids.Select(id => Titler.Info(TitlerNotificationTypes.ConnectionMoved, id))
+                .Concat(new[] { Titler.Info(TitlerNotificationTypes.ConnectionChanged, _parentId, "layers") });
+        }
+    }
+
+    /// <summary>
+    /// Brings objects forward or to the front of their parent, or sends them backward or to the
+    /// back.
+    /// </summary>
+    [Serializable]
+    public class OrderObjectTitleCommand : TitleCommandBase, IOrderObjectTitleCommand
+    {
+        private IList<int> _ids;
+        private OrderTypes _order;
+
+        public override Type CommandType { get { return typeof(IOrderObjectTitleCommand); } }
+
+        public IList<Int32> ObjectIds { set { _ids = value == null ? null : new List<int>(value); } }
+        public Int32 AfterObjectId { set { } }
+        public OrderTypes OrderType { set { _order = value; } }
+
+        protected override bool CanEdit(Titler titler)
+        {
+            return ObjectsOrSelection(titler, _ids).Count > 0;
+        }
+
+        protected override IEnumerable<TitleChangedInfo> Edit(Titler titler)
+        {
+            IList<int> ids = ObjectsOrSelection(titler, _ids);
+            foreach (IGrouping<int, int> siblings in ids.GroupBy(id => titler[id].ParentId))
+            {
+                List<int> children = titler[siblings.Key].Children;
+                List<int> moved = children.Where(siblings.Contains).ToList();
+                int first = children.IndexOf(moved[0]);
+                int last = children.IndexOf(moved[moved.Count - 1]);
+                children.RemoveAll(moved.Contains);
+                int index;
+                switch (_order)
+                {
+                    case OrderTypes.BringToFront: index = 0; break;
+                    case OrderTypes.SendToBack: index = children.Count; break;
+                    case OrderTypes.BringForward: index = Math.Max(0, first - 1); break;
+                    default: index = Math.Min(children.Count, last - moved.Count + 2); break;
+                }
+                children.InsertRange(index, moved);
+            }
+            return ids.Select(id => Titler.Info(TitlerNotificationTypes.ConnectionMoved, id))
+                .Concat(new[] { Titler.Info(TitlerNotificationTypes.ConnectionChanged, 0, "layers") });
+        }
+    }
+
+    [Serializable]
+    public class SetObjectVisibilityTitleCommand : TitleCommandBase, ISetObjectVisibilityTitleCommand
+    {
+        private int _id;
+        private bool _visible;
+
+        public override Type CommandType { get { return typeof(ISetObjectVisibilityTitleCommand); } }
+
+        public Int32 ObjectId { set { _id = value; } }
+        public bool IsVisible { set { _visible = value; } }
+
+        protected override bool CanEdit(Titler titler)
+        {
+            return titler.IsObjectLayerType(_id);
+        }
+
+        protected override IEnumerable<TitleChangedInfo> Edit(Titler titler)
+        {
+            titler[_id].IsVisible = _visible;
+            return new[] { Titler.Info(TitlerNotificationTypes.ObjectsVisibleChange, _id) };
+        }
+    }
+
+    /// <summary>
+    /// Deletes the selected layers (and the layers inside them).
+    /// </summary>
+    [Serializable]
+    public class DestroyObjectsTitleCommand : TitleCommandBase, IDestroyObjectsTitleCommand
+    {
+        public override Type CommandType { get { return typeof(IDestroyObjectsTitleCommand); } }
+
+        protected override bool CanEdit(Titler titler)
+        {
+            return titler.Selection.Count > 0;
+        }
+
+        protected override IEnumerable<TitleChangedInfo> Edit(Titler titler)
+        {
+            List<int> ids = titler.Selection.ToList();
+            foreach (int id in ids)
+                titler.RemoveObject(id);
+            return ids.Select(id => Titler.Info(TitlerNotificationTypes.ObjectDeleted, id))
+                .Concat(new[] { Titler.Info(TitlerNotificationTypes.SelectClear, 0) });
+        }
+    }
+
+    /// <summary>
+    /// Types text at the cursor of the text being edited, over the selected letters when asked.
+    /// </summary>
+    [Serializable]
+    public class InsertStringIntoTextLayerTitleCommand : TitleCommandBase, IInsertStringIntoTextLayerTitleCommand
+    {
+        private string _text;
+        private bool _deleteSelected;
+
+        public override Type CommandType { get { return typeof(IInsertStringIntoTextLayerTitleCommand); } }
+
+        public string Text { set { _text = value; } }
+        public bool DeleteSelected { set { _deleteSelected = value; } }
+
+        protected override bool CanEdit(Titler titler)
+        {
+            return titler.EditLayer != 0 && _text != null;
+        }
+
+        protected override IEnumerable<TitleChangedInfo> Edit(Titler titler)
+        {
+            // The titler tells its listeners itself.
+            titler.TextLayer_InsertText(_text, 0, 0, 0, false, _deleteSelected);
+            return new TitleChangedInfo[0];
+        }
+    }
+
+    /// <summary>
+    /// Puts objects of one parent into a new group layer, where the front one of them was, named
+    /// with the prefix and a number; the group can come selected.
+    /// </summary>
+    [Serializable]
+    public class GroupObjectsTitleCommand : TitleCommandBase, IGroupObjectsTitleCommand
+    {
+        private IList<int> _ids;
+        private string _prefix = "Group ";
+        private bool _selectGroup;
+
+        public override Type CommandType { get { return typeof(IGroupObjectsTitleCommand); } }
+
+        public IList<Int32> ObjectIds { set { _ids = value == null ? null : new List<int>(value); } }
+        public string TranslatedGroupLayerNamePrefix { set { _prefix = value; } }
+        public bool SelectGroupObject { set { _selectGroup = value; } }
+
+        protected override bool CanEdit(Titler titler)
+        {
+            IList<int> ids = ObjectsOrSelection(titler, _ids);
+            return ids.Count > 0 && ids.Select(id => titler[id].ParentId).Distinct().Count() == 1;
+        }
+
+        protected override IEnumerable<TitleChangedInfo> Edit(Titler titler)
+        {
+            int parentId = titler[ObjectsOrSelection(titler, _ids)[0]].ParentId;
+            List<int> children = titler[parentId].Children;
+            List<int> ids = children.Where(ObjectsOrSelection(titler, _ids).Contains).ToList();
+            int afterId = children.IndexOf(ids[0]) == 0 ? 0 : children[children.IndexOf(ids[0]) - 1];
+            int number = titler.GetTopLevelLayers().Count(id => titler.GetObjectType(id) == TitlerObjectTypes.Group) + 1;
+            Titler.TitleObject group = titler.NewObject(TitlerObjectTypes.Group, _prefix + number, parentId);
+            titler.MoveObjects(new[] { group.Id }, parentId, afterId);
+            titler.MoveObjects(ids, group.Id, 0);
+            if (_selectGroup)
+                titler.SetSelection(new[] { group.Id });
+            return new[]
+            {
+                Titler.Info(TitlerNotificationTypes.ObjectsCreated, group.Id),
+                Titler.Info(TitlerNotificationTypes.ConnectionChanged, parentId, "layers"),
+                Titler.Info(TitlerNotificationTypes.SelectSet, group.Id)
+            };
+        }
+    }
+}

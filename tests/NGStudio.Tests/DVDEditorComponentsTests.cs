@@ -1,0 +1,215 @@
+namespace NGStudio.Tests
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Braveren.AppFramework;
+    using Braveren.NGStudio.EditorComponents.DVDEditorComponents;
+    using Braveren.TaltaNia;
+    using Braveren.TaltaNia.AssetDb;
+    using Xunit;
+
+    /// <summary>
+    /// The DVD editor's components (part 027) on the engine stand-in's DVD project: menus,
+    /// chapters and menu buttons. The menu list, chapter list and menu overlay models can't run
+    /// under Mono (they hold or draw with WPF brushes and cursors), so their edits are run here as
+    /// those models build them; the tool bar model runs itself.
+    /// </summary>
+    public class DVDEditorComponentsTests : IDisposable
+    {
+        private readonly ExtenderHost _host = new ExtenderHost();
+        private readonly IDocument _disc;
+        private readonly IDVDProject _project;
+        private readonly ICommandSequence _commands;
+        private readonly ICommandRegistry _registry;
+
+        public DVDEditorComponentsTests()
+        {
+            _host.Start(Extenders.TypeNames.Where(n => n.StartsWith("Braveren.TaltaNia.Registration,") || n.StartsWith("EngineStandIn.")));
+            IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
+            _disc = documents.GetDocument(documents.NewDVDProjectDocument(1, new VideoFormat(), new AudioFormat(), "Holiday disc"));
+            _project = _disc.GetObject(_disc.RootObjectId).As<IDVDProject>();
+            _commands = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("DVD", true, null);
+            _registry = PublicInterface.Get<ICommandRegistry>();
+        }
+
+        public void Dispose()
+        {
+            _host.ShutDown();
+        }
+
+        /// <summary>
+        /// A menu of a new menu record, before the index, as the menu list adds a dropped menu.
+        /// </summary>
+        private uint AddMenu(int insertIndex)
+        {
+            DbFxRecord record = new DbFxRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("DVDMenu"), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), "Menu");
+            Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(record));
+            IDVDAddItemsCommand add = _registry.CreateCommand<IDVDAddItemsCommand>();
+            add.DVDProjectId = _project.ObjectId;
+            add.TrackIndex = 0;
+            add.DefaultDuration = new MTime(1.0);
+            add.InsertBeforeIndex = (uint)insertIndex;
+            add.AddInsertInfo(new RecordInsertInfo(record.Guid));
+            Assert.True(_commands.Execute(add));
+            return _project.GetMenu((uint)insertIndex).UID;
+        }
+
+        /// <summary>
+        /// A chapter at the position, as the chapter list adds one at the scrubber.
+        /// </summary>
+        private bool AddChapter(double position)
+        {
+            IDVDBucketAnchorSetCommand command = _registry.CreateCommand<IDVDBucketAnchorSetCommand>();
+            command.DVDProjectId = _disc.RootObjectId;
+            command.BucketId = _project.GetBucket(0).ObjectId;
+            command.Position = new MTime(position);
+            command.AnchorName = "Anchor with no chapter links";
+            command.PTT = true;
+            command.Pinned = false;
+            return command.CanDo() && _commands.Execute(command);
+        }
+
+        private IEnumerable<uint> MenuOrder()
+        {
+            return Enumerable.Range(0, (int)_project.MenuCount).Select(i => _project.GetMenu((uint)i).UID);
+        }
+
+        private IEnumerable<double> Chapters()
+        {
+            List<IAnchorInfo> anchors;
+            _project.AnchorList_GetInfo(out anchors);
+            return anchors.Select(a => a.Position.Seconds);
+        }
+
+        /// <summary>
+        /// A scene selection menu with a button for each chapter, as the menu list fills one.
+        /// </summary>
+        private void FillSceneSelection(int interval)
+        {
+            IDVDPopulateSceneSelectionCommand fill = _registry.CreateCommand<IDVDPopulateSceneSelectionCommand>();
+            fill.DVDProjectId = _project.ObjectId;
+            fill.OptimalInterval = interval;
+            fill.TimelineMarkers = false;
+            fill.SelectedClipsOnly = false;
+            fill.MovieEndReturn = true;
+            fill.MenuIndex = 0;
+            fill.ChaptersOnly = false;
+            Assert.True(_commands.Execute(fill));
+        }
+
+        private DVDToolbarModel Toolbar()
+        {
+            return new DVDToolbarModel { CommandSequence = _commands, Document = _disc };
+        }
+
+        [Fact]
+        public void Menus_and_chapters_keep_their_order_and_undo_takes_them_back()
+        {
+            uint first = AddMenu(0);
+            uint second = AddMenu(0);
+            uint third = AddMenu(2);
+            Assert.Equal(new[] { second, first, third }, MenuOrder());
+
+            IDVDMenuMoveCommand move = _registry.CreateCommand<IDVDMenuMoveCommand>();
+            move.DVDProjectId = _project.ObjectId;
+            move.AddMenu(2);
+            move.InsertBeforeIndex = 0;
+            Assert.True(move.CanDo() && _commands.Execute(move));
+            Assert.Equal(new[] { third, second, first }, MenuOrder());
+
+            Assert.True(AddChapter(30));
+            Assert.True(AddChapter(10));
+            Assert.True(AddChapter(20));
+            Assert.False(AddChapter(20));
+            Assert.Equal(new[] { 10.0, 20.0, 30.0 }, Chapters());
+
+            Assert.True(_commands.Wind(-4));
+            Assert.Empty(Chapters());
+            Assert.Equal(new[] { second, first, third }, MenuOrder());
+        }
+
+        /// <summary>
+        /// A chapter at the position and a button linked to it after the menu's first button, as
+        /// the tool bar inserts a link for the selected button.
+        /// </summary>
+        private bool InsertButton(double position)
+        {
+            IDVDMenuInsertLinkCommand insert = _registry.CreateCommand<IDVDMenuInsertLinkCommand>();
+            insert.DVDProjectId = _disc.RootObjectId;
+            insert.BucketId = _project.GetBucket(0).ObjectId;
+            insert.LinkUID = _project.GetMenu(0).Page_GetLinkUID(0, 0);
+            insert.Position = new MTime(position);
+            insert.SnapFrames = 0;
+            return insert.CanDo() && _commands.Execute(insert);
+        }
+
+        [Fact]
+        public void A_button_linked_to_a_new_chapter_is_inserted_after_the_selected_one_and_undone()
+        {
+            AddMenu(0);
+            FillSceneSelection(10);
+            DVDToolbarModel toolbar = Toolbar();
+            Assert.True(toolbar.IsNoButtonSelected);
+            toolbar.SelectNextButton.Execute(null);
+            Assert.Equal("Chapter 1", toolbar.SelectedButtonName);
+
+            Assert.True(InsertButton(25));
+            IDVDMenu menu = _project.GetMenu(0);
+            Assert.Equal(2u, menu.Page_GetNButtons(0));
+            Assert.Equal(new[] { 0.0, 25.0 }, Chapters());
+            List<uint> links, returns;
+            Assert.True(_project.Anchor_GetLinks(_project.Anchor_GetUID(0, 1), out links, out returns));
+            Assert.Equal(new[] { menu.Page_GetLinkUID(0, 1) }, links);
+
+            Assert.True(_commands.Wind(-1));
+            Assert.Equal(1u, _project.GetMenu(0).Page_GetNButtons(0));
+            Assert.Equal(new[] { 0.0 }, Chapters());
+        }
+
+        [Fact]
+        public void The_tool_bar_cycles_through_the_buttons_renames_and_unlinks_the_selected_one()
+        {
+            AddMenu(0);
+            FillSceneSelection(10);
+            Assert.True(InsertButton(25));
+            DVDToolbarModel toolbar = Toolbar();
+            Assert.False(toolbar.RemoveLinkForSelectedButton.CanExecute(null));
+            Assert.False(toolbar.SetButtonNameCommand.CanExecute(null));
+
+            toolbar.SelectPreviousButton.Execute(null);
+            Assert.Equal("Chapter 1", toolbar.SelectedButtonName);
+            toolbar.SelectPreviousButton.Execute(null);
+            Assert.Equal("Chapter 2", toolbar.SelectedButtonName);
+            toolbar.SelectNextButton.Execute(null);
+            Assert.Equal("Chapter 1", toolbar.SelectedButtonName);
+
+            toolbar.SetButtonNameCommand.Execute(42);
+            Assert.Equal("Chapter 1", toolbar.SelectedButtonName);
+            toolbar.SetButtonNameCommand.Execute("Beach");
+            Assert.Equal("Beach", toolbar.SelectedButtonName);
+
+            Assert.True(toolbar.RemoveLinkForSelectedButton.CanExecute(null));
+            toolbar.RemoveLinkForSelectedButton.Execute(null);
+            Assert.Equal(0u, _project.GetMenu(0).Link_GetTargetUID(0));
+            Assert.False(toolbar.RemoveLinkForSelectedButton.CanExecute(null));
+            Assert.False(toolbar.CreateLinkForSelectedButton.CanExecute(null));
+
+            Assert.True(_commands.Wind(-2));
+            Assert.Equal("Chapter 1", _project.GetMenu(0).Page_Button_GetName(0, 0));
+            Assert.NotEqual(0u, _project.GetMenu(0).Link_GetTargetUID(0));
+        }
+
+        [Fact]
+        public void Without_menus_the_tool_bar_has_no_button_and_does_nothing()
+        {
+            DVDToolbarModel toolbar = Toolbar();
+            toolbar.SelectNextButton.Execute(null);
+            toolbar.SetButtonNameCommand.Execute("Beach");
+
+            Assert.True(toolbar.IsNoButtonSelected);
+            Assert.False(toolbar.SetButtonNameCommand.CanExecute(null));
+            Assert.False(_commands.Wind(-1));
+        }
+    }
+}

@@ -1,0 +1,244 @@
+namespace NGStudio.Tests
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Braveren.AppFramework;
+    using Braveren.NGStudio.Api;
+    using Braveren.NGStudio.Editors.SoundstageEditor;
+    using Braveren.TaltaNia;
+    using Braveren.TaltaNia.AssetDb;
+    using EngineStandIn;
+    using Xunit;
+
+    /// <summary>
+    /// The soundstage editor (part 019): its factory's choice of songs, and the choice of a variation
+    /// in its category selectors, on the engine stand-in's documents and soundstage service, with a
+    /// music provider played by the test.
+    /// </summary>
+    public class SoundstageEditorTests : IDisposable
+    {
+        private class Element : ISoundstageElementDescription
+        {
+            public string Name { get; set; }
+            public string Description { get { return Name; } }
+        }
+
+        /// <summary>
+        /// Styles hold songs; a song's versions depend on the length (short ones under a minute).
+        /// The cookie is the three selections, one a line.
+        /// </summary>
+        private class Provider : ISoundstageProvider
+        {
+            private static readonly string[] Categories = { "Style", "Song", "Version" };
+            private readonly Dictionary<string, string> _current = new Dictionary<string, string>();
+
+            private static IList<ISoundstageElementDescription> Elements(params string[] names)
+            {
+                return names.Select(n => (ISoundstageElementDescription)new Element { Name = n }).ToList();
+            }
+
+            public Guid ID { get; } = Guid.NewGuid();
+            public string Name { get { return "Tunes"; } }
+            private MTime _duration;
+
+            /// <summary>
+            /// A new length resets the version.
+            /// </summary>
+            public MTime SelectionDuration
+            {
+                get { return _duration; }
+                set { _duration = value; _current.Remove("Version"); }
+            }
+
+            public IList<ISoundstageElementDescription> CategoryNames { get { return Elements(Categories); } }
+
+            public string SelectionCookie
+            {
+                get { return string.Join("\n", Categories.Select(GetCurrentSelection)); }
+                set
+                {
+                    _current.Clear();
+                    string[] names = (value ?? "").Split('\n');
+                    for (int i = 0; names.Length == Categories.Length && i < names.Length; ++i)
+                        _current[Categories[i]] = names[i];
+                }
+            }
+
+            public IList<ISoundstageElementDescription> GetCategoryList(string category_name)
+            {
+                if (category_name == "Style")
+                    return Elements("Classical", "Rock");
+                if (category_name == "Song")
+                    return GetCurrentSelection("Style") == "Rock" ? Elements("Anthem") : GetCurrentSelection("Style") == null ? Elements() : Elements("Gift", "Lullaby");
+                return GetCurrentSelection("Song") == null ? Elements() : SelectionDuration.Seconds < 60 ? Elements("Short", "Full") : Elements("Full", "Extended");
+            }
+
+            public string GetCurrentSelection(string category_name)
+            {
+                string name;
+                return _current.TryGetValue(category_name, out name) ? name : null;
+            }
+
+            public bool SetCurrentSelection(string category_name, string element_name) { _current[category_name] = element_name; return true; }
+
+            public bool HasExternalUi { get { return false; } }
+            public string Organization { get; set; }
+            public string SelectionName { get { throw new NotSupportedException(); } }
+            public SoundstagePlayState PreviewPlayState { get { throw new NotSupportedException(); } }
+            public bool Play() { throw new NotSupportedException(); }
+            public bool Stop() { throw new NotSupportedException(); }
+            public SoundstageProviderState State { get { throw new NotSupportedException(); } }
+            public string ScratchDirectory { get; set; }
+            public string ExtUiTargetId { get; set; }
+            public string ExtUiTargetDescription { get; set; }
+            public bool ExtUiRenderEnable { get; set; }
+            public SoundstageRenderState RenderState { get { throw new NotSupportedException(); } }
+            public float RenderCompletionProgress { get { throw new NotSupportedException(); } }
+            public IList<ISoundstageElementDescription> OrganizationNames { get { throw new NotSupportedException(); } }
+            public event EventHandler<SoundstageSelectionEventArgs> ExtUiSelectionComplete { add { } remove { } }
+            public event EventHandler<SoundstageSaveEventArgs> ExtUiSaveRequest { add { } remove { } }
+            public bool StartRender(string destination_file) { throw new NotSupportedException(); }
+            public bool CancelRender() { throw new NotSupportedException(); }
+            public bool NotifyCdInserted(int drive_index) { throw new NotSupportedException(); }
+            public bool NotifyCdRemoved(int drive_index) { throw new NotSupportedException(); }
+            public bool DisplayProviderAbout() { throw new NotSupportedException(); }
+            public bool GetMoreContent() { throw new NotSupportedException(); }
+            public bool ExtUiActivate(bool blocking_mode) { throw new NotSupportedException(); }
+            public bool ExtUiDeactivate() { throw new NotSupportedException(); }
+        }
+
+        private class InDocument : IObjectsInDocument
+        {
+            public InDocument(IDocument document, bool effects)
+            {
+                Document = document;
+                ObjectID = document.RootObjectId;
+                AllObjects = new[] { ObjectID };
+                ContainsEffect = effects;
+            }
+
+            public IDocument Document { get; private set; }
+            public ID ObjectID { get; private set; }
+            public ID[] AllObjects { get; private set; }
+            public bool ContainsEffect { get; private set; }
+        }
+
+        private readonly ExtenderHost _host = new ExtenderHost();
+        private readonly Provider _provider = new Provider();
+        private readonly SoundstageEditorModelFactory _factory = new SoundstageEditorModelFactory();
+
+        public SoundstageEditorTests()
+        {
+            _host.Start(Extenders.TypeNames.Where(n => n.StartsWith("Braveren.TaltaNia.Registration,") || n.StartsWith("EngineStandIn.")));
+            ((SoundstageService)PublicInterface.Get<ISoundstageService>()).Install(_provider);
+        }
+
+        public void Dispose()
+        {
+            _host.ShutDown();
+        }
+
+        private static IDbObject AddSong(string type, Guid provider)
+        {
+            DbFxRecord record = new DbFxRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName(type), Guid.Empty, provider, Guid.Empty, "Beach song");
+            record.Duration = new MTime(40);
+            Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(record));
+            return PublicInterface.Get<IAssetDbQuery>().GetDbObject(record.Id);
+        }
+
+        private static IDocument Open(IDbObject song)
+        {
+            IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
+            return documents.GetDocument(documents.OpenDocument(song.Record.Guid, false));
+        }
+
+        /// <summary>
+        /// The editor model's selectors as it joins them (its constructor and objData; the model
+        /// itself needs WPF's command registry): each feeds the next, the service's provider takes
+        /// the variation's length and choice and is handed from the leaf to the root, and the
+        /// selections are validated from the root.
+        /// </summary>
+        private CategoryView[] Open(string cookie, double seconds)
+        {
+            ISoundstageProvider provider = PublicInterface.Get<ISoundstageService>().GetProvider(_provider.ID);
+            provider.SelectionDuration = new MTime(seconds);
+            provider.SelectionCookie = cookie;
+            CategoryView category2 = new CategoryView(2, null);
+            CategoryView category1 = new CategoryView(1, category2);
+            CategoryView category0 = new CategoryView(0, category1);
+            category2.Provider = provider;
+            category1.Provider = provider;
+            category0.Provider = provider;
+            category0.ValidateSelection();
+            category1.ValidateSelection();
+            category2.ValidateSelection();
+            return new[] { category0, category1, category2 };
+        }
+
+        private static void Select(CategoryView view, string name)
+        {
+            view.SelectedItem = view.Items.Single(i => i.Name == name);
+        }
+
+        private static string Selection(CategoryView[] views)
+        {
+            return string.Join("/", views.Select(v => v.SelectedItem == null ? "-" : v.SelectedItem.Name));
+        }
+
+        [Fact]
+        public void A_variation_is_chosen_category_by_category_and_becomes_the_providers_choice()
+        {
+            // A new variation: each category takes its first element, which narrows the next one.
+            CategoryView[] views = Open("", 40);
+            Assert.Equal("Classical/Gift/Short", Selection(views));
+
+            List<int> changing = new List<int>();
+            foreach (CategoryView view in views)
+                view.SelectedItemChanging += (sender, e) => changing.Add(((CategoryView)sender).Index);
+            // The version stays: Anthem has one of its name.
+            Select(views[0], "Rock");
+            Assert.Equal(new object[] { "Rock/Anthem/Short", "Rock\nAnthem\nShort", "0,1" },
+                new object[] { Selection(views), _provider.SelectionCookie, string.Join(",", changing) });
+
+            // A saved variation opens on its own choice.
+            Assert.Equal("Classical/Lullaby/Full", Selection(Open("Classical\nLullaby\nFull", 40)));
+        }
+
+        [Fact]
+        public void A_new_length_keeps_the_chosen_version_only_where_it_still_exists()
+        {
+            foreach (string version in new[] { "Full", "Short" })
+            {
+                CategoryView[] views = Open("Classical\nGift\n" + version, 40);
+
+                // What the editor model's Duration does.
+                views[2].RememberSelection();
+                _provider.SelectionDuration = new MTime(90);
+                views[2].LoadItemsAndResetSelection();
+                views[2].TryRestoreSelection();
+
+                Assert.Equal(new[] { "Full", "Extended" }, views[2].Items.Select(i => i.Name));
+                Assert.Equal(version == "Full" ? "Classical/Gift/Full" : "Classical/Gift/-", Selection(views));
+                Assert.Equal(version == "Full" ? "Full" : null, _provider.GetCurrentSelection("Version"));
+            }
+        }
+
+        [Fact]
+        public void The_factory_takes_the_songs_of_the_soundstages_own_providers()
+        {
+            IDbObject song = AddSong("SoundStage", _provider.ID);
+            Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(new List<IDbObject> { song }, null));
+            Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(new InDocument(Open(song), false), null));
+
+            // With effects an effects editor may outrank it.
+            Assert.Equal(EditorModelRanking.GoodMatch, _factory.GetRanking(new InDocument(Open(song), true), null));
+            Assert.Equal(EditorModelRanking.GoodMatch, _factory.GetRanking(new InDocument(Open(song), false), "Effects"));
+
+            // An outside provider's songs are the external editor's; other data is no song.
+            Assert.Equal(EditorModelRanking.MisMatch, _factory.GetRanking(new List<IDbObject> { AddSong("SoundStageExtUi", _provider.ID) }, null));
+            Assert.Equal(EditorModelRanking.MisMatch, _factory.GetRanking(new List<IDbObject>(), null));
+            Assert.Equal(EditorModelRanking.MisMatch, _factory.GetRanking("song.mp3", null));
+        }
+    }
+}
