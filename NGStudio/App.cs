@@ -3,6 +3,7 @@ using System.Windows;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
+using Braveren.NGStudio.ElromexTools;
 
 namespace NGStudio
 {
@@ -27,7 +28,7 @@ namespace NGStudio
 			_host.Start(Extenders.TypeNames);
 			IDesktop desktop = PublicInterface.Get<IDesktop>();
 			if (desktop != null)
-				desktop.Start(false);
+				desktop.Start(CommandLine.InitMode);
 			// Nothing to show: the program ends, shutting the extenders down.
 			if (Windows.Count == 0)
 				Shutdown();

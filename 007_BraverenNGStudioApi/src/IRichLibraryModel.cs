@@ -8,7 +8,7 @@ namespace Braveren.NGStudio.Api
     /// The library as an editor: it holds the media library model and opens the chosen items in
     /// their editors.
     /// </summary>
-    public interface IRichLibraryModel : IEditorModel
+    public partial interface IRichLibraryModel : IEditorModel
     {
         IMediaLibraryModel LibraryModel { get; }
         bool OpenEditorOnExecute { get; set; }

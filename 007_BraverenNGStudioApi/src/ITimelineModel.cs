@@ -443,6 +443,7 @@ namespace Braveren.NGStudio.Api
         /// Lets items be dropped on the time ruler as well as on tracks.
         /// </summary>
         AllowDropOnRuler = 0x0004,
+        IsDVD = 0x0008,
     }
 
     #region Arg classes

@@ -7,13 +7,7 @@ using System.Windows.Markup;
 using System.Diagnostics.CodeAnalysis;
 using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.EditorComponents;
-using Braveren.NGStudio.EditorComponents.Browser;
-using Braveren.NGStudio.EditorComponents.ClipEditor;
-using Braveren.NGStudio.EditorComponents.Timeline;
-using Braveren.NGStudio.EditorComponents.Player;
-using Braveren.NGStudio.EditorComponents.DVD;
 using Braveren.AppFramework;
-using Braveren.AppFramework.Application;
 using Braveren.AppFramework.WPF;
 
 namespace Braveren.NGStudio.Editors.DVDEditorNS

@@ -3,18 +3,16 @@ using System.ComponentModel;
 using System.IO;
 using System.Windows;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.AppFramework.WPF.Commands;
 using Braveren.AppFramework.WPF.Controls;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 using Braveren.NGStudio.EditorComponents.DVDEditorComponents;
 using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
-using Braveren.NGStudio.Editors.MovieEditorNS;
+using MovieEditorNS;
 using Braveren.NGStudio.ElromexTools;
-using Braveren.NGStudio.PinnacleServicesTypes;
-using Braveren.NGStudio.ToolsComponents;
 using Braveren.TaltaNia;
 using AssetDb = Braveren.TaltaNia.AssetDb;
 using Braveren.NGStudio.Api;
@@ -160,11 +158,7 @@ namespace  Braveren.NGStudio.Editors.DVDEditorNS
             // just switch the selected menu and refresh its info.
             if (DVDMenuPreviewModel != null && !DVDMenuPreviewModel.IsAssetLoaded)
             {
-                DVDMenuPreviewModel.SetDocument(
-                    document,
-                    null, // IObjectSnapshot inObjectSnapshot,
-                    false, //linked,
-                    new MTime(0)); // MTime linkSyncPosition
+                DVDMenuPreviewModel.SetDocument(document);
                 
                 // The render mode is forced to preview only when the playee is a DVD playee, and
                 // only right after loading.
@@ -172,7 +166,7 @@ namespace  Braveren.NGStudio.Editors.DVDEditorNS
                     DVDMenuPreviewModel.Player.Playee != null &&
                     DVDMenuPreviewModel.Player.Playee is IDVDPlayee)
                 {
-                    (DVDMenuPreviewModel.Player.Playee as IDVDPlayee).RenderMode = IMGMode.IMGModePreview;
+                    (DVDMenuPreviewModel.Player.Playee as IDVDPlayee).RenderMode = IMGMode.Normal;
                 }
             }
 
@@ -909,7 +903,7 @@ namespace  Braveren.NGStudio.Editors.DVDEditorNS
                         _prevResolutionX = pixelX;
                         if (_dvdMenuPreviewModel != null && _dvdMenuPreviewModel.Player != null)
                         {
-                            _dvdMenuPreviewModel.Player.ForceDisplayQuality = (pixelX > 1280) ? RTDisplayQuality.RTDisplayQualityFull : RTDisplayQuality.RTDisplayQualityAnalytic;
+                            _dvdMenuPreviewModel.Player.ForceDisplayQuality = (pixelX > 1280) ? RTDisplayQuality.DQ_Full : RTDisplayQuality.DQ_Auto;
                         }
                     }
                 }
@@ -1018,8 +1012,8 @@ namespace  Braveren.NGStudio.Editors.DVDEditorNS
                         }
 
                         AudioFormat af = new AudioFormat();
-                        af.AudioType = AudioType.AudioType5994;
-                        af.Channels = Routings.DVD;
+                        af.AudioType = AudioType.None;
+                        af.Channels = Routings.None;
                         af.SamplesPerSecond = 44100;
                         // This path always uses the first video format preset with one menu (1),
                         // unlike CreateEmptyProject, which uses the currently selected preset.
@@ -1084,8 +1078,8 @@ namespace  Braveren.NGStudio.Editors.DVDEditorNS
             SetDocumentAndSequence(null, null);
 
             AudioFormat af = new AudioFormat();
-            af.AudioType = AudioType.AudioType5994;
-            af.Channels = Routings.DVD;
+            af.AudioType = AudioType.None;
+            af.Channels = Routings.None;
             af.SamplesPerSecond = 44100;
 
             IPixieHandler pix = PublicInterface.Get<IPixieHandler>();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using Braveren.NGStudio.Api;
 using MV = Braveren.AppFramework.WPF;
 using IDB = Braveren.TaltaNia.AssetDb;
@@ -10,7 +11,7 @@ using Braveren.AppFramework.WPF;
 using System.Collections.ObjectModel;
 using Braveren.TaltaNia.AssetDb;
 using Braveren.AppFramework;
-using Braveren.NGStudio.Editors.MovieEditorNS;
+using MovieEditorNS;
 using System.ComponentModel;
 using Braveren.NGStudio.ElromexTools;
 using System.Windows.Controls;
@@ -135,7 +136,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
 		{
 			// Hide from send to and other context menus.
 			if (!string.IsNullOrEmpty(Hint) && Hint == "compact:sendTo")
-				return EditorModelRanking.NeverUse;
+				return EditorModelRanking.MisMatch;
 
 			bool discKeywordInHint = false;
 			if (!string.IsNullOrEmpty(Hint))
@@ -156,11 +157,11 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
                 {
                     if (discKeywordInHint)
                     {
-                        return EditorModelRanking.CustomMatch;
+                        return EditorModelRanking.PerfectMatch;
                     }
                     else
                     {
-					    return EditorModelRanking.Match; 
+					    return EditorModelRanking.GoodMatch; 
 					}
                 }
 				// Count the number of valid dvd projects to see if one composition can open them all.
@@ -177,11 +178,11 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
                 {
                     if (discKeywordInHint)
                     {
-                        return EditorModelRanking.CustomMatch;
+                        return EditorModelRanking.PerfectMatch;
                     }
                     else
                     {
-					    return EditorModelRanking.Match; 
+					    return EditorModelRanking.GoodMatch; 
 					}
                 }
 
@@ -194,7 +195,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
 			if (objData is string && !string.IsNullOrEmpty(Hint))
             {
                 if(Hint.Contains("DVD") || Hint.Contains("Disc"))
-					return EditorModelRanking.CustomMatch;                    
+					return EditorModelRanking.PerfectMatch;                    
 
 				if (Hint == "File")
 				{
@@ -205,7 +206,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
 					// asset filter, there is no null check here.
 					dm.QueryDocumentClass(filename, out fileType);
 					if (fileType == ProjectFileTypes.DVDProjectFileType)
-						return EditorModelRanking.CustomMatch; 
+						return EditorModelRanking.PerfectMatch; 
 				}
 			}
 
@@ -216,10 +217,10 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
                 // does with "DVD".
                 if (discKeywordInHint)
                 {
-                    return EditorModelRanking.CustomMatch;
+                    return EditorModelRanking.PerfectMatch;
                 }
 			}
-			return EditorModelRanking.NeverUse;
+			return EditorModelRanking.MisMatch;
 		}
 
 		/// <summary>
@@ -380,7 +381,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
 							// Convert movie sequence for DVD.
 							ICreateDVDFromSequence adapter = ClassTypeImplementingInterface.CreateInstance<ICreateDVDFromSequence>();
 							adapter.Sequence = seq;
-							desk.OpenNewEditor(adapter, "DVD", false, null, false);
+							desk.OpenNewEditor(adapter, "DVD", false, null, false, null);
 							return;
 						}
 					}
@@ -393,7 +394,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
 				desk.ActivateEditor(_SingleEditorModel);
 				return;
 			}
-			desk.OpenNewEditor(new Collection<IDbObject>(), "DVD", false, null, false);
+			desk.OpenNewEditor(new Collection<IDbObject>(), "DVD", false, null, false, null);
         }
 		
         private static void OnSingleEditorModelShuttingDown(object sender, ModelShuttingDownEventArgs e)
@@ -454,7 +455,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
         private void ExecuteNew(object parameter)
         {
             IDesktop desk = PublicInterface.Get<IDesktop>();
-            desk.OpenNewEditor(new Collection<IDbObject>(), "Disc", false, null, false);
+            desk.OpenNewEditor(new Collection<IDbObject>(), "Disc", false, null, false, null);
         }
 
         /// <summary>

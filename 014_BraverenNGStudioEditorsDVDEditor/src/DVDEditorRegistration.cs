@@ -6,7 +6,7 @@ using MV = Braveren.AppFramework.WPF;
 using IDB = Braveren.TaltaNia.AssetDb;
 
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.Editors.MovieEditorNS;
+using MovieEditorNS;
 using Braveren.NGStudio.ElromexTools;
 using Braveren.TaltaNia.AssetDb;
 using Braveren.TaltaNia;
@@ -30,7 +30,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
 										    "IEditorModelManager",		// needed for registering ourself
 										    "MediaBrowserComponents",	// needed for instantiating
 										    "IBasePlayerModel",		    // needed for track integration
-										    "ITransportEditorModel",    // needed to copy timeline In/Out to thumbnail IN/OUT
+										    "ITransportModel",          // needed to copy timeline In/Out to thumbnail IN/OUT
 										    "ITimelineModel",		    // needed to look at IsDraggedOver in DVDtrack
 											"IStorylineModel",			// needed for track integration
 										    "ITrimEditorModel",	        // needed for loading and saving
@@ -126,7 +126,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
             // The filter decides by name first and only asks the document manager for files with
             // the project extension, so other files never pay for the query.
             uint dvdProjectType = Registry.RegisterAssetType(DVDEditorAssetTypes.DVDProject, 
-																 AssetTypeOption.REQUIRED_CHILD | AssetTypeOption.TIMELINE_CLIP, delegate(string filename)
+																 AssetTypeOption.ProjectAsset | AssetTypeOption.Playable, delegate(string filename)
 				{
 					// Must have a project extension.
 					if (!filename.ToLower().EndsWith(ProjectFileTypes.ProjectExt))
@@ -148,7 +148,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
 
 
 			// Bundles are recognised by extension alone, ignoring case.
-			uint bundleType = Registry.RegisterAssetType(DVDEditorAssetTypes.DVDProjectBundleAssetName, AssetTypeOption.MEDIALIB_ROOT,
+			uint bundleType = Registry.RegisterAssetType(DVDEditorAssetTypes.DVDProjectBundleAssetName, AssetTypeOption.FileAsset | AssetTypeOption.IncludesNestedFiles,
 				delegate(string filename)
 				{
 					return filename.EndsWith(ProjectFileTypes.DVDBundleFileTypeExtended, StringComparison.InvariantCultureIgnoreCase);

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
@@ -14,7 +15,6 @@ using Braveren.TaltaNia;
 using Braveren.NGStudio.EditorComponents.DVDEditorComponents;
 using System.Linq;
 using System.ComponentModel;
-using Braveren.NGStudio.ElromexTools.UIEventHandling;
 
 namespace Braveren.NGStudio.Editors.DVDEditorNS
 {
@@ -462,7 +462,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
                         IView browserView = ModelViewManager.GetView(DVDEditorModel.BrowserModel, new MvViewHint(MvExpertLevel.None, "compact"));
                         _libView = browserView as IRichLibraryView;
                         // This assumes the browser view implements IRichLibraryView.
-                        _libView.VisibleParts = BrowserLayoutParts.Header | BrowserLayoutParts.Content | BrowserLayoutParts.Footer;
+                        _libView.VisibleParts = BrowserLayoutParts.SearchBox | BrowserLayoutParts.StatusText;
                         _libView.ItemPlayStarting += OnLibraryItemPlayStarting;
                         browserView.Initialize(default(MVCInfo));
                         FrameworkElement browserElement = browserView.UIElement;
@@ -551,7 +551,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
         /// </summary>
         private void OnLibraryItemPlayStarting(object sender, BrowserItemPlayEventArgs e)
         {
-            if (e.Mode == BrowserItemPlayMode.Player || e.Mode == BrowserItemPlayMode.FullScreen)
+            if (e.Mode == BrowserItemPlayMode.WindowPlay || e.Mode == BrowserItemPlayMode.WindowPreview)
             {
                 e.Mode = BrowserItemPlayMode.None;
                 if (DVDEditorModel != null)
@@ -589,9 +589,9 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
 
             _tabsList = new List<MovieEditorNS.TabItemDataView>
             {
-                    new MovieEditorNS.TabItemDataView(PlayerBarViewModes.SourceMode, true),
-                    new MovieEditorNS.TabItemDataView(PlayerBarViewModes.TimelinePreviewMode, false),
-                    new MovieEditorNS.TabItemDataView(PlayerBarViewModes.DVDMenuPreviewMode, false),
+                    new MovieEditorNS.TabItemDataView(PlayerBarViewModes.Source, true),
+                    new MovieEditorNS.TabItemDataView(PlayerBarViewModes.Timeline, false),
+                    new MovieEditorNS.TabItemDataView(PlayerBarViewModes.Menu, false),
             };
             // These are the defaults, keyed by dual mode. The dual profile (true) splits library
             // and preview 0.3 : 0.7, with minimums of 400 for the preview and 194 for the second
@@ -962,7 +962,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
 
         private void ExecuteSetTimelinePreviewMode(object parameter)
         {
-            DVDEditorModel.ViewerMode = PlayerBarViewModes.TimelinePreviewMode;
+            DVDEditorModel.ViewerMode = PlayerBarViewModes.Timeline;
         }
 
         public ICommand ActivateMainPreviewCommand

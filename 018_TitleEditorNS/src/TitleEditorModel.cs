@@ -9,14 +9,8 @@ using Braveren.NGStudio.Api;
 using Braveren.NGStudio.ElromexTools;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.AppFramework.CommandRegistry;
-using Braveren.AppFramework.AssetDbWPF;
-using Braveren.WPF.Behaviors;
-using Braveren.WPF.Behaviors.Attributes;
-using Braveren.WPF.Behaviors.Support;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
-using Braveren.TaltaNia.Commands.AssetDb;
 using Braveren.TaltaNia.Commands.Documents;
 using System.IO;
 using System.Windows.Forms;
@@ -461,7 +455,7 @@ namespace TitleEditorNS
 					// starts, so its edits do not drive this editor's views.
 					OnNestedEditorOpened(this, new EventArgs());
 					if (!editor.IsInitialized)
-						editor.Initialize();
+						editor.Initialize(MVCInfo);
 					editor.ShuttingDown += new ModelShuttingDownEventHandler(OnNestedEditorShuttingDown);
 					AddNestedModel(editor);
 				}
@@ -971,7 +965,7 @@ namespace TitleEditorNS
 				_editorBottomBarModel.PanZoomModel = _panZoomModel;
 				if (_editorBottomBarModel.PanZoomModel != null)
 				{
-					_editorBottomBarModel.PanZoomModel.PanZoomState = PanZoomStates.WholeScreen;
+					_editorBottomBarModel.PanZoomModel.PanZoomState = PanZoomStates.ToFit;
 				}
 				if (TitleEditorDebug.BrowserOn)
 				{
@@ -979,9 +973,7 @@ namespace TitleEditorNS
 				}
 				_editorBottomBarModel.FullScreenCommand = FullScreenCommand;
 				AddNestedModel(_editorBottomBarModel);
-				_editorBottomBarModel.Elements = EditorBottomBarElements.EditMode |
-												EditorBottomBarElements.VideoSafeTitle |
-												EditorBottomBarElements.FullScreenButton;
+				_editorBottomBarModel.Elements = EditorBottomBarElements.TitleEditor;
 			}
 
 			// Hack: Since we are not initialized somewhere later on we must change this.
@@ -989,11 +981,7 @@ namespace TitleEditorNS
 			{
 				PlaybackDisplayMode[] allowedMode = 
                 {
-                    PlaybackDisplayMode.FrameSingle, 
-                    PlaybackDisplayMode.RealtimeSDISingle, 
-                    PlaybackDisplayMode.RealtimeSDIPIP, 
-                    PlaybackDisplayMode.AudioMute, 
-                    PlaybackDisplayMode.AudioVideo
+                    PlaybackDisplayMode.PS_Default
                 };
 				_titlePlayerModel.TransportModel.AllowedDisplayModes = allowedMode;
 			}
@@ -1062,11 +1050,11 @@ namespace TitleEditorNS
 						// picks its own range.
 						if (Start.IsAssigned && End.IsAssigned)
 						{
-							_titlePlayerModel.OpenPlayer(EditId, ViewId, SoloNodeID, SoloMode, IMGMode.Title, Start, End, Start);
+							_titlePlayerModel.OpenPlayer(EditId, ViewId, SoloNodeID, SoloMode, IMGMode.Edit, Start, End, Start);
 						}
 						else
 						{
-							_titlePlayerModel.OpenPlayer(EditId, ViewId, SoloNodeID, SoloMode, IMGMode.Title);
+							_titlePlayerModel.OpenPlayer(EditId, ViewId, SoloNodeID, SoloMode, IMGMode.Edit);
 						}
 					}
 				}
@@ -1188,7 +1176,7 @@ namespace TitleEditorNS
 					// In-place edits are committed through the host document, never written to a
 					// project file from here.
 					_allowSave = false;
-					if (objSnapshot.ObjectType == ObjectType.Clip)
+					if (objSnapshot.ObjectType == ObjectType.Title)
 					{
 						IsOpenFromTimeline = true;
 						MTime recIn = MTime.Unassigned;
@@ -1230,7 +1218,7 @@ namespace TitleEditorNS
 												// A title on anything other than a video or
 												// colour-bar track cannot be edited on canvas, only
 												// monitored, so monitoring is disabled.
-												if (trackType != SourceCategories.Video && trackType != SourceCategories.ColorBars)
+												if (trackType != SourceCategories.Video && trackType != SourceCategories.AV)
 												{
 													IsMonitoringDisabled = true;
 												}
@@ -1250,7 +1238,7 @@ namespace TitleEditorNS
 						{
 							if (ViewID != null && !ViewID.IsInvalid() && recIn.IsAssigned && recOut.IsAssigned && _soloID != null && !_soloID.IsInvalid())
 							{
-								_titlePlayerModel.OpenPlayer(null, ViewID, _soloID, SoloMode, IMGMode.Nav, recIn, recOut, recIn);
+								_titlePlayerModel.OpenPlayer(null, ViewID, _soloID, SoloMode, IMGMode.Normal, recIn, recOut, recIn);
 							}
 						}
 						else
@@ -1521,7 +1509,7 @@ namespace TitleEditorNS
 		/// </summary>
 		public virtual void OnDocumentChangedUIThread(IDocument SenderDocument, DocumentChangedEventArgs changedArgs)
 		{
-			if (changedArgs.ChangeType == DocumentChangeType.ValueChanged || changedArgs.ChangeType == DocumentChangeType.TopologyChanged)
+			if (changedArgs.ChangeType == DocumentChangeType.Modified)
 			{
 				if (_document != null)
 					_document.Refresh();
@@ -1575,7 +1563,7 @@ namespace TitleEditorNS
 				IModel contextNavigationModel = _compactLibraryModel.CreateContextNavigator();
 				editorModel.SetContextNavigationModel(contextNavigationModel, true);
 				if (!editorModel.IsInitialized)
-					editorModel.Initialize();
+					editorModel.Initialize(MVCInfo);
 				AddNestedEditorModel(editorModel);
 			}
 		}
@@ -1762,7 +1750,7 @@ namespace TitleEditorNS
 				{
 					// On a type change the player duration is refreshed from the titler's scene
 					// duration.
-					case TitlerNotificationTypes.TITLER_TYPES_CHANGED:
+					case TitlerNotificationTypes.SceneChange:
 						if (Titler != null)
 						{
 							MTime duration = new MTime(Titler.GetSceneDuration());
@@ -1993,7 +1981,7 @@ namespace TitleEditorNS
 			if (Parameter is SoloContextMode)
 				SoloMode = (SoloContextMode)Parameter;
 		}
-		private SoloContextMode _SoloMode = SoloContextMode.kSolo;
+		private SoloContextMode _SoloMode = SoloContextMode.Solo;
 
 		public SoloContextMode SoloMode
 		{
@@ -2100,7 +2088,7 @@ namespace TitleEditorNS
 		/// </summary>
 		public override bool IsUpdateAllowed(DocumentChangedEventArgs changes)
 		{
-			if (IsOpenFromTimeline && _track != null && changes.ChangeType != DocumentChangeType.Redo && changes.ChangeType != DocumentChangeType.Undo)
+			if (IsOpenFromTimeline && _track != null && changes.ChangeType != DocumentChangeType.UndoRedo)
 			{
 				foreach (ObjectChangedInfo changedInfo in changes.ChangedObjectIds)
 				{

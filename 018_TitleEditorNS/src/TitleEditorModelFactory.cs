@@ -42,7 +42,7 @@ namespace TitleEditorNS
                 // data, opens in title mode.
                 ObjectType? objType = GetObjectType(objData);
                 TitleEditorModel teModel;
-                if (objType == null || objType != ObjectType.DVDMenu)
+                if (objType == null || objType != ObjectType.DVD)
                 {
                    teModel = new TitleEditorModel(TitleEditorModes.Title);
                 }
@@ -86,15 +86,15 @@ namespace TitleEditorNS
         public EditorModelRanking GetRanking(object objData, string Hint)
         {
 
-            EditorModelRanking highRanking = EditorModelRanking.Preferred;
+            EditorModelRanking highRanking = EditorModelRanking.PerfectMatch;
 
             if (Hint != null)
             {
                 if (Hint.Contains("Title") || Hint.Contains("title"))
-                    return EditorModelRanking.Preferred;
+                    return EditorModelRanking.PerfectMatch;
                 else if (Hint.Contains("Effects"))
                 {
-                    highRanking = EditorModelRanking.High;
+                    highRanking = EditorModelRanking.GoodMatch;
                 }
 
             }
@@ -105,21 +105,21 @@ namespace TitleEditorNS
                 ObjectType? objType = GetObjectType(objData);
 
                 if (objType == null)
-                    return EditorModelRanking.NotSupported;
+                    return EditorModelRanking.MisMatch;
 
                 if (objType == ObjectType.Title)
                 {
                     return highRanking;
                 }
-                else if (objType == ObjectType.DVDMenu)
+                else if (objType == ObjectType.DVD)
                 {
                     // A DVD menu that contains an effect is always ranked High, whatever the hint.
                     if (!(objData as IObjectsInDocument).ContainsEffect)
                         return highRanking;
-                    return EditorModelRanking.High;
+                    return EditorModelRanking.GoodMatch;
                 }
 
-                return EditorModelRanking.NotSupported;
+                return EditorModelRanking.MisMatch;
             }
             else 
             {
@@ -130,7 +130,7 @@ namespace TitleEditorNS
                     IList<IDbObject> list = objData as IList<IDbObject>;
                     if (list.Count == 0)
                     {
-                        return EditorModelRanking.NotSupported;
+                        return EditorModelRanking.MisMatch;
                     }
                     IDbObject obj = list[0];
 
@@ -140,7 +140,7 @@ namespace TitleEditorNS
                         return highRanking;
                 }
             }
-            return EditorModelRanking.NotSupported;
+            return EditorModelRanking.MisMatch;
         }
 
 
@@ -209,7 +209,7 @@ namespace TitleEditorNS
             {
                 return false;
             }
-            return clip.ObjectType == ObjectType.DVDMenu;
+            return clip.ObjectType == ObjectType.DVD;
         }
 
 

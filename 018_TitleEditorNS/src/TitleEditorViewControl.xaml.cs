@@ -7,13 +7,10 @@ using System.Windows.Resources;
 using System.Windows.Shapes;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.EditorComponents.MediaCanvasControls;
 using Braveren.NGStudio.EditorComponents.Util;
-using Braveren.NGStudio.RichLibraryComponents;
 using System.Windows.Threading;
 using System.Windows.Input;
 using System.Windows.Media;
-using Braveren.NGStudio.EditorComponents.BrowserControls;
 namespace TitleEditorNS
 {
     /// <summary>

@@ -7,10 +7,10 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.ElromexTools;
-using Braveren.NGStudio.ElromexTools.ClipEditor;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
 using Braveren.TaltaNia.Commands.Sequence;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 {
@@ -186,7 +186,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
                 // Sub-records, such as scenes inside a clip, are inserted by super-record ID and
                 // sub-ID path; other records are inserted by GUID.
-                if (Record is DbSubRecord && (Record.StatusFlags & (uint)DbRecordStatus.SubRecord) == (uint)DbRecordStatus.SubRecord)
+                if (Record is DbSubRecord && (Record.StatusFlags & DbRecordStatusFlags.Scene) == DbRecordStatusFlags.Scene)
                 {
                     DbSubRecord subRecord = (DbSubRecord)Record;
                     UInt32[] subId = new UInt32[subRecord.SubIdPath.Length];
@@ -194,11 +194,11 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                     // SceneInsertInfo takes.
                     for (UInt32 i = 0; i < subRecord.SubIdPath.Length; i++)
                         subId[i] = (uint)subRecord.SubIdPath[i];
-                    ssii = new SceneInsertInfo((System.Guid)subRecord.SuperRecordId, subId, PinnacleServices.MTime.Unassigned, PinnacleServices.MTime.Unassigned);
+                    ssii = new SceneInsertInfo((System.Guid)subRecord.SuperRecordId, subId, Braveren.TaltaNia.MTime.Unassigned, Braveren.TaltaNia.MTime.Unassigned);
                 }
                 else
                 {
-                    ii = new RecordInsertInfo(Record.Guid, PinnacleServices.MTime.Unassigned, PinnacleServices.MTime.Unassigned);
+                    ii = new RecordInsertInfo(Record.Guid, Braveren.TaltaNia.MTime.Unassigned, Braveren.TaltaNia.MTime.Unassigned);
                 }
 
                 ISetBackgroundWithMediaTitleCommand titleCommand = CreateTitleCommand<ISetBackgroundWithMediaTitleCommand>();
@@ -589,13 +589,13 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             {
                 switch (titleChangedInfo.type)
                 {
-                    case TitlerNotificationTypes.kBackGroundChanged:
+                    case TitlerNotificationTypes.BackgroundChange:
                         UpdateBackground(titleChangedInfo.Parameter);
                         break;
-                    case TitlerNotificationTypes.kBackGroundAudioChanged:
+                    case TitlerNotificationTypes.BackgroundAudioChanged:
                         UpdateBackgroundAudio(titleChangedInfo.Parameter);
                         break;
-                    case TitlerNotificationTypes.kNone:
+                    case TitlerNotificationTypes.SceneChange:
                         InitializeModel();
                         break;
                 }
@@ -613,9 +613,8 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             base.OnDocumentChangedUIThread(Document, changedArgs);
             // Undo, redo and applied operators return early, so inputs are not re-read for them
             // here; title notifications drive those updates.
-            if (changedArgs.ChangeType == DocumentChangeType.Undone
-             || changedArgs.ChangeType == DocumentChangeType.OperatorApplied
-             || changedArgs.ChangeType == DocumentChangeType.Redone )
+            if (changedArgs.ChangeType == DocumentChangeType.UndoRedo
+             || changedArgs.ChangeType == DocumentChangeType.Modified )
             {
                 return;
             }
@@ -633,7 +632,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
             // Only picture, video and audio backgrounds are tied to document inputs; colors and
             // gradients need no refresh.
-            if (BackgroundFill == BackgroundType.Picture
+            if (BackgroundFill == BackgroundType.Image
                 || BackgroundFill == BackgroundType.Video
                 || HasBackgroundAudio)
             {
@@ -646,7 +645,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
         private void ProcessDocChangeMediaInputs(IList<ObjectChangedInfo> changes)
        {
 
-            if (BackgroundFill == BackgroundType.Picture || BackgroundFill == BackgroundType.Video)
+            if (BackgroundFill == BackgroundType.Image || BackgroundFill == BackgroundType.Video)
             {
                 IImageParameterValue imageValue = Adapter.Titler.GetBackgroundImage();
                 if (imageValue == null) return;
@@ -785,7 +784,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                 commandRemote.Execute(parameter);
             }
             else
-                if (BackgroundFill == BackgroundType.Gradient )
+                if (BackgroundFill == BackgroundType.LinearGradient )
                 {
                     IShowGradientCommandParameter parameter = ClassTypeImplementingInterface.CreateInstance<IShowGradientCommandParameter>(); 
                    parameter.Gradient = Gradient;
@@ -988,7 +987,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                     }
                     break;
 
-                case BackgroundType.Gradient:
+                case BackgroundType.LinearGradient:
                     ILinearGradientBrushParameterValue param0 = Adapter.Titler.GetBackgroundGradient();
                     if (param0 != null)
                     {
@@ -1002,7 +1001,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                     }
                     break;
 
-                case BackgroundType.Picture:
+                case BackgroundType.Image:
                 case BackgroundType.Video:
                     IImageParameterValue param1 = Adapter.Titler.GetBackgroundImage();
                     if (param1 != null)

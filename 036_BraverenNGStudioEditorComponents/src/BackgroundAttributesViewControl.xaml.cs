@@ -130,12 +130,12 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 			{
 				m_Loaded = true ;
 				m_DropManager = new DropManager( DropZone ) ;
-				m_DropManager.AllowDropFlags = DropFlags.Copy ;
+				m_DropManager.AllowDropFlags = DropFlags.OntoRoot ;
 				m_DropManager.CanDrop += new CanDropEventHandler( OnCanDrop ) ;
 				m_DropManager.Dropped += new DroppedEventHandler( OnDropped ) ;
 
 				m_DropManagerAudio = new DropManager(AudioDropZone);
-				m_DropManagerAudio.AllowDropFlags = DropFlags.Copy;
+				m_DropManagerAudio.AllowDropFlags = DropFlags.OntoRoot;
 				m_DropManagerAudio.CanDrop += new CanDropEventHandler(OnCanDropAudio);
 				m_DropManagerAudio.Dropped += new DroppedEventHandler(OnDroppedAudio);
 
@@ -246,7 +246,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
 			// check that the media file is either video or still image
 			BackgroundType type = m_Model.BackgroundFill;
-			if ((type != BackgroundType.BackgroundType_Image)  && (type != BackgroundType.BackgroundType_Video))
+			if ((type != BackgroundType.Image)  && (type != BackgroundType.Video))
 			{
 				return;
 			}
@@ -274,7 +274,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
 			switch ( type )
 			{
-				case BackgroundType.BackgroundType_Color :
+				case BackgroundType.SolidColor :
 				{
 					ClosePreviewModel() ;
 
@@ -286,7 +286,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 					}
 					break ;
 				}
-				case BackgroundType.BackgroundType_GradientLinear :
+				case BackgroundType.LinearGradient :
 				{
 					ClosePreviewModel() ;
 
@@ -298,14 +298,14 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 					}
 					break ;
 				}
-				case BackgroundType.BackgroundType_Image :
-				case BackgroundType.BackgroundType_Video :
+				case BackgroundType.Image :
+				case BackgroundType.Video :
 				{
 					// Do nothing.  Media passed in below will be displayed if and appropriate.
 
 					break ;
 				}
-				case BackgroundType.BackgroundType_Invalid :
+				case BackgroundType.None :
 				default :
 				{
 					ClosePreviewModel() ;
@@ -368,8 +368,8 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 			BackgroundType type = m_Model.BackgroundFill ;
 			switch ( type )
 			{
-				case BackgroundType.BackgroundType_Image :
-				case BackgroundType.BackgroundType_Video :
+				case BackgroundType.Image :
+				case BackgroundType.Video :
 				{
 					if ( ( m_Model.Document == null ) ||
 						( m_Model.ClipID == null ) ||
@@ -392,7 +392,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 						m_PreviewModel.Initialize( new MVCInfo() ) ;
 						if ( m_PreviewModel.M_Player != null )
 						{
-							m_PreviewModel.M_Player.PlaybackDisplayMode = PlaybackDisplayMode.IPlayer_PlaybackDisplayMode_NoOverlays ;
+							m_PreviewModel.M_Player.PlaybackDisplayMode = PlaybackDisplayMode.PS_Default ;
 						}
 					}
 

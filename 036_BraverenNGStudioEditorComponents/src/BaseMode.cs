@@ -83,18 +83,18 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
             switch ( mouseFeedBack )
             {
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKNone: // The default mode is entity selection
+                case CommonTypes.MouseFeedbackTypes.None: // The default mode is entity selection
                     {
                         ModeManager.Cursor = Cursors.Arrow;
                         break;
                     }
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKMove: // The mouse is over an unselected object, so if the user click the object will be selected
-                case  CommonTypes.MouseFeedbackTypes.MOUSE_FBKMoveResize:
+                case CommonTypes.MouseFeedbackTypes.Object: // The mouse is over an unselected object, so if the user click the object will be selected
+                case  CommonTypes.MouseFeedbackTypes.Handle_Move:
                     {
                         ModeManager.Cursor = Cursors.SizeAll;
                         break;
                     }
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKRotate: // The mouse is over a handle to rotate a selected object
+                case CommonTypes.MouseFeedbackTypes.Handle_Rotate: // The mouse is over a handle to rotate a selected object
                     {
                         // The custom rotate cursor is used only when the application has
                         // registered it; otherwise the Hand cursor stands in.
@@ -110,8 +110,8 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                         }
                         break;
                     }
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKResizeBottomLeft: // The mouse is over the bottom left handle to resize a selection
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKResizeTopRight: // The mouse is over the top right handle to resize a selection
+                case CommonTypes.MouseFeedbackTypes.Handle_ScaleLB: // The mouse is over the bottom left handle to resize a selection
+                case CommonTypes.MouseFeedbackTypes.Handle_ScaleRT: // The mouse is over the top right handle to resize a selection
                     {
                         int objectIndex = _modeManager.Adapter.Titler.GetObject( MousePoint.X, MousePoint.Y );
                         // -1 means no object under the point; the cursor keeps its previous shape.
@@ -131,8 +131,8 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
                         break;
                     }
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKResizeTopLeft: // The mouse is over the top left handle to resize a selection
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKResizeBottomRight: // The mouse is over the bottom right handle to resize a selection
+                case CommonTypes.MouseFeedbackTypes.Handle_ScaleLT: // The mouse is over the top left handle to resize a selection
+                case CommonTypes.MouseFeedbackTypes.Handle_ScaleRB: // The mouse is over the bottom right handle to resize a selection
                     {
                         int objectIndex = _modeManager.Adapter.Titler.GetObject( MousePoint.X, MousePoint.Y );
                         if ( objectIndex == -1 ) return;
@@ -147,8 +147,8 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                         }
                         break;
                     }
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKVertResizeMiddleRight: // The mouse is over the middle right handle to resize a selection
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKVertResizeMiddleLeft: // The mouse is over the middle left handle to resize a selection
+                case CommonTypes.MouseFeedbackTypes.Handle_ScaleRC: // The mouse is over the middle right handle to resize a selection
+                case CommonTypes.MouseFeedbackTypes.Handle_ScaleLC: // The mouse is over the middle left handle to resize a selection
                     {
                         int objectIndex = _modeManager.Adapter.Titler.GetObject( MousePoint.X, MousePoint.Y );
                         if ( objectIndex == -1 ) return;
@@ -163,8 +163,8 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                         }
                         break;
                     }
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKHorzResizeMiddleBottom: // The mouse is over the middle bottom handle to resize a selection
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKHorzResizeMiddleTop: // The mouse is over the middle top handle to resize a selection
+                case CommonTypes.MouseFeedbackTypes.Handle_ScaleCB: // The mouse is over the middle bottom handle to resize a selection
+                case CommonTypes.MouseFeedbackTypes.Handle_ScaleCT: // The mouse is over the middle top handle to resize a selection
                     {
                         int objectIndex = _modeManager.Adapter.Titler.GetObject( MousePoint.X, MousePoint.Y );
                         if ( objectIndex == -1 ) return;
@@ -179,19 +179,18 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                         }
                         break;
                     }
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKVertResizeElement:
+                case CommonTypes.MouseFeedbackTypes.Handle_ScaleCC:
                     {
                         ModeManager.Cursor = System.Windows.Input.Cursors.Hand;
                         break;
                     }
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKBoxSelect: // Box Selection
+                case CommonTypes.MouseFeedbackTypes.Multiple: // Box Selection
                     {
                         ModeManager.Cursor = Cursors.Cross;
                         break;
                     }
 
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKHoverDown: // Hover down
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKClickTextBox: // Text box click start
+                case CommonTypes.MouseFeedbackTypes.Input: // Text box click start
                     {
                         int objectIndex = _modeManager.Adapter.Titler.GetObject( MousePoint.X, MousePoint.Y );
                         if ( objectIndex == -1 ) return;
@@ -199,12 +198,10 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                         // Object types not listed leave the cursor unchanged.
                         switch ( objectType )
                         {
-                            case CommonTypes.TitlerObjectTypes.TITLEROBJECT_TEXT:
+                            case CommonTypes.TitlerObjectTypes.Text:
                                 ModeManager.Cursor = Cursors.IBeam;
                                 break;
-                            case CommonTypes.TitlerObjectTypes.TITLEROBJECT_CIRCLE:
-                            case CommonTypes.TitlerObjectTypes.TITLEROBJECT_RECTANGLE:
-                            case CommonTypes.TitlerObjectTypes.TITLEROBJECT_ELLIPSE:
+                            case CommonTypes.TitlerObjectTypes.Shape:
                                 ModeManager.Cursor = Cursors.SizeAll;
                                 break;
                         }
@@ -214,7 +211,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                 default:
                     {
                         string msg = "unexpected mouse feed back type for point selection, type=" + mouseFeedBack.ToString( );
-                        DebugSupport.ResDebug.wPrintf( DebugSupport.RD.User, DebugSupport.RD.Error, msg + "\n" );
+                        DebugSupport.ResDebug.wPrintf( RD.User, RD.Error, msg + "\n" );
                         break;
                     }
             }

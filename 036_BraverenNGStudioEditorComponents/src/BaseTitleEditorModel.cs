@@ -6,12 +6,8 @@ using System.Windows.Threading;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.Editor.AdapterModel;
-using Braveren.NGStudio.MediaEditors;
 using Braveren.NGStudio.ElromexTools;
-using Braveren.NGStudio.Main;
 using Braveren.NGStudio.Api;
-using Braveren.TaltaNia.Editor.Adapter;
 
 namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 {

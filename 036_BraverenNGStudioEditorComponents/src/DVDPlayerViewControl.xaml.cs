@@ -277,7 +277,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
             // The click point is normalized to screen space before the model uses it to place the
             // new text layer.
-            MyModel.AddTextLayerCommand.Execute(MyModel.NormalizeXY(p, NormalizeTypes.screen));
+            MyModel.AddTextLayerCommand.Execute(MyModel.NormalizeXY(p, NormalizeTypes.scale));
         }
 
         protected override void OnMouseEnter(object sender, MouseEventArgs e)
@@ -303,7 +303,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             if ( MyModel != null && MyModel.Adapter != null )
             {
                 Point relativePoint = e.GetPosition(control);
-                Point normalizedPoint = MyModel.NormalizeXY(relativePoint, NormalizeTypes.screen);
+                Point normalizedPoint = MyModel.NormalizeXY(relativePoint, NormalizeTypes.scale);
 
                 // Only update the feedback when the actual type changes, not just by being over a different layer
                 MouseFeedbackTypes feedback = MyModel.Adapter.Titler.GetMouseFeedbackType(normalizedPoint.X, normalizedPoint.Y, 0, 0);
@@ -323,20 +323,20 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                                 _tt.ShowToolTip(StringTranslator.GetString("Titler.Player.NoneToolTip"));
                             break;
 
-                        case MouseFeedbackTypes.Rotate:
+                        case MouseFeedbackTypes.Handle_Rotate:
                             _tt.ShowToolTip(StringTranslator.GetString("Titler.Player.Rotate"));
                             break;
-                        case MouseFeedbackTypes.Drag:
+                        case MouseFeedbackTypes.Handle_Move:
                             _tt.ShowToolTip(StringTranslator.GetString("Titler.Player.Move"));
                             break;
-                        case MouseFeedbackTypes.ResizeTopLeft:
-                        case MouseFeedbackTypes.ResizeTopRight:
-                        case MouseFeedbackTypes.ResizeBottomRight:
-                        case MouseFeedbackTypes.ResizeBottomLeft:
-                        case MouseFeedbackTypes.ResizeTop:
-                        case MouseFeedbackTypes.ResizeLeft:
-                        case MouseFeedbackTypes.ResizeBottom:
-                        case MouseFeedbackTypes.ResizeRight:
+                        case MouseFeedbackTypes.Handle_ScaleLT:
+                        case MouseFeedbackTypes.Handle_ScaleRT:
+                        case MouseFeedbackTypes.Handle_ScaleRB:
+                        case MouseFeedbackTypes.Handle_ScaleLB:
+                        case MouseFeedbackTypes.Handle_ScaleCT:
+                        case MouseFeedbackTypes.Handle_ScaleLC:
+                        case MouseFeedbackTypes.Handle_ScaleCB:
+                        case MouseFeedbackTypes.Handle_ScaleRC:
                             _tt.ShowToolTip(StringTranslator.GetString("Titler.Player.Resize"));
                             break;    
 

@@ -12,7 +12,6 @@ using Braveren.NGStudio.Api;
 using Braveren.NGStudio.ElromexTools;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.Commands;
-using Braveren.TaltaNia.Commands.Title;
 
 namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 {

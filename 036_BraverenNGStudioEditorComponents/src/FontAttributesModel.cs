@@ -88,26 +88,26 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             {
                 switch ( changeInfo.type )
                 {
-                    case TitlerNotificationTypes.AllChanged:
+                    case TitlerNotificationTypes.SceneChange:
                         InitializeModel();
                         break;
 
-                    case TitlerNotificationTypes.SelectionChanged:
+                    case TitlerNotificationTypes.SelectSet:
                         updateCurrentFont = true;
                         updateTextField = true;
                         break;
 
-                    case TitlerNotificationTypes.FontChanged:
+                    case TitlerNotificationTypes.FontCurrent:
                         updateCurrentFont = true;
                         updateTextField = true;
                         break;
 
-                    case TitlerNotificationTypes.TextChanged:
+                    case TitlerNotificationTypes.TextChange:
                         updateCurrentFont = true;
                         updateTextField = true;
                         break;
 
-                    case TitlerNotificationTypes.CursorMoved:
+                    case TitlerNotificationTypes.SelectClear:
                         updateTextField = true;
                         break;
 
@@ -146,11 +146,11 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             TextAlignTypes textAlignType = Adapter.Titler.CalculateTextAlignType();
             // Automatic is never pushed into the panel, so the last explicit alignment or flow
             // stays shown.
-            if ( textAlignType != TextAlignTypes.Automatic )
+            if ( textAlignType != TextAlignTypes.Unknown )
                 TextAlignType = textAlignType;
 
             TextFlowTypes textFlowType = Adapter.Titler.CalculateTextFlowType();
-            if ( textFlowType != TextFlowTypes.Automatic )
+            if ( textFlowType != TextFlowTypes.Unknown )
                 TextFlowType = textFlowType;
 
             // Either no family or a zero point height is treated as nothing editable being
@@ -955,11 +955,11 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                     // a selection is always deleted first, whichever key it was.
                     _changedLiveText = true;
                     if ( Adapter.Titler.TextLayer_GetSelectCount() > 0 )
-                        Adapter.Titler.TextLayer_DeleteText( TextDeleteTypes.DeleteSelect );
+                        Adapter.Titler.TextLayer_DeleteText( TextDeleteTypes.Selected );
                     else if ( key == Key.Back )
-                        Adapter.Titler.TextLayer_DeleteText( TextDeleteTypes.DeletePrev );
+                        Adapter.Titler.TextLayer_DeleteText( TextDeleteTypes.Left );
                     else
-                        Adapter.Titler.TextLayer_DeleteText( TextDeleteTypes.DeleteNext );
+                        Adapter.Titler.TextLayer_DeleteText( TextDeleteTypes.Right );
                 }
                 else if ( key == Key.X && ctrlKeyPressed )  // ctrl+X
                 {
@@ -974,7 +974,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                     string cutText      = text.Substring( selectStart, selectCount );
 
                     if ( selectCount > 0 )
-                        Adapter.Titler.TextLayer_DeleteText( TextDeleteTypes.DeleteSelect );
+                        Adapter.Titler.TextLayer_DeleteText( TextDeleteTypes.Selected );
 
                     ClipboardWrapper.SetText(cutText);
 
@@ -1113,8 +1113,8 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             IsItalic = false;
             IsUnderline = false;
             IsStrikeThrough = false;
-            TextAlignType = TextAlignTypes.CenterLeft;
-            TextFlowType = TextFlowTypes.FlowHorizontal;
+            TextAlignType = TextAlignTypes.Center;
+            TextFlowType = TextFlowTypes.LeftToRightTopToBottom;
 
             _allowFontCmdUpdate = true;
             UpdateCanExecuteStatusIncDecCmds();
@@ -1222,8 +1222,8 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
         int _fontSize       = 0;
         bool _isStrikeThrough       = false;
 
-        TextAlignTypes _textAlignType = TextAlignTypes.Automatic;
-        TextFlowTypes _textFlowType = TextFlowTypes.Automatic;
+        TextAlignTypes _textAlignType = TextAlignTypes.Unknown;
+        TextFlowTypes _textFlowType = TextFlowTypes.Unknown;
 
         public readonly List<int> CommonlyUsedFontSizes = new List<int>() { 8, 9, 10, 11, 12, 14, 16, 18, 20, 22, 24, 26, 28, 36, 48, 60, 72, 96, 120, 128, 136, 144 };
 

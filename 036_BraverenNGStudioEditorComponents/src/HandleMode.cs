@@ -104,49 +104,47 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             CommonTypes.HandleTypes handleType = CommonTypes.HandleTypes.HandleTypeToBeDetected;
             switch ( MouseFeedBack )
             {
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKMove:
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKMoveResize:
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKClickTextBox:
+                case CommonTypes.MouseFeedbackTypes.Object:
+                case CommonTypes.MouseFeedbackTypes.Handle_Move:
+                case CommonTypes.MouseFeedbackTypes.Input:
                     handleType = CommonTypes.HandleTypes.HandleTypeMove;
                     break;
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKNone:
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKPointSelect:
+                case CommonTypes.MouseFeedbackTypes.None:
                     handleType = CommonTypes.HandleTypes.HandleTypeNone;
                     break;
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKRotate:
+                case CommonTypes.MouseFeedbackTypes.Handle_Rotate:
                     handleType = CommonTypes.HandleTypes.HandleTypeRotate;
                     break;
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKResizeBottomLeft:
+                case CommonTypes.MouseFeedbackTypes.Handle_ScaleLB:
                     handleType = CommonTypes.HandleTypes.HandleTypeResizebottomLeft;
                     break;
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKResizeTopRight:
+                case CommonTypes.MouseFeedbackTypes.Handle_ScaleRT:
                     handleType = CommonTypes.HandleTypes.HandleTypeResizeTopRight;
                     break;
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKResizeTopLeft:
+                case CommonTypes.MouseFeedbackTypes.Handle_ScaleLT:
                     handleType = CommonTypes.HandleTypes.HandleTypeResizeTopLeft;
                     break;
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKResizeBottomRight:
+                case CommonTypes.MouseFeedbackTypes.Handle_ScaleRB:
                     handleType = CommonTypes.HandleTypes.HandleTypeResizeBottomRight;
                     break;
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKVertResizeMiddleRight:
+                case CommonTypes.MouseFeedbackTypes.Handle_ScaleRC:
                     handleType = CommonTypes.HandleTypes.HandleTypeVertResizeMiddleRight;
                     break;
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKHorzResizeMiddleBottom:
+                case CommonTypes.MouseFeedbackTypes.Handle_ScaleCB:
                     handleType = CommonTypes.HandleTypes.HandleTypeHorzResizeMiddleBottom;
                     break;
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKHorzResizeMiddleTop:
+                case CommonTypes.MouseFeedbackTypes.Handle_ScaleCT:
                     handleType = CommonTypes.HandleTypes.HandleTypeHorzResizeMiddleTop;
                     break;
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKVertResizeMiddleLeft:
+                case CommonTypes.MouseFeedbackTypes.Handle_ScaleLC:
                     handleType = CommonTypes.HandleTypes.HandleTypeVertResizeMiddleLeft;
                     break;
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKVertResizeElement:
+                case CommonTypes.MouseFeedbackTypes.Handle_ScaleCC:
                     handleType = CommonTypes.HandleTypes.HandleTypeVertResizeElement;
                     break;
-                case CommonTypes.MouseFeedbackTypes.MOUSE_FBKHoverDown:
                 default:
                     string msg = "unexpected handle type received: " + MouseFeedBack.ToString( );
-                    DebugSupport.ResDebug.wPrintf( DebugSupport.RD.User, DebugSupport.RD.Error, msg + "\n" );
+                    DebugSupport.ResDebug.wPrintf( RD.User, RD.Error, msg + "\n" );
                     handleType = CommonTypes.HandleTypes.HandleTypeToBeDetected;
                     break;
             }
@@ -221,19 +219,19 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
             if (Key== Key.Up )
             {
-                dir = CommonTypes.MoveDirection.MOVE_DIRECTION_UP;
+                dir = CommonTypes.MoveDirection.Up;
             }
             else if (Key== Key.Down )
             {
-                dir = CommonTypes.MoveDirection.MOVE_DIRECTION_DOWN;
+                dir = CommonTypes.MoveDirection.Down;
             }
             else if (Key== Key.Left )
             {
-                dir = CommonTypes.MoveDirection.MOVE_DIRECTION_LEFT;
+                dir = CommonTypes.MoveDirection.Left;
             }
             else if (Key== Key.Right )
             {
-                dir = CommonTypes.MoveDirection.MOVE_DIRECTION_RIGHT;
+                dir = CommonTypes.MoveDirection.Right;
             }
 
             if ( dir != null )

@@ -11,17 +11,14 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.MediaManager;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
-using Braveren.NGStudio.EditorComponents.TitleEditorComponents.Properties;
 using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.ElromexTools;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
 using Braveren.TaltaNia.Commands;
 using Braveren.TaltaNia.Commands.Sequence;
-using Braveren.TaltaNia.Types;
 using ICommand = System.Windows.Input.ICommand;
 
 namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
@@ -310,10 +307,10 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
             // Simulate mode starts enabled. SetPlayerSimulateMode later switches between
             // eStickyForced and eEnabled.
-            Player.SimulateMode = eSimulateMode.eEnabled;
+            Player.SimulateMode = eSimulateMode.SM_Compile;
 
 			OutputSettings os = new OutputSettings();
-            os.eInterlace = VInterlace.ePFNoSeparation;	//default
+            os.eInterlace = VInterlace.Progressive;	//default
 			Player.OutputSettings = os;
 
             //used for dvd overlay
@@ -385,7 +382,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                     {
                         // With ePickedOut, SetSolo passes ID.InvalidId to the player as the video
                         // node. _soloFallbackID is kept only as the marker for the retry.
-                        SetSolo(_soloFallbackID, ID.InvalidId, SoloContextMode.ePickedOut);
+                        SetSolo(_soloFallbackID, ID.InvalidId, SoloContextMode.Solo);
                         _soloID = _soloFallbackID;
                         ReconnetPlayer();
                         return;
@@ -424,7 +421,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 				return false;
 
 			//Set invalid ID if ePickedOut
-			ID id = (mode == SoloContextMode.ePickedOut) ? ID.InvalidId : VideoNode;
+			ID id = (mode == SoloContextMode.Solo) ? ID.InvalidId : VideoNode;
 
 			return Player.SetSolo(id, AudioNode, mode, true);
 		}
@@ -460,7 +457,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 			if (Titler != null)
 			{
 				//First turn off the IMG
-				Titler.SetIMGMode(IMGMode.eOff);
+				Titler.SetIMGMode(IMGMode.Normal);
 
 				//Then close the interface.
 				//CloseTitlerInterface might raise an exception if the player can't find COM interface
@@ -493,7 +490,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
 		#region Player Service
 
-		private PlayerType _playerType = PlayerType.eIMG;
+		private PlayerType _playerType = PlayerType.Title;
 
 		public PlayerType PlayerType
 		{
@@ -664,7 +661,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             {
                 foreach (int layerId in SelectedLayers)
                 {
-                    if (GetObjectTypeFromId(layerId) == TitlerObjectTypes.eGroup) return false;
+                    if (GetObjectTypeFromId(layerId) == TitlerObjectTypes.Group) return false;
                 }
                 return true;
             }
@@ -719,7 +716,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 					return false;
 
 				//Must have atleast one group selected
-				if (Adapter.Titler.GetObjectType(o) == TitlerObjectTypes.eGroup)
+				if (Adapter.Titler.GetObjectType(o) == TitlerObjectTypes.Group)
 					result = true;
 			}
 
@@ -1018,7 +1015,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                 (Mode as TextMode).TextChanged();
 
             //Now delete the text from the inlay
-            Adapter.Titler.TextLayer_DeleteText(TextDeleteTypes.eSelectedCharacters);
+            Adapter.Titler.TextLayer_DeleteText(TextDeleteTypes.Selected);
 
             ClipboardEventArgs e = Parameter as ClipboardEventArgs;
             // A caller that passes ClipboardEventArgs gets the data in the event. Otherwise the
@@ -1234,11 +1231,11 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                 // With no selection, delete acts as backspace on the character before the cursor.
                 if (Adapter.Titler.TextLayer_GetSelectCount() > 0)
                 {
-                    Adapter.Titler.TextLayer_DeleteText(TextDeleteTypes.eSelectedCharacters);
+                    Adapter.Titler.TextLayer_DeleteText(TextDeleteTypes.Selected);
                 }
                 else
                 {
-                    Adapter.Titler.TextLayer_DeleteText(TextDeleteTypes.eBackSpace); //handle it as backspace
+                    Adapter.Titler.TextLayer_DeleteText(TextDeleteTypes.Left); //handle it as backspace
                 }
             }
         }
@@ -2047,13 +2044,13 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             // is at high display quality with low processing quality. Every other case gets high.
             if (runtime != null && resolutionX > 1280)
             {
-                if (runtime.DisplayQuality != RTDisplayQuality.eHigh || runtime.ProcessingQuality != RTProcessingQuality.eLow)
+                if (runtime.DisplayQuality != RTDisplayQuality.DQ_Full || runtime.ProcessingQuality != RTProcessingQuality.PQ_Low)
                 {
-                    Player.ForceDisplayQuality = RTDisplayQuality.eMedium;
+                    Player.ForceDisplayQuality = RTDisplayQuality.DQ_Auto;
                     return;
                 }
             }
-            Player.ForceDisplayQuality = RTDisplayQuality.eHigh;
+            Player.ForceDisplayQuality = RTDisplayQuality.DQ_Full;
         }
 
         public double FrameRate
@@ -2260,7 +2257,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
         _resolutionCommand = new ModelCommand(ExecuteResolution);
 		
 		// The model starts in selection mode at the origin, with no object (-1).
-		Mode = new SelectionMode(this, new Point(0, 0), -1, MouseFeedbackTypes.eNone);
+		Mode = new SelectionMode(this, new Point(0, 0), -1, MouseFeedbackTypes.None);
 
 		ISettings settings = PublicInterface.Get<ISettings>();
 		if (settings != null)
@@ -2459,12 +2456,12 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 			switch(title.type)
 			{
 					//New title
-				case TitlerNotificationTypes.eTitleChanged:
+				case TitlerNotificationTypes.SceneChange:
 					InitializeModel();
 					break;
 
 					//Selection Changed
-				case TitlerNotificationTypes.eObjectSelected:
+				case TitlerNotificationTypes.SelectSet:
 					if (IsObjectLayerType(title.ObjectId1))
 					{
 						selectedLayersChanged = true;
@@ -2472,7 +2469,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 					}
 					break;
 	
-				case TitlerNotificationTypes.eObjectChanged:
+				case TitlerNotificationTypes.ParameterChange:
 					// Changes tagged "input" update the text-mode check but not the selected-layer
 					// list.
 					if (title.Parameter != "input")
@@ -2481,35 +2478,32 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 					break;
 
 					//Layer deleted
-				case TitlerNotificationTypes.eObjectDeleted:
+				case TitlerNotificationTypes.ObjectDeleted:
 					if (IsObjectLayerType(title.ObjectId1))
 						topLevelLayerChanged = true;
 					break;
 	
 					//Layers changed
-				case TitlerNotificationTypes.eObjectLayersChanged:
+				case TitlerNotificationTypes.ConnectionChanged:
 					if (title.Parameter == "layers")
 						topLevelLayerChanged = true;
 
 					break;
 	
 					//Object Created
-				case TitlerNotificationTypes.eObjectCreated:
+				case TitlerNotificationTypes.ObjectsCreated:
 					topLevelLayerChanged = true;
 					break;
 
-				case TitlerNotificationTypes.eSafeArea:
+				case TitlerNotificationTypes.ShowSafeAreas:
 					//Update the button
 					IsSafeAreaShown = (title.ObjectId1 == 0) ? false : true;
 					break;
 	
 				//Don't Handle
-				case TitlerNotificationTypes.eNoneTitlerChange:
-				case TitlerNotificationTypes.eParentChanged:
-				case TitlerNotificationTypes.eTopLayerLocationChanged:
-				case TitlerNotificationTypes.eTopLayerAddedDeleted:
-				case TitlerNotificationTypes.eTitlerObjectsChanged:
-				case TitlerNotificationTypes.eNaturalPosition:
+				case TitlerNotificationTypes.Unknown:
+				case TitlerNotificationTypes.ConnectionMoved:
+				case TitlerNotificationTypes.NaturalPosition:
 					break;
 			}
 		}
@@ -2543,7 +2537,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             if (Mode is TextMode && text == -1)
             {
                 ExitMode();
-                Mode = new SelectionMode(this, _lastNormPoint, -1, MouseFeedbackTypes.eNone);
+                Mode = new SelectionMode(this, _lastNormPoint, -1, MouseFeedbackTypes.None);
             }              
         }
         else
@@ -2562,7 +2556,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 		if (!(Mode is TextMode) || (Mode is TextMode && text != Mode.ID))
 		{
 			ExitMode();
-			Mode = new TextMode(this, _lastNormPoint, text, MouseFeedbackTypes.eIbeam, true);
+			Mode = new TextMode(this, _lastNormPoint, text, MouseFeedbackTypes.Input, true);
 			InlayHasKeyboardFocus = true;
 		}
 	}
@@ -2583,7 +2577,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
 		//Set the mode to normal
 		ExitMode();
-		Mode = new SelectionMode(this, _lastNormPoint, -1, MouseFeedbackTypes.eNone);
+		Mode = new SelectionMode(this, _lastNormPoint, -1, MouseFeedbackTypes.None);
 	}
 	#endregion Reset Model
 	
@@ -2612,10 +2606,10 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 			// set up first TextMode
 			foreach (int id in TopLevelLayers)
 			{
-				if (Adapter.Titler.GetObjectType(id) == TitlerObjectTypes.eText)
+				if (Adapter.Titler.GetObjectType(id) == TitlerObjectTypes.Text)
 				{
 					ExitMode();
-					Mode = new TextMode(this, new Point(0, 0), id, MouseFeedbackTypes.eIbeam, true);
+					Mode = new TextMode(this, new Point(0, 0), id, MouseFeedbackTypes.Input, true);
 					InlayHasKeyboardFocus = true;
 					break;
 				}
@@ -2631,11 +2625,11 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 				ExitMode();
 				if (text != -1)
 				{
-					Mode = new TextMode(this, _lastNormPoint, text, MouseFeedbackTypes.eIbeam, true);
+					Mode = new TextMode(this, _lastNormPoint, text, MouseFeedbackTypes.Input, true);
 					InlayHasKeyboardFocus = true;
 				}
 				else
-					Mode = new SelectionMode(this, _lastNormPoint, -1, MouseFeedbackTypes.eNone);
+					Mode = new SelectionMode(this, _lastNormPoint, -1, MouseFeedbackTypes.None);
 			}
 		}
         IsSafeAreaShown = Adapter.Titler.AreSafeAreasShown();
@@ -2664,8 +2658,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
 		//If the change type is saved don't update the timecodes
 		//This is because we keep the timecodes unselected
-	    if ( changedArgs.ChangeType == DocumentChangeType.eSave ||
-			 changedArgs.ChangeType == DocumentChangeType.eFileName )
+	    if ( changedArgs.ChangeType == DocumentChangeType.Metadata )
 			return;
 
 		//Update the DB Records
@@ -2680,7 +2673,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
             if(Adapter != null)
 			    foreach(ObjectChangedInfo i in OCI)
-			        if (i.ChangeType == ObjectChangeType.eModified && i.ObjectId == Adapter.SourceID)
+			        if (i.ChangeType == ObjectChangeType.Modified && i.ObjectId == Adapter.SourceID)
                     {
                         OnGetVideoFormat();
                         break;
@@ -2715,7 +2708,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             Adapter.Titler.SetRenderNaturalPosition(true, true);
         }
         
-        _lastNormPoint = NormalizeXY(Position, NormalizeTypes.screen);
+        _lastNormPoint = NormalizeXY(Position, NormalizeTypes.scale);
 
         // Offsets 0,0 ask for the feedback exactly at the click point. The feedback type chooses
         // the new mode below.
@@ -2737,32 +2730,30 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 			switch (feedBack)
 			{
 				//Handle Mode
-				case MouseFeedbackTypes.eResizeTopLeft:
-				case MouseFeedbackTypes.eResizeTop:
-				case MouseFeedbackTypes.eResizeTopRight:
-				case MouseFeedbackTypes.eResizeRight:
-				case MouseFeedbackTypes.eResizeBottomRight:
-				case MouseFeedbackTypes.eResizeBottom:
-				case MouseFeedbackTypes.eResizeBottomLeft:
-				case MouseFeedbackTypes.eResizeLeft:
-				case MouseFeedbackTypes.eResizeHorizontal:
-				case MouseFeedbackTypes.eResizeVertical:
-				case MouseFeedbackTypes.eResize:
+				case MouseFeedbackTypes.Handle_ScaleLT:
+				case MouseFeedbackTypes.Handle_ScaleCT:
+				case MouseFeedbackTypes.Handle_ScaleRT:
+				case MouseFeedbackTypes.Handle_ScaleRC:
+				case MouseFeedbackTypes.Handle_ScaleRB:
+				case MouseFeedbackTypes.Handle_ScaleCB:
+				case MouseFeedbackTypes.Handle_ScaleLB:
+				case MouseFeedbackTypes.Handle_ScaleLC:
+				case MouseFeedbackTypes.Handle_ScaleCC:
 					Mode = new HandleMode(this, false, AltAdjustMode, _lastNormPoint, id, feedBack);
 					break;
 				// Rotation feedback creates HandleMode with the rotate flag true. Resize feedback
 				// uses false.
-				case MouseFeedbackTypes.eRotate:
-				case MouseFeedbackTypes.eRotateFree:
+				case MouseFeedbackTypes.Handle_Rotate:
+				case MouseFeedbackTypes.Handle_MovePivot:
 					Mode = new HandleMode(this, true, AltAdjustMode, _lastNormPoint, id, feedBack);
 					break;
 
 				//Text Mode
-				case MouseFeedbackTypes.eIbeam:
+				case MouseFeedbackTypes.Input:
 					Mode = new TextMode(this, _lastNormPoint, id, feedBack, false);
 					break;
 
-				case MouseFeedbackTypes.eNone:
+				case MouseFeedbackTypes.None:
 					Mode = new SelectionMode(this, _lastNormPoint, id, feedBack);
 					break;
 
@@ -2772,7 +2763,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 					// mouse-down always has a mode to go to.
 					string description = "TitlePlayerModel::MouseMove - unsupported mouse feed back type encountered: " + feedBack.ToString();
 					ResDebug.wPrintf(RD.User, RD.Error, description + "\n");
-					Mode = new SelectionMode(this, _lastNormPoint, id, MouseFeedbackTypes.eNone);
+					Mode = new SelectionMode(this, _lastNormPoint, id, MouseFeedbackTypes.None);
 					break;
 			}
 		}
@@ -2788,7 +2779,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 	{
 		// The raw point is stored before the adapter check, so _lastNormPoint follows the cursor
 		// even while no title is loaded.
-		_lastNormPoint = NormalizeXY(Position, NormalizeTypes.screen);
+		_lastNormPoint = NormalizeXY(Position, NormalizeTypes.scale);
 
 		//NOTE: We must pass on the mouse move event for regions that do not exist - since they may have an object in the way (due to regions perimeters)
 		if (Adapter == null && Mode != null)
@@ -2804,7 +2795,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
     public virtual void MouseButtonUpCommand(Point Position)
 	{
-		_lastNormPoint = NormalizeXY(Position, NormalizeTypes.screen);
+		_lastNormPoint = NormalizeXY(Position, NormalizeTypes.scale);
 
 		//NOTE: We must pass on the mouse up event for regions that do not exist - since they may have an object in the way (due to regions perimeters)
         if (Adapter == null && Mode != null)
@@ -2893,7 +2884,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
         if (Adapter == null)
             return -1;
 
-        Point p = NormalizeXY(Position, NormalizeTypes.screen);
+        Point p = NormalizeXY(Position, NormalizeTypes.scale);
 
         int ObjectID = Adapter.Titler.GetObject(p.X, p.Y);
 
@@ -2903,7 +2894,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 	public TitlerObjectTypes GetObjectTypeFromId(int ID)
 	{
 		if (ID == -1 || Adapter == null)
-			return TitlerObjectTypes.eError;
+			return TitlerObjectTypes.Unknown;
 
 		return Adapter.Titler.GetObjectType(ID);
 	}
@@ -2933,7 +2924,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             if (Adapter == null)
                 return false; 
 
-            if (Adapter.Titler.GetObjectType(LayerID) == TitlerObjectTypes.eText )
+            if (Adapter.Titler.GetObjectType(LayerID) == TitlerObjectTypes.Text )
                 return false;   
         }
         return true; 
@@ -2942,7 +2933,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 	//The layer types that we can add motion to
 	public bool DoesTypeAcceptMotion(TitlerObjectTypes type)
 	{
-		if (type == TitlerObjectTypes.eGroup || type == TitlerObjectTypes.eShape || type == TitlerObjectTypes.eMedia || type == TitlerObjectTypes.eText )
+		if (type == TitlerObjectTypes.Group || type == TitlerObjectTypes.Shape || type == TitlerObjectTypes.Media || type == TitlerObjectTypes.Text )
 			return true;
 		return false;
 	}
@@ -3044,7 +3035,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                         string preFullPath = "Unknown";
 
                         //The DbRecord passed has it's super record as the video record
-                        if (DbRecord is DbSubRecord && (DbRecord.StatusFlags & ((uint)DbRecordStatusFlags.SubElement)) == (uint)DbRecordStatusFlags.SubElement)
+                        if (DbRecord is DbSubRecord && (DbRecord.StatusFlags & (DbRecordStatusFlags.Scene)) == DbRecordStatusFlags.Scene)
                         {
                             DbSubRecord dbSubRecord = (DbSubRecord)DbRecord;
                             uint[] subIdPaths = new uint[dbSubRecord.SubIdPath.Length];
@@ -3094,7 +3085,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             }
         
 			//OR create a new shape layer with media
-		 	if(( VideoReqIndex != -1 || PictureReqIndex !=-1) && InlayObjectTypeDroppedOn == TitlerObjectTypes.eError)
+		 	if(( VideoReqIndex != -1 || PictureReqIndex !=-1) && InlayObjectTypeDroppedOn == TitlerObjectTypes.Unknown)
 			{
 				AddShapeLayerWithMediaCommand(DbObjectsDropped, Pos);
 				return true;
@@ -3153,17 +3144,17 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
         // both settings.
         if (simulate)
         {
-            if(Player.SeekMonitor != eSeekMonitor.eDisabled)
-                Player.SeekMonitor = eSeekMonitor.eDisabled;
-            if (Player.SimulateMode != eSimulateMode.eStickyForced)
+            if(Player.SeekMonitor != eSeekMonitor.SM_NoSeek)
+                Player.SeekMonitor = eSeekMonitor.SM_NoSeek;
+            if (Player.SimulateMode != eSimulateMode.SM_ReSeekOnly)
             {
-                Player.SimulateMode = eSimulateMode.eStickyForced;
+                Player.SimulateMode = eSimulateMode.SM_ReSeekOnly;
             } 
         }
         else
         {
-            Player.SeekMonitor = eSeekMonitor.eEnabled ;
-            Player.SimulateMode = eSimulateMode.eEnabled;
+            Player.SeekMonitor = eSeekMonitor.SM_Default ;
+            Player.SimulateMode = eSimulateMode.SM_Compile;
         }
     }
 
@@ -3385,7 +3376,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                     SceneInsertInfo SceneInsertInfo = null;
                     
                     //record could be a sub record of a video type
-                    if ((dbSubRecord!=null)&&((dbSubRecord.StatusFlags & ((uint)DbRecordStatusFlags.SubElement)) == (uint)DbRecordStatusFlags.SubElement))
+                    if ((dbSubRecord!=null)&&((dbSubRecord.StatusFlags & (DbRecordStatusFlags.Scene)) == DbRecordStatusFlags.Scene))
 				    {
 						uint[] subIdPaths = new uint[dbSubRecord.SubIdPath.Length];
 
@@ -3414,7 +3405,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 			}
 
 			//Add the final params
-			CreateMediaLayerCommand.ShapeType = ShapeTypes.eMediaShape;
+			CreateMediaLayerCommand.ShapeType = ShapeTypes.Rectangle;
 			CreateMediaLayerCommand.LayerName = StringTranslator.GetString("Titler.ShapeLayer");
 
 			CreateMediaLayerCommand.PositionX = worldPos.X;

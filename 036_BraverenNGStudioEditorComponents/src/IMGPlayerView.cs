@@ -48,7 +48,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             {
                 if (_model != null)
                 {
-                    PinnacleServices.VideoFormat val = MovieEditorComponents.ResolutionControlDialog.RunDialog(_model.VideoFormat, Model);
+                    Braveren.TaltaNia.VideoFormat val = MovieEditorComponents.ResolutionControlDialog.RunDialog(_model.VideoFormat, Model);
                     _model.UpdateVideoFormatCommand(val);
                 }
             }

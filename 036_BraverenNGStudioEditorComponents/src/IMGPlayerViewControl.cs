@@ -130,7 +130,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             Style dropStyle = this.FindResource("TitlePlayerDropFeedbackControl") as Style;
             if (dropStyle != null)
                 _dropManager.DropFeedBackStyle = dropStyle;
-            _dropManager.AllowDropFlags = DropFlags.MediaBinItems;
+            _dropManager.AllowDropFlags = DropFlags.OntoRoot;
             _dropManager.CanDrop += OnCanDrop;
             // Handling repeated CanDrop lets the allowed effect change as the pointer moves over
             // the inlay.

@@ -58,7 +58,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 		/// Restarts the delay on each call, so repeated calls postpone the tip rather than stacking
 		/// opens.
 		/// </summary>
-		public void ShowToolTip(object TTContent, object TTCaption)
+		public void ShowToolTip(object TTContent, object TTCaption = null)
 		{
 			HideToolTip();
 

@@ -179,7 +179,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             _isLoaded = true;
 
             _dropManager = new DropManager(this);
-            _dropManager.AllowDropFlags = DropFlags.MediaBinItems;
+            _dropManager.AllowDropFlags = DropFlags.OntoRoot;
             _dropManager.CanDrop += OnCanDrop;
             _dropManager.Dropped += OnDropped;
         }

@@ -118,9 +118,9 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
             _isLoaded = true;
 
-            treeView.AllowDragFlags = DragFlags.Self | DragFlags.Contents;
-            treeView.AllowDropFlags = DropFlags.DropOnto | DropFlags.DropAbove | DropFlags.DropBelow;
-            treeView.ControlDropFlags = ControlDropFlags.Copy;
+            treeView.AllowDragFlags = DragFlags.RepositionSelf | DragFlags.Enable;
+            treeView.AllowDropFlags = DropFlags.OntoChild | DropFlags.AboveChild | DropFlags.BelowChild;
+            treeView.ControlDropFlags = ControlDropFlags.ControlKey;
             treeView.BesideChildMargin = 5;
             treeView.DragDataFormat = DragDropFormats.IMGObjectList;
             treeView.BeginDrag += new DraggingEventHandler( OnLayerListBeginDrag );
@@ -128,9 +128,9 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             treeView.Dropped += new DroppedEventHandler( OnLayerListDropped );
             treeView.CanDrop += new CanDropEventHandler( OnLayerListCanDrop );
 
-            TimelineTreeView.AllowDragFlags = DragFlags.Contents;
-            TimelineTreeView.AllowDropFlags = DropFlags.DropOnto;
-            TimelineTreeView.ControlDropFlags = ControlDropFlags.Copy;
+            TimelineTreeView.AllowDragFlags = DragFlags.Enable;
+            TimelineTreeView.AllowDropFlags = DropFlags.OntoChild;
+            TimelineTreeView.ControlDropFlags = ControlDropFlags.ControlKey;
             TimelineTreeView.CanDrop += new CanDropEventHandler( OnTimelineCanDrop );
             TimelineTreeView.Dropped += new DroppedEventHandler( OnTimelineDropped );
 
@@ -318,19 +318,19 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                 {
                     if (dbObj.Record.AssetType == _titleLookAssetType || dbObj.Record.AssetType == _titleMotionAssetType)
                     {
-                        treeView.AllowDropFlags = DropFlags.DropOnto;
+                        treeView.AllowDropFlags = DropFlags.OntoChild;
                         return;
                     }
                     else if (dbObj.Record.AssetType == _pictureAssetType || dbObj.Record.AssetType == _videoAssetType || dbObj.Record.AssetType == _menuButtonAssetType)
                     {
-                        treeView.AllowDropFlags = DropFlags.DropOnto | DropFlags.DropAbove | DropFlags.DropBelow;
+                        treeView.AllowDropFlags = DropFlags.OntoChild | DropFlags.AboveChild | DropFlags.BelowChild;
                         return;
                     }
                 }
             }
             else if (e.Data.GetDataPresent( DragDropFormats.IMGObjectList ))
             {
-                treeView.AllowDropFlags = DropFlags.DropOnto | DropFlags.DropAbove | DropFlags.DropBelow;
+                treeView.AllowDropFlags = DropFlags.OntoChild | DropFlags.AboveChild | DropFlags.BelowChild;
             }
         }
 
@@ -438,13 +438,13 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
             switch (DropLocation)
             {
-                case DropFlags.DropOnto :
+                case DropFlags.OntoChild :
                     location = AddLayerLocation.Onto;
                     break;
-                case DropFlags.DropAbove :
+                case DropFlags.AboveChild :
                     location = AddLayerLocation.Above;
                     break;
-                case DropFlags.DropBelow :
+                case DropFlags.BelowChild :
                     location = AddLayerLocation.Below;
                     break;
             }
@@ -606,15 +606,15 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             // adjacent select box.
             DependencyObject element = null;
 
-            if ( nav == SelectionAdornerNavigationPoint.FocusDown )
+            if ( nav == SelectionAdornerNavigationPoint.Down )
             {
                 element = originElement.PredictFocus( FocusNavigationDirection.Down );
             }
-            else if ( nav == SelectionAdornerNavigationPoint.FocusUp )
+            else if ( nav == SelectionAdornerNavigationPoint.Up )
             {
                 element = originElement.PredictFocus( FocusNavigationDirection.Up );
             }
-            else if ( nav == SelectionAdornerNavigationPoint.NavigateFirstItem )
+            else if ( nav == SelectionAdornerNavigationPoint.First )
             {
                 // "First" and "last" refer to top-level items only.
                 if ( treeView != null && treeView.Items.Count > 0 )
@@ -622,7 +622,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                     element = TryGetFromTreeView( treeView.Items[ 0 ] );
                 }
             }
-            else if ( nav == SelectionAdornerNavigationPoint.NavigateLastItem )
+            else if ( nav == SelectionAdornerNavigationPoint.Last )
             {
                 if ( treeView != null && treeView.Items.Count > 0 )
                 {

@@ -653,7 +653,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             {
                 switch (changedInfo.type)
                 {
-                    case TitlerNotificationTypes.TitleChanged:
+                    case TitlerNotificationTypes.SceneChange:
                         DetailsChanged = true;
                         break;
 
@@ -662,8 +662,8 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                         DetailsChanged = true;
                         break;
 
-                    case TitlerNotificationTypes.ObjectDeleteComplete:
-                    case TitlerNotificationTypes.ObjectInsertComplete:
+                    case TitlerNotificationTypes.ConnectionRemoved:
+                    case TitlerNotificationTypes.ObjectAdded:
                         if (changedInfo.Parameter != "input")
                         {
                             DetailsChanged = true;
@@ -678,11 +678,11 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                         UpdateDetailOrder(changedInfo.ObjectId1, changedInfo.ObjectId2, changedInfo.ObjectId3);
                         break;
 
-                    case TitlerNotificationTypes.ObjectVisibilityChanged:
+                    case TitlerNotificationTypes.ObjectsVisibleChange:
                         UpdateDetailVisibility(changedInfo.ObjectId1);
                         break;
 
-                    case TitlerNotificationTypes.ObjectParameterChanged:
+                    case TitlerNotificationTypes.ParameterChange:
                         // Only the "Name" and "Fill" parameters are mirrored. Other parameter
                         // changes are ignored here.
                         if (changedInfo.Parameter == "Name")
@@ -729,7 +729,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             
             // exclude change types we don't care about
             if (changedArgs.ChangeType == DocumentChangeType.ClipAssetListAttached
-                || changedArgs.ChangeType == DocumentChangeType.Closing
+                || changedArgs.ChangeType == DocumentChangeType.Close
                 || changedArgs.ChangeType == DocumentChangeType.ClipAssetDestroyed)
             {
                 return;
@@ -779,7 +779,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                                 {
                                     // remove nd insert to replace bound object
                                     singleViewDetail.PropertyBag.RemoveAtProperty(propertyIndex);
-                                    singleViewDetail.PropertyBag.InsertProperty(clipProp, propertyIndex);
+                                    singleViewDetail.PropertyBag.InsertProperty(propertyIndex, clipProp);
                                     // Leaves the property loop right after the bag is modified,
                                     // because enumerating a modified bag would fail. The outer
                                     // loops then stop too, so at most one clip is replaced per
@@ -890,7 +890,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             {
                 LookName = GetObjectName(ObjectID);
             }
-            else if ((Adapter != null) && (Adapter.Titler.GetObjectType(ObjectID) == TitlerObjectTypes.TT_OBJ_LOOK))
+            else if ((Adapter != null) && (Adapter.Titler.GetObjectType(ObjectID) == TitlerObjectTypes.Detail))
             //Update Look Detail (Detail rename)      		
             {
                 Detail detail = FindDetail(ObjectID);
@@ -977,7 +977,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
         private void UpdateDetailVisibility(int ID)
         {
-            if ((Adapter != null) && (Adapter.Titler.GetObjectType(ID) == TitlerObjectTypes.TT_OBJ_LOOK))
+            if ((Adapter != null) && (Adapter.Titler.GetObjectType(ID) == TitlerObjectTypes.Detail))
             {
                 Detail detail = FindDetail(ID);
                 if (detail != null)
@@ -1034,15 +1034,15 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
             if (newDetail.Name.IndexOf("Face", StringComparison.InvariantCultureIgnoreCase) >= 0)
             {
-                model.DetailType = DetailTypes.FACE;
+                model.DetailType = DetailTypes.Face;
             }
             if (newDetail.Name.IndexOf("Edge", StringComparison.InvariantCultureIgnoreCase) >= 0)
             {
-                model.DetailType = DetailTypes.EDGE;
+                model.DetailType = DetailTypes.Edge;
             }
             if (newDetail.Name.IndexOf("Shadow", StringComparison.InvariantCultureIgnoreCase) >= 0)
             {
-                model.DetailType = DetailTypes.SHADOW;
+                model.DetailType = DetailTypes.Shadow;
             }
 
             // -1 means insert at the front. When the insert-after detail is unknown, IndexOf
@@ -1116,7 +1116,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             for (uint i = 0; i < count; i++)
             {
                 int ObjectID = Adapter.Titler.GetSelectedObject(i);
-                if (Adapter.Titler.GetObjectType(ObjectID) == TitlerObjectTypes.TT_OBJ_GROUP)
+                if (Adapter.Titler.GetObjectType(ObjectID) == TitlerObjectTypes.Group)
                 {
                     return true;
                 }
@@ -1197,15 +1197,15 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                 model.DisplayName = TranslateDetailname(parameter.Name);
                 if (model.Name.IndexOf("Face", StringComparison.InvariantCultureIgnoreCase) >= 0)
                 {
-                    model.DetailType = DetailTypes.FACE;
+                    model.DetailType = DetailTypes.Face;
                 }
                 if (model.Name.IndexOf("Edge", StringComparison.InvariantCultureIgnoreCase) >= 0)
                 {
-                    model.DetailType = DetailTypes.EDGE;
+                    model.DetailType = DetailTypes.Edge;
                 }
                 if (model.Name.IndexOf("Shadow", StringComparison.InvariantCultureIgnoreCase) >= 0)
                 {
-                    model.DetailType = DetailTypes.SHADOW;
+                    model.DetailType = DetailTypes.Shadow;
                 }
                 model.IsExpanded = parameter.IsExpanded;
                 model.CanDelete = true;
@@ -1284,7 +1284,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
             foreach (var parameterValue in DetailParametersValues)
             {
-                if (parameterValue.Type == ParameterTypes.PARAMETER_TYPE_COLOR)
+                if (parameterValue.Type == ParameterTypes.SolidColorBrush)
                 {
                     if (ignoreFill)
                     {
@@ -1300,7 +1300,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                     ValuePropertyBase newProperty = new ValuePropertyFillColor(DetailID.ToString(), _fillString, DetailID.ToString(), colors, true, true, false, enableMediaDrop, "InspectorItemFillColor", OnFillColorChangeEvent);
                     lookDetailValueProperties.Add(newProperty);
                 }
-                else if ((parameterValue.Type == ParameterTypes.PARAMETER_TYPE_IMAGE) || (parameterValue.Type == ParameterTypes.PARAMETER_TYPE_CLIP34))
+                else if ((parameterValue.Type == ParameterTypes.Image) || (parameterValue.Type == ParameterTypes.Video))
                 {
                     if (ignoreFill)
                     {
@@ -1329,7 +1329,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                         lookDetailValueProperties.Add(fillSpread);
                     }
                 }
-                else if (parameterValue.Type == ParameterTypes.PARAMETER_TYPE_GRADIENT)
+                else if (parameterValue.Type == ParameterTypes.LinearGradientBrush)
                 {
                     if (ignoreFill)
                     {
@@ -1351,7 +1351,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                         lookDetailValueProperties.Add(fillSpread);
                     }
                 }
-                else if (parameterValue.Type == ParameterTypes.PARAMETER_TYPE_FLOAT)
+                else if (parameterValue.Type == ParameterTypes.Double)
                 {
                     var detailValue = parameterValue as IDoubleParameterValue;
                     if (detailValue == null)
@@ -1397,7 +1397,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                 {
                     return false;
                 }
-                System.Xml.XmlDocument xmlDocument = propertyRequest.GetFullPropertyXML(SourceCategories.ESourceCategoryAspect);
+                System.Xml.XmlDocument xmlDocument = propertyRequest.GetFullPropertyXML(SourceCategories.Video);
                 if (xmlDocument == null)
                 {
                     return false;
@@ -1608,7 +1608,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                 }
             }
             // default
-            return FillSpreadTypes.FST_NotApplicable;
+            return FillSpreadTypes.None;
         }
 
         /// <summary>
@@ -1739,7 +1739,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                 RecordInsertInfo recordInfo = null;
                 SceneInsertInfo sceneInfo = null;
                 
-                if (record is DbSubRecord && ((record.StatusFlags & DbStatusFlags.DbRec_Leaf) == DbStatusFlags.DbRec_Leaf))
+                if (record is DbSubRecord && ((record.StatusFlags & DbRecordStatusFlags.Scene) == DbRecordStatusFlags.Scene))
                 {
                     DbSubRecord subRecord = (DbSubRecord)record;
                     uint[] subIdPath = new uint[subRecord.SubIdPath.Length];
@@ -1848,7 +1848,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             for (uint index = 0; index < Adapter.Titler.GetSelectedObjectCount(); ++index)
             {
                 int ObjectID = Adapter.Titler.GetSelectedObject(index);
-                if (Adapter.Titler.GetObjectType(ObjectID) == TitlerObjectTypes.TT_OBJ_TEXT)
+                if (Adapter.Titler.GetObjectType(ObjectID) == TitlerObjectTypes.Text)
                 {
                     return true;
                 }

@@ -130,7 +130,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                 //
 
                 // This is an After drop.  Let the effect happen when it's moving after the dropped target index
-                if (e.DropFlags == DropInsertPosition.AfterDraggedIndex)
+                if (e.DropFlags == DropFlags.BelowChild)
                 {
                     // For example, dragging index 3 and dropping after index 2 or 3 would leave it
                     // in place, so only targets above 3 or below 2 get an effect.
@@ -138,7 +138,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                         dropEffects = DragDropEffects.All;
                 }
                     // This is a Before drop.  We want to let the effect when it's moving before the dropped target index
-                else if (e.DropFlags == DropInsertPosition.BeforeDraggedIndex)
+                else if (e.DropFlags == DropFlags.AboveChild)
                 {
                     // For example, dragging index 3 and dropping before index 3 or 4 would leave
                     // it in place, so only targets above 4 or below 3 get an effect.
@@ -171,12 +171,12 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                     index--; // Compensate for full rejigging of indices
 
                 // This is a Before drop 
-                if (e.DropFlags == DropInsertPosition.BeforeDraggedIndex)
+                if (e.DropFlags == DropFlags.AboveChild)
                 {
                     _lookModel.MoveDetailsCommand(draggedIndex, index, false);
                 }
                     // This is an After drop 
-                else if (e.DropFlags == DropInsertPosition.AfterDraggedIndex)
+                else if (e.DropFlags == DropFlags.BelowChild)
                 {
                     _lookModel.MoveDetailsCommand(draggedIndex, index, true);
                 }

@@ -6,6 +6,7 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.TaltaNia;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 {
@@ -348,19 +349,18 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 				{
 					// A time change drops the tracked object first, so the refresh always counts
 					// as a new object and hides any open colour picker.
-					case TitlerNotificationTypes.TitleTime:
+					case TitlerNotificationTypes.ObjectTime:
 					{
 						CurrentObjectID = -1;
 						shouldUpdate = true;
 						break;
 					}
-					case TitlerNotificationTypes.ObjectChanged:
-					case TitlerNotificationTypes.ObjectModifyComplete:
+					case TitlerNotificationTypes.ParameterChange:
 					{
 						shouldUpdate = true;
 						break;
 					}
-					case TitlerNotificationTypes.ObjectSelected:
+					case TitlerNotificationTypes.SelectSet:
 					{
 						// Selection has changed
 						shouldUpdate = true;
@@ -372,7 +372,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 						shouldUpdate = true;
 						break;
 					}
-					case TitlerNotificationTypes.ObjectRemoved:
+					case TitlerNotificationTypes.ObjectDeleted:
 					{
 						// Object removed from the document
 						shouldUpdate = true;
@@ -384,17 +384,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 						shouldUpdate = true;
 						break;
 					}
-					case TitlerNotificationTypes.ModelReset:
-					{
-						break;
-					}
-					case TitlerNotificationTypes.ObjectIDChanged:
-					{
-						break;
-					}
-					case TitlerNotificationTypes.KeyChanged:
-					case TitlerNotificationTypes.DocumentTagsChanged:
-					case TitlerNotificationTypes.TrackingChange:
+					case TitlerNotificationTypes.SceneChange:
 					{
 						break;
 					}
@@ -635,7 +625,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 			// only when the object is not a button.
 			if (IsDVDButton)
 			{
-				if (ButtonType == DVDButtonType.Static)
+				if (ButtonType == DVDButtonType.None)
 				{
 					ButtonType = DVDButtonType.Normal;
 				}

@@ -88,7 +88,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
             MouseFeedbackTypes feedType = ModeManager.Adapter.Titler.GetMouseFeedbackType(left, top, width, height);
 
-            if (feedType != MouseFeedbackTypes.mfbNone) // selection rect area intersected an object somewhere => a select rectangle is drawn
+            if (feedType != MouseFeedbackTypes.None) // selection rect area intersected an object somewhere => a select rectangle is drawn
             {
                 // create select command
                 ISelectRegionTitleCommand cmd = ModeManager.CreateTitleCommand<ISelectRegionTitleCommand>();
@@ -136,19 +136,19 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
             if (Key == Key.Up)
             {
-                dir = MoveDirection.MOVE_UP;
+                dir = MoveDirection.Up;
             }
             else if (Key == Key.Down)
             {
-                dir = MoveDirection.MOVE_DOWN;
+                dir = MoveDirection.Down;
             }
             else if (Key == Key.Left)
             {
-                dir = MoveDirection.MOVE_LEFT;
+                dir = MoveDirection.Left;
             }
             else if (Key == Key.Right)
             {
-                dir = MoveDirection.MOVE_RIGHT;
+                dir = MoveDirection.Right;
             }
 
             // Any key other than the four arrows leaves dir null and creates no command.

@@ -2,13 +2,11 @@ using System.ComponentModel;
 using System.Windows.Input;
 
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.Editor.AdapterModel;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.Main;
 
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.TaltaNia.Editor.Adapter;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 {
@@ -187,12 +185,12 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 				switch (value.type)
 				{
 					// Text Depth changed notifications
-					case TitlerNotificationTypes.TitlerNotificationTextDepthChanged:
+					case TitlerNotificationTypes.TextDepthChanged:
 						{
 							UpdateDepthVisibility();
 						}
 						break;
-					case TitlerNotificationTypes.TitlerNotificationTextLayerPropertiesChanged:
+					case TitlerNotificationTypes.ParameterChange:
 						{
 							// The value is cleared before recomputing, so it stays false when the
 							// adapter or titler is null.

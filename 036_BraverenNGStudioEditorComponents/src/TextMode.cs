@@ -105,7 +105,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
             if (shiftcmd == null) return;
             shiftcmd.DoSelect = isExtending;
-            shiftcmd.CursorMoveType = CursorMoveTypes.curMOVE_TO_MOUSE;
+            shiftcmd.CursorMoveType = CursorMoveTypes.MousePosition;
             ModeManager.CommandSequence.Execute(shiftcmd);
             return;
          }
@@ -134,7 +134,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
          }
 
          // normal mode here, select an object
-         if (id != -1 && ModeManager.Adapter.Titler.GetObjectType(id) == TitlerObjectTypes.totTEXTLAYER && !isExtending)
+         if (id != -1 && ModeManager.Adapter.Titler.GetObjectType(id) == TitlerObjectTypes.Text && !isExtending)
          {
             GotoEditMode(id);
          }
@@ -166,7 +166,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
             MouseFeedbackTypes feedType = ModeManager.Adapter.Titler.GetMouseFeedbackType(_mouseDown.X, _mouseDown.Y, width, height);
 
-            if (feedType == MouseFeedbackTypes.mfbTextNavigation)
+            if (feedType == MouseFeedbackTypes.Input)
             {
                int count = ModeManager.Adapter.Titler.GetInputCount();
                int start = ModeManager.Adapter.Titler.GetInputStart();
@@ -274,38 +274,38 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                   switch (Key)
                   {
                      case Key.Up:
-                        cmd.CursorMoveType = CursorMoveTypes.curMOVE_UP;
+                        cmd.CursorMoveType = CursorMoveTypes.UpLine;
                         break;
                      case Key.Down:
-                        cmd.CursorMoveType = CursorMoveTypes.curMOVE_DOWN;
+                        cmd.CursorMoveType = CursorMoveTypes.DownLine;
                         break;
                      case Key.Left:
                         if (moveWord)
                         {
-                           cmd.CursorMoveType = CursorMoveTypes.curMOVE_LEFTWORD;
+                           cmd.CursorMoveType = CursorMoveTypes.LeftWord;
                         }
                         else
                         {
-                           cmd.CursorMoveType = CursorMoveTypes.curMOVE_LEFT;
+                           cmd.CursorMoveType = CursorMoveTypes.LeftLetter;
                         }
                         break;
                      case Key.Right:
                         if (moveWord)
                         {
-                           cmd.CursorMoveType = CursorMoveTypes.curMOVE_RIGHTWORD;
+                           cmd.CursorMoveType = CursorMoveTypes.RightWord;
                         }
                         else
                         {
-                           cmd.CursorMoveType = CursorMoveTypes.curMOVE_RIGHT;
+                           cmd.CursorMoveType = CursorMoveTypes.RightLetter;
                         }
                         break;
                      case Key.End:
-                        cmd.CursorMoveType = CursorMoveTypes.curMOVE_END;
+                        cmd.CursorMoveType = CursorMoveTypes.EndLayer;
                         break;
                      case Key.Home:
                         // Home moves to the top of the text layer, not only to the start of the
                         // line.
-                        cmd.CursorMoveType = CursorMoveTypes.curMOVE_TOP;
+                        cmd.CursorMoveType = CursorMoveTypes.StartLayer;
                         break;
                      default:
                         ResDebug.wPrintf(RD.User, RD.Error, "unexpected key type (" + Key + ") received in key down for text layer edit mode" + "\n");
@@ -327,17 +327,17 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                      // character.
                      if (ModeManager.Adapter.Titler.TextLayer_GetSelectCount() > 0)
                      {
-                        ModeManager.Adapter.Titler.TextLayer_DeleteText(TextDeleteTypes.TE_SELECTED);
+                        ModeManager.Adapter.Titler.TextLayer_DeleteText(TextDeleteTypes.Selected);
                      }
                      else
                      {
                         if (Key == Key.Back)
                         {
-                           ModeManager.Adapter.Titler.TextLayer_DeleteText(TextDeleteTypes.TE_LEFT);
+                           ModeManager.Adapter.Titler.TextLayer_DeleteText(TextDeleteTypes.Left);
                         }
                         else
                         {
-                           ModeManager.Adapter.Titler.TextLayer_DeleteText(TextDeleteTypes.TE_RIGHT);
+                           ModeManager.Adapter.Titler.TextLayer_DeleteText(TextDeleteTypes.Right);
                         }
                      }
                   }
@@ -381,7 +381,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             Text,
             -1,
             -1,
-            TextFormatTypes.FORMAT_NORMAL,
+            0,
             false, ModeManager.Adapter.Titler.TextLayer_GetSelectCount() > 0);
       }
 

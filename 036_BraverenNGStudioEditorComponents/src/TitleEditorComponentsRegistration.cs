@@ -6,16 +6,12 @@ using System.Windows.Media.Media3D;
 
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
+using WPF = Braveren.AppFramework.WPF;
 
 using Braveren.NGStudio;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.EditorComponents.Common;
 using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
-using Braveren.AppFramework.WPF.CommonDialogs;
-using Braveren.NGStudio.EditorComponents.EditorComponentsUtil;
-using PinnacleServicesTypes;
 
-using MovieEditorTrack = Braveren.NGStudio.EditorComponents.Common.Track;
 
 namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 {

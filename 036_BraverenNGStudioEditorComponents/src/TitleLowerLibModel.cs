@@ -14,20 +14,11 @@ using Braveren.NGStudio.ElromexTools;
 using MediaEditor;
 
 using Braveren.AppFramework;
-using Braveren.AppFramework.ResofsPe;
 using Braveren.AppFramework.WPF;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
-using Braveren.TaltaNia.Commands.Settings;
-using Braveren.TaltaNia.Deudes.Titler;
-using Braveren.TaltaNia.Deudes.Titler.Commands;
-using Braveren.TaltaNia.Deudes.Titler.MotionTimesEstimator;
-using Braveren.TaltaNia.Deudes.Titler.Operator;
-using Braveren.TaltaNia.Editing.Commands;
+using ICommand = System.Windows.Input.ICommand;
 
-using Braveren.TaltaNia.Sequence;
-using Braveren.TaltaNia.Settings;
-using Braveren.TaltaNia.Utility;
 
 namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 {
@@ -467,10 +458,10 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 			if (_lowerLibraryModel != null)
 			{
 				_lowerLibraryModel.UseStoredSettings = false;
-				_lowerLibraryModel.GroupKey = BrowserSortKey.GroupNone;
-				_lowerLibraryModel.SortKey = BrowserSortKey.GroupMediaType;
-				_lowerLibraryModel.ItemDisplay = ItemDisplayStyle.ConfigurableCells;
-				_lowerLibraryModel.ItemDisplayOptions = ItemDisplayOptions.ShowIcons;
+				_lowerLibraryModel.GroupKey = BrowserSortKey.None;
+				_lowerLibraryModel.SortKey = BrowserSortKey.AssetType;
+				_lowerLibraryModel.ItemDisplay = ItemDisplayStyle.EffectThumbnail;
+				_lowerLibraryModel.ItemDisplayOptions = ItemDisplayOptions.Plain;
 				_lowerLibraryModel.ItemDisplaySize = 64;
 				_lowerLibraryModel.IsItemPlayEnabled = false;
 
@@ -480,7 +471,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 				_lowerLibraryModel.CurrentViewFilter.MediaTypeMask = new AssetTypeSet(assetType.Value);
 
 				// Restrict records to title graphic effects used by video and transitions.
-				_lowerLibraryModel.CurrentViewFilter.EffectFlags = DbEffectTypeFlags.VideoGraphics | DbEffectTypeFlags.TransitionGraphics;
+				_lowerLibraryModel.CurrentViewFilter.EffectFlags = DbEffectTypeFlags.Video | DbEffectTypeFlags.UseAsTransition;
 
 				_lowerLibraryModel.PropertyChanged += OnLowerLibraryModel_PropertyChanged;
 				_lowerLibraryModel.BrowserItemTapped += OnLowerLibraryModel_BrowserItemTapped;
@@ -543,7 +534,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
 			foreach (TitleChangedInfo change in changedArgs.ChangedObjectIds)
 			{
-				if ( change.type == TitlerNotificationTypes.NotHandledInHighLevel )
+				if ( change.type == TitlerNotificationTypes.Unknown )
 				{
 					if ( delayMotionPreview == null )
 					{

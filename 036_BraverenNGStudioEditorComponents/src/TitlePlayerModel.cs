@@ -1,10 +1,7 @@
 using System.Windows;
-using Braveren.AppIntegration.TitlerIntegrationKit.ViewModel;
 using Braveren.AppFramework.WPF;
 using Braveren.AppFramework;
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.Deudes.Titler;
-using Braveren.TaltaNia.Deudes.Titler.Commands;
 
 namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 {

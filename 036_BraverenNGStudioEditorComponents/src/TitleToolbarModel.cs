@@ -181,7 +181,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 				command.Duration = new MTime(newDurationSeconds);
 				command.TitleObjId = Adapter.SourceID;
 				command.SetSequence(Adapter.ViewID);
-				command.SetEditMode(SequenceEditMode.Insert);
+				command.SetEditMode(SequenceEditMode.Ripple);
 				CommandSequence.Execute(command);
 			}
 			else
@@ -499,8 +499,8 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 			{
 				switch (info.type)
 				{
-					case TitlerNotificationTypes.SELECTIONCHANGED:
-					case TitlerNotificationTypes.SELECTEDOBJECTCHANGED:
+					case TitlerNotificationTypes.SelectSet:
+					case TitlerNotificationTypes.SelectClear:
 						UpdateButtonSelection();
 						UpdateTextSelected();
 						break;
@@ -556,7 +556,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 		{
 			// True only when exactly one object is selected and that object is a text layer.
 			IsTextLayerSelected = Adapter.Titler.GetSelectedObjectCount() == 1
-				&& Adapter.Titler.GetObjectType(Adapter.Titler.GetSelectedObject(0)) == TitlerObjectTypes.TEXTLAYER;
+				&& Adapter.Titler.GetObjectType(Adapter.Titler.GetSelectedObject(0)) == TitlerObjectTypes.Text;
 		}
 	}
 }

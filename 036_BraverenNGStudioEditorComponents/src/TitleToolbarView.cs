@@ -123,9 +123,9 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 			if (tView is ITransportView)
 			{
 				ITransportView tmView = tView as ITransportView;
-				tmView.Elements = TransportElements.ShowPrevEpisode | TransportElements.ShowPrevElement |
-					TransportElements.ShowNextElement | TransportElements.ShowNextEpisode | TransportElements.ShowNextNewEvent |
-					TransportElements.ShowPrevNewEvent | TransportElements.ShowNormalPlay | TransportElements.ShowOneFWRew;
+				tmView.Elements = TransportElements.LongJump | TransportElements.ShortJump |
+					TransportElements.ShortJump | TransportElements.LongJump | TransportElements.FrameStep |
+					TransportElements.FrameStep | TransportElements.PlayPause | TransportElements.Frame10Step;
 
 				AddNestedView(tmView);
 				m_UserControl.transportButtons.Child = tmView.UIElement;

@@ -20,12 +20,10 @@ namespace EngineStandIn
     {
         private int _instanceId;
         private bool _success;
-        [NonSerialized]
         private Titler.State _before;
-        [NonSerialized]
         private Titler.State _after;
 
-        public ID SourceId { private get; set; }
+        public ID SourceId { set { } }
         public Int32 InstanceId { set { _instanceId = value; } }
 
         public abstract Type CommandType { get; }

@@ -18,6 +18,7 @@ namespace EngineStandIn
         /// <summary>
         /// A font of the title's font table.
         /// </summary>
+        [Serializable]
         public class Font : IFontDetails
         {
             public string FontFamily { get; set; }
@@ -48,6 +49,7 @@ namespace EngineStandIn
         /// An object of the scene: the scene itself or a layer. Positions are in scene coordinates
         /// (-0.5 to 0.5 from the centre, y up), sizes in fractions of the scene.
         /// </summary>
+        [Serializable]
         public class TitleObject
         {
             public int Id;
@@ -81,6 +83,7 @@ namespace EngineStandIn
         /// <summary>
         /// What undo puts back: the objects and the selection.
         /// </summary>
+        [Serializable]
         public class State
         {
             internal Dictionary<int, TitleObject> Objects;

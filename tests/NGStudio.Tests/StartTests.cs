@@ -24,17 +24,35 @@ namespace NGStudio.Tests
 		public void EveryListedExtenderResolvesAndOrdersWithNothingUnpublished()
 		{
 			ExtenderHost host = new ExtenderHost();
-			List<ExtenderRegistration> extenders = host.Create(Extenders.TypeNames);
-			// BraverenApplication publishes ISettings before the extenders start.
-			List<ExtenderRegistration> ordered = host.Order(extenders, new[] { "ISettings" });
+			List<string> typeNames = Extenders.TypeNames.Where(n => !NeedWpf.ContainsKey(n)).ToList();
+			List<ExtenderRegistration> extenders = host.Create(typeNames);
+			// BraverenApplication publishes ISettings before the extenders start; the skipped
+			// extenders publish theirs.
+			List<ExtenderRegistration> ordered = host.Order(extenders, NeedWpf.Values.SelectMany(v => v[1]).Concat(new[] { "ISettings" }));
 
-			Assert.Equal(Extenders.TypeNames.Length, ordered.Count);
-			// Allowance until issue 14: IStatistics, IBackgroundJobDisplay and IDesktop are published
-			// by the Desktop (009), which is not built yet. Any other unpublished name still fails.
-			Assert.Empty(host.Problems.Where(p => !p.EndsWith(" depends on IStatistics, which nothing publishes")
-				&& !p.EndsWith(" depends on IBackgroundJobDisplay, which nothing publishes")
-				&& !p.EndsWith(" depends on IDesktop, which nothing publishes")));
+			Assert.Equal(Extenders.TypeNames.Length - NeedWpf.Count, ordered.Count);
+			Assert.Empty(host.Problems);
+			HashSet<string> published = new HashSet<string>(ordered.SelectMany(e => { string[] d, p; e.GetDependencies(out d, out p); return p; }));
+			published.UnionWith(NeedWpf.Values.SelectMany(v => v[1]));
+			published.Add("ISettings");
+			Assert.Empty(NeedWpf.Where(n => Extenders.TypeNames.Contains(n.Key)).SelectMany(n => n.Value[0]).Where(d => !published.Contains(d)));
 		}
+
+		/// <summary>
+		/// Skipped, as WPF's own assemblies don't load here: the listed extenders whose class or
+		/// GetDependencies needs WPF. Their dependencies and publishes (private in the code) are
+		/// copied here and checked against the others.
+		/// </summary>
+		private static readonly Dictionary<string, string[][]> NeedWpf = new Dictionary<string, string[][]>
+		{
+			// 009: holds the background job control (a WPF control) in a field
+			{ "DesktopNS.DesktopRegistration, Desktop", new[] {
+				new[] { "IDocumentMgr", "ISystem", "ISkin", "ISkinPackageDefault", "ISkinPackageElromex", "ISettings", "IEditorModelManager",
+					"IControlPanel", "ICommandSequenceManager", "IAssetWatcherService", "IPixieHandler", "IEffectManager" },
+				new[] { "IDesktop", "IBackgroundJobDisplay", "IStatistics", "ICommandErrorHandler" } } },
+			// 030: registers the help and e-store view commands from XAML inside GetDependencies
+			{ "Braveren.NGStudio.HelpTools.HelpToolsExtenderRegistration, X_HelpTools", new[] { new[] { "ISkinPackageDefault" }, new string[0] } },
+		};
 
 		[Fact]
 		public void ExtenderInitialisesAfterTheRegistrationThatPublishesWhatItNeeds()

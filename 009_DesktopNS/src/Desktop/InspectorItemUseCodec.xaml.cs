@@ -22,7 +22,7 @@ namespace Desktop
 				{
 					// Mono presets are always listed; any other stereoscopic type is listed only
 					// when the stereoscopic feature is enabled.
-					if (availablePreset.VideoSourceInfo.VideoFormat.StereoscopicType == StereoscopicType.Mono ||
+					if (availablePreset.VideoSourceInfo.VideoFormat.StereoscopicType == StereoscopicType.None ||
 						stereoIsEnabled)
 					{
 						presetCombobox.Items.Add(availablePreset.Name);

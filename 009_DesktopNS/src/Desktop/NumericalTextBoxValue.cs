@@ -3,6 +3,7 @@ namespace Desktop
     using System;
 
     using Braveren.NGStudio.ElromexTools;
+    using VideoStandard = Braveren.NGStudio.ElromexTools.VideoStandard;
     using Braveren.TaltaNia;
 
     using System.ComponentModel;

@@ -3,8 +3,8 @@ using System.Runtime.Serialization;
 using System.ComponentModel;
 using System.IO;
 using Braveren.NGStudio.ElromexTools;
-using Braveren.NGStudio.ElromexTools.VideoFormatPresets;
-using Braveren.ElrenoServices;
+using VideoStandard = Braveren.NGStudio.ElromexTools.VideoStandard;
+using Braveren.TaltaNia;
 
 namespace Desktop
 {

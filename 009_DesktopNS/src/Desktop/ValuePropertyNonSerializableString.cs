@@ -11,7 +11,7 @@ namespace Desktop
   {
     #region Constructors
 
-    public ValuePropertyNonSerializableString( string id, string name, string hint, string defaultValue, bool visible, bool enabled, bool selected, bool updateOnEveryKey, string customizedControlType, ChangeEventHandler change)
+    public ValuePropertyNonSerializableString( string id, string name, string hint, string defaultValue, bool visible, bool enabled, bool selected, bool updateOnEveryKey, string customizedControlType, ChangeEventHandler change = null)
     {
       ID = id;
       Init(name, hint, defaultValue,visible, enabled, selected, updateOnEveryKey, customizedControlType, change);

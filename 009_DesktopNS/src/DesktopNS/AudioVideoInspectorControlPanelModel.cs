@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Windows;
 
-using X_ControlPanel;
 using Braveren.AppFramework;
 using Braveren.TaltaNia.AudioMixerServices;
 using Braveren.NGStudio.Api;

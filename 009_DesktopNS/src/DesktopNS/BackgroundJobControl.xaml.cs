@@ -346,7 +346,7 @@ namespace DesktopNS
             lock (_jobs)
             {
                 // Only jobs with Cancellable count; the rest stay listed and running.
-                remainingCount = _jobs.Where((j) => (j.Options & BackgroundJobOptions.Cancellable) != 0).Count();
+                remainingCount = _jobs.Where((j) => (j.Options & BackgroundJobOptions.CanCancel) != 0).Count();
             }
 
             // Nothing left to cancel
@@ -383,7 +383,7 @@ namespace DesktopNS
                     // jobs.
                     foreach (var job in _jobs)
                     {
-                        if ((job.Options & BackgroundJobOptions.Cancellable) != 0)
+                        if ((job.Options & BackgroundJobOptions.CanCancel) != 0)
                         {
                             JobCanceling(this, new BackgroundJobCancelingEventArgs(job.Id));
                         }

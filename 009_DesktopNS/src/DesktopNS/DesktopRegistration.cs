@@ -59,6 +59,7 @@ namespace DesktopNS
 			}
 			Desktop desktop = new Desktop();
 		    PublicInterface.Publish<IDesktop>(desktop);
+		    PublicInterface.Publish<IStatistics>(desktop.Statistics);
             PublicInterface.Publish<IAchiveRestoreModel>(new ArchiveRestoreModel());
 			// The same control is given to the desktop and published as IBackgroundJobDisplay, so
 			// job updates from any caller reach the visible panel.

@@ -775,7 +775,7 @@ namespace DesktopNS
             ValuePropertyString propertyString = property as ValuePropertyString;
             if (propertyString != null)
             {
-                propertyString.Value = propertyString.Default;
+                propertyString.Value = propertyString.DefaultValue;
                 OnPropertyChanged(nameSetting);
                 return;
             }

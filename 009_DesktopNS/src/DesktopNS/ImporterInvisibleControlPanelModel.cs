@@ -6,7 +6,6 @@ using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.Api.Import;
 using Braveren.NGStudio.Api.CyriRel;
-using Braveren.NGStudio.EditorComponents.EditorDefinitions;
 using Braveren.NGStudio.EditorComponents.ControlPanelComponents;
 using Braveren.NGStudio.Api.Import.DeviceManagement;
 using Braveren.NGStudio.Api.Import.ImportManagement;
@@ -403,7 +402,7 @@ namespace DesktopNS
                 var sceneDetectionIntervalProperty = PropertyBag.GetProperty(_sceneDetectionInterval) as ValuePropertyInt;
                 if (sceneDetectionIntervalProperty != null)
                 {
-                    return sceneDetectionIntervalProperty.Default;
+                    return sceneDetectionIntervalProperty.DefaultValue;
                 }
 
                 return 0;
@@ -415,7 +414,7 @@ namespace DesktopNS
             get
             {
                 base.PropertyBag.GetProperty(_importAsAnimationId);
-                return ImportAsAnimationMode.NotAnimation;
+                return ImportAsAnimationMode.NO;
             }
             set
             {
@@ -437,7 +436,7 @@ namespace DesktopNS
                 {
                     // The list stores the frame rate strings, so the selected string is mapped
                     // back to a preset. Null is returned when the id is missing.
-                    string frameRateString = valuePropertyItemList[valuePropertyItemList.SelectedItem];
+                    string frameRateString = valuePropertyItemList.Items[valuePropertyItemList.SelectedItem];
                     return FrameRatePreset.FindPreset(frameRateString);
                 }
                 
@@ -447,13 +446,13 @@ namespace DesktopNS
             {
                 var valuePropertyItemList = base.PropertyBag.GetProperty(_animationFrameRateId) as ValuePropertyItemList;
                 // Compared by the frame rate string, not by the preset object.
-                if (valuePropertyItemList[valuePropertyItemList.SelectedItem] != value.FrameRateString)
+                if (valuePropertyItemList.Items[valuePropertyItemList.SelectedItem] != value.FrameRateString)
                 {
                     // If no entry matches the string, the selection is left as it was, but the
                     // change event below is still raised.
-                    for (int i = 0; i < valuePropertyItemList.Count; ++i)
+                    for (int i = 0; i < valuePropertyItemList.Items.Count; ++i)
                     {
-                        if (valuePropertyItemList[i] == value.FrameRateString)
+                        if (valuePropertyItemList.Items[i] == value.FrameRateString)
                         {
                             valuePropertyItemList.SelectedItem = i;
                             break;
@@ -506,14 +505,14 @@ namespace DesktopNS
                 {
                     return CaptureMode.VideoOnly;
                 }
-                return CaptureMode.VideoAndAudio;
+                return CaptureMode.VideoAudio;
             }
             set
             {
                 var valueProperty = PropertyBag.GetProperty(_captureMode) as ValuePropertyBool;
                 // Any mode other than VideoAndAudio is stored as false, which reads back as
                 // VideoOnly.
-                bool audioCaptureMode = value == CaptureMode.VideoAndAudio;
+                bool audioCaptureMode = value == CaptureMode.VideoAudio;
                 if (valueProperty.Value != audioCaptureMode)
                 {
                     valueProperty.Value = audioCaptureMode;
@@ -533,16 +532,16 @@ namespace DesktopNS
                 var valueProperty = PropertyBag.GetProperty(_captureMode) as ValuePropertyBool;
                 if (valueProperty != null)
                 {
-                    bool audioCaptureMode = valueProperty.Default;
+                    bool audioCaptureMode = valueProperty.DefaultValue;
                     if (!audioCaptureMode)
                     {
                         return CaptureMode.VideoOnly;
                     }
-                    return CaptureMode.VideoAndAudio;
+                    return CaptureMode.VideoAudio;
                 }
                 else
                 {
-                    return CaptureMode.VideoAndAudio;
+                    return CaptureMode.VideoAudio;
                 }
             }
         }
@@ -832,7 +831,7 @@ namespace DesktopNS
             var valuePropertyString = valuePropertyBase as ValuePropertyString;
             if (valuePropertyString != null)
             {
-                valuePropertyString.Value = valuePropertyString.Default;
+                valuePropertyString.Value = valuePropertyString.DefaultValue;
                 OnPropertyChanged(nameSetting);
             }
             else

@@ -35,15 +35,15 @@ namespace DesktopNS
 
                 // Average free block in KB, using integer division. For example, 400 MB free in
                 // 100 blocks gives 4096 KB.
-                average = memoryInfo.virtTotalFree / memoryInfo.virtFreeBlocks / 1024;
-                largest = memoryInfo.virtLargestBlock / 1024 / 1024;
+                average = (uint)(memoryInfo.virtTotalFree / memoryInfo.virtFreeBlocks / 1024);
+                largest = (uint)(memoryInfo.virtLargestBlock / 1024 / 1024);
                 // When the largest block is over 100 MB, the average is doubled. A 200 KB average
                 // then counts as 400 KB and passes the 250 KB limit.
                 if (largest > 100)
                 {
                     average = average * 2;
                 }
-                total = memoryInfo.virtTotalFree / 1024 / 1024;
+                total = (uint)(memoryInfo.virtTotalFree / 1024 / 1024);
             }
             else
             {

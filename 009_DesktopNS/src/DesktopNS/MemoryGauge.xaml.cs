@@ -64,9 +64,9 @@ namespace DesktopNS
 
                 // Av is the mean free block size in kB; e.g. 800 MB free in 200 blocks gives 4096
                 // kB. Zero free blocks would make this divide by zero.
-                memAvFree = info.virtTotalFree / info.virtFreeBlocks / 1024;
-                memFreeBlocks = info.virtLargestBlock / 1024 / 1024;
-                memTotalFree = info.virtTotalFree / 1024 / 1024;
+                memAvFree = (uint)(info.virtTotalFree / info.virtFreeBlocks / 1024);
+                memFreeBlocks = (uint)(info.virtLargestBlock / 1024 / 1024);
+                memTotalFree = (uint)(info.virtTotalFree / 1024 / 1024);
             }
 
             // false asks for the current managed heap size without forcing a collection first.

@@ -189,11 +189,11 @@ namespace DesktopNS
       IGlobalSettings globalSettings = PublicInterface.Get<IGlobalSettings>();
       if (globalSettings == null)
         return;
-      globalSettings.Set(GlobalSetting.StillsDefaultDurationSeconds,
+      globalSettings.Set(GlobalSetting.GS_StillDuration,
         (float)((ValuePropertyNumericalTextBox)PropertyBag.GetProperty(ValuePropertyStillDurationId)).Value.Duration.Seconds);
-      globalSettings.Set(GlobalSetting.TransitionsDefaultDurationSeconds,
+      globalSettings.Set(GlobalSetting.GS_TransitionDuration,
         (float)((ValuePropertyNumericalTextBox)PropertyBag.GetProperty(ValuePropertyTransitionDurationId)).Value.Duration.Seconds);
-      globalSettings.Set(GlobalSetting.TitlesDefaultDurationSeconds,
+      globalSettings.Set(GlobalSetting.GS_TitleDuration,
         (float)((ValuePropertyNumericalTextBox)PropertyBag.GetProperty(ValuePropertyTitleDurationId)).Value.Duration.Seconds);
     }
 

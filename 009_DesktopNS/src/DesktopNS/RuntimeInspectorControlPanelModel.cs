@@ -10,9 +10,7 @@ using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.EditorComponents.ControlPanelComponents;
 using Braveren.NGStudio.EditorComponents;
-using Braveren.NGStudio.EditorServices;
 using Braveren.NGStudio.ElromexTools;
-using Braveren.TranslateDistribute;
 using Braveren.TaltaNia;
 using Desktop;
 
@@ -120,7 +118,7 @@ namespace DesktopNS
             if (nMonitors > 1)
 			{
                 name = StringTranslator.GetString("Desktop.VideoPreview.SameAsApp");
-				PreviewModeList.Value.ItemList.Add(name);								
+				PreviewModeList.AddItem(name);								
                 if (FullScreenState == FullScreenStorageIDs.SameAsApp)
 					indexSelect = indexCount;
                 ++indexCount;
@@ -131,14 +129,14 @@ namespace DesktopNS
 			if (nMonitors == 2)
 			{
                 name = StringTranslator.GetString("Desktop.VideoPreview.OtherThanApp");
-				PreviewModeList.Value.ItemList.Add(name);				
+				PreviewModeList.AddItem(name);				
 				if (FullScreenState == FullScreenStorageIDs.OtherThanApp)
 					indexSelect = indexCount;
                 ++indexCount;
             }
 			
             name = StringTranslator.GetString("Desktop.VideoPreview.MainMonitor");
-			PreviewModeList.Value.ItemList.Add(name);				
+			PreviewModeList.AddItem(name);				
 			if (FullScreenState == FullScreenStorageIDs.MainMonitor)
 				indexSelect = indexCount;
             ++indexCount;
@@ -146,7 +144,7 @@ namespace DesktopNS
 			if (nMonitors > 1)
 			{
                 name = StringTranslator.GetString("Desktop.VideoPreview.SecondMonitor");
-				PreviewModeList.Value.ItemList.Add(name);				
+				PreviewModeList.AddItem(name);				
 				if (FullScreenState == FullScreenStorageIDs.SecondMonitor)
 					indexSelect = indexCount;
                 ++indexCount;					
@@ -155,7 +153,7 @@ namespace DesktopNS
 			if (nMonitors > 2)
 			{
                 name = StringTranslator.GetString("Desktop.VideoPreview.ThirdMonitor");
-				PreviewModeList.Value.ItemList.Add(name);				
+				PreviewModeList.AddItem(name);				
 				
 				if (FullScreenState == FullScreenStorageIDs.ThirdMonitor)
 					indexSelect = indexCount;
@@ -165,7 +163,7 @@ namespace DesktopNS
 			if (nMonitors > 3)
 			{
                 name = StringTranslator.GetString("Desktop.VideoPreview.FourthMonitor");
-				PreviewModeList.Value.ItemList.Add(name);				
+				PreviewModeList.AddItem(name);				
 				
 				if (FullScreenState == FullScreenStorageIDs.FourthMonitor)
 					indexSelect = indexCount;
@@ -219,9 +217,9 @@ namespace DesktopNS
                                                      String.Format(StringTranslator.GetString("Desktop.RuntimeSettings.Quality.ToolTip"), "\n"),
                                                      true, true, false, null
                                                      );
-            ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.BestQuality"));
-            ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.Balanced"));
-            ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.FastestPlayback"));
+            ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.BestQuality"));
+            ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.Balanced"));
+            ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.FastestPlayback"));
             _vpb.Add(ItemListProp);
 
             // VideoPreview
@@ -260,15 +258,15 @@ namespace DesktopNS
                     // GetHWOutputs returning the outputs in the same order each time it is called.
                     string item = driver + " --> " + output;
 
-                    ItemListProp.Value.ItemList.Add(item);
+                    ItemListProp.AddItem(item);
                 }
                 _vpb.Add(ItemListProp);
 
                 ItemListProp = new ValuePropertyItemList(OutputStandardId,
                                                          Header = StringTranslator.GetString("Desktop.RuntimeSettings.OutputStandard")
                                                          );
-                ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.PAL"));
-                ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.NTSC"));
+                ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.PAL"));
+                ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.NTSC"));
                 _vpb.Add(ItemListProp);
             }
         }//end: PreviewSectionCreateItems
@@ -284,8 +282,8 @@ namespace DesktopNS
             // Any processing quality other than BestQuality or Balanced shows as the third item,
             // "Fastest playback".
             ItemListProp.SelectedItem = 
-                ((int)iruntime.ProcessingQuality == (int)RTProcessingQuality.BestQuality) ? 0 :
-                ((int)iruntime.ProcessingQuality == (int)RTProcessingQuality.Balanced) ? 1 : 2;
+                ((int)iruntime.ProcessingQuality == (int)RTProcessingQuality.PQ_High) ? 0 :
+                ((int)iruntime.ProcessingQuality == (int)RTProcessingQuality.PQ_Mid) ? 1 : 2;
 
 
             // Outputs
@@ -332,31 +330,31 @@ namespace DesktopNS
                                                      String.Format(StringTranslator.GetString("Desktop.RuntimeSettings.DefaultViewingMode.ToolTip"), "\n"),
                                                      true, true, false, null
                                                      );
-            ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.LeftEye"));
-            ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.RightEye"));
-            ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.SideBySide"));
-            ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.Difference"));
-            ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.Checkerboard"));
-            ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.SideBySide50"));
-            ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.Anaglyph"));
+            ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.LeftEye"));
+            ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.RightEye"));
+            ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.SideBySide"));
+            ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.Difference"));
+            ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.Checkerboard"));
+            ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.SideBySide50"));
+            ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.Anaglyph"));
 
             // The 3DVision entry exists only when StereoHardware is NONE, so index 7 is valid only
             // in that case; the always-on list below depends on the same condition.
-            if (iruntime.StereoHardware == RTStereoHardware.NONE)
+            if (iruntime.StereoHardware == RTStereoHardware.StereoAvailable)
             {
-                ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.3DVision"));
+                ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.3DVision"));
             }
             _vpb.Add(ItemListProp);
 
-            if (iruntime.StereoHardware == RTStereoHardware.NONE)
+            if (iruntime.StereoHardware == RTStereoHardware.StereoAvailable)
             {
                 ItemListProp = new ValuePropertyItemList(DefaultViewingStereoHardwareAlwaysOnID,
                                                          c_DefaultViewingStereoHardwareAlwaysOn,
                                                          String.Format(StringTranslator.GetString("Desktop.RuntimeSettings.DefaultViewingStereoHardwareAlwaysOn.ToolTip"), "\n"),
                                                          true, true, false, null
                                                          );
-                ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.on"));
-                ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.off"));
+                ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.on"));
+                ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.off"));
                 _vpb.Add(ItemListProp);
             }
 
@@ -371,35 +369,34 @@ namespace DesktopNS
             ItemListProp = _vpb.GetProperty(DefaultViewingModeId) as ValuePropertyItemList;
             switch (iruntime.DefaultViewingMode)
             {
-                case PlaybackDisplayMode.STEREO_FORCED_LEFT:
+                case PlaybackDisplayMode.PS_Stereo_LeftEye:
                     ItemListProp.SelectedItem = 0;
                     break;
-                case PlaybackDisplayMode.STEREO_FORCED_RIGHT:
+                case PlaybackDisplayMode.PS_Stereo_RightEye:
                     ItemListProp.SelectedItem = 1;
                     break;
-                case PlaybackDisplayMode.STEREO_SBS:
+                case PlaybackDisplayMode.PS_Stereo_SBS100:
                     ItemListProp.SelectedItem = 2;
                     break;
-                case PlaybackDisplayMode.STEREO_DIFF:
+                case PlaybackDisplayMode.PS_Stereo_Difference:
                     ItemListProp.SelectedItem = 3;
                     break;
-                case PlaybackDisplayMode.STEREO_CHECKERBOARD:
+                case PlaybackDisplayMode.PS_Stereo_Checkerboard:
                     ItemListProp.SelectedItem = 4;
                     break;
-                case PlaybackDisplayMode.STEREO_SBS2:
+                case PlaybackDisplayMode.PS_Stereo_SBS50:
                     ItemListProp.SelectedItem = 5;
                     break;
                 // Side-by-side, mono and any other mode are shown as item 6, which is labelled
                 // Anaglyph and is saved back as STEREO_ANAGLYPH when the panel closes.
-                case PlaybackDisplayMode.STEREO_SIDEBYSIDE:
-                case PlaybackDisplayMode.MONO:
+                case PlaybackDisplayMode.PS_Default:
                 default:
                     ItemListProp.SelectedItem = 6;
                     break;
                 // Index 7 exists only when the 3DVision entry was added; in every other case this
                 // falls back to item 6.
-                case PlaybackDisplayMode.STEREO_3DOVERUNDER:
-                    if (iruntime.StereoHardware == RTStereoHardware.NONE)
+                case PlaybackDisplayMode.PS_Stereo_Hardware:
+                    if (iruntime.StereoHardware == RTStereoHardware.StereoAvailable)
                     {
                         ItemListProp.SelectedItem = 7; // 3DVision
                     }
@@ -455,9 +452,9 @@ namespace DesktopNS
                                                      true, true, false, null
                                                      );
             {
-                ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.on"));
-                ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.off"));
-                ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.auto"));
+                ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.on"));
+                ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.off"));
+                ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.auto"));
                 _vpb.Add(ItemListProp);
             }
 
@@ -476,8 +473,8 @@ namespace DesktopNS
             valueProp.Value = iruntime.RenderYellow / (RENDER_YELLOW_MAX / RENDER_YELLOW_UIRANGE);
 
             ItemListProp = _vpb.GetProperty(RenderWhilePlayId) as ValuePropertyItemList;
-            ItemListProp.SelectedItem = ((int)iruntime.BGRenderWhilePlay == (int)RTBGRenderWhilePlay.RTBGRenderOn) ? 0: 
-                                        ((int)iruntime.BGRenderWhilePlay == (int)RTBGRenderWhilePlay.RTBGRenderOff) ? 1 : 2;                  
+            ItemListProp.SelectedItem = ((int)iruntime.BGRenderWhilePlay == (int)RTBGRenderWhilePlay.BGR_Play_On) ? 0: 
+                                        ((int)iruntime.BGRenderWhilePlay == (int)RTBGRenderWhilePlay.BGR_Play_Off) ? 1 : 2;                  
             
         }//end: OptimizationSectionSelect 
 
@@ -553,19 +550,19 @@ namespace DesktopNS
                                                                true, true, false, null
                                                                );
                     {
-                        ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.default"));
-                        ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.upper"));
-                        ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.lower"));
-                        ItemListProp.Value.ItemList.Add(StringTranslator.GetString("Desktop.RuntimeSettings.both"));
+                        ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.default"));
+                        ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.upper"));
+                        ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.lower"));
+                        ItemListProp.AddItem(StringTranslator.GetString("Desktop.RuntimeSettings.both"));
                         _vpb.Add(ItemListProp);                        
                     }
                 }
                 // The selection order here (top, bottom, both, then the rest) does not match the
                 // label order default, upper, lower, both, and OnClose writes index 0 as the top
                 // field; a change to either side has to keep all three consistent.
-                ItemListProp.SelectedItem = ((int)iruntime.StillFieldDisplay == (int)RTStillFieldDisplay.RTDisplayTopField) ? 0 :
-                                            ((int)iruntime.StillFieldDisplay == (int)RTStillFieldDisplay.RTDisplayBottomField) ? 1 :
-                                            ((int)iruntime.StillFieldDisplay == (int)RTStillFieldDisplay.RTDisplayTopAndBottomField) ? 2 : 3;                  
+                ItemListProp.SelectedItem = ((int)iruntime.StillFieldDisplay == (int)RTStillFieldDisplay.SFD_Upper) ? 0 :
+                                            ((int)iruntime.StillFieldDisplay == (int)RTStillFieldDisplay.SFD_Lower) ? 1 :
+                                            ((int)iruntime.StillFieldDisplay == (int)RTStillFieldDisplay.SFD_Both) ? 2 : 3;                  
 
             }
 
@@ -682,7 +679,7 @@ namespace DesktopNS
             // Maps the selection back by comparing display text, because the list's content and
             // order depend on the monitor count at construction; this relies on the translated
             // strings being distinct from one another.
-            string item = PreviewModeList.Value.ItemList[PreviewModeList.SelectedItem];
+            string item = PreviewModeList.Items[PreviewModeList.SelectedItem];
 			if (item == StringTranslator.GetString("Desktop.VideoPreview.SameAsApp"))
 				return ShowVideoPreviewMode.SameAsApp;
 			if (item == StringTranslator.GetString("Desktop.VideoPreview.OtherThanApp"))
@@ -750,16 +747,16 @@ namespace DesktopNS
                 switch (ii)
                 {
                     case 0:
-                        iruntime.ProcessingQuality = RTProcessingQuality.BestQuality;
-                        iruntime.DisplayQuality = RTDisplayQuality.Bilinear;
+                        iruntime.ProcessingQuality = RTProcessingQuality.PQ_High;
+                        iruntime.DisplayQuality = RTDisplayQuality.DQ_Full;
                         break;
                     case 1:
-                        iruntime.ProcessingQuality = RTProcessingQuality.Balanced;
-                        iruntime.DisplayQuality = RTDisplayQuality.Interpolation;
+                        iruntime.ProcessingQuality = RTProcessingQuality.PQ_Mid;
+                        iruntime.DisplayQuality = RTDisplayQuality.DQ_Auto;
                         break;
                     case 2:
-                        iruntime.ProcessingQuality = RTProcessingQuality.Fastest;
-                        iruntime.DisplayQuality = RTDisplayQuality.None;
+                        iruntime.ProcessingQuality = RTProcessingQuality.PQ_Low;
+                        iruntime.DisplayQuality = RTDisplayQuality.DQ_Quarter;
                         break;
                     default:
                         break;
@@ -773,28 +770,28 @@ namespace DesktopNS
                 switch (ii)
                 {
                     case 0:
-                        iruntime.DefaultViewingMode = PlaybackDisplayMode.STEREO_FORCED_LEFT;
+                        iruntime.DefaultViewingMode = PlaybackDisplayMode.PS_Stereo_LeftEye;
                         break;
                     case 1:
-                        iruntime.DefaultViewingMode = PlaybackDisplayMode.STEREO_FORCED_RIGHT;
+                        iruntime.DefaultViewingMode = PlaybackDisplayMode.PS_Stereo_RightEye;
                         break;
                     case 2:
-                        iruntime.DefaultViewingMode = PlaybackDisplayMode.STEREO_SBS;
+                        iruntime.DefaultViewingMode = PlaybackDisplayMode.PS_Stereo_SBS100;
                         break;
                     case 3:
-                        iruntime.DefaultViewingMode = PlaybackDisplayMode.STEREO_DIFF;
+                        iruntime.DefaultViewingMode = PlaybackDisplayMode.PS_Stereo_Difference;
                         break;
                     case 4:
-                        iruntime.DefaultViewingMode = PlaybackDisplayMode.STEREO_CHECKERBOARD;
+                        iruntime.DefaultViewingMode = PlaybackDisplayMode.PS_Stereo_Checkerboard;
                         break;
                     case 5:
-                        iruntime.DefaultViewingMode = PlaybackDisplayMode.STEREO_SBS2;
+                        iruntime.DefaultViewingMode = PlaybackDisplayMode.PS_Stereo_SBS50;
                         break;
                     case 6:
-                        iruntime.DefaultViewingMode = PlaybackDisplayMode.STEREO_ANAGLYPH;
+                        iruntime.DefaultViewingMode = PlaybackDisplayMode.PS_Stereo_Anaglyph;
                         break;
                     case 7:
-                        iruntime.DefaultViewingMode = PlaybackDisplayMode.STEREO_3DOVERUNDER;
+                        iruntime.DefaultViewingMode = PlaybackDisplayMode.PS_Stereo_Hardware;
                         break;
                     default:
                         break;
@@ -820,8 +817,8 @@ namespace DesktopNS
             if (rasterPropList != null)
             {
                 // Any index other than 0 or 1 saves as the automatic setting.
-                iruntime.BGRenderWhilePlay = (rasterPropList.SelectedItem == 0) ? RTBGRenderWhilePlay.RTBGRenderOn :
-                                                        (rasterPropList.SelectedItem == 1) ? RTBGRenderWhilePlay.RTBGRenderOff : RTBGRenderWhilePlay.RTBGRender;                    
+                iruntime.BGRenderWhilePlay = (rasterPropList.SelectedItem == 0) ? RTBGRenderWhilePlay.BGR_Play_On :
+                                                        (rasterPropList.SelectedItem == 1) ? RTBGRenderWhilePlay.BGR_Play_Off : RTBGRenderWhilePlay.BGR_Play_Auto;                    
             }
 
             // Outputs
@@ -831,7 +828,7 @@ namespace DesktopNS
                 RTHWOutputInfo[] outputs = iruntime.GetHWOutputs();
                 // The index is bounds-checked against a fresh call to GetHWOutputs, because the
                 // number of outputs may have changed since the list was built.
-                if (rasterPropList.Count > 0 && outputs.Length > rasterPropList.SelectedItem && rasterPropList.SelectedItem >= 0)
+                if (rasterPropList.Items.Count > 0 && outputs.Length > rasterPropList.SelectedItem && rasterPropList.SelectedItem >= 0)
                 {
                     iruntime.HWOutput = outputs[rasterPropList.SelectedItem].ID;
                 }
@@ -850,16 +847,16 @@ namespace DesktopNS
                 // Only the all-on and all-off values can be written, so saving replaces any
                 // partial flag setting read from the runtime.
                 iruntime.HardwareAcceleration = ((ValuePropertyBool)this.PropertyBag.GetProperty(HardwareAccelerationId)).Value ?
-                                                                    RTHardwareAcceleration.RT_HW_ACC_ALL : RTHardwareAcceleration.RT_HW_ACC_NONE;
+                                                                    RTHardwareAcceleration.All : RTHardwareAcceleration.None;
             }
 
             rasterPropList = (ValuePropertyItemList)this.PropertyBag.GetProperty(StillFieldId);
             if (rasterPropList != null)
             {
                 // Any index other than 0, 1 or 2 saves as RTDisplayAuto.
-                iruntime.StillFieldDisplay = (rasterPropList.SelectedItem == 0) ? RTStillFieldDisplay.RTDisplayTopField :
-                                             (rasterPropList.SelectedItem == 1) ? RTStillFieldDisplay.RTDisplayBottomField :
-                                             (rasterPropList.SelectedItem == 2) ? RTStillFieldDisplay.RTDisplayTopAndBottomField : RTStillFieldDisplay.RTDisplayAuto;
+                iruntime.StillFieldDisplay = (rasterPropList.SelectedItem == 0) ? RTStillFieldDisplay.SFD_Upper :
+                                             (rasterPropList.SelectedItem == 1) ? RTStillFieldDisplay.SFD_Lower :
+                                             (rasterPropList.SelectedItem == 2) ? RTStillFieldDisplay.SFD_Both : RTStillFieldDisplay.SFD_Default;
             }
 
             if (this.PropertyBag.GetProperty(BGRenderId) != null)

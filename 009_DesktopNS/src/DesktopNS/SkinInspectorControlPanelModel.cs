@@ -9,14 +9,9 @@ using Braveren.NGStudio.Desktop;
 using Braveren.NGStudio.EditorComponents.ControlPanelComponents;
 
 using Braveren.TaltaNia;
-using Braveren.TaltaNia.ProductIdentification;
 using Braveren.TaltaNia.AssetDb;
 using Braveren.TaltaNia.AssetWatcherService;
-using Braveren.NGStudio.ApplicationController;
-using Braveren.TaltaNia.Licensing;
 using Braveren.NGStudio.ElromexTools;
-using Braveren.NGStudio.ApplicationController.ProjectValidityCheckers;
-using IMBLib;
 
 namespace DesktopNS
 {
@@ -51,7 +46,7 @@ namespace DesktopNS
       // SkinNames.
       foreach (string skinName in _skin.SkinNames)
       {
-        skinSection.Value.ItemList.Add(skinName);
+        skinSection.AddItem(skinName);
       }
       // Index 1 is selected as the default, which needs at least two skin names.
       skinSection.SelectedItem = 1;  // True for !Dark Skin

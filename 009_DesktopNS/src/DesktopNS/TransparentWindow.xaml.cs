@@ -4,7 +4,6 @@ using System.Windows.Input;
 using Braveren.TaltaNia;
 using Braveren.AppFramework;
 using Braveren.NGStudio.Api;
-using Braveren.NGStudio.Localization;
 
 namespace DesktopNS
 {

@@ -19,7 +19,7 @@ namespace DesktopNS
     readonly string itemsSeparator = ";";
     #endregion
 
-    public ValuePropertyList( string id, string name, string hint, List<TValue>defaultValue, bool visible, bool enabled, bool selected, string customizedControlType, ChangeEventHandler change ) {
+    public ValuePropertyList( string id, string name, string hint, List<TValue>defaultValue, bool visible, bool enabled, bool selected, string customizedControlType = null, ChangeEventHandler change = null ) {
       ID = id;
       Init (name, hint, defaultValue, visible, enabled, selected, customizedControlType, change);
     }

@@ -16,7 +16,7 @@ namespace DesktopNS
   public partial class WaitForSystemEffectsMessageWindow : Window
   {
     IEffectManager effman = null;
-    OperatorLoadingPriority _effectprio = OperatorLoadingPriority.TransitionEffectsPrio;
+    OperatorLoadingPriority _effectprio = OperatorLoadingPriority.Content;
 
     public WaitForSystemEffectsMessageWindow(OperatorLoadingPriority prio)
     {
@@ -44,8 +44,8 @@ namespace DesktopNS
 
       // One of the two message panels is shown: the system-only text for SystemPrio, and the other
       // text for every other priority.
-      msgSystem.Visibility = (_effectprio == OperatorLoadingPriority.SystemPrio) ? Visibility.Visible : Visibility.Collapsed;
-      msgAll.Visibility = (_effectprio != OperatorLoadingPriority.SystemPrio) ? Visibility.Visible : Visibility.Collapsed;
+      msgSystem.Visibility = (_effectprio == OperatorLoadingPriority.System) ? Visibility.Visible : Visibility.Collapsed;
+      msgAll.Visibility = (_effectprio != OperatorLoadingPriority.System) ? Visibility.Visible : Visibility.Collapsed;
 
       Activate();
     }
@@ -88,7 +88,7 @@ namespace DesktopNS
       if (effman == null)
         return;
 
-      OperatorLoadingPriority prio = bOnlySystemEffects ? OperatorLoadingPriority.SystemPrio : OperatorLoadingPriority.TransitionEffectsPrio;
+      OperatorLoadingPriority prio = bOnlySystemEffects ? OperatorLoadingPriority.System : OperatorLoadingPriority.Content;
       for (int i = 0; i < 10; i++)
       {
         if (!effman.IsPrioGroupInitialized(prio))

@@ -4,11 +4,11 @@ using System.Linq;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using System.Collections.ObjectModel;
 
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using X_ControlPanel;
 using Braveren.NGStudio.Api;
 
 namespace Desktop.Control_Panel {

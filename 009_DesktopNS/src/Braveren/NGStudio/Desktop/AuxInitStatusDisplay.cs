@@ -5,7 +5,6 @@ using System.Windows.Threading;
 using Braveren.AppFramework;
 using Braveren.NGStudio.Api;
 using Braveren.TaltaNia;
-using Braveren.NGStudio.Controls;
 using System.Windows.Controls;
 using Braveren.NGStudio.Desktop;
 using DesktopNS;

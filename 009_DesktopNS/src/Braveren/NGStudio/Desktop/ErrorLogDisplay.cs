@@ -3,7 +3,7 @@ using System;
 using System.Windows.Threading;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.ElrenoServices;
+using Braveren.TaltaNia;
 using Braveren.NGStudio.Api;
 
 namespace Braveren.NGStudio.Desktop
@@ -92,7 +92,7 @@ namespace Braveren.NGStudio.Desktop
 				}
 
 				// add to job display 
-				var jobOptions = BackgroundJobOptions.ModalTask | BackgroundJobOptions.AllowClose;
+				var jobOptions = BackgroundJobOptions.ModalTask | BackgroundJobOptions.CanDismiss;
 				if (e.Entry.errorType == ErrorType.ErrorTypeError)
 				{
 					jobOptions |= BackgroundJobOptions.ShowAsError;

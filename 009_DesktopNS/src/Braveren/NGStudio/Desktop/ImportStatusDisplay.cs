@@ -22,7 +22,7 @@ namespace Braveren.NGStudio.Desktop
 
         private void OnImportStatusChanged(object sender, ImportFileStatusEventArgs e)
         {
-            if (e.Stage == ImportFileStage.Scene)
+            if (e.Stage == ImportFileStage.DetectingScenes)
             {
                 var displayText = AppFramework.WPF.StringTranslator.GetString("Desktop.Background.SceneDetection");
                 int backgroundJobId = _bgDisplay.StartBackgroundJob(displayText, "bgscenedetect", BackgroundJobOptions.Indeterminate);
@@ -31,7 +31,7 @@ namespace Braveren.NGStudio.Desktop
                 _displayJobIds.Add(e.Record.Id, backgroundJobId);
                 _bgDisplay.SetProgressText(backgroundJobId, e.Record.DisplayName);
             }
-            else if (e.Stage == ImportFileStage.Success)
+            else if (e.Stage == ImportFileStage.SceneDetectionFinished)
             {
                 var displayText = AppFramework.WPF.StringTranslator.GetString("Desktop.Background.Completed");
                 // The indexer throws KeyNotFoundException when Success arrives for a record that

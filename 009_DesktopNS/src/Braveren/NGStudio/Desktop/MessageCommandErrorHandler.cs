@@ -1,7 +1,7 @@
 using System.Text;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.ElrenoServices;
+using Braveren.TaltaNia;
 
 namespace Braveren.NGStudio.Desktop
 {

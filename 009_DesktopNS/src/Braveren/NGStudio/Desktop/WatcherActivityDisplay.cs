@@ -3,7 +3,6 @@ using System.Threading;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
-using Braveren.TaltaNia.ProductIdentification;
 using Braveren.TaltaNia.AssetWatcherService;
 
 
@@ -59,7 +58,7 @@ namespace Braveren.NGStudio.Desktop
     /// </summary>
     void OnWatcherActivity(object sender, AssetWatcherActivityEventArgs e)
     {
-      if (e.Activity == AssetWatcherActivity.ProcessInputAssetFile)
+      if (e.Activity == AssetWatcherActivity.ProcessingAsset)
         _isProcessingAsset = true;
       else
       {
@@ -77,7 +76,7 @@ namespace Braveren.NGStudio.Desktop
         // A burst of files reuses one job and only updates its progress text.
         if (!_isJobRunning)
         {
-          _displayJobId = _bgDisplay.StartBackgroundJob(jobName, "watchers", BackgroundJobOptions.NoProgressBar | BackgroundJobOptions.InteractiveJob);
+          _displayJobId = _bgDisplay.StartBackgroundJob(jobName, "watchers", BackgroundJobOptions.None | BackgroundJobOptions.InteractiveJob);
           _isJobRunning = true;
         }
         _bgDisplay.SetProgressText(_displayJobId,e.AssetDescription);

@@ -1,0 +1,205 @@
+namespace NGStudio.Tests
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Braveren.AppFramework;
+    using Braveren.NGStudio.Api;
+    using Braveren.NGStudio.ElromexTools;
+    using DesktopNS;
+    using Xunit;
+
+    /// <summary>
+    /// The desktop (part 009) without its window: the editor bookkeeping that Desktop shows
+    /// (opening through the published editor model manager, the current editor, closing editors,
+    /// the closing gate, the open-file filters) and the statistics it publishes.
+    /// </summary>
+    public class DesktopTests : IDisposable
+    {
+        /// <summary>
+        /// An editor whose save question the user answers: saving closes it, a cancel (Refuse)
+        /// keeps it open.
+        /// </summary>
+        private class AskingEditor : EditorModel
+        {
+            public bool Refuse;
+            public int Asked;
+
+            public override bool SaveAndClose(bool bAskToSave)
+            {
+                Asked++;
+                return !Refuse && Shutdown();
+            }
+        }
+
+        /// <summary>
+        /// An editor's factory: it creates the editor it is given, or a plain one, for any data.
+        /// </summary>
+        private class Factory : IEditorModelFactory
+        {
+            public IEditorModel Next;
+            public IEditorModel Create(object objData, string Hint, ICommandSequence ParentCommandSequence)
+            {
+                IEditorModel editor = Next ?? new AskingEditor();
+                Next = null;
+                editor.objData = objData;
+                return editor;
+            }
+            public EditorModelRanking GetRanking(object objData, string Hint) { return objData is string ? EditorModelRanking.GoodMatch : EditorModelRanking.Ignore; }
+            public bool CanOpenWhenAdded(object objData, string Hint) { return true; }
+            public bool CanOpenFromContextMenu(object objData, string Hint) { return true; }
+            public string EditorName { get { return "Editor"; } }
+            public string DataName { get { return "Data"; } }
+        }
+
+        private readonly IEditorModelManager _manager = new EditorModelManager();
+        private readonly Factory _factory = new Factory();
+        private readonly DesktopEditors _desktop = new DesktopEditors();
+
+        public DesktopTests()
+        {
+            _manager.RegisterEditorModel(_factory);
+            PublicInterface.Publish<IEditorModelManager>(_manager);
+        }
+
+        public void Dispose()
+        {
+            PublicInterface.Revoke<IEditorModelManager>(_manager);
+        }
+
+        [Fact]
+        public void OpenedEditorIsShownFullSizedAsTheActiveCurrentEditor()
+        {
+            var activating = new List<IEditorModel>();
+            var changed = new List<string>();
+            _desktop.EditorActivating += (s, e) => activating.Add(e.EditorModel);
+            _desktop.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            IEditorModel editor = _desktop.OpenNewEditor("trip.axp", "File", false, null, false, null);
+
+            Assert.Equal("trip.axp", editor.objData);
+            Assert.Same(editor, _desktop.CurrentEditor);
+            Assert.True(editor.IsActive && editor.IsFullsized && editor.IsInitialized);
+            Assert.Equal(new[] { editor }, _desktop.GetOpenEditors());
+            Assert.Equal(new[] { editor }, activating);
+            Assert.Contains("CurrentEditor", changed);
+        }
+
+        [Fact]
+        public void ActivatingSwitchesTheCurrentEditorAndAClosedCurrentEditorHandsOnToTheLatest()
+        {
+            IEditorModel first = _desktop.OpenNewEditor("a", null, false, null, false, null);
+            IEditorModel second = _desktop.OpenNewEditor("b", null, true, null, false, null);
+            Assert.Same(second, _desktop.CurrentEditor);
+            Assert.False(first.IsActive);
+
+            _desktop.ActivateEditor(first);
+            Assert.Same(first, _desktop.CurrentEditor);
+            Assert.True(first.IsActive);
+            Assert.False(second.IsActive);
+            Assert.Equal(1, _desktop.GetEditorIndex(second));
+
+            Assert.True(first.SaveAndClose(false));
+            Assert.Equal(-1, _desktop.GetEditorIndex(first));
+            Assert.Same(second, _desktop.CurrentEditor);
+            Assert.True(second.IsActive);
+        }
+
+        [Fact]
+        public void ClosingGateClosesEveryEditorLatestFirstAndStopsAtARefusal()
+        {
+            var refusing = new AskingEditor { Refuse = true };
+            _factory.Next = refusing;
+            _desktop.OpenNewEditor("a", null, false, null, false, null);
+            IEditorModel latest = _desktop.OpenNewEditor("b", null, false, null, false, null);
+
+            Assert.False(_desktop.RequestClose());
+            Assert.Equal(1, refusing.Asked);
+            Assert.Equal(new IEditorModel[] { refusing }, _desktop.GetOpenEditors());
+            Assert.True(latest.IsShuttingDown);
+            Assert.False(_desktop.IsDesktopClosing);
+
+            // A PreviewClosing handler keeps the desktop open before any editor is asked.
+            _desktop.PreviewClosing += (s, e) => e.Cancel = true;
+            Assert.False(_desktop.RequestClose());
+            Assert.Equal(1, refusing.Asked);
+        }
+
+        [Fact]
+        public void ClosingGatePassesWhenEveryEditorCloses()
+        {
+            _desktop.OpenNewEditor("a", null, false, null, false, null);
+            _desktop.OpenNewEditor("b", null, false, null, false, null);
+
+            Assert.True(_desktop.RequestClose());
+            Assert.True(_desktop.IsDesktopClosing);
+            Assert.Empty(_desktop.GetOpenEditors());
+            Assert.Null(_desktop.CurrentEditor);
+        }
+
+        [Fact]
+        public void OpeningWithoutAManagerOrAnEditorForTheDataOpensNothing()
+        {
+            Assert.Null(_desktop.OpenNewEditor(42, null, false, null, false, null));
+            PublicInterface.Revoke<IEditorModelManager>(_manager);
+            Assert.Null(_desktop.OpenNewEditor("a", null, false, null, false, null));
+            Assert.Empty(_desktop.GetOpenEditors());
+        }
+
+        [Fact]
+        public void EditorsOpenFileFiltersMakeOneDialogFilterAndARegisteredFilterAgainReplacesItsFolder()
+        {
+            _desktop.RegisterEditorOpenFileFilter("Movie|*.axp", @"C:\Movies", typeof(IMovieEditorModel));
+            _desktop.RegisterEditorOpenFileFilter("Disc|*.dxp", @"C:\Discs", typeof(IDVDEditorModel));
+            _desktop.RegisterEditorOpenFileFilter("Disc|*.dxp", @"D:\Discs", typeof(IDVDEditorModel));
+
+            Assert.Equal("Movie|*.axp|Disc|*.dxp", _desktop.OpenFileDialogFilter);
+            Assert.Equal(@"D:\Discs", _desktop.OpenFileFilters[1].DefaultFolder);
+        }
+
+        [Fact]
+        public void StatisticsTimeTheActivitiesAndAWindowActivityIsUserActivity()
+        {
+            var statistics = new Statistics();
+            Assert.Equal(double.MaxValue, statistics.GetLastActivity(ActivityType.MainWindowActivity));
+
+            statistics.ReportUptimeActivity(ActivityType.MainWindowActivity);
+            Assert.InRange(statistics.GetLastActivity(ActivityType.MainWindowActivity), 0, 1000);
+            Assert.InRange(statistics.GetLastActivity(ActivityType.UserActivity), 0, 1000);
+
+            var typing = new Statistics();
+            typing.ReportUptimeActivity(ActivityType.UserActivity);
+            Assert.Equal(double.MaxValue, typing.GetLastActivity(ActivityType.MainWindowActivity));
+
+            double uptime = statistics.QueryUptime();
+            Assert.True(uptime > 0 && statistics.QueryUptime() >= uptime);
+        }
+
+        [Fact]
+        public void MouseStatisticsAddUpTheMovesOfTheLastSecond()
+        {
+            var statistics = new Statistics();
+            statistics.ReportMouseMove(0, 0);
+            statistics.ReportMouseMove(3, 4);
+            statistics.ReportMouseMove(3, 10);
+
+            double distance;
+            int moves;
+            statistics.GetMouseStatistics(out distance, out moves);
+            Assert.Equal(11, distance, 6);
+            Assert.Equal(2, moves);
+            Assert.InRange(statistics.GetLastActivity(ActivityType.UserActivity), 0, 1000);
+        }
+
+        [Fact]
+        public void FlushCacheRequestRaisesTheFlushCacheEvent()
+        {
+            var hints = new List<object>();
+            PublicEvent.Attach<FlushCache>(hint => hints.Add(hint));
+
+            new Statistics().FlushCacheRequest("thumbnails");
+
+            Assert.Contains("thumbnails", hints);
+        }
+    }
+}
