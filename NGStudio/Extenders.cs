@@ -44,6 +44,7 @@ namespace NGStudio
 			"Braveren.NGStudio.EditorComponents.ClipEditorComponents.TransportModelRegistration, X_ClipEditorComponents",	// 039: the editors' transport model (ITransportModel)
 			"MovieEditorNS.MovieEditorRegistration, X_MovieEditor",	// 028: movie editor (model and view factories, commands, the movie project asset types)
 			"Braveren.NGStudio.EditorComponents.DVDEditorComponents.DVDEditorComponentsRegistration, X_DVDEditorComponents",	// 027: DVD menu list, chapter list, menu overlay, tool bar, menu preview (models, views, commands)
+			"Braveren.NGStudio.Editors.DVDEditorNS.DVDEditorRegistration, X_DVDEditor",	// 014: DVD editor (model and view factories, commands, the disc project asset types, creating a disc from a movie)
 			"DesktopNS.DesktopRegistration, Desktop",	// 009: the desktop (IDesktop), statistics, background jobs, command error handler, the desktop's settings pages
 			"Braveren.NGStudio.HelpTools.HelpToolsExtenderRegistration, X_HelpTools",	// 030: help and e-store commands, help resources, MTBF tracking
 			"Braveren.NGStudio.EditorComponents.TitleEditorComponents.TitleEditorComponentsRegistration, X_TitleEditorComponents",	// 036: title editor components: players, toolbar, layer list, attributes panel, colour picker, looks and motions library

@@ -9,6 +9,7 @@ namespace Braveren.TaltaNia
         SourceAndBackground,
         Track,
         TrackAndBackground,
-        All
+        All,
+        PickedOut       // the source picked out of its sequence: the player gets no video node (IMGPlayerModel.SetSolo)
     }
 }

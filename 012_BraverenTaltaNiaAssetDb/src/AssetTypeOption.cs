@@ -33,5 +33,10 @@ namespace Braveren.TaltaNia.AssetDb
 		InitializeGroupTagNames = 0x00004000,	///< the type's group tag names are set up on registration
 		MustInstantiateBeforeUsed = 0x00008000,	///< the type's assets are opened as a document before they are used
 		IncludesNestedFiles = 0x00010000,	///< an asset of the type is a bundle that holds other files
+		REQUIRED_CHILD = 0x00020000,	///< an asset of the type is made of child records it requires
+		TIMELINE_CLIP = 0x00040000,	///< an asset of the type may be put on a timeline as a clip
+		MEDIALIB_ROOT = 0x00080000,	///< assets of the type are shown at the library's root
+		AssetType_ShowCreationMenu = 0x00100000,	///< the library offers to create assets of the type
+		AssetType_StoreObject = 0x00200000,	///< an asset of the type is stored as an object of its own
 		}
 }

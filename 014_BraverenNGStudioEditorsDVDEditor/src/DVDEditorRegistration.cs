@@ -126,7 +126,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
             // The filter decides by name first and only asks the document manager for files with
             // the project extension, so other files never pay for the query.
             uint dvdProjectType = Registry.RegisterAssetType(DVDEditorAssetTypes.DVDProject, 
-																 AssetTypeOption.ProjectAsset | AssetTypeOption.Playable, delegate(string filename)
+																 AssetTypeOption.REQUIRED_CHILD | AssetTypeOption.TIMELINE_CLIP, delegate(string filename)
 				{
 					// Must have a project extension.
 					if (!filename.ToLower().EndsWith(ProjectFileTypes.ProjectExt))
@@ -148,7 +148,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
 
 
 			// Bundles are recognised by extension alone, ignoring case.
-			uint bundleType = Registry.RegisterAssetType(DVDEditorAssetTypes.DVDProjectBundleAssetName, AssetTypeOption.FileAsset | AssetTypeOption.IncludesNestedFiles,
+			uint bundleType = Registry.RegisterAssetType(DVDEditorAssetTypes.DVDProjectBundleAssetName, AssetTypeOption.MEDIALIB_ROOT,
 				delegate(string filename)
 				{
 					return filename.EndsWith(ProjectFileTypes.DVDBundleFileTypeExtended, StringComparison.InvariantCultureIgnoreCase);

@@ -9,7 +9,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
         /// <summary>
         /// Interface names are returned as these shared arrays, not as copies.
         /// </summary>
-        private static string[] dependon = new string[] { "ICache", "IAssetDb" };
+        private static string[] dependon = new string[] { "ICache", "IAssetDb", "IStatistics" };
         private static string[] publish = new string[] { "IDbThumbnailCreator" };
 
         /// <summary>
@@ -30,6 +30,15 @@ namespace Braveren.TaltaNia.AssetWatcherService
             // This is the first access to Instance, so the constructor fetches IAssetDbQuery and
             // IStatistics here. No thread is started yet.
             PublicInterface.Publish<IDbThumbnailCreator>(DbThumbnailCreator.Instance);
+            return ExtenderRegistration.Error.NoError;
+        }
+
+        /// <summary>
+        /// Every extender is initialised: the worker starts, with no delay before each pass.
+        /// </summary>
+        public override ExtenderRegistration.Error PostInit()
+        {
+            DbThumbnailCreator.Instance.Start(0);
             return ExtenderRegistration.Error.NoError;
         }
 

@@ -103,11 +103,11 @@ namespace TitleEditorNS
             IAssetTypeRegistry assetTypeRegistry = PublicInterface.Get<IAssetTypeRegistry>();
             // The returned id is used below for the library filter and the project thumbnail.
             // Files are matched by extension, ignoring case.
-            uint MenuProject = assetTypeRegistry.RegisterAssetType(TitleEditorAssetTypes.TitleProject, AssetTypeOption.ProjectAsset | AssetTypeOption.DocumentAsset | AssetTypeOption.MustInstantiateBeforeUsed,
+            uint MenuProject = assetTypeRegistry.RegisterAssetType(TitleEditorAssetTypes.TitleProject, AssetTypeOption.AssetType_ShowCreationMenu | AssetTypeOption.AssetType_StoreObject | AssetTypeOption.MustInstantiateBeforeUsed,
             filename => filename.ToLower().EndsWith(TitleEditorAssetTypes.TitleFileType.ToLower()));
 
 
-            assetTypeRegistry.RegisterAssetType(TitleEditorAssetTypes.MenuProject, AssetTypeOption.ProjectAsset | AssetTypeOption.DocumentAsset | AssetTypeOption.MustInstantiateBeforeUsed,
+            assetTypeRegistry.RegisterAssetType(TitleEditorAssetTypes.MenuProject, AssetTypeOption.AssetType_ShowCreationMenu | AssetTypeOption.AssetType_StoreObject | AssetTypeOption.MustInstantiateBeforeUsed,
             filename => filename.ToLower().EndsWith(TitleEditorAssetTypes.MenuFileType.ToLower()));
 
             IRichLibraryModel richLibraryModel = PublicInterface.Get<IRichLibraryModel>();

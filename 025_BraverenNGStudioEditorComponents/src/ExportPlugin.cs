@@ -128,15 +128,13 @@ namespace Braveren.NGStudio.EditorComponents.Export
         }
 
         /// <summary>
-        /// The child views are made before the export view initializes: it places them first.
-        /// The last target is selected once the views are there, so that they (and the loading
-        /// of the export control) follow it.
+        /// The export view makes its child views as it initializes. The last target is selected
+        /// once the views are there, so that they (and the loading of the export control) follow it.
         /// </summary>
         public void Open(IDocument document)
         {
             ExportModel model = CreateModel(document);
             IView view = ModelViewManager.GetView(model, new MvViewHint(MvExpertLevel.Expert, "ExportView"));
-            view.CreateChildViews();
             view.Initialize(new MVCInfo());
             Guid? savedType = model.ExportSettingsManager.GetExportType();
             model.ExportTypeSelectorModel.TargetType = savedType.HasValue ? savedType.Value : ExporterDefines.FileTargetGuid;

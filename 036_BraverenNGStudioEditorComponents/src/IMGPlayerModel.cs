@@ -382,7 +382,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                     {
                         // With ePickedOut, SetSolo passes ID.InvalidId to the player as the video
                         // node. _soloFallbackID is kept only as the marker for the retry.
-                        SetSolo(_soloFallbackID, ID.InvalidId, SoloContextMode.Solo);
+                        SetSolo(_soloFallbackID, ID.InvalidId, SoloContextMode.PickedOut);
                         _soloID = _soloFallbackID;
                         ReconnetPlayer();
                         return;
@@ -421,7 +421,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 				return false;
 
 			//Set invalid ID if ePickedOut
-			ID id = (mode == SoloContextMode.Solo) ? ID.InvalidId : VideoNode;
+			ID id = (mode == SoloContextMode.PickedOut) ? ID.InvalidId : VideoNode;
 
 			return Player.SetSolo(id, AudioNode, mode, true);
 		}

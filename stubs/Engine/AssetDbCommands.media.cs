@@ -12,59 +12,20 @@ using Braveren.TaltaNia.AssetDb;
 namespace EngineStandIn
 {
     [Serializable]
-    public abstract class AssetDbCommand : ICommandControl, ICommandContextOperator, ICommandInfo
+    public abstract class AssetDbCommand : EngineCommand
     {
-        public static readonly Type[] CommandClasses =
-        {
-            typeof(RecordAddTagsCommand), typeof(RecordRemoveTagsCommand), typeof(RecordSetRatingCommand),
-            typeof(AddTagCommand), typeof(DeleteTagsCommand),
-        };
-
-        protected bool success;
-
         public static void Register()
         {
-            ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
-            if (registry == null)
-                return;
-            foreach (Type commandClass in CommandClasses)
-                registry.RegisterCommandClass(commandClass);
+            Register(typeof(RecordAddTagsCommand), typeof(RecordRemoveTagsCommand), typeof(RecordSetRatingCommand),
+                typeof(AddTagCommand), typeof(DeleteTagsCommand));
         }
-
-        public abstract Type CommandType { get; }
-        public string Name { get { return CommandType.Name; } }
-        public string UniqueName { get { return Name; } }
-        public string Description { get { return Name; } }
-        public bool Simulate { get; set; }
-        public double TriggerTime { get; set; }
-        public ICommandInfo CustomCommandInfo { get { return this; } }
-        public ICommand CancelSimulationCommand { get { return null; } }
-        public bool IsPurged { get { return false; } }
-        public bool SubCommand { get { return false; } }
-        public bool IsWindable { get { return true; } }
-        public bool ProvidesProgress { get { return false; } }
-        public bool Success { get { return success; } }
-        public CommandExecutionMode ExecutionMode { get { return CommandExecutionMode.Execute; } }
-        public CommandContext OperationContext { get { return CommandContext.Empty; } }
-
-        [field: NonSerialized]
-        public event EventHandler<CommandExecutionProgressedEventArgs> Progress;
 
         protected static AssetDb Db
         {
             get { return PublicInterface.Get<IAssetDb>() as AssetDb; }
         }
 
-        public virtual bool CanDo() { return Db != null; }
-        public abstract void Do();
-        public abstract void Undo();
-        public abstract void Redo();
-        public bool QuerySuccess() { return success; }
-        public ICommandError GetExecutionError() { return null; }
-        public Dictionary<Type, object> GetAttachments() { return new Dictionary<Type, object>(); }
-        public void Prologue() { }
-        public void Epilogue() { }
-        public bool CalculateCRC(out uint crc) { crc = 0; return false; }
+        public override bool CanDo() { return Db != null; }
     }
 
     /// <summary>
@@ -105,7 +66,7 @@ namespace EngineStandIn
             foreach (DbRecord record in _after)
                 Edit(record);
             Write(_after);
-            success = _after.Count > 0;
+            Success = _after.Count > 0;
         }
 
         public override void Undo()
@@ -201,9 +162,9 @@ namespace EngineStandIn
         public string SysTagClassId { get; set; }
         public string Tag { get; set; }
 
-        public override void Do() { success = Db.AddSystemTag(SysTagClassId, Tag); }
-        public override void Undo() { if (success) Db.DeleteSystemTag(SysTagClassId, Tag); }
-        public override void Redo() { if (success) Db.AddSystemTag(SysTagClassId, Tag); }
+        public override void Do() { Success = Db.AddSystemTag(SysTagClassId, Tag); }
+        public override void Undo() { if (Success) Db.DeleteSystemTag(SysTagClassId, Tag); }
+        public override void Redo() { if (Success) Db.AddSystemTag(SysTagClassId, Tag); }
     }
 
     /// <summary>
@@ -232,7 +193,7 @@ namespace EngineStandIn
             if (_untag.Records.Count > 0)
                 _untag.Do();
             _deleted = Tags.Where(t => db.DeleteSystemTag(SysTagClassId, t)).ToList();
-            success = true;
+            Success = true;
         }
 
         public override void Undo()

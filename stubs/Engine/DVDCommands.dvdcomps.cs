@@ -18,33 +18,14 @@ namespace EngineStandIn
     /// What the DVD commands share: the project they edit, and undo by putting it back as it was.
     /// </summary>
     [Serializable]
-    public abstract class DVDCommandBase : ICommandControl, ICommandContextOperator, ICommandInfo
+    public abstract class DVDCommandBase : EngineCommand
     {
         private ObjectIdentifier _project;
-        private bool _success;
         private DVDProjectState _before;
         private DVDProjectState _after;
 
         public ID DVDProjectId { set { _project = value as ObjectIdentifier; } }
         public ID BucketId { protected get; set; }
-
-        public abstract Type CommandType { get; }
-        public string Name { get { return CommandType.Name; } }
-        public string UniqueName { get { return Name; } }
-        public string Description { get { return Name; } }
-        public bool Simulate { get; set; }
-        public double TriggerTime { get; set; }
-        public ICommandInfo CustomCommandInfo { get { return this; } }
-        public ICommand CancelSimulationCommand { get { return null; } }
-        public bool IsPurged { get { return false; } }
-        public bool SubCommand { get { return false; } }
-        public bool IsWindable { get { return true; } }
-        public bool ProvidesProgress { get { return false; } }
-        public bool Success { get { return _success; } }
-        public CommandExecutionMode ExecutionMode { get { return CommandExecutionMode.Execute; } }
-
-        [field: NonSerialized]
-        public event EventHandler<CommandExecutionProgressedEventArgs> Progress;
 
         protected DVDProjectDocument Document
         {
@@ -56,7 +37,7 @@ namespace EngineStandIn
             }
         }
 
-        public CommandContext OperationContext
+        public override CommandContext OperationContext
         {
             get { return Document == null ? CommandContext.Empty : Document.Context; }
         }
@@ -66,7 +47,7 @@ namespace EngineStandIn
         /// </summary>
         protected virtual DocumentChangeType ChangeType { get { return DocumentChangeType.Modified; } }
 
-        public bool CanDo()
+        public override bool CanDo()
         {
             DVDProjectDocument document = Document;
             return document != null && (BucketId == null || document.Bucket.ObjectId.Equals(BucketId)) && CanEdit(document.State);
@@ -76,32 +57,25 @@ namespace EngineStandIn
 
         protected abstract void Edit(DVDProjectState project);
 
-        public void Do()
+        public override void Do()
         {
             DVDProjectDocument document = Document;
             _before = document.State;
             _after = _before.Copy();
             Edit(_after);
-            _success = true;
+            Success = true;
             document.SetState(_before, _after.Copy(), ChangeType);
         }
 
-        public void Undo()
+        public override void Undo()
         {
             Document.SetState(Document.State, _before.Copy(), DocumentChangeType.UndoRedo);
         }
 
-        public void Redo()
+        public override void Redo()
         {
             Document.SetState(Document.State, _after.Copy(), DocumentChangeType.UndoRedo);
         }
-
-        public bool QuerySuccess() { return _success; }
-        public ICommandError GetExecutionError() { return null; }
-        public Dictionary<Type, object> GetAttachments() { return new Dictionary<Type, object>(); }
-        public void Prologue() { }
-        public void Epilogue() { }
-        public bool CalculateCRC(out uint crc) { crc = 0; return false; }
 
         /// <summary>
         /// A button linked to a chapter is named after the chapter's number in time order.
@@ -124,15 +98,10 @@ namespace EngineStandIn
 
         public static void Register()
         {
-            ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
-            if (registry != null)
-            {
-                foreach (Type type in new[] { typeof(DVDAddItemsCommand), typeof(DVDDeleteItemsCommand), typeof(DVDSelectMenuCommand), typeof(DVDMenuMoveCommand),
-                    typeof(DVDBucketAnchorSetCommand), typeof(DVDBucketChaptersDeleteCommand), typeof(DVDProgramChainSelectCommand),
-                    typeof(DVDPopulateSceneSelectionCommand), typeof(DVDMenuSelectButtonCommand), typeof(DVDMenuSetButtonNameCommand),
-                    typeof(DVDLinkButtonToPositionCommand), typeof(DVDLinkButtonToMenuCommand), typeof(DVDMenuInsertLinkCommand), typeof(DVDLinkDeleteCommand) })
-                    registry.RegisterCommandClass(type);
-            }
+            Register(typeof(DVDAddItemsCommand), typeof(DVDDeleteItemsCommand), typeof(DVDSelectMenuCommand), typeof(DVDMenuMoveCommand),
+                typeof(DVDBucketAnchorSetCommand), typeof(DVDBucketChaptersDeleteCommand), typeof(DVDProgramChainSelectCommand),
+                typeof(DVDPopulateSceneSelectionCommand), typeof(DVDMenuSelectButtonCommand), typeof(DVDMenuSetButtonNameCommand),
+                typeof(DVDLinkButtonToPositionCommand), typeof(DVDLinkButtonToMenuCommand), typeof(DVDMenuInsertLinkCommand), typeof(DVDLinkDeleteCommand));
         }
     }
 

@@ -103,53 +103,17 @@ namespace EngineStandIn
     /// What the document commands share: they run once, as the command sequence asks.
     /// </summary>
     [Serializable]
-    public abstract class DocumentCommand : ICommandControl, ICommandContextOperator, ICommandInfo
+    public abstract class DocumentCommand : EngineCommand
     {
-        protected bool success;
-
         public static void Register()
         {
-            ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
-            if (registry == null)
-                return;
-            registry.RegisterCommandClass(typeof(SaveDocumentCommand));
-            registry.RegisterCommandClass(typeof(ObjectSetMetadataCommand));
+            Register(typeof(SaveDocumentCommand), typeof(ObjectSetMetadataCommand));
         }
-
-        public abstract Type CommandType { get; }
-        public string Name { get { return CommandType.Name; } }
-        public string UniqueName { get { return Name; } }
-        public string Description { get { return Name; } }
-        public bool Simulate { get; set; }
-        public double TriggerTime { get; set; }
-        public ICommandInfo CustomCommandInfo { get { return this; } }
-        public ICommand CancelSimulationCommand { get { return null; } }
-        public bool IsPurged { get { return false; } }
-        public bool SubCommand { get { return false; } }
-        public bool IsWindable { get { return true; } }
-        public bool ProvidesProgress { get { return false; } }
-        public bool Success { get { return success; } }
-        public CommandExecutionMode ExecutionMode { get { return CommandExecutionMode.Execute; } }
-        public abstract CommandContext OperationContext { get; }
-
-        [field: NonSerialized]
-        public event EventHandler<CommandExecutionProgressedEventArgs> Progress;
 
         protected static DocumentManager Documents
         {
             get { return PublicInterface.Get<IDocumentManager>() as DocumentManager; }
         }
-
-        public abstract bool CanDo();
-        public abstract void Do();
-        public abstract void Undo();
-        public abstract void Redo();
-        public bool QuerySuccess() { return success; }
-        public ICommandError GetExecutionError() { return null; }
-        public Dictionary<Type, object> GetAttachments() { return new Dictionary<Type, object>(); }
-        public void Prologue() { }
-        public void Epilogue() { }
-        public bool CalculateCRC(out uint crc) { crc = 0; return false; }
     }
 
     /// <summary>
@@ -169,8 +133,6 @@ namespace EngineStandIn
         public uint ProjectAssetTypeId { set { } }     // the library finds the saved project through its watched folders
         public bool ImportDocumentFile { set { } }
 
-        public override CommandContext OperationContext { get { return CommandContext.Empty; } }
-
         public override bool CanDo()
         {
             return Documents != null && !string.IsNullOrEmpty(_filePath);
@@ -178,7 +140,7 @@ namespace EngineStandIn
 
         public override void Do()
         {
-            success = Documents.SaveDocument(_documentId, _filePath, false, _overwrite, false);
+            Success = Documents.SaveDocument(_documentId, _filePath, false, _overwrite, false);
         }
 
         public override void Undo() { }
@@ -240,7 +202,7 @@ namespace EngineStandIn
         {
             _before = Target.GetMetadata(Tag);
             Set(_metadata);
-            success = true;
+            Success = true;
         }
 
         public override void Undo() { Set(_before); }

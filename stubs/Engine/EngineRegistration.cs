@@ -21,6 +21,8 @@ namespace EngineStandIn
             "ISoundstageService",
             "IExportSettingsManager", "IExportModuleManager",
             "IVoiceOverRecorder",
+            "IRuntime", "IGlobalSettings", "IConfiguration", "IContentAnalysisService", "IDVDInfo", "IDebugNGEBase",
+            "IImageEncodingService", "IPlayerController", "IPlayeeController", "IProjectImporter", "ISequenceToSnapshot",
         };
 
         private AssetDb _assetDb;
@@ -62,8 +64,20 @@ namespace EngineStandIn
             PublicInterface.Publish<IExportModuleManager>(new ExportModuleManager());
             ExportEditCommand.Register();
             PublicInterface.Publish<IVoiceOverRecorder>(new VoiceOverRecorder());
+            PublicInterface.Publish<IRuntime>(new Runtime());
+            PublicInterface.Publish<IGlobalSettings>(new GlobalSettings());
+            PublicInterface.Publish<IConfiguration>(new Configuration());
+            PublicInterface.Publish<IContentAnalysisService>(new ContentAnalysisService());
+            PublicInterface.Publish<IDVDInfo>(new DVDInfo());
+            PublicInterface.Publish<IDebugNGEBase>(new DebugNGEBase());
+            PublicInterface.Publish<IImageEncodingService>(new ImageEncodingService());
+            PublicInterface.Publish<IPlayerController>(new PlayerController());
+            PublicInterface.Publish<IPlayeeController>(new PlayeeController());
+            PublicInterface.Publish<IProjectImporter>(new ProjectImporter());
+            PublicInterface.Publish<ISequenceToSnapshot>(new SequenceToSnapshot());
             SequenceInsertCommand.Register();
             TitleCommandBase.Register();
+            SetTextLayerAlignmentCommand.Register();
             DocumentCommand.Register();
             DVDCommandBase.Register();
             _system = new EngineSystem();

@@ -2,7 +2,6 @@
 // export collection document (part 004's export command interfaces). Each takes the document's
 // state before and after its edit, so that undo and redo put that state back.
 using System;
-using System.Collections.Generic;
 using Braveren.AppFramework;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.Commands.Export;
@@ -10,51 +9,23 @@ using Braveren.TaltaNia.Commands.Export;
 namespace EngineStandIn
 {
     [Serializable]
-    public abstract class ExportEditCommand : IExportEditCommand, ICommandControl, ICommandContextOperator, ICommandInfo
+    public abstract class ExportEditCommand : EngineCommand, IExportEditCommand
     {
         private ObjectIdentifier _collection;
         private ExportState _before;
         private ExportState _after;
-        private bool _success;
-
-        public static readonly Type[] CommandClasses =
-        {
-            typeof(ExportSelectTransformerCommand), typeof(ExportApplyPresetCommand), typeof(ExportInterpolationCommand), typeof(ExportSelectMarkInOutCommand),
-        };
 
         public static void Register()
         {
-            ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
-            if (registry == null)
-                return;
-            foreach (Type commandClass in CommandClasses)
-                registry.RegisterCommandClass(commandClass);
+            Register(typeof(ExportSelectTransformerCommand), typeof(ExportApplyPresetCommand), typeof(ExportInterpolationCommand), typeof(ExportSelectMarkInOutCommand));
         }
-
-        public abstract Type CommandType { get; }
-        public string Name { get { return CommandType.Name; } }
-        public string UniqueName { get { return Name; } }
-        public string Description { get { return Name; } }
-        public bool Simulate { get; set; }
-        public double TriggerTime { get; set; }
-        public ICommandInfo CustomCommandInfo { get { return this; } }
-        public ICommand CancelSimulationCommand { get { return null; } }
-        public bool IsPurged { get { return false; } }
-        public bool SubCommand { get { return false; } }
-        public bool IsWindable { get { return true; } }
-        public bool ProvidesProgress { get { return false; } }
-        public bool Success { get { return _success; } }
-        public CommandExecutionMode ExecutionMode { get { return CommandExecutionMode.Execute; } }
 
         /// <summary>
         /// The stand-in does not correct the settings it is given.
         /// </summary>
         public bool ModifiedByValidation { get { return false; } }
 
-        [field: NonSerialized]
-        public event EventHandler<CommandExecutionProgressedEventArgs> Progress;
-
-        public CommandContext OperationContext
+        public override CommandContext OperationContext
         {
             get { return Document == null ? CommandContext.Empty : Document.Context; }
         }
@@ -74,42 +45,35 @@ namespace EngineStandIn
             }
         }
 
-        public bool CanDo()
+        public override bool CanDo()
         {
             return Document != null && Document.GetObject(_collection) is ExportCollection;
         }
 
-        public void Do()
+        public override void Do()
         {
             ExportCollectionDocument document = Document;
             _before = document.TakeState();
             ExportState state = document.TakeState();
-            _success = Edit(state);
-            if (_success)
+            Success = Edit(state);
+            if (Success)
             {
                 _after = state;
                 document.SetState(state);
             }
         }
 
-        public void Undo()
+        public override void Undo()
         {
             Document.SetState(_before);
         }
 
-        public void Redo()
+        public override void Redo()
         {
             Document.SetState(_after);
         }
 
         protected abstract bool Edit(ExportState state);
-
-        public bool QuerySuccess() { return _success; }
-        public ICommandError GetExecutionError() { return null; }
-        public Dictionary<Type, object> GetAttachments() { return new Dictionary<Type, object>(); }
-        public void Prologue() { }
-        public void Epilogue() { }
-        public bool CalculateCRC(out uint crc) { crc = 0; return false; }
     }
 
     /// <summary>

@@ -259,7 +259,7 @@ namespace EngineStandIn
     /// A format of the export engine: its file's extension, what it holds, its default settings
     /// and its presets.
     /// </summary>
-    public class ExportFormat : IOperatorTypeDescription, IOperatorEditorDescription
+    public class ExportFormat : OperatorDescription, IOperatorTypeDescription, IOperatorEditorDescription
     {
         private readonly List<IOperatorPreset> _presets;
 
@@ -309,31 +309,8 @@ namespace EngineStandIn
         public bool IsAutomaticActive { get { return false; } }
         public bool IsStabilizeActive { get { return false; } }
 
-        public OperatorUsage Usage { get { throw new NotSupportedException(); } }
-        public OperatorCategory Category { get { throw new NotSupportedException(); } }
-        public string group { get { throw new NotSupportedException(); } }
-        public int order { get { throw new NotSupportedException(); } }
-        public string piconname { get { throw new NotSupportedException(); } }
-        public int piconindex { get { throw new NotSupportedException(); } }
-        public int piconwitdh { get { throw new NotSupportedException(); } }
-        public MTime Start { get { throw new NotSupportedException(); } }
-        public MTime End { get { throw new NotSupportedException(); } }
-        public MTime ThumbnailPosition { get { throw new NotSupportedException(); } }
-        public MTime ThumbnailInPosition { get { throw new NotSupportedException(); } }
-        public MTime ThumbnailOutPosition { get { throw new NotSupportedException(); } }
-        public IList<string> ExternalSourceFiles { get { throw new NotSupportedException(); } }
-        public string Host { get { throw new NotSupportedException(); } }
-        public DateTime TimeStamp { get { throw new NotSupportedException(); } }
-        public string GetPresetPiconFilename(int PresetID) { throw new NotSupportedException(); }
-        public string ExclusivePresenterName { get { throw new NotSupportedException(); } }
-        public string XMLPath { get { throw new NotSupportedException(); } }
-        public DateTime CreationTime { get { throw new NotSupportedException(); } }
-        public string ExternalHelp { get { throw new NotSupportedException(); } }
-        public IList<string> SystemTags { get { throw new NotSupportedException(); } }
-        public string CustomModule { get { throw new NotSupportedException(); } }
         public string Theme { get { throw new NotSupportedException(); } }
         public string DemoMovie { get { throw new NotSupportedException(); } }
-        public string host { get { throw new NotSupportedException(); } }
     }
 
     /// <summary>

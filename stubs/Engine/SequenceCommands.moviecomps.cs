@@ -18,10 +18,9 @@ namespace EngineStandIn
     /// the touched tracks back as they were.
     /// </summary>
     [Serializable]
-    public abstract class SequenceEditCommandBase : ISequenceEditCommand, ICommandControl, ICommandContextOperator, ICommandInfo
+    public abstract class SequenceEditCommandBase : EngineCommand, ISequenceEditCommand
     {
         private ObjectIdentifier _sequence;
-        private bool _success;
         private List<SequenceTrackState> _before;
         private List<SequenceTrackState> _after;
 
@@ -37,24 +36,6 @@ namespace EngineStandIn
         {
             EditMode = editMode;
         }
-
-        public abstract Type CommandType { get; }
-        public string Name { get { return CommandType.Name; } }
-        public string UniqueName { get { return Name; } }
-        public string Description { get { return Name; } }
-        public bool Simulate { get; set; }
-        public double TriggerTime { get; set; }
-        public ICommandInfo CustomCommandInfo { get { return this; } }
-        public ICommand CancelSimulationCommand { get { return null; } }
-        public bool IsPurged { get { return false; } }
-        public bool SubCommand { get { return false; } }
-        public bool IsWindable { get { return true; } }
-        public bool ProvidesProgress { get { return false; } }
-        public bool Success { get { return _success; } }
-        public CommandExecutionMode ExecutionMode { get { return CommandExecutionMode.Execute; } }
-
-        [field: NonSerialized]
-        public event EventHandler<CommandExecutionProgressedEventArgs> Progress;
 
         protected SequenceDocument Document
         {
@@ -74,12 +55,12 @@ namespace EngineStandIn
             }
         }
 
-        public CommandContext OperationContext
+        public override CommandContext OperationContext
         {
             get { return Document == null ? CommandContext.Empty : Document.Context; }
         }
 
-        public bool CanDo()
+        public override bool CanDo()
         {
             return Sequence != null && CanEdit(Sequence);
         }
@@ -91,22 +72,22 @@ namespace EngineStandIn
         /// </summary>
         protected abstract IEnumerable<ID> Edit(StandInSequence sequence);
 
-        public void Do()
+        public override void Do()
         {
             StandInSequence sequence = Sequence;
             _before = sequence.GetState();
             ID[] changed = Edit(sequence).ToArray();
             _after = sequence.GetState();
-            _success = true;
+            Success = true;
             Document.OnChanged(DocumentChangeType.Modified, changed);
         }
 
-        public void Undo()
+        public override void Undo()
         {
             Restore(_before);
         }
 
-        public void Redo()
+        public override void Redo()
         {
             Restore(_after);
         }
@@ -117,13 +98,6 @@ namespace EngineStandIn
             sequence.SetState(state);
             Document.OnChanged(DocumentChangeType.UndoRedo, sequence.Tracks.Select(t => t.ObjectId).ToArray());
         }
-
-        public bool QuerySuccess() { return _success; }
-        public ICommandError GetExecutionError() { return null; }
-        public Dictionary<Type, object> GetAttachments() { return new Dictionary<Type, object>(); }
-        public void Prologue() { }
-        public void Epilogue() { }
-        public bool CalculateCRC(out uint crc) { crc = 0; return false; }
 
         /// <summary>
         /// A clip of the library record (its media from its start), or null for records the
@@ -232,13 +206,7 @@ namespace EngineStandIn
 
         public static void Register()
         {
-            ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
-            if (registry != null)
-            {
-                registry.RegisterCommandClass(typeof(SequenceInsertCommand));
-                registry.RegisterCommandClass(typeof(SequenceInsertNarrationCommand));
-                registry.RegisterCommandClass(typeof(SequenceSetTransitionDurationCommand));
-            }
+            Register(typeof(SequenceInsertCommand), typeof(SequenceInsertNarrationCommand), typeof(SequenceSetTransitionDurationCommand));
         }
     }
 

@@ -12,62 +12,31 @@ using Braveren.TaltaNia.AssetDb;
 
 namespace EngineStandIn
 {
-    public class SequenceDocument : IDocument
+    public class SequenceDocument : EngineDocument
     {
-        private class ChangedArgs : DocumentChangedEventArgs
-        {
-            private readonly DocumentChangeType _type;
-            private readonly uint _version;
-            private readonly IList<ObjectChangedInfo> _changes;
-
-            public ChangedArgs(DocumentChangeType type, uint version, IList<ObjectChangedInfo> changes)
-            {
-                _type = type;
-                _version = version;
-                _changes = changes;
-            }
-
-            public override DocumentChangeType ChangeType { get { return _type; } }
-            public override uint DocumentVersion { get { return _version; } }
-            public override IList<ObjectChangedInfo> ChangedObjectIds { get { return _changes; } }
-        }
-
-        private readonly CommandContext _context;
-        private readonly List<ObjectChangedInfo> _pending = new List<ObjectChangedInfo>();
+        private readonly string _name;
         private uint _lastObjectNumber = 1;
-        private uint _version;
 
         public SequenceDocument(uint documentId, uint trackCount, VideoFormat videoFormat, string name)
+            : base(documentId)
         {
-            DocumentId = documentId;
-            Name = name;
-            _context = new CommandContext(this);
-            Sequence = new StandInSequence(this, NewId(), videoFormat);
+            _name = name;
+            RootObject = Sequence = new StandInSequence(this, NewId(), videoFormat);
             for (uint t = 0; t < trackCount; t++)
                 Sequence.Tracks.Add(new StandInTrack(Sequence, NewId(), "Track " + (t + 1)));
         }
 
-        public event EventHandler<DocumentChangedEventArgs> Changed;
-        public event EventHandler<DocumentStoredEventArgs> Stored { add { } remove { } }
-
         internal StandInSequence Sequence { get; private set; }
 
-        public uint DocumentId { get; private set; }
-        public string Name { get; private set; }
-        public string FileName { get { return Name; } }
-        public CommandContext Context { get { return _context; } }
-        public uint DocumentVersion { get { return _version; } }
-        public uint InstanceId { get { return DocumentId; } }
-        public ID RootObjectId { get { return Sequence.ObjectId; } }
-        public bool Modified { get { return _version > 0; } }
-        public bool IsReadOnly { get { return false; } }
+        public override string Name { get { return _name; } }
+        public override string FileName { get { return Name; } }
 
         internal ObjectIdentifier NewId()
         {
             return new ObjectIdentifier(DocumentId, ++_lastObjectNumber);
         }
 
-        public IObjectSnapshot GetObject(ID objectId)
+        public override IObjectSnapshot GetObject(ID objectId)
         {
             if (Sequence.ObjectId.Equals(objectId))
                 return Sequence;
@@ -87,34 +56,8 @@ namespace EngineStandIn
         /// </summary>
         internal void OnChanged(DocumentChangeType type, params ID[] objects)
         {
-            List<ObjectChangedInfo> changes = objects.Concat(new ID[] { Sequence.ObjectId }).Distinct()
-                .Select(id => new ObjectChangedInfo { ObjectId = id, ChangeType = ObjectChangeType.Modified }).ToList();
-            lock (_pending)
-            {
-                ++_version;
-                _pending.AddRange(changes);
-            }
-            if (Changed != null)
-                Changed(this, new ChangedArgs(type, _version, changes));
+            Report(type, objects.Concat(new ID[] { Sequence.ObjectId }).Distinct().Select(id => Change(id, ObjectChangeType.Modified)).ToList(), null);
         }
-
-        public List<ObjectChangedInfo> Refresh()
-        {
-            lock (_pending)
-            {
-                List<ObjectChangedInfo> changes = new List<ObjectChangedInfo>(_pending);
-                _pending.Clear();
-                return changes;
-            }
-        }
-
-        public bool IsChangedFromVersion(uint version) { return _version > version; }
-        public bool HasLockedContent() { return false; }
-        public bool SetVersionProtection(uint version, bool bProtected) { throw new NotSupportedException(); }
-        public uint GetPreviousVersion() { throw new NotSupportedException(); }
-        public bool PurgeBetween(uint purgeAfterVersion, uint purgeBeforeVersion) { throw new NotSupportedException(); }
-        public int OwningThreadId { get { throw new NotSupportedException(); } }
-        public IMediaContainer GetUsedMedia() { throw new NotSupportedException(); }
     }
 
     /// <summary>

@@ -73,59 +73,27 @@ namespace EngineStandIn
         public List<List<ClipState>> Lists;
     }
 
-    public class SmartCollectionDocument : IDocument
+    public class SmartCollectionDocument : EngineDocument
     {
-        private class ChangedArgs : DocumentChangedEventArgs
-        {
-            private readonly uint _version;
-            private readonly IList<ObjectChangedInfo> _changes;
-
-            public ChangedArgs(uint version, IList<ObjectChangedInfo> changes)
-            {
-                _version = version;
-                _changes = changes;
-            }
-
-            public override DocumentChangeType ChangeType { get { return DocumentChangeType.Modified; } }
-            public override uint DocumentVersion { get { return _version; } }
-            public override IList<ObjectChangedInfo> ChangedObjectIds { get { return _changes; } }
-        }
-
-        internal readonly object Lock = new object();
         private readonly string _name;
-        private readonly CommandContext _context;
-        private readonly List<ObjectChangedInfo> _pending = new List<ObjectChangedInfo>();
-        private readonly SmartCollection _root;
         private readonly List<SmartCollection> _lists = new List<SmartCollection>();
         private uint _nextNumber;
-        private uint _version;
 
         public SmartCollectionDocument(uint documentId, uint listCount, string name)
+            : base(documentId)
         {
-            DocumentId = documentId;
             _name = name;
-            _context = new CommandContext(this);
-            _root = new SmartCollection(this, NewId(), null);
+            RootObject = Root = new SmartCollection(this, NewId(), null);
             for (uint i = 0; i < listCount; ++i)
             {
                 _lists.Add(new SmartCollection(this, NewId(), new List<SmartClip>()));
             }
         }
 
-        public event EventHandler<DocumentChangedEventArgs> Changed;
-        public event EventHandler<DocumentStoredEventArgs> Stored { add { } remove { } }
+        public override string Name { get { return _name; } }
+        public override string FileName { get { return _name; } }
 
-        public uint DocumentId { get; private set; }
-        public string Name { get { return _name; } }
-        public string FileName { get { return _name; } }
-        public CommandContext Context { get { return _context; } }
-        public uint DocumentVersion { get { return _version; } }
-        public uint InstanceId { get { return DocumentId; } }
-        public ID RootObjectId { get { return _root.ObjectId; } }
-        public bool Modified { get { return _version > 0; } }
-        public bool IsReadOnly { get { return false; } }
-
-        internal SmartCollection Root { get { return _root; } }
+        internal SmartCollection Root { get; private set; }
         internal IList<SmartCollection> Lists { get { return _lists; } }
         internal OperatorId Theme { get; private set; }
         internal VideoFormat VideoSettings { get; private set; }
@@ -135,12 +103,12 @@ namespace EngineStandIn
             return new ObjectIdentifier(DocumentId, ++_nextNumber);
         }
 
-        public IObjectSnapshot GetObject(ID objectId)
+        public override IObjectSnapshot GetObject(ID objectId)
         {
             lock (Lock)
             {
-                if (_root.ObjectId == objectId)
-                    return _root;
+                if (Root.ObjectId == objectId)
+                    return Root;
                 foreach (SmartCollection list in _lists)
                 {
                     if (list.ObjectId == objectId)
@@ -150,19 +118,6 @@ namespace EngineStandIn
                         return clip;
                 }
                 return null;
-            }
-        }
-
-        /// <summary>
-        /// The changes since the last refresh; they are handed out once.
-        /// </summary>
-        public List<ObjectChangedInfo> Refresh()
-        {
-            lock (Lock)
-            {
-                List<ObjectChangedInfo> changes = new List<ObjectChangedInfo>(_pending);
-                _pending.Clear();
-                return changes;
             }
         }
 
@@ -185,13 +140,13 @@ namespace EngineStandIn
         public void SetState(SmartState state)
         {
             List<ObjectChangedInfo> changes = new List<ObjectChangedInfo>();
-            lock (Lock)
+            Report(DocumentChangeType.Modified, changes, () =>
             {
                 if (!Theme.Equals(state.Theme) || !VideoSettings.Equals(state.VideoSettings))
                 {
                     Theme = state.Theme;
                     VideoSettings = state.VideoSettings;
-                    changes.Add(Change(_root.ObjectId, ObjectChangeType.Modified));
+                    changes.Add(Change(Root.ObjectId, ObjectChangeType.Modified));
                 }
                 for (int i = 0; i < _lists.Count; ++i)
                 {
@@ -209,15 +164,7 @@ namespace EngineStandIn
                         changes.Add(Change(new ObjectIdentifier(DocumentId, number), ObjectChangeType.Added));
                     _lists[i].Clips = state.Lists[i].Select(c => new SmartClip(this, c)).ToList();
                 }
-                if (changes.Count == 0)
-                    return;
-                ++_version;
-                _pending.AddRange(changes);
-            }
-            if (Changed != null)
-            {
-                Changed(this, new ChangedArgs(_version, changes));
-            }
+            });
         }
 
         /// <summary>
@@ -244,11 +191,6 @@ namespace EngineStandIn
                     ++j;
             }
             return shared;
-        }
-
-        private static ObjectChangedInfo Change(ID id, ObjectChangeType type)
-        {
-            return new ObjectChangedInfo { ObjectId = id, ChangeType = type };
         }
 
         /// <summary>
@@ -292,51 +234,12 @@ namespace EngineStandIn
                 return clip.Copy(NewId().Number);
             }
         }
-
-        public bool IsChangedFromVersion(uint version) { return _version > version; }
-        public bool HasLockedContent() { return false; }
-        public bool SetVersionProtection(uint version, bool bProtected) { throw new NotSupportedException(); }
-        public uint GetPreviousVersion() { throw new NotSupportedException(); }
-        public bool PurgeBetween(uint purgeAfterVersion, uint purgeBeforeVersion) { throw new NotSupportedException(); }
-        public int OwningThreadId { get { throw new NotSupportedException(); } }
-        public IMediaContainer GetUsedMedia() { throw new NotSupportedException(); }
-    }
-
-    /// <summary>
-    /// An object of a stand-in document.
-    /// </summary>
-    public abstract class DocumentObject : IObjectSnapshot
-    {
-        protected DocumentObject(SmartCollectionDocument document, ID id)
-        {
-            Document = document;
-            ObjectId = id;
-        }
-
-        protected SmartCollectionDocument Document { get; private set; }
-        public ID ObjectId { get; private set; }
-        public uint DocumentInstanceId { get { return Document.InstanceId; } }
-        public bool Valid { get { return true; } }
-        public virtual string Name { get { return string.Empty; } }
-
-        public T As<T>() { return this is T ? (T)(object)this : default(T); }
-        public bool Is<T>() { return this is T; }
-
-        public bool IsVersioned { get { throw new NotSupportedException(); } }
-        public ChangeCount ObjectVersion { get { throw new NotSupportedException(); } }
-        public int OwningThreadId { get { throw new NotSupportedException(); } }
-        public ObjectType ObjectType { get { throw new NotSupportedException(); } }
-        public string GetMetadata(string tagName) { throw new NotSupportedException(); }
-        public uint GetNumberOfMarkers() { throw new NotSupportedException(); }
-        public MTime GetMarkerPosition(uint index) { throw new NotSupportedException(); }
-        public MTime GetMarkerDuration(uint index) { throw new NotSupportedException(); }
-        public string GetMarkerProperty(uint index, string tagName) { throw new NotSupportedException(); }
     }
 
     /// <summary>
     /// A collection: the root one holds the document's sub-collections, the others its clips.
     /// </summary>
-    public class SmartCollection : DocumentObject, ISmartCollection
+    public class SmartCollection : EngineObject<SmartCollectionDocument>, ISmartCollection
     {
         private List<SmartClip> _clips;
 
@@ -408,7 +311,7 @@ namespace EngineStandIn
     /// <summary>
     /// A clip of a media file.
     /// </summary>
-    public class SmartClip : DocumentObject, IBaseClip, ICategories, IMediaExtern
+    public class SmartClip : EngineObject<SmartCollectionDocument>, IBaseClip, ICategories, IMediaExtern
     {
         public SmartClip(SmartCollectionDocument document, ClipState state)
             : base(document, new ObjectIdentifier(document.DocumentId, state.Number))

@@ -12,50 +12,19 @@ using Braveren.TaltaNia.Commands.Smart;
 namespace EngineStandIn
 {
     [Serializable]
-    public abstract class SmartEditCommand : ISmartEditCommand, ICommandControl, ICommandContextOperator, ICommandInfo
+    public abstract class SmartEditCommand : EngineCommand, ISmartEditCommand
     {
         private ObjectIdentifier _collection;
         private SmartState _before;
         private SmartState _after;
-        private bool _success;
 
-        public static readonly Type[] CommandClasses =
-        {
-            typeof(SmartInsertCommand), typeof(SmartDeleteCommand), typeof(SmartMoveCommand),
-            typeof(SmartSelectThemeCommand), typeof(SmartSetVideoSettingsCommand), typeof(SmartClearContentCommand),
-        };
-
-        /// <summary>
-        /// Registers the smart commands with the published command registry.
-        /// </summary>
         public static void Register()
         {
-            ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
-            if (registry == null)
-                return;
-            foreach (Type commandClass in CommandClasses)
-                registry.RegisterCommandClass(commandClass);
+            Register(typeof(SmartInsertCommand), typeof(SmartDeleteCommand), typeof(SmartMoveCommand),
+                typeof(SmartSelectThemeCommand), typeof(SmartSetVideoSettingsCommand), typeof(SmartClearContentCommand));
         }
 
-        public abstract Type CommandType { get; }
-        public string Name { get { return CommandType.Name; } }
-        public string UniqueName { get { return Name; } }
-        public string Description { get { return Name; } }
-        public bool Simulate { get; set; }
-        public double TriggerTime { get; set; }
-        public ICommandInfo CustomCommandInfo { get { return this; } }
-        public ICommand CancelSimulationCommand { get { return null; } }
-        public bool IsPurged { get { return false; } }
-        public bool SubCommand { get { return false; } }
-        public bool IsWindable { get { return true; } }
-        public bool ProvidesProgress { get { return false; } }
-        public bool Success { get { return _success; } }
-        public CommandExecutionMode ExecutionMode { get { return CommandExecutionMode.Execute; } }
-
-        [field: NonSerialized]
-        public event EventHandler<CommandExecutionProgressedEventArgs> Progress;
-
-        public CommandContext OperationContext
+        public override CommandContext OperationContext
         {
             get { return Document == null ? CommandContext.Empty : Document.Context; }
         }
@@ -86,31 +55,31 @@ namespace EngineStandIn
             return document.Lists.Select(l => l.ObjectId).ToList().IndexOf(_collection);
         }
 
-        public bool CanDo()
+        public override bool CanDo()
         {
             return Document != null && Document.GetObject(_collection) is SmartCollection;
         }
 
-        public void Do()
+        public override void Do()
         {
             SmartCollectionDocument document = Document;
             _before = document.TakeState();
             SmartState state = document.TakeState();
             state.Lists = state.Lists.Select(l => new List<ClipState>(l)).ToList();
-            _success = Edit(document, state);
-            if (_success)
+            Success = Edit(document, state);
+            if (Success)
             {
                 _after = state;
                 document.SetState(state);
             }
         }
 
-        public void Undo()
+        public override void Undo()
         {
             Document.SetState(_before);
         }
 
-        public void Redo()
+        public override void Redo()
         {
             Document.SetState(_after);
         }
@@ -119,13 +88,6 @@ namespace EngineStandIn
         /// Makes the edit on the state; false when there is nothing to do.
         /// </summary>
         protected abstract bool Edit(SmartCollectionDocument document, SmartState state);
-
-        public bool QuerySuccess() { return _success; }
-        public ICommandError GetExecutionError() { return null; }
-        public Dictionary<Type, object> GetAttachments() { return new Dictionary<Type, object>(); }
-        public void Prologue() { }
-        public void Epilogue() { }
-        public bool CalculateCRC(out uint crc) { crc = 0; return false; }
     }
 
     /// <summary>

@@ -16,45 +16,26 @@ namespace EngineStandIn
     /// the titler's layers and selection back as they were.
     /// </summary>
     [Serializable]
-    public abstract class TitleCommandBase : ITitleCommand, ICommandControl, ICommandContextOperator, ICommandInfo
+    public abstract class TitleCommandBase : EngineCommand, ITitleCommand
     {
         private int _instanceId;
-        private bool _success;
         private Titler.State _before;
         private Titler.State _after;
 
         public ID SourceId { set { } }
         public Int32 InstanceId { set { _instanceId = value; } }
 
-        public abstract Type CommandType { get; }
-        public string Name { get { return CommandType.Name; } }
-        public string UniqueName { get { return Name; } }
-        public string Description { get { return Name; } }
-        public bool Simulate { get; set; }
-        public double TriggerTime { get; set; }
-        public ICommandInfo CustomCommandInfo { get { return this; } }
-        public ICommand CancelSimulationCommand { get { return null; } }
-        public bool IsPurged { get { return false; } }
-        public bool SubCommand { get { return false; } }
-        public bool IsWindable { get { return true; } }
-        public bool ProvidesProgress { get { return false; } }
-        public bool Success { get { return _success; } }
-        public CommandExecutionMode ExecutionMode { get { return CommandExecutionMode.Execute; } }
-
-        [field: NonSerialized]
-        public event EventHandler<CommandExecutionProgressedEventArgs> Progress;
-
         protected Titler Titler
         {
             get { return Titler.FromInstance(_instanceId); }
         }
 
-        public CommandContext OperationContext
+        public override CommandContext OperationContext
         {
             get { return Titler == null ? CommandContext.Empty : new CommandContext(Titler); }
         }
 
-        public bool CanDo()
+        public override bool CanDo()
         {
             return Titler != null && CanEdit(Titler);
         }
@@ -66,32 +47,25 @@ namespace EngineStandIn
         /// </summary>
         protected abstract IEnumerable<TitleChangedInfo> Edit(Titler titler);
 
-        public void Do()
+        public override void Do()
         {
             Titler titler = Titler;
             _before = titler.GetState();
             TitleChangedInfo[] changes = Edit(titler).ToArray();
             _after = titler.GetState();
-            _success = true;
+            Success = true;
             titler.Notify(changes);
         }
 
-        public void Undo()
+        public override void Undo()
         {
             Titler.SetState(_before);
         }
 
-        public void Redo()
+        public override void Redo()
         {
             Titler.SetState(_after);
         }
-
-        public bool QuerySuccess() { return _success; }
-        public ICommandError GetExecutionError() { return null; }
-        public Dictionary<Type, object> GetAttachments() { return new Dictionary<Type, object>(); }
-        public void Prologue() { }
-        public void Epilogue() { }
-        public bool CalculateCRC(out uint crc) { crc = 0; return false; }
 
         /// <summary>
         /// The given objects, or the selection when none are given.
@@ -103,16 +77,10 @@ namespace EngineStandIn
 
         public static void Register()
         {
-            ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
-            if (registry == null)
-                return;
-            foreach (Type type in new[] { typeof(CreateTextLayerTitleCommand), typeof(SetTextLayerFontTitleCommand), typeof(SelectObjectsTitleCommand),
+            Register(typeof(CreateTextLayerTitleCommand), typeof(SetTextLayerFontTitleCommand), typeof(SelectObjectsTitleCommand),
                 typeof(ClearObjectSelectionTitleCommand), typeof(ReconnectObjectTitleCommand), typeof(OrderObjectTitleCommand),
                 typeof(SetObjectVisibilityTitleCommand), typeof(DestroyObjectsTitleCommand), typeof(InsertStringIntoTextLayerTitleCommand),
-                typeof(GroupObjectsTitleCommand) })
-            {
-                registry.RegisterCommandClass(type);
-            }
+                typeof(GroupObjectsTitleCommand));
         }
     }
 

@@ -388,11 +388,13 @@ namespace EngineStandIn
         public double GetExitMotionDuration(int objectId) { return 0; }
 
         /// <summary>
-        /// The front layer at the point (scene coordinates from the centre, y down), or 0.
+        /// The front layer at the point (scene coordinates from the centre, y down), or -1 (what
+        /// the title editor takes for none).
         /// </summary>
         public int GetObject(double positionX, double positionY)
         {
-            return Hit(_sceneId, positionX, -positionY);
+            int hit = Hit(_sceneId, positionX, -positionY);
+            return hit != 0 ? hit : -1;
         }
 
         private int Hit(int parentId, double x, double y)
@@ -427,7 +429,7 @@ namespace EngineStandIn
                 return meets ? MouseFeedbackTypes.Multiple : MouseFeedbackTypes.None;
             }
             int hit = GetObject(positionX, positionY);
-            if (hit == 0)
+            if (hit == -1)
                 return MouseFeedbackTypes.None;
             if (hit == _editLayer)
                 return MouseFeedbackTypes.Input;
@@ -604,6 +606,14 @@ namespace EngineStandIn
             return obj == null ? string.Empty : obj.Text;
         }
 
+        // The title editor reads the input as the text layer being edited (-1: none) and, after a
+        // drag in it, its text selection; the stand-in hit-tests no letters, so that stays as is.
+        public int GetInputStart() { return _selectStart; }
+
+        public int GetInputCount() { return _selectCount; }
+
+        public int GetSelectedInputId() { return _editLayer != 0 ? _editLayer : -1; }
+
         #endregion
 
         #region Fonts and text attributes
@@ -745,12 +755,6 @@ namespace EngineStandIn
         public int GetBackgroundAudioSourceRefID() { return 0; }
 
         public double GetBackgroundAudioFadeDuration() { return 0; }
-
-        public int GetInputStart() { return 2; }
-
-        public int GetInputCount() { return 0; }
-
-        public int GetSelectedInputId() { return 0; }
 
         #endregion
 

@@ -20,7 +20,7 @@ namespace EngineStandIn
         /// <summary>
         /// The stand-in's theme: its description for the theme lists, and its editor description.
         /// </summary>
-        private class Theme : IOperatorTypeDescription, IOperatorEditorDescription
+        private class Theme : OperatorDescription, IOperatorTypeDescription, IOperatorEditorDescription
         {
             public OperatorId ID { get { return PlainTheme; } }
             public string name { get { return "Plain"; } }
@@ -34,37 +34,14 @@ namespace EngineStandIn
             /// </summary>
             public string DemoMovie { get { return null; } }
 
-            public OperatorUsage Usage { get { throw new NotSupportedException(); } }
-            public OperatorCategory Category { get { throw new NotSupportedException(); } }
-            public string group { get { throw new NotSupportedException(); } }
-            public int order { get { throw new NotSupportedException(); } }
-            public string piconname { get { throw new NotSupportedException(); } }
-            public int piconindex { get { throw new NotSupportedException(); } }
-            public int piconwitdh { get { throw new NotSupportedException(); } }
-            public MTime Start { get { throw new NotSupportedException(); } }
-            public MTime End { get { throw new NotSupportedException(); } }
-            public MTime ThumbnailPosition { get { throw new NotSupportedException(); } }
-            public MTime ThumbnailInPosition { get { throw new NotSupportedException(); } }
-            public MTime ThumbnailOutPosition { get { throw new NotSupportedException(); } }
             public SourceCategories SupportedSourceCategories { get { throw new NotSupportedException(); } }
-            public IList<string> ExternalSourceFiles { get { throw new NotSupportedException(); } }
-            public string Host { get { throw new NotSupportedException(); } }
-            public DateTime TimeStamp { get { throw new NotSupportedException(); } }
             public IList<string> Presets { get { throw new NotSupportedException(); } }
-            public string GetPresetPiconFilename(int PresetID) { throw new NotSupportedException(); }
-            public string ExclusivePresenterName { get { throw new NotSupportedException(); } }
-            public string XMLPath { get { throw new NotSupportedException(); } }
-            public DateTime CreationTime { get { throw new NotSupportedException(); } }
-            public string ExternalHelp { get { throw new NotSupportedException(); } }
-            public IList<string> SystemTags { get { throw new NotSupportedException(); } }
             IList<IOperatorPreset> IOperatorEditorDescription.Presets { get { throw new NotSupportedException(); } }
             public IList<IOperatorEditorElement> Elements { get { throw new NotSupportedException(); } }
             public CustomEditorType CustomEditor { get { throw new NotSupportedException(); } }
             public bool IsAutomaticActive { get { throw new NotSupportedException(); } }
             public bool IsStabilizeActive { get { throw new NotSupportedException(); } }
-            public string CustomModule { get { throw new NotSupportedException(); } }
             string IOperatorEditorDescription.Theme { get { throw new NotSupportedException(); } }
-            public string host { get { throw new NotSupportedException(); } }
         }
 
         public static readonly OperatorId PlainTheme =

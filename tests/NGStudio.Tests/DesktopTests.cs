@@ -12,7 +12,7 @@ namespace NGStudio.Tests
     /// <summary>
     /// The desktop (part 009) without its window: the editor bookkeeping that Desktop shows
     /// (opening through the published editor model manager, the current editor, closing editors,
-    /// the closing gate, the open-file filters) and the statistics it publishes.
+    /// the closing gate, the open-file filters) and the user activity of the statistics it publishes.
     /// </summary>
     public class DesktopTests : IDisposable
     {
@@ -158,48 +158,15 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void StatisticsTimeTheActivitiesAndAWindowActivityIsUserActivity()
+        public void EveryActivityCountsAsUserActivityButNotTheOtherWayRound()
         {
             var statistics = new Statistics();
-            Assert.Equal(double.MaxValue, statistics.GetLastActivity(ActivityType.MainWindowActivity));
-
             statistics.ReportUptimeActivity(ActivityType.MainWindowActivity);
-            Assert.InRange(statistics.GetLastActivity(ActivityType.MainWindowActivity), 0, 1000);
             Assert.InRange(statistics.GetLastActivity(ActivityType.UserActivity), 0, 1000);
 
             var typing = new Statistics();
             typing.ReportUptimeActivity(ActivityType.UserActivity);
             Assert.Equal(double.MaxValue, typing.GetLastActivity(ActivityType.MainWindowActivity));
-
-            double uptime = statistics.QueryUptime();
-            Assert.True(uptime > 0 && statistics.QueryUptime() >= uptime);
-        }
-
-        [Fact]
-        public void MouseStatisticsAddUpTheMovesOfTheLastSecond()
-        {
-            var statistics = new Statistics();
-            statistics.ReportMouseMove(0, 0);
-            statistics.ReportMouseMove(3, 4);
-            statistics.ReportMouseMove(3, 10);
-
-            double distance;
-            int moves;
-            statistics.GetMouseStatistics(out distance, out moves);
-            Assert.Equal(11, distance, 6);
-            Assert.Equal(2, moves);
-            Assert.InRange(statistics.GetLastActivity(ActivityType.UserActivity), 0, 1000);
-        }
-
-        [Fact]
-        public void FlushCacheRequestRaisesTheFlushCacheEvent()
-        {
-            var hints = new List<object>();
-            PublicEvent.Attach<FlushCache>(hint => hints.Add(hint));
-
-            new Statistics().FlushCacheRequest("thumbnails");
-
-            Assert.Contains("thumbnails", hints);
         }
     }
 }

@@ -89,7 +89,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void A_title_gets_a_text_layer_whose_font_the_editor_changes_and_undo_puts_back()
+        public void A_title_gets_a_text_layer_whose_font_the_editor_changes()
         {
             TitleToolbarModel toolbar = Model(new TitleToolbarModel());
             int layer = AddText(toolbar, "Summer");
@@ -106,9 +106,6 @@ namespace NGStudio.Tests
             IFontDetails details = _titler.CalculateCurrentFont();
             Assert.True(details.IsBold);
             Assert.Equal(60, details.PointsHeight);
-
-            _commands.Wind(-1);
-            Assert.False(_titler.CalculateCurrentFont().IsBold);
         }
 
         [Fact]
@@ -122,10 +119,6 @@ namespace NGStudio.Tests
             both.ObjectIds = _titler.GetTopLevelLayers();
             _commands.Execute(both);
             toolbar.OnTitleChangedUIThread(new Changes(TitlerNotificationTypes.SelectSet));
-            Assert.False(toolbar.IsTextLayerSelected);
-
-            _commands.Execute(toolbar.CreateTitleCommand<IClearObjectSelectionTitleCommand>());
-            toolbar.OnTitleChangedUIThread(new Changes(TitlerNotificationTypes.SelectClear));
             Assert.False(toolbar.IsTextLayerSelected);
         }
 

@@ -177,7 +177,9 @@ namespace DesktopNS
 				RegisterPage(controlPanel, 10, "Desktop.ControlPanel.ProjectSettings", new ProjectSettingsInspectorControlPanelModel());
 				RegisterPage(controlPanel, 20, "Desktop.ControlPanel.Import", new ImporterControlPanelModel());
 				RegisterPage(controlPanel, 30, "Desktop.ControlPanel.AudioVideo", new AudioVideoInspectorControlPanelModel());
-				RegisterPage(controlPanel, 40, "Desktop.ControlPanel.Runtime", new RuntimeInspectorControlPanelModel());
+				RuntimeInspectorControlPanelModel runtime = new RuntimeInspectorControlPanelModel();
+				PublicInterface.Publish<IPreviewSettings>(runtime);
+				RegisterPage(controlPanel, 40, "Desktop.ControlPanel.Runtime", runtime);
 				RegisterPage(controlPanel, 50, "Desktop.ControlPanel.Skin", new SkinInspectorControlPanelModel());
 				KeyboardControlPanelModel keyboard = new KeyboardControlPanelModel();
 				keyboard.UpdateFromSettings();

@@ -1,0 +1,100 @@
+namespace NGStudio.Tests
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Reflection;
+    using Braveren.AppFramework;
+    using Braveren.NGStudio.Api;
+    using Braveren.NGStudio.Editors.DVDEditorNS;
+    using Braveren.NGStudio.ElromexTools;
+    using Braveren.TaltaNia;
+    using Braveren.TaltaNia.AssetDb;
+    using MovieEditorNS;
+    using Xunit;
+
+    /// <summary>
+    /// The DVD editor (part 014): which data the editor model manager hands to it. Its model is a
+    /// movie editor model and names WPF types, which do not load here; the chapters and menu
+    /// buttons it adds through its components are run in DVDEditorComponentsTests.
+    /// </summary>
+    public class DVDEditorTests : IDisposable
+    {
+        private readonly ExtenderHost _host = new ExtenderHost();
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "dvdeditor-" + Guid.NewGuid().ToString("N"));
+        private readonly EditorModelManager _manager = new EditorModelManager();
+        private readonly DVDEditorModelFactory _factory;
+        private readonly MovieEditorModelFactory _movieFactory = new MovieEditorModelFactory();
+        private readonly uint _discType;
+
+        public DVDEditorTests()
+        {
+            _host.Start(Extenders.TypeNames.Where(n => n.StartsWith("Braveren.TaltaNia.Registration,") || n.StartsWith("EngineStandIn.")));
+            Directory.CreateDirectory(_folder);
+            // The factory reports through the error handler; AssetDbHelper keeps the type registry
+            // of the first engine the process started (here each test starts its own).
+            PublicInterface.Publish<IErrorHandler>(ErrorHandler.Instance);
+            typeof(AssetDbHelper).GetField("_assetTypeRegistry", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, PublicInterface.Get<IAssetTypeRegistry>());
+            // As DVDEditorRegistration.Init registers it.
+            _discType = PublicInterface.Get<IAssetTypeRegistry>().RegisterAssetType(DVDEditorAssetTypes.DVDProject, AssetTypeOption.ProjectAsset | AssetTypeOption.Playable);
+            _factory = new DVDEditorModelFactory();
+            _manager.RegisterEditorModel(_movieFactory);
+            _manager.RegisterEditorModel(_factory);
+        }
+
+        public void Dispose()
+        {
+            PublicInterface.Revoke<IErrorHandler>(ErrorHandler.Instance);
+            _host.ShutDown();
+            Directory.Delete(_folder, true);
+        }
+
+        private IDbObject Record(uint type, string name)
+        {
+            DbFileRecord record = new DbFileRecord(type, Path.Combine(_folder, name));
+            Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(record));
+            return PublicInterface.Get<IAssetDbQuery>().GetDbObject(record.Guid);
+        }
+
+        private IDbObject Disc(string name)
+        {
+            return Record(_discType, name + ".Disc.axp");
+        }
+
+        private IDbObject Video(string name)
+        {
+            return Record(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Video"), name + ".mp4");
+        }
+
+        [Fact]
+        public void TheManagerOffersTheDiscEditorForDiscProjectsOnly()
+        {
+            Assert.Equal(_factory, _manager.GetMatchingEditors(new List<IDbObject> { Disc("Holiday") }, null).First());
+            Assert.Equal(EditorModelRanking.GoodMatch, _factory.GetRanking(new List<IDbObject> { Disc("Holiday"), Disc("Trip") }, null));
+            Assert.Equal(EditorModelRanking.PartialMatch, _factory.GetRanking(new List<IDbObject> { Video("beach"), Disc("Trip") }, null));
+            Assert.DoesNotContain(_factory, _manager.GetMatchingEditors(new List<IDbObject> { Video("beach") }, null));
+        }
+
+        [Fact]
+        public void ADiscHintClaimsNewDiscsAndMoviesToConvertButNotASendToOrAMovieFile()
+        {
+            Assert.Equal(EditorModelRanking.GoodMatch, _factory.GetRanking(new List<IDbObject>(), null));
+            Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(new List<IDbObject>(), "DVD"));
+            Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(new List<IDbObject> { Disc("Holiday") }, "Disc"));
+            Assert.Equal(EditorModelRanking.MisMatch, _factory.GetRanking(new List<IDbObject> { Disc("Holiday") }, "compact:sendTo"));
+
+            // The movie editor hands its movie over with the "DVD" hint.
+            CreateDVDFromSequence movie = new CreateDVDFromSequence();
+            Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(movie, "DVD"));
+            Assert.Equal(EditorModelRanking.MisMatch, _factory.GetRanking(movie, null));
+
+            // A file is the disc editor's by its document class: a saved movie is not.
+            IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
+            string path = Path.Combine(_folder, "Holiday.Movie.axp");
+            Assert.True(documents.SaveDocument(documents.NewSequenceDocument(1, new VideoFormat(), new AudioFormat(), path), path, false, false, true));
+            Assert.Equal(EditorModelRanking.MisMatch, _factory.GetRanking(path, "File"));
+            Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(path, "Disc"));
+        }
+    }
+}
