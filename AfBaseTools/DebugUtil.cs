@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Threading;
 
 namespace Braveren.AppFramework
 {
@@ -21,7 +23,7 @@ namespace Braveren.AppFramework
 	/// <summary>
 	/// The debug output users (areas) of the framework.
 	/// </summary>
-	public static partial class DebugUser
+	public static class DebugUser
 	{
 		public static partial class Users
 		{
@@ -30,13 +32,53 @@ namespace Braveren.AppFramework
 			public const uint Martin = 3;
 		}
 
-		public static partial class Perf
+		/// <summary>
+		/// The framework's own debug output.
+		/// </summary>
+		public static class Af
+		{
+			public const uint User = 200;
+
+			public static class Default
+			{
+				public static readonly DebugUserLevel Error = new DebugUserLevel(Af.User, DebugLevel.Levels.Critical);
+				public static readonly DebugUserLevel Warning = new DebugUserLevel(Af.User, DebugLevel.Levels.Warning);
+			}
+		}
+
+		public static class Perf
 		{
 			public const uint User = 100;
 
-			public static partial class Misc
+			public static class Misc
 			{
 				public static readonly DebugUserLevel Commands = new DebugUserLevel(Perf.User, 1);
+				public static readonly DebugUserLevel WpfLayout = new DebugUserLevel(Perf.User, 2);
+				public static readonly DebugUserLevel WpfLayoutVerbose = new DebugUserLevel(Perf.User, 3);
+
+				/// <summary>
+				/// Timings of the program's start and of opening editors.
+				/// </summary>
+				public static readonly DebugUserLevel AppStart = new DebugUserLevel(Perf.User, 4);
+				public static readonly DebugUserLevel OpenEditor = new DebugUserLevel(Perf.User, 5);
+
+				/// <summary>
+				/// Timings of the smart generator's runs.
+				/// </summary>
+				public static readonly DebugUserLevel SmartTransformation = new DebugUserLevel(Perf.User, 6);
+			}
+
+			/// <summary>
+			/// Switches that turn features off for measurements: a feature is off while its
+			/// channel is active and the Ignore channel is not.
+			/// </summary>
+			public static class Disable
+			{
+				public const uint User = 101;
+
+				public static readonly DebugUserLevel Waveform = new DebugUserLevel(Disable.User, 1);
+				public static readonly DebugUserLevel Thumbnails = new DebugUserLevel(Disable.User, 2);
+				public static readonly DebugUserLevel Ignore = new DebugUserLevel(Disable.User, 0);
 			}
 		}
 	}
@@ -104,11 +146,28 @@ namespace Braveren.AppFramework
 	/// <summary>
 	/// printf-style debug output of the framework; messages carry their own line ends.
 	/// </summary>
-	public static partial class ResDebug
+	public static class ResDebug
 	{
+		/// <summary>
+		/// The debug output user of the video inlay (it also writes as user 168 directly) and its
+		/// levels.
+		/// </summary>
+		public const uint Debug = 168;
+		public const uint Init = 1;
+		public const uint PropertyChanges = 2;
+		public const uint Mode = 5;
+
 		public static void wPrintf(uint user, uint level, string message, params object[] args)
 		{
 			DebugLog.Trace(user, level, message, args);
+		}
+
+		/// <summary>
+		/// Whether the debug output of the user at the level is switched on; none is.
+		/// </summary>
+		public static bool Is_wPrintf_User_Level_Active(uint user, uint level)
+		{
+			return false;
 		}
 	}
 
@@ -131,6 +190,145 @@ namespace Braveren.AppFramework
 		public static void WriteCommand(string command)
 		{
 			DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Track, "Command: {0}", command);
+		}
+	}
+
+	/// <summary>
+	/// Receives a timing when the GBMess that was given it ends: the milliseconds, the text and the
+	/// measurement's name.
+	/// </summary>
+	public delegate void GBMessResult(double time, string details, object name);
+
+	/// <summary>
+	/// Times a block: created with "using", it writes the block's text and its duration in
+	/// milliseconds to the debug output when disposed.
+	/// </summary>
+	public sealed class GBMess : IDisposable
+	{
+		private readonly uint _user;
+		private readonly uint _level;
+		private readonly string _text;
+		private readonly Stopwatch _watch = Stopwatch.StartNew();
+		private readonly GBMessResult _result;
+		private readonly object _name;
+
+		public GBMess(uint user, uint level, string text)
+		{
+			_user = user;
+			_level = level;
+			_text = text;
+		}
+
+		public GBMess(DebugUserLevel userLevel, string text)
+			: this(userLevel.user, userLevel.level, text)
+		{
+		}
+
+		/// <summary>
+		/// Also hands the timing to result, under name, when disposed.
+		/// </summary>
+		public GBMess(DebugUserLevel userLevel, string text, GBMessResult result, object name)
+			: this(userLevel, text)
+		{
+			_result = result;
+			_name = name;
+		}
+
+		public void Dispose()
+		{
+			_watch.Stop();
+			DebugLog.Traceln(_user, _level, "{0}: {1} ms", _text, _watch.ElapsedMilliseconds);
+			if (_result != null)
+			{
+				_result(_watch.ElapsedMilliseconds, _text, _name);
+			}
+		}
+
+		/// <summary>
+		/// Ends the timing once the current thread has done the work it has queued (the UI
+		/// thread: the work started with the message); at once on a thread without a queue.
+		/// </summary>
+		public static void DisposeOnIdle(GBMess mess)
+		{
+			SynchronizationContext context = SynchronizationContext.Current;
+			if (context == null)
+			{
+				mess.Dispose();
+				return;
+			}
+			context.Post(state => ((GBMess)state).Dispose(), mess);
+		}
+	}
+
+	/// <summary>
+	/// Finds objects that outlive their use: ShouldCollect notes an object that is done with,
+	/// and after Check (a full collection) GetCollectionCandidates lists the noted objects of a
+	/// category that are still alive.
+	/// </summary>
+	public static class MemDebug
+	{
+		public class CollectionCandidate
+		{
+			internal CollectionCandidate(object instance, string category, string description)
+			{
+				Reference = new WeakReference(instance);
+				Category = category;
+				InstanceDescription = description;
+			}
+
+			internal WeakReference Reference { get; private set; }
+
+			public string Category { get; private set; }
+
+			public string InstanceDescription { get; private set; }
+		}
+
+		private static readonly List<CollectionCandidate> _candidates = new List<CollectionCandidate>();
+
+		public static void ShouldCollect(object instance, string category, string kind)
+		{
+			if (instance == null)
+			{
+				return;
+			}
+			lock (_candidates)
+			{
+				_candidates.Add(new CollectionCandidate(instance, category, kind + " " + instance.GetType().FullName));
+			}
+		}
+
+		/// <summary>
+		/// Collects garbage and forgets the noted objects that are gone.
+		/// </summary>
+		public static void Check()
+		{
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			GC.Collect();
+			lock (_candidates)
+			{
+				_candidates.RemoveAll(candidate => !candidate.Reference.IsAlive);
+			}
+		}
+
+		/// <summary>
+		/// The noted objects of the category (all with a null or empty category) still alive.
+		/// </summary>
+		public static IList<CollectionCandidate> GetCollectionCandidates(string category)
+		{
+			lock (_candidates)
+			{
+				return _candidates.FindAll(candidate => candidate.Reference.IsAlive &&
+					(string.IsNullOrEmpty(category) || candidate.Category == category));
+			}
+		}
+
+		public static void Reset()
+		{
+			lock (_candidates)
+			{
+				_candidates.Clear();
+			}
 		}
 	}
 }

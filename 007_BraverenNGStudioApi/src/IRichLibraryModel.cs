@@ -8,7 +8,7 @@ namespace Braveren.NGStudio.Api
     /// The library as an editor: it holds the media library model and opens the chosen items in
     /// their editors.
     /// </summary>
-    public partial interface IRichLibraryModel : IEditorModel
+    public interface IRichLibraryModel : IEditorModel
     {
         IMediaLibraryModel LibraryModel { get; }
         bool OpenEditorOnExecute { get; set; }
@@ -18,5 +18,12 @@ namespace Braveren.NGStudio.Api
         IModel CreateContextNavigator();
         void OpenSelectedItemsInEditor();
         void OpenSelectedItemsInEditor(IEditorModel editorModel);
+
+        /// <summary>
+        /// The library's view presets (tabs): the DVD editor keeps one for its disc menus.
+        /// </summary>
+        bool PresetExists(string presetName);
+        string AddNewPreset();
+        bool ActivatePreset(string presetName, CustomFilterDescription filter);
     }
 }

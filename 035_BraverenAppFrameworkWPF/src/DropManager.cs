@@ -29,7 +29,7 @@ namespace Braveren.AppFramework.WPF
     /// Makes its target a drop target: entering raises CanDrop, moving over it CanDropRepeated and
     /// dropping Dropped. While the drop is allowed, a DropFeedbackControl marks where it lands.
     /// </summary>
-    public partial class DropManager
+    public class DropManager
     {
         private readonly UIElement _Target;
         private DropFeedbackControl _Feedback;
@@ -37,6 +37,17 @@ namespace Braveren.AppFramework.WPF
         public event CanDropEventHandler CanDrop;
         public event CanDropEventHandler CanDropRepeated;
         public event DroppedEventHandler Dropped;
+
+        /// <summary>
+        /// Raised on every move over the target, after CanDropRepeated, e.g. to draw an insertion
+        /// cursor.
+        /// </summary>
+        public event CanDropEventHandler DragOver;
+
+        /// <summary>
+        /// Raised when the drag leaves the target.
+        /// </summary>
+        public event CanDropEventHandler DragLeave;
 
         public DropManager(UIElement target)
         {
@@ -101,6 +112,14 @@ namespace Braveren.AppFramework.WPF
             else
             {
                 HideFeedback();
+            }
+        }
+
+        private void RaiseDrag(CanDropEventHandler handler, DragEventArgs e)
+        {
+            if (handler != null)
+            {
+                handler(_Target, new DropEventArgs(e, AllowDropFlags));
             }
         }
 

@@ -8,7 +8,7 @@ namespace Braveren.AppFramework.WPF
     /// Base of the models. Models form a tree through ParentModel and NestedModels; Initialize and
     /// Shutdown walk that tree, and the Find methods search it.
     /// </summary>
-    public partial class Model : IModel
+    public class Model : IModel
     {
         private readonly List<IModel> _nestedModels = new List<IModel>();
         private IModel _parentModel;
@@ -237,6 +237,17 @@ namespace Braveren.AppFramework.WPF
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// The model itself when it is of the given type (or derives from or implements it), else
+        /// the first model of that type nested in it, at any depth; null for no model.
+        /// </summary>
+        public static IModel FindModelFrom(IModel model, Type toSearchFor)
+        {
+            if (model == null || toSearchFor.IsInstanceOfType(model))
+                return model;
+            return model.FindModel(toSearchFor, true);
         }
 
         private static IEnumerable<IModel> FindModels(IModel parent, Type toSearchFor, bool bRecurse)

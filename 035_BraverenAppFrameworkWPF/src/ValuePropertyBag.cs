@@ -1,6 +1,9 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using System.Xml;
 
 namespace Braveren.AppFramework
@@ -10,9 +13,10 @@ namespace Braveren.AppFramework
     /// property by id in the bag or in the bags below it. The values of the whole tree are saved
     /// as XML (XMLValueTree) and read back with XMLMerge, which sets the properties it finds by
     /// id and leaves the others alone. A change of any property below is raised again by the bag.
+    /// A bag is a list of its properties: a view can show them as items (the crop's inspector).
     /// </summary>
     [Serializable]
-    public partial class ValuePropertyBag : ValuePropertyBase
+    public class ValuePropertyBag : ValuePropertyBase, IEnumerable
     {
         private const string BagElement = "Bag";
         private const string ValueElement = "Value";
@@ -73,6 +77,27 @@ namespace Braveren.AppFramework
         public bool IsEmpty
         {
             get { return _properties.Count == 0; }
+        }
+
+        /// <summary>
+        /// The bag's property at the position.
+        /// </summary>
+        public ValuePropertyBase this[int index]
+        {
+            get { return _properties[index]; }
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return _properties.GetEnumerator();
+        }
+
+        /// <summary>
+        /// The bag's own properties in order, so that callers can walk a bag with foreach.
+        /// </summary>
+        public IEnumerator<ValuePropertyBase> GetEnumerator()
+        {
+            return _properties.GetEnumerator();
         }
 
         /// <summary>
@@ -227,6 +252,34 @@ namespace Braveren.AppFramework
             Merge(document.DocumentElement);
         }
 
+        /// <summary>
+        /// Takes over the values of the other bag's properties that this bag has (bags below
+        /// merged the same way); with addMissing the properties it lacks are added as they are.
+        /// </summary>
+        public void Merge(ValuePropertyBag other, bool addMissing)
+        {
+            if (other == null || other == this)
+                return;
+
+            foreach (ValuePropertyBase otherProperty in other._properties.ToArray())
+            {
+                ValuePropertyBase property = GetProperty(otherProperty.ID);
+                if (property == null)
+                {
+                    if (addMissing)
+                        AddProperty(otherProperty);
+                    continue;
+                }
+
+                ValuePropertyBag bag = property as ValuePropertyBag;
+                ValuePropertyBag otherBag = otherProperty as ValuePropertyBag;
+                if (bag != null && otherBag != null)
+                    bag.Merge(otherBag, addMissing);
+                else if (bag == null && otherBag == null)
+                    property.TextToValue(otherProperty.ValueToText());
+            }
+        }
+
         public override string ValueToText()
         {
             return XMLValueTree;
@@ -308,5 +361,15 @@ namespace Braveren.AppFramework
         {
             RaiseChangeEvent(sender, propertyName);
         }
+    }
+
+    /// <summary>
+    /// A value property kept within a range.
+    /// </summary>
+    public interface ValuePropertyRange<TValue, TRange>
+    {
+        TValue Value { get; set; }
+        TRange MinRange { get; }
+        TRange MaxRange { get; }
     }
 }

@@ -12,7 +12,7 @@ namespace Braveren.AppFramework
     /// Changes reach bindings through PropertyChanged and owners through ChangeEvent.
     /// </summary>
     [Serializable]
-    public abstract partial class ValuePropertyBase : INotifyPropertyChanged
+    public abstract class ValuePropertyBase : INotifyPropertyChanged
     {
         public delegate void ChangeEventHandler(ValuePropertyBase sender, string propertyName);
 
@@ -140,6 +140,15 @@ namespace Braveren.AppFramework
         {
         }
 
+        /// <summary>
+        /// Whether the property holds its default value; one without a value of its own (a bag)
+        /// never does.
+        /// </summary>
+        public virtual bool IsDefault
+        {
+            get { return false; }
+        }
+
         protected void InitBase(string name, string hint, bool visible, bool enabled, bool selected, string customizedControlType, ChangeEventHandler change)
         {
             _name = name;
@@ -170,6 +179,14 @@ namespace Braveren.AppFramework
         protected void OnChange(string propertyName)
         {
             RaiseChangeEvent(this, propertyName);
+        }
+
+        /// <summary>
+        /// Tells the owners that a property changed on behalf of another (sender).
+        /// </summary>
+        protected void OnChange(ValuePropertyBase sender, string propertyName)
+        {
+            RaiseChangeEvent(sender, propertyName);
         }
 
         internal void RaiseChangeEvent(ValuePropertyBase sender, string propertyName)
@@ -213,7 +230,7 @@ namespace Braveren.AppFramework
     /// A value property holding a T with a default. Setting an unequal value notifies "Value".
     /// </summary>
     [Serializable]
-    public partial class ValueProperty<T> : ValuePropertyBase
+    public class ValueProperty<T> : ValuePropertyBase
     {
         private T _value;
 
@@ -278,6 +295,11 @@ namespace Braveren.AppFramework
         public override void ResetValueToDefault()
         {
             Value = DefaultValue;
+        }
+
+        public override bool IsDefault
+        {
+            get { return Equal(Value, DefaultValue); }
         }
     }
 }

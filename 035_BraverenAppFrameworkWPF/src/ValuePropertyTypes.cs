@@ -5,7 +5,7 @@ using System.Globalization;
 namespace Braveren.AppFramework
 {
     [Serializable]
-    public partial class ValuePropertyBool : ValueProperty<bool>
+    public class ValuePropertyBool : ValueProperty<bool>
     {
         public ValuePropertyBool(string name, string hint)
             : this(null, name, hint, false, true, true, false, null, null)
@@ -19,6 +19,11 @@ namespace Braveren.AppFramework
 
         public ValuePropertyBool(string id, string name, string hint, bool defaultValue, bool visible)
             : this(id, name, hint, defaultValue, visible, true, false, null, null)
+        {
+        }
+
+        public ValuePropertyBool(string id, string name, string hint, bool defaultValue, bool visible, bool enabled)
+            : this(id, name, hint, defaultValue, visible, enabled, false)
         {
         }
 
@@ -39,6 +44,11 @@ namespace Braveren.AppFramework
             ID = id;
             Init(name, hint, defaultValue, visible, enabled, selected, customizedControlType, change);
         }
+
+        /// <summary>
+        /// Shows the option as the heading of a section.
+        /// </summary>
+        public bool IsHeaderSection { get; set; }
     }
 
     /// <summary>
@@ -81,6 +91,26 @@ namespace Braveren.AppFramework
             get { return base.Value; }
             set { base.Value = Math.Max(MinRange, Math.Min(MaxRange, value)); }
         }
+    }
+
+    /// <summary>
+    /// A number within MinRange and MaxRange whose ends are shown with a caption each (e.g. "Off"
+    /// and "Aggressive").
+    /// </summary>
+    [Serializable]
+    public class ValuePropertyIntCaptionedRange : ValuePropertyInt
+    {
+        public ValuePropertyIntCaptionedRange(string id, string name, string hint, string minCaption, string maxCaption,
+            int min, int max, int defaultValue, bool visible, bool enabled)
+            : base(id, name, hint, min, max, defaultValue, visible, enabled, false)
+        {
+            MinCaption = minCaption;
+            MaxCaption = maxCaption;
+        }
+
+        public string MinCaption { get; set; }
+
+        public string MaxCaption { get; set; }
     }
 
     /// <summary>
@@ -153,7 +183,7 @@ namespace Braveren.AppFramework
     /// UpDateOnEveryKey the value follows each key stroke instead of the end of the edit.
     /// </summary>
     [Serializable]
-    public partial class ValuePropertyString : ValueProperty<string>
+    public class ValuePropertyString : ValueProperty<string>
     {
         protected ValuePropertyString()
         {
@@ -177,6 +207,12 @@ namespace Braveren.AppFramework
         public ValuePropertyString(string id, string name, string hint, string defaultValue, bool visible, bool enabled, bool selected, bool updateOnEveryKey,
             string customizedControlType)
             : this(id, name, hint, defaultValue, visible, enabled, selected, updateOnEveryKey, customizedControlType, 1, 0, 0, null)
+        {
+        }
+
+        public ValuePropertyString(string id, string name, string hint, string defaultValue, bool visible, bool enabled, bool selected, bool updateOnEveryKey,
+            string customizedControlType, ChangeEventHandler change)
+            : this(id, name, hint, defaultValue, visible, enabled, selected, updateOnEveryKey, customizedControlType, 1, 0, 0, change)
         {
         }
 
@@ -253,7 +289,7 @@ namespace Braveren.AppFramework
     /// A choice among Items; SelectedItem is the index of the chosen one (-1: none).
     /// </summary>
     [Serializable]
-    public partial class ValuePropertyItemList : ValueProperty<int>
+    public class ValuePropertyItemList : ValueProperty<int>
     {
         private readonly ObservableCollection<string> _items = new ObservableCollection<string>();
 
@@ -264,6 +300,21 @@ namespace Braveren.AppFramework
 
         public ValuePropertyItemList(string id, string name, string hint, bool visible, bool enabled, bool selected)
             : this(id, name, hint, visible, enabled, selected, null, null)
+        {
+        }
+
+        public ValuePropertyItemList(string id, string name)
+            : this(id, name, null, true, true)
+        {
+        }
+
+        public ValuePropertyItemList(string id, string name, string hint, bool visible, bool enabled, bool selected, string customizedControlType)
+            : this(id, name, hint, visible, enabled, selected, customizedControlType, null)
+        {
+        }
+
+        public ValuePropertyItemList(string id, string name, bool visible, bool enabled, bool selected, string customizedControlType, ChangeEventHandler change)
+            : this(id, name, null, visible, enabled, selected, customizedControlType, change)
         {
         }
 

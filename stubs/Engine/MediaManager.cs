@@ -3,17 +3,19 @@
 // Video and Audio, stream; sound files: Audio, stream) and opens a media object of a file that is
 // there, whose checksums it reads from the file's bytes (Crc: all of them; QuickCrc: the length
 // and the first 64 KiB). The length of the media is unknown to it, and it needs no codec that
-// could be locked.
+// could be locked. It also answers for media known by their asset DB record.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using Braveren.AppFramework;
 using Braveren.TaltaNia;
+using Braveren.TaltaNia.AssetDb;
 
 namespace EngineStandIn
 {
-    public partial class MediaManager : IMediaManager
+    public class MediaManager : IMediaManager
     {
         /// <summary>
         /// A file's stream of one category.
@@ -177,6 +179,19 @@ namespace EngineStandIn
                 md5.TransformFinalBlock(buffer, 0, 0);
                 return new Guid(md5.Hash);
             }
+        }
+
+        /// <summary>
+        /// Whether the record's file (its super record's, for a sub-record) holds a stream of the
+        /// category.
+        /// </summary>
+        public bool QueryMediaObject(Guid mediaGuid, SourceCategories category)
+        {
+            IDbObject dbObject = PublicInterface.Get<IAssetDbQuery>().GetDbObject(mediaGuid);
+            DbRecord record = dbObject == null ? null : dbObject.Record;
+            DbSubRecord sub = record as DbSubRecord;
+            DbFileRecord file = (sub != null ? sub.SuperRecord : record) as DbFileRecord;
+            return file != null && GetMediaObject(file.FullPath, category) != null;
         }
     }
 }

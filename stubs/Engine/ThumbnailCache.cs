@@ -1,13 +1,15 @@
 // Stand-in for the native media engine, which is outside this code: its thumbnail cache, which
 // renders the thumbnails. The stand-in renders no pixels: every request completes at once as
-// failed (no data), its target gets nothing, and the cache holds nothing to clear.
+// failed (no data), its target gets nothing, and the cache holds nothing to clear. Nothing is kept,
+// so the cache is always idle and keeps no requests.
 using System;
 using System.Threading;
 using Braveren.AppFramework;
+using Braveren.AppFramework.Caches;
 
 namespace EngineStandIn
 {
-    public partial class ThumbnailCache : ICache
+    public class ThumbnailCache : ICache, IThumbnailCacheState
     {
         private int _lastRequestId;
 
@@ -26,6 +28,10 @@ namespace EngineStandIn
         public void Clear()
         {
         }
+
+        public bool IsIdle { get { return true; } }
+
+        public int MemCacheKeepRequestsCount { get { return 0; } }
 
         /// <summary>
         /// A request that has completed, without data, when it is handed out.

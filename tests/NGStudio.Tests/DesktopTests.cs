@@ -3,16 +3,22 @@ namespace NGStudio.Tests
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using System.Reflection;
+    using System.Runtime.Remoting.Messaging;
+    using System.Runtime.Remoting.Proxies;
     using Braveren.AppFramework;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.ElromexTools;
+    using Braveren.NGStudio.ElromexTools.ArchiveRestore;
+    using Braveren.TaltaNia;
     using DesktopNS;
     using Xunit;
 
     /// <summary>
     /// The desktop (part 009) without its window: the editor bookkeeping that Desktop shows
     /// (opening through the published editor model manager, the current editor, closing editors,
-    /// the closing gate, the open-file filters) and the user activity of the statistics it publishes.
+    /// the closing gate, the open-file filters), the user activity of the statistics it publishes,
+    /// and the folders of its folder settings page.
     /// </summary>
     public class DesktopTests : IDisposable
     {
@@ -50,6 +56,34 @@ namespace NGStudio.Tests
             public bool CanOpenFromContextMenu(object objData, string Hint) { return true; }
             public string EditorName { get { return "Editor"; } }
             public string DataName { get { return "Data"; } }
+        }
+
+        /// <summary>
+        /// The program's settings in memory (its Settings class saves through WPF, which does not
+        /// load here).
+        /// </summary>
+        private class MemorySettings : RealProxy
+        {
+            private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+
+            public MemorySettings() : base(typeof(ISettings)) { }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                IMethodCallMessage call = (IMethodCallMessage)msg;
+                object result = null;
+                switch (call.MethodName)
+                {
+                    case "ReadSettingString":
+                        result = _values.TryGetValue(call.GetArg(0) + "." + call.GetArg(1), out result) ? result : call.GetArg(2);
+                        break;
+                    case "WriteSettingString":
+                        _values[call.GetArg(0) + "." + call.GetArg(1)] = call.GetArg(2);
+                        result = true;
+                        break;
+                }
+                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+            }
         }
 
         private readonly IEditorModelManager _manager = new EditorModelManager();
@@ -155,6 +189,61 @@ namespace NGStudio.Tests
 
             Assert.Equal("Movie|*.axp|Disc|*.dxp", _desktop.OpenFileDialogFilter);
             Assert.Equal(@"D:\Discs", _desktop.OpenFileFilters[1].DefaultFolder);
+        }
+
+        [Fact]
+        public void ARestoreFolderSavedOnTheFolderPageIsWhereTheArchiveRestoreUnpacksAfterARestart()
+        {
+            ISettings settings = (ISettings)new MemorySettings().GetTransparentProxy();
+            IArchiverService archiver = new EngineStandIn.ArchiverService();
+            PublicInterface.Publish<ISettings>(settings);
+            PublicInterface.Publish<IArchiverService>(archiver);
+            try
+            {
+                IFolderSettingsInspectorControlPanelModel page = new FolderSettingsInspectorControlPanelModel();
+                page.RestoreProjectFolder = @"D:\Restored";
+                page.SaveChanges();
+
+                // The next start: the desktop publishes a new page before it makes the model.
+                PublicInterface.Publish<IFolderSettingsInspectorControlPanelModel>(new FolderSettingsInspectorControlPanelModel());
+                var restore = new ArchiveRestoreModel();
+
+                Assert.Equal(@"D:\Restored", typeof(ArchiveRestoreModel).GetProperty("ProjectOutputPath", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(restore));
+            }
+            finally
+            {
+                PublicInterface.Revoke(PublicInterface.Get<IFolderSettingsInspectorControlPanelModel>());
+                PublicInterface.Revoke(archiver);
+                PublicInterface.Revoke(settings);
+            }
+        }
+
+        [Fact]
+        public void TheRuntimeRendersIntoTheRenderFolderOfTheStartAndOfAnApplyButNotOfACancel()
+        {
+            ISettings settings = (ISettings)new MemorySettings().GetTransparentProxy();
+            IRuntime runtime = new EngineStandIn.Runtime();
+            PublicInterface.Publish<ISettings>(settings);
+            PublicInterface.Publish<IRuntime>(runtime);
+            try
+            {
+                var page = new FolderSettingsInspectorControlPanelModel();
+                Assert.Equal(page.RenderFilesFolder, runtime.RenderPath);
+
+                page.RenderFilesFolder = @"D:\Render";
+                page.SaveChanges();
+                Assert.Equal(@"D:\Render", runtime.RenderPath);
+
+                page.RenderFilesFolder = @"E:\Render";
+                page.CancelChanges();
+                Assert.Equal(@"D:\Render", page.RenderFilesFolder);
+                Assert.Equal(@"D:\Render", runtime.RenderPath);
+            }
+            finally
+            {
+                PublicInterface.Revoke(runtime);
+                PublicInterface.Revoke(settings);
+            }
         }
 
         [Fact]

@@ -44,6 +44,7 @@ namespace DesktopNS
 		private ErrorLogDisplay _errorLogDisplay;
 		private AuxInitStatusDisplay _auxInitStatusDisplay;
 		private ImporterInvisibleControlPanelModel _importSettings;
+		private readonly FolderSettingsInspectorControlPanelModel _folderSettings;
 		private IMediaManager _mediaManager;
 		private bool _closed;
 		private int _disableCount;
@@ -70,6 +71,11 @@ namespace DesktopNS
 
 			ISettings settings = PublicInterface.Get<ISettings>();
 			_isFirstLaunch = settings == null || settings.ReadSettingInt("Desktop", "Launches", 0) == 0;
+
+			// Published at once: the archive/restore model and the editors' factories, made in the
+			// extenders' Init, read their folders from it.
+			_folderSettings = new FolderSettingsInspectorControlPanelModel();
+			PublicInterface.Publish<IFolderSettingsInspectorControlPanelModel>(_folderSettings);
 		}
 
 		#region Published with the desktop
@@ -184,6 +190,7 @@ namespace DesktopNS
 				KeyboardControlPanelModel keyboard = new KeyboardControlPanelModel();
 				keyboard.UpdateFromSettings();
 				RegisterPage(controlPanel, 60, "Desktop.ControlPanel.Keyboard", keyboard);
+				RegisterPage(controlPanel, 70, "Desktop.ControlPanel.Folders", _folderSettings);
 				RegisterPage(controlPanel, 300, "Desktop.ControlPanel.MTBF", new MTBFInspectorControlPanelModel());
 			}
 

@@ -1,5 +1,5 @@
 // Stand-in for the native media engine, which is outside this code: the title commands of the
-// font attributes panel on the text of a title (Titler.title.cs): the alignment and the flow of
+// font attributes panel on the text of a title (Titler.cs): the alignment and the flow of
 // the selected text layers, and the selection of letters in the text being edited.
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,8 @@
 // Stand-in for the native media engine, which is outside this code: the sequence edit commands
 // that the movie editor's timeline and voice-over run (part 004's ISequenceInsertCommand,
-// ISequenceInsertNarrationCommand, ISequenceSetTransitionDurationCommand) on the movie document
-// of SequenceDocument.moviecomps.cs. A command remembers the track it changed and puts it back on
+// ISequenceInsertNarrationCommand, ISequenceSetTransitionDurationCommand) and the soundstage
+// editor runs (ISequenceSetSoundstageVariationCommand) on the movie document of
+// SequenceDocument.cs. A command remembers the track it changed and puts it back on
 // undo.
 using System;
 using System.Collections.Generic;
@@ -206,7 +207,8 @@ namespace EngineStandIn
 
         public static void Register()
         {
-            Register(typeof(SequenceInsertCommand), typeof(SequenceInsertNarrationCommand), typeof(SequenceSetTransitionDurationCommand));
+            Register(typeof(SequenceInsertCommand), typeof(SequenceInsertNarrationCommand), typeof(SequenceSetTransitionDurationCommand),
+                typeof(SequenceSetSoundstageVariationCommand));
         }
     }
 
@@ -300,6 +302,44 @@ namespace EngineStandIn
                 clip.FadeIn = _duration;
             else
                 clip.FadeOut = _duration;
+            return new[] { clip.ObjectId };
+        }
+    }
+
+    /// <summary>
+    /// Gives a soundstage clip of the sequence another variation: the clip takes the variation's
+    /// name and length where it lies, and the clips after it stay where they are.
+    /// </summary>
+    [Serializable]
+    public class SequenceSetSoundstageVariationCommand : SequenceEditCommandBase, ISequenceSetSoundstageVariationCommand
+    {
+        private ID _clipId;
+        private string _variationName;
+        private MTime _duration;
+
+        public override Type CommandType { get { return typeof(ISequenceSetSoundstageVariationCommand); } }
+
+        public ID VariationId { set { _clipId = value; } }
+        public string VariationName { set { _variationName = value; } }
+        public string Organization { set { } }
+        public string SelectionCookie { set { } }
+        public MTime Duration { set { _duration = value; } }
+
+        private StandInClip Clip(StandInSequence sequence)
+        {
+            return sequence.Tracks.SelectMany(t => t.Clips).FirstOrDefault(c => c.ObjectId.Equals(_clipId));
+        }
+
+        protected override bool CanEdit(StandInSequence sequence)
+        {
+            return Clip(sequence) != null && _duration.IsAssigned && _duration > 0;
+        }
+
+        protected override IEnumerable<ID> Edit(StandInSequence sequence)
+        {
+            StandInClip clip = Clip(sequence);
+            clip.Name = _variationName ?? clip.Name;
+            clip.Duration = _duration;
             return new[] { clip.ObjectId };
         }
     }

@@ -1,6 +1,6 @@
 // Stand-in for the native media engine, which is outside this code: the document of a soundstage
 // variation (a song of a music provider), which its document manager opens from a soundstage asset
-// record (DocumentManager.small.cs), and its command that sets the variation (part 004's
+// record (DocumentManager.cs), and its command that sets the variation (part 004's
 // ISetSoundstageVariationCommand). The document holds its variation in memory; a change reports
 // the variation to Changed and to the next Refresh, and undo and redo put the state back.
 using System;
@@ -27,7 +27,7 @@ namespace EngineStandIn
     public class SoundstageVariationDocument : EngineDocument
     {
         /// <summary>
-        /// The variation saved under the record (DocumentManager.soundstage.cs); without one, the
+        /// The variation saved under the record (DocumentManager.cs); without one, the
         /// record's: its provider is the record's effect, its name the record's.
         /// </summary>
         public SoundstageVariationDocument(uint documentId, DbFxRecord record, VariationState saved)

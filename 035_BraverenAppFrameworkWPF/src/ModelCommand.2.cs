@@ -10,15 +10,4 @@ namespace Braveren.AppFramework.WPF
         {
         }
     }
-
-    public partial class StateModelCommand
-    {
-        /// <summary>
-        /// Starts with State false.
-        /// </summary>
-        public StateModelCommand(ModelCommandExecute Execute, ModelCommandCanExecute CanExecute)
-            : this(Execute, CanExecute, false)
-        {
-        }
-    }
 }

@@ -9,5 +9,13 @@ namespace Braveren.AppFramework.WPF
             : this(Execute, null, false)
         {
         }
+
+        /// <summary>
+        /// Starts with State false.
+        /// </summary>
+        public StateModelCommand(ModelCommandExecute Execute, ModelCommandCanExecute CanExecute)
+            : this(Execute, CanExecute, false)
+        {
+        }
     }
 }

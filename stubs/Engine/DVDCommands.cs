@@ -1,6 +1,6 @@
 // Stand-in for the native media engine, which is outside this code: the DVD project commands
 // (part 004's IDVD...Command) that the DVD editor's components run on the DVD project document of
-// DVDProjectDocument.dvdcomps.cs: menus added, deleted, selected and moved; chapters set, deleted
+// DVDProjectDocument.cs: menus added, deleted, selected and moved; chapters set, deleted
 // and selected; a scene selection menu filled with buttons linked to chapters; buttons selected,
 // renamed, linked to a position or a menu, inserted and unlinked. A command keeps the project as it
 // was and puts it back on undo. The other DVD commands are not registered (CreateCommand gives

@@ -29,6 +29,8 @@ namespace EngineStandIn
         public RTHWOutStandard HWOutStandard { get; set; }
         public bool StereoHardwareAlwaysOn { get; set; }
         public RTHardwareAcceleration HardwareAcceleration { get; set; }
+        // The folder the desktop's folder settings page gives for render files.
+        public string RenderPath { get; set; }
 
         public RTStereoHardware StereoHardware
         {
@@ -74,6 +76,5 @@ namespace EngineStandIn
         public bool Deactivate() { throw new NotSupportedException(); }
         public bool SetBlockBox(BlockBox BB) { throw new NotSupportedException(); }
         public bool SetInfoProc(InfoProc IP) { throw new NotSupportedException(); }
-        public string RenderPath { get { throw new NotSupportedException(); } set { throw new NotSupportedException(); } }
     }
 }

@@ -2,7 +2,7 @@
 // that the title editor works on. It keeps the title's scene in memory: its layers (text, shape,
 // media and group layers) in their order, front layer first, with their names, visibility, text,
 // font, alignment and look, the selection, and the text being edited. The engine's title commands
-// (TitleCommands.title.cs) change it; each change is told to Changed, from another thread as the
+// (TitleCommands.cs) change it; each change is told to Changed, from another thread as the
 // engine does (the title editor's models hand it to their UI thread). Nothing is rendered.
 // Members that no code calls throw NotSupportedException.
 using System;

@@ -4,25 +4,6 @@ using System.Collections.Generic;
 namespace Braveren.AppFramework
 {
 	/// <summary>
-	/// What the program's statistics time: GetLastActivity gives the milliseconds since the last
-	/// activity of the type.
-	/// </summary>
-	public enum ActivityType
-	{
-		UserActivity,
-		MainWindowActivity
-	}
-
-	/// <summary>
-	/// The program's statistics (published by the desktop).
-	/// </summary>
-	public partial interface IStatistics : IPublicInterface
-	{
-		double GetLastActivity(ActivityType type);
-		MemoryInfo GetMemoryInfo();
-	}
-
-	/// <summary>
 	/// Raised to suspend (true) or resume (false) the background work of the services.
 	/// </summary>
 	public delegate void ControlBackgroundActivity(bool suspend, object hint);
@@ -31,7 +12,7 @@ namespace Braveren.AppFramework
 	/// Program-wide events, one per delegate type: the handlers attached to a type are kept
 	/// together.
 	/// </summary>
-	public static partial class PublicEvent
+	public static class PublicEvent
 	{
 		private static readonly Dictionary<Type, Delegate> _handlers = new Dictionary<Type, Delegate>();
 
@@ -44,16 +25,18 @@ namespace Braveren.AppFramework
 				_handlers[typeof(T)] = Delegate.Combine(current, handler);
 			}
 		}
-	}
 
-	public static partial class ResDebug
-	{
 		/// <summary>
-		/// Whether the debug output of the user at the level is switched on; none is.
+		/// The handlers attached to the delegate type, combined (null: none), to raise the event.
 		/// </summary>
-		public static bool Is_wPrintf_User_Level_Active(uint user, uint level)
+		public static T Get<T>() where T : System.Delegate
 		{
-			return false;
+			lock (_handlers)
+			{
+				System.Delegate handlers;
+				_handlers.TryGetValue(typeof(T), out handlers);
+				return (T)handlers;
+			}
 		}
 	}
 }

@@ -7,7 +7,7 @@
 // engine's content), so a menu made from a template has no buttons until scene selection fills
 // it, and it renders no images. Each change is reported to Changed with the objects it changed;
 // Refresh answers the changes of the document's last version to every model that asks (the DVD
-// editor's components each ask). The commands (DVDCommands.dvdcomps.cs) put the project back as it
+// editor's components each ask). The commands (DVDCommands.cs) put the project back as it
 // was on undo. Members that no code calls throw NotSupportedException.
 using System;
 using System.Collections.Generic;

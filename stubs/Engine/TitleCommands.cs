@@ -1,5 +1,5 @@
 // Stand-in for the native media engine, which is outside this code: the title commands that the
-// title editor runs on the titler of a title (Titler.title.cs): creating a text layer, changing the
+// title editor runs on the titler of a title (Titler.cs): creating a text layer, changing the
 // font of the selected text, selecting, grouping, moving, reordering, hiding and deleting layers, and typing
 // into the text being edited. A command finds its titler by its InstanceId, and puts the titler back
 // as it was on undo.

@@ -1,7 +1,7 @@
 // Stand-in for the native media engine, which is outside this code: the movie document (a
 // sequence with its tracks and clips) that the movie editor's timeline edits. The document keeps
 // the sequence in memory; each change is reported to Changed and to the next Refresh, and the
-// edit commands (SequenceCommands.moviecomps.cs) put a track back as it was on undo. Members that
+// edit commands (SequenceCommands.cs) put a track back as it was on undo. Members that
 // no code calls throw NotSupportedException.
 using System;
 using System.Collections.Generic;
