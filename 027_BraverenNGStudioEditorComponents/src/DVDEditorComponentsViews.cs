@@ -18,36 +18,19 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
     /// The chapter list of the DVD editor: the chapter track under the timeline. The editor hands
     /// it the timeline's element, over which chapters and buttons are dropped.
     /// </summary>
-    public class DVDChapterListView : View, IDVDChapterListView
+    public class DVDChapterListView : ControlView<ChapterTrackViewControl>, IDVDChapterListView
     {
-        private ChapterTrackViewControl _control = new ChapterTrackViewControl();
+        public DVDChapterListView()
+            : base(new ChapterTrackViewControl())
+        {
+        }
 
         public override string ViewName
         {
             get { return "DVDChapterListView"; }
         }
 
-        public override FrameworkElement UIElement
-        {
-            get { return _control; }
-        }
-
-        public override IModel Model
-        {
-            set
-            {
-                base.Model = value;
-                _control.DataContext = value;
-            }
-        }
-
         public FrameworkElement OverlayDropControl { set; private get; }
-
-        public override void Shutdown()
-        {
-            _control.DataContext = null;
-            base.Shutdown();
-        }
     }
 
     public class DVDChapterListViewFactory : IViewFactory
@@ -66,39 +49,17 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
     /// <summary>
     /// The menu list of the DVD editor.
     /// </summary>
-    public class DVDMenuListView : View
+    public class DVDMenuListView : ControlView<DVDMenuListViewControl>
     {
-        private DVDMenuListViewControl _control;
-
         public DVDMenuListView(IModel model)
+            : base(new DVDMenuListViewControl(model))
         {
-            _control = new DVDMenuListViewControl(model);
             base.Model = model;
         }
 
         public override string ViewName
         {
             get { return "DVDMenuListView"; }
-        }
-
-        public override FrameworkElement UIElement
-        {
-            get { return _control; }
-        }
-
-        public override IModel Model
-        {
-            set
-            {
-                base.Model = value;
-                _control.DataContext = value;
-            }
-        }
-
-        public override void Shutdown()
-        {
-            _control.DataContext = null;
-            base.Shutdown();
         }
     }
 
@@ -118,33 +79,16 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
     /// <summary>
     /// The buttons of the selected menu over the menu preview.
     /// </summary>
-    public class MenuOverlayView : View
+    public class MenuOverlayView : ControlView<MenuOverlayViewControl>
     {
-        private MenuOverlayViewControl _control = new MenuOverlayViewControl();
+        public MenuOverlayView()
+            : base(new MenuOverlayViewControl())
+        {
+        }
 
         public override string ViewName
         {
             get { return "MenuOverlayView"; }
-        }
-
-        public override FrameworkElement UIElement
-        {
-            get { return _control; }
-        }
-
-        public override IModel Model
-        {
-            set
-            {
-                base.Model = value;
-                _control.DataContext = value;
-            }
-        }
-
-        public override void Shutdown()
-        {
-            _control.DataContext = null;
-            base.Shutdown();
         }
     }
 

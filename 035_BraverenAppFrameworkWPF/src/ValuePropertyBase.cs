@@ -198,7 +198,7 @@ namespace Braveren.AppFramework
             }
         }
 
-        private void SetField<T>(ref T field, T value, string propertyName)
+        protected void SetField<T>(ref T field, T value, string propertyName)
         {
             if (!EqualityComparer<T>.Default.Equals(field, value))
             {

@@ -62,14 +62,14 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
     }
 
     /// <summary>
-    /// A look detail's colour fill as an inspector property. A medium dropped on it is handed to
-    /// the owner through the change event (DroppedObject), which then replaces the fill.
+    /// A look detail's fill as an inspector property. A medium dropped on it is handed to the
+    /// owner through the change event (DroppedObject), which then replaces the fill.
     /// </summary>
-    public class ValuePropertyFillColor : ValueProperty<FillColor>
+    public abstract class ValuePropertyFill<T> : ValueProperty<T>
     {
         private IDbObject _droppedObject;
 
-        public ValuePropertyFillColor(string id, string name, string hint, FillColor value, bool visible, bool enabled, bool selected,
+        protected ValuePropertyFill(string id, string name, string hint, T value, bool visible, bool enabled, bool selected,
             bool enableMediaDrop, string customizedControlType, ChangeEventHandler change)
         {
             this.ID = id;
@@ -82,14 +82,19 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
         public IDbObject DroppedObject
         {
             get { return _droppedObject; }
-            set
-            {
-                if (_droppedObject == value)
-                    return;
-                _droppedObject = value;
-                OnPropertyChanged("DroppedObject");
-                OnChange("DroppedObject");
-            }
+            set { SetField(ref _droppedObject, value, "DroppedObject"); }
+        }
+    }
+
+    /// <summary>
+    /// A look detail's colour fill as an inspector property.
+    /// </summary>
+    public class ValuePropertyFillColor : ValuePropertyFill<FillColor>
+    {
+        public ValuePropertyFillColor(string id, string name, string hint, FillColor value, bool visible, bool enabled, bool selected,
+            bool enableMediaDrop, string customizedControlType, ChangeEventHandler change)
+            : base(id, name, hint, value, visible, enabled, selected, enableMediaDrop, customizedControlType, change)
+        {
         }
     }
 
@@ -98,59 +103,27 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
     /// gradient picked for it, or a new mark in of its clip is handed to the owner through the
     /// change event.
     /// </summary>
-    public class ValuePropertyFillClip : ValueProperty<FillClip>
+    public class ValuePropertyFillClip : ValuePropertyFill<FillClip>
     {
-        private IDbObject _droppedObject;
         private ISolidColorBrushParameterValue _newSolidColor;
         private ILinearGradientBrushParameterValue _newGradientColor;
 
         public ValuePropertyFillClip(string id, string name, string hint, FillClip value, bool visible, bool enabled, bool selected,
             bool enableMediaDrop, string customizedControlType, ChangeEventHandler change)
+            : base(id, name, hint, value, visible, enabled, selected, enableMediaDrop, customizedControlType, change)
         {
-            this.ID = id;
-            EnableMediaDrop = enableMediaDrop;
-            Init(name, hint, value, visible, enabled, selected, customizedControlType, change);
-        }
-
-        public bool EnableMediaDrop { get; private set; }
-
-        public IDbObject DroppedObject
-        {
-            get { return _droppedObject; }
-            set
-            {
-                if (_droppedObject == value)
-                    return;
-                _droppedObject = value;
-                OnPropertyChanged("DroppedObject");
-                OnChange("DroppedObject");
-            }
         }
 
         public ISolidColorBrushParameterValue NewSolidColor
         {
             get { return _newSolidColor; }
-            set
-            {
-                if (_newSolidColor == value)
-                    return;
-                _newSolidColor = value;
-                OnPropertyChanged("NewSolidColor");
-                OnChange("NewSolidColor");
-            }
+            set { SetField(ref _newSolidColor, value, "NewSolidColor"); }
         }
 
         public ILinearGradientBrushParameterValue NewGradientColor
         {
             get { return _newGradientColor; }
-            set
-            {
-                if (_newGradientColor == value)
-                    return;
-                _newGradientColor = value;
-                OnPropertyChanged("NewGradientColor");
-                OnChange("NewGradientColor");
-            }
+            set { SetField(ref _newGradientColor, value, "NewGradientColor"); }
         }
 
         /// <summary>

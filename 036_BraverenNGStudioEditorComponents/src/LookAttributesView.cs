@@ -1,5 +1,3 @@
-using System.Windows;
-using System.Windows.Data;
 using Braveren.AppFramework.WPF;
 
 namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
@@ -7,40 +5,16 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
     /// <summary>
     /// The look section of the attributes panel: a LookAttributesViewControl on the model.
     /// </summary>
-    public class LookAttributesView : View
+    public class LookAttributesView : ControlView<LookAttributesViewControl>
     {
-        private LookAttributesViewControl _UserControl;
-
         public LookAttributesView(IModel model)
+            : base(new LookAttributesViewControl(model))
         {
-            _UserControl = new LookAttributesViewControl(model);
         }
 
         public override string ViewName
         {
             get { return "LookAttributes"; }
-        }
-
-        public override FrameworkElement UIElement
-        {
-            get { return _UserControl; }
-        }
-
-        public override IModel Model
-        {
-            set
-            {
-                base.Model = value;
-                _UserControl.DataContext = Model;
-            }
-        }
-
-        public override void Shutdown()
-        {
-            BindingOperations.ClearAllBindings(_UserControl);
-            _UserControl.DataContext = null;
-            _UserControl = null;
-            base.Shutdown();
         }
     }
 

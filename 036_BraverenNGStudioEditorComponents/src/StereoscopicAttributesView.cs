@@ -1,5 +1,3 @@
-using System.Windows;
-using System.Windows.Data;
 using Braveren.AppFramework.WPF;
 
 namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
@@ -7,40 +5,16 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
     /// <summary>
     /// The stereoscopic section of the attributes panel: a StereoscopicAttributesViewControl on the model.
     /// </summary>
-    public class StereoscopicAttributesView : View
+    public class StereoscopicAttributesView : ControlView<StereoscopicAttributesViewControl>
     {
-        private StereoscopicAttributesViewControl _UserControl;
-
         public StereoscopicAttributesView(IModel model)
+            : base(new StereoscopicAttributesViewControl(model))
         {
-            _UserControl = new StereoscopicAttributesViewControl(model);
         }
 
         public override string ViewName
         {
             get { return "StereoscopicAttributes"; }
-        }
-
-        public override FrameworkElement UIElement
-        {
-            get { return _UserControl; }
-        }
-
-        public override IModel Model
-        {
-            set
-            {
-                base.Model = value;
-                _UserControl.DataContext = Model;
-            }
-        }
-
-        public override void Shutdown()
-        {
-            BindingOperations.ClearAllBindings(_UserControl);
-            _UserControl.DataContext = null;
-            _UserControl = null;
-            base.Shutdown();
         }
     }
 

@@ -1,5 +1,3 @@
-using System.Windows;
-using System.Windows.Data;
 using Braveren.AppFramework.WPF;
 
 namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
@@ -8,32 +6,16 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
     /// The title editor's library of looks and motions: a TitleLowerLibViewControl with the lower
     /// library view of the model's library below its category buttons.
     /// </summary>
-    public class TitleLowerLibView : View
+    public class TitleLowerLibView : ControlView<TitleLowerLibViewControl>
     {
-        private TitleLowerLibViewControl _UserControl;
-
         public TitleLowerLibView(IModel model)
+            : base(new TitleLowerLibViewControl(model))
         {
-            _UserControl = new TitleLowerLibViewControl(model);
         }
 
         public override string ViewName
         {
             get { return "TitleLowerLib"; }
-        }
-
-        public override FrameworkElement UIElement
-        {
-            get { return _UserControl; }
-        }
-
-        public override IModel Model
-        {
-            set
-            {
-                base.Model = value;
-                _UserControl.DataContext = Model;
-            }
         }
 
         public override void CreateChildViews()
@@ -45,16 +27,13 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             if (libraryView == null)
                 return;
             AddNestedView(libraryView);
-            _UserControl.LowerLibraryView = libraryView;
-            _UserControl.LowerLibraryPanel.Children.Add(libraryView.UIElement);
+            _control.LowerLibraryView = libraryView;
+            _control.LowerLibraryPanel.Children.Add(libraryView.UIElement);
         }
 
         public override void Shutdown()
         {
-            BindingOperations.ClearAllBindings(_UserControl);
-            _UserControl.LowerLibraryView = null;
-            _UserControl.DataContext = null;
-            _UserControl = null;
+            _control.LowerLibraryView = null;
             base.Shutdown();
         }
     }

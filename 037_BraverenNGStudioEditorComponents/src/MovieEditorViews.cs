@@ -14,19 +14,54 @@ using Braveren.TaltaNia;
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
     /// <summary>
+    /// A view on one control that is a connection pin: it keeps the range it is told, and its
+    /// TranslateValue says where a time lies on its edge.
+    /// </summary>
+    public abstract class RangeConnectionPinView<T> : ControlView<T> where T : FrameworkElement
+    {
+        private MTime _connectionStart = MTime.Zero;
+        private MTime _connectionEnd = MTime.Zero;
+
+        protected RangeConnectionPinView(T control)
+            : base(control)
+        {
+        }
+
+        public void SetConnectionRange(MTime startValue, MTime endValue)
+        {
+            _connectionStart = startValue;
+            _connectionEnd = endValue;
+        }
+
+        public void Disconnect()
+        {
+            _connectionStart = MTime.Zero;
+            _connectionEnd = MTime.Zero;
+        }
+
+        public Point ConnectionStart
+        {
+            get { bool outOfView; return TranslateValue(_connectionStart, out outOfView); }
+        }
+
+        public Point ConnectionEnd
+        {
+            get { bool outOfView; return TranslateValue(_connectionEnd, out outOfView); }
+        }
+
+        public abstract Point TranslateValue(MTime value, out bool bOutOfView);
+    }
+
+    /// <summary>
     /// The timeline of a timeline model: the BasicTimelineControl shows the model's tracks in the
     /// model's visible time window. As a connection pin it tells where a time range of the
     /// sequence lies on its top edge (the storyline connector draws to it).
     /// </summary>
-    public class TimelineView : View, ITimelineView, IViewRangeConnectionPin<MTime>
+    public class TimelineView : RangeConnectionPinView<BasicTimelineControl>, ITimelineView, IViewRangeConnectionPin<MTime>
     {
-        private BasicTimelineControl _control;
-        private MTime _connectionStart = MTime.Zero;
-        private MTime _connectionEnd = MTime.Zero;
-
         public TimelineView()
+            : base(new BasicTimelineControl())
         {
-            _control = new BasicTimelineControl();
             _control.AddHandler(BasicTimelineControl.TrackHeaderWidthChangedEvent, new TrackWidthChangedEventHandler(OnTrackHeaderWidthChanged));
             _control.AddHandler(BasicTimelineControl.TrackWidthChangedEvent, new TrackWidthChangedEventHandler(OnTrackWidthChanged));
         }
@@ -39,17 +74,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             get { return "TimelineView"; }
         }
 
-        public override FrameworkElement UIElement
-        {
-            get { return _control; }
-        }
-
         public override IModel Model
         {
             set
             {
                 base.Model = value;
-                _control.DataContext = value;
                 _control.SequenceModel = value as SequenceModel;
                 if (value != null)
                 {
@@ -78,28 +107,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         #region IViewRangeConnectionPin<MTime>
 
-        public void SetConnectionRange(MTime startValue, MTime endValue)
-        {
-            _connectionStart = startValue;
-            _connectionEnd = endValue;
-        }
-
-        public void Disconnect()
-        {
-            _connectionStart = MTime.Zero;
-            _connectionEnd = MTime.Zero;
-        }
-
-        public Point ConnectionStart
-        {
-            get { bool outOfView; return TranslateValue(_connectionStart, out outOfView); }
-        }
-
-        public Point ConnectionEnd
-        {
-            get { bool outOfView; return TranslateValue(_connectionEnd, out outOfView); }
-        }
-
         public bool CheckSyncReady(Action syncReadyCallback)
         {
             if (_control.IsLoaded)
@@ -126,7 +133,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <summary>
         /// The point on the timeline's top edge at that time, in the timeline's coordinates.
         /// </summary>
-        public Point TranslateValue(MTime value, out bool bOutOfView)
+        public override Point TranslateValue(MTime value, out bool bOutOfView)
         {
             double x = _control.GetXFromTime((double)value);
             bOutOfView = x < 0 || x > _control.ActualWidth;
@@ -141,8 +148,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 BindingOperations.ClearAllBindings(_control);
                 _control.SequenceModel = null;
-                _control.DataContext = null;
-                _control = null;
             }
             base.Shutdown();
         }
@@ -169,27 +174,16 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     /// <summary>
     /// The movie editor's timeline tool bar; the editors inject their buttons into it.
     /// </summary>
-    public class TimelineToolBarView : View
+    public class TimelineToolBarView : ControlView<TimelineToolBarViewControl>
     {
-        private TimelineToolBarViewControl _control = new TimelineToolBarViewControl();
+        public TimelineToolBarView()
+            : base(new TimelineToolBarViewControl())
+        {
+        }
 
         public override string ViewName
         {
             get { return "TimelineToolBarView"; }
-        }
-
-        public override FrameworkElement UIElement
-        {
-            get { return _control; }
-        }
-
-        public override IModel Model
-        {
-            set
-            {
-                base.Model = value;
-                _control.DataContext = value;
-            }
         }
 
         /// <summary>
@@ -199,16 +193,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if (items != null)
                 _control.ToolBarItemsCollection.Add(new CollectionContainer { Collection = items });
-        }
-
-        public override void Shutdown()
-        {
-            if (_control != null)
-            {
-                _control.DataContext = null;
-                _control = null;
-            }
-            base.Shutdown();
         }
     }
 
@@ -232,13 +216,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     /// The storyline of a storyline model: its items side by side in the storyline panel. As a
     /// connection pin it tells where a time range of the sequence lies on its bottom edge.
     /// </summary>
-    internal class StorylineView : View, IViewRangeConnectionPin<MTime>
+    internal class StorylineView : RangeConnectionPinView<StorylineViewControl>, IViewRangeConnectionPin<MTime>
     {
-        private StorylineViewControl _control = new StorylineViewControl();
-        private MTime _connectionStart = MTime.Zero;
-        private MTime _connectionEnd = MTime.Zero;
-
         public StorylineView()
+            : base(new StorylineViewControl())
         {
             _control.Panel.ScrollOwner = _control.ScrollViewer;
         }
@@ -248,17 +229,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             get { return "StorylineView"; }
         }
 
-        public override FrameworkElement UIElement
-        {
-            get { return _control; }
-        }
-
         public override IModel Model
         {
             set
             {
                 base.Model = value;
-                _control.DataContext = value;
                 _control.Panel.StorylineModel = value as IStorylineModelInternal;
             }
         }
@@ -268,28 +243,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             base.OnModelPropertyChanged(sender, e);
             if (e.PropertyName == "ChangeData" || e.PropertyName == "ClipsCount")
                 _control.Panel.InvalidateLayout();
-        }
-
-        public void SetConnectionRange(MTime startValue, MTime endValue)
-        {
-            _connectionStart = startValue;
-            _connectionEnd = endValue;
-        }
-
-        public void Disconnect()
-        {
-            _connectionStart = MTime.Zero;
-            _connectionEnd = MTime.Zero;
-        }
-
-        public Point ConnectionStart
-        {
-            get { bool outOfView; return TranslateValue(_connectionStart, out outOfView); }
-        }
-
-        public Point ConnectionEnd
-        {
-            get { bool outOfView; return TranslateValue(_connectionEnd, out outOfView); }
         }
 
         public bool CheckSyncReady(Action syncReadyCallback)
@@ -304,7 +257,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// <summary>
         /// The point on the storyline's bottom edge at that time of the sequence.
         /// </summary>
-        public Point TranslateValue(MTime value, out bool bOutOfView)
+        public override Point TranslateValue(MTime value, out bool bOutOfView)
         {
             double x = _control.Panel.TranslateTime(value, _control);
             bOutOfView = x < 0 || x > _control.ActualWidth;
@@ -314,11 +267,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public override void Shutdown()
         {
             if (_control != null)
-            {
                 _control.Panel.StorylineModel = null;
-                _control.DataContext = null;
-                _control = null;
-            }
             base.Shutdown();
         }
     }

@@ -132,12 +132,12 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
     }
 
     /// <summary>
-    /// The editor of one effect: its settings in a value bag; a change the user makes is written
-    /// into the effect by the engine's keyframe command.
+    /// The editor of one operator (an effect or a transition): its settings in a value bag; a
+    /// change the user makes is written into the operator by the engine's keyframe command.
     /// </summary>
-    public class EffectModel : EffectPropertyModel, IEffectModel
+    public abstract class OperatorEditorModel : EffectPropertyModel
     {
-        private IOperatorProperty _effectProperty;
+        private IOperatorProperty _operatorProperty;
 
         public EffectModelKeyframeMode AllowKeyframes { get; set; }
         public bool ExtendedParameters { get; set; }
@@ -145,55 +145,37 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         public Braveren.AppFramework.ICommandSequence CommandSequence { get; set; }
         public MTime Duration { get; set; }
         public MTime FrameLength { get; set; }
-        public IEffect TheEffect { get; set; }
-
-        public IOperatorProperty TheEffectProperty
-        {
-            get { return _effectProperty; }
-            set
-            {
-                _effectProperty = value;
-                if (value == null)
-                    Deinit();
-                else
-                    Init(value, 0, ExtendedParameters, AllowKeyframes != EffectModelKeyframeMode.None);
-                OnPropertyChanged("TheEffectProperty");
-            }
-        }
-
-        /// <summary>
-        /// The category the effect has a property for: video first.
-        /// </summary>
-        public SourceCategories EffectCategory
-        {
-            get
-            {
-                if (TheEffect != null && TheEffect.GetProperty(SourceCategories.Video) == null && TheEffect.GetProperty(SourceCategories.Audio) != null)
-                    return SourceCategories.Audio;
-                return SourceCategories.Video;
-            }
-        }
 
         public event EventHandler QueryCustomUI;
-        public event EventHandler QueryCustomUIModeless;
         public event EventHandler ChangingProperties;
         public event EventHandler QueryAuto;
-        public event EventHandler QueryStabilize;
         public event EventHandler QueryActivateTool;
         public event EventHandler<EffectPresetApplyingEventArgs> EffectPresetApplying;
 
-        public void UpdateValues()
+        /// <summary>
+        /// The effect or transition that the changes are written into.
+        /// </summary>
+        protected abstract IObjectSnapshot Operator { get; }
+
+        protected IOperatorProperty OperatorProperty
         {
-            if (_effectProperty != null)
-                UpdateValues(_effectProperty);
+            get { return _operatorProperty; }
         }
 
-        /// <summary>
-        /// The current settings as a preset document; null without an effect.
-        /// </summary>
-        public XmlDocument GetCurrentPropAsPreset()
+        protected void SetOperatorProperty(IOperatorProperty value, string propertyName)
         {
-            return _effectProperty == null || _effectProperty.XML == null ? null : (XmlDocument)_effectProperty.XML.Clone();
+            _operatorProperty = value;
+            if (value == null)
+                Deinit();
+            else
+                Init(value, 0, ExtendedParameters, AllowKeyframes != EffectModelKeyframeMode.None);
+            OnPropertyChanged(propertyName);
+        }
+
+        public void UpdateValues()
+        {
+            if (_operatorProperty != null)
+                UpdateValues(_operatorProperty);
         }
 
         protected override void OnEffectParametersChanged(OperatorInterpolationAction[] actions, bool bCommit)
@@ -201,13 +183,13 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             if (ChangingProperties != null)
                 ChangingProperties(this, EventArgs.Empty);
             base.OnEffectParametersChanged(actions, bCommit);
-            if (TheEffect == null || CommandSequence == null)
+            if (Operator == null || CommandSequence == null)
                 return;
             ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
             IEffectInterpolationCommand command = registry == null ? null : registry.CreateCommand<IEffectInterpolationCommand>();
             if (command == null)
                 return;
-            command.EffectId = TheEffect.ObjectId;
+            command.EffectId = Operator.ObjectId;
             command.EffectDuration = Duration;
             command.SetActions(actions);
             command.Simulate = !bCommit;
@@ -232,32 +214,64 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
     }
 
     /// <summary>
+    /// The editor of one effect.
+    /// </summary>
+    public class EffectModel : OperatorEditorModel, IEffectModel
+    {
+        public IEffect TheEffect { get; set; }
+
+        public IOperatorProperty TheEffectProperty
+        {
+            get { return OperatorProperty; }
+            set { SetOperatorProperty(value, "TheEffectProperty"); }
+        }
+
+        protected override IObjectSnapshot Operator
+        {
+            get { return TheEffect; }
+        }
+
+        /// <summary>
+        /// The category the effect has a property for: video first.
+        /// </summary>
+        public SourceCategories EffectCategory
+        {
+            get
+            {
+                if (TheEffect != null && TheEffect.GetProperty(SourceCategories.Video) == null && TheEffect.GetProperty(SourceCategories.Audio) != null)
+                    return SourceCategories.Audio;
+                return SourceCategories.Video;
+            }
+        }
+
+        public event EventHandler QueryCustomUIModeless;
+        public event EventHandler QueryStabilize;
+
+        /// <summary>
+        /// The current settings as a preset document; null without an effect.
+        /// </summary>
+        public XmlDocument GetCurrentPropAsPreset()
+        {
+            return OperatorProperty == null || OperatorProperty.XML == null ? null : (XmlDocument)OperatorProperty.XML.Clone();
+        }
+    }
+
+    /// <summary>
     /// The editor of one transition, as EffectModel is of an effect.
     /// </summary>
-    public class TransitionModel : EffectPropertyModel, ITransitionModel
+    public class TransitionModel : OperatorEditorModel, ITransitionModel
     {
-        private IOperatorProperty _transitionProperty;
-
-        public EffectModelKeyframeMode AllowKeyframes { get; set; }
-        public bool ExtendedParameters { get; set; }
-        public bool DisableResetPresetOnParamChange { get; set; }
-        public Braveren.AppFramework.ICommandSequence CommandSequence { get; set; }
-        public MTime Duration { get; set; }
-        public MTime FrameLength { get; set; }
         public ITransition TheTransition { get; set; }
 
         public IOperatorProperty TheTransitionProperty
         {
-            get { return _transitionProperty; }
-            set
-            {
-                _transitionProperty = value;
-                if (value == null)
-                    Deinit();
-                else
-                    Init(value, 0, ExtendedParameters, AllowKeyframes != EffectModelKeyframeMode.None);
-                OnPropertyChanged("TheTransitionProperty");
-            }
+            get { return OperatorProperty; }
+            set { SetOperatorProperty(value, "TheTransitionProperty"); }
+        }
+
+        protected override IObjectSnapshot Operator
+        {
+            get { return TheTransition; }
         }
 
         /// <summary>
@@ -280,48 +294,6 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         public bool FeatureMatrixEffectActivate
         {
             get { return !PixieLocked; }
-        }
-
-        public event EventHandler QueryCustomUI;
-        public event EventHandler ChangingProperties;
-        public event EventHandler QueryAuto;
-        public event EventHandler QueryActivateTool;
-        public event EventHandler<EffectPresetApplyingEventArgs> EffectPresetApplying;
-
-        public void UpdateValues()
-        {
-            if (_transitionProperty != null)
-                UpdateValues(_transitionProperty);
-        }
-
-        protected override void OnEffectParametersChanged(OperatorInterpolationAction[] actions, bool bCommit)
-        {
-            if (ChangingProperties != null)
-                ChangingProperties(this, EventArgs.Empty);
-            base.OnEffectParametersChanged(actions, bCommit);
-            if (TheTransition == null || CommandSequence == null)
-                return;
-            ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
-            IEffectInterpolationCommand command = registry == null ? null : registry.CreateCommand<IEffectInterpolationCommand>();
-            if (command == null)
-                return;
-            command.EffectId = TheTransition.ObjectId;
-            command.EffectDuration = Duration;
-            command.SetActions(actions);
-            command.Simulate = !bCommit;
-            CommandSequence.Execute(command);
-        }
-
-        protected override void OnEffectPresetChanged(string PresetName)
-        {
-            base.OnEffectPresetChanged(PresetName);
-            if (PresetName == null)
-                return;
-            EffectPresetApplyingEventArgs e = new EffectPresetApplyingEventArgs();
-            if (EffectPresetApplying != null)
-                EffectPresetApplying(this, e);
-            if (e.Command != null && CommandSequence != null)
-                CommandSequence.Execute(e.Command);
         }
     }
 }

@@ -2,9 +2,9 @@
 // (part 004's IDVD...Command) that the DVD editor's components run on the DVD project document of
 // DVDProjectDocument.cs: menus added, deleted, selected and moved; chapters set, deleted
 // and selected; a scene selection menu filled with buttons linked to chapters; buttons selected,
-// renamed, linked to a position or a menu, inserted and unlinked. A command keeps the project as it
-// was and puts it back on undo. The other DVD commands are not registered (CreateCommand gives
-// null for them).
+// renamed, linked to a position, a chapter or a menu, inserted, unlinked, sorted and given a
+// thumbnail; programs moved, given a return and deleted; menus given a template, a page, and
+// connected to the next. A command keeps the project as it was and puts it back on undo.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -96,12 +96,35 @@ namespace EngineStandIn
             }
         }
 
+        /// <summary>
+        /// A menu is made from a menu (or menu project) record.
+        /// </summary>
+        protected static bool IsMenuRecord(Guid guid)
+        {
+            IAssetTypeRegistry types = PublicInterface.Get<IAssetTypeRegistry>();
+            IDbObject item = PublicInterface.Get<IAssetDbQuery>().GetDbObject(guid);
+            return item != null && item.Record != null
+                && (item.Record.AssetType == types.GetTypeIdByName("DVDMenu") || item.Record.AssetType == types.GetTypeIdByName("MenuProject"));
+        }
+
+        /// <summary>
+        /// An anchor that no program starts or ends at any more goes.
+        /// </summary>
+        protected static void DropIfUnused(DVDProjectState project, uint anchorUID)
+        {
+            if (!project.Chains.Any(c => c.StartAnchorUID == anchorUID || c.EndAnchorUID == anchorUID))
+                project.Anchors.RemoveAll(a => a.UID == anchorUID);
+        }
+
         public static void Register()
         {
             Register(typeof(DVDAddItemsCommand), typeof(DVDDeleteItemsCommand), typeof(DVDSelectMenuCommand), typeof(DVDMenuMoveCommand),
                 typeof(DVDBucketAnchorSetCommand), typeof(DVDBucketChaptersDeleteCommand), typeof(DVDProgramChainSelectCommand),
                 typeof(DVDPopulateSceneSelectionCommand), typeof(DVDMenuSelectButtonCommand), typeof(DVDMenuSetButtonNameCommand),
-                typeof(DVDLinkButtonToPositionCommand), typeof(DVDLinkButtonToMenuCommand), typeof(DVDMenuInsertLinkCommand), typeof(DVDLinkDeleteCommand));
+                typeof(DVDLinkButtonToPositionCommand), typeof(DVDLinkButtonToMenuCommand), typeof(DVDMenuInsertLinkCommand), typeof(DVDLinkDeleteCommand),
+                typeof(DVDAdjustProgramCommand), typeof(DVDBucketAnchorMoveCommand), typeof(DVDDeleteReturnCommand), typeof(DVDLinkAnchorToLayerCommand),
+                typeof(DVDMenuAddPageCommand), typeof(DVDMenuSetButtonThumbnailCommand), typeof(DVDMenuSortCommand), typeof(DVDMenusConnectCommand),
+                typeof(DVDProgramChainDeleteCommand), typeof(DVDSetMenuTemplateCommand), typeof(DVDSetProgramChainReturnCommand));
         }
     }
 
@@ -129,13 +152,7 @@ namespace EngineStandIn
 
         protected override bool CanEdit(DVDProjectState project)
         {
-            IAssetTypeRegistry types = PublicInterface.Get<IAssetTypeRegistry>();
-            uint[] menuTypes = { types.GetTypeIdByName("DVDMenu"), types.GetTypeIdByName("MenuProject") };
-            return _insertBeforeIndex <= project.Menus.Count && _records.Count > 0 && _records.All(guid =>
-            {
-                IDbObject item = PublicInterface.Get<IAssetDbQuery>().GetDbObject(guid);
-                return item != null && item.Record != null && menuTypes.Contains(item.Record.AssetType);
-            });
+            return _insertBeforeIndex <= project.Menus.Count && _records.Count > 0 && _records.All(IsMenuRecord);
         }
 
         protected override void Edit(DVDProjectState project)
@@ -520,6 +537,325 @@ namespace EngineStandIn
         protected override void Edit(DVDProjectState project)
         {
             project.Unlink(project.Button(_link));
+        }
+    }
+
+    /// <summary>
+    /// Gives a menu the template of a menu record (the stand-in knows no template's layout: the
+    /// buttons stay).
+    /// </summary>
+    [Serializable]
+    public class DVDSetMenuTemplateCommand : DVDCommandBase, IDVDSetMenuTemplateCommand
+    {
+        private uint _menuIndex;
+        private Guid _template;
+
+        public override Type CommandType { get { return typeof(IDVDSetMenuTemplateCommand); } }
+        public uint MenuIndex { set { _menuIndex = value; } }
+        public RecordInsertInfo MenuTemplate { set { _template = value.RecordGuid; } }
+
+        protected override bool CanEdit(DVDProjectState project)
+        {
+            return _menuIndex < project.Menus.Count && IsMenuRecord(_template);
+        }
+
+        protected override void Edit(DVDProjectState project)
+        {
+            project.Menus[(int)_menuIndex].Template = _template;
+        }
+    }
+
+    [Serializable]
+    public class DVDMenuAddPageCommand : DVDCommandBase, IDVDMenuAddPageCommand
+    {
+        private uint _menuIndex;
+
+        public override Type CommandType { get { return typeof(IDVDMenuAddPageCommand); } }
+        public uint MenuIndex { set { _menuIndex = value; } }
+
+        protected override bool CanEdit(DVDProjectState project)
+        {
+            return _menuIndex < project.Menus.Count;
+        }
+
+        protected override void Edit(DVDProjectState project)
+        {
+            project.Menus[(int)_menuIndex].Pages++;
+        }
+    }
+
+    /// <summary>
+    /// Puts the buttons linked to chapters in the time order of their chapters, in the places
+    /// they hold; the other buttons stay where they are.
+    /// </summary>
+    [Serializable]
+    public class DVDMenuSortCommand : DVDCommandBase, IDVDMenuSortCommand
+    {
+        private uint _menuIndex;
+
+        public override Type CommandType { get { return typeof(IDVDMenuSortCommand); } }
+        public uint MenuIndex { set { _menuIndex = value; } }
+
+        protected override bool CanEdit(DVDProjectState project)
+        {
+            return _menuIndex < project.Menus.Count;
+        }
+
+        protected override void Edit(DVDProjectState project)
+        {
+            List<DVDButtonState> buttons = project.Menus[(int)_menuIndex].Buttons;
+            Func<DVDButtonState, DVDAnchorState> chapter = b => project.Chain(b.ChainUID) == null ? null : project.Anchor(project.Chain(b.ChainUID).StartAnchorUID);
+            List<int> places = Enumerable.Range(0, buttons.Count).Where(i => chapter(buttons[i]) != null).ToList();
+            List<DVDButtonState> sorted = places.Select(i => buttons[i]).OrderBy(b => chapter(b).Position).ToList();
+            for (int i = 0; i < places.Count; i++)
+                buttons[places[i]] = sorted[i];
+        }
+    }
+
+    /// <summary>
+    /// Connects two neighbouring scene selection menus (next/previous), or parts them. Connected
+    /// tells how they are now, as the menu list's group link button shows it; the command turns
+    /// that over.
+    /// </summary>
+    [Serializable]
+    public class DVDMenusConnectCommand : DVDCommandBase, IDVDMenusConnectCommand
+    {
+        private uint _a;
+        private uint _b;
+        private bool _connected;
+
+        public override Type CommandType { get { return typeof(IDVDMenusConnectCommand); } }
+        public uint MenuIndexA { set { _a = value; } }
+        public uint MenuIndexB { set { _b = value; } }
+        public bool Connected { set { _connected = value; } }
+
+        protected override bool CanEdit(DVDProjectState project)
+        {
+            return Math.Max(_a, _b) < project.Menus.Count && Math.Max(_a, _b) - Math.Min(_a, _b) == 1
+                && project.Menus[(int)_a].IsSceneSelection && project.Menus[(int)_b].IsSceneSelection;
+        }
+
+        protected override void Edit(DVDProjectState project)
+        {
+            project.Menus[(int)Math.Min(_a, _b)].NextMenuUID = _connected ? 0 : project.Menus[(int)Math.Max(_a, _b)].UID;
+        }
+    }
+
+    [Serializable]
+    public class DVDMenuSetButtonThumbnailCommand : DVDCommandBase, IDVDMenuSetButtonThumbnailCommand
+    {
+        private uint _link;
+        private double _position;
+
+        public override Type CommandType { get { return typeof(IDVDMenuSetButtonThumbnailCommand); } }
+        public uint LinkUID { set { _link = value; } }
+        public MTime ThumbnailPosition { set { _position = value; } }
+
+        protected override bool CanEdit(DVDProjectState project)
+        {
+            return project.Button(_link) != null && _position >= 0;
+        }
+
+        protected override void Edit(DVDProjectState project)
+        {
+            project.Button(_link).Thumbnail = _position;
+        }
+    }
+
+    /// <summary>
+    /// Links the button (the layer, by its render id) of a menu's page to the chapter.
+    /// </summary>
+    [Serializable]
+    public class DVDLinkAnchorToLayerCommand : DVDCommandBase, IDVDLinkAnchorToLayerCommand
+    {
+        private uint _anchor;
+        private int _layer;
+        private uint _menuIndex;
+        private uint _pageIndex;
+
+        public override Type CommandType { get { return typeof(IDVDLinkAnchorToLayerCommand); } }
+        public uint AnchorUID { set { _anchor = value; } }
+        public int LayerID { set { _layer = value; } }
+        public uint MenuIndex { set { _menuIndex = value; } }
+        public uint PageIndex { set { _pageIndex = value; } }
+
+        private DVDButtonState Button(DVDProjectState project)
+        {
+            return _menuIndex < project.Menus.Count ? project.Menus[(int)_menuIndex].Buttons.FirstOrDefault(b => b.UID == _layer) : null;
+        }
+
+        protected override bool CanEdit(DVDProjectState project)
+        {
+            return project.Anchor(_anchor) != null && Button(project) != null && _pageIndex < project.Menus[(int)_menuIndex].Pages;
+        }
+
+        protected override void Edit(DVDProjectState project)
+        {
+            project.Link(Button(project), _anchor, 0);
+        }
+    }
+
+    /// <summary>
+    /// Sets where the programs of the buttons return to: a menu, or a button (of its menu).
+    /// </summary>
+    [Serializable]
+    public class DVDSetProgramChainReturnCommand : DVDCommandBase, IDVDSetProgramChainReturnCommand
+    {
+        private List<uint> _links = new List<uint>();
+        private uint? _menuIndex;
+        private uint? _target;
+
+        public override Type CommandType { get { return typeof(IDVDSetProgramChainReturnCommand); } }
+        public IList<uint> LinkUIDs { set { _links = value.ToList(); } }
+        public uint MenuIndex { set { _menuIndex = value; } }
+        public uint TargetLinkUID { set { _target = value; } }
+
+        private IEnumerable<DVDChainState> Programs(DVDProjectState project)
+        {
+            return _links.Select(uid => project.Button(uid) == null ? null : project.Chain(project.Button(uid).ChainUID));
+        }
+
+        protected override bool CanEdit(DVDProjectState project)
+        {
+            return _links.Count > 0 && Programs(project).All(c => c != null && c.TargetMenuUID == 0)
+                && (_menuIndex.HasValue ? _menuIndex < project.Menus.Count : _target.HasValue && project.Button(_target.Value) != null);
+        }
+
+        protected override void Edit(DVDProjectState project)
+        {
+            uint target = _menuIndex.HasValue ? project.Menus[(int)_menuIndex.Value].UID : _target.Value;
+            foreach (DVDChainState chain in Programs(project))
+                chain.ReturnUID = target;
+        }
+    }
+
+    /// <summary>
+    /// Deletes the programs whose chapter is selected: their buttons are unlinked.
+    /// </summary>
+    [Serializable]
+    public class DVDProgramChainDeleteCommand : DVDCommandBase, IDVDProgramChainDeleteCommand
+    {
+        public override Type CommandType { get { return typeof(IDVDProgramChainDeleteCommand); } }
+
+        private static List<DVDButtonState> Selected(DVDProjectState project)
+        {
+            return project.Chains.Where(c => c.TargetMenuUID == 0 && project.Anchor(c.StartAnchorUID) != null && project.Anchor(c.StartAnchorUID).Selected)
+                .Select(c => project.Button(c.ButtonUID)).ToList();
+        }
+
+        protected override bool CanEdit(DVDProjectState project)
+        {
+            return Selected(project).Count > 0;
+        }
+
+        protected override void Edit(DVDProjectState project)
+        {
+            Selected(project).ForEach(project.Unlink);
+        }
+    }
+
+    /// <summary>
+    /// Moves a chapter mark to a position where there is none yet.
+    /// </summary>
+    [Serializable]
+    public class DVDBucketAnchorMoveCommand : DVDCommandBase, IDVDBucketAnchorMoveCommand
+    {
+        private uint _anchor;
+        private double _position;
+
+        public override Type CommandType { get { return typeof(IDVDBucketAnchorMoveCommand); } }
+        public uint AnchorUID { set { _anchor = value; } }
+        public MTime Position { set { _position = value; } }
+        public int SnapFrames { set { } }
+
+        protected override bool CanEdit(DVDProjectState project)
+        {
+            return project.Anchor(_anchor) != null && _position >= 0 && !project.Anchors.Any(a => a.Position == _position);
+        }
+
+        protected override void Edit(DVDProjectState project)
+        {
+            project.Anchor(_anchor).Position = _position;
+            project.Anchors = project.Anchors.OrderBy(a => a.Position).ToList();
+        }
+    }
+
+    /// <summary>
+    /// Moves the start (chapter) or the end (return) of the programs at an anchor to a position,
+    /// each staying longer than nothing; the anchor goes when no program uses it any more. With
+    /// no anchor it sets the return of the program that plays at the position there.
+    /// </summary>
+    [Serializable]
+    public class DVDAdjustProgramCommand : DVDCommandBase, IDVDAdjustProgramCommand
+    {
+        private uint _anchor;
+        private bool _start;
+        private double _position;
+
+        public override Type CommandType { get { return typeof(IDVDAdjustProgramCommand); } }
+        public uint AnchorUID { set { _anchor = value; } }
+        public bool AdjustStart { set { _start = value; } }
+        public MTime NewPosition { set { _position = value; } }
+        public int SnapFrames { set { } }
+
+        private static double Position(DVDProjectState project, uint anchorUID)
+        {
+            return anchorUID == 0 ? double.MaxValue : project.Anchor(anchorUID).Position;
+        }
+
+        private List<DVDChainState> Programs(DVDProjectState project)
+        {
+            IEnumerable<DVDChainState> programs = project.Chains.Where(c => c.TargetMenuUID == 0);
+            if (_anchor != 0)
+                return programs.Where(c => (_start ? c.StartAnchorUID : c.EndAnchorUID) == _anchor).ToList();
+            return programs.Where(c => !_start && Position(project, c.StartAnchorUID) < _position && _position < Position(project, c.EndAnchorUID))
+                .OrderByDescending(c => Position(project, c.StartAnchorUID)).Take(1).ToList();
+        }
+
+        protected override bool CanEdit(DVDProjectState project)
+        {
+            List<DVDChainState> programs = Programs(project);
+            return _position >= 0 && programs.Count > 0 && programs.All(c => _start
+                ? _position < Position(project, c.EndAnchorUID) : Position(project, c.StartAnchorUID) < _position);
+        }
+
+        protected override void Edit(DVDProjectState project)
+        {
+            List<DVDChainState> programs = Programs(project);
+            uint anchor = project.AnchorAt(_position, null).UID;
+            foreach (DVDChainState chain in programs)
+            {
+                if (_start)
+                    chain.StartAnchorUID = anchor;
+                else
+                    chain.EndAnchorUID = anchor;
+            }
+            if (_anchor != 0 && _anchor != anchor)
+                DropIfUnused(project, _anchor);
+        }
+    }
+
+    /// <summary>
+    /// The programs that return at the anchor play to the movie's end; the anchor goes when no
+    /// program uses it any more.
+    /// </summary>
+    [Serializable]
+    public class DVDDeleteReturnCommand : DVDCommandBase, IDVDDeleteReturnCommand
+    {
+        private uint _anchor;
+
+        public override Type CommandType { get { return typeof(IDVDDeleteReturnCommand); } }
+        public uint AnchorUID { set { _anchor = value; } }
+
+        protected override bool CanEdit(DVDProjectState project)
+        {
+            return _anchor != 0 && project.Chains.Any(c => c.EndAnchorUID == _anchor);
+        }
+
+        protected override void Edit(DVDProjectState project)
+        {
+            project.Chains.Where(c => c.EndAnchorUID == _anchor).ToList().ForEach(c => c.EndAnchorUID = 0);
+            DropIfUnused(project, _anchor);
         }
     }
 }

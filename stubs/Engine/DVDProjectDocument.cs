@@ -86,6 +86,8 @@ namespace EngineStandIn
         public double Duration;
         public bool Selected;
         public bool IsSceneSelection;
+        public uint Pages = 1;
+        public uint NextMenuUID;    // the menu after it, when the two are connected (next/previous)
         public List<DVDButtonState> Buttons = new List<DVDButtonState>();
     }
 
@@ -100,6 +102,7 @@ namespace EngineStandIn
         public string TemplateName;
         public bool Selected;
         public uint ChainUID;
+        public double? Thumbnail;   // the movie position whose frame it shows
     }
 
     [Serializable]
@@ -123,6 +126,7 @@ namespace EngineStandIn
         public uint StartAnchorUID;
         public uint EndAnchorUID;
         public uint TargetMenuUID;
+        public uint ReturnUID;      // the menu or button it returns to; 0: its button's menu
     }
 
     public class DVDProjectDocument : IDocument
@@ -150,12 +154,12 @@ namespace EngineStandIn
         private List<ObjectChangedInfo> _lastChanges = new List<ObjectChangedInfo>();
         private uint _version;
 
-        public DVDProjectDocument(uint documentId, SequenceDocument movie, string name)
+        public DVDProjectDocument(uint documentId, SequenceDocument movie, string name, DVDProjectState state = null)
         {
             DocumentId = documentId;
             Name = name;
             Movie = movie;
-            State = new DVDProjectState();
+            State = state ?? new DVDProjectState();
             _context = new CommandContext(this);
             Project = new StandInDVDProject(this, new ObjectIdentifier(documentId, 1));
             Bucket = new StandInDVDBucket(this, new ObjectIdentifier(documentId, 2));
@@ -318,9 +322,24 @@ namespace EngineStandIn
         public bool Selected { get { return _menu.Selected; } }
         public bool IsSceneSelection { get { return _menu.IsSceneSelection; } }
         public bool IsAutoSceneLinkingMode { get { return true; } }
-        public eNextPreviousButtonState NextButtonState { get { return eNextPreviousButtonState.None; } }
-        public eNextPreviousButtonState PreviousButtonState { get { return eNextPreviousButtonState.None; } }
-        public uint PageCount { get { return 1; } }
+        public eNextPreviousButtonState NextButtonState { get { return Connection(_menu, Neighbour(1)); } }
+        public eNextPreviousButtonState PreviousButtonState { get { return Connection(Neighbour(-1), _menu); } }
+        public uint PageCount { get { return _menu.Pages; } }
+
+        /// <summary>
+        /// The menu beside it in the project, when both are scene selection menus.
+        /// </summary>
+        private DVDMenuState Neighbour(int offset)
+        {
+            int index = State.Menus.IndexOf(_menu) + offset;
+            return index >= 0 && index < State.Menus.Count && _menu.IsSceneSelection && State.Menus[index].IsSceneSelection ? State.Menus[index] : null;
+        }
+
+        private static eNextPreviousButtonState Connection(DVDMenuState first, DVDMenuState second)
+        {
+            return first == null || second == null ? eNextPreviousButtonState.None
+                : first.NextMenuUID == second.UID ? eNextPreviousButtonState.Active : eNextPreviousButtonState.Inactive;
+        }
 
         public uint GetLinkUID(uint uIndex) { return Button(uIndex).UID; }
         public uint GetLinkIndex(uint linkUID) { return Index(linkUID); }
@@ -502,13 +521,23 @@ namespace EngineStandIn
                 List<DVDChainState> starts = State.Chains.Where(c => c.StartAnchorUID == anchor.UID).ToList();
                 List<DVDChainState> ends = State.Chains.Where(c => c.EndAnchorUID == anchor.UID).ToList();
                 foreach (DVDChainState chain in starts)
-                    Info.Add(new AnchorInfo(eAnchorType.Chapter, anchor, label, chain, State.Button(chain.ButtonUID).Name, PGC_GetMenuSequenceIndex(chain.UID), starts.Count > 1));
+                    Info.Add(new AnchorInfo(eAnchorType.Chapter, anchor, label, chain, State.Button(chain.ButtonUID).Name, PGC_GetMenuSequenceIndex(chain.UID), ReturnMenuIndex(chain), starts.Count > 1));
                 foreach (DVDChainState chain in ends)
-                    Info.Add(new AnchorInfo(eAnchorType.Return, anchor, label, chain, State.Button(chain.ButtonUID).Name, PGC_GetMenuSequenceIndex(chain.UID), ends.Count > 1));
+                    Info.Add(new AnchorInfo(eAnchorType.Return, anchor, label, chain, State.Button(chain.ButtonUID).Name, PGC_GetMenuSequenceIndex(chain.UID), ReturnMenuIndex(chain), ends.Count > 1));
                 if (starts.Count == 0 && ends.Count == 0)
-                    Info.Add(new AnchorInfo(eAnchorType.Mark, anchor, label, null, string.Empty, None, false));
+                    Info.Add(new AnchorInfo(eAnchorType.Mark, anchor, label, null, string.Empty, None, None, false));
             }
             return true;
+        }
+
+        /// <summary>
+        /// A program returns to the menu it was set to return to (or that holds the button it was
+        /// set to), else to the menu of its button.
+        /// </summary>
+        private uint ReturnMenuIndex(DVDChainState chain)
+        {
+            DVDMenuState menu = State.Menu(chain.ReturnUID) ?? State.MenuOf(chain.ReturnUID);
+            return menu == null ? PGC_GetMenuSequenceIndex(chain.UID) : MenuIndex(menu);
         }
 
         public List<uint> Anchor_FindPGStart(uint uAnchorUID) { return State.Chains.Where(c => c.StartAnchorUID == uAnchorUID).Select(c => c.UID).ToList(); }
@@ -548,7 +577,7 @@ namespace EngineStandIn
 
         private class AnchorInfo : IAnchorInfo
         {
-            public AnchorInfo(eAnchorType type, DVDAnchorState anchor, string label, DVDChainState chain, string linkName, uint menuSequenceIndex, bool multiple)
+            public AnchorInfo(eAnchorType type, DVDAnchorState anchor, string label, DVDChainState chain, string linkName, uint menuSequenceIndex, uint returnMenuIndex, bool multiple)
             {
                 AnchorType = type;
                 AnchorUID = anchor.UID;
@@ -559,8 +588,8 @@ namespace EngineStandIn
                 Label = label;
                 MenuSequenceIndex = menuSequenceIndex;
                 MultipleMenuSequences = multiple;
-                ReturnMenuIndex = menuSequenceIndex;
-                ReturnMenuSequenceIndex = menuSequenceIndex;
+                ReturnMenuIndex = returnMenuIndex;
+                ReturnMenuSequenceIndex = returnMenuIndex;
             }
 
             public eAnchorType AnchorType { get; private set; }
@@ -586,6 +615,30 @@ namespace EngineStandIn
         {
             SequenceDocument movie = Add(id => new SequenceDocument(id, trackCount, videoFormat, tempName));
             return Add(id => new DVDProjectDocument(id, movie, tempName)).DocumentId;
+        }
+
+        /// <summary>
+        /// A new DVD project with no menus, whose movie is a copy of the movie; uint.MaxValue when
+        /// the id is no movie's.
+        /// </summary>
+        public uint NewDVDProjectDocument(ID sequenceId, string tempName)
+        {
+            ObjectIdentifier id = sequenceId as ObjectIdentifier;
+            SequenceDocument source = id == null ? null : GetDocument(id.DocumentId) as SequenceDocument;
+            if (source == null || !source.Sequence.ObjectId.Equals(sequenceId))
+                return uint.MaxValue;
+            SequenceDocument movie = NewMovie(source.Sequence.VideoFormat, source.Sequence.GetState(), tempName);
+            return Add(documentId => new DVDProjectDocument(documentId, movie, tempName)).DocumentId;
+        }
+
+        /// <summary>
+        /// A new movie document, a copy of the DVD project's movie; uint.MaxValue when the
+        /// document is no DVD project.
+        /// </summary>
+        public uint CopyAsSequenceDocument(uint documentId)
+        {
+            DVDProjectDocument disc = GetDocument(documentId) as DVDProjectDocument;
+            return disc == null ? uint.MaxValue : NewMovie(disc.Movie.Sequence.VideoFormat, disc.Movie.Sequence.GetState(), disc.Name).DocumentId;
         }
     }
 }

@@ -2,8 +2,9 @@
 // files, and the commands that save a document and set an object's metadata (part 004's
 // ISaveDocumentCommand and IObjectSetMetadataCommand), as the movie editor uses them. The engine's
 // file formats are not in this code: the stand-in writes a document as its class name and its
-// state (for a movie: the video format and the tracks with their clips), reads back what it wrote,
-// and answers for other files that they hold no document.
+// state (for a movie: the video format and the tracks with their clips; for a DVD project: its
+// movie's and its menus, chapters and links), reads back what it wrote, and answers for other
+// files that they hold no document.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,10 +25,12 @@ namespace EngineStandIn
     public class SavedDocument
     {
         public const string SequenceClass = "CNGSequence";  // the engine's class of a movie document
+        public const string DVDClass = "CDVDProject";       // and of a DVD project
 
         public string DocumentClass;
         public VideoFormat VideoFormat;
         public List<SequenceTrackState> Tracks;
+        public DVDProjectState DVD;
 
         /// <summary>
         /// The document in the file; null for a file the stand-in did not write.
@@ -52,12 +55,14 @@ namespace EngineStandIn
     {
         public bool SaveDocument(uint documentId, string filePath, bool move, bool overwrite, bool isTemporary)
         {
-            SequenceDocument document = GetDocument(documentId) as SequenceDocument;
+            DVDProjectDocument disc = GetDocument(documentId) as DVDProjectDocument;
+            SequenceDocument document = disc != null ? disc.Movie : GetDocument(documentId) as SequenceDocument;
             if (document == null || (File.Exists(filePath) && !overwrite))
                 return false;
             SavedDocument saved = new SavedDocument
             {
-                DocumentClass = SavedDocument.SequenceClass,
+                DocumentClass = disc != null ? SavedDocument.DVDClass : SavedDocument.SequenceClass,
+                DVD = disc != null ? disc.State : null,
                 VideoFormat = document.Sequence.VideoFormat,
                 Tracks = document.Sequence.GetState(),
             };
@@ -69,26 +74,36 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// A movie saved by SaveDocument opens as a new document (its objects get ids of their
-        /// own); other files open none (uint.MaxValue).
+        /// A movie or DVD project saved by SaveDocument opens as a new document (its objects get
+        /// ids of their own; a DVD project's movie is a new movie document); other files open
+        /// none (uint.MaxValue).
         /// </summary>
         public uint OpenDocument(string filePath, bool bRecover)
         {
             SavedDocument saved = SavedDocument.Read(filePath);
-            if (saved == null || saved.DocumentClass != SavedDocument.SequenceClass)
+            if (saved == null || (saved.DocumentClass != SavedDocument.SequenceClass && saved.DocumentClass != SavedDocument.DVDClass))
                 return uint.MaxValue;
+            SequenceDocument movie = NewMovie(saved.VideoFormat, saved.Tracks, filePath);
+            return saved.DVD == null ? movie.DocumentId : Add(id => new DVDProjectDocument(id, movie, filePath, saved.DVD)).DocumentId;
+        }
+
+        /// <summary>
+        /// A new movie document of the tracks and their clips (given new ids).
+        /// </summary>
+        internal static SequenceDocument NewMovie(VideoFormat videoFormat, List<SequenceTrackState> tracks, string name)
+        {
             return Add(id =>
             {
-                SequenceDocument document = new SequenceDocument(id, 0, saved.VideoFormat, filePath);
-                foreach (SequenceTrackState track in saved.Tracks)
+                SequenceDocument document = new SequenceDocument(id, 0, videoFormat, name);
+                foreach (SequenceTrackState track in tracks)
                 {
                     track.Id = document.NewId();
                     foreach (SequenceClipState clip in track.Clips)
                         clip.Id = document.NewId();
                 }
-                document.Sequence.SetState(saved.Tracks);
+                document.Sequence.SetState(tracks);
                 return document;
-            }).DocumentId;
+            });
         }
 
         public bool QueryDocumentClass(string filePath, out string type)

@@ -28,8 +28,6 @@ namespace EngineStandIn
 
         public uint NewDVDProjectDocumentHDSKU(VideoFormat videoFormat, AudioFormat audioFormat, string tempName) { throw new NotSupportedException(); }
 
-        public uint NewDVDProjectDocument( ID sequenceId, string tempName) { throw new NotSupportedException(); }
-
         public uint NewObjectIDDocument(ID objectID) { throw new NotSupportedException(); }
 
         public uint NewFXCollectionDocument(IList<IEffect> Effects) { throw new NotSupportedException(); }
@@ -53,8 +51,6 @@ namespace EngineStandIn
         public uint OpenDocument(Guid superDbRecord, int[] subIdPath) { throw new NotSupportedException(); }
 
         public uint CopyDocument(uint documentId) { throw new NotSupportedException(); }
-
-        public uint CopyAsSequenceDocument(uint documentId) { throw new NotSupportedException(); }
 
         public bool IsDocumentOpen(string file ) { throw new NotSupportedException(); }
 

@@ -1,8 +1,9 @@
 // Stand-in for the native media engine, which is outside this code: the title commands that the
 // title editor runs on the titler of a title (Titler.cs): creating a text layer, changing the
 // font of the selected text, selecting, grouping, moving, reordering, hiding and deleting layers, and typing
-// into the text being edited. A command finds its titler by its InstanceId, and puts the titler back
-// as it was on undo.
+// into the text being edited; and what all title commands share. A command finds its titler by its
+// InstanceId, and puts the titler back as it was on undo; a simulated (preview) command is taken
+// back by the next title command or by its cancel command.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,11 +13,11 @@ using Braveren.TaltaNia;
 namespace EngineStandIn
 {
     /// <summary>
-    /// What the title commands share: the titler they change (by instance id), and undo by putting
-    /// the titler's layers and selection back as they were.
+    /// What the title commands share: the titler they change (by instance id), undo by putting
+    /// the titler's layers and selection back as they were, and the cancelling of a preview.
     /// </summary>
     [Serializable]
-    public abstract class TitleCommandBase : EngineCommand, ITitleCommand
+    public abstract class TitleCommandBase : EngineCommand, ITitleCommand, ICommandControl
     {
         private int _instanceId;
         private Titler.State _before;
@@ -47,10 +48,31 @@ namespace EngineStandIn
         /// </summary>
         protected abstract IEnumerable<TitleChangedInfo> Edit(Titler titler);
 
+        /// <summary>
+        /// Takes back the titler's preview.
+        /// </summary>
+        public new ICommand CancelSimulationCommand
+        {
+            get { return new CancelSimulationTitleCommand { InstanceId = _instanceId, Simulate = true }; }
+        }
+
+        /// <summary>
+        /// What undo puts back, from the titler's state before the change.
+        /// </summary>
+        protected virtual Titler.State Before(Titler titler, Titler.State state)
+        {
+            return state;
+        }
+
         public override void Do()
         {
             Titler titler = Titler;
-            _before = titler.GetState();
+            if (!CanDo())
+            {
+                Success = false;
+                return;
+            }
+            _before = Before(titler, titler.BeginChange(Simulate));
             TitleChangedInfo[] changes = Edit(titler).ToArray();
             _after = titler.GetState();
             Success = true;
@@ -75,12 +97,57 @@ namespace EngineStandIn
             return (ids ?? titler.Selection).Where(id => titler[id] != null).ToList();
         }
 
+        /// <summary>
+        /// The look, or a new default look when there is none of that id (-1).
+        /// </summary>
+        protected static int LookOrDefault(Titler titler, int lookId)
+        {
+            return titler.GetLookDetailCount(lookId) > 0 ? lookId : titler.CreateDefaultLook();
+        }
+
+        /// <summary>
+        /// Selects new layers; what the titler's listeners are told of them.
+        /// </summary>
+        protected static IEnumerable<TitleChangedInfo> Created(Titler titler, IList<int> ids)
+        {
+            titler.SetSelection(ids);
+            return ids.SelectMany(id => new[] { Titler.Info(TitlerNotificationTypes.ObjectsCreated, id), Titler.Info(TitlerNotificationTypes.ObjectAdded, id) })
+                .Concat(new[] { Titler.Info(TitlerNotificationTypes.SelectSet, ids.FirstOrDefault()) }).ToList();
+        }
+
         public static void Register()
         {
             Register(typeof(CreateTextLayerTitleCommand), typeof(SetTextLayerFontTitleCommand), typeof(SelectObjectsTitleCommand),
                 typeof(ClearObjectSelectionTitleCommand), typeof(ReconnectObjectTitleCommand), typeof(OrderObjectTitleCommand),
                 typeof(SetObjectVisibilityTitleCommand), typeof(DestroyObjectsTitleCommand), typeof(InsertStringIntoTextLayerTitleCommand),
                 typeof(GroupObjectsTitleCommand));
+            Register(TitleObjectCommands.Classes);
+        }
+    }
+
+    /// <summary>
+    /// Takes back the preview of a simulated title command.
+    /// </summary>
+    [Serializable]
+    public class CancelSimulationTitleCommand : TitleCommandBase
+    {
+        public override Type CommandType { get { return typeof(ITitleCommand); } }
+
+        protected override bool CanEdit(Titler titler)
+        {
+            return true;
+        }
+
+        protected override IEnumerable<TitleChangedInfo> Edit(Titler titler)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void Do()
+        {
+            if (Titler != null)
+                Titler.CancelSimulation();
+            Success = true;
         }
     }
 
@@ -119,20 +186,14 @@ namespace EngineStandIn
             Titler.TitleObject layer = titler.NewObject(TitlerObjectTypes.Text, _text, titler.GetScene());
             layer.Text = _text;
             layer.Font = titler.FontOf(_fontId) ?? new Titler.Font { FontFamily = "Arial", PointsHeight = 48 };
-            layer.LookId = _lookId;
+            layer.LookId = LookOrDefault(titler, _lookId);
             layer.X = _x;
             layer.Y = _y;
             layer.Width = Math.Max(0.05, 0.02 * _text.Length);
             layer.Height = 0.1;
             layer.TextAlign = _align;
             layer.TextFlow = _flow;
-            titler.SetSelection(new[] { layer.Id });
-            return new[]
-            {
-                Titler.Info(TitlerNotificationTypes.ObjectsCreated, layer.Id),
-                Titler.Info(TitlerNotificationTypes.ObjectAdded, layer.Id),
-                Titler.Info(TitlerNotificationTypes.SelectSet, layer.Id)
-            };
+            return Created(titler, new[] { layer.Id });
         }
     }
 
@@ -319,6 +380,9 @@ namespace EngineStandIn
         }
     }
 
+    /// <summary>
+    /// Shows or hides a layer or a detail of a look.
+    /// </summary>
     [Serializable]
     public class SetObjectVisibilityTitleCommand : TitleCommandBase, ISetObjectVisibilityTitleCommand
     {
@@ -332,7 +396,7 @@ namespace EngineStandIn
 
         protected override bool CanEdit(Titler titler)
         {
-            return titler.IsObjectLayerType(_id);
+            return titler.IsObjectLayerType(_id) || titler.GetObjectType(_id) == TitlerObjectTypes.Detail;
         }
 
         protected override IEnumerable<TitleChangedInfo> Edit(Titler titler)

@@ -1,9 +1,11 @@
 // Stand-in for the native media engine, which is outside this code: the titler of a title (ITitler)
 // that the title editor works on. It keeps the title's scene in memory: its layers (text, shape,
-// media and group layers) in their order, front layer first, with their names, visibility, text,
-// font, alignment and look, the selection, and the text being edited. The engine's title commands
-// (TitleCommands.cs) change it; each change is told to Changed, from another thread as the
-// engine does (the title editor's models hand it to their UI thread). Nothing is rendered.
+// media and group layers) in their order, front layer first, with their names, visibility, place,
+// size, rotation, text, font, alignment, look and disc menu button settings, the looks and their
+// details, the scene's duration, background and depth, the selection, and the text being edited.
+// The engine's title commands (TitleCommands.cs, TitleTextCommands.cs, TitleObjectCommands.cs)
+// change it; each change is told to Changed, from another thread as the engine does (the title
+// editor's models hand it to their UI thread). Nothing is rendered.
 // Members that no code calls throw NotSupportedException.
 using System;
 using System.Collections.Generic;
@@ -65,13 +67,31 @@ namespace EngineStandIn
             public TextFlowTypes TextFlow = TextFlowTypes.LeftToRightTopToBottom;
             public int LookId;
             public DVDButtonType ButtonType = DVDButtonType.None;
+            public double Rotation;
+            /// <summary>
+            /// What else the commands set on the object, by parameter name (the scene's duration,
+            /// background and depth, a button's settings, a layer's motion, ...).
+            /// </summary>
+            public Dictionary<string, object> Values = new Dictionary<string, object>();
+            /// <summary>
+            /// The parameter values of a look's detail (its fill and sizes).
+            /// </summary>
+            public List<IParameterValue> Parameters = new List<IParameterValue>();
 
             public TitleObject Clone()
             {
                 TitleObject copy = (TitleObject)MemberwiseClone();
                 copy.Children = new List<int>(Children);
                 copy.Font = Font == null ? null : Font.Clone();
+                copy.Values = new Dictionary<string, object>(Values);
+                copy.Parameters = new List<IParameterValue>(Parameters);
                 return copy;
+            }
+
+            public T Get<T>(string name, T fallback)
+            {
+                object value;
+                return Values.TryGetValue(name, out value) ? (T)value : fallback;
             }
 
             public bool Contains(double x, double y)
@@ -88,6 +108,46 @@ namespace EngineStandIn
         {
             internal Dictionary<int, TitleObject> Objects;
             internal List<int> Selection;
+            internal int Cursor, SelectStart, SelectCount;
+        }
+
+        /// <summary>
+        /// A detail of a look as the title editor reads it.
+        /// </summary>
+        private class LookDetail : ILookDetail
+        {
+            public int ID { get; set; }
+            public string Name { get; set; }
+            public bool IsVisible { get; set; }
+            public bool IsExpanded { get; set; }
+            public IList<IParameterValue> ParameterValues { get; set; }
+        }
+
+        /// <summary>
+        /// A number parameter of a look's detail.
+        /// </summary>
+        [Serializable]
+        public class DoubleValue : IDoubleParameterValue
+        {
+            public ParameterTypes Type { get { return ParameterTypes.Double; } }
+            public string Name { get; set; }
+            public double Min { get; set; }
+            public double Max { get; set; }
+            public double Step { get; set; }
+            public double Value { get; set; }
+        }
+
+        /// <summary>
+        /// A picture or video fill (of the background or a detail): the media's name; it has no
+        /// input in the title's document (SourceRefID -1).
+        /// </summary>
+        [Serializable]
+        public class ImageValue : IImageParameterValue
+        {
+            public ParameterTypes Type { get; set; }
+            public FillSpreadTypes FillSpreadType { get; set; }
+            public string ImageName { get; set; }
+            public int SourceRefID { get; set; }
         }
 
         private class ChangedArgs : TitleChangedEventArgs
@@ -109,14 +169,16 @@ namespace EngineStandIn
         private readonly int _id;
         private readonly uint _width;
         private readonly uint _height;
-        private readonly double _duration;
         private readonly int _sceneId;
         private Dictionary<int, TitleObject> _objects = new Dictionary<int, TitleObject>();
         private List<int> _selection = new List<int>();
         private readonly List<Font> _fonts = new List<Font>();
         private int _lastObjectId;
-        private int _lastLookId;
         private int _editLayer;
+        private string _editStartText;
+        private double _pointerX;
+        private double _pointerY;
+        private State _simulationBase;
         private int _cursor;
         private int _selectStart;
         private int _selectCount;
@@ -131,8 +193,8 @@ namespace EngineStandIn
         {
             _width = width;
             _height = height;
-            _duration = duration;
             _sceneId = NewObject(TitlerObjectTypes.Unknown, "Scene", 0).Id;
+            Scene.Values["Duration"] = duration;
             lock (_titlers)
             {
                 _id = ++_lastTitlerId;
@@ -167,22 +229,86 @@ namespace EngineStandIn
 
         internal int EditLayer { get { return _editLayer; } }
 
+        internal TitleObject Scene { get { return this[_sceneId]; } }
+
+        /// <summary>
+        /// The text of the layer being edited as it was when its editing began or was last
+        /// committed.
+        /// </summary>
+        internal string EditStartText
+        {
+            get { return _editStartText; }
+            set { _editStartText = value; }
+        }
+
+        /// <summary>
+        /// The point (scene coordinates from the centre, y down) last asked about with
+        /// GetMouseFeedbackType: where a drag began.
+        /// </summary>
+        internal double PointerX { get { return _pointerX; } }
+
+        internal double PointerY { get { return _pointerY; } }
+
         internal State GetState()
         {
             return new State
             {
                 Objects = _objects.ToDictionary(p => p.Key, p => p.Value.Clone()),
-                Selection = new List<int>(_selection)
+                Selection = new List<int>(_selection),
+                Cursor = _cursor,
+                SelectStart = _selectStart,
+                SelectCount = _selectCount
             };
         }
 
         internal void SetState(State state)
         {
+            Restore(state);
+            Notify(new TitleChangedInfo { type = TitlerNotificationTypes.SceneChange, ChangeType = TitlerChangeType.ObjectModel });
+        }
+
+        private void Restore(State state)
+        {
             _objects = state.Objects.ToDictionary(p => p.Key, p => p.Value.Clone());
             _selection = new List<int>(state.Selection);
+            _cursor = state.Cursor;
+            _selectStart = state.SelectStart;
+            _selectCount = state.SelectCount;
             if (!_objects.ContainsKey(_editLayer))
                 _editLayer = 0;
-            Notify(new TitleChangedInfo { type = TitlerNotificationTypes.SceneChange, ChangeType = TitlerChangeType.ObjectModel });
+            if (_editLayer != 0)
+                _editStartText = this[_editLayer].Text;
+        }
+
+        /// <summary>
+        /// Before a command changes the titler: a simulated (preview) change is taken back first,
+        /// so that previews replace each other and the change that ends them starts from where
+        /// they began; returns the state before the change. A simulated change keeps it, for the
+        /// preview's cancelling.
+        /// </summary>
+        internal State BeginChange(bool simulate)
+        {
+            if (_simulationBase != null)
+                Restore(_simulationBase);
+            State before = GetState();
+            _simulationBase = simulate ? before : null;
+            return before;
+        }
+
+        /// <summary>
+        /// Takes back a simulated change.
+        /// </summary>
+        internal void CancelSimulation()
+        {
+            if (_simulationBase == null)
+                return;
+            SetState(_simulationBase);
+            _simulationBase = null;
+        }
+
+        internal int NewId()
+        {
+            return ++_lastObjectId;
         }
 
         /// <summary>
@@ -319,7 +445,14 @@ namespace EngineStandIn
 
         public int GetTitlerID() { return _id; }
 
-        public int GetObjectRotationQuadrant(int objectId) { return 0; }
+        /// <summary>
+        /// How far the object is turned, in steps of 45 degrees (0 to 3).
+        /// </summary>
+        public int GetObjectRotationQuadrant(int objectId)
+        {
+            TitleObject obj = this[objectId];
+            return obj == null ? 0 : (((int)Math.Round(obj.Rotation / 45.0)) % 4 + 4) % 4;
+        }
 
         public int GetScene() { return _sceneId; }
 
@@ -327,11 +460,11 @@ namespace EngineStandIn
 
         public uint GetSceneHeight() { return _height; }
 
-        public double GetSceneDuration() { return _duration; }
+        public double GetSceneDuration() { return Scene.Get("Duration", 0.0); }
 
-        public bool GetSceneStereoscopic() { return false; }
+        public bool GetSceneStereoscopic() { return Scene.Get("Stereoscopic", false); }
 
-        public double GetTextLayerDepth() { return 0; }
+        public double GetTextLayerDepth() { return Scene.Get("PositionZ", 0.0); }
 
         public int GetParent(int objectId)
         {
@@ -381,7 +514,7 @@ namespace EngineStandIn
 
         public double GetObjectTimeStart(int objectId) { return 0; }
 
-        public double GetObjectTimeEnd(int objectId) { return _duration; }
+        public double GetObjectTimeEnd(int objectId) { return GetSceneDuration(); }
 
         public double GetEnterMotionDuration(int objectId) { return 0; }
 
@@ -419,6 +552,11 @@ namespace EngineStandIn
 
         public MouseFeedbackTypes GetMouseFeedbackType(double positionX, double positionY, double width, double height)
         {
+            if (width == 0 && height == 0)
+            {
+                _pointerX = positionX;
+                _pointerY = positionY;
+            }
             if (width != 0 || height != 0)
             {
                 // A rectangle: whether it meets a layer.
@@ -494,12 +632,33 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// The selected layers as the titler's clipboard text: one line per layer, its type, name
-        /// and text.
+        /// The selected layers (a group as the layers in it) as the titler's clipboard text: one
+        /// line per layer, its type, name, text, place, size, rotation and look.
         /// </summary>
         public string CopySelectedObjects()
         {
-            return string.Join(Environment.NewLine, _selection.Select(id => this[id]).Select(o => o.Type + "\t" + o.Name + "\t" + o.Text));
+            return string.Join(Environment.NewLine, Leaves(_selection).Select(o => string.Join("\t", o.Type, Uri.EscapeDataString(o.Name ?? ""),
+                Uri.EscapeDataString(o.Text ?? ""), Format(o.X), Format(o.Y), Format(o.Width), Format(o.Height), Format(o.Rotation), o.LookId)));
+        }
+
+        private static string Format(double value)
+        {
+            return value.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The layers of the objects that are no group, with those inside the groups among them.
+        /// </summary>
+        internal IEnumerable<TitleObject> Leaves(IEnumerable<int> ids)
+        {
+            foreach (TitleObject obj in ids.Select(id => this[id]).Where(o => o != null))
+            {
+                if (obj.Type != TitlerObjectTypes.Group)
+                    yield return obj;
+                else
+                    foreach (TitleObject child in Leaves(obj.Children))
+                        yield return child;
+            }
         }
 
         #endregion
@@ -512,6 +671,7 @@ namespace EngineStandIn
             if (obj == null || obj.Type != TitlerObjectTypes.Text)
                 return;
             _editLayer = ObjectId;
+            _editStartText = obj.Text;
             _cursor = obj.Text.Length;
             _selectStart = _cursor;
             _selectCount = 0;
@@ -541,6 +701,109 @@ namespace EngineStandIn
         public void TextLayer_SelectTextLayerText(int start, int count)
         {
             TextLayer_SetSelect(start, count);
+        }
+
+        /// <summary>
+        /// Selects the word (letters and digits) at the cursor.
+        /// </summary>
+        public void TextLayer_SelectWord()
+        {
+            string text = TextLayer_GetText();
+            int start = _cursor, end = _cursor;
+            while (start > 0 && char.IsLetterOrDigit(text[start - 1]))
+                start--;
+            while (end < text.Length && char.IsLetterOrDigit(text[end]))
+                end++;
+            TextLayer_SetSelect(start, end - start);
+        }
+
+        /// <summary>
+        /// Selects the line at the cursor.
+        /// </summary>
+        public void TextLayer_SelectLine()
+        {
+            int[] line = Lines(TextLayer_GetText())[LineAt(_cursor)];
+            TextLayer_SetSelect(line[0], line[1]);
+        }
+
+        /// <summary>
+        /// Moves the cursor of the text being edited; with select, the letters between where the
+        /// selection began and the cursor are selected.
+        /// </summary>
+        internal void MoveCursor(CursorMoveTypes move, bool select)
+        {
+            string text = TextLayer_GetText();
+            List<int[]> lines = Lines(text);
+            int line = LineAt(_cursor);
+            int column = _cursor - lines[line][0];
+            int anchor = _cursor == _selectStart ? _selectStart + _selectCount : _selectStart;
+            int cursor = _cursor;
+            switch (move)
+            {
+                case CursorMoveTypes.LeftLetter: cursor = Math.Max(0, cursor - 1); break;
+                case CursorMoveTypes.RightLetter: cursor = Math.Min(text.Length, cursor + 1); break;
+                case CursorMoveTypes.LeftWord:
+                    while (cursor > 0 && !char.IsLetterOrDigit(text[cursor - 1]))
+                        cursor--;
+                    while (cursor > 0 && char.IsLetterOrDigit(text[cursor - 1]))
+                        cursor--;
+                    break;
+                case CursorMoveTypes.RightWord:
+                    while (cursor < text.Length && char.IsLetterOrDigit(text[cursor]))
+                        cursor++;
+                    while (cursor < text.Length && !char.IsLetterOrDigit(text[cursor]))
+                        cursor++;
+                    break;
+                case CursorMoveTypes.UpLine:
+                case CursorMoveTypes.DownLine:
+                    int to = Math.Max(0, Math.Min(lines.Count - 1, line + (move == CursorMoveTypes.UpLine ? -1 : 1)));
+                    cursor = lines[to][0] + Math.Min(column, lines[to][1]);
+                    break;
+                case CursorMoveTypes.StartLayer: cursor = 0; break;
+                case CursorMoveTypes.EndLayer: cursor = text.Length; break;
+                case CursorMoveTypes.MousePosition: cursor = LetterAt(this[_editLayer], lines, _pointerX, -_pointerY); break;
+            }
+            if (!select)
+                anchor = cursor;
+            _selectStart = Math.Min(anchor, cursor);
+            _selectCount = Math.Abs(cursor - anchor);
+            _cursor = cursor;
+        }
+
+        /// <summary>
+        /// The lines of a text: where each begins and how many letters it has.
+        /// </summary>
+        private static List<int[]> Lines(string text)
+        {
+            List<int[]> lines = new List<int[]>();
+            int start = 0;
+            for (int i = 0; i <= text.Length; i++)
+            {
+                if (i == text.Length || text[i] == '\r' || text[i] == '\n')
+                {
+                    lines.Add(new[] { start, i - start });
+                    start = i + 1;
+                }
+            }
+            return lines;
+        }
+
+        private int LineAt(int index)
+        {
+            List<int[]> lines = Lines(TextLayer_GetText());
+            return Math.Max(0, lines.FindLastIndex(l => l[0] <= index));
+        }
+
+        /// <summary>
+        /// The letter place nearest to a point of the scene (y up) in a text layer whose lines
+        /// share its height and whose letters share each line's width.
+        /// </summary>
+        private static int LetterAt(TitleObject layer, List<int[]> lines, double x, double y)
+        {
+            double top = layer.Y + layer.Height / 2;
+            int line = Math.Max(0, Math.Min(lines.Count - 1, (int)((top - y) / layer.Height * lines.Count)));
+            double part = layer.Width > 0 ? (x - (layer.X - layer.Width / 2)) / layer.Width : 0;
+            return lines[line][0] + Math.Max(0, Math.Min(lines[line][1], (int)Math.Round(part * lines[line][1])));
         }
 
         public void TextLayer_InsertText(string Text, int FontId, int LookId, int Kerning, bool DeleteExisting, bool DeleteSelected)
@@ -675,21 +938,47 @@ namespace EngineStandIn
 
         #region Looks
 
-        public IList<ILookDetail> GetLookDetails(int LookId) { return new List<ILookDetail>(); }
+        // A look is an object of the titler outside the scene; its details (face, edge, shadow)
+        // are its children, front detail first.
 
-        public ILookDetail GetLookDetail(int DetailId) { return null; }
+        public IList<ILookDetail> GetLookDetails(int LookId)
+        {
+            TitleObject look = this[LookId];
+            return look == null ? new List<ILookDetail>() : look.Children.Select(id => GetLookDetail(id)).ToList();
+        }
 
-        public int GetLookDetail(int LookId, int DetailIndex) { return 0; }
+        public ILookDetail GetLookDetail(int DetailId)
+        {
+            TitleObject detail = this[DetailId];
+            if (detail == null || detail.Type != TitlerObjectTypes.Detail)
+                return null;
+            return new LookDetail { ID = detail.Id, Name = detail.Name, IsVisible = detail.IsVisible, IsExpanded = detail.Get("Expanded", false), ParameterValues = new List<IParameterValue>(detail.Parameters) };
+        }
 
-        public int GetLookDetailCount(int LookId) { return 0; }
+        public int GetLookDetail(int LookId, int DetailIndex)
+        {
+            TitleObject look = this[LookId];
+            return look != null && DetailIndex >= 0 && DetailIndex < look.Children.Count ? look.Children[DetailIndex] : -1;
+        }
+
+        public int GetLookDetailCount(int LookId)
+        {
+            TitleObject look = this[LookId];
+            return look == null ? 0 : look.Children.Count;
+        }
+
+        internal TitleObject NewDetail(int lookId, DetailTypes type)
+        {
+            return NewObject(TitlerObjectTypes.Detail, type.ToString(), lookId);
+        }
 
         /// <summary>
-        /// The look of the selection when it has one, else 0.
+        /// The look of the selection when it has one, else -1.
         /// </summary>
         public int CalculateCurrentLook()
         {
             List<int> looks = _selection.Select(id => this[id].LookId).Distinct().ToList();
-            return looks.Count == 1 ? looks[0] : 0;
+            return looks.Count == 1 && this[looks[0]] != null ? looks[0] : -1;
         }
 
         public int GetCurrentLook() { return CalculateCurrentLook(); }
@@ -713,9 +1002,35 @@ namespace EngineStandIn
             return _selection.Select(id => this[id].LookId).Distinct().Count() > 1;
         }
 
-        public int DuplicateLook(int LookId) { return ++_lastLookId; }
+        /// <summary>
+        /// A copy of the look, with copies of its details in their order; -1 for no look.
+        /// </summary>
+        public int DuplicateLook(int LookId)
+        {
+            TitleObject look = this[LookId];
+            if (look == null)
+                return -1;
+            TitleObject copy = NewObject(TitlerObjectTypes.Unknown, look.Name, 0);
+            foreach (int detailId in look.Children)
+            {
+                TitleObject detail = this[detailId].Clone();
+                detail.Id = NewId();
+                detail.ParentId = copy.Id;
+                _objects.Add(detail.Id, detail);
+                copy.Children.Add(detail.Id);
+            }
+            return copy.Id;
+        }
 
-        public int CreateDefaultLook() { return ++_lastLookId; }
+        /// <summary>
+        /// A new look with a face.
+        /// </summary>
+        public int CreateDefaultLook()
+        {
+            TitleObject look = NewObject(TitlerObjectTypes.Unknown, "Look", 0);
+            NewDetail(look.Id, DetailTypes.Face);
+            return look.Id;
+        }
 
         public void ApplyLookToSelected(int LookId, bool resetLookUsedByUnselected)
         {
@@ -728,33 +1043,42 @@ namespace EngineStandIn
 
         public void ExpandDetail(int DetailId, bool IsExpanded)
         {
+            TitleObject detail = this[DetailId];
+            if (detail != null)
+                detail.Values["Expanded"] = IsExpanded;
         }
 
         #endregion
 
-        #region Background (a title of this stand-in has none)
+        #region Background (kept with the scene; its media and audio have no input in the title's document)
 
-        public BackgroundType GetBackgroundType() { return BackgroundType.None; }
+        public BackgroundType GetBackgroundType() { return Scene.Get("BackgroundType", BackgroundType.None); }
 
-        public ISolidColorBrushParameterValue GetBackgroundColor() { return null; }
+        public ISolidColorBrushParameterValue GetBackgroundColor() { return Scene.Get<object>("Background", null) as ISolidColorBrushParameterValue; }
 
-        public ILinearGradientBrushParameterValue GetBackgroundGradient() { return null; }
+        public ILinearGradientBrushParameterValue GetBackgroundGradient() { return Scene.Get<object>("Background", null) as ILinearGradientBrushParameterValue; }
 
-        public IImageParameterValue GetBackgroundImage() { return null; }
+        public IImageParameterValue GetBackgroundImage() { return Scene.Get<object>("Background", null) as IImageParameterValue; }
 
-        public int GetBackgroundID() { return 0; }
+        /// <summary>
+        /// The id of the background, or -1 for none.
+        /// </summary>
+        public int GetBackgroundID() { return Scene.Get("BackgroundId", -1); }
 
-        public double GetBackgroundOpacityValue() { return 1.0; }
+        public double GetBackgroundOpacityValue() { return Scene.Get("BackgroundOpacity", 1.0); }
 
-        public BackgroundFitModeTypes GetBackgroundFitModeType() { return BackgroundFitModeTypes.FitMode_None; }
+        public BackgroundFitModeTypes GetBackgroundFitModeType() { return Scene.Get("BackgroundFitMode", BackgroundFitModeTypes.FitMode_None); }
 
-        public bool HasBackgroundLumaKeyer() { return false; }
+        public bool HasBackgroundLumaKeyer() { return Scene.Get("BackgroundLumaKeyer", false); }
 
-        public int GetBackgroundAudioID() { return 0; }
+        /// <summary>
+        /// The id of the background audio, or -1 for none.
+        /// </summary>
+        public int GetBackgroundAudioID() { return Scene.Get("BackgroundAudio", -1); }
 
-        public int GetBackgroundAudioSourceRefID() { return 0; }
+        public int GetBackgroundAudioSourceRefID() { return -1; }
 
-        public double GetBackgroundAudioFadeDuration() { return 0; }
+        public double GetBackgroundAudioFadeDuration() { return Scene.Get("BackgroundAudioFade", 0.0); }
 
         #endregion
 
@@ -830,19 +1154,25 @@ namespace EngineStandIn
             return obj == null ? DVDButtonType.None : obj.ButtonType;
         }
 
-        public DVDButtonHighlightType GetDVDButtonHighlightType(int objectId) { return DVDButtonHighlightType.Alpha; }
+        public DVDButtonHighlightType GetDVDButtonHighlightType(int objectId) { return ButtonValue(objectId, "Highlight", DVDButtonHighlightType.Alpha); }
 
-        public bool IsDVDButtonDefault(int objectId) { return false; }
+        public bool IsDVDButtonDefault(int objectId) { return ButtonValue(objectId, "Default", false); }
 
         public bool IsDVDButtonAutoPlay(int objectId) { return false; }
 
-        public bool IsDVDButtonStillThumbnail(int objectId) { return false; }
+        public bool IsDVDButtonStillThumbnail(int objectId) { return ButtonValue(objectId, "Still", false); }
 
-        public ISolidColorBrushParameterValue GetDVDButtonNormalColor() { return null; }
+        private T ButtonValue<T>(int objectId, string name, T fallback)
+        {
+            TitleObject obj = this[objectId];
+            return obj == null ? fallback : obj.Get(name, fallback);
+        }
 
-        public ISolidColorBrushParameterValue GetDVDButtonActiveColor() { return null; }
+        public ISolidColorBrushParameterValue GetDVDButtonNormalColor() { return Scene.Get<ISolidColorBrushParameterValue>("NormalColor", null); }
 
-        public ISolidColorBrushParameterValue GetDVDButtonSelectedColor() { return null; }
+        public ISolidColorBrushParameterValue GetDVDButtonActiveColor() { return Scene.Get<ISolidColorBrushParameterValue>("ActiveColor", null); }
+
+        public ISolidColorBrushParameterValue GetDVDButtonSelectedColor() { return Scene.Get<ISolidColorBrushParameterValue>("SelectedColor", null); }
 
         public void SetButtonLabel(int objectRefId, string newLabel)
         {
@@ -866,8 +1196,6 @@ namespace EngineStandIn
         public int GetChild(int objectId, uint index) { throw new NotSupportedException(); }
         public bool SaveSceneToFile(string filePath) { throw new NotSupportedException(); }
         public string GetTitleData() { throw new NotSupportedException(); }
-        public void TextLayer_SelectWord() { throw new NotSupportedException(); }
-        public void TextLayer_SelectLine() { throw new NotSupportedException(); }
         public void TextLayer_SetCurrentFont(string FontFamily, int FontSize, bool IsItalic, bool IsBold, bool IsUnderline, bool IsStrikeout) { throw new NotSupportedException(); }
         public int TextLayer_GetLetterCode(int letterIndex) { throw new NotSupportedException(); }
         public bool TextLayer_GetUseName(int objectID) { throw new NotSupportedException(); }

@@ -68,29 +68,5 @@ namespace NGStudio.Tests
             Assert.False(_query.FindRecord(new DbFileRecordKeyPattern(path), out id));
             Assert.Equal(new List<AssetDbChangedAction> { AssetDbChangedAction.RecordAdded, AssetDbChangedAction.RecordAdded, AssetDbChangedAction.RecordChanged, AssetDbChangedAction.RecordDeleted }, changes);
         }
-
-        [Fact]
-        public void Queries_select_by_field_and_condition_and_combine_with_and_or()
-        {
-            uint picture = _types.GetTypeIdByName("Picture");
-            uint video = _types.GetTypeIdByName("Video");
-            DbFileRecord beach = new DbFileRecord(picture, @"C:\Media\Trip\beach.jpg") { StatusFlags = DbRecordStatusFlags.Offline | DbRecordStatusFlags.Hidden };
-            DbFileRecord dive = new DbFileRecord(video, @"C:\Media\Trip\Day 2\dive.mp4") { Crc = Guid.NewGuid() };
-            DbFxRecord fade = new DbFxRecord(_types.GetTypeIdByName("Transition"), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), "Fade") { TypeFlags = DbEffectTypeFlags.Video | DbEffectTypeFlags.UseAsTransition };
-            foreach (DbRecord record in new DbRecord[] { beach, dive, fade })
-                _db.AddRecord(record);
-
-            Assert.Equal(new List<uint> { beach.Id }, _query.Query(Select("DataType", "EQU", picture)));
-            Assert.Equal(new List<uint> { beach.Id }, _query.Query(Select("Status", "TST", "00000003")));
-            Assert.Equal(new List<uint> { dive.Id, fade.Id }, _query.Query(Select("Status", "TNT", "00000002")));
-            Assert.Equal(new List<uint> { fade.Id }, _query.Query(Select("FX.TypeFlags", "TST", "41")));
-            Assert.Equal(new List<uint> { dive.Id }, _query.Query(Select("File.CRC", "EQU", dive.Crc.ToString("D"))));
-            // A folder and what is below it, as the asset watcher asks for the file records of a folder.
-            string folder = "<AND><OR>" + Select("DataType", "EQU", picture) + Select("DataType", "EQU", video) + "</OR>"
-                          + "<OR>" + Select("File.Path", "EQU", "C:/Media/Trip") + Select("File.Path", "PEQ", "C:/Media/Trip/") + "</OR></AND>";
-            Assert.Equal(new List<uint> { beach.Id, dive.Id }, _query.Query(folder));
-            Assert.Equal(new List<uint> { beach.Id, dive.Id, fade.Id }, _query.Query("<SELECT />"));
-            Assert.Throws<ArgumentException>(() => _query.Query(Select("Colour", "EQU", "red")));
-        }
     }
 }

@@ -16,54 +16,27 @@ namespace NGStudio.Tests
     [Collection("Engine")]
     public class AssetWatcherTests : IDisposable
     {
-        /// <summary>
-        /// The desktop publishes the statistics the folder watchers read; it is not started here:
-        /// nobody has been active for a long time.
-        /// </summary>
-        private class IdleStatistics : IStatistics
-        {
-            public string Description { get { return "IdleStatistics"; } }
-            public double GetLastActivity(ActivityType type) { return double.MaxValue; }
-            public MemoryInfo GetMemoryInfo() { throw new NotSupportedException(); }
-            public double QueryUptime() { throw new NotSupportedException(); }
-            public void GetMouseStatistics(out double distance, out int movesPerSecond) { throw new NotSupportedException(); }
-            public void ReportUptimeActivity(ActivityType type) { throw new NotSupportedException(); }
-            public void FlushCacheRequest(object hint) { throw new NotSupportedException(); }
-        }
-
         private readonly ExtenderHost _host = new ExtenderHost();
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "watcher-" + Guid.NewGuid().ToString("N"));
-        private readonly BlockingCollection<AssetWatcherActivityEventArgs> _activities = new BlockingCollection<AssetWatcherActivityEventArgs>();
+        private readonly string _folder = TestSetup.NewFolder("watcher");
+        private readonly WatcherActivities _activities;
         private readonly IAssetWatcherService _service;
         private readonly IAssetDbImport _importer;
         private readonly IAssetDbQuery _query;
 
         public AssetWatcherTests()
         {
-            Directory.CreateDirectory(_folder);
             PublicInterface.Publish<IStatistics>(new IdleStatistics());
-            _host.Start(Extenders.TypeNames.Where(n => n.StartsWith("EngineStandIn.") || n.StartsWith("Braveren.TaltaNia.AssetWatcherService.")));
+            _host.Start(TestSetup.ExtendersOf(TestSetup.Engine, TestSetup.AssetWatcher));
             _service = PublicInterface.Get<IAssetWatcherService>();
             _importer = PublicInterface.Get<IAssetDbImport>();
             _query = PublicInterface.Get<IAssetDbQuery>();
-            _service.WatcherActivity += (sender, e) => _activities.Add(e);
+            _activities = new WatcherActivities(_service);
         }
 
         public void Dispose()
         {
             _host.ShutDown();
             Directory.Delete(_folder, true);
-        }
-
-        /// <summary>
-        /// Waits for the watchers to report the activity for the file.
-        /// </summary>
-        private void WaitFor(AssetWatcherActivity activity, string path)
-        {
-            AssetWatcherActivityEventArgs e;
-            do
-                Assert.True(_activities.TryTake(out e, 10000), activity + " " + path + " was not reported");
-            while (e.Activity != activity || e.AssetDescription != path);
         }
 
         private string NewFile(string name)
@@ -98,9 +71,9 @@ namespace NGStudio.Tests
             string beach = NewFile("beach.jpg");
 
             WatchFolder();
-            WaitFor(AssetWatcherActivity.AssetAdded, beach);
+            _activities.WaitFor(AssetWatcherActivity.AssetAdded, beach);
             string dive = NewFile("dive.mp4");
-            WaitFor(AssetWatcherActivity.AssetAdded, dive);
+            _activities.WaitFor(AssetWatcherActivity.AssetAdded, dive);
 
             IAssetTypeRegistry types = PublicInterface.Get<IAssetTypeRegistry>();
             Assert.Equal(types.GetTypeIdByName("Picture"), Record(beach).AssetType);
@@ -116,11 +89,11 @@ namespace NGStudio.Tests
         {
             WatchFolder();
             string beach = NewFile("beach.jpg");
-            WaitFor(AssetWatcherActivity.AssetAdded, beach);
+            _activities.WaitFor(AssetWatcherActivity.AssetAdded, beach);
 
             File.Delete(beach);
-            WaitFor(AssetWatcherActivity.AssetRemoved, beach);
-            WaitFor(AssetWatcherActivity.AssetUpdated, beach);
+            _activities.WaitFor(AssetWatcherActivity.AssetRemoved, beach);
+            _activities.WaitFor(AssetWatcherActivity.AssetUpdated, beach);
             Assert.Equal(DbRecordStatusFlags.Offline, Record(beach).StatusFlags & DbRecordStatusFlags.Offline);
             Assert.Equal(AssetDbImportCheckResult.DbEntryExists, _importer.IsFileAlreadyImported(beach, false));
             DbFileRecord record = null;

@@ -4,7 +4,6 @@ namespace NGStudio.Tests
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Linq;
-        using System.Xml;
     using Braveren.AppFramework;
     using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
     using Braveren.TaltaNia;
@@ -16,7 +15,7 @@ namespace NGStudio.Tests
     /// it keeps what it was run with.
     /// </summary>
     [Serializable]
-    public class EffectInterpolationCommandDouble : IEffectInterpolationCommand, ICommandControl, ICommandContextOperator, ICommandInfo
+    public class EffectInterpolationCommandDouble : CommandDouble, IEffectInterpolationCommand
     {
         public static readonly List<EffectInterpolationCommandDouble> Executed = new List<EffectInterpolationCommandDouble>();
 
@@ -28,35 +27,12 @@ namespace NGStudio.Tests
         public MTime EffectDuration { set { } }
         public MTime KeySnapTolerance { set { } }
 
-        public string Name { get { return "Keyframes"; } }
-        public Type CommandType { get { return typeof(IEffectInterpolationCommand); } }
-        public bool IsWindable { get { return true; } }
-        public string UniqueName { get { return Name; } }
-        public string Description { get { return Name; } }
-        public bool Simulate { get; set; }
-        public double TriggerTime { get; set; }
-        public ICommandInfo CustomCommandInfo { get { return this; } }
-        public ICommand CancelSimulationCommand { get { return null; } }
-        public bool IsPurged { get { return false; } }
-        public bool SubCommand { get { return false; } }
-        public bool ProvidesProgress { get { return false; } }
-        public CommandContext OperationContext { get { return CommandContext.Empty; } }
-        public bool Success { get { return true; } }
-        public CommandExecutionMode ExecutionMode { get { return CommandExecutionMode.Execute; } }
+        public override string Name { get { return "Keyframes"; } }
+        public override Type CommandType { get { return typeof(IEffectInterpolationCommand); } }
 
-        [field: NonSerialized]
-        public event EventHandler<CommandExecutionProgressedEventArgs> Progress;
-
-        public bool CanDo() { return true; }
-        public bool CalculateCRC(out uint crc) { crc = 0; return false; }
-        public bool QuerySuccess() { return true; }
-        public ICommandError GetExecutionError() { return null; }
-        public Dictionary<Type, object> GetAttachments() { return new Dictionary<Type, object>(); }
-        public void Prologue() { }
-        public void Epilogue() { }
-        public void Do() { Executed.Add(this); }
-        public void Undo() { }
-        public void Redo() { }
+        public override void Do() { success = true; Executed.Add(this); }
+        public override void Undo() { }
+        public override void Redo() { }
     }
 
     /// <summary>
@@ -66,53 +42,6 @@ namespace NGStudio.Tests
     /// </summary>
     public class ClipEditorTests : IDisposable
     {
-        /// <summary>
-        /// An effect parameter whose value grows with time (10 per second).
-        /// </summary>
-        private class Parameter : IParameter
-        {
-            public int ID { get; set; }
-            public string name { get { return "p" + ID; } }
-            public ParameterType ValueType { get { return ParameterType.Double; } }
-            public InterpolationTypes SupportedInterpolationTypes { get { return InterpolationTypes.linear; } }
-            public IList<Keyframe> Keyframes { get { return new List<Keyframe>(); } }
-            public bool KeyframesEnabled { get { return true; } }
-            public bool EaseInOutEnabled { get { return false; } }
-            public bool CanDeactivate { get { return false; } }
-            public bool IsActivated { get { return true; } }
-            public ParameterValue InterpolatedValue(MTime position) { return new TypedParameterValue<double>(ParameterType.Double, 10 * position.Seconds); }
-            public double[] InterpolatedValues(MTime start, MTime step, int samples) { throw new NotSupportedException(); }
-            public bool Writable { get { return true; } }
-            public bool SetConstantValue(ParameterValue pv) { throw new NotSupportedException(); }
-        }
-
-        private class Property : IOperatorProperty
-        {
-            public OperatorId ID { get { return new OperatorId(Guid.Empty, Guid.Empty, Guid.Empty); } }
-            public IList<IParameter> Parameters { get { return null; } }
-            public XmlDocument XML { get { return null; } }
-            public bool IsActive { get { return true; } }
-            public bool IsStatic { get { return false; } }
-            public bool GeneratesAlpha { get { return false; } }
-            public IParameter GetParameter(int ParamID) { return new Parameter { ID = ParamID }; }
-            public bool GetNumericParameterInfo(int ParamID, out double dmin, out double dmax, out double ddefault, out double dgranularity) { throw new NotSupportedException(); }
-            public double[] GetNumericValuePositions(int ParamID, Keyframe Start, double value) { throw new NotSupportedException(); }
-            public bool InterpolatePositions(int ParamIDX, int ParamIDY, MTime start, MTime step, int samples, double[] PosX, double[] PosY) { throw new NotSupportedException(); }
-            public bool Equals(IOperatorProperty other) { return ReferenceEquals(this, other); }
-            public bool Equals(IOperatorProperty other, int[] IgnoreIDs) { return ReferenceEquals(this, other); }
-            public MTime Duration { get; set; }
-            public bool Writable { get { return true; } }
-            public bool ApplyPreset(IOperatorPreset iEP) { throw new NotSupportedException(); }
-        }
-
-        [Serializable]
-        private class EffectObjectId : ID
-        {
-            public override bool IsInvalid() { return false; }
-            public override bool Equals(object obj) { return ReferenceEquals(this, obj); }
-            public override int GetHashCode() { return 1; }
-        }
-
         private class Seek : System.Windows.Input.ICommand
         {
             public readonly List<object> Targets = new List<object>();
@@ -134,7 +63,7 @@ namespace NGStudio.Tests
             EffectInterpolationCommandDouble.Executed.Clear();
             _list = new KeyframedParametersList
             {
-                EffectID = new EffectObjectId(),
+                EffectID = new ObjectIdDouble(),
                 CommandSequence = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Clip editor", true, null),
                 FrameLength = new MTime(0.04),
                 SeekCommand = _seek,
@@ -144,6 +73,16 @@ namespace NGStudio.Tests
         public void Dispose()
         {
             _registry.UnRegisterCommandClass(typeof(EffectInterpolationCommandDouble));
+        }
+
+        /// <summary>
+        /// The effect's parameters 1 and 2, whose values grow with time (10 per second).
+        /// </summary>
+        private static OperatorPropertyDouble Property()
+        {
+            OperatorPropertyDouble property = new OperatorPropertyDouble(3);
+            property.Params.ForEach(p => { p.Value = 0; p.PerSecond = 10; });
+            return property;
         }
 
         private static Keyframe Key(double seconds)
@@ -171,7 +110,7 @@ namespace NGStudio.Tests
             AddList(1, 2.0);
             AddList(2);
 
-            _list.AddKeyframeAtPosForAll(new MTime(2.0), new Property());
+            _list.AddKeyframeAtPosForAll(new MTime(2.0), Property());
 
             OperatorInterpolationAction[] added = LastActions;
             Assert.Equal(OperatorInterpolationActionType.none, added[0].type);
@@ -198,12 +137,12 @@ namespace NGStudio.Tests
             AddList(1);
             KeyframeList second = AddList(2);
 
-            _list.AddKeyframeAtPos(new MTime(1.0), new Property());
+            _list.AddKeyframeAtPos(new MTime(1.0), Property());
             Assert.Empty(EffectInterpolationCommandDouble.Executed);
 
             second.Properties.IsSelected = true;
             Assert.Same(second, _list.Properties.SelectedKeyframeList);
-            _list.AddKeyframeAtPos(new MTime(1.0), new Property());
+            _list.AddKeyframeAtPos(new MTime(1.0), Property());
 
             OperatorInterpolationAction action = Assert.Single(LastActions);
             Assert.Equal(2, action.ParameterID);

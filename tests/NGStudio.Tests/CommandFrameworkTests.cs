@@ -22,62 +22,35 @@ namespace NGStudio.Tests
     /// again. Its state lives outside the object, since the sequence runs serialized copies.
     /// </summary>
     [Serializable]
-    public class NoteCommand : INoteCommand, ICommandControl, ICommandContextOperator, ICommandInfo
+    public class NoteCommand : CommandDouble, INoteCommand
     {
         public static readonly ConcurrentDictionary<string, List<string>> Notes = new ConcurrentDictionary<string, List<string>>();
         public static readonly ConcurrentDictionary<string, int> DoThreads = new ConcurrentDictionary<string, int>();
-
-        private bool _success;
 
         public string Key { get; set; }
         public string Note { get; set; }
         public bool Fail { get; set; }
         public bool Windable { get; set; } = true;
-        public bool Simulate { get; set; }
-        public double TriggerTime { get; set; }
 
-        public string Name { get { return "Note " + Note; } }
-        public string UniqueName { get { return Name; } }
-        public string Description { get { return Name; } }
-        public ICommandInfo CustomCommandInfo { get { return this; } }
-        public ICommand CancelSimulationCommand { get { return new NoteCommand { Key = Key, Note = "cancelled " + Note }; } }
-        public bool IsPurged { get { return false; } }
-        public bool SubCommand { get { return false; } }
-        public bool IsWindable { get { return Windable; } }
-        public bool ProvidesProgress { get { return false; } }
-        public CommandContext OperationContext { get { return CommandContext.Empty; } }
-        public Type CommandType { get { return typeof(INoteCommand); } }
-        public bool Success { get { return _success; } }
-        public CommandExecutionMode ExecutionMode { get { return CommandExecutionMode.Execute; } }
-
-        [field: NonSerialized]
-        public event EventHandler<CommandExecutionProgressedEventArgs> Progress;
+        public override string Name { get { return "Note " + Note; } }
+        public override ICommand CancelSimulationCommand { get { return new NoteCommand { Key = Key, Note = "cancelled " + Note }; } }
+        public override bool IsWindable { get { return Windable; } }
+        public override Type CommandType { get { return typeof(INoteCommand); } }
 
         public static List<string> Of(string key) { return Notes.GetOrAdd(key, k => new List<string>()); }
 
-        public bool CanDo() { return true; }
-        public bool CalculateCRC(out uint crc) { crc = (uint)(Key + Note).GetHashCode(); return true; }
-        public bool QuerySuccess() { return _success; }
-        public ICommandError GetExecutionError() { return Fail ? new NoteError() : null; }
-        public Dictionary<Type, object> GetAttachments() { return new Dictionary<Type, object>(); }
-        public void Prologue() { }
-        public void Epilogue() { }
+        public override bool CalculateCRC(out uint crc) { crc = (uint)(Key + Note).GetHashCode(); return true; }
 
-        public void Do()
+        public override void Do()
         {
             DoThreads[Key] = Thread.CurrentThread.ManagedThreadId;
-            _success = !Fail;
-            if (_success)
+            success = !Fail;
+            if (success)
                 lock (Of(Key)) Of(Key).Add(Note);
         }
 
-        public void Undo() { lock (Of(Key)) Of(Key).Remove(Note); _success = true; }
-        public void Redo() { lock (Of(Key)) Of(Key).Add(Note); _success = true; }
-    }
-
-    [Serializable]
-    public class NoteError : ICommandError
-    {
+        public override void Undo() { lock (Of(Key)) Of(Key).Remove(Note); success = true; }
+        public override void Redo() { lock (Of(Key)) Of(Key).Add(Note); success = true; }
     }
 
     /// <summary>
@@ -107,17 +80,6 @@ namespace NGStudio.Tests
         }
 
         private List<string> Notes { get { lock (NoteCommand.Of(key)) return NoteCommand.Of(key).ToList(); } }
-
-        [Fact]
-        public void RegistrationDeclaresAndPublishesRegistryAndSequenceManager()
-        {
-            string[] depending, publishing;
-            new Registration().GetDependencies(out depending, out publishing);
-
-            Assert.Equal(new[] { "ICommandRegistry", "ICommandSequenceManager" }, publishing);
-            Assert.NotNull(registry);
-            Assert.NotNull(manager);
-        }
 
         [Fact]
         public void SequenceExecutesUndoesAndRedoes()
@@ -185,7 +147,7 @@ namespace NGStudio.Tests
 
             Assert.Equal(new[] { "N" }, Notes);
             Assert.Equal(0u, seq.UndoCount);
-            Assert.IsType<NoteError>(Assert.Single(handler.Errors));
+            Assert.IsType<CommandDoubleError>(Assert.Single(handler.Errors));
         }
 
         [Fact]

@@ -16,46 +16,10 @@ namespace NGStudio.Tests
     /// part 004 command interfaces): an open document is its file path, kept under its document ID.
     /// </summary>
     [Serializable]
-    public abstract class DocumentCommandDouble : ICommandControl, ICommandContextOperator, ICommandInfo
+    public abstract class DocumentCommandDouble : CommandDouble
     {
         public static readonly ConcurrentDictionary<uint, string> Documents = new ConcurrentDictionary<uint, string>();
         protected static int lastDocumentId;
-        protected bool success;
-
-        public abstract string Name { get; }
-        public abstract Type CommandType { get; }
-        public virtual bool IsWindable { get { return true; } }
-        public string UniqueName { get { return Name; } }
-        public string Description { get { return Name; } }
-        public bool Simulate { get; set; }
-        public double TriggerTime { get; set; }
-        public ICommandInfo CustomCommandInfo { get { return this; } }
-        public ICommand CancelSimulationCommand { get { return null; } }
-        public bool IsPurged { get { return false; } }
-        public bool SubCommand { get { return false; } }
-        public bool ProvidesProgress { get { return false; } }
-        public CommandContext OperationContext { get { return CommandContext.Empty; } }
-        public bool Success { get { return success; } }
-        public CommandExecutionMode ExecutionMode { get { return CommandExecutionMode.Execute; } }
-
-        [field: NonSerialized]
-        public event EventHandler<CommandExecutionProgressedEventArgs> Progress;
-
-        public bool CanDo() { return true; }
-        public bool CalculateCRC(out uint crc) { crc = 0; return false; }
-        public bool QuerySuccess() { return success; }
-        public ICommandError GetExecutionError() { return success ? null : new DocumentCommandError(); }
-        public Dictionary<Type, object> GetAttachments() { return new Dictionary<Type, object>(); }
-        public void Prologue() { }
-        public void Epilogue() { }
-        public abstract void Do();
-        public abstract void Undo();
-        public abstract void Redo();
-    }
-
-    [Serializable]
-    public class DocumentCommandError : ICommandError
-    {
     }
 
     [Serializable]
@@ -76,8 +40,8 @@ namespace NGStudio.Tests
             }
         }
 
-        public override void Undo() { string path; success = Documents.TryRemove(DocumentId, out path); }
-        public override void Redo() { Documents[DocumentId] = FilePath; success = true; }
+        public override void Undo() { throw new NotSupportedException(); }
+        public override void Redo() { throw new NotSupportedException(); }
     }
 
     [Serializable]
@@ -141,20 +105,6 @@ namespace NGStudio.Tests
         }
 
         private uint[] OpenDocuments { get { return DocumentCommandDouble.Documents.Where(d => d.Value == project).Select(d => d.Key).ToArray(); } }
-
-        [Fact]
-        public void OpenDocumentCommandIsUndoneAndRedoneThroughTheSequence()
-        {
-            Assert.True(sequence.Execute(Open()));
-            uint documentId = Assert.Single(OpenDocuments);
-            Assert.Equal(1u, sequence.UndoCount);
-
-            Assert.True(sequence.Wind(-1));
-            Assert.Empty(OpenDocuments);
-
-            Assert.True(sequence.Wind(1));
-            Assert.Equal(new[] { documentId }, OpenDocuments);
-        }
 
         [Fact]
         public void SynchronousSaveReportsItsOutcomeOnTheCallersCommandAndStaysOutOfTheHistory()

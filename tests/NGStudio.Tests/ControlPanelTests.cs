@@ -3,8 +3,6 @@ namespace NGStudio.Tests
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using System.Runtime.Remoting.Messaging;
-    using System.Runtime.Remoting.Proxies;
     using Braveren.AppFramework;
     using Braveren.AppFramework.WPF;
     using Braveren.NGStudio.Api;
@@ -50,40 +48,9 @@ namespace NGStudio.Tests
             }
         }
 
-        /// <summary>
-        /// The application's settings as the pages use them: strings by section and key, in memory
-        /// (the program's Settings class saves through WPF, which does not load here).
-        /// </summary>
-        private class MemorySettings : RealProxy
-        {
-            private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
-
-            public MemorySettings() : base(typeof(ISettings)) { }
-
-            public override IMessage Invoke(IMessage msg)
-            {
-                IMethodCallMessage call = (IMethodCallMessage)msg;
-                string key = call.GetArg(0) + "." + call.GetArg(1);
-                object result;
-                switch (call.MethodName)
-                {
-                    case "WriteSettingString":
-                        _values[key] = call.GetArg(2);
-                        result = true;
-                        break;
-                    case "ReadSettingString":
-                        result = _values.ContainsKey(key) ? _values[key] : call.GetArg(2);
-                        break;
-                    default:
-                        throw new NotSupportedException(call.MethodName);
-                }
-                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
-            }
-        }
-
         private static ISettings PublishSettings()
         {
-            ISettings settings = (ISettings)new MemorySettings().GetTransparentProxy();
+            ISettings settings = MemorySettings.Create();
             PublicInterface.Publish<ISettings>(settings);
             return settings;
         }

@@ -11,6 +11,7 @@ namespace NGStudio.Tests
     using Braveren.NGStudio.ElromexTools;
     using Braveren.TaltaNia;
     using Braveren.TaltaNia.AssetDb;
+    using Braveren.TaltaNia.Commands.Sequence;
     using MovieEditorNS;
     using Xunit;
 
@@ -95,6 +96,45 @@ namespace NGStudio.Tests
             Assert.True(documents.SaveDocument(documents.NewSequenceDocument(1, new VideoFormat(), new AudioFormat(), path), path, false, false, true));
             Assert.Equal(EditorModelRanking.MisMatch, _factory.GetRanking(path, "File"));
             Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(path, "Disc"));
+        }
+
+        [Fact]
+        public void ADiscProjectFileConvertsToAMovieProjectOfItsMovieInTheTempFolder()
+        {
+            // A saved disc whose movie holds a clip of ten seconds.
+            IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
+            IDocument disc = documents.GetDocument(documents.NewDVDProjectDocument(1, new VideoFormat(), new AudioFormat(), "Holiday"));
+            ISequenceInsertCommand insert = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISequenceInsertCommand>();
+            insert.SetSequence(disc.GetObject(disc.RootObjectId).As<IDVDProject>().GetBucket(0).GetSequenceID());
+            insert.Position = new MTime(0);
+            insert.TrackIndex = 0;
+            insert.AddInsertInfo(new RecordInsertInfo(Video("beach").Record.Guid, new MTime(0), new MTime(10)));
+            Assert.True(PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Disc", true, null).Execute(insert));
+            string path = Path.Combine(_folder, "Holiday.Disc.axp");
+            Assert.True(documents.SaveDocument(disc.DocumentId, path, false, false, true));
+
+            ISettings settings = MemorySettings.Create();
+            PublicInterface.Publish<ISettings>(settings);
+            PublicInterface.Publish<IFolderSettingsInspectorControlPanelModel>(new DesktopNS.FolderSettingsInspectorControlPanelModel());
+            try
+            {
+                ConvertDVDToSequence convert = new ConvertDVDToSequence();
+                string moviePath = convert.SaveAsSequenceProject(path);
+                Assert.StartsWith(PublicInterface.Get<IFolderSettingsInspectorControlPanelModel>().TempDocumentsFolder + "Holiday", moviePath);
+                string docClass;
+                Assert.True(documents.QueryDocumentClass(moviePath, out docClass));
+                Assert.Equal(ProjectFileTypes.SequenceProjectFileType, docClass);
+                IDocument movie = documents.GetDocument(documents.OpenDocument(moviePath, false));
+                Assert.Equal(10.0, movie.GetObject(movie.RootObjectId).As<ISequence>().ClipDuration.Seconds);
+                File.Delete(moviePath);
+
+                Assert.Null(convert.SaveAsSequenceProject(Path.Combine(_folder, "Trip.Disc.axp")));
+            }
+            finally
+            {
+                PublicInterface.Revoke(PublicInterface.Get<IFolderSettingsInspectorControlPanelModel>());
+                PublicInterface.Revoke(settings);
+            }
         }
     }
 }

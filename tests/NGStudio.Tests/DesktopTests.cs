@@ -4,8 +4,6 @@ namespace NGStudio.Tests
     using System.Collections.Generic;
     using System.Linq;
     using System.Reflection;
-    using System.Runtime.Remoting.Messaging;
-    using System.Runtime.Remoting.Proxies;
     using Braveren.AppFramework;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.ElromexTools;
@@ -56,34 +54,6 @@ namespace NGStudio.Tests
             public bool CanOpenFromContextMenu(object objData, string Hint) { return true; }
             public string EditorName { get { return "Editor"; } }
             public string DataName { get { return "Data"; } }
-        }
-
-        /// <summary>
-        /// The program's settings in memory (its Settings class saves through WPF, which does not
-        /// load here).
-        /// </summary>
-        private class MemorySettings : RealProxy
-        {
-            private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
-
-            public MemorySettings() : base(typeof(ISettings)) { }
-
-            public override IMessage Invoke(IMessage msg)
-            {
-                IMethodCallMessage call = (IMethodCallMessage)msg;
-                object result = null;
-                switch (call.MethodName)
-                {
-                    case "ReadSettingString":
-                        result = _values.TryGetValue(call.GetArg(0) + "." + call.GetArg(1), out result) ? result : call.GetArg(2);
-                        break;
-                    case "WriteSettingString":
-                        _values[call.GetArg(0) + "." + call.GetArg(1)] = call.GetArg(2);
-                        result = true;
-                        break;
-                }
-                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
-            }
         }
 
         private readonly IEditorModelManager _manager = new EditorModelManager();
@@ -194,7 +164,7 @@ namespace NGStudio.Tests
         [Fact]
         public void ARestoreFolderSavedOnTheFolderPageIsWhereTheArchiveRestoreUnpacksAfterARestart()
         {
-            ISettings settings = (ISettings)new MemorySettings().GetTransparentProxy();
+            ISettings settings = MemorySettings.Create();
             IArchiverService archiver = new EngineStandIn.ArchiverService();
             PublicInterface.Publish<ISettings>(settings);
             PublicInterface.Publish<IArchiverService>(archiver);
@@ -221,7 +191,7 @@ namespace NGStudio.Tests
         [Fact]
         public void TheRuntimeRendersIntoTheRenderFolderOfTheStartAndOfAnApplyButNotOfACancel()
         {
-            ISettings settings = (ISettings)new MemorySettings().GetTransparentProxy();
+            ISettings settings = MemorySettings.Create();
             IRuntime runtime = new EngineStandIn.Runtime();
             PublicInterface.Publish<ISettings>(settings);
             PublicInterface.Publish<IRuntime>(runtime);

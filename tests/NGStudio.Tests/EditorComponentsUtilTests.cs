@@ -3,7 +3,6 @@ namespace NGStudio.Tests
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using System.Xml;
     using Braveren.AppFramework;
     using Braveren.AppFramework.WPF.EventAggregator;
     using Braveren.NGStudio.EditorComponents.Util;
@@ -20,53 +19,6 @@ namespace NGStudio.Tests
     [Collection("Engine")]
     public class EditorComponentsUtilTests
     {
-        /// <summary>
-        /// An operator's number parameter, as the engine hands it out: a constant value.
-        /// </summary>
-        private class Parameter : IParameter
-        {
-            public double Value;
-            public int ID { get; set; }
-            public string name { get { return "p" + ID; } }
-            public ParameterType ValueType { get { return ParameterType.Double; } }
-            public InterpolationTypes SupportedInterpolationTypes { get { return InterpolationTypes.none; } }
-            public IList<Keyframe> Keyframes { get { return new List<Keyframe>(); } }
-            public bool KeyframesEnabled { get { return false; } }
-            public bool EaseInOutEnabled { get { return false; } }
-            public bool CanDeactivate { get { return false; } }
-            public bool IsActivated { get { return true; } }
-            public ParameterValue InterpolatedValue(MTime position) { return new TypedParameterValue<double>(ParameterType.Double, Value); }
-            public double[] InterpolatedValues(MTime start, MTime step, int samples) { throw new NotSupportedException(); }
-            public bool Writable { get { return true; } }
-            public bool SetConstantValue(ParameterValue pv) { throw new NotSupportedException(); }
-        }
-
-        private class Property : IOperatorProperty
-        {
-            public List<Parameter> Params = new List<Parameter>();
-            public OperatorId ID { get { return new OperatorId(Guid.Empty, Guid.Empty, Guid.Empty); } }
-            public IList<IParameter> Parameters { get { return Params.Cast<IParameter>().ToList(); } }
-            public XmlDocument XML { get { return null; } }
-            public bool IsActive { get { return true; } }
-            public bool IsStatic { get { return true; } }
-            public bool GeneratesAlpha { get { return false; } }
-            public IParameter GetParameter(int ParamID) { return Params.FirstOrDefault(p => p.ID == ParamID); }
-
-            public bool GetNumericParameterInfo(int ParamID, out double dmin, out double dmax, out double ddefault, out double dgranularity)
-            {
-                dmin = 0; dmax = 10; ddefault = 0; dgranularity = 0.1;
-                return GetParameter(ParamID) != null;
-            }
-
-            public double[] GetNumericValuePositions(int ParamID, Keyframe Start, double value) { throw new NotSupportedException(); }
-            public bool InterpolatePositions(int ParamIDX, int ParamIDY, MTime start, MTime step, int samples, double[] PosX, double[] PosY) { throw new NotSupportedException(); }
-            public bool Equals(IOperatorProperty other) { return ReferenceEquals(this, other); }
-            public bool Equals(IOperatorProperty other, int[] IgnoreIDs) { return ReferenceEquals(this, other); }
-            public MTime Duration { get; set; }
-            public bool Writable { get { return true; } }
-            public bool ApplyPreset(IOperatorPreset iEP) { throw new NotSupportedException(); }
-        }
-
         /// <summary>
         /// A slider of one parameter; controls with the same LockID move together.
         /// </summary>
@@ -111,14 +63,14 @@ namespace NGStudio.Tests
             public string host { get { return null; } }
         }
 
-        private readonly Property _property = new Property();
+        private readonly OperatorPropertyDouble _property = new OperatorPropertyDouble();
 
         public EditorComponentsUtilTests()
         {
             // The bag reaches the engine's operator manager through PublicInterface, as in the program.
             Assert.Equal(ExtenderRegistration.Error.NoError, new EngineRegistration().Init());
-            _property.Params.Add(new Parameter { ID = 1, Value = 2.5 });
-            _property.Params.Add(new Parameter { ID = 2, Value = 4 });
+            _property.Params.Add(new ParameterDouble { ID = 1, Value = 2.5 });
+            _property.Params.Add(new ParameterDouble { ID = 2, Value = 4 });
         }
 
         private static Editor EditorOf(params IOperatorEditorElement[] elements)

@@ -51,7 +51,7 @@ namespace NGStudio.Tests
 
         public HelpToolsTests()
         {
-            _host.Start(Extenders.TypeNames.Where(n => n.StartsWith("EngineStandIn.") || n.StartsWith("Braveren.TaltaNia.AssetWatcherService.")));
+            _host.Start(TestSetup.ExtendersOf(TestSetup.Engine, TestSetup.AssetWatcher));
             PublicInterface.Publish<ISettings>(_settings);
             _watcher = (IFolderWatcher)PublicInterface.Get<IAssetWatcherService>().GetWatcherByName("watchfolders");
         }

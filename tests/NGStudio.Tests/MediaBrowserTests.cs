@@ -21,13 +21,12 @@ namespace NGStudio.Tests
     public class MediaBrowserTests : IDisposable
     {
         private readonly ExtenderHost _host = new ExtenderHost();
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "library-" + Guid.NewGuid().ToString("N"));
+        private readonly string _folder = TestSetup.NewFolder("library");
         private readonly IAssetDb _db;
 
         public MediaBrowserTests()
         {
-            Directory.CreateDirectory(_folder);
-            _host.Start(Extenders.TypeNames.Where(n => n.StartsWith("Braveren.TaltaNia.Registration,") || n.StartsWith("EngineStandIn.")));
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
             _db = PublicInterface.Get<IAssetDb>();
             // As PixieHandlerRegistration publishes it; with no licence every feature is off.
             PublicInterface.Publish<IPixieHelper>(PixieHelper.Instance);

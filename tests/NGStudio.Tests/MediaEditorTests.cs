@@ -4,7 +4,6 @@ namespace NGStudio.Tests
     using System.Collections;
     using System.Collections.Generic;
     using System.Windows;
-    using System.Xml;
     using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
     using Braveren.TaltaNia;
     using Braveren.TaltaNia.AssetDb;
@@ -20,62 +19,6 @@ namespace NGStudio.Tests
     /// </summary>
     public class MediaEditorTests
     {
-        /// <summary>
-        /// A parameter of the engine's geometry effect that keeps the constant value it was given.
-        /// </summary>
-        private class Parameter : IParameter
-        {
-            public ParameterValue Value;
-            public int ID { get; set; }
-            public string name { get { return "p" + ID; } }
-            public ParameterType ValueType { get { return ParameterType.Double; } }
-            public InterpolationTypes SupportedInterpolationTypes { get { return InterpolationTypes.none; } }
-            public IList<Keyframe> Keyframes { get { return new List<Keyframe>(); } }
-            public bool KeyframesEnabled { get { return false; } }
-            public bool EaseInOutEnabled { get { return false; } }
-            public bool CanDeactivate { get { return false; } }
-            public bool IsActivated { get { return true; } }
-            public ParameterValue InterpolatedValue(MTime position) { return Value; }
-            public double[] InterpolatedValues(MTime start, MTime step, int samples) { throw new NotSupportedException(); }
-            public bool Writable { get { return true; } }
-            public bool SetConstantValue(ParameterValue pv) { Value = pv; return true; }
-        }
-
-        private class Property : IOperatorProperty
-        {
-            private readonly Dictionary<int, Parameter> _parameters = new Dictionary<int, Parameter>();
-
-            public Property(int count)
-            {
-                for (int i = 0; i < count; i++)
-                    _parameters[i] = new Parameter { ID = i };
-            }
-
-            public OperatorId ID { get { return ImageOperator.Image2dID; } }
-            public IList<IParameter> Parameters { get { return new List<IParameter>(_parameters.Values); } }
-            public XmlDocument XML { get { return null; } }
-            public bool IsActive { get { return true; } }
-            public bool IsStatic { get { return true; } }
-            public bool GeneratesAlpha { get { return false; } }
-            public IParameter GetParameter(int ParamID) { Parameter p; return _parameters.TryGetValue(ParamID, out p) ? p : null; }
-            public bool GetNumericParameterInfo(int ParamID, out double dmin, out double dmax, out double ddefault, out double dgranularity) { throw new NotSupportedException(); }
-            public double[] GetNumericValuePositions(int ParamID, Keyframe Start, double value) { throw new NotSupportedException(); }
-            public bool InterpolatePositions(int ParamIDX, int ParamIDY, MTime start, MTime step, int samples, double[] PosX, double[] PosY) { throw new NotSupportedException(); }
-            public bool Equals(IOperatorProperty other) { return ReferenceEquals(this, other); }
-            public bool Equals(IOperatorProperty other, int[] IgnoreIDs) { return ReferenceEquals(this, other); }
-            public MTime Duration { get; set; }
-            public bool Writable { get { return true; } }
-            public bool ApplyPreset(IOperatorPreset iEP) { throw new NotSupportedException(); }
-        }
-
-        [Serializable]
-        private class ObjectId : ID
-        {
-            public override bool IsInvalid() { return false; }
-            public override bool Equals(object obj) { return ReferenceEquals(this, obj); }
-            public override int GetHashCode() { return 1; }
-        }
-
         public MediaEditorTests()
         {
             MTimeFactory.Register();
@@ -90,7 +33,7 @@ namespace NGStudio.Tests
             written.Straighten = -2.5;
             written.Aspect = 3;
             written.SetCropRect(new Rect(30, 40, 150, 200), written.GetTurnedSize(new Size(400, 300)));
-            Property property = new Property(7);
+            OperatorPropertyDouble property = new OperatorPropertyDouble(7);
             written.Write(property);
 
             CombinedGeometry read = CombinedGeometry.Read(property);
@@ -106,17 +49,17 @@ namespace NGStudio.Tests
             CombinedGeometry uncut = CombinedGeometry.None;
             uncut.Rotation = 180;
             uncut.SetCropRect(Rect.Empty, new Size(400, 300));
-            Property property = new Property(7);
+            OperatorPropertyDouble property = new OperatorPropertyDouble(7);
             uncut.Write(property);
             Assert.Equal(Rect.Empty, CombinedGeometry.Read(property).GetCropRect(new Size(400, 300)));
 
             // An effect without the parameters, or none at all, is the photo as it is.
-            CombinedGeometry missing = CombinedGeometry.Read(new Property(0));
+            CombinedGeometry missing = CombinedGeometry.Read(new OperatorPropertyDouble(0));
             Assert.Equal(0, missing.Rotation);
             Assert.Equal(Rect.Empty, missing.GetCropRect(new Size(400, 300)));
             Assert.Equal(new Size(400, 300), CombinedGeometry.Read(null).GetTurnedSize(new Size(400, 300)));
             // Turns are kept within a full turn.
-            Property turned = new Property(7);
+            OperatorPropertyDouble turned = new OperatorPropertyDouble(7);
             turned.GetParameter(CombinedGeometry.RotationParameterID).SetConstantValue(new TypedParameterValue<double>(ParameterType.Double, -90));
             Assert.Equal(270, CombinedGeometry.Read(turned).Rotation);
         }
@@ -156,8 +99,8 @@ namespace NGStudio.Tests
             OperatorId blur = new OperatorId(Guid.NewGuid(), Guid.Empty, Guid.Empty), glow = new OperatorId(Guid.NewGuid(), Guid.Empty, Guid.Empty);
             FxStackEffectsCollection stack = new FxStackEffectsCollection();
             Func<OperatorId, EffectUsage, FxStackEffectItem> item = (id, usage) =>
-                new FxStackEffectItem(stack, null, null, null, null, new ObjectId(), null, id, usage, SourceCategories.Video, "fx", true, true, true, true, null);
-            ID second = new ObjectId();
+                new FxStackEffectItem(stack, null, null, null, null, new ObjectIdDouble(), null, id, usage, SourceCategories.Video, "fx", true, true, true, true, null);
+            ID second = new ObjectIdDouble();
             stack.Add(item(blur, EffectUsage.Effect));
             stack.Add(item(glow, EffectUsage.Effect));
             stack.Add(item(blur, EffectUsage.Correction));

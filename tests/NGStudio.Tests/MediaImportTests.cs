@@ -20,15 +20,14 @@ namespace NGStudio.Tests
     public class MediaImportTests : IDisposable
     {
         private readonly ExtenderHost _host = new ExtenderHost();
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "import-" + Guid.NewGuid().ToString("N"));
+        private readonly string _folder = TestSetup.NewFolder("import");
         private readonly IMediaImportAccess _access;
         private readonly IMediaImportTracker _tracker;
 
         public MediaImportTests()
         {
-            Directory.CreateDirectory(_folder);
             PublicInterface.Publish<IStatistics>(new IdleStatistics());
-            _host.Start(Extenders.TypeNames.Where(n => n.StartsWith("EngineStandIn.") || n.StartsWith("Braveren.TaltaNia.AssetWatcherService.")));
+            _host.Start(TestSetup.ExtendersOf(TestSetup.Engine, TestSetup.AssetWatcher));
             // The registration's Init merges WPF resources first, which don't load here; it
             // creates the access object as the start creates the internal registrations.
             _access = (IMediaImportAccess)Activator.CreateInstance(Type.GetType("Braveren.NGStudio.MediaImportAccess, X_MediaImportAccess", true), true);

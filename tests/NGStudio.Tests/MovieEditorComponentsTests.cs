@@ -49,8 +49,7 @@ namespace NGStudio.Tests
 
         public MovieEditorComponentsTests()
         {
-            _host.Start(Extenders.TypeNames.Where(n => n.StartsWith("Braveren.TaltaNia.Registration,") || n.StartsWith("EngineStandIn.")
-                || n.StartsWith("Braveren.TaltaNia.AssetWatcherService.AssetWatcherServiceRegistration,")));
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, "Braveren.TaltaNia.AssetWatcherService.AssetWatcherServiceRegistration,"));
             PixieHandler.Instance.Init();
             PublicInterface.Publish<IPixieHandler>(PixieHandler.Instance);
             IDocumentManager documents = PublicInterface.Get<IDocumentManager>();

@@ -23,7 +23,7 @@ namespace NGStudio.Tests
     public class MovieEditorTests : IDisposable
     {
         private readonly ExtenderHost _host = new ExtenderHost();
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "movieeditor-" + Guid.NewGuid().ToString("N"));
+        private readonly string _folder = TestSetup.NewFolder("movieeditor");
         private readonly MovieEditorModelFactory _factory = new MovieEditorModelFactory();
         private readonly EditorModelManager _manager = new EditorModelManager();
         private readonly IDocumentManager _documents;
@@ -31,8 +31,7 @@ namespace NGStudio.Tests
 
         public MovieEditorTests()
         {
-            _host.Start(Extenders.TypeNames.Where(n => n.StartsWith("Braveren.TaltaNia.Registration,") || n.StartsWith("EngineStandIn.")));
-            Directory.CreateDirectory(_folder);
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
             _documents = PublicInterface.Get<IDocumentManager>();
             // AssetDbHelper and DbSubRecord keep the services of the first engine the process
             // started (the program starts one); here each test starts its own.

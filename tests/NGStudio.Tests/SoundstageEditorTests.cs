@@ -130,7 +130,7 @@ namespace NGStudio.Tests
 
         public SoundstageEditorTests()
         {
-            _host.Start(Extenders.TypeNames.Where(n => n.StartsWith("Braveren.TaltaNia.Registration,") || n.StartsWith("EngineStandIn.")));
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
             ((SoundstageService)PublicInterface.Get<ISoundstageService>()).Install(_provider);
         }
 

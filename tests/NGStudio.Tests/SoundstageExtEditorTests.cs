@@ -82,28 +82,13 @@ namespace NGStudio.Tests
             public bool OpenObjectEditor(object objData, string hint) { throw new NotSupportedException(); }
         }
 
-        private class InDocument : IObjectsInDocument
-        {
-            public InDocument(IDocument document)
-            {
-                Document = document;
-                ObjectID = document.RootObjectId;
-                AllObjects = new[] { ObjectID };
-            }
-
-            public IDocument Document { get; private set; }
-            public ID ObjectID { get; private set; }
-            public ID[] AllObjects { get; private set; }
-            public bool ContainsEffect { get { return false; } }
-        }
-
         private readonly ExtenderHost _host = new ExtenderHost();
         private readonly Provider _provider = new Provider();
         private readonly IDbObject _song;
 
         public SoundstageExtEditorTests()
         {
-            _host.Start(Extenders.TypeNames.Where(n => n.StartsWith("Braveren.TaltaNia.Registration,") || n.StartsWith("EngineStandIn.")));
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
             PublicInterface.Publish<IErrorHandler>(ErrorHandler.Instance);
             ((SoundstageService)PublicInterface.Get<ISoundstageService>()).Install(_provider);
             _song = AddSong(_provider.ID);
@@ -183,7 +168,7 @@ namespace NGStudio.Tests
             List<string> closed = new List<string>();
             IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
             IDocument document = documents.GetDocument(documents.OpenDocument(_song.Record.Guid, false));
-            SoundstageExtEditorModel model = Open(new InDocument(document), null, closed);
+            SoundstageExtEditorModel model = Open(new ObjectsInDocument(document, document.RootObjectId), null, closed);
 
             Assert.True(model.ExtUiActivate());
             Assert.Equal(40.0, _provider.SelectionDuration.Seconds);

@@ -109,6 +109,20 @@ namespace NGStudio.Tests
         }
 
         [Fact]
+        public void The_toolbar_sets_how_long_the_title_lasts_and_undo_takes_it_back()
+        {
+            TitleToolbarModel toolbar = Model(new TitleToolbarModel());
+
+            toolbar.SetDurationCommand.Execute("8");
+            Assert.Equal(8.0, _titler.GetSceneDuration());
+            toolbar.SetDurationCommand.Execute("0");
+            Assert.Equal(8.0, _titler.GetSceneDuration());
+
+            Assert.True(_commands.Wind(-1));
+            Assert.Equal(5.0, _titler.GetSceneDuration());
+        }
+
+        [Fact]
         public void The_font_attributes_are_open_for_one_selected_text_layer_only()
         {
             TitleToolbarModel toolbar = Model(new TitleToolbarModel());

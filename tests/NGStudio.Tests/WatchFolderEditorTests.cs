@@ -1,7 +1,6 @@
 namespace NGStudio.Tests
 {
     using System;
-    using System.Collections.Concurrent;
     using System.IO;
     using System.Linq;
     using System.Threading;
@@ -12,21 +11,6 @@ namespace NGStudio.Tests
     using Xunit;
 
     /// <summary>
-    /// The desktop publishes the statistics the folder watchers read; it is not started here:
-    /// nobody has been active for a long time.
-    /// </summary>
-    internal class IdleStatistics : IStatistics
-    {
-        public string Description { get { return "IdleStatistics"; } }
-        public double GetLastActivity(ActivityType type) { return double.MaxValue; }
-        public MemoryInfo GetMemoryInfo() { throw new NotSupportedException(); }
-        public double QueryUptime() { throw new NotSupportedException(); }
-        public void GetMouseStatistics(out double distance, out int movesPerSecond) { throw new NotSupportedException(); }
-        public void ReportUptimeActivity(ActivityType type) { throw new NotSupportedException(); }
-        public void FlushCacheRequest(object hint) { throw new NotSupportedException(); }
-    }
-
-    /// <summary>
     /// The watch folder editor (part 034), the control panel page of the watch folders, on the
     /// asset watcher service and the engine stand-in as the program's start joins them.
     /// </summary>
@@ -34,18 +18,17 @@ namespace NGStudio.Tests
     public class WatchFolderEditorTests : IDisposable
     {
         private readonly ExtenderHost _host = new ExtenderHost();
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "editor-" + Guid.NewGuid().ToString("N"));
-        private readonly BlockingCollection<AssetWatcherActivityEventArgs> _activities = new BlockingCollection<AssetWatcherActivityEventArgs>();
+        private readonly string _folder = TestSetup.NewFolder("editor");
+        private readonly WatcherActivities _activities;
         private readonly IFolderWatcher _watcher;
         private readonly WatchFolderEditorModel _model = new WatchFolderEditorModel();
 
         public WatchFolderEditorTests()
         {
-            Directory.CreateDirectory(_folder);
             PublicInterface.Publish<IStatistics>(new IdleStatistics());
-            _host.Start(Extenders.TypeNames.Where(n => n.StartsWith("EngineStandIn.") || n.StartsWith("Braveren.TaltaNia.AssetWatcherService.")));
+            _host.Start(TestSetup.ExtendersOf(TestSetup.Engine, TestSetup.AssetWatcher));
             IAssetWatcherService service = PublicInterface.Get<IAssetWatcherService>();
-            service.WatcherActivity += (sender, e) => _activities.Add(e);
+            _activities = new WatcherActivities(service);
             _watcher = (IFolderWatcher)service.GetWatcherByName("watchfolders");
             _model.Initialize();
         }
@@ -55,14 +38,6 @@ namespace NGStudio.Tests
             _model.Shutdown();
             _host.ShutDown();
             Directory.Delete(_folder, true);
-        }
-
-        private void WaitFor(AssetWatcherActivity activity, string path)
-        {
-            AssetWatcherActivityEventArgs e;
-            do
-                Assert.True(_activities.TryTake(out e, 10000), activity + " " + path + " was not reported");
-            while (e.Activity != activity || e.AssetDescription != path);
         }
 
         /// <summary>
@@ -86,7 +61,7 @@ namespace NGStudio.Tests
 
             Assert.False(_model.HasUnsavedChanges);
             Assert.Equal(new[] { new WatchFolder(_folder, FolderWatcherOptions.WatchAllMediaFiles | FolderWatcherOptions.Recursive) }, _watcher.Folders);
-            WaitFor(AssetWatcherActivity.AssetAdded, beach);
+            _activities.WaitFor(AssetWatcherActivity.AssetAdded, beach);
         }
 
         [Fact]
@@ -109,7 +84,7 @@ namespace NGStudio.Tests
             string beach = Path.Combine(_folder, "beach.jpg");
             File.WriteAllText(beach, "beach");
             AddAndApply(_folder);
-            WaitFor(AssetWatcherActivity.AssetAdded, beach);
+            _activities.WaitFor(AssetWatcherActivity.AssetAdded, beach);
             _model.Folders.Clear();
             Assert.True(_model.CancelChanges());
             Assert.Single(_model.Folders);

@@ -7,24 +7,11 @@ namespace Braveren.NGStudio.EditorComponents.Export.ExportProgress
     /// <summary>
     /// The progress bar and status of the running export.
     /// </summary>
-    public class ExportProgressPreviewView : View
+    public class ExportProgressPreviewView : DataContextView<ExportProgressControl>
     {
-        private readonly ExportProgressControl _userControl = new ExportProgressControl();
-
         public override string ViewName
         {
             get { return "ExportProgressView"; }
-        }
-
-        public override FrameworkElement UIElement
-        {
-            get { return _userControl; }
-        }
-
-        public override void Initialize(MVCInfo info)
-        {
-            _userControl.DataContext = Model;
-            base.Initialize(info);
         }
     }
 

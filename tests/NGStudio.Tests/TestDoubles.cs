@@ -1,0 +1,182 @@
+namespace NGStudio.Tests
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Runtime.Remoting.Messaging;
+    using System.Runtime.Remoting.Proxies;
+    using System.Xml;
+    using Braveren.AppFramework;
+    using Braveren.TaltaNia;
+
+    /// <summary>
+    /// What the tests' commands share (the engine implements and registers the command interfaces
+    /// the code creates): a command is its own command info and runs once, as the sequence asks;
+    /// Do, Undo and Redo set its outcome, and a failed command reports an error.
+    /// </summary>
+    [Serializable]
+    public abstract class CommandDouble : ICommandControl, ICommandContextOperator, ICommandInfo
+    {
+        protected bool success;
+
+        public abstract string Name { get; }
+        public abstract Type CommandType { get; }
+        public virtual bool IsWindable { get { return true; } }
+        public string UniqueName { get { return Name; } }
+        public string Description { get { return Name; } }
+        public bool Simulate { get; set; }
+        public double TriggerTime { get; set; }
+        public ICommandInfo CustomCommandInfo { get { return this; } }
+        public virtual ICommand CancelSimulationCommand { get { return null; } }
+        public bool IsPurged { get { return false; } }
+        public bool SubCommand { get { return false; } }
+        public bool ProvidesProgress { get { return false; } }
+        public CommandContext OperationContext { get { return CommandContext.Empty; } }
+        public bool Success { get { return success; } }
+        public CommandExecutionMode ExecutionMode { get { return CommandExecutionMode.Execute; } }
+
+        [field: NonSerialized]
+        public event EventHandler<CommandExecutionProgressedEventArgs> Progress;
+
+        public bool CanDo() { return true; }
+        public virtual bool CalculateCRC(out uint crc) { crc = 0; return false; }
+        public bool QuerySuccess() { return success; }
+        public ICommandError GetExecutionError() { return success ? null : new CommandDoubleError(); }
+        public Dictionary<Type, object> GetAttachments() { return new Dictionary<Type, object>(); }
+        public void Prologue() { }
+        public void Epilogue() { }
+        public abstract void Do();
+        public abstract void Undo();
+        public abstract void Redo();
+    }
+
+    [Serializable]
+    public class CommandDoubleError : ICommandError
+    {
+    }
+
+    /// <summary>
+    /// An effect's number parameter as the engine hands it out: its value (none until one is set)
+    /// grows by PerSecond with the position.
+    /// </summary>
+    public class ParameterDouble : IParameter
+    {
+        public double? Value;
+        public double PerSecond;
+        public int ID { get; set; }
+        public string name { get { return "p" + ID; } }
+        public ParameterType ValueType { get { return ParameterType.Double; } }
+        public InterpolationTypes SupportedInterpolationTypes { get { return InterpolationTypes.none; } }
+        public IList<Keyframe> Keyframes { get { return new List<Keyframe>(); } }
+        public bool KeyframesEnabled { get { return false; } }
+        public bool EaseInOutEnabled { get { return false; } }
+        public bool CanDeactivate { get { return false; } }
+        public bool IsActivated { get { return true; } }
+        public ParameterValue InterpolatedValue(MTime position) { return Value == null ? null : new TypedParameterValue<double>(ParameterType.Double, Value.Value + PerSecond * position.Seconds); }
+        public double[] InterpolatedValues(MTime start, MTime step, int samples) { throw new NotSupportedException(); }
+        public bool Writable { get { return true; } }
+        public bool SetConstantValue(ParameterValue pv) { Value = ((TypedParameterValue<double>)pv).Value; return true; }
+    }
+
+    /// <summary>
+    /// An effect's settings as the engine hands them out: the parameters in Params, each a number
+    /// from 0 to 10.
+    /// </summary>
+    public class OperatorPropertyDouble : IOperatorProperty
+    {
+        public readonly List<ParameterDouble> Params = new List<ParameterDouble>();
+
+        /// <summary>
+        /// Parameters 0 to count - 1, without values.
+        /// </summary>
+        public OperatorPropertyDouble(int count = 0)
+        {
+            for (int i = 0; i < count; i++)
+                Params.Add(new ParameterDouble { ID = i });
+        }
+
+        public OperatorId ID { get { return new OperatorId(Guid.Empty, Guid.Empty, Guid.Empty); } }
+        public IList<IParameter> Parameters { get { return Params.Cast<IParameter>().ToList(); } }
+        public XmlDocument XML { get { return null; } }
+        public bool IsActive { get { return true; } }
+        public bool IsStatic { get { return true; } }
+        public bool GeneratesAlpha { get { return false; } }
+        public IParameter GetParameter(int ParamID) { return Params.FirstOrDefault(p => p.ID == ParamID); }
+
+        public bool GetNumericParameterInfo(int ParamID, out double dmin, out double dmax, out double ddefault, out double dgranularity)
+        {
+            dmin = 0; dmax = 10; ddefault = 0; dgranularity = 0.1;
+            return GetParameter(ParamID) != null;
+        }
+
+        public double[] GetNumericValuePositions(int ParamID, Keyframe Start, double value) { throw new NotSupportedException(); }
+        public bool InterpolatePositions(int ParamIDX, int ParamIDY, MTime start, MTime step, int samples, double[] PosX, double[] PosY) { throw new NotSupportedException(); }
+        public bool Equals(IOperatorProperty other) { return ReferenceEquals(this, other); }
+        public bool Equals(IOperatorProperty other, int[] IgnoreIDs) { return ReferenceEquals(this, other); }
+        public MTime Duration { get; set; }
+        public bool Writable { get { return true; } }
+        public bool ApplyPreset(IOperatorPreset iEP) { throw new NotSupportedException(); }
+    }
+
+    /// <summary>
+    /// An engine object's ID, equal only to itself.
+    /// </summary>
+    [Serializable]
+    public class ObjectIdDouble : ID
+    {
+        public override bool IsInvalid() { return false; }
+        public override bool Equals(object obj) { return ReferenceEquals(this, obj); }
+        public override int GetHashCode() { return 1; }
+    }
+
+    /// <summary>
+    /// The desktop publishes the statistics the folder watchers read; it is not started here:
+    /// nobody has been active for a long time.
+    /// </summary>
+    internal class IdleStatistics : IStatistics
+    {
+        public string Description { get { return "IdleStatistics"; } }
+        public double GetLastActivity(ActivityType type) { return double.MaxValue; }
+        public MemoryInfo GetMemoryInfo() { throw new NotSupportedException(); }
+        public double QueryUptime() { throw new NotSupportedException(); }
+        public void GetMouseStatistics(out double distance, out int movesPerSecond) { throw new NotSupportedException(); }
+        public void ReportUptimeActivity(ActivityType type) { throw new NotSupportedException(); }
+        public void FlushCacheRequest(object hint) { throw new NotSupportedException(); }
+    }
+
+    /// <summary>
+    /// The application's settings as the pages use them: strings by section and key, in memory
+    /// (the program's Settings class saves through WPF, which does not load here).
+    /// </summary>
+    internal class MemorySettings : RealProxy
+    {
+        private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+
+        private MemorySettings() : base(typeof(ISettings)) { }
+
+        public static ISettings Create()
+        {
+            return (ISettings)new MemorySettings().GetTransparentProxy();
+        }
+
+        public override IMessage Invoke(IMessage msg)
+        {
+            IMethodCallMessage call = (IMethodCallMessage)msg;
+            string key = call.GetArg(0) + "." + call.GetArg(1);
+            object result;
+            switch (call.MethodName)
+            {
+                case "WriteSettingString":
+                    _values[key] = call.GetArg(2);
+                    result = true;
+                    break;
+                case "ReadSettingString":
+                    result = _values.ContainsKey(key) ? _values[key] : call.GetArg(2);
+                    break;
+                default:
+                    throw new NotSupportedException(call.MethodName);
+            }
+            return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+        }
+    }
+}
