@@ -16,8 +16,8 @@ namespace EngineStandIn
         /// </summary>
         private class ChangedEventArgs : AssetDbChangedEventArgs
         {
-            public ChangedEventArgs(AssetDbChangedAction action, IList<uint> recordIds, string tagName, string tagSysClassId)
-                : base(action, recordIds, tagName, tagSysClassId, null, null)
+            public ChangedEventArgs(AssetDbChangedAction action, IList<uint> recordIds, string tagName, string tagSysClassId, string oldTagName)
+                : base(action, recordIds, tagName, tagSysClassId, oldTagName, oldTagName == null ? null : tagSysClassId)
             {
             }
         }
@@ -169,12 +169,24 @@ namespace EngineStandIn
 
         public bool RenameTag(string tag, string newTag)
         {
-            throw new NotSupportedException();
+            return RenameSystemTag(null, tag, newTag);
         }
 
+        /// <summary>
+        /// Renames the tag in the tags of its class (onto a tag that is there, the two become one);
+        /// the records that carry it keep it. False when the class has no such tag.
+        /// </summary>
         public bool RenameSystemTag(string systemTagClassId, string tag, string newTag)
         {
-            throw new NotSupportedException();
+            lock (Lock)
+            {
+                HashSet<string> tags = TagsOf(systemTagClassId);
+                if (!tags.Remove(tag))
+                    return false;
+                tags.Add(newTag);
+            }
+            Raise(AssetDbChangedAction.TagRenamed, null, newTag, systemTagClassId, tag);
+            return true;
         }
 
         public void CreateSubClips(Guid masterRecordGuid)
@@ -185,6 +197,16 @@ namespace EngineStandIn
         public Braveren.TaltaNia.IClipboardObject PushToClipboard(IList<uint> recordIds)
         {
             throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// Puts back a removed record under its id.
+        /// </summary>
+        internal void RestoreRecord(DbRecord record)
+        {
+            lock (Lock)
+                Store(record);
+            Raise(AssetDbChangedAction.RecordAdded, new List<uint> { record.Id });
         }
 
         /// <summary>
@@ -225,11 +247,11 @@ namespace EngineStandIn
             return Records.Remove(recordId);
         }
 
-        private void Raise(AssetDbChangedAction action, IList<uint> recordIds, string tagName = null, string tagSysClassId = null)
+        private void Raise(AssetDbChangedAction action, IList<uint> recordIds, string tagName = null, string tagSysClassId = null, string oldTagName = null)
         {
             EventHandler<AssetDbChangedEventArgs> changed = Changed;
             if (changed != null)
-                changed(this, new ChangedEventArgs(action, recordIds, tagName, tagSysClassId));
+                changed(this, new ChangedEventArgs(action, recordIds, tagName, tagSysClassId, oldTagName));
         }
     }
 }

@@ -1,9 +1,10 @@
 // Stand-in for the native media engine, which is outside this code: its commands that edit the
-// asset database (part 012's command interfaces) as the media library uses them: tag, untag and
-// rate records, add and delete tags. A record command keeps each record as it was before and
-// after its edit, so that undo and redo put that state back.
+// asset database (part 012's command interfaces) as the media library uses them: tag, untag, rate,
+// title, comment, commit and remove records, add, rename and delete tags. A record command keeps
+// each record as it was before and after its edit, so that undo and redo put that state back.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Braveren.AppFramework;
 using Braveren.TaltaNia;
@@ -17,7 +18,9 @@ namespace EngineStandIn
         public static void Register()
         {
             Register(typeof(RecordAddTagsCommand), typeof(RecordRemoveTagsCommand), typeof(RecordSetRatingCommand),
-                typeof(AddTagCommand), typeof(DeleteTagsCommand));
+                typeof(AddTagCommand), typeof(DeleteTagsCommand), typeof(RecordSetTitleCommand), typeof(RecordSetCommentCommand),
+                typeof(RecordReplaceTagCommand), typeof(RenameTagCommand), typeof(AddTagPathCommand), typeof(CommitRecordCommand),
+                typeof(RemoveRecordCommand));
         }
 
         protected static AssetDb Db
@@ -29,7 +32,7 @@ namespace EngineStandIn
     }
 
     /// <summary>
-    /// A command that edits the records given in Records (or by RecordId).
+    /// A command that edits the records given in Records (or by RecordIds or RecordId).
     /// </summary>
     [Serializable]
     public abstract class RecordCommand : AssetDbCommand, IAssetDbRecordBaseCmd
@@ -46,7 +49,23 @@ namespace EngineStandIn
 
         public override bool CanDo()
         {
-            return base.CanDo() && (_records.Count > 0 || RecordId != 0);
+            return base.CanDo() && (_records.Count > 0 || _recordIds.Count > 0 || RecordId != 0);
+        }
+
+        /// <summary>
+        /// Gathers the ids of the records to edit into RecordIds, and gives a copy of each record
+        /// the database holds.
+        /// </summary>
+        protected List<DbRecord> Gather()
+        {
+            AssetDb db = Db;
+            List<uint> ids = _recordIds.Concat(_records.Select(r => r.Id)).ToList();
+            if (RecordId != 0)
+                ids.Add(RecordId);
+            _recordIds.Clear();
+            _recordIds.AddRange(ids.Distinct());
+            lock (db.Lock)
+                return _recordIds.Where(db.Records.ContainsKey).Select(id => AssetDb.Copy(db.Records[id])).ToList();
         }
 
         /// <summary>
@@ -54,14 +73,7 @@ namespace EngineStandIn
         /// </summary>
         public override void Do()
         {
-            AssetDb db = Db;
-            IEnumerable<uint> ids = _records.Select(r => r.Id);
-            if (RecordId != 0)
-                ids = ids.Concat(new[] { RecordId });
-            _recordIds.Clear();
-            _recordIds.AddRange(ids.Distinct());
-            lock (db.Lock)
-                _before = _recordIds.Where(db.Records.ContainsKey).Select(id => AssetDb.Copy(db.Records[id])).ToList();
+            _before = Gather();
             _after = _before.Select(AssetDb.Copy).ToList();
             foreach (DbRecord record in _after)
                 Edit(record);
@@ -138,6 +150,36 @@ namespace EngineStandIn
         }
     }
 
+    /// <summary>
+    /// Replaces the tag on the records that carry it with the new tag, which joins the database's
+    /// tags of the class.
+    /// </summary>
+    [Serializable]
+    public class RecordReplaceTagCommand : RecordCommand, IAssetDbRecordReplaceTagCmd
+    {
+        public override Type CommandType { get { return typeof(IAssetDbRecordReplaceTagCmd); } }
+        public string SysTagClassId { get; set; }
+        public string Tag { get; set; }
+        public string NewTag { get; set; }
+
+        public override void Do()
+        {
+            Db.AddSystemTag(SysTagClassId, NewTag);
+            base.Do();
+        }
+
+        protected override void Edit(DbRecord record)
+        {
+            IList<string> tags = TagsOf(record, SysTagClassId);
+            string tag = tags.FirstOrDefault(t => string.Equals(t, Tag, StringComparison.OrdinalIgnoreCase));
+            if (tag == null)
+                return;
+            tags.Remove(tag);
+            if (!tags.Contains(NewTag, StringComparer.OrdinalIgnoreCase))
+                tags.Add(NewTag);
+        }
+    }
+
     [Serializable]
     public class RecordSetRatingCommand : RecordCommand, IAssetDbRecordSetRatingCmd
     {
@@ -150,6 +192,121 @@ namespace EngineStandIn
         {
             record.Rating = _rating;
         }
+    }
+
+    [Serializable]
+    public class RecordSetTitleCommand : RecordCommand, IAssetDbRecordSetTitleCmd
+    {
+        private string _title;
+
+        public override Type CommandType { get { return typeof(IAssetDbRecordSetTitleCmd); } }
+        public string Title { set { _title = value; } }
+
+        protected override void Edit(DbRecord record)
+        {
+            record.DisplayName = _title;
+        }
+    }
+
+    [Serializable]
+    public class RecordSetCommentCommand : RecordCommand, IAssetDbRecordSetCommentCmd
+    {
+        private string _comment;
+
+        public override Type CommandType { get { return typeof(IAssetDbRecordSetCommentCmd); } }
+        public string Comment { set { _comment = value; } }
+
+        protected override void Edit(DbRecord record)
+        {
+            record.Comment = _comment;
+        }
+    }
+
+    /// <summary>
+    /// Writes the record as the caller changed it into the database; undo puts back the record
+    /// the database held.
+    /// </summary>
+    [Serializable]
+    public class CommitRecordCommand : AssetDbCommand, IAssetDbCommitRecordCmd
+    {
+        private DbRecord _before;
+        private DbRecord _after;
+
+        public override Type CommandType { get { return typeof(IAssetDbCommitRecordCmd); } }
+        public DbRecord Record { get; set; }
+
+        public override bool CanDo() { return base.CanDo() && Record != null; }
+
+        public override void Do()
+        {
+            AssetDb db = Db;
+            lock (db.Lock)
+            {
+                DbRecord stored;
+                _before = db.Records.TryGetValue(Record.Id, out stored) ? AssetDb.Copy(stored) : null;
+            }
+            _after = AssetDb.Copy(Record);
+            Success = _before != null && db.UpdateRecord(Record);
+        }
+
+        public override void Undo() { if (Success) Db.UpdateRecord(AssetDb.Copy(_before)); }
+        public override void Redo() { if (Success) Db.UpdateRecord(AssetDb.Copy(_after)); }
+    }
+
+    /// <summary>
+    /// Removes the records from the database, with their files when DeleteFiles is set: a record
+    /// whose file can't be deleted stays, and its file is named in NotDeletedFiles. Undo puts the
+    /// records back (not the deleted files).
+    /// </summary>
+    [Serializable]
+    public class RemoveRecordCommand : RecordCommand, IAssetDbRemoveRecordCmd, IAssetDbRemoveRecordCommandInfo
+    {
+        private List<DbRecord> _removed = new List<DbRecord>();
+        private readonly List<string> _notDeletedFiles = new List<string>();
+
+        public override Type CommandType { get { return typeof(IAssetDbRemoveRecordCmd); } }
+        public bool DeleteFiles { get; set; }
+        public string[] NotDeletedFiles { get { return _notDeletedFiles.ToArray(); } }
+        public string CurrentRecordName { get; private set; }
+        public bool IsCanceled { get; set; }
+
+        public override void Do()
+        {
+            _removed = Gather().Where(record => !DeleteFiles || DeleteFile(record)).ToList();
+            Redo();
+            Success = true;
+        }
+
+        private bool DeleteFile(DbRecord record)
+        {
+            DbFileRecord file = record as DbFileRecord;
+            CurrentRecordName = file != null ? file.FullPath : record.DisplayName;
+            try
+            {
+                if (file != null && File.Exists(file.FullPath))
+                    File.Delete(file.FullPath);
+                return true;
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                _notDeletedFiles.Add(file.FullPath);
+                return false;
+            }
+        }
+
+        public override void Undo()
+        {
+            foreach (DbRecord record in _removed)
+                Db.RestoreRecord(AssetDb.Copy(record));
+        }
+
+        public override void Redo()
+        {
+            foreach (DbRecord record in _removed)
+                Db.RemoveRecord(record.Id);
+        }
+
+        protected override void Edit(DbRecord record) { throw new NotSupportedException(); }
     }
 
     /// <summary>
@@ -165,6 +322,95 @@ namespace EngineStandIn
         public override void Do() { Success = Db.AddSystemTag(SysTagClassId, Tag); }
         public override void Undo() { if (Success) Db.DeleteSystemTag(SysTagClassId, Tag); }
         public override void Redo() { if (Success) Db.AddSystemTag(SysTagClassId, Tag); }
+    }
+
+    /// <summary>
+    /// Adds the tag path to the database's tags of its class: each path up to a separator, then
+    /// the whole; undo takes away those that were not there.
+    /// </summary>
+    [Serializable]
+    public class AddTagPathCommand : AssetDbCommand, IAssetDbAddTagPathCmd
+    {
+        private char _separator;
+        private List<string> _added = new List<string>();
+
+        public override Type CommandType { get { return typeof(IAssetDbAddTagPathCmd); } }
+        public string SysTagClassId { get; set; }
+        public string Tag { get; set; }
+        public char PathSeparator { set { _separator = value; } }
+
+        public override void Do()
+        {
+            IEnumerable<string> paths = Tag.Select((c, i) => c == _separator && i > 0 ? Tag.Substring(0, i) : null)
+                .Where(p => p != null).Concat(new[] { Tag });
+            _added = paths.Where(p => Db.AddSystemTag(SysTagClassId, p)).ToList();
+            Success = _added.Count > 0;
+        }
+
+        public override void Undo()
+        {
+            foreach (string tag in Enumerable.Reverse(_added))
+                Db.DeleteSystemTag(SysTagClassId, tag);
+        }
+
+        public override void Redo()
+        {
+            foreach (string tag in _added)
+                Db.AddSystemTag(SysTagClassId, tag);
+        }
+    }
+
+    /// <summary>
+    /// Renames the tag in the database's tags of its class and on every record that carries it.
+    /// </summary>
+    [Serializable]
+    public class RenameTagCommand : AssetDbCommand, IAssetDbRenameTagCmd
+    {
+        private readonly RecordReplaceTagCommand _replace = new RecordReplaceTagCommand();
+        private bool _merged;
+
+        public override Type CommandType { get { return typeof(IAssetDbRenameTagCmd); } }
+        public string SysTagClassId { get; set; }
+        public string Tag { get; set; }
+        public string NewTag { get; set; }
+
+        public override void Do()
+        {
+            AssetDb db = Db;
+            _replace.SysTagClassId = SysTagClassId;
+            _replace.Tag = Tag;
+            _replace.NewTag = NewTag;
+            lock (db.Lock)
+            {
+                _merged = !string.Equals(Tag, NewTag, StringComparison.OrdinalIgnoreCase) && db.TagsOf(SysTagClassId).Contains(NewTag);
+                foreach (DbRecord record in db.Records.Values.Where(r => (SysTagClassId == null ? r.Tags : r.GetSystemTags(SysTagClassId))
+                                                                     .Contains(Tag, StringComparer.OrdinalIgnoreCase)))
+                    _replace.Records.Add(record);
+            }
+            Success = db.RenameSystemTag(SysTagClassId, Tag, NewTag);
+            if (_replace.Records.Count > 0)
+                _replace.Do();
+        }
+
+        public override void Undo()
+        {
+            if (_replace.Records.Count > 0)
+                _replace.Undo();
+            if (!Success)
+                return;
+            if (_merged)
+                Db.AddSystemTag(SysTagClassId, Tag);
+            else
+                Db.RenameSystemTag(SysTagClassId, NewTag, Tag);
+        }
+
+        public override void Redo()
+        {
+            if (Success)
+                Db.RenameSystemTag(SysTagClassId, Tag, NewTag);
+            if (_replace.Records.Count > 0)
+                _replace.Redo();
+        }
     }
 
     /// <summary>

@@ -78,8 +78,10 @@ namespace EngineStandIn
             SequenceInsertCommand.Register();
             TitleCommandBase.Register();
             SetTextLayerAlignmentCommand.Register();
+            MontageShiftInputCommand.Register();
             DocumentCommand.Register();
             DVDCommandBase.Register();
+            SourceEditCommandBase.Register();
             _system = new EngineSystem();
             PublicInterface.Publish<ISystem>(_system);
             _assetDb.StartUp();

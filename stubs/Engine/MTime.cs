@@ -37,8 +37,19 @@ namespace EngineStandIn
         public void Subtract(IMTimeImplementation other) { _seconds -= Of(other); }
         public void Multiply(IMTimeImplementation other) { _seconds *= Of(other); }
         public void Divide(IMTimeImplementation other) { _seconds /= Of(other); }
-        public void Increment() { throw new NotSupportedException(); }
-        public void Decrement() { throw new NotSupportedException(); }
+        public void Increment() { _seconds = Next(_seconds, 1); }
+        public void Decrement() { _seconds = Next(_seconds, -1); }
+
+        /// <summary>
+        /// The nearest double above (direction 1) or below (-1): the smallest step of a time.
+        /// </summary>
+        private static double Next(double seconds, int direction)
+        {
+            if (seconds == 0)
+                return direction * double.Epsilon;
+            long bits = BitConverter.DoubleToInt64Bits(seconds);
+            return BitConverter.Int64BitsToDouble(bits + ((seconds > 0) == (direction > 0) ? 1 : -1));
+        }
 
         /// <summary>
         /// A time counts as true when it is set and not zero.

@@ -19,11 +19,13 @@ namespace EngineStandIn
     /// the touched tracks back as they were.
     /// </summary>
     [Serializable]
-    public abstract class SequenceEditCommandBase : EngineCommand, ISequenceEditCommand
+    public abstract partial class SequenceEditCommandBase : EngineCommand, ISequenceEditCommand
     {
         private ObjectIdentifier _sequence;
         private List<SequenceTrackState> _before;
         private List<SequenceTrackState> _after;
+        private SequenceMarks _marksBefore;
+        private SequenceMarks _marksAfter;
 
         protected SequenceEditMode EditMode { get; private set; }
 
@@ -77,26 +79,29 @@ namespace EngineStandIn
         {
             StandInSequence sequence = Sequence;
             _before = sequence.GetState();
+            _marksBefore = sequence.Marks.Copy();
             ID[] changed = Edit(sequence).ToArray();
             _after = sequence.GetState();
+            _marksAfter = sequence.Marks.Copy();
             Success = true;
             Document.OnChanged(DocumentChangeType.Modified, changed);
         }
 
         public override void Undo()
         {
-            Restore(_before);
+            Restore(_before, _marksBefore);
         }
 
         public override void Redo()
         {
-            Restore(_after);
+            Restore(_after, _marksAfter);
         }
 
-        private void Restore(List<SequenceTrackState> state)
+        private void Restore(List<SequenceTrackState> state, SequenceMarks marks)
         {
             StandInSequence sequence = Sequence;
             sequence.SetState(state);
+            sequence.Marks = marks.Copy();
             Document.OnChanged(DocumentChangeType.UndoRedo, sequence.Tracks.Select(t => t.ObjectId).ToArray());
         }
 
@@ -127,8 +132,7 @@ namespace EngineStandIn
         protected IEnumerable<ID> InsertClips(StandInTrack track, MTime position, IList<StandInClip> clips)
         {
             double length = clips.Sum(c => (double)c.Duration);
-            bool ripple = EditMode == SequenceEditMode.Ripple || EditMode == SequenceEditMode.Smart || EditMode == SequenceEditMode.None;
-            if (ripple)
+            if (Ripples)
             {
                 foreach (StandInClip later in track.Clips.Where(c => c.RecIn >= position))
                     later.RecIn = later.RecIn + length;
@@ -209,6 +213,7 @@ namespace EngineStandIn
         {
             Register(typeof(SequenceInsertCommand), typeof(SequenceInsertNarrationCommand), typeof(SequenceSetTransitionDurationCommand),
                 typeof(SequenceSetSoundstageVariationCommand));
+            SequenceSelectCommand.Register();
         }
     }
 

@@ -1,8 +1,8 @@
 // Stand-in for the native media engine, which is outside this code: the movie document (a
 // sequence with its tracks and clips) that the movie editor's timeline edits. The document keeps
 // the sequence in memory; each change is reported to Changed and to the next Refresh, and the
-// edit commands (SequenceCommands.cs) put a track back as it was on undo. Members that
-// no code calls throw NotSupportedException.
+// edit commands (SequenceCommands.cs, SequenceEditCommands.cs) put a track back as it was on
+// undo. Members that no code calls throw NotSupportedException.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -127,10 +127,12 @@ namespace EngineStandIn
         internal MTime FadeIn;
         internal MTime FadeOut;
         internal bool Selected;
+        internal TrimType TrimIn;
+        internal TrimType TrimOut;
 
         public override ObjectType ObjectType { get { return Type; } }
         public Guid MediaGuid { get; private set; }
-        public SourceCategories Categories { get; private set; }
+        public SourceCategories Categories { get; internal set; }
         public MTime ClipIn { get { return MarkIn; } }
         public MTime ClipDuration { get { return Duration; } }
         public MTime ClipOut { get { return MarkIn + Duration; } }
@@ -189,6 +191,12 @@ namespace EngineStandIn
         internal StandInSequence Sequence { get; private set; }
         internal List<StandInClip> Clips = new List<StandInClip>();
         internal bool IsNarrator;
+        internal bool IsMain;
+        internal bool IsStory;
+        internal bool Protected;
+        internal bool Collapsed;
+        internal double Level;
+        internal SourceCategories Categories = SourceCategories.AV;
 
         public override ObjectType ObjectType { get { return ObjectType.NGObject; } }
 
@@ -220,9 +228,9 @@ namespace EngineStandIn
         public IEffectCollection GetClipEffects(uint clipIndex) { Clip(clipIndex); return new StandInEffects(); }
         public bool IsRippleTrim(uint clipIndex) { return false; }
         public bool IsOverwriteTrim(uint clipIndex) { return false; }
-        public SpeedMode GetSpeedMode(uint clipIndex) { Clip(clipIndex); return SpeedMode.None; }
-        public double GetSpeedValue(uint clipIndex) { Clip(clipIndex); return 1.0; }
-        public SpeedOptions GetSpeedOptions(uint clipIndex) { Clip(clipIndex); return SpeedOptions.None; }
+        public SpeedMode GetSpeedMode(uint clipIndex) { return SourceSettings.Of(Clip(clipIndex)).Mode; }
+        public double GetSpeedValue(uint clipIndex) { return SourceSettings.Of(Clip(clipIndex)).Speed; }
+        public SpeedOptions GetSpeedOptions(uint clipIndex) { return SourceSettings.Of(Clip(clipIndex)).Options; }
         public IList<ITrackSection> GetFreezeSections(uint clipIndex) { Clip(clipIndex); return new List<ITrackSection>(); }
 
         public uint GetClipIndex(ID id)
@@ -248,6 +256,28 @@ namespace EngineStandIn
             return true;
         }
 
+        /// <summary>
+        /// The trim point at the start (In) or end (Out) of the clip.
+        /// </summary>
+        public TrimType GetTrimType(uint clipIndex, TrimPosition position)
+        {
+            return position == TrimPosition.In ? Clip(clipIndex).TrimIn : position == TrimPosition.Out ? Clip(clipIndex).TrimOut : TrimType.None;
+        }
+
+        /// <summary>
+        /// The track's trim points: the clip whose start and the clip whose end is trimmed.
+        /// </summary>
+        public bool Trim_GetSelection(out uint uIn, out TrimType TypeIn, out uint uOut, out TrimType TypeOut)
+        {
+            int trimIn = Clips.FindIndex(c => c.TrimIn != TrimType.None);
+            int trimOut = Clips.FindIndex(c => c.TrimOut != TrimType.None);
+            uIn = (uint)Math.Max(0, trimIn);
+            uOut = (uint)Math.Max(0, trimOut);
+            TypeIn = trimIn < 0 ? TrimType.None : Clips[trimIn].TrimIn;
+            TypeOut = trimOut < 0 ? TrimType.None : Clips[trimOut].TrimOut;
+            return trimIn >= 0 || trimOut >= 0;
+        }
+
         public bool GetMinMax(out MTime startTime, out MTime endTime)
         {
             startTime = Clips.Count > 0 ? Clips[0].RecIn : MTime.Zero;
@@ -266,17 +296,15 @@ namespace EngineStandIn
         public ID GetVideoFormatterId(uint clipIndex) { throw new NotSupportedException(); }
         public ID GetFadeInId(uint clipIndex) { throw new NotSupportedException(); }
         public ID GetFadeOutId(uint clipIndex) { throw new NotSupportedException(); }
-        public TrimType GetTrimType(uint clipIndex, TrimPosition position) { throw new NotSupportedException(); }
         public IEffectCollection Effects { get { throw new NotSupportedException(); } }
-        public bool Trim_GetSelection(out uint uIn, out TrimType TypeIn, out uint uOut, out TrimType TypeOut) { throw new NotSupportedException(); }
         public IFaderKeyFrameList GetFaderKeys(uint clipIndex) { throw new NotSupportedException(); }
         public IPannerKeyFrameList GetPannerKeys(uint clipIndex) { throw new NotSupportedException(); }
         public IList<ITrackSection> GetClipRangeInfo(uint clipIndex) { throw new NotSupportedException(); }
         public IList<ITrackSection> GetGaps() { throw new NotSupportedException(); }
         public ID GetFormatter(uint clipIndex) { throw new NotSupportedException(); }
         public IOperatorProperty GetFormatterCustomProperty(uint clipIndex) { throw new NotSupportedException(); }
-        public FormatterScalerModes GetFormatterScalerMode(uint clipIndex) { throw new NotSupportedException(); }
-        public FormatterAlphaModes GetFormatterAlphaMode(uint clipIndex) { throw new NotSupportedException(); }
+        public FormatterScalerModes GetFormatterScalerMode(uint clipIndex) { return SourceSettings.Of(Clip(clipIndex)).ScalerMode; }
+        public FormatterAlphaModes GetFormatterAlphaMode(uint clipIndex) { return SourceSettings.Of(Clip(clipIndex)).AlphaMode; }
         public IClipboardObject GetFadeInClipboard(uint clipIndex) { throw new NotSupportedException(); }
         public IClipboardObject GetFadeOutClipboard(uint clipIndex) { throw new NotSupportedException(); }
         public IClipboardObject GetEffectsClipboard(uint clipIndex) { throw new NotSupportedException(); }
@@ -292,6 +320,7 @@ namespace EngineStandIn
 
         internal List<StandInTrack> Tracks = new List<StandInTrack>();
         internal VideoFormat VideoFormat;
+        internal SequenceMarks Marks = new SequenceMarks();
 
         public override ObjectType ObjectType { get { return ObjectType.Sequence; } }
 
@@ -318,24 +347,56 @@ namespace EngineStandIn
         public SourceCategories Categories { get { return SourceCategories.AV; } }
 
         public uint GetTrackCount() { return (uint)Tracks.Count; }
-        public uint GetMainTrackIndex() { return 0; }
-        public uint GetStoryTrackIndex() { return 0; }
+        public uint GetMainTrackIndex() { return (uint)Math.Max(0, Tracks.FindIndex(t => t.IsMain)); }
+        public uint GetStoryTrackIndex() { return (uint)Math.Max(0, Tracks.FindIndex(t => t.IsStory)); }
         public ID GetTrackId(uint trackIndex) { return Track(trackIndex).ObjectId; }
         public ITrack GetTrack(uint trackIndex) { return trackIndex < Tracks.Count ? Tracks[(int)trackIndex] : null; }
         public string GetTrackName(uint trackIndex) { return Track(trackIndex).Name; }
-        public bool IsTrackProtected(uint trackIndex) { Track(trackIndex); return false; }
-        public bool IsTrackCollapsed(uint trackIndex) { Track(trackIndex); return false; }
+        public bool IsTrackProtected(uint trackIndex) { return Track(trackIndex).Protected; }
+        public bool IsTrackCollapsed(uint trackIndex) { return Track(trackIndex).Collapsed; }
         public bool IsTrackNarrator(uint trackIndex) { return Track(trackIndex).IsNarrator; }
         public SourceCategories GetTrackAllowedSourceCategories(uint trackIndex) { Track(trackIndex); return SourceCategories.AV; }
-        public SourceCategories GetTrackSourceCategories(uint trackIndex) { Track(trackIndex); return SourceCategories.AV; }
+        public SourceCategories GetTrackSourceCategories(uint trackIndex) { return Track(trackIndex).Categories; }
         public uint GetTrackSubLevel(uint trackIndex) { Track(trackIndex); return 0; }
-        public double GetTrackLevel(uint trackIndex) { Track(trackIndex); return 0; }
+        public double GetTrackLevel(uint trackIndex) { return Track(trackIndex).Level; }
         public string GetTrackLanguage(uint trackIndex) { Track(trackIndex); return string.Empty; }
-        public bool IsTrimMode() { return false; }
+        public bool IsTrimMode() { return Tracks.Any(t => t.Clips.Any(c => c.TrimIn != TrimType.None || c.TrimOut != TrimType.None)); }
         public bool Selection_IsActive() { return Tracks.Any(t => t.Clips.Any(c => c.Selected)); }
-        public bool GetFocus(out uint trackIndex, out uint clipIndex) { trackIndex = 0; clipIndex = 0; return false; }
-        public bool GetActiveRange(out MTime start, out MTime end) { start = MTime.Zero; end = MTime.Zero; return false; }
-        public bool GetSelectedRange(out MTime start, out MTime end) { start = MTime.Zero; end = MTime.Zero; return false; }
+        public bool GetSelectedRange(out MTime start, out MTime end) { return GetActiveRange(out start, out end); }
+
+        public bool GetFocus(out uint trackIndex, out uint clipIndex)
+        {
+            trackIndex = Marks.FocusTrack;
+            clipIndex = Marks.FocusClip;
+            return Marks.HasFocus && trackIndex < Tracks.Count && clipIndex < Tracks[(int)trackIndex].Clips.Count;
+        }
+
+        /// <summary>
+        /// The storyline: the clips of the story track, one item each, in their order.
+        /// </summary>
+        public IList<IStoryItem> GetStorylineItems(bool bIgnoreSelection)
+        {
+            List<StandInClip> clips = Tracks.Count == 0 ? new List<StandInClip>() : Tracks[(int)GetStoryTrackIndex()].Clips;
+            return clips.Select((c, i) => (IStoryItem)new StoryItem { Start = c.RecIn, Duration = c.Duration, Id = ((ObjectIdentifier)c.ObjectId).Number, ClipIndex = (uint)i }).ToList();
+        }
+
+        private class StoryItem : IStoryItem
+        {
+            public MTime Start { get; set; }
+            public MTime Duration { get; set; }
+            public uint Id { get; set; }
+            public uint ClipIndex { get; set; }
+        }
+
+        /// <summary>
+        /// The play range that the timeline set, if any.
+        /// </summary>
+        public bool GetActiveRange(out MTime start, out MTime end)
+        {
+            start = Marks.HasRange ? Marks.RangeStart : MTime.Zero;
+            end = Marks.HasRange ? Marks.RangeEnd : MTime.Zero;
+            return Marks.HasRange;
+        }
 
         public void GetMinMax(out MTime min, out MTime max)
         {
@@ -376,11 +437,13 @@ namespace EngineStandIn
             {
                 Id = (ObjectIdentifier)t.ObjectId,
                 Name = t.Name,
-                IsNarrator = t.IsNarrator,
+                IsNarrator = t.IsNarrator, IsMain = t.IsMain, IsStory = t.IsStory, Protected = t.Protected, Collapsed = t.Collapsed,
+                Level = t.Level, Categories = t.Categories, Metadata = t.GetMetadata(TrackMetadataTag),
                 Clips = t.Clips.Select(c => new SequenceClipState
                 {
                     Id = (ObjectIdentifier)c.ObjectId, Name = c.Name, Type = c.Type, MediaGuid = c.MediaGuid, Categories = c.Categories,
                     RecIn = c.RecIn, MarkIn = c.MarkIn, Duration = c.Duration, FadeIn = c.FadeIn, FadeOut = c.FadeOut, Selected = c.Selected,
+                    TrimIn = c.TrimIn, TrimOut = c.TrimOut,
                 }).ToList(),
             }).ToList();
         }
@@ -389,13 +452,22 @@ namespace EngineStandIn
         {
             Tracks = state.Select(t => new StandInTrack(this, t.Id, t.Name)
             {
-                IsNarrator = t.IsNarrator,
+                IsNarrator = t.IsNarrator, IsMain = t.IsMain, IsStory = t.IsStory, Protected = t.Protected, Collapsed = t.Collapsed,
+                Level = t.Level, Categories = t.Categories == SourceCategories.None ? SourceCategories.AV : t.Categories,
                 Clips = t.Clips.Select(c => new StandInClip(Document, c.Id, c.Name, c.Type, c.MediaGuid, c.Categories)
                 {
                     RecIn = c.RecIn, MarkIn = c.MarkIn, Duration = c.Duration, FadeIn = c.FadeIn, FadeOut = c.FadeOut, Selected = c.Selected,
+                    TrimIn = c.TrimIn, TrimOut = c.TrimOut,
                 }).ToList(),
             }).ToList();
+            foreach (SequenceTrackState track in state.Where(t => t.Metadata != null))
+                Tracks.First(t => t.ObjectId.Equals(track.Id)).SetMetadata(TrackMetadataTag, track.Metadata);
         }
+
+        /// <summary>
+        /// The tag of a track's metadata that the timeline stores and reads back.
+        /// </summary>
+        internal const string TrackMetadataTag = "MetaData";
 
         public uint GetTrackIndex(uint trackEntryId) { throw new NotSupportedException(); }
         public Routings GetAllowedRoutings(SourceCategories categories) { throw new NotSupportedException(); }
@@ -409,19 +481,79 @@ namespace EngineStandIn
         public MTime GetMediaEnd() { throw new NotSupportedException(); }
         public IClipboardObject EffectsClipboard { get { throw new NotSupportedException(); } }
         public IEffectCollection SourceEffects { get { throw new NotSupportedException(); } }
-        public double Volume { get { throw new NotSupportedException(); } }
+        public double Volume { get { return SourceSettings.Of(this).Volume; } }
         public uint GetTrackEntryId(uint trackIndex) { throw new NotSupportedException(); }
         public IClipboardObject GetTrackEffectsClipboard(uint trackIndex) { throw new NotSupportedException(); }
         public IClipboardObject Clipboard { get { throw new NotSupportedException(); } }
         public IClipboardObject StorylineClipboard { get { throw new NotSupportedException(); } }
-        public bool GetTrimFocus(out uint trackindex, out uint clipIndex, out TrimType trimType, out TrimPosition trimPosition) { throw new NotSupportedException(); }
-        public bool GetTrimFocusInfo(out uint trackindex, out uint clipIndexPrime, out uint clipIndexSecond, out TrimType trimTypePrime, out TrimType trimTypeSecond, out TrimPosition trimPositionPrime, out TrimPosition trimPositionSecond) { throw new NotSupportedException(); }
-        public MTime GetTrimFocusPosition() { throw new NotSupportedException(); }
-        public bool GetTrimMonitorPositions(out MTime timePrime, out ID idPrime, out MTime timeSecond, out ID idSecond) { throw new NotSupportedException(); }
-        public bool GetTrimmedAmounts(uint referenceDocVersion, ID objectIdCompare, out MTime trimIn, out MTime trimFadeIn, out MTime trimOut, out MTime trimFadeOut, out MTime trimRecIn, out MTime trimRecOut) { throw new NotSupportedException(); }
+        /// <summary>
+        /// The trim in focus: the trim points of the first track that has any.
+        /// </summary>
+        public bool GetTrimFocus(out uint trackindex, out uint clipIndex, out TrimType trimType, out TrimPosition trimPosition)
+        {
+            uint clipSecond;
+            TrimType typeSecond;
+            TrimPosition positionSecond;
+            if (!GetTrimFocusInfo(out trackindex, out clipIndex, out clipSecond, out trimType, out typeSecond, out trimPosition, out positionSecond))
+                return false;
+            if (trimType == TrimType.None)
+            {
+                clipIndex = clipSecond;
+                trimType = typeSecond;
+                trimPosition = positionSecond;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The trim in focus: first the clip whose end, then the clip whose start is trimmed.
+        /// </summary>
+        public bool GetTrimFocusInfo(out uint trackindex, out uint clipIndexPrime, out uint clipIndexSecond, out TrimType trimTypePrime, out TrimType trimTypeSecond, out TrimPosition trimPositionPrime, out TrimPosition trimPositionSecond)
+        {
+            trackindex = (uint)Math.Max(0, Tracks.FindIndex(t => t.Clips.Any(c => c.TrimIn != TrimType.None || c.TrimOut != TrimType.None)));
+            trimPositionPrime = TrimPosition.Out;
+            trimPositionSecond = TrimPosition.In;
+            clipIndexPrime = clipIndexSecond = 0;
+            trimTypePrime = trimTypeSecond = TrimType.None;
+            return Tracks.Count > 0 && Tracks[(int)trackindex].Trim_GetSelection(out clipIndexSecond, out trimTypeSecond, out clipIndexPrime, out trimTypePrime);
+        }
+
+        /// <summary>
+        /// Where the trim in focus lies: the end (or fade-out start) of the clip whose end is
+        /// trimmed, and the start (or fade-in end) of the clip whose start is trimmed.
+        /// </summary>
+        public bool GetTrimMonitorPositions(out MTime timePrime, out ID idPrime, out MTime timeSecond, out ID idSecond)
+        {
+            uint trackIndex, clipPrime, clipSecond;
+            TrimType typePrime, typeSecond;
+            TrimPosition positionPrime, positionSecond;
+            bool trim = GetTrimFocusInfo(out trackIndex, out clipPrime, out clipSecond, out typePrime, out typeSecond, out positionPrime, out positionSecond);
+            StandInTrack track = trim ? Tracks[(int)trackIndex] : null;
+            idPrime = typePrime == TrimType.None ? null : track.GetClipId(clipPrime);
+            idSecond = typeSecond == TrimType.None ? null : track.GetClipId(clipSecond);
+            timePrime = idPrime == null ? MTime.Unassigned : typePrime == TrimType.Fade ? track.GetRecFadeOut(clipPrime) : track.GetRecIn(clipPrime) + track.GetDuration(clipPrime);
+            timeSecond = idSecond == null ? MTime.Unassigned : typeSecond == TrimType.Fade ? track.GetRecFadeIn(clipSecond) : track.GetRecIn(clipSecond);
+            return trim;
+        }
+
+        public MTime GetTrimFocusPosition()
+        {
+            MTime timePrime, timeSecond;
+            ID idPrime, idSecond;
+            GetTrimMonitorPositions(out timePrime, out idPrime, out timeSecond, out idSecond);
+            return idSecond != null ? timeSecond : timePrime;
+        }
+
+        /// <summary>
+        /// The stand-in keeps no earlier versions of the document to measure a trim against.
+        /// </summary>
+        public bool GetTrimmedAmounts(uint referenceDocVersion, ID objectIdCompare, out MTime trimIn, out MTime trimFadeIn, out MTime trimOut, out MTime trimFadeOut, out MTime trimRecIn, out MTime trimRecOut)
+        {
+            trimIn = trimFadeIn = trimOut = trimFadeOut = trimRecIn = trimRecOut = MTime.Zero;
+            return false;
+        }
         public uint GetNodeIdentifier(ID obj, IdentifierType eType) { throw new NotSupportedException(); }
         public IKeyFrameList GetMagneticPoints(MagneticPointType type) { throw new NotSupportedException(); }
-        public IList<IStoryItem> GetStorylineItems(bool bIgnoreSelection) { throw new NotSupportedException(); }
         public ITransitionToken QueryTransition(ITransitionToken token, uint trackIndex, MTime MTRecIn, MTime MTDuration, SequenceEditMode mode, bool bStaticBehaviour, uint snap) { throw new NotSupportedException(); }
         public MTime SnapToMagnetic(MTime position, int snapFrames) { throw new NotSupportedException(); }
         public MTime SnapToGap(MTime position, TrackSelector track, bool forwards) { throw new NotSupportedException(); }
@@ -434,7 +566,33 @@ namespace EngineStandIn
         public ObjectIdentifier Id;
         public string Name;
         public bool IsNarrator;
+        public bool IsMain;
+        public bool IsStory;
+        public bool Protected;
+        public bool Collapsed;
+        public double Level;
+        public SourceCategories Categories;
+        public string Metadata;
         public List<SequenceClipState> Clips;
+    }
+
+    /// <summary>
+    /// What the sequence keeps beside its tracks: its play range and the clip in focus.
+    /// </summary>
+    [Serializable]
+    public class SequenceMarks
+    {
+        public bool HasRange;
+        public MTime RangeStart;
+        public MTime RangeEnd;
+        public bool HasFocus;
+        public uint FocusTrack;
+        public uint FocusClip;
+
+        public SequenceMarks Copy()
+        {
+            return (SequenceMarks)MemberwiseClone();
+        }
     }
 
     [Serializable]
@@ -451,6 +609,8 @@ namespace EngineStandIn
         public MTime FadeIn;
         public MTime FadeOut;
         public bool Selected;
+        public TrimType TrimIn;
+        public TrimType TrimOut;
     }
 
     public partial class DocumentManager

@@ -110,6 +110,24 @@ namespace NGStudio.Tests
         }
 
         [Fact]
+        public void Deleting_items_with_their_files_removes_records_and_files()
+        {
+            DbFileRecord beach = AddPicture("beach.jpg");
+            DbFileRecord dive = AddPicture("dive.jpg");
+            MediaLibraryModel library = NewLibrary();
+            // The model behind the delete dialog (internal to the library), as its item action joins it.
+            object delete = Activator.CreateInstance(typeof(MediaLibraryModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.MediaBrowser.DeleteItemsModel", true),
+                (IList<IDbObject>)new List<IDbObject> { library.GetDbObject(dive.Id) });
+            ((CommandEnabledModel)delete).CommandSequence = library.CommandSequence;
+            delete.GetType().GetProperty("DeleteFiles").SetValue(delete, true);
+
+            Assert.True((bool)Call(delete, "ApplyChanges"));
+            Assert.False(File.Exists(dive.FullPath));
+            Assert.Null(PublicInterface.Get<IAssetDbQuery>().GetDbObject(dive.Id));
+            Assert.NotNull(PublicInterface.Get<IAssetDbQuery>().GetDbObject(beach.Id));
+        }
+
+        [Fact]
         public void A_tag_name_is_trimmed_and_must_be_neither_empty_nor_too_long()
         {
             string name = "  Sea ";

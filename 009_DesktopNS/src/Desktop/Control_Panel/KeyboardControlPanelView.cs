@@ -1,4 +1,3 @@
-using System.Windows;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 
@@ -20,22 +19,11 @@ namespace Desktop.Control_Panel
         }
     }
 
-    public class KeyboardControlPanelView : View
+    public class KeyboardControlPanelView : ControlView<KeyboardControlPanelControl>
     {
-        private readonly KeyboardControlPanelControl _control = new KeyboardControlPanelControl();
-
-        public override FrameworkElement UIElement
+        public KeyboardControlPanelView()
+            : base(new KeyboardControlPanelControl())
         {
-            get { return _control; }
-        }
-
-        public override IModel Model
-        {
-            set
-            {
-                base.Model = value;
-                _control.DataContext = value;
-            }
         }
     }
 }
