@@ -6,7 +6,8 @@
 // has beside its place on the track (volume, speed, formatter modes) is kept here, per document
 // and object (SourceSettings); a command puts the tracks and these settings back as they were on
 // undo. The engine's effects, formatters and corrections themselves are not stood in for (the
-// stand-in's effect and operator managers hold none).
+// stand-in's effect and operator managers hold none): removing an effect or resetting corrections
+// finds nothing and can't run.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -131,7 +132,8 @@ namespace EngineStandIn
         {
             Register(typeof(SourceSetVolumeCommand), typeof(SourceSetClipInOutCommand), typeof(ClipSpeedDeleteCommand),
                 typeof(ClipSpeedSetSpeedCommand), typeof(ClipSpeedSetModeCommand), typeof(ClipSpeedSetOptionsCommand),
-                typeof(ClipSpeedApplyEffectCommand), typeof(SetFormatterModesCommand));
+                typeof(ClipSpeedApplyEffectCommand), typeof(SetFormatterModesCommand), typeof(RemoveTrackEffectCommand),
+                typeof(ResetSourceCorrectionsCommand));
         }
     }
 
@@ -360,5 +362,38 @@ namespace EngineStandIn
             }
             return changed;
         }
+    }
+
+    /// <summary>
+    /// Removes an effect of a clip or track. The stand-in's clips and tracks carry no effects, so
+    /// there is none at any position and the command can't run.
+    /// </summary>
+    [Serializable]
+    public class RemoveTrackEffectCommand : SequenceEditCommandBase, IRemoveTrackEffectCommand
+    {
+        public override Type CommandType { get { return typeof(IRemoveTrackEffectCommand); } }
+
+        public uint TrackIndex { set { } }
+        public uint ClipIndex { set { } }
+        bool ITrackEffectBaseCommand.SubCommand { set { } }
+        public int Position { set { } }
+
+        protected override bool CanEdit(StandInSequence sequence) { return false; }
+        protected override IEnumerable<ID> Edit(StandInSequence sequence) { throw new NotSupportedException(); }
+    }
+
+    /// <summary>
+    /// Takes a source's corrections off. The stand-in's sources carry no corrections, so there is
+    /// nothing to take off and the command can't run.
+    /// </summary>
+    [Serializable]
+    public class ResetSourceCorrectionsCommand : SourceEditCommandBase, IResetSourceCorrectionsCommand
+    {
+        public override Type CommandType { get { return typeof(IResetSourceCorrectionsCommand); } }
+
+        ID IResetSourceCorrectionsCommand.SourceId { set { SetSource(value); } }
+
+        protected override bool CanEdit(StandInSequence sequence) { return false; }
+        protected override IEnumerable<ID> Edit(StandInSequence sequence) { throw new NotSupportedException(); }
     }
 }

@@ -1,7 +1,9 @@
 // Stand-in for the native media engine, which is outside this code: the sequence edit commands
 // that the movie editor's timeline and voice-over run (part 004's ISequenceInsertCommand,
-// ISequenceInsertNarrationCommand, ISequenceSetTransitionDurationCommand) and the soundstage
-// editor runs (ISequenceSetSoundstageVariationCommand) on the movie document of
+// ISequenceInsertNarrationCommand, ISequenceSetTransitionDurationCommand), its audio level
+// commands on a clip's volume and panning keys (ISequenceTrackKnobCommand,
+// ISequenceVolumeKeyframeCommand, ISequenceTrackPanKnobCommand, ISequenceTrackPanning...Command)
+// and the soundstage editor runs (ISequenceSetSoundstageVariationCommand) on the movie document of
 // SequenceDocument.cs. A command remembers the track it changed and puts it back on
 // undo.
 using System;
@@ -214,6 +216,9 @@ namespace EngineStandIn
             Register(typeof(SequenceInsertCommand), typeof(SequenceInsertNarrationCommand), typeof(SequenceSetTransitionDurationCommand),
                 typeof(SequenceSetSoundstageVariationCommand));
             SequenceSelectCommand.Register();
+            PasteCommandBase.Register();
+            Register(typeof(SequenceTrackKnobCommand), typeof(SequenceVolumeKeyframeCommand), typeof(SequenceTrackPanKnobCommand),
+                typeof(SequenceTrackPanningDeleteCommand), typeof(SequenceTrackPanningDeleteAllCommand));
         }
     }
 
@@ -345,6 +350,221 @@ namespace EngineStandIn
             StandInClip clip = Clip(sequence);
             clip.Name = _variationName ?? clip.Name;
             clip.Duration = _duration;
+            return new[] { clip.ObjectId };
+        }
+    }
+
+    /// <summary>
+    /// What the audio level edits share: the clip they change (a track's clip), the time in it
+    /// (of the clip's media), and the key there.
+    /// </summary>
+    [Serializable]
+    public abstract class AudioKeysCommandBase : SequenceEditCommandBase
+    {
+        private uint _trackIndex;
+        private uint _objectIndex;
+        protected MTime At;
+        protected MTime Snap = MTime.Zero;
+
+        public uint TrackIndex { set { _trackIndex = value; } }
+        public uint ObjectIndex { set { _objectIndex = value; } }
+        public MTime Position { set { At = value; } }
+        public MTime SnapRange { set { Snap = value; } }
+
+        /// <summary>
+        /// The clip, when it is there and its track isn't protected.
+        /// </summary>
+        protected StandInClip Clip(StandInSequence sequence)
+        {
+            return _trackIndex < sequence.Tracks.Count && !sequence.Tracks[(int)_trackIndex].Protected && _objectIndex < sequence.Tracks[(int)_trackIndex].Clips.Count
+                ? sequence.Tracks[(int)_trackIndex].Clips[(int)_objectIndex] : null;
+        }
+
+        /// <summary>
+        /// The key nearest the time, within the snap range (null: none is).
+        /// </summary>
+        protected AudioKey KeyAt(AudioKeys keys)
+        {
+            return keys == null || !At.IsAssigned ? null
+                : keys.Keys.Where(k => Math.Abs(k.Position - At) <= Snap).OrderBy(k => Math.Abs(k.Position - At)).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Makes the values those at the time: the key there takes them; without keys (unless a
+        /// key is asked for) they hold all through; otherwise a new key there has them.
+        /// </summary>
+        protected static void SetAt(AudioKeys keys, MTime time, AudioKey key, double[] values, bool addKey)
+        {
+            if (key != null)
+                key.Values = values;
+            else if (keys.Keys.Count == 0 && !addKey)
+                keys.Values = values;
+            else
+                AddKey(keys, time, values);
+        }
+
+        protected static void AddKey(AudioKeys keys, MTime time, double[] values)
+        {
+            keys.Keys.RemoveAll(k => k.Position == time);
+            keys.Keys.Add(new AudioKey { Position = time, Values = values });
+            keys.Keys = keys.Keys.OrderBy(k => (double)k.Position).ToList();
+        }
+    }
+
+    /// <summary>
+    /// The volume knob: the clip's volume at the time becomes the knob's.
+    /// </summary>
+    [Serializable]
+    public class SequenceTrackKnobCommand : AudioKeysCommandBase, ISequenceTrackKnobCommand
+    {
+        private double _volume;
+        private bool _addKeyframe;
+
+        public override Type CommandType { get { return typeof(ISequenceTrackKnobCommand); } }
+
+        public double Volume { set { _volume = value; } }
+        public bool bAddKeyframe { set { _addKeyframe = value; } }
+
+        protected override bool CanEdit(StandInSequence sequence)
+        {
+            return Clip(sequence) != null && At.IsAssigned && !double.IsNaN(_volume);
+        }
+
+        protected override IEnumerable<ID> Edit(StandInSequence sequence)
+        {
+            StandInClip clip = Clip(sequence);
+            clip.Fader = clip.Fader ?? new AudioKeys { Values = new[] { 1.0 } };
+            SetAt(clip.Fader, At, KeyAt(clip.Fader), new[] { _volume }, _addKeyframe);
+            return new[] { clip.ObjectId };
+        }
+    }
+
+    /// <summary>
+    /// Edits the keys of a clip's volume: adds a key, moves a key (by the shift, to the volume),
+    /// deletes one or all. The panel's level, ramp, slip and set drags are not stood in for: the
+    /// command can't run for them.
+    /// </summary>
+    [Serializable]
+    public class SequenceVolumeKeyframeCommand : AudioKeysCommandBase, ISequenceVolumeKeyframeCommand
+    {
+        private double _volume;
+        private MTime _shift = MTime.Zero;
+        private SequenceVolumeKeyframeAction _action;
+
+        public override Type CommandType { get { return typeof(ISequenceVolumeKeyframeCommand); } }
+
+        public double Volume { set { _volume = value; } }
+        public MTime Shift { set { _shift = value; } }
+        public bool SnapVolume { set { } }
+        public SequenceVolumeKeyframeAction Action { set { _action = value; } }
+
+        protected override bool CanEdit(StandInSequence sequence)
+        {
+            StandInClip clip = Clip(sequence);
+            if (clip == null || !At.IsAssigned)
+                return false;
+            switch (_action)
+            {
+                case SequenceVolumeKeyframeAction.AddKey: return At >= 0 && !double.IsNaN(_volume);
+                case SequenceVolumeKeyframeAction.DeleteKey: return KeyAt(clip.Fader) != null;
+                case SequenceVolumeKeyframeAction.DeleteAllKeys: return clip.Fader != null && clip.Fader.Keys.Count > 0;
+                case SequenceVolumeKeyframeAction.Move: return KeyAt(clip.Fader) != null && _shift.IsAssigned && At + _shift >= 0 && !double.IsNaN(_volume);
+                default: return false;
+            }
+        }
+
+        protected override IEnumerable<ID> Edit(StandInSequence sequence)
+        {
+            StandInClip clip = Clip(sequence);
+            clip.Fader = clip.Fader ?? new AudioKeys { Values = new[] { 1.0 } };
+            AudioKey key = KeyAt(clip.Fader);
+            if (_action == SequenceVolumeKeyframeAction.DeleteAllKeys)
+                clip.Fader.Keys.Clear();
+            else if (key != null)
+                clip.Fader.Keys.Remove(key);
+            if (_action == SequenceVolumeKeyframeAction.AddKey || _action == SequenceVolumeKeyframeAction.Move)
+                AddKey(clip.Fader, _action == SequenceVolumeKeyframeAction.Move ? At + _shift : At, new[] { _volume });
+            return new[] { clip.ObjectId };
+        }
+    }
+
+    /// <summary>
+    /// The pan knob: the clip's panning at the time becomes the knob's (a key there when one is
+    /// asked for), and its focus the one given.
+    /// </summary>
+    [Serializable]
+    public class SequenceTrackPanKnobCommand : AudioKeysCommandBase, ISequenceTrackPanKnobCommand
+    {
+        private double? _x;
+        private double _y;
+        private double _lfe;
+        private uint? _focus;
+        private bool _forceKeyframe;
+
+        public override Type CommandType { get { return typeof(ISequenceTrackPanKnobCommand); } }
+
+        public double XPos { set { _x = value; } }
+        public double YPos { set { _y = value; } }
+        public double LFE { set { _lfe = value; } }
+        public uint Focus { set { _focus = value; } }
+        public bool bBalance { set { } }
+        public bool bForceKeyframe { set { _forceKeyframe = value; } }
+
+        protected override bool CanEdit(StandInSequence sequence)
+        {
+            return Clip(sequence) != null && (_focus != null || (_x != null && At.IsAssigned));
+        }
+
+        protected override IEnumerable<ID> Edit(StandInSequence sequence)
+        {
+            StandInClip clip = Clip(sequence);
+            clip.Panner = clip.Panner ?? new AudioKeys { Values = new[] { 0.5, 0.0, 0.0 } };
+            if (_x != null)
+                SetAt(clip.Panner, At, KeyAt(clip.Panner), new[] { _x.Value, _y, _lfe }, _forceKeyframe);
+            if (_focus != null)
+                clip.Panner.Focus = _focus.Value;
+            return new[] { clip.ObjectId };
+        }
+    }
+
+    /// <summary>
+    /// Deletes the key of a clip's panning at the time.
+    /// </summary>
+    [Serializable]
+    public class SequenceTrackPanningDeleteCommand : AudioKeysCommandBase, ISequenceTrackPanningDeleteCommand
+    {
+        public override Type CommandType { get { return typeof(ISequenceTrackPanningDeleteCommand); } }
+
+        protected override bool CanEdit(StandInSequence sequence)
+        {
+            return Clip(sequence) != null && KeyAt(Clip(sequence).Panner) != null;
+        }
+
+        protected override IEnumerable<ID> Edit(StandInSequence sequence)
+        {
+            StandInClip clip = Clip(sequence);
+            clip.Panner.Keys.Remove(KeyAt(clip.Panner));
+            return new[] { clip.ObjectId };
+        }
+    }
+
+    /// <summary>
+    /// Takes all panning off a clip.
+    /// </summary>
+    [Serializable]
+    public class SequenceTrackPanningDeleteAllCommand : AudioKeysCommandBase, ISequenceTrackPanningDeleteAllCommand
+    {
+        public override Type CommandType { get { return typeof(ISequenceTrackPanningDeleteAllCommand); } }
+
+        protected override bool CanEdit(StandInSequence sequence)
+        {
+            return Clip(sequence) != null && Clip(sequence).Panner != null;
+        }
+
+        protected override IEnumerable<ID> Edit(StandInSequence sequence)
+        {
+            StandInClip clip = Clip(sequence);
+            clip.Panner = null;
             return new[] { clip.ObjectId };
         }
     }

@@ -1,14 +1,17 @@
 // Stand-in for the native media engine, which is outside this code: the movie document (a
-// sequence with its tracks and clips) that the movie editor's timeline edits. The document keeps
+// sequence with its tracks and clips, and the clips' volume and panning keys) that the movie
+// editor's timeline edits. The document keeps
 // the sequence in memory; each change is reported to Changed and to the next Refresh, and the
-// edit commands (SequenceCommands.cs, SequenceEditCommands.cs) put a track back as it was on
-// undo. Members that no code calls throw NotSupportedException.
+// edit commands (SequenceCommands.cs, SequenceEditCommands.cs, SequenceClipboard.cs) put a track
+// back as it was on undo; its clipboard objects (copies of clips or of a fade) are those of
+// SequenceClipboard.cs. Members that no code calls throw NotSupportedException.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Braveren.AppFramework;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
+using Braveren.TaltaNia.Commands.Sequence;
 
 namespace EngineStandIn
 {
@@ -129,6 +132,8 @@ namespace EngineStandIn
         internal bool Selected;
         internal TrimType TrimIn;
         internal TrimType TrimOut;
+        internal AudioKeys Fader;
+        internal AudioKeys Panner;
 
         public override ObjectType ObjectType { get { return Type; } }
         public Guid MediaGuid { get; private set; }
@@ -297,17 +302,28 @@ namespace EngineStandIn
         public ID GetFadeInId(uint clipIndex) { throw new NotSupportedException(); }
         public ID GetFadeOutId(uint clipIndex) { throw new NotSupportedException(); }
         public IEffectCollection Effects { get { throw new NotSupportedException(); } }
-        public IFaderKeyFrameList GetFaderKeys(uint clipIndex) { throw new NotSupportedException(); }
-        public IPannerKeyFrameList GetPannerKeys(uint clipIndex) { throw new NotSupportedException(); }
+        /// <summary>
+        /// The clip's volume over time (null: the clip's volume was never set).
+        /// </summary>
+        public IFaderKeyFrameList GetFaderKeys(uint clipIndex) { return Clip(clipIndex).Fader == null ? null : new StandInKeyFrames(Clip(clipIndex).Fader, "Volume"); }
+
+        /// <summary>
+        /// The clip's panning over time (null: the clip was never panned).
+        /// </summary>
+        public IPannerKeyFrameList GetPannerKeys(uint clipIndex) { return Clip(clipIndex).Panner == null ? null : new StandInKeyFrames(Clip(clipIndex).Panner, "Pan"); }
         public IList<ITrackSection> GetClipRangeInfo(uint clipIndex) { throw new NotSupportedException(); }
         public IList<ITrackSection> GetGaps() { throw new NotSupportedException(); }
         public ID GetFormatter(uint clipIndex) { throw new NotSupportedException(); }
         public IOperatorProperty GetFormatterCustomProperty(uint clipIndex) { throw new NotSupportedException(); }
         public FormatterScalerModes GetFormatterScalerMode(uint clipIndex) { return SourceSettings.Of(Clip(clipIndex)).ScalerMode; }
         public FormatterAlphaModes GetFormatterAlphaMode(uint clipIndex) { return SourceSettings.Of(Clip(clipIndex)).AlphaMode; }
-        public IClipboardObject GetFadeInClipboard(uint clipIndex) { throw new NotSupportedException(); }
-        public IClipboardObject GetFadeOutClipboard(uint clipIndex) { throw new NotSupportedException(); }
-        public IClipboardObject GetEffectsClipboard(uint clipIndex) { throw new NotSupportedException(); }
+        public IClipboardObject GetFadeInClipboard(uint clipIndex) { return FadeClipboard.Copy(TransitionType.FadeIn, Clip(clipIndex).FadeIn); }
+        public IClipboardObject GetFadeOutClipboard(uint clipIndex) { return FadeClipboard.Copy(TransitionType.FadeOut, Clip(clipIndex).FadeOut); }
+
+        /// <summary>
+        /// The stand-in's clips carry no effects: there are none to copy.
+        /// </summary>
+        public IClipboardObject GetEffectsClipboard(uint clipIndex) { Clip(clipIndex); return null; }
     }
 
     public class StandInSequence : StandInObject, ISequence, ISource
@@ -439,12 +455,7 @@ namespace EngineStandIn
                 Name = t.Name,
                 IsNarrator = t.IsNarrator, IsMain = t.IsMain, IsStory = t.IsStory, Protected = t.Protected, Collapsed = t.Collapsed,
                 Level = t.Level, Categories = t.Categories, Metadata = t.GetMetadata(TrackMetadataTag),
-                Clips = t.Clips.Select(c => new SequenceClipState
-                {
-                    Id = (ObjectIdentifier)c.ObjectId, Name = c.Name, Type = c.Type, MediaGuid = c.MediaGuid, Categories = c.Categories,
-                    RecIn = c.RecIn, MarkIn = c.MarkIn, Duration = c.Duration, FadeIn = c.FadeIn, FadeOut = c.FadeOut, Selected = c.Selected,
-                    TrimIn = c.TrimIn, TrimOut = c.TrimOut,
-                }).ToList(),
+                Clips = t.Clips.Select(SequenceClipState.Of).ToList(),
             }).ToList();
         }
 
@@ -454,11 +465,7 @@ namespace EngineStandIn
             {
                 IsNarrator = t.IsNarrator, IsMain = t.IsMain, IsStory = t.IsStory, Protected = t.Protected, Collapsed = t.Collapsed,
                 Level = t.Level, Categories = t.Categories == SourceCategories.None ? SourceCategories.AV : t.Categories,
-                Clips = t.Clips.Select(c => new StandInClip(Document, c.Id, c.Name, c.Type, c.MediaGuid, c.Categories)
-                {
-                    RecIn = c.RecIn, MarkIn = c.MarkIn, Duration = c.Duration, FadeIn = c.FadeIn, FadeOut = c.FadeOut, Selected = c.Selected,
-                    TrimIn = c.TrimIn, TrimOut = c.TrimOut,
-                }).ToList(),
+                Clips = t.Clips.Select(c => c.ToClip(Document, c.Id)).ToList(),
             }).ToList();
             foreach (SequenceTrackState track in state.Where(t => t.Metadata != null))
                 Tracks.First(t => t.ObjectId.Equals(track.Id)).SetMetadata(TrackMetadataTag, track.Metadata);
@@ -483,9 +490,31 @@ namespace EngineStandIn
         public IEffectCollection SourceEffects { get { throw new NotSupportedException(); } }
         public double Volume { get { return SourceSettings.Of(this).Volume; } }
         public uint GetTrackEntryId(uint trackIndex) { throw new NotSupportedException(); }
-        public IClipboardObject GetTrackEffectsClipboard(uint trackIndex) { throw new NotSupportedException(); }
-        public IClipboardObject Clipboard { get { throw new NotSupportedException(); } }
-        public IClipboardObject StorylineClipboard { get { throw new NotSupportedException(); } }
+        /// <summary>
+        /// The stand-in's tracks carry no effects: there are none to copy.
+        /// </summary>
+        public IClipboardObject GetTrackEffectsClipboard(uint trackIndex) { Track(trackIndex); return null; }
+
+        /// <summary>
+        /// A copy of the selected clips (null: none is selected).
+        /// </summary>
+        public IClipboardObject Clipboard
+        {
+            get
+            {
+                int first = Tracks.FindIndex(t => t.Clips.Any(c => c.Selected));
+                return first < 0 ? null : SequenceClipboard.Copy(Tracks.Skip(first), (uint)first);
+            }
+        }
+
+        /// <summary>
+        /// A copy of the storyline's selected items (null: none is selected).
+        /// </summary>
+        public IClipboardObject StorylineClipboard
+        {
+            get { return Tracks.Count == 0 ? null : SequenceClipboard.Copy(new[] { Tracks[(int)GetStoryTrackIndex()] }, GetStoryTrackIndex()); }
+        }
+
         /// <summary>
         /// The trim in focus: the trim points of the first track that has any.
         /// </summary>
@@ -611,6 +640,128 @@ namespace EngineStandIn
         public bool Selected;
         public TrimType TrimIn;
         public TrimType TrimOut;
+        public AudioKeys Fader;
+        public AudioKeys Panner;
+
+        internal static SequenceClipState Of(StandInClip c)
+        {
+            return new SequenceClipState
+            {
+                Id = (ObjectIdentifier)c.ObjectId, Name = c.Name, Type = c.Type, MediaGuid = c.MediaGuid, Categories = c.Categories,
+                RecIn = c.RecIn, MarkIn = c.MarkIn, Duration = c.Duration, FadeIn = c.FadeIn, FadeOut = c.FadeOut, Selected = c.Selected,
+                TrimIn = c.TrimIn, TrimOut = c.TrimOut, Fader = AudioKeys.Copy(c.Fader), Panner = AudioKeys.Copy(c.Panner),
+            };
+        }
+
+        internal StandInClip ToClip(SequenceDocument document, ObjectIdentifier id)
+        {
+            return new StandInClip(document, id, Name, Type, MediaGuid, Categories)
+            {
+                RecIn = RecIn, MarkIn = MarkIn, Duration = Duration, FadeIn = FadeIn, FadeOut = FadeOut, Selected = Selected,
+                TrimIn = TrimIn, TrimOut = TrimOut, Fader = AudioKeys.Copy(Fader), Panner = AudioKeys.Copy(Panner),
+            };
+        }
+    }
+
+    /// <summary>
+    /// A clip's volume or panning over time: keys at times of the clip's media, each with its
+    /// values (volume; or x, y and LFE), straight lines between them, and the values that hold
+    /// all through where there is no key; and the panning's focus.
+    /// </summary>
+    [Serializable]
+    public class AudioKeys
+    {
+        public double[] Values;
+        public List<AudioKey> Keys = new List<AudioKey>();
+        public uint Focus;
+
+        internal static AudioKeys Copy(AudioKeys keys)
+        {
+            return keys == null ? null : new AudioKeys
+            {
+                Values = (double[])keys.Values.Clone(), Focus = keys.Focus,
+                Keys = keys.Keys.Select(k => new AudioKey { Position = k.Position, Values = (double[])k.Values.Clone() }).ToList(),
+            };
+        }
+
+        internal double[] ValuesAt(MTime time)
+        {
+            if (Keys.Count == 0)
+                return Values;
+            int next = Keys.FindIndex(k => k.Position >= time);
+            if (next == 0 || next < 0)
+                return Keys[next == 0 ? 0 : Keys.Count - 1].Values;
+            AudioKey before = Keys[next - 1], after = Keys[next];
+            double part = (time - before.Position) / (after.Position - before.Position);
+            return before.Values.Select((v, i) => v + (after.Values[i] - v) * part).ToArray();
+        }
+    }
+
+    [Serializable]
+    public class AudioKey
+    {
+        public MTime Position;
+        public double[] Values;
+    }
+
+    /// <summary>
+    /// The keys of a clip's volume or panning, as the timeline reads them.
+    /// </summary>
+    public class StandInKeyFrames : List<IKeyFrame>, IFaderKeyFrameList, IPannerKeyFrameList
+    {
+        private readonly AudioKeys _keys;
+
+        public StandInKeyFrames(AudioKeys keys, string property)
+            : base(keys.Keys.Select(k => (IKeyFrame)new KeyFrame { Position = k.Position, Property = property }))
+        {
+            _keys = keys;
+        }
+
+        private class KeyFrame : IKeyFrame
+        {
+            public MTime Position { get; set; }
+            public string Property { get; set; }
+        }
+
+        public uint FindIndex(MTime time)
+        {
+            int index = _keys.Keys.FindIndex(k => k.Position >= time);
+            return (uint)(index < 0 ? Count : index);
+        }
+
+        public double GetValue(MTime time)
+        {
+            return _keys.ValuesAt(time)[0];
+        }
+
+        /// <summary>
+        /// A key within snap of the time (the time moves onto it), else the stretch between keys
+        /// that the time lies in: a ramp where the volume changes, otherwise a level.
+        /// </summary>
+        public FaderKeyType GetType(ref MTime time, MTime snap)
+        {
+            MTime at = time;
+            AudioKey key = _keys.Keys.FirstOrDefault(k => Math.Abs(k.Position - at) <= snap);
+            if (key != null)
+            {
+                time = key.Position;
+                return FaderKeyType.KeyFrame;
+            }
+            int next = _keys.Keys.FindIndex(k => k.Position > at);
+            return next > 0 && _keys.Keys[next - 1].Values[0] != _keys.Keys[next].Values[0] ? FaderKeyType.Ramp : FaderKeyType.Level;
+        }
+
+        public bool GetValues(MTime time, ref double dXPos, ref double dYPos, ref double dLFE, ref double dFocus)
+        {
+            double[] values = _keys.ValuesAt(time);
+            dXPos = values[0];
+            dYPos = values[1];
+            dLFE = values[2];
+            dFocus = _keys.Focus;
+            return true;
+        }
+
+        public uint GetFocus() { return _keys.Focus; }
     }
 
     public partial class DocumentManager

@@ -49,6 +49,7 @@ namespace EngineStandIn
             return new StandInClip(clip.Document, clip.Document.NewId(), clip.Name, clip.Type, clip.MediaGuid, clip.Categories)
             {
                 RecIn = clip.RecIn, MarkIn = clip.MarkIn, Duration = clip.Duration, FadeIn = clip.FadeIn, FadeOut = clip.FadeOut, Selected = clip.Selected,
+                Fader = AudioKeys.Copy(clip.Fader), Panner = AudioKeys.Copy(clip.Panner),
             };
         }
 
