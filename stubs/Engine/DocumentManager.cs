@@ -3,10 +3,10 @@
 // are not in this code); it holds the documents made in memory, by document id (the smart
 // collection documents, and the documents the smart generator makes), and what the code calls of
 // it otherwise answers that no document is there. Of the asset records, a soundstage record (a
-// song of a music provider) opens as the document of its variation; other records open no
-// document. A variation is saved under a record of the library, or as a new variation (a
-// sub-record) of the record's song; the manager keeps what was saved, by record, and the record
-// opens with it.
+// song of a music provider) opens as the document of its variation, a video, audio or picture
+// record as the document of its media (MediaDocument.cs); other records open no document. A
+// variation is saved under a record of the library, or as a new variation (a sub-record) of the
+// record's song; the manager keeps what was saved, by record, and the record opens with it.
 using System;
 using System.Collections.Generic;
 using Braveren.AppFramework;
@@ -113,7 +113,7 @@ namespace EngineStandIn
             IAssetTypeRegistry types = PublicInterface.Get<IAssetTypeRegistry>();
             if (record == null || (record.AssetType != types.GetTypeIdByName("SoundStage") && record.AssetType != types.GetTypeIdByName("SoundStageExtUi")))
             {
-                return uint.MaxValue;
+                return MediaDocument.Open(dbRecord);
             }
             return Add(id => new SoundstageVariationDocument(id, record, SavedVariation(dbRecord))).DocumentId;
         }

@@ -1,13 +1,13 @@
 // Stand-in for the native media engine, which is outside this code: the clip and source commands
 // that the movie editor's timeline, clip menu and speed dialog and the media editor run on the
 // movie document of SequenceDocument.cs: a source's volume and clip in/out (part 004's
-// ISourceSetVolumeCommand, ISourceSetClipInOutCommand), a clip's speed (IClipSpeed...Command) and
-// its formatter's scaling and alpha modes (ISetFormatterModesCommand). What a clip or the sequence
-// has beside its place on the track (volume, speed, formatter modes) is kept here, per document
-// and object (SourceSettings); a command puts the tracks and these settings back as they were on
-// undo. The engine's effects, formatters and corrections themselves are not stood in for (the
-// stand-in's effect and operator managers hold none): removing an effect or resetting corrections
-// finds nothing and can't run.
+// ISourceSetVolumeCommand, ISourceSetClipInOutCommand; also on a library item's source of
+// MediaDocument.cs), a clip's speed (IClipSpeed...Command) and its formatter's scaling and alpha
+// modes (ISetFormatterModesCommand). What a clip or the sequence has beside its place on the track
+// (volume, speed, formatter modes) is kept here, per document and object (SourceSettings); a
+// command puts the tracks and these settings back as they were on undo. The engine's effects,
+// formatters and corrections themselves are not stood in for (the stand-in's effect and operator
+// managers hold none): removing an effect or resetting corrections finds nothing and can't run.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,15 +76,46 @@ namespace EngineStandIn
 
     /// <summary>
     /// What the source and clip edits share: undo puts the tracks and the sources' settings back.
+    /// The source of a library item's document (MediaDocument.cs) is edited alone: undo puts its
+    /// state back.
     /// </summary>
     [Serializable]
     public abstract class SourceEditCommandBase : SequenceEditCommandBase
     {
         private Dictionary<ObjectIdentifier, SourceSettings> _before;
         private Dictionary<ObjectIdentifier, SourceSettings> _after;
+        private MediaState _mediaBefore;
+        private MediaState _mediaAfter;
+
+        private MediaDocument Media
+        {
+            get { return SourceId == null ? null : Braveren.AppFramework.PublicInterface.Get<IDocumentManager>().GetDocument(SourceId.DocumentId) as MediaDocument; }
+        }
+
+        public override Braveren.AppFramework.CommandContext OperationContext
+        {
+            get { return Media != null ? Media.Context : base.OperationContext; }
+        }
+
+        public override bool CanDo()
+        {
+            return Media != null ? Media.GetObject(SourceId) != null && CanEdit(Media.State) : base.CanDo();
+        }
+
+        protected virtual bool CanEdit(MediaState source) { return false; }
+        protected virtual void Edit(MediaState source) { throw new NotSupportedException(); }
 
         public override void Do()
         {
+            if (Media != null)
+            {
+                _mediaBefore = Media.State;
+                _mediaAfter = _mediaBefore.Copy();
+                Edit(_mediaAfter);
+                Media.SetState(_mediaAfter);
+                Success = true;
+                return;
+            }
             SequenceDocument document = Document;
             _before = SourceSettings.GetState(document);
             base.Do();
@@ -93,12 +124,22 @@ namespace EngineStandIn
 
         public override void Undo()
         {
+            if (Media != null)
+            {
+                Media.SetState(_mediaBefore);
+                return;
+            }
             SourceSettings.SetState(Document, _before);
             base.Undo();
         }
 
         public override void Redo()
         {
+            if (Media != null)
+            {
+                Media.SetState(_mediaAfter);
+                return;
+            }
             SourceSettings.SetState(Document, _after);
             base.Redo();
         }
@@ -160,6 +201,9 @@ namespace EngineStandIn
             SourceSettings.For(Source(sequence)).Volume = _volume;
             return new ID[] { SourceId };
         }
+
+        protected override bool CanEdit(MediaState source) { return _volume >= 0; }
+        protected override void Edit(MediaState source) { source.Volume = _volume; }
     }
 
     /// <summary>
@@ -177,9 +221,19 @@ namespace EngineStandIn
         public MTime ClipIn { set { _clipIn = value; } }
         public MTime ClipOut { set { _clipOut = value; } }
 
+        private bool Valid { get { return _clipIn.IsAssigned && _clipOut.IsAssigned && _clipIn >= 0 && _clipOut > _clipIn; } }
+
         protected override bool CanEdit(StandInSequence sequence)
         {
-            return Source(sequence) is StandInClip && _clipIn.IsAssigned && _clipOut.IsAssigned && _clipIn >= 0 && _clipOut > _clipIn;
+            return Source(sequence) is StandInClip && Valid;
+        }
+
+        protected override bool CanEdit(MediaState source) { return Valid; }
+
+        protected override void Edit(MediaState source)
+        {
+            source.ClipIn = _clipIn;
+            source.ClipOut = _clipOut;
         }
 
         protected override IEnumerable<ID> Edit(StandInSequence sequence)

@@ -82,6 +82,7 @@ namespace EngineStandIn
             DocumentCommand.Register();
             DVDCommandBase.Register();
             SourceEditCommandBase.Register();
+            ClipSceneCommandBase.Register();
             _system = new EngineSystem();
             PublicInterface.Publish<ISystem>(_system);
             _assetDb.StartUp();

@@ -111,9 +111,10 @@ namespace EngineStandIn
 
     /// <summary>
     /// A clip on a track: a stretch of a library record's media (mark-in, duration) with its fade
-    /// in and fade out lengths.
+    /// in and fade out lengths; as a source it answers as its record's media does (MediaInfo,
+    /// MediaDocument.cs).
     /// </summary>
-    public class StandInClip : StandInObject, IBaseClip, IMediaExtern, ICategories
+    public class StandInClip : StandInObject, IBaseClip, IMediaExtern, ICategories, ISource
     {
         public StandInClip(SequenceDocument document, ID id, string name, ObjectType type, Guid mediaGuid, SourceCategories categories)
             : base(document, id, name)
@@ -145,6 +146,20 @@ namespace EngineStandIn
         public IMediaObject GetMediaObject(SourceCategories category) { return null; }
         public IMediaObject GetMediaObject(SourceCategories category, uint stream) { return null; }
         public IMediaObject GetMediaObject(SourceCategories category, uint stream, uint index) { return null; }
+
+        public double Volume { get { return SourceSettings.Of(this).Volume; } }
+        public Routings GetAllowedRoutings(SourceCategories categories) { return MediaInfo.Routing(Categories, categories); }
+        public Routings GetRoutings(SourceCategories categories) { return MediaInfo.Routing(Categories, categories); }
+        public bool GetVideoSourceInfo(MTime position, out VideoSourceInfo info) { return MediaInfo.VideoInfo(MediaInfo.RecordOf(MediaGuid), Categories, out info); }
+        public bool GetAudioSourceInfo(MTime position, out AudioSourceInfo info) { return MediaInfo.AudioInfo(out info); }
+        public MTime GetMediaStart() { return MTime.Zero; }
+        public MTime GetMediaEnd() { return MediaInfo.MediaEnd(MediaInfo.RecordOf(MediaGuid), Categories); }
+        public bool GetWavInfo(double SamplesPerSec, out Wavform WavInfo) { return MediaInfo.WavInfo(SamplesPerSec, out WavInfo); }
+        public ICacheRequest GetWav(ICacheDataTarget target, Wavform WavInfo, ThumbnailRequestOptions options, object state) { return null; }
+        public ICacheRequest GetImage(ICacheDataTarget target, ImageParameters parameters, ThumbnailRequestOptions options, object state) { return null; }
+        public IEffectCollection SourceEffects { get { return new StandInEffects(); } }
+        public ImageParameterUsageFlags[] SupportedParameterUsages { get { throw new NotSupportedException(); } }
+        public IClipboardObject EffectsClipboard { get { throw new NotSupportedException(); } }
     }
 
     /// <summary>

@@ -1,0 +1,411 @@
+// Stand-in for the native media engine, which is outside this code: the document of a library item
+// (a video, audio or picture record) that its document manager opens from the record
+// (DocumentManager.cs) for the media editor, and its root object, the record's media as a source.
+// The document keeps in memory the part of the media the source plays (clip in/out), its volume
+// and its scenes; the source commands (EffectCommands.cs) and the scene commands here (part 004's
+// IAddClipSceneCommand, IDeleteClipScenesCommand, IMoveClipSceneCommand, IHideClipSceneCommand,
+// IToggleHiddenClipScenesCommand) set them, a change is reported to Changed and to the next
+// Refresh, and undo puts the state back. It decodes no media (as the media manager,
+// MediaManager.cs): the media's length and frame length are the record's (a picture's length is
+// endless), each file has one stream of each of its kinds, and it gives no frames, sound samples
+// or effects and detects no scenes. What the media editor asks of a timeline clip as a source
+// (StandInClip, SequenceDocument.cs) is answered here too (MediaInfo).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Braveren.AppFramework;
+using Braveren.TaltaNia;
+using Braveren.TaltaNia.AssetDb;
+
+namespace EngineStandIn
+{
+    /// <summary>
+    /// What a library item's source holds, as the document keeps it and the commands carry it
+    /// (the command sequence keeps commands serialized).
+    /// </summary>
+    [Serializable]
+    public class MediaState
+    {
+        [Serializable]
+        public class Scene
+        {
+            public MTime Start;
+            public bool Hidden;
+        }
+
+        public MTime ClipIn;
+        public MTime ClipOut;
+        public double Volume = 1.0;
+        public List<Scene> Scenes = new List<Scene>();
+        public bool HiddenScenesEnabled = true;
+
+        internal MediaState Copy()
+        {
+            MediaState copy = (MediaState)MemberwiseClone();
+            copy.Scenes = Scenes.Select(b => new Scene { Start = b.Start, Hidden = b.Hidden }).ToList();
+            return copy;
+        }
+    }
+
+    public class MediaDocument : EngineDocument
+    {
+        /// <summary>
+        /// The source plays all of the record's media.
+        /// </summary>
+        public MediaDocument(uint documentId, DbRecord record, SourceCategories categories)
+            : base(documentId)
+        {
+            Record = record;
+            Categories = categories;
+            RootObject = new MediaSource(this, new ObjectIdentifier(documentId, 1));
+            State = new MediaState { ClipIn = MTime.Zero, ClipOut = MediaInfo.MediaEnd(record, categories) };
+        }
+
+        internal DbRecord Record { get; private set; }
+        internal SourceCategories Categories { get; private set; }
+        internal MediaState State { get; private set; }
+
+        public override string Name { get { return Record.DisplayName; } }
+        public override string FileName { get { return MediaInfo.FileOf(Record).FullPath; } }
+
+        /// <summary>
+        /// The id of a new document of the video, audio or picture record (or of a sub-record of
+        /// one); uint.MaxValue for other records.
+        /// </summary>
+        internal static uint Open(Guid dbRecord)
+        {
+            DbRecord record = MediaInfo.RecordOf(dbRecord);
+            DbFileRecord file = record == null ? null : MediaInfo.FileOf(record);
+            SourceCategories categories = file == null ? SourceCategories.None : MediaInfo.CategoriesOf(file.AssetType);
+            if (categories == SourceCategories.None)
+                return uint.MaxValue;
+            return DocumentManager.Add(id => new MediaDocument(id, record, categories)).DocumentId;
+        }
+
+        /// <summary>
+        /// Makes the source hold the state, and reports it changed.
+        /// </summary>
+        public void SetState(MediaState state)
+        {
+            Report(DocumentChangeType.Modified, new List<ObjectChangedInfo> { Change(RootObjectId, ObjectChangeType.Modified) }, () => State = state);
+        }
+    }
+
+    /// <summary>
+    /// The record's media as a source, the root object of its document.
+    /// </summary>
+    public class MediaSource : EngineObject<MediaDocument>, ISource, IBaseClip, IMediaExtern, ISceneList
+    {
+        public MediaSource(MediaDocument document, ID id)
+            : base(document, id)
+        {
+        }
+
+        public override string Name { get { return Document.Name; } }
+        public MTime ClipIn { get { return Document.State.ClipIn; } }
+        public MTime ClipOut { get { return Document.State.ClipOut; } }
+        public MTime ClipDuration { get { return ClipOut - ClipIn; } }
+        public double Volume { get { return Document.State.Volume; } }
+        public SourceCategories Categories { get { return Document.Categories; } }
+        public Guid MediaGuid { get { return Document.Record.Guid; } }
+
+        public IMediaObject GetMediaObject(SourceCategories category) { return MediaInfo.MediaObject(MediaGuid, category); }
+        public Routings GetAllowedRoutings(SourceCategories categories) { return MediaInfo.Routing(Categories, categories); }
+        public Routings GetRoutings(SourceCategories categories) { return MediaInfo.Routing(Categories, categories); }
+        public bool GetVideoSourceInfo(MTime position, out VideoSourceInfo info) { return MediaInfo.VideoInfo(Document.Record, Categories, out info); }
+        public bool GetAudioSourceInfo(MTime position, out AudioSourceInfo info) { return MediaInfo.AudioInfo(out info); }
+        public MTime GetMediaStart() { return MTime.Zero; }
+        public MTime GetMediaEnd() { return MediaInfo.MediaEnd(Document.Record, Categories); }
+        public bool GetWavInfo(double SamplesPerSec, out Wavform WavInfo) { return MediaInfo.WavInfo(SamplesPerSec, out WavInfo); }
+        public ICacheRequest GetWav(ICacheDataTarget target, Wavform WavInfo, ThumbnailRequestOptions options, object state) { return null; }
+        public ICacheRequest GetImage(ICacheDataTarget target, ImageParameters parameters, ThumbnailRequestOptions options, object state) { return null; }
+        public IEffectCollection SourceEffects { get { return new StandInEffects(); } }
+
+        /// <summary>
+        /// The scenes' boundaries in the media, in their order (copies: the list is the reader's).
+        /// </summary>
+        public IList<SceneBoundary> Scenes { get { return Document.State.Scenes.Select(b => new SceneBoundary { SceneStart = b.Start, IsHidden = b.Hidden }).ToList(); } }
+        public bool HiddenScenesEnabled { get { return Document.State.HiddenScenesEnabled; } }
+
+        public bool GetLinearRange(out MTime inTime, out MTime outTime) { throw new NotSupportedException(); }
+        public IMediaObject GetMediaObject(SourceCategories category, uint stream) { throw new NotSupportedException(); }
+        public IMediaObject GetMediaObject(SourceCategories category, uint stream, uint index) { throw new NotSupportedException(); }
+        public ImageParameterUsageFlags[] SupportedParameterUsages { get { throw new NotSupportedException(); } }
+        public IClipboardObject EffectsClipboard { get { throw new NotSupportedException(); } }
+    }
+
+    /// <summary>
+    /// What a source of a library record's media answers, without decoding it: a library item's
+    /// source, and a timeline clip of the record.
+    /// </summary>
+    internal static class MediaInfo
+    {
+        /// <summary>
+        /// The file record of a record: itself, or the file that a sub-record is part of.
+        /// </summary>
+        internal static DbFileRecord FileOf(DbRecord record)
+        {
+            DbSubRecord sub = record as DbSubRecord;
+            return (sub != null ? sub.SuperRecord : record) as DbFileRecord;
+        }
+
+        /// <summary>
+        /// The kinds of media of an asset type: a picture is video, a video has sound too; None
+        /// for records that are no media.
+        /// </summary>
+        internal static SourceCategories CategoriesOf(uint assetType)
+        {
+            string typeName = PublicInterface.Get<IAssetTypeRegistry>().GetTypeNameById(assetType);
+            return typeName == "Audio" ? SourceCategories.Audio : typeName == "Picture" ? SourceCategories.Video
+                : typeName == "Video" ? SourceCategories.AV : SourceCategories.None;
+        }
+
+        /// <summary>
+        /// The end of the media: the record's length; a picture (video without sound) lasts for
+        /// ever.
+        /// </summary>
+        internal static MTime MediaEnd(DbRecord record, SourceCategories categories)
+        {
+            return categories == SourceCategories.Video ? MTime.PInfinity : record == null ? MTime.Unassigned : record.Duration;
+        }
+
+        /// <summary>
+        /// The library's record of the guid; null when it holds none.
+        /// </summary>
+        internal static DbRecord RecordOf(Guid dbRecord)
+        {
+            IDbObject item = PublicInterface.Get<IAssetDbQuery>().GetDbObject(dbRecord);
+            return item == null ? null : item.Record;
+        }
+
+        internal static IMediaObject MediaObject(Guid dbRecord, SourceCategories category)
+        {
+            DbRecord record = RecordOf(dbRecord);
+            DbFileRecord file = record == null ? null : FileOf(record);
+            return file == null ? null : PublicInterface.Get<IMediaManager>().GetMediaObject(file.FullPath, category);
+        }
+
+        /// <summary>
+        /// A file has one stream of each of its kinds: the first.
+        /// </summary>
+        internal static Routings Routing(SourceCategories has, SourceCategories category)
+        {
+            return (has & category) == category && category != SourceCategories.None ? Routings.Channel0 : Routings.None;
+        }
+
+        /// <summary>
+        /// The video's frame length is the record's; its size is not known.
+        /// </summary>
+        internal static bool VideoInfo(DbRecord record, SourceCategories categories, out VideoSourceInfo info)
+        {
+            info = new VideoSourceInfo
+            {
+                VideoFormat = new VideoFormat { FrameLength = record == null ? MTime.Unassigned : record.FrameLength, PixelX = 0, PixelY = 0, PixelAspect = 1.0, InterlacedType = InterlacedType.Progressive, StereoscopicType = StereoscopicType.None },
+                FrameStart = MTime.Zero,
+            };
+            return record != null && (categories & SourceCategories.Video) != 0 && record.FrameLength.IsAssigned && record.FrameLength > 0;
+        }
+
+        /// <summary>
+        /// The sound's format is not known.
+        /// </summary>
+        internal static bool AudioInfo(out AudioSourceInfo info)
+        {
+            info = new AudioSourceInfo();
+            return false;
+        }
+
+        /// <summary>
+        /// No samples are decoded: the waveform has none.
+        /// </summary>
+        internal static bool WavInfo(double samplesPerSec, out Wavform info)
+        {
+            info = new Wavform { SamplesPerSec = (int)samplesPerSec };
+            return false;
+        }
+    }
+
+    /// <summary>
+    /// What the scene edits of a library item's source share: undo puts the source's state back.
+    /// </summary>
+    [Serializable]
+    public abstract class ClipSceneCommandBase : EngineCommand
+    {
+        private ObjectIdentifier _source;
+        private MediaState _before;
+        private MediaState _after;
+
+        public ID SourceId { set { _source = value as ObjectIdentifier; } }
+
+        private MediaDocument Document
+        {
+            get { return _source == null ? null : PublicInterface.Get<IDocumentManager>().GetDocument(_source.DocumentId) as MediaDocument; }
+        }
+
+        public override CommandContext OperationContext
+        {
+            get { return Document == null ? CommandContext.Empty : Document.Context; }
+        }
+
+        public override bool CanDo()
+        {
+            return Document != null && Document.GetObject(_source) != null && CanEdit(Document.State, MediaInfo.MediaEnd(Document.Record, Document.Categories));
+        }
+
+        protected abstract bool CanEdit(MediaState source, MTime mediaEnd);
+        protected abstract void Edit(List<MediaState.Scene> scenes, MediaState source);
+
+        public override void Do()
+        {
+            _before = Document.State;
+            _after = _before.Copy();
+            Edit(_after.Scenes, _after);
+            Document.SetState(_after);
+            Success = true;
+        }
+
+        public override void Undo()
+        {
+            Document.SetState(_before);
+        }
+
+        public override void Redo()
+        {
+            Document.SetState(_after);
+        }
+
+        protected static bool IsScene(MediaState source, uint index)
+        {
+            return index < source.Scenes.Count;
+        }
+
+        public static void Register()
+        {
+            Register(typeof(AddClipSceneCommand), typeof(DeleteClipScenesCommand), typeof(MoveClipSceneCommand),
+                typeof(HideClipSceneCommand), typeof(ToggleHiddenClipScenesCommand));
+        }
+    }
+
+    /// <summary>
+    /// Splits the scene at the time: the media is one scene from its start until the first split.
+    /// </summary>
+    [Serializable]
+    public class AddClipSceneCommand : ClipSceneCommandBase, IAddClipSceneCommand
+    {
+        private MTime _start = MTime.Unassigned;
+
+        public override Type CommandType { get { return typeof(IAddClipSceneCommand); } }
+
+        public MTime SceneStart { set { _start = value; } }
+
+        protected override bool CanEdit(MediaState source, MTime mediaEnd)
+        {
+            return _start.IsAssigned && _start > 0 && !(mediaEnd.IsAssigned && _start >= mediaEnd) && !source.Scenes.Any(b => b.Start == _start);
+        }
+
+        protected override void Edit(List<MediaState.Scene> scenes, MediaState source)
+        {
+            if (scenes.Count == 0)
+                scenes.Add(new MediaState.Scene { Start = MTime.Zero });
+            scenes.Add(new MediaState.Scene { Start = _start });
+            scenes.Sort((a, b) => ((double)a.Start).CompareTo((double)b.Start));
+        }
+    }
+
+    /// <summary>
+    /// Takes the boundaries out: each scene joins the one before.
+    /// </summary>
+    [Serializable]
+    public class DeleteClipScenesCommand : ClipSceneCommandBase, IDeleteClipScenesCommand
+    {
+        private uint[] _indexes = new uint[0];
+
+        public override Type CommandType { get { return typeof(IDeleteClipScenesCommand); } }
+
+        public void SetSceneIndexes(uint[] sceneIndexes) { _indexes = sceneIndexes ?? new uint[0]; }
+
+        protected override bool CanEdit(MediaState source, MTime mediaEnd)
+        {
+            return _indexes.Length > 0 && _indexes.All(i => IsScene(source, i));
+        }
+
+        protected override void Edit(List<MediaState.Scene> scenes, MediaState source)
+        {
+            foreach (uint index in _indexes.Distinct().OrderByDescending(i => i))
+                scenes.RemoveAt((int)index);
+        }
+    }
+
+    /// <summary>
+    /// Moves a boundary between its neighbours.
+    /// </summary>
+    [Serializable]
+    public class MoveClipSceneCommand : ClipSceneCommandBase, IMoveClipSceneCommand
+    {
+        private uint _index;
+        private MTime _start = MTime.Unassigned;
+
+        public override Type CommandType { get { return typeof(IMoveClipSceneCommand); } }
+
+        public uint SceneIdx { set { _index = value; } }
+        public MTime NewSceneStart { set { _start = value; } }
+
+        protected override bool CanEdit(MediaState source, MTime mediaEnd)
+        {
+            if (!IsScene(source, _index) || !_start.IsAssigned || _start < 0)
+                return false;
+            MTime end = IsScene(source, _index + 1) ? source.Scenes[(int)_index + 1].Start : mediaEnd;
+            return (_index == 0 || _start > source.Scenes[(int)_index - 1].Start) && !(end.IsAssigned && _start >= end);
+        }
+
+        protected override void Edit(List<MediaState.Scene> scenes, MediaState source)
+        {
+            scenes[(int)_index].Start = _start;
+        }
+    }
+
+    [Serializable]
+    public class HideClipSceneCommand : ClipSceneCommandBase, IHideClipSceneCommand
+    {
+        private uint _index;
+        private bool _hide;
+
+        public override Type CommandType { get { return typeof(IHideClipSceneCommand); } }
+
+        public uint SceneIdx { set { _index = value; } }
+        public bool HideScene { set { _hide = value; } }
+
+        protected override bool CanEdit(MediaState source, MTime mediaEnd)
+        {
+            return IsScene(source, _index) && source.Scenes[(int)_index].Hidden != _hide;
+        }
+
+        protected override void Edit(List<MediaState.Scene> scenes, MediaState source)
+        {
+            scenes[(int)_index].Hidden = _hide;
+        }
+    }
+
+    /// <summary>
+    /// Leaves the hidden scenes out (hide), or plays them again.
+    /// </summary>
+    [Serializable]
+    public class ToggleHiddenClipScenesCommand : ClipSceneCommandBase, IToggleHiddenClipScenesCommand
+    {
+        private bool _hide;
+
+        public override Type CommandType { get { return typeof(IToggleHiddenClipScenesCommand); } }
+
+        public bool HideScenes { set { _hide = value; } }
+
+        protected override bool CanEdit(MediaState source, MTime mediaEnd)
+        {
+            return source.HiddenScenesEnabled == _hide;
+        }
+
+        protected override void Edit(List<MediaState.Scene> scenes, MediaState source)
+        {
+            source.HiddenScenesEnabled = !_hide;
+        }
+    }
+}
