@@ -5,8 +5,10 @@
 // it otherwise answers that no document is there. Of the asset records, a soundstage record (a
 // song of a music provider) opens as the document of its variation, a video, audio or picture
 // record as the document of its media (MediaDocument.cs); other records open no document. A
-// variation is saved under a record of the library, or as a new variation (a sub-record) of the
-// record's song; the manager keeps what was saved, by record, and the record opens with it.
+// soundstage variation is saved under a record of the library, or as a new variation (a
+// sub-record) of the record's song; a media document's source (clip in/out, volume, scenes) under
+// a record of its media file, or as a new variation (a sub-record) of the file. The manager keeps
+// what was saved, by record, and the record opens with it.
 using System;
 using System.Collections.Generic;
 using Braveren.AppFramework;
@@ -115,20 +117,21 @@ namespace EngineStandIn
             {
                 return MediaDocument.Open(dbRecord);
             }
-            return Add(id => new SoundstageVariationDocument(id, record, SavedVariation(dbRecord))).DocumentId;
+            return Add(id => new SoundstageVariationDocument(id, record, SavedState<VariationState>(dbRecord))).DocumentId;
         }
 
-        private static readonly Dictionary<Guid, VariationState> SavedVariations = new Dictionary<Guid, VariationState>();
+        private static readonly Dictionary<Guid, object> Saved = new Dictionary<Guid, object>();
 
         /// <summary>
-        /// The variation last saved under the record; null when none is.
+        /// What was last saved under the record, if it is of the kind (a soundstage variation's
+        /// VariationState, a media source's MediaState); null otherwise.
         /// </summary>
-        internal static VariationState SavedVariation(Guid dbRecord)
+        internal static T SavedState<T>(Guid dbRecord) where T : class
         {
-            lock (SavedVariations)
+            lock (Saved)
             {
-                VariationState state;
-                return SavedVariations.TryGetValue(dbRecord, out state) ? state : null;
+                object state;
+                return Saved.TryGetValue(dbRecord, out state) ? state as T : null;
             }
         }
 
@@ -143,34 +146,47 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// Saves the variation of the document under the record, over what was saved there.
+        /// Saves the variation of the document under the record, over what was saved there; a
+        /// media document's source only under a record of its media file.
         /// </summary>
         public bool SaveVariation(uint documentId, Guid dbRecord, out Guid dbSubRecord)
         {
             dbSubRecord = dbRecord;
-            SoundstageVariationDocument document = GetDocument(documentId) as SoundstageVariationDocument;
-            if (document == null || PublicInterface.Get<IAssetDbQuery>().GetDbObject(dbRecord) == null)
+            IDocument document = GetDocument(documentId);
+            SoundstageVariationDocument variation = document as SoundstageVariationDocument;
+            MediaDocument media = document as MediaDocument;
+            object state = variation != null ? (object)variation.State : media != null ? media.State : null;
+            if (state == null || PublicInterface.Get<IAssetDbQuery>().GetDbObject(dbRecord) == null || (media != null && !media.IsOfFile(dbRecord)))
                 return false;
-            lock (SavedVariations)
+            lock (Saved)
             {
-                SavedVariations[dbRecord] = document.State;
+                Saved[dbRecord] = state;
             }
             return true;
         }
 
         /// <summary>
         /// Saves the variation of the document as a new sub-record of the record's song, under the
-        /// variation's name.
+        /// variation's name; a media document's source as a new sub-record of its media file (as
+        /// long as the file), under the item's name.
         /// </summary>
         public bool SaveNewVariation(uint documentId, Guid dbRecord, out Guid dbSubRecord)
         {
             dbSubRecord = Guid.Empty;
-            SoundstageVariationDocument document = GetDocument(documentId) as SoundstageVariationDocument;
-            IDbObject song = PublicInterface.Get<IAssetDbQuery>().GetDbObject(SongOf(dbRecord));
-            if (document == null || song == null)
+            IDocument document = GetDocument(documentId);
+            SoundstageVariationDocument variation = document as SoundstageVariationDocument;
+            MediaDocument media = document as MediaDocument;
+            IDbObject song = variation == null ? null : PublicInterface.Get<IAssetDbQuery>().GetDbObject(SongOf(dbRecord));
+            DbRecord super = song != null ? song.Record : media != null && media.IsOfFile(dbRecord) ? MediaInfo.FileOf(media.Record) : null;
+            if (super == null)
                 return false;
-            DbSubRecord record = new DbSubRecord(song.Record.AssetType, song.Record.Guid, new int[0]);
-            record.DisplayName = document.State.Name;
+            DbSubRecord record = new DbSubRecord(super.AssetType, super.Guid, new int[0]);
+            record.DisplayName = variation != null ? variation.State.Name : media.Name;
+            if (media != null)
+            {
+                record.Duration = super.Duration;
+                record.FrameLength = super.FrameLength;
+            }
             return PublicInterface.Get<IAssetDb>().AddRecord(record) && SaveVariation(documentId, record.Guid, out dbSubRecord);
         }
     }

@@ -5,7 +5,9 @@
 // and its scenes; the source commands (EffectCommands.cs) and the scene commands here (part 004's
 // IAddClipSceneCommand, IDeleteClipScenesCommand, IMoveClipSceneCommand, IHideClipSceneCommand,
 // IToggleHiddenClipScenesCommand) set them, a change is reported to Changed and to the next
-// Refresh, and undo puts the state back. It decodes no media (as the media manager,
+// Refresh, and undo puts the state back. The document manager saves the state under a record
+// of the media file (DocumentManager.SaveVariation), and the record opens with the state it
+// saved last. It decodes no media (as the media manager,
 // MediaManager.cs): the media's length and frame length are the record's (a picture's length is
 // endless), each file has one stream of each of its kinds, and it gives no frames, sound samples
 // or effects and detects no scenes. What the media editor asks of a timeline clip as a source
@@ -50,15 +52,16 @@ namespace EngineStandIn
     public class MediaDocument : EngineDocument
     {
         /// <summary>
-        /// The source plays all of the record's media.
+        /// The source holds the state saved under the record; without one, it plays all of the
+        /// record's media.
         /// </summary>
-        public MediaDocument(uint documentId, DbRecord record, SourceCategories categories)
+        public MediaDocument(uint documentId, DbRecord record, SourceCategories categories, MediaState saved)
             : base(documentId)
         {
             Record = record;
             Categories = categories;
             RootObject = new MediaSource(this, new ObjectIdentifier(documentId, 1));
-            State = new MediaState { ClipIn = MTime.Zero, ClipOut = MediaInfo.MediaEnd(record, categories) };
+            State = saved ?? new MediaState { ClipIn = MTime.Zero, ClipOut = MediaInfo.MediaEnd(record, categories) };
         }
 
         internal DbRecord Record { get; private set; }
@@ -79,7 +82,17 @@ namespace EngineStandIn
             SourceCategories categories = file == null ? SourceCategories.None : MediaInfo.CategoriesOf(file.AssetType);
             if (categories == SourceCategories.None)
                 return uint.MaxValue;
-            return DocumentManager.Add(id => new MediaDocument(id, record, categories)).DocumentId;
+            return DocumentManager.Add(id => new MediaDocument(id, record, categories, DocumentManager.SavedState<MediaState>(dbRecord))).DocumentId;
+        }
+
+        /// <summary>
+        /// Whether the record is of the document's media file: the file, or a sub-record of it.
+        /// </summary>
+        internal bool IsOfFile(Guid dbRecord)
+        {
+            DbRecord record = MediaInfo.RecordOf(dbRecord);
+            DbFileRecord file = record == null ? null : MediaInfo.FileOf(record);
+            return file != null && file.Guid == MediaInfo.FileOf(Record).Guid;
         }
 
         /// <summary>

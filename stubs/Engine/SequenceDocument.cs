@@ -140,7 +140,13 @@ namespace EngineStandIn
         public Guid MediaGuid { get; private set; }
         public SourceCategories Categories { get; internal set; }
         public MTime ClipIn { get { return MarkIn; } }
-        public MTime ClipDuration { get { return Duration; } }
+
+        /// <summary>
+        /// The clip's length; a picture's is endless, as its record's media is (MediaInfo.MediaEnd),
+        /// which is how the code tells a still apart (the timeline's length of it is Duration,
+        /// ITrack.GetDuration).
+        /// </summary>
+        public MTime ClipDuration { get { return Type == ObjectType.Still ? MTime.PInfinity : Duration; } }
         public MTime ClipOut { get { return MarkIn + Duration; } }
 
         public IMediaObject GetMediaObject(SourceCategories category) { return null; }
@@ -328,7 +334,18 @@ namespace EngineStandIn
         public IPannerKeyFrameList GetPannerKeys(uint clipIndex) { return Clip(clipIndex).Panner == null ? null : new StandInKeyFrames(Clip(clipIndex).Panner, "Pan"); }
         public IList<ITrackSection> GetClipRangeInfo(uint clipIndex) { throw new NotSupportedException(); }
         public IList<ITrackSection> GetGaps() { throw new NotSupportedException(); }
-        public ID GetFormatter(uint clipIndex) { throw new NotSupportedException(); }
+
+        /// <summary>
+        /// The id of the clip's video formatter (it scales the clip's picture into the movie's
+        /// frame by the clip's formatter modes, SourceSettings): the clip's number with the top
+        /// bit set; a clip without video has none (ID.InvalidId).
+        /// </summary>
+        public ID GetFormatter(uint clipIndex)
+        {
+            ObjectIdentifier clip = (ObjectIdentifier)Clip(clipIndex).ObjectId;
+            return (Clip(clipIndex).Categories & SourceCategories.Video) == 0 ? ID.InvalidId : new ObjectIdentifier(clip.DocumentId, clip.Number | 0x80000000u);
+        }
+
         public IOperatorProperty GetFormatterCustomProperty(uint clipIndex) { throw new NotSupportedException(); }
         public FormatterScalerModes GetFormatterScalerMode(uint clipIndex) { return SourceSettings.Of(Clip(clipIndex)).ScalerMode; }
         public FormatterAlphaModes GetFormatterAlphaMode(uint clipIndex) { return SourceSettings.Of(Clip(clipIndex)).AlphaMode; }
