@@ -57,14 +57,28 @@ namespace EngineStandIn
 
         protected abstract void Edit(DVDProjectState project);
 
+        /// <summary>
+        /// A preview is taken back first, so that previews replace each other and the edit that
+        /// ends them starts from where they began; a preview keeps that state for its cancelling.
+        /// </summary>
         public override void Do()
         {
             DVDProjectDocument document = Document;
-            _before = document.State;
+            DVDProjectState shown = document.State;
+            _before = document.SimulationBase ?? shown;
+            document.SimulationBase = Simulate ? _before : null;
             _after = _before.Copy();
             Edit(_after);
             Success = true;
-            document.SetState(_before, _after.Copy(), ChangeType);
+            document.SetState(shown, _after.Copy(), ChangeType);
+        }
+
+        /// <summary>
+        /// Takes back the project's preview.
+        /// </summary>
+        public override ICommand CancelSimulationCommand
+        {
+            get { return new CancelSimulationDVDCommand { DVDProjectId = _project, Simulate = true }; }
         }
 
         public override void Undo()
@@ -856,6 +870,29 @@ namespace EngineStandIn
         {
             project.Chains.Where(c => c.EndAnchorUID == _anchor).ToList().ForEach(c => c.EndAnchorUID = 0);
             DropIfUnused(project, _anchor);
+        }
+    }
+
+    /// <summary>
+    /// Takes back the preview of a simulated DVD edit.
+    /// </summary>
+    [Serializable]
+    public class CancelSimulationDVDCommand : DVDCommandBase, ICommand
+    {
+        public override Type CommandType { get { return typeof(ICommand); } }
+
+        protected override bool CanEdit(DVDProjectState project) { return true; }
+        protected override void Edit(DVDProjectState project) { throw new NotSupportedException(); }
+
+        public override void Do()
+        {
+            DVDProjectDocument document = Document;
+            Success = true;
+            if (document == null || document.SimulationBase == null)
+                return;
+            DVDProjectState simulationBase = document.SimulationBase;
+            document.SimulationBase = null;
+            document.SetState(document.State, simulationBase.Copy(), DocumentChangeType.UndoRedo);
         }
     }
 }

@@ -169,6 +169,11 @@ namespace EngineStandIn
         public event EventHandler<DocumentStoredEventArgs> Stored { add { } remove { } }
 
         internal DVDProjectState State { get; private set; }
+
+        /// <summary>
+        /// The project from before a preview (a simulated edit), while one is shown.
+        /// </summary>
+        internal DVDProjectState SimulationBase;
         internal SequenceDocument Movie { get; private set; }
         internal StandInDVDProject Project { get; private set; }
         internal StandInDVDBucket Bucket { get; private set; }

@@ -19,7 +19,7 @@ namespace EngineStandIn
         public bool Simulate { get; set; }
         public double TriggerTime { get; set; }
         public ICommandInfo CustomCommandInfo { get { return this; } }
-        public ICommand CancelSimulationCommand { get { return null; } }
+        public virtual ICommand CancelSimulationCommand { get { return null; } }
         public bool IsPurged { get { return false; } }
         public bool SubCommand { get { return false; } }
         public bool IsWindable { get { return true; } }

@@ -33,7 +33,7 @@ namespace EngineStandIn
         public Int32 InputId { set { } }
         public MTime TimeShift { set { } }
 
-        public new ICommand CancelSimulationCommand
+        public override ICommand CancelSimulationCommand
         {
             get { return new MontageShiftInputCommand { Simulate = true }; }
         }

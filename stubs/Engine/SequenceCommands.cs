@@ -77,16 +77,40 @@ namespace EngineStandIn
         /// </summary>
         protected abstract IEnumerable<ID> Edit(StandInSequence sequence);
 
+        /// <summary>
+        /// A preview is taken back first, so that previews replace each other and the edit that
+        /// ends them starts from where they began; a preview keeps that state for its cancelling.
+        /// </summary>
         public override void Do()
         {
             StandInSequence sequence = Sequence;
+            if (sequence.SimulationBase != null)
+            {
+                sequence.SetState(sequence.SimulationBase);
+                sequence.Marks = sequence.SimulationMarks.Copy();
+            }
             _before = sequence.GetState();
             _marksBefore = sequence.Marks.Copy();
+            sequence.SimulationBase = Simulate ? _before : null;
+            sequence.SimulationMarks = Simulate ? _marksBefore : null;
             ID[] changed = Edit(sequence).ToArray();
             _after = sequence.GetState();
             _marksAfter = sequence.Marks.Copy();
             Success = true;
             Document.OnChanged(DocumentChangeType.Modified, changed);
+        }
+
+        /// <summary>
+        /// Takes back the sequence's preview.
+        /// </summary>
+        public override ICommand CancelSimulationCommand
+        {
+            get
+            {
+                CancelSimulationSequenceCommand cancel = new CancelSimulationSequenceCommand { Simulate = true };
+                cancel.SetSequence(_sequence);
+                return cancel;
+            }
         }
 
         public override void Undo()
@@ -148,6 +172,31 @@ namespace EngineStandIn
             track.Clips.AddRange(clips);
             track.Clips = track.Clips.OrderBy(c => (double)c.RecIn).ToList();
             return clips.Select(c => c.ObjectId).Concat(new ID[] { track.ObjectId });
+        }
+    }
+
+    /// <summary>
+    /// Takes back the preview of a simulated sequence edit.
+    /// </summary>
+    [Serializable]
+    public class CancelSimulationSequenceCommand : SequenceEditCommandBase, ICommand
+    {
+        public override Type CommandType { get { return typeof(ISequenceEditCommand); } }
+
+        protected override bool CanEdit(StandInSequence sequence) { return true; }
+        protected override IEnumerable<ID> Edit(StandInSequence sequence) { throw new NotSupportedException(); }
+
+        public override void Do()
+        {
+            StandInSequence sequence = Sequence;
+            Success = true;
+            if (sequence == null || sequence.SimulationBase == null)
+                return;
+            sequence.SetState(sequence.SimulationBase);
+            sequence.Marks = sequence.SimulationMarks.Copy();
+            sequence.SimulationBase = null;
+            sequence.SimulationMarks = null;
+            Document.OnChanged(DocumentChangeType.UndoRedo, sequence.Tracks.Select(t => t.ObjectId).ToArray());
         }
     }
 

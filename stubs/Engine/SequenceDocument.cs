@@ -369,6 +369,11 @@ namespace EngineStandIn
         internal List<StandInTrack> Tracks = new List<StandInTrack>();
         internal VideoFormat VideoFormat;
         internal SequenceMarks Marks = new SequenceMarks();
+        /// <summary>
+        /// The tracks and marks from before a preview (a simulated edit), while one is shown.
+        /// </summary>
+        internal List<SequenceTrackState> SimulationBase;
+        internal SequenceMarks SimulationMarks;
 
         public override ObjectType ObjectType { get { return ObjectType.Sequence; } }
 

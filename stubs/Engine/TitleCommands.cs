@@ -51,7 +51,7 @@ namespace EngineStandIn
         /// <summary>
         /// Takes back the titler's preview.
         /// </summary>
-        public new ICommand CancelSimulationCommand
+        public override ICommand CancelSimulationCommand
         {
             get { return new CancelSimulationTitleCommand { InstanceId = _instanceId, Simulate = true }; }
         }
