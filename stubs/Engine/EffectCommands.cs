@@ -117,6 +117,9 @@ namespace EngineStandIn
                 return;
             }
             SequenceDocument document = Document;
+            // A preview's settings are taken back first, as base.Do takes back its tracks.
+            if (Sequence != null && Sequence.SimulationSettings != null)
+                SourceSettings.SetState(document, Sequence.SimulationSettings);
             _before = SourceSettings.GetState(document);
             base.Do();
             _after = SourceSettings.GetState(document);

@@ -88,11 +88,13 @@ namespace EngineStandIn
             {
                 sequence.SetState(sequence.SimulationBase);
                 sequence.Marks = sequence.SimulationMarks.Copy();
+                SourceSettings.SetState(Document, sequence.SimulationSettings);
             }
             _before = sequence.GetState();
             _marksBefore = sequence.Marks.Copy();
             sequence.SimulationBase = Simulate ? _before : null;
             sequence.SimulationMarks = Simulate ? _marksBefore : null;
+            sequence.SimulationSettings = Simulate ? SourceSettings.GetState(Document) : null;
             ID[] changed = Edit(sequence).ToArray();
             _after = sequence.GetState();
             _marksAfter = sequence.Marks.Copy();
@@ -194,8 +196,10 @@ namespace EngineStandIn
                 return;
             sequence.SetState(sequence.SimulationBase);
             sequence.Marks = sequence.SimulationMarks.Copy();
+            SourceSettings.SetState(Document, sequence.SimulationSettings);
             sequence.SimulationBase = null;
             sequence.SimulationMarks = null;
+            sequence.SimulationSettings = null;
             Document.OnChanged(DocumentChangeType.UndoRedo, sequence.Tracks.Select(t => t.ObjectId).ToArray());
         }
     }

@@ -370,10 +370,12 @@ namespace EngineStandIn
         internal VideoFormat VideoFormat;
         internal SequenceMarks Marks = new SequenceMarks();
         /// <summary>
-        /// The tracks and marks from before a preview (a simulated edit), while one is shown.
+        /// The tracks, marks and sources' settings from before a preview (a simulated edit), while
+        /// one is shown.
         /// </summary>
         internal List<SequenceTrackState> SimulationBase;
         internal SequenceMarks SimulationMarks;
+        internal Dictionary<ObjectIdentifier, SourceSettings> SimulationSettings;
 
         public override ObjectType ObjectType { get { return ObjectType.Sequence; } }
 
