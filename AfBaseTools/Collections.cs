@@ -189,14 +189,6 @@ namespace Braveren.AppFramework
             OnCollectionChanged(NotifyBraverenCollectionChangedAction.Remove, null, -1, oldItems, indices[0]);
         }
 
-        public void Move(int oldIndex, int newIndex)
-        {
-            T item = _items[oldIndex];
-            _items.RemoveAt(oldIndex);
-            _items.Insert(newIndex, item);
-            OnCollectionChanged(NotifyBraverenCollectionChangedAction.Move, new T[] { item }, newIndex, new T[] { item }, oldIndex);
-        }
-
         public void Clear()
         {
             if (_items.Count == 0)
@@ -337,9 +329,7 @@ namespace Braveren.AppFramework
     public enum NotifyDictionaryChangedAction
     {
         Add,
-        Remove,
-        Replace,
-        Reset
+        Replace
     }
 
     public class NotifyDictionaryChangedEventArgs<TKey, TValue> : EventArgs
@@ -359,8 +349,8 @@ namespace Braveren.AppFramework
     }
 
     /// <summary>
-    /// A dictionary that reports writes through its own indexer, Add, Remove and Clear with
-    /// DictionaryChanged. Writing the value a key already has reports nothing.
+    /// A dictionary that reports writes through its own indexer with DictionaryChanged. Writing
+    /// the value a key already has reports nothing.
     /// </summary>
     [Serializable]
     public class ObservableDictionary<TKey, TValue> : Dictionary<TKey, TValue>
@@ -398,30 +388,6 @@ namespace Braveren.AppFramework
                     OnDictionaryChanged(NotifyDictionaryChangedAction.Add, key, default(TValue), value);
                 }
             }
-        }
-
-        public new void Add(TKey key, TValue value)
-        {
-            base.Add(key, value);
-            OnDictionaryChanged(NotifyDictionaryChangedAction.Add, key, default(TValue), value);
-        }
-
-        public new bool Remove(TKey key)
-        {
-            TValue oldValue;
-            if (!TryGetValue(key, out oldValue))
-            {
-                return false;
-            }
-            base.Remove(key);
-            OnDictionaryChanged(NotifyDictionaryChangedAction.Remove, key, oldValue, default(TValue));
-            return true;
-        }
-
-        public new void Clear()
-        {
-            base.Clear();
-            OnDictionaryChanged(NotifyDictionaryChangedAction.Reset, default(TKey), default(TValue), default(TValue));
         }
 
         protected virtual void OnDictionaryChanged(NotifyDictionaryChangedAction action, TKey key, TValue oldValue, TValue newValue)

@@ -114,11 +114,6 @@ namespace Braveren.AppFramework
 			Trace(userLevel.user, userLevel.level, format, args);
 		}
 
-		public static void Traceln(DebugUserLevel userLevel, string format, params object[] args)
-		{
-			Traceln(userLevel.user, userLevel.level, format, args);
-		}
-
 		private static string Format(string format, object[] args)
 		{
 			if (args == null || args.Length == 0)

@@ -73,7 +73,7 @@ namespace NGStudio
 
 		/// <summary>
 		/// Orders the extenders so that each comes after every extender that publishes a name it
-		/// depends on; otherwise they keep their given order. A name that neither an extender nor
+		/// depends on (all of them, where several list the name); otherwise they keep their given order. A name that neither an extender nor
 		/// publishedBefore publishes, and a cycle, are reported, and the extenders concerned still
 		/// take their place (those of a cycle at the end, in the given order).
 		/// </summary>
@@ -117,8 +117,9 @@ namespace NGStudio
 					break;
 				}
 				ordered.Add(next);
-				published.UnionWith(publishing[next]);
 				pending.Remove(next);
+				// A name that several extenders list is published once the last of them has run.
+				published.UnionWith(publishing[next].Where(n => !pending.Any(e => publishing[e].Contains(n))));
 			}
 			return ordered;
 		}

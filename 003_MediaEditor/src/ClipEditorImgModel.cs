@@ -217,7 +217,7 @@ namespace MediaEditor
                     iPar.NoTopFilter = true;
                     // Requests a thumbnail of the image without the top filter, so the shown still
                     // excludes the corrections applied at the top level.
-                    request = iSource.GetImage(iccTarget1, iPar, ThumbnailRequestOptions.None | ThumbnailRequestOptions.None, null);
+                    request = iSource.GetImage(iccTarget1, iPar, ThumbnailRequestOptions.GetThumbnail | ThumbnailRequestOptions.Buffer1, null);
                 }
                 if (null != request)
                 {
@@ -299,7 +299,7 @@ namespace MediaEditor
     
                         using (GBMess gb_3 = new GBMess(DebugUser.Perf.Misc.OpenEditor, "ClipEditorImgModel.SetClip(): grab image"))
                         {
-                            request = iSource.GetImage(iccTarget1, iPar, ThumbnailRequestOptions.None | ThumbnailRequestOptions.None, null);
+                            request = iSource.GetImage(iccTarget1, iPar, ThumbnailRequestOptions.GetThumbnail | ThumbnailRequestOptions.Buffer1, null);
                         }
                         if (null != request)
                         {
@@ -526,17 +526,17 @@ namespace MediaEditor
 
             if (M_EffectLib != null)
             {
-                M_EffectLib.CurrentViewFilter.EffectFlags = Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.UseAsFilter |
-                                                            Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.UseAsFilter |
-                                                            Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.UseAsFilter;
+                M_EffectLib.CurrentViewFilter.EffectFlags = Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.SingleCamPrimaryColorCorrection |
+                                                            Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.SingleCamSecondaryColorCorrection |
+                                                            Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.FocusForBlindPeople;
                 OnPropertyChanged("ShowEffectLibrary");
             }
 
             if (M_CompactLibrary != null)
             {
-                M_CompactLibrary.LibraryModel.CurrentViewFilter.EffectFlags = Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.UseAsFilter |
-                                                                                Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.UseAsFilter |
-                                                                                Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.UseAsFilter;
+                M_CompactLibrary.LibraryModel.CurrentViewFilter.EffectFlags = Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.SingleCamPrimaryColorCorrection |
+                                                                                Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.SingleCamSecondaryColorCorrection |
+                                                                                Braveren.TaltaNia.AssetDb.DbEffectTypeFlags.FocusForBlindPeople;
             }
         }
         #region Dirty, saving and undos

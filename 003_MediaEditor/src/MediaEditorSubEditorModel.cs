@@ -2441,7 +2441,7 @@ namespace MediaEditor
         M_CompactLibrary.LibraryModel.CurrentViewFilter.MediaTypeMask = new AssetTypeSet(AssetDbHelper.GetTypeId("Filter"));
         // The compact library lists first-class effects in effect mode, or corrections otherwise,
         // limited to the editor's category.
-        M_CompactLibrary.LibraryModel.CurrentViewFilter.EffectFlags = ((IsEffectEditorMode ? DbEffectTypeFlags.UseAsFilter : DbEffectTypeFlags.UseAsFilter) | (EffectCategories == SourceCategories.Video ? DbEffectTypeFlags.Video : DbEffectTypeFlags.Audio));
+        M_CompactLibrary.LibraryModel.CurrentViewFilter.EffectFlags = ((IsEffectEditorMode ? DbEffectTypeFlags.IsEffectFirstClass : DbEffectTypeFlags.IsCorrectionFirstClass) | (EffectCategories == SourceCategories.Video ? DbEffectTypeFlags.Video : DbEffectTypeFlags.Audio));
       }
     }
 

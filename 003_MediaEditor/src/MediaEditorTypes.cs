@@ -170,7 +170,6 @@ namespace MediaEditor
             DisplayName = displayName;
             AssetType = assetType;
             Command = command;
-            SubCategories = new FxCategoriesCollection();
         }
 
         public string Name { get; private set; }
@@ -179,7 +178,6 @@ namespace MediaEditor
         public string DisplayName { get; private set; }
         public uint AssetType { get; private set; }
         public System.Windows.Input.ICommand Command { get; private set; }
-        public FxCategoriesCollection SubCategories { get; private set; }
 
         public EffectCategory SelectedSubCategory
         {

@@ -61,8 +61,7 @@ namespace Braveren.NGStudio.Api
         MisMatch = 0,
         PartialMatch = 1,
         GoodMatch = 2,
-        PerfectMatch = 3,
-        Ignore = MisMatch	// the name EditorModelManager (ElromexTools) skips a factory by
+        PerfectMatch = 3
     }
 
     /// <summary>

@@ -30,5 +30,7 @@ namespace Braveren.TaltaNia.AssetDb
 		TagDeleted,			// a tag has been deleted.
 		TagRenamed,			// a tag has been renamed.
 		MarkerRebuild,		// the scene markers of many records have been rebuilt
+		Online,				// the files of records have become reachable
+		Offline,			// the files of records have become unreachable
 		}
 }

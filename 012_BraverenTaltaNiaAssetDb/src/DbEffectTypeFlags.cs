@@ -17,6 +17,10 @@ namespace Braveren.TaltaNia.AssetDb
 		UseAsTransition = 0x00000040,
 		UseAsQuickEffect = 0x00000080,
 		DreamGlow = 0x00000100,
-		Dissolve = UseAsTransition	// the transitions, as AssetDbHelper (ElromexTools) queries them
+		SingleCamPrimaryColorCorrection = 0x00000200,	// a primary colour correction of one camera's picture
+		SingleCamSecondaryColorCorrection = 0x00000400,	// a secondary colour correction of one camera's picture
+		FocusForBlindPeople = 0x00000800,	// a focus (sharpness) correction
+		IsEffectFirstClass = 0x00001000,	// listed first among effects
+		IsCorrectionFirstClass = 0x00002000	// listed first among corrections
 		}
 }

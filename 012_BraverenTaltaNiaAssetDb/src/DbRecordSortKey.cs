@@ -16,8 +16,6 @@ namespace Braveren.TaltaNia.AssetDb
 		SystemTags,
 		AssetType,
 		FileExtension,
-		Duration,
-		Name = DisplayName,		// the same keys under the names AssetDbHelper (ElromexTools) sorts by
-		InvalidKey = Unsorted
+		Duration
 		}
 }

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 
 using Braveren.AppFramework ;
+using static Braveren.AppFramework.DebugUser;
+using static Braveren.AppFramework.DebugLevel;
 
 
 namespace Braveren.TaltaNia
@@ -40,7 +42,7 @@ namespace Braveren.TaltaNia
                 throw new ArgumentException(String.Format("{0} is not a class!", T.FullName));
             }
 
-            DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Warning, "  ---> REGISTERING COMMAND CLASS: {0} <--- ", T.Name);
+            DebugLog.Traceln(Users.Commands, Levels.Warning, "  ---> REGISTERING COMMAND CLASS: {0} <--- ", T.Name);
 
             TypeList.Add(T);
 
@@ -55,11 +57,11 @@ namespace Braveren.TaltaNia
 
             if( removed )
             {
-                DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Warning, "  ---> UNREGISTERING COMMAND CLASS: {0} <--- ", T.Name);
+                DebugLog.Traceln(Users.Commands, Levels.Warning, "  ---> UNREGISTERING COMMAND CLASS: {0} <--- ", T.Name);
             }
             else
             {
-                DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Warning, "  ---> UNREGISTERING COMMAND CLASS: {0} - FAILED! <--- ", T.Name);
+                DebugLog.Traceln(Users.Commands, Levels.Warning, "  ---> UNREGISTERING COMMAND CLASS: {0} - FAILED! <--- ", T.Name);
             }
 
             return removed;
@@ -87,7 +89,7 @@ namespace Braveren.TaltaNia
                     }
                     catch ( Exception ex )
                     {
-                        DebugLog.Traceln( DebugUser.Users.General , DebugLevel.Levels.Critical , "Exception while instantiating concrete class {0}. Abstract? {1}" , concreteType.FullName , ex.Message ) ;
+                        DebugLog.Traceln( Users.General , Levels.Critical , "Exception while instantiating concrete class {0}. Abstract? {1}" , concreteType.FullName , ex.Message ) ;
                     }
                 }
             }

@@ -7,6 +7,8 @@ namespace Braveren.TaltaNia
     using System.Threading;
 
     using Braveren.AppFramework;
+    using static Braveren.AppFramework.DebugUser;
+    using static Braveren.AppFramework.DebugLevel;
     
     /// <summary>
     /// This is the front end of a root command sequence. Commands run on an executer taken from
@@ -688,14 +690,14 @@ namespace Braveren.TaltaNia
                     CWindingRecord wrec = _commandRedoList[i];
 					if (wrec == null)
 					{
-						DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence. Failed to REDO step #{0} out of requested {1}. Reason: out of range", done, relativeSteps);
+						DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence. Failed to REDO step #{0} out of requested {1}. Reason: out of range", done, relativeSteps);
 						break;
 					}
 
 					// does this step belong inside a step at a lower level
 					if (wrec.Level < level)
 					{
-						DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence. Failed to REDO step #{0} out of requested {1}. Reason: no commands at level {2}", done, relativeSteps, level);
+						DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence. Failed to REDO step #{0} out of requested {1}. Reason: no commands at level {2}", done, relativeSteps, level);
 						break;
 					}
 
@@ -735,7 +737,7 @@ namespace Braveren.TaltaNia
 							wrec = _commandRedoList[i];
 							if (wrec == null)
 							{
-								DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence. Failed to REDO step #{0} out of requested {1}. Reason: out of range", done, relativeSteps);
+								DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence. Failed to REDO step #{0} out of requested {1}. Reason: out of range", done, relativeSteps);
 								break;
 							}
 
@@ -808,14 +810,14 @@ namespace Braveren.TaltaNia
 					CWindingRecord wrec = _commandUndoList[i];
 					if (wrec == null)
 					{
-						DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence. Failed to UNDO step #{0} out of requested {1}. Reason: out of range", done, relativeSteps);
+						DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence. Failed to UNDO step #{0} out of requested {1}. Reason: out of range", done, relativeSteps);
 						break;
 					}
 
 					// does this step belong inside a step at a lower level
 					if (wrec.Level < level)
 					{
-						DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence. Failed to UNDO step #{0} out of requested {1}. Reason: no commands at level {2}", done, relativeSteps, level);
+						DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence. Failed to UNDO step #{0} out of requested {1}. Reason: no commands at level {2}", done, relativeSteps, level);
 						break;
 					}
 
@@ -848,7 +850,7 @@ namespace Braveren.TaltaNia
 							wrec = _commandUndoList[i];
 							if (wrec == null)
 							{
-								DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence. Failed to UNDO step #{0} out of requested {1}. Reason: out of range", done, relativeSteps);
+								DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence. Failed to UNDO step #{0} out of requested {1}. Reason: out of range", done, relativeSteps);
 								break;
 							}
 
@@ -955,7 +957,7 @@ namespace Braveren.TaltaNia
 		public bool CancelSimulation()
 		{
 			CheckThreadId();
-			DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - CancelSimulation\n", _name);
+			DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - CancelSimulation\n", _name);
 
 			try
 			{
@@ -990,7 +992,7 @@ namespace Braveren.TaltaNia
 
 			lock (this._lockedContextLock)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - CancelSimulationAsync\n", _name);
+				DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - CancelSimulationAsync\n", _name);
 
 				asyncResult = new ExecutionAsyncResult(state);
 				_commandExecuter.CancelSimulationAsync(asyncResult, callback, null, null);
@@ -1022,12 +1024,12 @@ namespace Braveren.TaltaNia
 		public bool Execute(int level, string name, ICommand cmd)
 		{
 			CheckThreadId();
-			DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - Execute --> Command['{1}']", _name, cmd.Name);
+			DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - Execute --> Command['{1}']", _name, cmd.Name);
 
 			ICommandControl commandControl = cmd as ICommandControl;
 			if (commandControl == null)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Critical, "CCommandSequence ['{0}'] - Execute - ICommand does not provide ICommandControl! --> Command['{1}']", _name, cmd.Name);
+				DebugLog.Traceln(Users.Commands, Levels.Critical, "CCommandSequence ['{0}'] - Execute - ICommand does not provide ICommandControl! --> Command['{1}']", _name, cmd.Name);
 				throw new InvalidOperationException("Cannot execute a Command that does not provide ICommandControl.");
 			}
 
@@ -1070,7 +1072,7 @@ namespace Braveren.TaltaNia
 			ICommandControl commandControl = cmd as ICommandControl;
 			if (commandControl == null)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Critical, "CCommandSequence ['{0}'] - ExecuteAsync - ICommand does not provide ICommandControl! --> Command['{1}']", _name, cmd.Name);
+				DebugLog.Traceln(Users.Commands, Levels.Critical, "CCommandSequence ['{0}'] - ExecuteAsync - ICommand does not provide ICommandControl! --> Command['{1}']", _name, cmd.Name);
 				throw new InvalidOperationException("Cannot execute a Command that does not provide ICommandControl.");
 			}
 
@@ -1078,14 +1080,14 @@ namespace Braveren.TaltaNia
 
 			lock (this._lockedContextLock)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - ExecuteAsync --> Command['{1}']", this._name, commandControl.UniqueName);
+				DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - ExecuteAsync --> Command['{1}']", this._name, commandControl.UniqueName);
 
 				ExecutionAsyncResult asyncResult = new ExecutionAsyncResult(state);
 				CCommandInfo commandInfo = new CCommandInfo(level, name, commandControl);
 				this._commandExecuter.ExecuteAsync(commandInfo, asyncResult, callback, new CommandProcessedCallback(this.AddExecuted), null);
 
-                DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - End ExecuteAsync, Execution Thread Id {1} ", _name, _commandExecuter.executionThreadId);
-                DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Track, "CCommandSequence ['{0}'] - EXECUTED: ExecuteAsync, Success: {1} Simulate: {2} Class: {3} UName: {4} Name: {5} ", _name, commandControl.QuerySuccess(), commandControl.Simulate, commandControl.GetType().FullName, commandControl.UniqueName, commandControl.Name);                
+                DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - End ExecuteAsync, Execution Thread Id {1} ", _name, _commandExecuter.executionThreadId);
+                DebugLog.Traceln(Users.Commands, Levels.Track, "CCommandSequence ['{0}'] - EXECUTED: ExecuteAsync, Success: {1} Simulate: {2} Class: {3} UName: {4} Name: {5} ", _name, commandControl.QuerySuccess(), commandControl.Simulate, commandControl.GetType().FullName, commandControl.UniqueName, commandControl.Name);                
 				return asyncResult;
 			}
 			
@@ -1113,20 +1115,20 @@ namespace Braveren.TaltaNia
 			ICommandControl commandControl = commandInfo.Command;
 			if (commandControl == null)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Critical, "CCommandSequence ['{0}'] - UndoAsync - ICommand does not provide ICommandControl! --> Command['{1}']", _name, commandInfo.Command.Name);
+				DebugLog.Traceln(Users.Commands, Levels.Critical, "CCommandSequence ['{0}'] - UndoAsync - ICommand does not provide ICommandControl! --> Command['{1}']", _name, commandInfo.Command.Name);
 				throw new InvalidOperationException("Cannot execute a Command that does not provide ICommandControl.");
 			}
 
 			lock (this._lockedContextLock)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - UndoAsync --> Command['{1}']", _name, commandControl.UniqueName);
+				DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - UndoAsync --> Command['{1}']", _name, commandControl.UniqueName);
 
 				ExecutionAsyncResult asyncResult = new ExecutionAsyncResult(state);
 
 				// AddUndone is the processed callback, and it moves the record from the undo list
 				// to the redo list.
 				this._commandExecuter.UndoAsync(commandInfo, asyncResult, callback, new CommandProcessedCallback(this.AddUndone), null);
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - End UndoAsync, Execution Thread Id {1} "	, _name, _commandExecuter.executionThreadId);
+				DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - End UndoAsync, Execution Thread Id {1} "	, _name, _commandExecuter.executionThreadId);
 				return asyncResult;
 			}
 		}
@@ -1153,18 +1155,18 @@ namespace Braveren.TaltaNia
 			ICommandControl commandControl = commandInfo.Command;
 			if (commandControl == null)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Critical, "CCommandSequence ['{0}'] - RedoAsync - ICommand does not provide ICommandControl! --> Command['{1}']", _name, commandInfo.Command.Name);
+				DebugLog.Traceln(Users.Commands, Levels.Critical, "CCommandSequence ['{0}'] - RedoAsync - ICommand does not provide ICommandControl! --> Command['{1}']", _name, commandInfo.Command.Name);
 				throw new InvalidOperationException("Cannot execute a Command that does not provide ICommandControl.");
 			}
 
 			lock (this._lockedContextLock)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - RedoAsync --> Command['{1}']", _name, commandControl.UniqueName);
+				DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - RedoAsync --> Command['{1}']", _name, commandControl.UniqueName);
 
 				ExecutionAsyncResult asyncResult = new ExecutionAsyncResult(state);
 
 				this._commandExecuter.RedoAsync(commandInfo, asyncResult, callback, new CommandProcessedCallback(this.AddRedone), null);
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - End RedoAsync, Execution Thread Id {1} "	, _name, _commandExecuter.executionThreadId);
+				DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - End RedoAsync, Execution Thread Id {1} "	, _name, _commandExecuter.executionThreadId);
 				return asyncResult;
 			}
 		}
@@ -1177,7 +1179,7 @@ namespace Braveren.TaltaNia
 		{
 			if (_callerThreadId != Thread.CurrentThread.ManagedThreadId)
 			{
-                DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Critical, "CCommandSequence ['{0}'] - Called from Thread Id {1}", _name, Thread.CurrentThread.ManagedThreadId);
+                DebugLog.Traceln(Users.Commands, Levels.Critical, "CCommandSequence ['{0}'] - Called from Thread Id {1}", _name, Thread.CurrentThread.ManagedThreadId);
                 throw new InvalidOperationException(string.Format("Method only allowed from Thread Id: {0}", _callerThreadId));
 			}
 		}
@@ -1197,24 +1199,24 @@ namespace Braveren.TaltaNia
 		{
 			if (!commandInfo.Command.QuerySuccess())
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - AddExecuted - NOT Logging for WIND, Command failed.", _name);
+				DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - AddExecuted - NOT Logging for WIND, Command failed.", _name);
 				if(!commandInfo.Command.Simulate && this.HandleCommandErrors) { this.OnHandleCommandError(commandInfo.Command); }
 				return;
 			}
 
 			if (commandInfo.Command.Simulate)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - AddExecuted - NOT Logging for WIND, Command is for simulation.", _name);
+				DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - AddExecuted - NOT Logging for WIND, Command is for simulation.", _name);
 				return;
 			}
 
 			if (!commandInfo.Command.IsWindable)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - AddExecuted - NOT Logging for WIND, Command is not windable.", _name);
+				DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - AddExecuted - NOT Logging for WIND, Command is not windable.", _name);
                 return;
             }
 
-            DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - AddExecuted - Logging for WIND", _name);
+            DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - AddExecuted - Logging for WIND", _name);
 
             // The command is stored as serialized bytes, so later changes to the live object do
             // not alter the history, and every undo or redo restores its own copy.
@@ -1228,14 +1230,14 @@ namespace Braveren.TaltaNia
 			}
 			catch (System.Runtime.Serialization.SerializationException e)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Critical, "CCommandSequence ['{0}'] - AddExecuted - SERIALIZATION EXCEPTION while serializing. Message: {1}", _name, e.Message);
+				DebugLog.Traceln(Users.Commands, Levels.Critical, "CCommandSequence ['{0}'] - AddExecuted - SERIALIZATION EXCEPTION while serializing. Message: {1}", _name, e.Message);
 				// Serialization failures are logged and rethrown, so a command that cannot be
 				// serialized never enters the history.
 				throw;
 			}
 			catch (Exception e)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Critical, "CCommandSequence ['{0}'] - AddExecuted - EXCEPTION while serializing. Message: {1}", _name, e.Message);
+				DebugLog.Traceln(Users.Commands, Levels.Critical, "CCommandSequence ['{0}'] - AddExecuted - EXCEPTION while serializing. Message: {1}", _name, e.Message);
 				throw;
 			}
 
@@ -1248,13 +1250,13 @@ namespace Braveren.TaltaNia
 			}
 			catch (Exception e)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Critical, "CCommandSequence ['{0}'] - AddExecuted - EXCEPTION while updating UNDO list. Message: {1}", _name, e.Message);
+				DebugLog.Traceln(Users.Commands, Levels.Critical, "CCommandSequence ['{0}'] - AddExecuted - EXCEPTION while updating UNDO list. Message: {1}", _name, e.Message);
 				// Even when the undo list cannot be updated, the redo list is still cleared, so no
 				// redo entry survives a new execution.
 				this._commandRedoList.Clear();
 			}
 
-			DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - AddExecuted - Logged for WIND", _name);
+			DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - AddExecuted - Logged for WIND", _name);
 		}
 
 		/// <summary>
@@ -1267,17 +1269,17 @@ namespace Braveren.TaltaNia
 		{
 			if (commandInfo.Command.Simulate)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - AddUndone - NOT Logging for WIND, Command is for simulation.", _name);
+				DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - AddUndone - NOT Logging for WIND, Command is for simulation.", _name);
 				return;
 			}
 
 			if (!commandInfo.Command.IsWindable)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - AddUndone - NOT Logging for WIND, Command is not windable.", _name);
+				DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - AddUndone - NOT Logging for WIND, Command is not windable.", _name);
 				return;
 			}
 
-			DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - AddUndone - Logging for WIND", _name);
+			DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - AddUndone - Logging for WIND", _name);
 
 			MemoryStream stream = new MemoryStream();
 
@@ -1289,12 +1291,12 @@ namespace Braveren.TaltaNia
 			}
 			catch (System.Runtime.Serialization.SerializationException e)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Critical, "CCommandSequence ['{0}'] - AddUndone - SERIALIZATION EXCEPTION while serializing. Message: {1}", _name, e.Message);
+				DebugLog.Traceln(Users.Commands, Levels.Critical, "CCommandSequence ['{0}'] - AddUndone - SERIALIZATION EXCEPTION while serializing. Message: {1}", _name, e.Message);
 				throw;
 			}
 			catch (Exception e)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Critical, "CCommandSequence ['{0}'] - AddUndone - EXCEPTION while serializing. Message: {1}", _name, e.Message);
+				DebugLog.Traceln(Users.Commands, Levels.Critical, "CCommandSequence ['{0}'] - AddUndone - EXCEPTION while serializing. Message: {1}", _name, e.Message);
 				throw;
 			}
 
@@ -1305,12 +1307,12 @@ namespace Braveren.TaltaNia
 			}
 			catch (Exception e)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Critical, "CCommandSequence ['{0}'] - AddUndone - EXCEPTION while updating UNDO list. Message: {1}", _name, e.Message);
+				DebugLog.Traceln(Users.Commands, Levels.Critical, "CCommandSequence ['{0}'] - AddUndone - EXCEPTION while updating UNDO list. Message: {1}", _name, e.Message);
 				// If either list update throws, the redo history is discarded.
 				this._commandRedoList.Clear();
 			}
 
-			DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - AddUndone - Logged for WIND", _name);
+			DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - AddUndone - Logged for WIND", _name);
 		}
 
 		/// <summary>
@@ -1322,17 +1324,17 @@ namespace Braveren.TaltaNia
 		{
 			if (commandInfo.Command.Simulate)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - AddRedone - NOT Logging for WIND, Command is for simulation.", _name);
+				DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - AddRedone - NOT Logging for WIND, Command is for simulation.", _name);
 				return;
 			}
 
 			if (!commandInfo.Command.IsWindable)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - AddRedone - NOT Logging for WIND, Command is not windable.", _name);
+				DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - AddRedone - NOT Logging for WIND, Command is not windable.", _name);
 				return;
 			}
 
-			DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - AddRedone - Logging for WIND", _name);
+			DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - AddRedone - Logging for WIND", _name);
 
 			MemoryStream stream = new MemoryStream();
 
@@ -1344,12 +1346,12 @@ namespace Braveren.TaltaNia
 			}
 			catch (System.Runtime.Serialization.SerializationException e)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Critical, "CCommandSequence ['{0}'] - AddRedone - SERIALIZATION EXCEPTION while serializing. Message: {1}", _name, e.Message);
+				DebugLog.Traceln(Users.Commands, Levels.Critical, "CCommandSequence ['{0}'] - AddRedone - SERIALIZATION EXCEPTION while serializing. Message: {1}", _name, e.Message);
 				throw;
 			}
 			catch (Exception e)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Critical, "CCommandSequence ['{0}'] - AddRedone - EXCEPTION while serializing. Message: {1}", _name, e.Message);
+				DebugLog.Traceln(Users.Commands, Levels.Critical, "CCommandSequence ['{0}'] - AddRedone - EXCEPTION while serializing. Message: {1}", _name, e.Message);
 				throw;
 			}
 	
@@ -1360,10 +1362,10 @@ namespace Braveren.TaltaNia
 			}
 			catch (Exception e)
 			{
-				DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Critical, "CCommandSequence ['{0}'] - AddRedone - EXCEPTION while updating UNDO list. Message: {1}", _name, e.Message);
+				DebugLog.Traceln(Users.Commands, Levels.Critical, "CCommandSequence ['{0}'] - AddRedone - EXCEPTION while updating UNDO list. Message: {1}", _name, e.Message);
 			}
 
-			DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - AddRedone - Logged for WIND", _name);
+			DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - AddRedone - Logged for WIND", _name);
 		}
 		
 		/// <summary>
@@ -1397,7 +1399,7 @@ namespace Braveren.TaltaNia
 			executerEvents.commandExecuted += (IWeakEventConsumer<CommandExecutedEventArgs>)this;
 			executerEvents.commandExecutionProgressed += (IWeakEventConsumer<CommandExecutionProgressedEventArgs>)this;
 
-			DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] created. Caller Thread Id: {1}, Executionn Thread Id: {2} ", name, _callerThreadId, _commandExecuter.executionThreadId);
+			DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] created. Caller Thread Id: {1}, Executionn Thread Id: {2} ", name, _callerThreadId, _commandExecuter.executionThreadId);
 		}
 
 		public CCommandSequence(CommandContext targetContext, string name, ICommandNotificationDispatcher dispatcher)
@@ -1492,7 +1494,7 @@ namespace Braveren.TaltaNia
 
         public IWindInfo QueryWindInfo(int level, string SequenceName, int relativeSteps)
         {
-            DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence ['{0}'] - QueryWindInfo({1})", _name, relativeSteps);
+            DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - QueryWindInfo({1})", _name, relativeSteps);
 
             // Negative steps look into the undo list; zero and positive steps look into the redo
             // list.
@@ -1591,14 +1593,14 @@ namespace Braveren.TaltaNia
 						CWindingRecord wrec = _commandUndoList[i];
 						if (wrec == null)
 						{
-							DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence. Failed to UNDO step #{0} out of requested {1}. Reason: out of range", done, count);
+							DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence. Failed to UNDO step #{0} out of requested {1}. Reason: out of range", done, count);
 							break;
 						}
 
 						// does this step belong inside a step at a lower level
 						if (wrec.Level < level)
 						{
-							DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence. Failed to UNDO step #{0} out of requested {1}. Reason: no commands at level {2}", done, count, level);
+							DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence. Failed to UNDO step #{0} out of requested {1}. Reason: no commands at level {2}", done, count, level);
 							break;
 						}
 						ICommandControl cmd = this.DeserializeCommand(wrec);
@@ -1628,7 +1630,7 @@ namespace Braveren.TaltaNia
 								wrec = _commandUndoList[i];
 								if (wrec == null)
 								{
-									DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Verbose, "CCommandSequence. Failed to UNDO step #{0} out of requested {1}. Reason: out of range", done, count);
+									DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence. Failed to UNDO step #{0} out of requested {1}. Reason: out of range", done, count);
 									break;
 								}
 
@@ -1745,12 +1747,12 @@ namespace Braveren.TaltaNia
 				}
 				catch (System.InvalidCastException e)
 				{
-					DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Critical, string.Format("CommandSequence {0} - Could not deserialize Command - MSG: {1}", _name, e.Message));
+					DebugLog.Traceln(Users.Commands, Levels.Critical, string.Format("CommandSequence {0} - Could not deserialize Command - MSG: {1}", _name, e.Message));
 					return null;
 				}
 				catch (System.Runtime.Serialization.SerializationException e)
 				{
-					DebugLog.Traceln(DebugUser.Users.Commands, DebugLevel.Levels.Critical, string.Format("CommandSequence {0} - Could not deserialize Command - MSG: {1}", _name, e.Message));
+					DebugLog.Traceln(Users.Commands, Levels.Critical, string.Format("CommandSequence {0} - Could not deserialize Command - MSG: {1}", _name, e.Message));
 					return null;
 				}
 

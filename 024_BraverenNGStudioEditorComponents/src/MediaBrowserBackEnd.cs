@@ -116,8 +116,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             }
             else if (e.Action == AssetDbChangedAction.RecordChanged ||
                      e.Action == AssetDbChangedAction.RecordChanged ||
-                     e.Action == AssetDbChangedAction.RecordChanged ||
-                     e.Action == AssetDbChangedAction.RecordChanged)
+                     e.Action == AssetDbChangedAction.Online ||
+                     e.Action == AssetDbChangedAction.Offline)
             {
                 if (e.RecordIds.Count > 0)
                 {

@@ -15,14 +15,6 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             Height = 10;
         }
 
-        /// <summary>
-        /// The width of the given number of stars, with their gaps.
-        /// </summary>
-        public double GetWidth(int starCount)
-        {
-            return starCount * Height * 1.1;
-        }
-
         public void Draw(DrawingContext dc, Point topLeft, int starCount, Brush fill, Pen outline)
         {
             for (int star = 0; star < starCount; star++)

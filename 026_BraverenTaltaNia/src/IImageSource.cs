@@ -24,6 +24,8 @@ namespace Braveren.TaltaNia
         WantMediaUri            =0x800,  // the media's URI is returned beside the thumbnail
         TimeOptional            =0x1000, // any frame of the clip may answer when the exact time has none
         ExplicitThumbnailSpecified =0x2000, // the user chose the clip's thumbnail himself
+        GetThumbnail            =0x4000, // a thumbnail of the source is wanted, not a full frame
+        Buffer1                 =0x8000, // the answer goes to the first of the caller's buffers
     }
     
     public interface IImageSource

@@ -22,13 +22,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
         {
             _optimalInterval = defaultOptimalInterval;
             _linkChaptersToMenuButtons = isMenuPartofSceneSelection;
-            FrameRate = frameRate;
         }
-
-        /// <summary>
-        /// Frames per second of the movie (0 when unknown).
-        /// </summary>
-        public double FrameRate { get; private set; }
 
         public bool IsOptimalPositions
         {

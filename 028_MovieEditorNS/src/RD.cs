@@ -1,18 +1,11 @@
 namespace MovieEditorNS
 {
 	/// <summary>
-	/// Numeric labels for the movie editor's monitoring output (ResDebug / GBMess); lower numbers
-	/// are more severe.
+	/// Numeric labels for the movie editor's monitoring output (ResDebug / GBMess).
 	/// </summary>
 	internal static class RD
 	{
 		public static uint User = 804;
-		//Monitoring and debugging
-		//Labels
-		public static uint CriticalError = 0;
-		public static uint Error = 1;
-		public static uint Warning = 2;
-		public static uint Info = 3;
 
 		public static uint MovieeditorPerformance = 8;
 		public static uint EditAction = 9;

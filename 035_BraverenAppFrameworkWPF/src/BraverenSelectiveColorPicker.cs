@@ -473,23 +473,16 @@ namespace Braveren.AppFramework.WPF
 
     /// <summary>
     /// Edits a list of selective-color hue ranges, kept in a ValuePropertyBinary: the ranges are
-    /// drawn as markers on a hue strip. With the Add tool a click adds a range at the clicked hue,
-    /// with Move the markers are dragged, with Remove a clicked marker is removed. Each change is
-    /// written back to Value.
+    /// drawn as markers on a hue strip. With the Move tool the markers are dragged, with Remove a
+    /// clicked marker is removed. Each change is written back to Value.
     /// </summary>
     public class BraverenSelectiveColorPicker : ItemsControl
     {
         public enum EditTool
         {
-            Add,
             Move,
             Remove
         }
-
-        /// <summary>
-        /// The tolerance, in degrees, of a range added with the Add tool.
-        /// </summary>
-        private const uint DefaultTolerance = 30;
 
         public static readonly DependencyProperty CurToolProperty =
             DependencyProperty.Register("CurTool", typeof(EditTool), typeof(BraverenSelectiveColorPicker),
@@ -524,17 +517,6 @@ namespace Braveren.AppFramework.WPF
             set { SetValue(ValueProperty, value); }
         }
 
-        public ObservableCollection<SelectiveColorItem> ColorItems
-        {
-            get { return _colorItems; }
-        }
-
-        public void AddColorItem(double hue)
-        {
-            _colorItems.Add(new SelectiveColorItem(Math.Max(0, Math.Min(360, hue)), DefaultTolerance));
-            StoreColorItems();
-        }
-
         public void RemoveColorItem(SelectiveColorItem item)
         {
             if (item != null && _colorItems.Remove(item))
@@ -549,11 +531,7 @@ namespace Braveren.AppFramework.WPF
         protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
         {
             base.OnMouseLeftButtonUp(e);
-            if (CurTool == EditTool.Add && ActualWidth > 0 && !(e.OriginalSource is BraverenSelectiveColorPickerItem))
-            {
-                AddColorItem(e.GetPosition(this).X / ActualWidth * 360);
-            }
-            else if (CurTool == EditTool.Move)
+            if (CurTool == EditTool.Move)
             {
                 StoreColorItems();
             }

@@ -15,7 +15,7 @@ namespace Braveren.AppFramework.WPF
     /// A TreeView that can drag and drop items and rearrange its own items through DragManager and
     /// DropManager, using passive item containers.
     /// </summary>
-    public class BraverenTreeView : System.Windows.Controls.TreeView
+    public partial class BraverenTreeView : System.Windows.Controls.TreeView
     {
         public static readonly DependencyProperty DropFeedBackStyleProperty =
             DependencyProperty.Register("DropFeedBackStyle", typeof(Style), typeof(BraverenTreeView),
@@ -254,6 +254,8 @@ namespace Braveren.AppFramework.WPF
                         DragFeedbackControl dragFeedback = new DragFeedbackControl(container);
                         e.DragFeedback = dragFeedback;
                         e.DragFeedbackPlacementTarget = container;
+                        if (DragItemOffsetY != 0)
+                            e.DragFeedbackOffset = new Point(0, DragItemOffsetY);
                     }
                     else if ((_AllowDragFlags & DragFlags.PresetFeedbackChild) != 0)
                     {
@@ -267,7 +269,7 @@ namespace Braveren.AppFramework.WPF
                                 e.DragFeedback = dragFeedback;
 
                                 Point pointMouse = e.MouseEventArgs.GetPosition(childUI);
-                                e.DragFeedbackOffset = new Point(pointMouse.X, pointMouse.Y);
+                                e.DragFeedbackOffset = new Point(pointMouse.X, pointMouse.Y + DragItemOffsetY);
                             }
                         }
                     }
@@ -346,6 +348,9 @@ namespace Braveren.AppFramework.WPF
                 e.IsSelfDrop = DragHandleSelfCanDrop(e);
             }
 
+            if (RefuseExternalDrop(e))
+                return;
+
             OnCanDrop(this, e);
         }
 
@@ -366,6 +371,9 @@ namespace Braveren.AppFramework.WPF
                 // position inside the target changes.
                 e.IsSelfDrop = DragHandleSelfCanDrop(e);
             }
+
+            if (RefuseExternalDrop(e))
+                return;
 
             OnCanDrop(this, e);
         }

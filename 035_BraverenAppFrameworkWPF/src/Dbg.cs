@@ -15,7 +15,6 @@ namespace Braveren.AppFramework.WPF
 
         public static class Level
         {
-            public const uint Warning = 1;
             public const uint Verbose = 3;
         }
 

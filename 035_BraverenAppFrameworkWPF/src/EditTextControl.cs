@@ -10,7 +10,7 @@ namespace Braveren.AppFramework.WPF
     /// The control's template MUST have one part named PART_TextBox type TextBox, if not, nothing will happen
     /// </summary>
     [TemplatePart(Name = "PART_TextBox", Type = typeof(TextBox))]
-    public class EditTextControl : ContentControl
+    public partial class EditTextControl : ContentControl
     {
         public static readonly RoutedEvent EditTextChangedEvent;
         public static readonly DependencyProperty EditTextChangedCommandProperty;
@@ -210,6 +210,8 @@ namespace Braveren.AppFramework.WPF
                 {
                     return;
                 }
+
+                OnEditEnded(m_TextBox.Text);
             }
 
             IsInEditMode = false;
@@ -259,6 +261,7 @@ namespace Braveren.AppFramework.WPF
                 // against it.
                 editTextControl.m_OriginalText = editTextControl.Text;
             }
+            editTextControl.ApplyWidthForEdit((bool)e.NewValue);
 
             // On leaving edit mode, focus held inside the template moves to the control itself.
             if (!editTextControl.IsInEditMode &&

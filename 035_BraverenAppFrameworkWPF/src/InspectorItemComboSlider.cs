@@ -263,6 +263,13 @@ namespace Braveren.AppFramework.WPF
     [System.Windows.Data.ValueConversion(typeof(object), typeof(bool))]
     public class ValuePropertyBoolConverter : System.Windows.Data.IValueConverter
     {
+        /// <summary>
+        /// The name of the mapped value property and the key of the values it maps; they describe
+        /// the converter's resource and take no part in the conversion.
+        /// </summary>
+        public string PropertyName { get; set; }
+        public string PropertyValues { get; set; }
+
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             return value != null && System.Convert.ToBoolean(value, System.Globalization.CultureInfo.InvariantCulture);

@@ -5,14 +5,11 @@ namespace Braveren.AppFramework.WPF
 {
     /// <summary>
     /// The state that kinetic scrolling and drag starting share on a scroll viewer: whether a
-    /// kinetic scroll runs, whether a drag has started, whether drags may start at all, and a
-    /// callback that may veto one.
+    /// scroll runs (ScrollViewerExtension's), whether a drag has started, whether drags may start
+    /// at all, and a callback that may veto one.
     /// </summary>
     public static class KineticBehaviour
     {
-        public static readonly DependencyProperty IsScrollingProperty =
-            DependencyProperty.RegisterAttached("IsScrolling", typeof(bool), typeof(KineticBehaviour), new FrameworkPropertyMetadata(false));
-
         public static readonly DependencyProperty IsDragStartedProperty =
             DependencyProperty.RegisterAttached("IsDragStarted", typeof(bool), typeof(KineticBehaviour), new FrameworkPropertyMetadata(false));
 
@@ -24,17 +21,7 @@ namespace Braveren.AppFramework.WPF
 
         public static bool GetIsScrolling(DependencyObject d)
         {
-            return d != null && (bool)d.GetValue(IsScrollingProperty);
-        }
-
-        public static void SetIsScrolling(DependencyObject d, bool value)
-        {
-            d.SetValue(IsScrollingProperty, value);
-        }
-
-        public static bool GetIsDragStarted(DependencyObject d)
-        {
-            return d != null && (bool)d.GetValue(IsDragStartedProperty);
+            return d != null && ScrollViewerExtension.GetIsScrolling(d);
         }
 
         public static void SetIsDragStarted(DependencyObject d, bool value)
@@ -50,19 +37,9 @@ namespace Braveren.AppFramework.WPF
             return d != null && (bool)d.GetValue(SupportDragAndDropProperty);
         }
 
-        public static void SetSupportDragAndDrop(DependencyObject d, bool value)
-        {
-            d.SetValue(SupportDragAndDropProperty, value);
-        }
-
         public static Func<bool> GetCanDragCallback(DependencyObject d)
         {
             return d != null ? (Func<bool>)d.GetValue(CanDragCallbackProperty) : null;
-        }
-
-        public static void SetCanDragCallback(DependencyObject d, Func<bool> value)
-        {
-            d.SetValue(CanDragCallbackProperty, value);
         }
     }
 }

@@ -180,16 +180,6 @@ namespace Braveren.AppFramework
             return true;
         }
 
-        public void Clear()
-        {
-            foreach (ValuePropertyBase property in _properties)
-            {
-                property.Parent = null;
-                property.ChangeEvent -= OnPropertyChange;
-            }
-            _properties.Clear();
-        }
-
         /// <summary>
         /// The property with the id in this bag, else the first one found in the bags below it
         /// (in the order they were added), else null.

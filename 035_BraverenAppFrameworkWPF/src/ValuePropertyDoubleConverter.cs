@@ -5,7 +5,7 @@ using System.Windows.Data;
 namespace Braveren.AppFramework.WPF
 {
     [ValueConversion(typeof(double), typeof(double))]
-    public class ValuePropertyDoubleConverter : IValueConverter
+    public partial class ValuePropertyDoubleConverter : IValueConverter
     {
         public object Param { get; set; }
 

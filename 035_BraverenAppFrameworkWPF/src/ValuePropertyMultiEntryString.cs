@@ -16,11 +16,8 @@ namespace Braveren.AppFramework
             string customizedControlType, int lines, ChangeEventHandler change)
         {
             ID = id;
-            Lines = lines;
             Init(name, hint, defaultValue ?? new List<string>(), visible, enabled, selected, customizedControlType, change);
         }
-
-        public int Lines { get; set; }
 
         public string NewEntryText { get; set; }
 

@@ -94,8 +94,8 @@ namespace Braveren.AppFramework
     }
 
     /// <summary>
-    /// A number within MinRange and MaxRange whose ends are shown with a caption each (e.g. "Off"
-    /// and "Aggressive").
+    /// A number within MinRange and MaxRange, given with a caption for each end (e.g. "Off" and
+    /// "Aggressive").
     /// </summary>
     [Serializable]
     public class ValuePropertyIntCaptionedRange : ValuePropertyInt
@@ -104,13 +104,7 @@ namespace Braveren.AppFramework
             int min, int max, int defaultValue, bool visible, bool enabled)
             : base(id, name, hint, min, max, defaultValue, visible, enabled, false)
         {
-            MinCaption = minCaption;
-            MaxCaption = maxCaption;
         }
-
-        public string MinCaption { get; set; }
-
-        public string MaxCaption { get; set; }
     }
 
     /// <summary>
@@ -179,8 +173,8 @@ namespace Braveren.AppFramework
     }
 
     /// <summary>
-    /// A text, edited in Lines lines of at most MaxLength characters (0: no limit); with
-    /// UpDateOnEveryKey the value follows each key stroke instead of the end of the edit.
+    /// A text; with UpDateOnEveryKey the value follows each key stroke instead of the end of the
+    /// edit.
     /// </summary>
     [Serializable]
     public class ValuePropertyString : ValueProperty<string>
@@ -226,9 +220,6 @@ namespace Braveren.AppFramework
             string customizedControlType, int lines, int minLength, int maxLength, ChangeEventHandler change)
         {
             ID = id;
-            Lines = lines;
-            MinLength = minLength;
-            MaxLength = maxLength;
             Init(name, hint, defaultValue, visible, enabled, selected, updateOnEveryKey, customizedControlType, change);
         }
 
@@ -240,12 +231,6 @@ namespace Braveren.AppFramework
         }
 
         public bool UpDateOnEveryKey { get; set; }
-
-        public int Lines { get; set; }
-
-        public int MinLength { get; set; }
-
-        public int MaxLength { get; set; }
 
         public override void TextToValue(string text)
         {
@@ -394,13 +379,6 @@ namespace Braveren.AppFramework
     [Serializable]
     public class ValuePropertyBinary : ValueProperty<byte[]>
     {
-        public ValuePropertyBinary(string id, string name, string hint, byte[] defaultValue, bool visible, bool enabled, bool selected,
-            string customizedControlType, ChangeEventHandler change)
-        {
-            ID = id;
-            Init(name, hint, defaultValue, visible, enabled, selected, customizedControlType, change);
-        }
-
         public override string ValueToText()
         {
             return Value == null ? string.Empty : Convert.ToBase64String(Value);

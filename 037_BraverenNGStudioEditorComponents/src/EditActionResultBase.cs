@@ -62,11 +62,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public EditActionErrorTypes? ErrorType { get; private set; }
         public EditActions Action { get; private set; }
 
-        protected virtual string MessageKey
-        {
-            get { return "MECNS.BasicTimelineControl.TrackLock"; }
-        }
-
         public override void ProcessError()
         {
             if (ErrorType == null)
@@ -81,7 +76,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (!string.IsNullOrEmpty(actionName))
                 caption = caption + " - " + actionName;
             errorHandler.ReportModalError(Application.Current != null ? Application.Current.MainWindow : null, "MovieEditor",
-                StringTranslator.GetString(MessageKey), caption);
+                StringTranslator.GetString("MECNS.BasicTimelineControl.TrackLock"), caption);
         }
     }
 

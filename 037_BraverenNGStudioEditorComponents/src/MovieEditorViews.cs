@@ -532,11 +532,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             return element != null && (bool)element.GetValue(IsElementIgnoredDueTabActivationProperty);
         }
-
-        public static void SetIsElementIgnoredDueTabActivation(UIElement element, bool value)
-        {
-            element.SetValue(IsElementIgnoredDueTabActivationProperty, value);
-        }
     }
 }
 

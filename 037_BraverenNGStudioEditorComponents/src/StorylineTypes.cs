@@ -117,13 +117,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             InsertStorylineIndex = insertIndex;
             Data = data;
             Replace = replace;
-            IsDrop = isDrop;
         }
 
         public uint InsertStorylineIndex { get; private set; }
         public IDataObject Data { get; private set; }
         public bool Replace { get; private set; }
-        public bool IsDrop { get; private set; }
     }
 
     /// <summary>

@@ -20,6 +20,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
     public class TrackHeaderModel : Model
     {
         private readonly ModelCommand _editTrackNameCommand;
+        private readonly ModelCommand _editCommand;
         private readonly ModelCommand _enterEditTrackNameModeCommand;
         private readonly ModelCommand _removeTrackCommand;
         private readonly ModelCommand _insertTrackAboveCommand;
@@ -370,6 +371,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public TrackHeaderModel(ITrackViewStructure track)
         {
             _editTrackNameCommand = new ModelCommand(ExecuteEditTrackName, null);
+            _editCommand = new ModelCommand(ExecuteEdit, null);
             _enterEditTrackNameModeCommand = new ModelCommand(ExecuteEnterEditTrackNameMode, null);
             _insertTrackAboveCommand = new ModelCommand(ExecuteInsertTrackAbove, null);
             _insertTrackBelowCommand = new ModelCommand(ExecuteInsertTrackBelow, null);
@@ -412,6 +414,22 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public ICommand EditTrackNameCommand
         {
             get { return _editTrackNameCommand; }
+        }
+
+        public ICommand EditCommand
+        {
+            get { return _editCommand; }
+        }
+
+        /// <summary>
+        /// Runs the command given as parameter with the current track name. The name edit box
+        /// runs it with EditTrackNameCommand after the edited text has reached TrackName.
+        /// </summary>
+        private void ExecuteEdit(object parameter)
+        {
+            ICommand command = parameter as ICommand;
+            if (command != null)
+                command.Execute(TrackName);
         }
 
         /// <summary>

@@ -118,7 +118,7 @@ namespace Braveren.NGStudio.ElromexTools
         public static ICollection<string> GetTopLevelFxGroups( DbEffectTypeFlags effectFlags, uint assetType )
         {
             List<uint> fxIdList         = _dbQuery.Query( "<AND><SELECT FIELD=\"DataType\" CONDITION=\"EQU\">" + assetType + "</SELECT><SELECT FIELD=\"FX.TypeFlags\" CONDITION=\"TST\">" + ( (int)effectFlags ).ToString( "x" ) + "</SELECT><SELECT FIELD=\"Status\" CONDITION=\"TNT\">" + ( DbRecordStatusFlags.Preview ).ToString( "x" ) + "</SELECT></AND>",
-                                            DbRecordSortKey.Name, DbRecordSortOrder.Ascending, DbRecordSortKey.InvalidKey, DbRecordSortOrder.Ascending, -1 );
+                                            DbRecordSortKey.DisplayName, DbRecordSortOrder.Ascending, DbRecordSortKey.Unsorted, DbRecordSortOrder.Ascending, -1 );
             HashSet<string> found       = new HashSet<string>();
 
             foreach ( uint fxId in fxIdList )
@@ -146,7 +146,7 @@ namespace Braveren.NGStudio.ElromexTools
         public static bool AssetTypeExistsInDB( uint assetType )
         {
             List<uint> fxIdList = _dbQuery.Query( "<SELECT FIELD=\"DataType\" CONDITION=\"EQU\">" + assetType + "</SELECT>",
-                                                    DbRecordSortKey.InvalidKey, DbRecordSortOrder.Ascending, DbRecordSortKey.InvalidKey, DbRecordSortOrder.Ascending, -1 );
+                                                    DbRecordSortKey.Unsorted, DbRecordSortOrder.Ascending, DbRecordSortKey.Unsorted, DbRecordSortOrder.Ascending, -1 );
             if ( fxIdList != null && fxIdList.Count > 0 )
                 return true;
 
@@ -189,8 +189,8 @@ namespace Braveren.NGStudio.ElromexTools
             Guid guidNeutral        = new Guid( "a9872a92-c2bb-40b9-a130-c8ff9c82ec46" );
             Guid guidColorSafe      = new Guid( "7d2d28a7-51d4-4821-bd4c-6f15feae901c" );
 
-            List<uint> transitions  = _dbQuery.Query( "<SELECT FIELD=\"FX.TypeFlags\" CONDITION=\"TST\">" + ( (int)DbEffectTypeFlags.Dissolve ).ToString( "x" ) + "</SELECT>",
-                                            DbRecordSortKey.Name, DbRecordSortOrder.Ascending, DbRecordSortKey.InvalidKey, DbRecordSortOrder.Ascending, -1 );
+            List<uint> transitions  = _dbQuery.Query( "<SELECT FIELD=\"FX.TypeFlags\" CONDITION=\"TST\">" + ( (int)DbEffectTypeFlags.UseAsTransition ).ToString( "x" ) + "</SELECT>",
+                                            DbRecordSortKey.DisplayName, DbRecordSortOrder.Ascending, DbRecordSortKey.Unsorted, DbRecordSortOrder.Ascending, -1 );
             List<uint> match        = new List<uint>();
 
             foreach( uint transitionId in transitions )
@@ -211,8 +211,8 @@ namespace Braveren.NGStudio.ElromexTools
         {
             // The rating value goes through the same CDATA wrapping as other text values.
             string sRating      = XmlEscape( "5" );
-            List<uint> match    = _dbQuery.Query( "<AND><SELECT FIELD=\"FX.TypeFlags\" CONDITION=\"TST\">" + ( (int)DbEffectTypeFlags.Dissolve ).ToString( "x" ) + "</SELECT><SELECT FIELD=\"Rating\" CONDITION=\"EQU\">" + sRating + "</SELECT></AND>",
-                                            DbRecordSortKey.Name, DbRecordSortOrder.Ascending, DbRecordSortKey.InvalidKey, DbRecordSortOrder.Ascending, -1 );
+            List<uint> match    = _dbQuery.Query( "<AND><SELECT FIELD=\"FX.TypeFlags\" CONDITION=\"TST\">" + ( (int)DbEffectTypeFlags.UseAsTransition ).ToString( "x" ) + "</SELECT><SELECT FIELD=\"Rating\" CONDITION=\"EQU\">" + sRating + "</SELECT></AND>",
+                                            DbRecordSortKey.DisplayName, DbRecordSortOrder.Ascending, DbRecordSortKey.Unsorted, DbRecordSortOrder.Ascending, -1 );
             return match;
         }
 

@@ -366,7 +366,7 @@ namespace Braveren.NGStudio.ElromexTools
             foreach (IEditorModelFactory em in _editors)
             {
                 ranking = em.GetRanking(objData, hint);
-                if (ranking != Braveren.NGStudio.Api.EditorModelRanking.Ignore)
+                if (ranking != Braveren.NGStudio.Api.EditorModelRanking.MisMatch)
                 {
                     matchingEditors.Add(new EditorRanking(em,ranking));
                 }

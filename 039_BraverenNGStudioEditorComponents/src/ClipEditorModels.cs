@@ -91,24 +91,6 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             return toTimeline ? position + SeekOffset : position - SeekOffset;
         }
 
-        public void SetNewStartTime(int sceneIndex, double startTime, bool commit)
-        {
-            if (NewStartTime != null)
-                NewStartTime(this, new SetNewStartTimeEventArgs(sceneIndex, startTime, commit));
-        }
-
-        public void SelectScene(int sceneIndex)
-        {
-            if (NewSelectedScene != null)
-                NewSelectedScene(this, new SetNewSelectedSceneEventArgs(sceneIndex));
-        }
-
-        public void Delete(uint[] sceneIndexes)
-        {
-            if (DeleteScenes != null)
-                DeleteScenes(this, new SetDeleteEventArgs(sceneIndexes));
-        }
-
         private void OnItemNewIsHidden(object sender, SetNewIsHiddenEventArgs e)
         {
             if (NewIsHidden != null)

@@ -8,8 +8,7 @@ namespace Braveren.TaltaNia.AudioMixerServices
 {
     public enum MixerType
     {
-        In,
-        Out
+        In
     }
 
     /// <summary>
@@ -34,7 +33,7 @@ namespace Braveren.TaltaNia.AudioMixerServices
     }
 
     /// <summary>
-    /// The mixer of the default recording (In) or playback (Out) device.
+    /// The mixer of the default recording (In) device.
     /// </summary>
     public class Mixer
     {
@@ -46,19 +45,19 @@ namespace Braveren.TaltaNia.AudioMixerServices
         }
 
         /// <summary>
-        /// The default device of the mixer's direction, or null when there is none.
+        /// The default recording device, or null when there is none.
         /// </summary>
         public MixerDetail DeviceDetail
         {
             get
             {
-                uint count = _type == MixerType.In ? waveInGetNumDevs() : waveOutGetNumDevs();
+                uint count = waveInGetNumDevs();
                 if (count == 0)
                     return null;
 
                 WAVECAPS caps = new WAVECAPS();
                 uint size = (uint)Marshal.SizeOf(typeof(WAVECAPS));
-                uint result = _type == MixerType.In ? waveInGetDevCaps(UIntPtr.Zero, ref caps, size) : waveOutGetDevCaps(UIntPtr.Zero, ref caps, size);
+                uint result = waveInGetDevCaps(UIntPtr.Zero, ref caps, size);
                 if (result != 0)
                     throw new MixerException(string.Format("Reading the caps of the default {0} device failed ({1})", _type, result));
                 return new MixerDetail(caps.szPname);
@@ -82,14 +81,8 @@ namespace Braveren.TaltaNia.AudioMixerServices
         [DllImport("winmm.dll")]
         private static extern uint waveInGetNumDevs();
 
-        [DllImport("winmm.dll")]
-        private static extern uint waveOutGetNumDevs();
-
         [DllImport("winmm.dll", CharSet = CharSet.Unicode, EntryPoint = "waveInGetDevCapsW")]
         private static extern uint waveInGetDevCaps(UIntPtr deviceId, ref WAVECAPS caps, uint size);
-
-        [DllImport("winmm.dll", CharSet = CharSet.Unicode, EntryPoint = "waveOutGetDevCapsW")]
-        private static extern uint waveOutGetDevCaps(UIntPtr deviceId, ref WAVECAPS caps, uint size);
     }
 
     public static class AudioControl

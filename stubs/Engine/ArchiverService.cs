@@ -1,8 +1,7 @@
 // Stand-in for the native media engine, which is outside this code: its archiver, which packs a
 // project document and its media into a bundle and restores one. The bundle format is the
-// engine's and this stand-in holds no documents (see DocumentManager): no document has missing
-// media, and archiving or restoring fails with an internal error description ("_..."), which the
-// archive/restore dialog shows as such.
+// engine's and not in this code: the stand-in lists no missing media, and archiving or restoring
+// fails with an internal error description ("_..."), which the archive/restore dialog shows as such.
 using System;
 using Braveren.TaltaNia;
 
@@ -29,7 +28,7 @@ namespace EngineStandIn
 
         public bool ArchiveProject(uint docId, string archivePath)
         {
-            _errorDescription = "_No document " + docId + " in the engine stand-in";
+            _errorDescription = "_The engine stand-in writes no project bundles";
             return false;
         }
 

@@ -11,6 +11,7 @@
 // what was saved, by record, and the record opens with it.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Braveren.AppFramework;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
@@ -39,24 +40,43 @@ namespace EngineStandIn
         public uint NewPlayableFXCollectionDocument(Guid dbFXCollection) { throw new NotSupportedException(); }
 
         /// <summary>
-        /// The stand-in reads no project files and keeps no documents: a record opens none.
+        /// The document of the record, as OpenDocument opens it; the manager does not keep it.
+        /// Null when the record opens none.
         /// </summary>
         public IDocument OpenReadOnlyDocument(Guid dbRecord)
         {
-            return null;
+            return ReadOnly(OpenDocument(dbRecord, false));
+        }
+
+        private IDocument ReadOnly(uint documentId)
+        {
+            IDocument document = GetDocument(documentId);
+            CloseDocument(documentId);
+            return document;
         }
 
         public IDocument OpenReadOnlyDocument(Guid superDbRecord, int[] subIdPath) { throw new NotSupportedException(); }
 
-        public IDocument OpenReadOnlyDocument(string filePath) { throw new NotSupportedException(); }
+        public IDocument OpenReadOnlyDocument(string filePath) { return ReadOnly(OpenDocument(filePath, false)); }
 
         public uint OpenDocument(Guid superDbRecord, int[] subIdPath) { throw new NotSupportedException(); }
 
         public uint CopyDocument(uint documentId) { throw new NotSupportedException(); }
 
-        public bool IsDocumentOpen(string file ) { throw new NotSupportedException(); }
+        /// <summary>
+        /// Whether a document of the file is open (a media document is of its media file).
+        /// </summary>
+        public bool IsDocumentOpen(string file ) { return OpenDocuments(file).Any(); }
 
-        public bool IsDocumentEdited(string file) { throw new NotSupportedException(); }
+        public bool IsDocumentEdited(string file) { return OpenDocuments(file).Any(d => d.Modified); }
+
+        private static List<IDocument> OpenDocuments(string file)
+        {
+            lock (Documents)
+            {
+                return Documents.Values.Where(d => string.Equals(d.FileName, file, StringComparison.OrdinalIgnoreCase)).ToList();
+            }
+        }
 
         public bool SaveNewVariationOfEmbeddedObject(uint documentId, ID objectID, out Guid dbSubRecord) { throw new NotSupportedException(); }
 

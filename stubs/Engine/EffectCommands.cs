@@ -75,15 +75,13 @@ namespace EngineStandIn
     }
 
     /// <summary>
-    /// What the source and clip edits share: undo puts the tracks and the sources' settings back.
-    /// The source of a library item's document (MediaDocument.cs) is edited alone: undo puts its
+    /// What the source and clip edits share: on a movie, undo puts the tracks and the sources'
+    /// settings back (SequenceEditCommandBase). The source of a library item's document (MediaDocument.cs) is edited alone: undo puts its
     /// state back.
     /// </summary>
     [Serializable]
     public abstract class SourceEditCommandBase : SequenceEditCommandBase
     {
-        private Dictionary<ObjectIdentifier, SourceSettings> _before;
-        private Dictionary<ObjectIdentifier, SourceSettings> _after;
         private MediaState _mediaBefore;
         private MediaState _mediaAfter;
 
@@ -116,13 +114,7 @@ namespace EngineStandIn
                 Success = true;
                 return;
             }
-            SequenceDocument document = Document;
-            // A preview's settings are taken back first, as base.Do takes back its tracks.
-            if (Sequence != null && Sequence.SimulationSettings != null)
-                SourceSettings.SetState(document, Sequence.SimulationSettings);
-            _before = SourceSettings.GetState(document);
             base.Do();
-            _after = SourceSettings.GetState(document);
         }
 
         public override void Undo()
@@ -132,7 +124,6 @@ namespace EngineStandIn
                 Media.SetState(_mediaBefore);
                 return;
             }
-            SourceSettings.SetState(Document, _before);
             base.Undo();
         }
 
@@ -143,7 +134,6 @@ namespace EngineStandIn
                 Media.SetState(_mediaAfter);
                 return;
             }
-            SourceSettings.SetState(Document, _after);
             base.Redo();
         }
 
@@ -164,12 +154,6 @@ namespace EngineStandIn
         protected StandInObject Source(StandInSequence sequence)
         {
             return SourceId == null ? null : sequence.Document.GetObject(SourceId) as StandInObject;
-        }
-
-        protected static StandInClip Clip(StandInSequence sequence, uint trackIndex, uint clipIndex)
-        {
-            return trackIndex < sequence.Tracks.Count && clipIndex < sequence.Tracks[(int)trackIndex].Clips.Count
-                ? sequence.Tracks[(int)trackIndex].Clips[(int)clipIndex] : null;
         }
 
         public static void Register()

@@ -229,11 +229,6 @@ namespace EngineStandIn
     {
         public override Type CommandType { get { return typeof(IPasteToStorylineCommand); } }
 
-        private static StandInTrack StoryTrack(StandInSequence sequence)
-        {
-            return sequence.Tracks[(int)sequence.GetStoryTrackIndex()];
-        }
-
         protected override bool CanEdit(StandInSequence sequence)
         {
             return CanPaste && sequence.Tracks.Count > 0 && !StoryTrack(sequence).Protected && (Clips != null || ClipAt(StoryTrack(sequence)) != null);

@@ -18,7 +18,7 @@ namespace EngineStandIn
 {
     /// <summary>
     /// What the sequence edits share: the sequence they edit, the edit mode, and undo by putting
-    /// the touched tracks back as they were.
+    /// the tracks, marks and sources' settings back as they were.
     /// </summary>
     [Serializable]
     public abstract partial class SequenceEditCommandBase : EngineCommand, ISequenceEditCommand
@@ -28,6 +28,8 @@ namespace EngineStandIn
         private List<SequenceTrackState> _after;
         private SequenceMarks _marksBefore;
         private SequenceMarks _marksAfter;
+        private Dictionary<ObjectIdentifier, SourceSettings> _settingsBefore;
+        private Dictionary<ObjectIdentifier, SourceSettings> _settingsAfter;
 
         protected SequenceEditMode EditMode { get; private set; }
 
@@ -92,12 +94,14 @@ namespace EngineStandIn
             }
             _before = sequence.GetState();
             _marksBefore = sequence.Marks.Copy();
+            _settingsBefore = SourceSettings.GetState(Document);
             sequence.SimulationBase = Simulate ? _before : null;
             sequence.SimulationMarks = Simulate ? _marksBefore : null;
-            sequence.SimulationSettings = Simulate ? SourceSettings.GetState(Document) : null;
+            sequence.SimulationSettings = Simulate ? _settingsBefore : null;
             ID[] changed = Edit(sequence).ToArray();
             _after = sequence.GetState();
             _marksAfter = sequence.Marks.Copy();
+            _settingsAfter = SourceSettings.GetState(Document);
             Success = true;
             Document.OnChanged(DocumentChangeType.Modified, changed);
         }
@@ -117,19 +121,20 @@ namespace EngineStandIn
 
         public override void Undo()
         {
-            Restore(_before, _marksBefore);
+            Restore(_before, _marksBefore, _settingsBefore);
         }
 
         public override void Redo()
         {
-            Restore(_after, _marksAfter);
+            Restore(_after, _marksAfter, _settingsAfter);
         }
 
-        private void Restore(List<SequenceTrackState> state, SequenceMarks marks)
+        private void Restore(List<SequenceTrackState> state, SequenceMarks marks, Dictionary<ObjectIdentifier, SourceSettings> settings)
         {
             StandInSequence sequence = Sequence;
             sequence.SetState(state);
             sequence.Marks = marks.Copy();
+            SourceSettings.SetState(Document, settings);
             Document.OnChanged(DocumentChangeType.UndoRedo, sequence.Tracks.Select(t => t.ObjectId).ToArray());
         }
 

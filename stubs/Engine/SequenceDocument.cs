@@ -149,9 +149,9 @@ namespace EngineStandIn
         public MTime ClipDuration { get { return Type == ObjectType.Still ? MTime.PInfinity : Duration; } }
         public MTime ClipOut { get { return MarkIn + Duration; } }
 
-        public IMediaObject GetMediaObject(SourceCategories category) { return null; }
-        public IMediaObject GetMediaObject(SourceCategories category, uint stream) { return null; }
-        public IMediaObject GetMediaObject(SourceCategories category, uint stream, uint index) { return null; }
+        public IMediaObject GetMediaObject(SourceCategories category) { return MediaInfo.MediaObject(MediaGuid, category); }
+        public IMediaObject GetMediaObject(SourceCategories category, uint stream) { throw new NotSupportedException(); }
+        public IMediaObject GetMediaObject(SourceCategories category, uint stream, uint index) { throw new NotSupportedException(); }
 
         public double Volume { get { return SourceSettings.Of(this).Volume; } }
         public Routings GetAllowedRoutings(SourceCategories categories) { return MediaInfo.Routing(Categories, categories); }

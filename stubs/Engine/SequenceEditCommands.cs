@@ -126,6 +126,11 @@ namespace EngineStandIn
             return clipIndex < clips.Count ? clips[(int)clipIndex] : null;
         }
 
+        protected static StandInTrack StoryTrack(StandInSequence sequence)
+        {
+            return sequence.Tracks[(int)sequence.GetStoryTrackIndex()];
+        }
+
         /// <summary>
         /// Gives the clip a fade in or out of the length, as far as the clip holds it beside its
         /// other fade.
@@ -1253,17 +1258,12 @@ namespace EngineStandIn
     }
 
     /// <summary>
-    /// What the storyline's edits share: the story track, whose clips are the storyline's items,
-    /// and the time of a grid index (an item's start, or the end of the last).
+    /// What the storyline's edits share: the time of a grid index on the story track, whose clips
+    /// are the storyline's items (an item's start, or the end of the last).
     /// </summary>
     [Serializable]
     public abstract class StorylineEditCommandBase : SequenceEditCommandBase
     {
-        protected static StandInTrack StoryTrack(StandInSequence sequence)
-        {
-            return sequence.Tracks[(int)sequence.GetStoryTrackIndex()];
-        }
-
         protected static MTime GridTime(StandInTrack track, uint gridIndex)
         {
             return gridIndex < track.Clips.Count ? track.Clips[(int)gridIndex].RecIn

@@ -65,7 +65,6 @@ namespace EngineStandIn
             SmartCollectionDocument document = Document;
             _before = document.TakeState();
             SmartState state = document.TakeState();
-            state.Lists = state.Lists.Select(l => new List<ClipState>(l)).ToList();
             Success = Edit(document, state);
             if (Success)
             {

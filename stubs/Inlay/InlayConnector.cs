@@ -1,9 +1,8 @@
 // Stand-in for the engine's native inlay connector, which is outside this code: the link through
 // which the engine's players hand their video frames to the inlays (the video windows) of the
-// program. It keeps what the inlays set per window handle; no player of the engine delivers
-// frames here, so no window ever has a current frame or buffer.
+// program. No player of the engine delivers frames here, so no window ever has a current frame
+// or buffer, and the inlays' window settings are kept by none.
 using System;
-using System.Collections.Generic;
 
 namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 {
@@ -55,67 +54,30 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         }
     }
 
+    /// <summary>
+    /// The window settings (DX9 copy, native display, display mode, master window) are for the
+    /// engine's players, which deliver no frames here: the connector takes them and keeps none.
+    /// </summary>
     public static class InlayConnector
     {
-        private class WindowState
-        {
-            public bool CopyToDX9;
-            public bool DisplayHWND;
-            public Braveren.TaltaNia.PlaybackDisplayMode DisplayMode;
-            public IntPtr Master;
-        }
-
-        private static readonly Dictionary<IntPtr, WindowState> _windows = new Dictionary<IntPtr, WindowState>();
-
-        private static WindowState Get(IntPtr hWnd)
-        {
-            lock (_windows)
-            {
-                WindowState state;
-                if (!_windows.TryGetValue(hWnd, out state))
-                {
-                    state = new WindowState();
-                    _windows[hWnd] = state;
-                }
-                return state;
-            }
-        }
-
-        /// <summary>
-        /// A window handle changed: its settings move to the new handle.
-        /// </summary>
         public static void UpdateHandles(IntPtr oldHWnd, IntPtr newHWnd)
         {
-            lock (_windows)
-            {
-                WindowState state;
-                if (_windows.TryGetValue(oldHWnd, out state))
-                {
-                    _windows.Remove(oldHWnd);
-                    if (newHWnd != IntPtr.Zero)
-                        _windows[newHWnd] = state;
-                }
-            }
         }
 
         public static void SetCopyToDX9(IntPtr hWnd, bool copyToDX9)
         {
-            Get(hWnd).CopyToDX9 = copyToDX9;
         }
 
         public static void SetDisplayHWND(IntPtr hWnd, bool displayHWND)
         {
-            Get(hWnd).DisplayHWND = displayHWND;
         }
 
         public static void SetDisplayMode(IntPtr hWnd, Braveren.TaltaNia.PlaybackDisplayMode mode)
         {
-            Get(hWnd).DisplayMode = mode;
         }
 
         public static void UpdateMasterObject(IntPtr hWnd, IntPtr masterHWnd)
         {
-            Get(hWnd).Master = masterHWnd;
         }
 
         /// <summary>

@@ -15,11 +15,10 @@ namespace Braveren.Pixie
         Release,
         Beta,
         WarnBeta,
-        Expired,
+        eBetaExpired,
         // The same states under the names PixieHandler reads
         eBetaNoneDate = Release,
-        eBetaWillExpired = WarnBeta,
-        eBetaExpired = Expired
+        eBetaWillExpired = WarnBeta
     }
 
     public class CPixie

@@ -19,7 +19,6 @@ namespace Braveren.SmartMessage
     public class CSmartMessageManager
     {
         private readonly List<CSmartMessage> _messages = new List<CSmartMessage>();
-        private readonly Dictionary<CSmartMessage, MessageDisposition> _dispositions = new Dictionary<CSmartMessage, MessageDisposition>();
         private bool _initialized;
 
         /// <summary>
@@ -72,17 +71,15 @@ namespace Braveren.SmartMessage
         }
 
         /// <summary>
-        /// The answer is kept for the server, which is told at the next check.
+        /// There is no server to tell the answer to.
         /// </summary>
         public void SetMessageDisposition(int index, MessageDisposition disposition)
         {
-            _dispositions[_messages[index]] = disposition;
         }
 
         public void Release()
         {
             _messages.Clear();
-            _dispositions.Clear();
             _initialized = false;
         }
     }

@@ -1,11 +1,10 @@
 // Stand-in for Microsoft.WpfPerformance.EventTrace, the Event Tracing for Windows (ETW) session
 // and consumer classes of the WPF performance tools that WpfProfiler uses. ETW is a service of
 // Windows, outside this code, and is not rebuilt: the trace controller here has no session to
-// start, so StartTrace and EnableTrace report ERROR_NOT_SUPPORTED, and the consumer's queues of
-// layout, render and dispatcher summaries stay empty. WpfProfiler then ends its trace the way it
+// start, so StartTrace and EnableTrace report ERROR_NOT_SUPPORTED, and the consumer has no
+// layout, render or dispatcher summaries. WpfProfiler then ends its trace the way it
 // does when a session cannot be started.
 using System;
-using System.Collections.Generic;
 using Braveren.AppFramework.WPF;
 
 namespace Microsoft.WpfPerformance.EventTrace
@@ -19,25 +18,18 @@ namespace Microsoft.WpfPerformance.EventTrace
 
     public enum EVENT_TRACE_FILE_MODE
     {
-        EVENT_TRACE_FILE_MODE_NONE = 0,
         EVENT_TRACE_REAL_TIME_MODE = 0x100
     }
 
     [Flags]
     public enum EVENT_TRACE_FLAG
     {
-        NONE = 0,
         THREAD = 0x2,
         SYSTEMCALL = 0x80
     }
 
     public enum TRACE_LEVEL
     {
-        NONE = 0,
-        CRITICAL = 1,
-        ERROR = 2,
-        WARNING = 3,
-        INFORMATION = 4,
         VERBOSE = 5
     }
 
@@ -57,8 +49,6 @@ namespace Microsoft.WpfPerformance.EventTrace
         public EVENT_TRACE_FLAG EnableFlags { get; set; }
         public TRACE_LEVEL EnableLevel { get; set; }
 
-        public bool IsRunning { get; private set; }
-
         public ErrorCode StartTrace()
         {
             return ErrorCode.ERROR_NOT_SUPPORTED;
@@ -66,12 +56,11 @@ namespace Microsoft.WpfPerformance.EventTrace
 
         public ErrorCode EnableTrace()
         {
-            return IsRunning ? ErrorCode.ERROR_SUCCESS : ErrorCode.ERROR_NOT_SUPPORTED;
+            return ErrorCode.ERROR_NOT_SUPPORTED;
         }
 
         public ErrorCode StopTrace()
         {
-            IsRunning = false;
             return ErrorCode.ERROR_SUCCESS;
         }
 
@@ -88,28 +77,19 @@ namespace Microsoft.WpfPerformance.EventTrace
     {
         public TraceConsumer(TraceController controller)
         {
-            Controller = controller;
         }
-
-        public TraceController Controller { get; private set; }
     }
 
     /// <summary>
-    /// Turns the WPF provider's events into layout, render and dispatcher summaries, queued in
-    /// the order they arrive.
+    /// Turns the WPF provider's events into layout, render and dispatcher summaries; without a
+    /// session none arrive.
     /// </summary>
     public class WpfEventConsumer
     {
         public static readonly Guid WClientRenderHandler = new Guid("7723d8b7-488b-4f80-b089-46a4c6aca1c4");
 
-        private readonly TraceConsumer _consumer;
-        private readonly Queue<LayoutPassSummary> _layoutSummaries = new Queue<LayoutPassSummary>();
-        private readonly Queue<RenderSummary> _renderSummaries = new Queue<RenderSummary>();
-        private readonly Queue<DispatcherSummary> _dispatcherSummaries = new Queue<DispatcherSummary>();
-
         public WpfEventConsumer(TraceConsumer consumer)
         {
-            _consumer = consumer;
         }
 
         /// <summary>
@@ -119,44 +99,10 @@ namespace Microsoft.WpfPerformance.EventTrace
         {
         }
 
-        public LayoutPassSummary GetLayoutSummary()
-        {
-            lock (_layoutSummaries)
-            {
-                return _layoutSummaries.Count > 0 ? _layoutSummaries.Dequeue() : null;
-            }
-        }
-
-        public RenderSummary PeekRenderSummary()
-        {
-            lock (_renderSummaries)
-            {
-                return _renderSummaries.Count > 0 ? _renderSummaries.Peek() : null;
-            }
-        }
-
-        public RenderSummary GetRenderSummary()
-        {
-            lock (_renderSummaries)
-            {
-                return _renderSummaries.Count > 0 ? _renderSummaries.Dequeue() : null;
-            }
-        }
-
-        public DispatcherSummary PeekDispatcherSummary()
-        {
-            lock (_dispatcherSummaries)
-            {
-                return _dispatcherSummaries.Count > 0 ? _dispatcherSummaries.Peek() : null;
-            }
-        }
-
-        public DispatcherSummary GetDispatcherSummary()
-        {
-            lock (_dispatcherSummaries)
-            {
-                return _dispatcherSummaries.Count > 0 ? _dispatcherSummaries.Dequeue() : null;
-            }
-        }
+        public LayoutPassSummary GetLayoutSummary() { return null; }
+        public RenderSummary PeekRenderSummary() { return null; }
+        public RenderSummary GetRenderSummary() { return null; }
+        public DispatcherSummary PeekDispatcherSummary() { return null; }
+        public DispatcherSummary GetDispatcherSummary() { return null; }
     }
 }

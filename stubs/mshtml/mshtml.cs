@@ -4,20 +4,16 @@
 // are the members the code calls, as plain managed types. A document of the real browser is not
 // one of them, so the code's casts to these interfaces fail and its fallbacks run.
 using System;
-using System.Collections.Generic;
 
 namespace mshtml
 {
     public interface IHTMLElement
     {
-        string id { get; }
         void click();
     }
 
     public interface IHTMLElementCollection
     {
-        int length { get; }
-
         /// <summary>
         /// The element with the given id (a string) or at the given position (a number); null
         /// when there is none.
@@ -27,7 +23,6 @@ namespace mshtml
 
     public interface IHTMLDocument2
     {
-        string url { get; }
         IHTMLElementCollection all { get; }
         bool execCommand(string cmdID, bool showUI, object value);
     }
@@ -44,17 +39,6 @@ namespace mshtml
     {
         private readonly ElementCollection _all = new ElementCollection();
 
-        public HTMLDocumentClass()
-        {
-        }
-
-        private HTMLDocumentClass(string url)
-        {
-            this.url = url;
-        }
-
-        public string url { get; private set; }
-
         public IHTMLElementCollection all
         {
             get { return _all; }
@@ -66,7 +50,7 @@ namespace mshtml
             {
                 throw new ArgumentException("A document needs a URL.", "bstrUrl");
             }
-            return new HTMLDocumentClass(bstrUrl);
+            return new HTMLDocumentClass();
         }
 
         /// <summary>
@@ -77,24 +61,14 @@ namespace mshtml
             return false;
         }
 
+        /// <summary>
+        /// The document's elements: there are none.
+        /// </summary>
         private class ElementCollection : IHTMLElementCollection
         {
-            private readonly List<IHTMLElement> _elements = new List<IHTMLElement>();
-
-            public int length
-            {
-                get { return _elements.Count; }
-            }
-
             public object item(object name, object index)
             {
-                if (name is int)
-                {
-                    int position = (int)name;
-                    return position >= 0 && position < _elements.Count ? _elements[position] : null;
-                }
-                string id = name as string;
-                return _elements.Find(element => element.id == id);
+                return null;
             }
         }
     }

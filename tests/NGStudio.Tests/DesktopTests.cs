@@ -49,7 +49,7 @@ namespace NGStudio.Tests
                 editor.objData = objData;
                 return editor;
             }
-            public EditorModelRanking GetRanking(object objData, string Hint) { return objData is string ? EditorModelRanking.GoodMatch : EditorModelRanking.Ignore; }
+            public EditorModelRanking GetRanking(object objData, string Hint) { return objData is string ? EditorModelRanking.GoodMatch : EditorModelRanking.MisMatch; }
             public bool CanOpenWhenAdded(object objData, string Hint) { return true; }
             public bool CanOpenFromContextMenu(object objData, string Hint) { return true; }
             public string EditorName { get { return "Editor"; } }

@@ -111,7 +111,7 @@ namespace NGStudio.Tests
             IEditorModelManager manager = new EditorModelManager();
             var partial = new Factory(EditorModelRanking.PartialMatch);
             var perfect = new Factory(EditorModelRanking.PerfectMatch);
-            var ignoring = new Factory(EditorModelRanking.Ignore);
+            var ignoring = new Factory(EditorModelRanking.MisMatch);
             manager.RegisterEditorModel(partial);
             manager.RegisterEditorModel(ignoring);
             manager.RegisterEditorModel(perfect);

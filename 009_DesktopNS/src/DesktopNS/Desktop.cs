@@ -107,14 +107,6 @@ namespace DesktopNS
 			get { return _closeAppCommand; }
 		}
 
-		/// <summary>
-		/// Opens a file chosen with the editors' open-file filters (Ctrl+O).
-		/// </summary>
-		public ICommand OpenCommand
-		{
-			get { return _openCommand; }
-		}
-
 		#endregion
 
 		#region IDesktop

@@ -65,11 +65,6 @@ namespace Braveren.NGStudio.EditorComponents.Export.BurnImage
             get { return _permille; }
         }
 
-        public bool IsBurning
-        {
-            get { return _isBurning; }
-        }
-
         public override void Initialize(MVCInfo info)
         {
             IExportModuleManager moduleManager = PublicInterface.Get<IExportModuleManager>();
@@ -146,7 +141,6 @@ namespace Braveren.NGStudio.EditorComponents.Export.BurnImage
                 _writer.ExportEnded -= OnWriterExportEnded;
             }
             _isBurning = burning;
-            OnPropertyChanged("IsBurning");
         }
     }
 }

@@ -51,9 +51,8 @@ namespace Braveren.NGStudio.EditorComponents.Export.ExportDVD
     public class ExportDVDModel : Model, IExportDVDModel
     {
         /// <summary>
-        /// Settings of the disc export: the disc's name and its size.
+        /// The disc export's setting of the disc's size.
         /// </summary>
-        public const int DiscNameParameterId = 301;
         public const int TargetSizeParameterId = 302;
 
         private readonly ObservableCollection<ExportParameterValue> _targetSizeTypes = new ObservableCollection<ExportParameterValue>();

@@ -4,11 +4,8 @@ namespace Braveren.NGStudio.EditorComponents.Export.FileUpload
 {
     public enum FileUploadModelState
     {
-        LoggingIn,
-        LoginFailed,
         Uploading,
         UploadCancelled,
-        UploadFinished,
     }
 
     /// <summary>

@@ -526,8 +526,6 @@ namespace Braveren.AppFramework.WPF.Shell
 
         public BrowseInfoFlag DetailsFlags { get; set; }
 
-        public string Title { get; set; }
-
         public string Path { get; private set; }
 
         /// <summary>
@@ -579,7 +577,6 @@ namespace Braveren.AppFramework.WPF.Shell
                 BROWSEINFO info = new BROWSEINFO();
                 info.hwndOwner = HwndOwner != IntPtr.Zero ? HwndOwner : owner != null ? new WindowInteropHelper(owner).Handle : IntPtr.Zero;
                 info.pszDisplayName = displayName;
-                info.lpszTitle = Title;
                 info.ulFlags = (uint)DetailsFlags;
                 info.lpfn = OnBrowseCallback;
 

@@ -11,7 +11,7 @@ namespace Braveren.AppFramework.WPF.Controls.AudioControls
     /// dragged and Position only changes through the property.
     /// </summary>
     [TemplatePart(Name = "PART_Thumb", Type = typeof(Thumb))]
-    public class MiniSurroundControl : Control
+    public partial class MiniSurroundControl : Control
     {
         private Thumb _thumb;
 
