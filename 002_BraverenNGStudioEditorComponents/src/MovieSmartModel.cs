@@ -4,7 +4,6 @@ using Braveren.TaltaNia;
 using Braveren.NGStudio.Api;
 using Braveren.TaltaNia.AssetDb;
 using Braveren.LocalizationTools;
-using Braveren.AppFramework.WPF;
 
 namespace Braveren.NGStudio.EditorComponents.Smart
 {

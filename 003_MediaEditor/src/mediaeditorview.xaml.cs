@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using Braveren.NGStudio.Api;
 using Braveren.AppFramework;
 using Braveren.AppFramework.WPF;
-using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.EditorComponents;
 using Braveren.NGStudio.EditorComponents.Util;
 using Braveren.NGStudio.ElromexTools;

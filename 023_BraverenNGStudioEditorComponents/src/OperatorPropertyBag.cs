@@ -56,14 +56,6 @@ namespace Braveren.NGStudio.EditorComponents.Util
             pos = MTime.Zero;
         }
         #endregion
-
-        // The application's resources, read as an IDictionary so that the methods reading them
-        // load WPF only when they run.
-        private static IDictionary AppResources
-        {
-            get { return Application.Current.Resources; }
-        }
-
         public IConditionEnvironment Environment
         {
             get { return _environment; }
@@ -634,16 +626,16 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
             if (_iEED.CustomEditor != CustomEditorType.None)
             {
                 string CustomLabel = "Plug-In";
-                if (AppResources.Contains("LabelCustomUI"))
-                    CustomLabel = AppResources["LabelCustomUI"] as string;
+                if (Application.Current.Resources.Contains("LabelCustomUI"))
+                    CustomLabel = Application.Current.Resources["LabelCustomUI"] as string;
 
                 string CustomCaption = "Open...";
-                if (AppResources.Contains("CaptionCustomUI"))
-                    CustomCaption = AppResources["CaptionCustomUI"] as string;
+                if (Application.Current.Resources.Contains("CaptionCustomUI"))
+                    CustomCaption = Application.Current.Resources["CaptionCustomUI"] as string;
 
                 string CustomHint = "Open custom UI";
-                if (AppResources.Contains("ToolTipCustomUI"))
-                    CustomHint = AppResources["ToolTipCustomUI"] as string;
+                if (Application.Current.Resources.Contains("ToolTipCustomUI"))
+                    CustomHint = Application.Current.Resources["ToolTipCustomUI"] as string;
 
                 _customEditProp = new ValuePropertyTrigger(CustomLabel, CustomHint, CustomCaption, true, true, false, null, null);
                 _customEditProp.NameVisible = false;
@@ -653,12 +645,12 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
             if (_iEED.IsAutomaticActive)
             {
                 string AutomaticCaption = "Automatic";
-                if (AppResources.Contains("CaptionAutomaticUI"))
-                    AutomaticCaption = AppResources["CaptionAutomaticUI"] as string;
+                if (Application.Current.Resources.Contains("CaptionAutomaticUI"))
+                    AutomaticCaption = Application.Current.Resources["CaptionAutomaticUI"] as string;
 
                 string AutomaticHint = "Automatic";
-                if (AppResources.Contains("ToolTipAutomaticUI"))
-                    AutomaticHint = AppResources["ToolTipAutomaticUI"] as string;
+                if (Application.Current.Resources.Contains("ToolTipAutomaticUI"))
+                    AutomaticHint = Application.Current.Resources["ToolTipAutomaticUI"] as string;
 
                 _customAutomaticProp = new ValuePropertyTrigger("Automatic", AutomaticHint, AutomaticCaption, true, true, false, null, null);
                 _customAutomaticProp.NameVisible = false;
@@ -668,16 +660,16 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
             if (_iEED.IsStabilizeActive)
             {
                 string StabilizeCaption = "Render";
-                if (AppResources.Contains("CaptionRender"))
-                    StabilizeCaption = AppResources["CaptionRender"] as string;
+                if (Application.Current.Resources.Contains("CaptionRender"))
+                    StabilizeCaption = Application.Current.Resources["CaptionRender"] as string;
 
                 string StabilizeHint = "Renders media with set parameters and starts playback";
-                if (AppResources.Contains("ToolTipRender"))
-                    StabilizeHint = AppResources["ToolTipRender"] as string;
+                if (Application.Current.Resources.Contains("ToolTipRender"))
+                    StabilizeHint = Application.Current.Resources["ToolTipRender"] as string;
 
                 string StabilizeLabel = "Action";
-                if (AppResources.Contains("CaptionAction"))
-                    StabilizeLabel = AppResources["CaptionAction"] as string;
+                if (Application.Current.Resources.Contains("CaptionAction"))
+                    StabilizeLabel = Application.Current.Resources["CaptionAction"] as string;
 
                 _customStabilizeProp = new ValuePropertyTrigger(StabilizeLabel, StabilizeHint, StabilizeCaption, true, true, false, null, null);
                 _customStabilizeProp.NameVisible = false;

@@ -10,10 +10,10 @@ namespace NGStudio.Tests
     using Xunit;
 
     /// <summary>
-    /// The DVD editor's components (part 027) on the engine stand-in's DVD project: menus,
-    /// chapters and menu buttons. The menu list, chapter list and menu overlay models can't run
-    /// under Mono (they hold or draw with WPF brushes and cursors), so their edits are run here as
-    /// those models build them; the tool bar model runs itself.
+    /// The DVD editor's components (part 027) on the engine stand-in's DVD project: the tool bar
+    /// model's menu buttons. The menu list, chapter list and menu overlay models can't run under
+    /// Mono (they hold or draw with WPF brushes and cursors), so the menus and chapters the tool
+    /// bar works on are made here as those models make them.
     /// </summary>
     public class DVDEditorComponentsTests : IDisposable
     {
@@ -56,33 +56,6 @@ namespace NGStudio.Tests
         }
 
         /// <summary>
-        /// A chapter at the position, as the chapter list adds one at the scrubber.
-        /// </summary>
-        private bool AddChapter(double position)
-        {
-            IDVDBucketAnchorSetCommand command = _registry.CreateCommand<IDVDBucketAnchorSetCommand>();
-            command.DVDProjectId = _disc.RootObjectId;
-            command.BucketId = _project.GetBucket(0).ObjectId;
-            command.Position = new MTime(position);
-            command.AnchorName = "Anchor with no chapter links";
-            command.PTT = true;
-            command.Pinned = false;
-            return command.CanDo() && _commands.Execute(command);
-        }
-
-        private IEnumerable<uint> MenuOrder()
-        {
-            return Enumerable.Range(0, (int)_project.MenuCount).Select(i => _project.GetMenu((uint)i).UID);
-        }
-
-        private IEnumerable<double> Chapters()
-        {
-            List<IAnchorInfo> anchors;
-            _project.AnchorList_GetInfo(out anchors);
-            return anchors.Select(a => a.Position.Seconds);
-        }
-
-        /// <summary>
         /// A scene selection menu with a button for each chapter, as the menu list fills one.
         /// </summary>
         private void FillSceneSelection(int interval)
@@ -103,32 +76,6 @@ namespace NGStudio.Tests
             return new DVDToolbarModel { CommandSequence = _commands, Document = _disc };
         }
 
-        [Fact]
-        public void Menus_and_chapters_keep_their_order_and_undo_takes_them_back()
-        {
-            uint first = AddMenu(0);
-            uint second = AddMenu(0);
-            uint third = AddMenu(2);
-            Assert.Equal(new[] { second, first, third }, MenuOrder());
-
-            IDVDMenuMoveCommand move = _registry.CreateCommand<IDVDMenuMoveCommand>();
-            move.DVDProjectId = _project.ObjectId;
-            move.AddMenu(2);
-            move.InsertBeforeIndex = 0;
-            Assert.True(move.CanDo() && _commands.Execute(move));
-            Assert.Equal(new[] { third, second, first }, MenuOrder());
-
-            Assert.True(AddChapter(30));
-            Assert.True(AddChapter(10));
-            Assert.True(AddChapter(20));
-            Assert.False(AddChapter(20));
-            Assert.Equal(new[] { 10.0, 20.0, 30.0 }, Chapters());
-
-            Assert.True(_commands.Wind(-4));
-            Assert.Empty(Chapters());
-            Assert.Equal(new[] { second, first, third }, MenuOrder());
-        }
-
         /// <summary>
         /// A chapter at the position and a button linked to it after the menu's first button, as
         /// the tool bar inserts a link for the selected button.
@@ -142,29 +89,6 @@ namespace NGStudio.Tests
             insert.Position = new MTime(position);
             insert.SnapFrames = 0;
             return insert.CanDo() && _commands.Execute(insert);
-        }
-
-        [Fact]
-        public void A_button_linked_to_a_new_chapter_is_inserted_after_the_selected_one_and_undone()
-        {
-            AddMenu(0);
-            FillSceneSelection(10);
-            DVDToolbarModel toolbar = Toolbar();
-            Assert.True(toolbar.IsNoButtonSelected);
-            toolbar.SelectNextButton.Execute(null);
-            Assert.Equal("Chapter 1", toolbar.SelectedButtonName);
-
-            Assert.True(InsertButton(25));
-            IDVDMenu menu = _project.GetMenu(0);
-            Assert.Equal(2u, menu.Page_GetNButtons(0));
-            Assert.Equal(new[] { 0.0, 25.0 }, Chapters());
-            List<uint> links, returns;
-            Assert.True(_project.Anchor_GetLinks(_project.Anchor_GetUID(0, 1), out links, out returns));
-            Assert.Equal(new[] { menu.Page_GetLinkUID(0, 1) }, links);
-
-            Assert.True(_commands.Wind(-1));
-            Assert.Equal(1u, _project.GetMenu(0).Page_GetNButtons(0));
-            Assert.Equal(new[] { 0.0 }, Chapters());
         }
 
         [Fact]

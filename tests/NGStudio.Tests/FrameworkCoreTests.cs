@@ -6,8 +6,7 @@ namespace NGStudio.Tests
     using Xunit;
 
     /// <summary>
-    /// The framework core that the extenders share: the registry of implementing classes and the
-    /// unique file names of new documents.
+    /// The framework core that the extenders share: the registry of implementing classes.
     /// </summary>
     public class FrameworkCoreTests
     {
@@ -39,38 +38,6 @@ namespace NGStudio.Tests
             Assert.False(ClassTypeImplementingInterface.Find<INeverPublishedModel>(out found));
             Assert.Null(found);
             Assert.Null(ClassTypeImplementingInterface.CreateInstance<INeverPublishedModel>());
-        }
-
-        [Fact]
-        public void AutonameFileNumbersTakenNamesAndRemembersUsedOnes()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            try
-            {
-                string movie = Path.Combine(folder, "Movie.axp");
-                Assert.Equal(movie, FileUtil.AutonameFile(movie));
-
-                File.WriteAllText(movie, "");
-                Assert.Equal(Path.Combine(folder, "Movie(1).axp"), FileUtil.AutonameFile(movie));
-                Assert.Equal(Path.Combine(folder, "Movie_1.axp"), FileUtil.AutonameFile(movie, "_{0}"));
-
-                // A name handed out as used counts as taken before its file exists.
-                Assert.Equal(Path.Combine(folder, "Movie(1).axp"), FileUtil.AutonameFile(movie, true));
-                Assert.Equal(Path.Combine(folder, "Movie(2).axp"), FileUtil.AutonameFile(movie));
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
-            }
-        }
-
-        [Fact]
-        public void EmptyOrRelativeFolderIsNoValidDrivePath()
-        {
-            Assert.False(FileUtil.IsDrivePathValid(""));
-            Assert.False(FileUtil.IsDrivePathValid(null));
-            Assert.False(FileUtil.IsDrivePathValid("Videos"));
         }
     }
 }

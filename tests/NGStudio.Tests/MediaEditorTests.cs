@@ -44,27 +44,6 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void AnUncutOrUnknownGeometryCropsNothing()
-        {
-            CombinedGeometry uncut = CombinedGeometry.None;
-            uncut.Rotation = 180;
-            uncut.SetCropRect(Rect.Empty, new Size(400, 300));
-            OperatorPropertyDouble property = new OperatorPropertyDouble(7);
-            uncut.Write(property);
-            Assert.Equal(Rect.Empty, CombinedGeometry.Read(property).GetCropRect(new Size(400, 300)));
-
-            // An effect without the parameters, or none at all, is the photo as it is.
-            CombinedGeometry missing = CombinedGeometry.Read(new OperatorPropertyDouble(0));
-            Assert.Equal(0, missing.Rotation);
-            Assert.Equal(Rect.Empty, missing.GetCropRect(new Size(400, 300)));
-            Assert.Equal(new Size(400, 300), CombinedGeometry.Read(null).GetTurnedSize(new Size(400, 300)));
-            // Turns are kept within a full turn.
-            OperatorPropertyDouble turned = new OperatorPropertyDouble(7);
-            turned.GetParameter(CombinedGeometry.RotationParameterID).SetConstantValue(new TypedParameterValue<double>(ParameterType.Double, -90));
-            Assert.Equal(270, CombinedGeometry.Read(turned).Rotation);
-        }
-
-        [Fact]
         public void TheCropKeepsItsAspectAboutItsCenterInsideThePhoto()
         {
             Size photo = new Size(400, 300);

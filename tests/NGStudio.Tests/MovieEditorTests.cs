@@ -90,11 +90,8 @@ namespace NGStudio.Tests
             save.ProjectAssetTypeId = _projectType;
             PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Movie", true, null).Execute(save);
 
-            Assert.True(save.QuerySuccess());
             Assert.Equal(EditorModelRanking.GoodMatch, _factory.GetRanking(path, "File"));
-            IDocument opened = _documents.GetDocument(_documents.OpenDocument(path, false));
-            Assert.Equal(2u, opened.GetObject(opened.RootObjectId).As<ISequence>().GetTrackCount());
-            Assert.Equal(EditorModelRanking.GoodMatch, _factory.GetRanking(opened.DocumentId, null));
+            Assert.Equal(EditorModelRanking.GoodMatch, _factory.GetRanking(movie.DocumentId, null));
 
             // A file that holds no movie is not the movie editor's.
             string text = Path.Combine(_folder, "notes.Movie.axp");

@@ -22,7 +22,6 @@ namespace Braveren.AppFramework.WPF.Shell
         public enum CSIDL
         {
             DESKTOP = 0x0000,
-            PROGRAMS = 0x0002,
             PERSONAL = 0x0005,
             MYMUSIC = 0x000d,
             MYVIDEO = 0x000e,
@@ -37,8 +36,7 @@ namespace Braveren.AppFramework.WPF.Shell
         public enum SHCONTF
         {
             FOLDERS = 0x0020,
-            NONFOLDERS = 0x0040,
-            INCLUDEHIDDEN = 0x0080
+            NONFOLDERS = 0x0040
         }
 
         [Flags]
@@ -46,9 +44,6 @@ namespace Braveren.AppFramework.WPF.Shell
         {
             STORAGE = 0x00000008,
             LINK = 0x00010000,
-            STREAM = 0x00400000,
-            STORAGEANCESTOR = 0x00800000,
-            FILESYSANCESTOR = 0x10000000,
             FOLDER = 0x20000000,
             FILESYSTEM = 0x40000000,
             HASSUBFOLDER = 0x80000000
@@ -58,8 +53,6 @@ namespace Braveren.AppFramework.WPF.Shell
         public enum SHGNO
         {
             NORMAL = 0x0000,
-            INFOLDER = 0x0001,
-            FORADDRESSBAR = 0x4000,
             FORPARSING = 0x8000
         }
 
@@ -228,8 +221,6 @@ namespace Braveren.AppFramework.WPF.Shell
         {
             InterruptLevel = 0x0001,
             ShellLevel = 0x0002,
-            RecursiveInterrupt = 0x1000,
-            NewDelivery = 0x8000,
         }
 
         [Flags]
@@ -503,11 +494,8 @@ namespace Braveren.AppFramework.WPF.Shell
         public enum BrowseInfoFlag : uint
         {
             BIF_RETURNONLYFSDIRS = 0x0001,
-            BIF_DONTGOBELOWDOMAIN = 0x0002,
-            BIF_EDITBOX = 0x0010,
             BIF_VALIDATE = 0x0020,
-            BIF_NEWDIALOGSTYLE = 0x0040,
-            BIF_NONEWFOLDERBUTTON = 0x0200
+            BIF_NEWDIALOGSTYLE = 0x0040
         }
 
         public class InitializedEventArgs : EventArgs
