@@ -3,7 +3,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Windows.Media.Animation;
+using System.Windows.Media.Imaging;
+using System.Windows.Shapes;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 
@@ -185,10 +188,81 @@ namespace MediaEditor
     }
 
     /// <summary>
-    /// The place of the RGB panel (levels of the colour channels) over the editor.
+    /// The RGB panel over the editor: the levels of the colour channels of the sub-editor's
+    /// preview frame (PreviewFrame of its data context), one curve each for red, green and blue,
+    /// of how many pixels have each value from 0 to 255.
     /// </summary>
     public class MediaEditorRGBPanel : UserControl
     {
+        public static readonly DependencyProperty FrameProperty = DependencyProperty.Register("Frame", typeof(BitmapSource), typeof(MediaEditorRGBPanel),
+            new PropertyMetadata(null, (d, e) => ((MediaEditorRGBPanel)d).UpdateLevels()));
+
+        private readonly Polyline[] _curves =
+        {
+            new Polyline { Stroke = Brushes.Red },
+            new Polyline { Stroke = Brushes.Lime },
+            new Polyline { Stroke = Brushes.Blue },
+        };
+
+        public MediaEditorRGBPanel()
+        {
+            Width = 256;
+            Height = 100;
+            HorizontalAlignment = HorizontalAlignment.Left;
+            VerticalAlignment = VerticalAlignment.Top;
+            Grid grid = new Grid { Background = new SolidColorBrush(Color.FromArgb(0x80, 0, 0, 0)) };
+            foreach (Polyline curve in _curves)
+                grid.Children.Add(curve);
+            Content = grid;
+            SetBinding(FrameProperty, new Binding("PreviewFrame"));
+        }
+
+        public BitmapSource Frame
+        {
+            get { return (BitmapSource)GetValue(FrameProperty); }
+            set { SetValue(FrameProperty, value); }
+        }
+
+        /// <summary>
+        /// Counts the channel values of the frame, made at most 256 pixels wide; a curve runs from
+        /// value 0 to 255, one pixel each, and reaches the top of the panel at the most frequent
+        /// value of any channel.
+        /// </summary>
+        private void UpdateLevels()
+        {
+            BitmapSource frame = Frame;
+            if (frame == null || frame.PixelWidth == 0 || frame.PixelHeight == 0)
+            {
+                foreach (Polyline curve in _curves)
+                    curve.Points = new PointCollection();
+                return;
+            }
+
+            double scale = Math.Min(1.0, 256.0 / frame.PixelWidth);
+            BitmapSource pixelsSource = new FormatConvertedBitmap(new TransformedBitmap(frame, new ScaleTransform(scale, scale)), PixelFormats.Bgra32, null, 0);
+            int stride = pixelsSource.PixelWidth * 4;
+            byte[] pixels = new byte[stride * pixelsSource.PixelHeight];
+            pixelsSource.CopyPixels(pixels, stride, 0);
+
+            int[,] levels = new int[3, 256];
+            for (int i = 0; i < pixels.Length; i += 4)
+            {
+                levels[0, pixels[i + 2]]++;
+                levels[1, pixels[i + 1]]++;
+                levels[2, pixels[i]]++;
+            }
+            int max = 1;
+            foreach (int count in levels)
+                max = Math.Max(max, count);
+
+            for (int channel = 0; channel < 3; channel++)
+            {
+                PointCollection points = new PointCollection();
+                for (int value = 0; value < 256; value++)
+                    points.Add(new Point(value, Height * (1.0 - (double)levels[channel, value] / max)));
+                _curves[channel].Points = points;
+            }
+        }
     }
 
     /// <summary>

@@ -42,6 +42,8 @@ namespace MovieEditorNS
         private IView _storylineView;
         private IStorylineConnectorView _storylineConnectorView;
         private IView _surroundPanelView;
+        private IView _voiceOverView;
+        private bool _isVoiceOverOpen;
         private GridLayoutProfile _currLayoutProfile;
         private Dictionary<bool, GridLayoutProfile> _gridLayoutProfiles;
         protected List<TabItemDataView> _tabsList;
@@ -230,6 +232,29 @@ namespace MovieEditorNS
             }
         }
 
+        /// <summary>
+        /// The voice-over panel; the control shows it above the timeline while IsVoiceOverOpen.
+        /// </summary>
+        public IView VoiceOverView
+        {
+            get { return _voiceOverView; }
+            set
+            {
+                _voiceOverView = value;
+                OnPropertyChanged("VoiceOverView");
+            }
+        }
+
+        public bool IsVoiceOverOpen
+        {
+            get { return _isVoiceOverOpen; }
+            set
+            {
+                _isVoiceOverOpen = value;
+                OnPropertyChanged("IsVoiceOverOpen");
+            }
+        }
+
         public IView SurroundPanelView
         {
             get { return _surroundPanelView; }
@@ -277,6 +302,8 @@ namespace MovieEditorNS
                 newView = ModelViewManager.GetView(nestedModel, MvViewHint);
                 if (newView != null)
                     AddNestedView(newView);
+                if (nestedModel is IVoiceOverModel)
+                    VoiceOverView = newView;
             }
 
             using (new GBMess(RD.User, RD.MovieeditorPerformance, "MovieEditorView.Initialize.Player"))

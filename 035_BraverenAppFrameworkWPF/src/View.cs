@@ -8,12 +8,14 @@ namespace Braveren.AppFramework.WPF
 {
     /// <summary>
     /// Base of the views. A view shows one model through its UIElement; its nested views mirror
-    /// the model's nested models. Initialize creates the child views and initializes them, and
-    /// Shutdown takes them down again.
+    /// the model's nested models. The child views are created once, when Initialize or a FindView
+    /// first needs them (a view may read them while it initializes itself); Initialize then
+    /// initializes every nested view, and Shutdown takes them down again.
     /// </summary>
     public abstract class View : IView
     {
         private readonly List<IView> _nestedViews = new List<IView>();
+        private bool _childViewsCreated;
         private IModel _model;
         private MvViewHint _mvViewHint;
         private IView _parentView;
@@ -101,12 +103,13 @@ namespace Braveren.AppFramework.WPF
         }
 
         /// <summary>
-        /// Creates the child views and then initializes every nested view.
+        /// Creates the child views, unless a FindView did already, and then initializes every
+        /// nested view.
         /// </summary>
         public virtual void Initialize(MVCInfo info)
         {
             MVCInfo = info;
-            CreateChildViews();
+            EnsureChildViews();
 
             foreach (IView view in new List<IView>(_nestedViews))
             {
@@ -181,6 +184,15 @@ namespace Braveren.AppFramework.WPF
                 {
                     AddNestedView(view);
                 }
+            }
+        }
+
+        private void EnsureChildViews()
+        {
+            if (!_childViewsCreated)
+            {
+                _childViewsCreated = true;
+                CreateChildViews();
             }
         }
 
@@ -269,6 +281,7 @@ namespace Braveren.AppFramework.WPF
         /// </summary>
         public IView FindView(string toSearchFor, bool bRecurse, IModel model, int index)
         {
+            EnsureChildViews();
             foreach (IView view in FindViews(this, toSearchFor, bRecurse))
             {
                 if ((model == null || view.Model == model) && index-- == 0)

@@ -76,6 +76,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // Factories are offered to the model-view manager, which picks one through each
             // factory's GetRanking for a given model and hint.
             ModelViewManager.RegisterView(new Braveren.NGStudio.EditorComponents.MovieEditorComponents.GenericPreviewFactory());
+            ModelViewManager.RegisterView(new PreviewMediaPlayerViewFactory());
 
             ModelViewManager.RegisterView(new Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineViewFactory());
             ModelViewManager.RegisterView(new Braveren.NGStudio.EditorComponents.MovieEditorComponents.TrackHeaderViewFactory());

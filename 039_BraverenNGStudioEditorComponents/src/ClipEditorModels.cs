@@ -96,6 +96,33 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             if (NewIsHidden != null)
                 NewIsHidden(this, e);
         }
+
+        /// <summary>
+        /// The user moves the start of a scene; while the boundary is dragged bCommit is false.
+        /// </summary>
+        public void SetNewStartTime(int iSceneIdx, double dNewStartTime, bool bCommit)
+        {
+            if (NewStartTime != null)
+                NewStartTime(this, new SetNewStartTimeEventArgs(iSceneIdx, dNewStartTime, bCommit));
+        }
+
+        /// <summary>
+        /// The user picks a scene; the owner decides whether it becomes the selected one.
+        /// </summary>
+        public void SetNewSelectedScene(int iSceneIdx)
+        {
+            if (NewSelectedScene != null)
+                NewSelectedScene(this, new SetNewSelectedSceneEventArgs(iSceneIdx));
+        }
+
+        /// <summary>
+        /// The user deletes the scenes with these indexes.
+        /// </summary>
+        public void SetDelete(uint[] sceneIndexes)
+        {
+            if (DeleteScenes != null)
+                DeleteScenes(this, new SetDeleteEventArgs(sceneIndexes));
+        }
     }
 
     /// <summary>
@@ -133,6 +160,23 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         public event EventHandler QueryAuto;
         public event EventHandler QueryActivateTool;
         public event EventHandler<EffectPresetApplyingEventArgs> EffectPresetApplying;
+
+        /// <summary>
+        /// The user's requests in the bag (a custom editor, automatic settings, a tool) are raised
+        /// by the editor; a tool's request comes from the tool.
+        /// </summary>
+        protected OperatorEditorModel()
+        {
+            _EffectPropertyBag.QueryCustomUI += (sender, e) => Raise(QueryCustomUI, this, e);
+            _EffectPropertyBag.QueryAuto += (sender, e) => Raise(QueryAuto, this, e);
+            _EffectPropertyBag.QueryActivateTool += (sender, e) => Raise(QueryActivateTool, sender, e);
+        }
+
+        protected static void Raise(EventHandler handler, object sender, EventArgs e)
+        {
+            if (handler != null)
+                handler(sender, e);
+        }
 
         /// <summary>
         /// The effect or transition that the changes are written into.
@@ -228,6 +272,12 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
         public event EventHandler QueryCustomUIModeless;
         public event EventHandler QueryStabilize;
+
+        public EffectModel()
+        {
+            _EffectPropertyBag.QueryCustomUIModeless += (sender, e) => Raise(QueryCustomUIModeless, this, e);
+            _EffectPropertyBag.QueryStabilize += (sender, e) => Raise(QueryStabilize, this, e);
+        }
 
         /// <summary>
         /// The current settings as a preset document; null without an effect.

@@ -242,6 +242,16 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                 GoTo(next);
         }
 
+        /// <summary>
+        /// The user changes the marker at this index of the list; while it is dragged bCommit is
+        /// false.
+        /// </summary>
+        public void ChangeMarker(int index, string title, MTime position, MTime duration, string comment, int color, bool bCommit)
+        {
+            if (ModifyMarker != null)
+                ModifyMarker(index, title, position, duration, comment, color, bCommit);
+        }
+
         public void DeleteMarkerUnderPlayhead()
         {
             int index = MarkerUnderPlayhead();
