@@ -57,6 +57,11 @@ namespace DesktopNS
 			{
 				return ExtenderRegistration.Error.MandatoryPublishNotPresent;
 			}
+			// The desktop's strings, before the desktop and its pages read them
+			System.Windows.Application.Current.Resources.MergedDictionaries.Add(new System.Windows.ResourceDictionary
+			{
+				Source = new System.Uri("pack://application:,,,/Desktop;component/DesktopNS/DesktopStrings.xaml", System.UriKind.Absolute)
+			});
 			Desktop desktop = new Desktop();
 		    PublicInterface.Publish<IDesktop>(desktop);
 		    PublicInterface.Publish<IStatistics>(desktop.Statistics);

@@ -2,11 +2,12 @@ namespace Braveren.AppFramework.WPF.Skins
 {
     /// <summary>
     /// Starts the skin system and gives it the program's two skin packages: the default package
-    /// and the Elromex package. Both offer the dark skin (index 0) and the bright skin (index 1)
-    /// and merge into them; the resources of both are the plain skin dictionary SkinDefault.
+    /// and the Elromex package. A package offers one skin per skin dictionary it holds: the
+    /// default package the skin of SkinDefault, the Elromex package none.
     /// Publishes ISkin and the packages, and loads skin 0 at once, because the extenders look
     /// skin resources up as they initialise. The Skin clears the application's merged
-    /// dictionaries, so this extender starts before any other.
+    /// dictionaries, so this extender starts before any other; the framework's own strings are
+    /// merged after the skin.
     /// </summary>
     public class SkinPackagesRegistration : ExtenderRegistration
     {
@@ -28,6 +29,10 @@ namespace Braveren.AppFramework.WPF.Skins
             skin.Packages.Add(CreatePackage("Default", "SkinPackageDefault", "SkinDefault"));
             skin.Packages.Add(CreatePackage("Elromex", "SkinPackageElromex", null));
             skin.Merge();
+            System.Windows.Application.Current.Resources.MergedDictionaries.Add(new System.Windows.ResourceDictionary
+            {
+                Source = new System.Uri("pack://application:,,,/AfWPFTools;component/Strings.xaml", System.UriKind.Absolute)
+            });
             return Error.NoError;
         }
 
@@ -38,15 +43,12 @@ namespace Braveren.AppFramework.WPF.Skins
             package.PackageID = id;
             package.PackageAssemblyName = typeof(SkinDefault).Assembly.GetName().Name;
             package.PackageNameSpace = typeof(SkinDefault).Namespace;
-            foreach (string skinId in new string[] { "Dark", "Bright" })
+            if (resourceType != null)
             {
                 PackageSkinInfo skinInfo = new PackageSkinInfo();
-                skinInfo.SkinID = skinId;
-                skinInfo.SkinName = skinId;
-                if (resourceType != null)
-                {
-                    skinInfo.ResourceTypes.Add(resourceType);
-                }
+                skinInfo.SkinID = name;
+                skinInfo.SkinName = name;
+                skinInfo.ResourceTypes.Add(resourceType);
                 package.Skins.Add(skinInfo);
             }
             return package;

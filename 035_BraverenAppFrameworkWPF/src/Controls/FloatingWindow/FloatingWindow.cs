@@ -28,6 +28,14 @@ namespace Braveren.AppFramework.WPF.Controls.FloatingWindow
         private ContentPresenter _headerContentPresenter = null!;
 
         /// <summary>
+        /// The look in Themes/Generic.xaml holds the PART_Header that OnApplyTemplate takes.
+        /// </summary>
+        static FloatingWindow()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(FloatingWindow), new FrameworkPropertyMetadata(typeof(FloatingWindow)));
+        }
+
+        /// <summary>
         /// OverrideApplyTemplate
         /// </summary>
         public override void OnApplyTemplate()
