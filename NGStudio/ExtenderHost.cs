@@ -8,21 +8,13 @@ namespace NGStudio
 	/// <summary>
 	/// Creates the extenders from their type names, initialises each after every extender that
 	/// publishes a name it depends on, then post-initialises them, and shuts them down in reverse
-	/// order. What goes wrong is traced and kept in Problems; the start goes on without it.
+	/// order. An error code that an extender returns is traced and the start goes on; an extender
+	/// whose Init misses what it needs (MandatoryPublishNotPresent) is left out of PostInit and
+	/// ShutDown, one whose service stays blank (SERVICE_BLANK) is not. An exception is not caught.
 	/// </summary>
 	public class ExtenderHost
 	{
 		private readonly List<ExtenderRegistration> _started = new List<ExtenderRegistration>();
-
-		public readonly List<string> Problems = new List<string>();
-
-		/// <summary>
-		/// The extenders whose Init succeeded, in the order they were initialised.
-		/// </summary>
-		public IList<ExtenderRegistration> Started
-		{
-			get { return _started; }
-		}
 
 		public void Start(IEnumerable<string> typeNames)
 		{
@@ -35,7 +27,9 @@ namespace NGStudio
 				ExtenderRegistration.Error error = extender.Init();
 				if (error != ExtenderRegistration.Error.NoError)
 					Report("{0}.Init failed: {1}", extender.GetType().FullName, error);
-				else
+				// A blank service has published and registered what it has (e.g. the licence
+				// handler, unlicensed): its PostInit and ShutDown still run.
+				if (error != ExtenderRegistration.Error.MandatoryPublishNotPresent)
 					_started.Add(extender);
 			}
 			foreach (ExtenderRegistration extender in _started)
@@ -126,9 +120,7 @@ namespace NGStudio
 
 		private void Report(string format, params object[] args)
 		{
-			string message = string.Format(format, args);
-			Problems.Add(message);
-			DebugLog.Traceln(0, 0, "NGStudio: {0}", message);
+			DebugLog.Traceln(0, 0, "NGStudio: {0}", string.Format(format, args));
 		}
 	}
 }

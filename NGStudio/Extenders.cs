@@ -11,6 +11,7 @@ namespace NGStudio
 		public static readonly string[] TypeNames =
 		{
 			"Braveren.AppFramework.WPF.Skins.SkinPackagesRegistration, AfWPFTools",	// 035: the skin system (ISkin) and the default and Elromex skin packages; first, as the skin clears the application's merged dictionaries
+			"Braveren.NGStudio.HelpTools.HelpToolsExtenderRegistration, X_HelpTools",	// 030: help and e-store commands, help resources, MTBF tracking; second, as the extenders after it read the linked tooltips' texts it merges
 			"Braveren.TaltaNia.Registration, Braveren.TaltaNia",	// 015: command registry, command sequence manager
 			"EngineStandIn.EngineRegistration, EngineStandIn",	// stubs/Engine: the media engine's services (asset database, ...)
 			"Braveren.TaltaNia.AssetWatcherService.AssetWatcherServiceRegistration, Braveren.TaltaNia.AssetWatcherService",	// 031: asset watcher service, asset DB import
@@ -46,7 +47,6 @@ namespace NGStudio
 			"Braveren.NGStudio.EditorComponents.DVDEditorComponents.DVDEditorComponentsRegistration, X_DVDEditorComponents",	// 027: DVD menu list, chapter list, menu overlay, tool bar, menu preview (models, views, commands)
 			"Braveren.NGStudio.Editors.DVDEditorNS.DVDEditorRegistration, X_DVDEditor",	// 014: DVD editor (model and view factories, commands, the disc project asset types, creating a disc from a movie)
 			"DesktopNS.DesktopRegistration, Desktop",	// 009: the desktop (IDesktop), statistics, background jobs, command error handler, the desktop's settings pages
-			"Braveren.NGStudio.HelpTools.HelpToolsExtenderRegistration, X_HelpTools",	// 030: help and e-store commands, help resources, MTBF tracking
 			"Braveren.NGStudio.EditorComponents.TitleEditorComponents.TitleEditorComponentsRegistration, X_TitleEditorComponents",	// 036: title editor components: players, toolbar, layer list, attributes panel, colour picker, looks and motions library
 			"TitleEditorNS.TitleEditorRegistration, X_TitleEditor",	// 018: title editor (model and view factories, commands, the title and menu project asset types)
 		};

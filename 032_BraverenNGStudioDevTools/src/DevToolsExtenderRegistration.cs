@@ -63,6 +63,8 @@ namespace Braveren.NGStudio.DevTools
                 var commands = new ResourceDictionary();
                 commands.Source = new Uri("pack://application:,,,/X_DevTools;Component/DevViewCommands.xaml");
                 CommandRegistry.AddCommands(commands["DevToolsViewCommands"] as ViewCommandList, typeof(DevToolsCommands));
+                // Registered with the whole application, the keyboard page lists them.
+                CommandRegistry.RegisterCommandList(commands["DevToolsViewCommands"] as ViewCommandList);
             }
 
 

@@ -88,9 +88,6 @@ namespace Braveren.NGStudio.EditorComponents.WatchFolderEditor
                 StringTranslator.GetString("Braveren.NGStudio.EditorComponents.WatchFolderEditor.Watchfolders"),
                 linkedToolTip);
 
-            // The model is initialized only after it has been registered with the control panel.
-            _model.Initialize();
-
             var watchFolderService = PublicInterface.Get<IAssetWatcherService>();
             // Without the watcher service no conflict callback is installed, and Init still
             // reports success.
@@ -102,6 +99,17 @@ namespace Braveren.NGStudio.EditorComponents.WatchFolderEditor
                 SyncConflictDialog.UiDispatcher = Application.Current.Dispatcher;
             }
 
+            return Error.NoError;
+        }
+
+        /// <summary>
+        /// After every extender's Init the asset watchers exist (AssetWatchersRegistration makes the
+        /// "watchfolders" watcher once the desktop publishes IStatistics): the page reads its folders.
+        /// </summary>
+        public override Error PostInit()
+        {
+            // The model is initialized only after it has been registered with the control panel.
+            _model.Initialize();
             return Error.NoError;
         }
 

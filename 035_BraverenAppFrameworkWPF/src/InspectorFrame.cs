@@ -127,6 +127,10 @@ namespace Braveren.AppFramework.WPF
 	/// </summary>
 	public class InspectorItemLabel : Control
 	{
+		static InspectorItemLabel()
+		{
+			DefaultStyleKeyProperty.OverrideMetadata(typeof(InspectorItemLabel), new FrameworkPropertyMetadata(typeof(InspectorItemLabel)));
+		}
 	}
 
 	/// <summary>

@@ -1,6 +1,12 @@
+using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
+using System.Resources;
+using System.Text;
 using Braveren.AppFramework;
+using Braveren.LocalizationTools;
+using Braveren.NGStudio.Api.Import.ImportManagement;
 using NGStudio;
 using Xunit;
 
@@ -13,11 +19,37 @@ namespace NGStudio.Tests
 	}
 
 	[Collection("Start")]
-	public class StartTests
+	public class StartTests : IDisposable
 	{
+		private readonly Problems _problems = new Problems();
+
 		public StartTests()
 		{
 			Probe.Calls.Clear();
+			Trace.Listeners.Add(_problems);
+		}
+
+		public void Dispose()
+		{
+			Trace.Listeners.Remove(_problems);
+		}
+
+		/// <summary>
+		/// What the host reports: the lines it traces.
+		/// </summary>
+		private class Problems : TraceListener
+		{
+			public readonly List<string> Lines = new List<string>();
+
+			public override void Write(string message)
+			{
+			}
+
+			public override void WriteLine(string message)
+			{
+				if (message.Contains("NGStudio: "))
+					Lines.Add(message);
+			}
 		}
 
 		[Fact]
@@ -31,7 +63,7 @@ namespace NGStudio.Tests
 			List<ExtenderRegistration> ordered = host.Order(extenders, NeedWpf.Values.SelectMany(v => v[1]).Concat(new[] { "ISettings" }));
 
 			Assert.Equal(Extenders.TypeNames.Length - NeedWpf.Count, ordered.Count);
-			Assert.Empty(host.Problems);
+			Assert.Empty(_problems.Lines);
 			HashSet<string> published = new HashSet<string>(ordered.SelectMany(e => { string[] d, p; e.GetDependencies(out d, out p); return p; }));
 			published.UnionWith(NeedWpf.Values.SelectMany(v => v[1]));
 			published.Add("ISettings");
@@ -60,26 +92,27 @@ namespace NGStudio.Tests
 			ExtenderHost host = new ExtenderHost();
 			host.Start(new[] { Name<NeedsCommandRegistry>(), "Braveren.TaltaNia.Registration, Braveren.TaltaNia" });
 
-			Assert.Empty(host.Problems);
-			Assert.IsType<Braveren.TaltaNia.Registration>(host.Started[0]);
+			Assert.Empty(_problems.Lines);
 			Assert.Equal(new[] { "NeedsCommandRegistry.Init found ICommandRegistry", "NeedsCommandRegistry.PostInit" }, Probe.Calls);
 			Assert.NotNull(PublicInterface.Get<ICommandSequenceManager>());
 
 			host.ShutDown();
-			Assert.Equal("NeedsCommandRegistry.ShutDown", Probe.Calls.Last());
-			Assert.Empty(host.Started);
+			host.ShutDown();
+			Assert.Equal(new[] { "NeedsCommandRegistry.ShutDown" }, Probe.Calls.Skip(2));
 		}
 
 		[Fact]
-		public void FailedInitIsReportedAndTheStartGoesOnWithoutIt()
+		public void FailedInitIsReportedAndTheStartGoesOnWithoutItButABlankServiceStaysIn()
 		{
 			ExtenderHost host = new ExtenderHost();
-			host.Start(new[] { Name<NeedsFailing>(), Name<Failing>(), Name<Plain>() });
+			host.Start(new[] { Name<NeedsFailing>(), Name<Failing>(), Name<Blank>(), Name<Plain>() });
 			host.ShutDown();
 
-			Assert.Equal(new[] { "Failing.Init", "NeedsFailing.Init", "Plain.Init", "NeedsFailing.PostInit", "Plain.PostInit",
-				"Plain.ShutDown", "NeedsFailing.ShutDown" }, Probe.Calls);
-			Assert.Contains("Failing.Init failed", Assert.Single(host.Problems));
+			Assert.Equal(new[] { "Failing.Init", "NeedsFailing.Init", "Blank.Init", "Plain.Init", "NeedsFailing.PostInit", "Blank.PostInit", "Plain.PostInit",
+				"Plain.ShutDown", "Blank.ShutDown", "NeedsFailing.ShutDown" }, Probe.Calls);
+			Assert.Equal(2, _problems.Lines.Count);
+			Assert.Contains("Failing.Init failed: MandatoryPublishNotPresent", _problems.Lines[0]);
+			Assert.Contains("Blank.Init failed: SERVICE_BLANK", _problems.Lines[1]);
 		}
 
 		[Fact]
@@ -89,9 +122,33 @@ namespace NGStudio.Tests
 			host.Start(new[] { "NoSuch.Registration, NoSuch", Name<CycleA>(), Name<NeedsNobody>(), Name<CycleB>() });
 
 			Assert.Equal(new[] { "NeedsNobody.Init", "CycleA.Init", "CycleB.Init" }, Probe.Calls.Where(c => c.EndsWith(".Init")));
-			Assert.Equal(3, host.Problems.Count);
-			Assert.Contains(host.Problems, p => p.Contains("INobody"));
-			Assert.Contains(host.Problems, p => p.Contains("cycle"));
+			Assert.Equal(3, _problems.Lines.Count);
+			Assert.Contains(_problems.Lines, p => p.Contains("INobody"));
+			Assert.Contains(_problems.Lines, p => p.Contains("cycle"));
+		}
+
+		/// <summary>
+		/// The desktop's import page (made in its PostInit) shows the import enums through their
+		/// converter, which loads the dictionary their attribute names; a missing one ends the start.
+		/// </summary>
+		[Fact]
+		public void TheImportEnumsTextsAreCompiledIntoTheApiWhereTheirConverterLoadsThem()
+		{
+			System.Reflection.Assembly api = typeof(SubfolderType).Assembly;
+			Type[] types;
+			try { types = api.GetTypes(); }
+			// WPF's own assemblies don't load here: the types that need them are left out.
+			catch (System.Reflection.ReflectionTypeLoadException e) { types = e.Types; }
+			List<Type> enums = types.Where(t => t != null && t.IsEnum
+				&& LocalizationHelper.GetLocalizationDictionaryUri(t).OriginalString == "Braveren.NGStudio.Api;component/Import/LocalizableStrings.xaml").ToList();
+			string type;
+			byte[] baml;
+			using (ResourceReader resources = new ResourceReader(api.GetManifestResourceStream("Braveren.NGStudio.Api.g.resources")))
+				resources.GetResourceData("import/localizablestrings.baml", out type, out baml);
+			string keys = Encoding.UTF8.GetString(baml);
+
+			Assert.Contains(typeof(SubfolderType), enums);
+			Assert.Empty(enums.SelectMany(e => Enum.GetNames(e).Select(v => e.FullName + "/" + v)).Where(key => !keys.Contains(key)));
 		}
 
 		private static string Name<T>()
@@ -147,6 +204,14 @@ namespace NGStudio.Tests
 		public class Failing : Probe
 		{
 			public Failing() { Publishes = new[] { "IFailing" }; InitResult = Error.MandatoryPublishNotPresent; }
+		}
+
+		/// <summary>
+		/// Its service is blank, as the licence handler's is without a licence.
+		/// </summary>
+		public class Blank : Probe
+		{
+			public Blank() { InitResult = Error.SERVICE_BLANK; }
 		}
 
 		public class NeedsFailing : Probe

@@ -15,6 +15,11 @@ namespace Desktop
   /// </summary>
   public  class InspectorItemTextBlock : Control
   {
+    static InspectorItemTextBlock()
+    {
+      DefaultStyleKeyProperty.OverrideMetadata(typeof(InspectorItemTextBlock), new FrameworkPropertyMetadata(typeof(InspectorItemTextBlock)));
+    }
+
     /// <summary>
     /// Has no members of its own; it exists so a property can name this type as its customized
     /// control type.

@@ -12,6 +12,11 @@ namespace Desktop
     /// </summary>
     public class InspectorItemMaskedTextBox : Control
     {
+        static InspectorItemMaskedTextBox()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(InspectorItemMaskedTextBox), new FrameworkPropertyMetadata(typeof(InspectorItemMaskedTextBox)));
+        }
+
         public override void OnApplyTemplate()
         {
             var timeControl = GetTemplateChild("tcDuration") as TimeControl;

@@ -1,12 +1,18 @@
 using Braveren.AppFramework;
 using Braveren.NGStudio.ElromexTools;
 using Braveren.TaltaNia;
+using System.Windows;
 using System.Windows.Controls;
 
 namespace Desktop
 {
 	public class InspectorItemUseCodec : Control
 	{
+		static InspectorItemUseCodec()
+		{
+			DefaultStyleKeyProperty.OverrideMetadata(typeof(InspectorItemUseCodec), new FrameworkPropertyMetadata(typeof(InspectorItemUseCodec)));
+		}
+
 		public override void OnApplyTemplate()
 		{
 			// The combobox is rebuilt on each template application, so the feature check is read

@@ -20,9 +20,9 @@ using Desktop.Control_Panel;
 namespace DesktopNS
 {
 	/// <summary>
-	/// The program's shell, published as IDesktop: the main window shows the current full-sized
-	/// editor (the editors of a modal open get an EditorWindow of their own above it) with a
-	/// canvas over it. It restores the editors of the last session at the start, registers the
+	/// The program's shell, published as IDesktop: the main window shows its menu (DesktopMenu.xaml)
+	/// above the current full-sized editor (the editors of a modal open get an EditorWindow of
+	/// their own above it) with a canvas over it. It restores the editors of the last session at the start, registers the
 	/// desktop's settings pages, shows background jobs, errors and imports in the background job
 	/// panel, and closes only through the closing gate of DesktopEditors.
 	/// </summary>
@@ -36,6 +36,7 @@ namespace DesktopNS
 		private readonly Statistics _statistics = new Statistics();
 		private readonly ModelCommand _closeAppCommand;
 		private readonly ModelCommand _openCommand;
+		private readonly MenuItem _developerMenu;
 		private readonly bool _isFirstLaunch;
 
 		private BackgroundJobControl _bgJobControl;
@@ -54,9 +55,19 @@ namespace DesktopNS
 			_closeAppCommand = new ModelCommand(CloseAppExecute);
 			_openCommand = new ModelCommand(OpenExecute, OpenCanExecute);
 
-			Grid root = new Grid();
-			root.Children.Add(_editorHost);
-			root.Children.Add(_canvas);
+			// The menu above the editor, whose items run the commands the extenders register by name.
+			Menu menu = (Menu)Application.LoadComponent(new Uri("/Desktop;component/DesktopNS/DesktopMenu.xaml", UriKind.Relative));
+			((MenuItem)LogicalTreeHelper.FindLogicalNode(menu, "OpenMenuItem")).Command = _openCommand;
+			((MenuItem)LogicalTreeHelper.FindLogicalNode(menu, "ExitMenuItem")).Command = _closeAppCommand;
+			_developerMenu = (MenuItem)LogicalTreeHelper.FindLogicalNode(menu, "DeveloperMenu");
+			DockPanel.SetDock(menu, Dock.Top);
+
+			Grid editorArea = new Grid();
+			editorArea.Children.Add(_editorHost);
+			editorArea.Children.Add(_canvas);
+			DockPanel root = new DockPanel();
+			root.Children.Add(menu);
+			root.Children.Add(editorArea);
 			_window = new Window { Title = "NGStudio", Content = root, Width = 1280, Height = 800, WindowStartupLocation = WindowStartupLocation.CenterScreen };
 			_window.Closing += OnWindowClosing;
 			_window.InputBindings.Add(new KeyBinding(_openCommand, Key.O, ModifierKeys.Control));
@@ -147,6 +158,8 @@ namespace DesktopNS
 				settings.WriteSettingBool("Desktop", "SessionOpen", true);
 			}
 
+			IDeveloperTools developerTools = PublicInterface.Get<IDeveloperTools>();
+			_developerMenu.Visibility = developerTools != null && developerTools.Developermode ? Visibility.Visible : Visibility.Collapsed;
 			_window.Show();
 			if (_bgJobWindow != null)
 			{

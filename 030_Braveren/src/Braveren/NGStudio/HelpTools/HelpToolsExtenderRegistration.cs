@@ -33,11 +33,14 @@ namespace Braveren.NGStudio.HelpTools
             // AddCommands.
             ViewCommandList avidcommands = rdic["HelpToolsViewCommands"] as ViewCommandList;
             CommandRegistry.AddCommands(avidcommands, typeof(HelpToolsCommands));
+            // Registered with the whole application, the keyboard page lists them.
+            CommandRegistry.RegisterCommandList(avidcommands);
 
             ResourceDictionary estorercdic = new ResourceDictionary();
             estorercdic.Source = new Uri("pack://application:,,,/X_HelpTools;Component/EstoreViewCommands.xaml");
             ViewCommandList avidestorecommands = estorercdic["EStoreToolsViewCommands"] as ViewCommandList;
             CommandRegistry.AddCommands(avidestorecommands, typeof(Braveren.NGStudio.EStoreTools.EStoreToolsCommands));
+            CommandRegistry.RegisterCommandList(avidestorecommands);
 
             return Error.NoError;
         }
