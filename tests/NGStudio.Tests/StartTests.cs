@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Resources;
 using System.Text;
@@ -132,23 +133,31 @@ namespace NGStudio.Tests
 		/// converter, which loads the dictionary their attribute names; a missing one ends the start.
 		/// </summary>
 		[Fact]
-		public void TheImportEnumsTextsAreCompiledIntoTheApiWhereTheirConverterLoadsThem()
+		public void TheApiEnumsTextsAreCompiledIntoTheApiWhereTheirConverterLoadsThem()
 		{
 			System.Reflection.Assembly api = typeof(SubfolderType).Assembly;
 			Type[] types;
 			try { types = api.GetTypes(); }
 			// WPF's own assemblies don't load here: the types that need them are left out.
 			catch (System.Reflection.ReflectionTypeLoadException e) { types = e.Types; }
-			List<Type> enums = types.Where(t => t != null && t.IsEnum
-				&& LocalizationHelper.GetLocalizationDictionaryUri(t).OriginalString == "Braveren.NGStudio.Api;component/Import/LocalizableStrings.xaml").ToList();
+			const string component = "Braveren.NGStudio.Api;component/";
+			List<Type> enums = types.Where(t => t != null && t.IsEnum && t.IsDefined(typeof(SetLocalizationDictionaryAttribute), false)).ToList();
 			string type;
 			byte[] baml;
+			List<string> missing = new List<string>();
 			using (ResourceReader resources = new ResourceReader(api.GetManifestResourceStream("Braveren.NGStudio.Api.g.resources")))
-				resources.GetResourceData("import/localizablestrings.baml", out type, out baml);
-			string keys = Encoding.UTF8.GetString(baml);
+				foreach (Type e in enums)
+				{
+					string uri = LocalizationHelper.GetLocalizationDictionaryUri(e).OriginalString;
+					Assert.StartsWith(component, uri);
+					resources.GetResourceData(Path.ChangeExtension(uri.Substring(component.Length), ".baml").ToLowerInvariant(), out type, out baml);
+					string keys = Encoding.UTF8.GetString(baml);
+					missing.AddRange(Enum.GetNames(e).Select(v => e.FullName + "/" + v).Where(key => !keys.Contains(key)));
+				}
 
 			Assert.Contains(typeof(SubfolderType), enums);
-			Assert.Empty(enums.SelectMany(e => Enum.GetNames(e).Select(v => e.FullName + "/" + v)).Where(key => !keys.Contains(key)));
+			Assert.Contains(typeof(Braveren.NGStudio.Api.Export.BurnImageType), enums);
+			Assert.Empty(missing);
 		}
 
 		private static string Name<T>()

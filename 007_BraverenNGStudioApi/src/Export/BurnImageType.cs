@@ -7,7 +7,7 @@ namespace Braveren.NGStudio.Api.Export
     /// <summary>
     /// This enumeration contains types of burn images.
     /// </summary>
-    [SetLocalizationDictionaryAttribute("Api", "Export/LocalizableStrings.xaml")]
+    [SetLocalizationDictionaryAttribute("Braveren.NGStudio.Api", "Export/LocalizableStrings.xaml")]
     [TypeConverter(typeof(EnumLocalizationConverter))]
     public enum BurnImageType : int
     {
