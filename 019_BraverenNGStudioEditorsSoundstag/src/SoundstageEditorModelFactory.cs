@@ -61,9 +61,15 @@ namespace Braveren.NGStudio.Editors.SoundstageEditor
             return false;
         }
 
+        /// <summary>
+        /// A clip of a song (the timeline's menu asks with the clip), or what the editor ranks.
+        /// </summary>
         public bool CanOpenFromContextMenu(object objData, string Hint)
         {
-            return GetRanking(objData, Hint) != EditorModelRanking.MisMatch;
+            IQueryInterface clip = objData as IQueryInterface;
+            ISoundstageVariation variation = clip == null ? null : clip.As<ISoundstageVariation>();
+            return variation != null ? !PublicInterface.Get<ISoundstageService>().IsExternalUiProvider(variation.ProviderID)
+                : GetRanking(objData, Hint) != EditorModelRanking.MisMatch;
         }
     }
 }

@@ -1,7 +1,8 @@
 // Stand-in for the native media engine, which is outside this code: its effect manager. The
-// engine's effect plug-ins are not in this code, so it has no plug-in directories and no
-// operators: initialising the directories loads none, and tells each loading group as done. No
-// licence unlocks an effect: every operator counts as locked.
+// engine's effect plug-ins are not in this code, so it has no plug-in directories: its operators
+// are the stand-in's own (Operators.cs), which initialising the directories announces as added
+// with the system group, before it tells each loading group as done. No licence unlocks an
+// effect: every operator counts as locked.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -22,7 +23,7 @@ namespace EngineStandIn
         public event OperatorManagerPrioGroupInitializedHandler PostPrioGroupInitialized;
 
         /// <summary>
-        /// Raised when the operators are reset; there are none to add, change or delete.
+        /// Raised for each operator as it is loaded, and when the operators are reset.
         /// </summary>
         public event OperatorManagerChangedEventHandler Changed;
 
@@ -32,10 +33,11 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// Loads the operators of the directories, group by group: there are none.
+        /// Loads the operators group by group: the stand-in's own are system operators.
         /// </summary>
         public void InitializeDirectories(IList<string> Pathes)
         {
+            ReEnumerateOperators();
             foreach (OperatorLoadingPriority prio in new[] { OperatorLoadingPriority.System, OperatorLoadingPriority.Content })
             {
                 bool bContinue = true;
@@ -66,8 +68,17 @@ namespace EngineStandIn
         {
         }
 
+        /// <summary>
+        /// Announces each operator as added.
+        /// </summary>
         public void ReEnumerateOperators()
         {
+            OperatorManagerChangedEventHandler changed = Changed;
+            foreach (EngineOperator op in EngineOperator.All)
+            {
+                if (changed != null)
+                    changed(this, OperatorChangedAction.Add, op);
+            }
         }
 
         /// <summary>
@@ -88,17 +99,14 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// No operator has an editor: there are none.
+        /// The operator's editor; null for an operator the engine does not know.
         /// </summary>
         public IOperatorEditorDescription GetEditorDescription(OperatorId ID)
         {
-            return null;
+            return EngineOperator.Find(ID);
         }
 
-        /// <summary>
-        /// It has no operators: none is described (the media editor asks when it lists effects).
-        /// </summary>
-        public IOperatorTypeDescription GetOperatorTypeDescription(OperatorId ID) { return null; }
+        public IOperatorTypeDescription GetOperatorTypeDescription(OperatorId ID) { return EngineOperator.Find(ID); }
 
         public IEffect GetEffectInstance(OperatorId ID) { throw new NotSupportedException(); }
         public IEffect GetEffectInstance(OperatorId ID, string PresetName) { throw new NotSupportedException(); }

@@ -78,7 +78,7 @@ namespace EngineStandIn
             SequenceInsertCommand.Register();
             TitleCommandBase.Register();
             SetTextLayerAlignmentCommand.Register();
-            MontageShiftInputCommand.Register();
+            MontageCommand.Register();
             DocumentCommand.Register();
             DVDCommandBase.Register();
             SourceEditCommandBase.Register();

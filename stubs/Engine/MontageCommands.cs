@@ -1,47 +1,411 @@
-// Stand-in for the native media engine, which is outside this code: the two engine commands outside
-// the title commands that the title editor creates: the shift of a montage input's start (part
-// 004's IMontageShiftInputCommand, which the title's background, look and stereoscopic panels run
-// on the title's inputs) and the opening of a document from its file (IOpenDocumentCommand, the
-// title editor's Open). The montage editor's own commands are not here: the stand-in knows no
-// operator, so no object of its documents is a montage and the montage editor never opens.
+// Stand-in for the native media engine, which is outside this code: the montage commands (part
+// 004's IMontage...Command and IEffectInterpolationCommand) on the montages of a movie
+// (MontageClip.cs): prepare for editing, set, clear, mute and shift an input, set an input's
+// filters, set the sections, and set the montage's settings; and the opening of a document from
+// its file (IOpenDocumentCommand, the title editor's Open). The title's background, look and
+// stereoscopic panels run the input shift on a title's inputs too: no object of the titler is a
+// montage, so there it can't be done and fails. A command may be previewed (Simulate): previews
+// replace each other and are taken back by the cancel command, and the command that ends them
+// starts from where they began; undo and redo put the montage back as it was.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Braveren.AppFramework;
 using Braveren.TaltaNia;
+using Braveren.TaltaNia.AssetDb;
 using Braveren.TaltaNia.Commands.Documents;
 
 namespace EngineStandIn
 {
     /// <summary>
-    /// Shifts where an input of a montage, or of a title (its video background and fills are its
-    /// inputs), begins. No object of the stand-in's documents has inputs (the engine's montage and
-    /// title operators, which give an object its inputs, are not in this code, and the titler's
-    /// media fills refer to none), so the input that the caller names is not there: the command
-    /// can't be done and fails, as the engine's does for a missing input, and is kept for no undo.
-    /// A shift previewed while the input is scrubbed changes nothing, so its cancel command (a
-    /// shift of nothing) takes nothing back.
+    /// What the montage commands share: the montage they change, and undo by putting its state
+    /// back.
     /// </summary>
     [Serializable]
-    public class MontageShiftInputCommand : EngineCommand, IMontageShiftInputCommand, ICommandControl
+    public abstract class MontageCommand : EngineCommand
     {
+        private ObjectIdentifier _target;
+        private MontageState _before;
+        private MontageState _after;
+
         public static void Register()
         {
-            Register(typeof(MontageShiftInputCommand), typeof(OpenDocumentCommand));
+            Register(typeof(MontagePrepareForEditingCommand), typeof(MontageSetInputCommand), typeof(MontageClearInputCommand),
+                typeof(MontageMuteAudioInputCommand), typeof(MontageSetFiltersInputCommand), typeof(MontageShiftInputCommand),
+                typeof(MontageSetSectionsCommand), typeof(EffectInterpolationCommand), typeof(OpenDocumentCommand));
         }
 
-        public override Type CommandType { get { return typeof(IMontageShiftInputCommand); } }
-        public ID TargetObjectId { set { } }
-        public Int32 InputId { set { } }
-        public MTime TimeShift { set { } }
+        public ID TargetObjectId { set { _target = value as ObjectIdentifier; } }
+
+        private SequenceDocument Document
+        {
+            get { return _target == null ? null : PublicInterface.Get<IDocumentManager>().GetDocument(_target.DocumentId) as SequenceDocument; }
+        }
+
+        protected MontageClip Clip
+        {
+            get { return Document == null ? null : Document.GetObject(_target) as MontageClip; }
+        }
+
+        public override CommandContext OperationContext
+        {
+            get { return Document == null ? CommandContext.Empty : Document.Context; }
+        }
+
+        public override bool CanDo()
+        {
+            MontageClip clip = Clip;
+            return clip != null && CanChange(clip.SimulationBase ?? clip.State);
+        }
+
+        protected abstract bool CanChange(MontageState state);
+
+        /// <summary>
+        /// Changes the state (a copy of the montage's); false when it is left as it was.
+        /// </summary>
+        protected abstract bool Change(MontageState state);
+
+        protected static MontageInput Input(MontageState state, int index)
+        {
+            return index >= 0 && index < state.Inputs.Count ? state.Inputs[index] : null;
+        }
+
+        /// <summary>
+        /// A preview is taken back first; a preview keeps the state from before it for its
+        /// cancelling.
+        /// </summary>
+        public override void Do()
+        {
+            MontageClip clip = Clip;
+            MontageState start = clip.SimulationBase ?? clip.State;
+            _before = start.Copy<MontageState>();
+            MontageState changed = start.Copy<MontageState>();
+            bool report = Change(changed) || clip.SimulationBase != null;
+            clip.SimulationBase = Simulate ? _before : null;
+            _after = changed.Copy<MontageState>();
+            Success = true;
+            if (report)
+                Set(clip, changed, DocumentChangeType.Modified);
+        }
+
+        public override void Undo()
+        {
+            Set(Clip, _before.Copy<MontageState>(), DocumentChangeType.UndoRedo);
+        }
+
+        public override void Redo()
+        {
+            Set(Clip, _after.Copy<MontageState>(), DocumentChangeType.UndoRedo);
+        }
+
+        private static void Set(MontageClip clip, MontageState state, DocumentChangeType type)
+        {
+            clip.State = state;
+            clip.Document.OnChanged(type, clip.ObjectId);
+        }
 
         public override ICommand CancelSimulationCommand
         {
-            get { return new MontageShiftInputCommand { Simulate = true }; }
+            get { return new CancelMontageSimulationCommand { Simulate = true, TargetObjectId = _target }; }
         }
 
-        public override bool CanDo() { return false; }
-        public override void Do() { Success = false; }
-        public override void Undo() { throw new NotSupportedException(); }
-        public override void Redo() { throw new NotSupportedException(); }
+        /// <summary>
+        /// Takes back the preview of a montage command.
+        /// </summary>
+        [Serializable]
+        private class CancelMontageSimulationCommand : MontageCommand, ICommand
+        {
+            public override Type CommandType { get { return typeof(ICommand); } }
+            public override bool CanDo() { return true; }
+            protected override bool CanChange(MontageState state) { return true; }
+            protected override bool Change(MontageState state) { return false; }
+
+            public override void Do()
+            {
+                MontageClip clip = Clip;
+                Success = true;
+                if (clip == null || clip.SimulationBase == null)
+                    return;
+                MontageState state = clip.SimulationBase;
+                clip.SimulationBase = null;
+                Set(clip, state, DocumentChangeType.UndoRedo);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Makes the montage ready for editing: it has an input for each of its operator's.
+    /// </summary>
+    [Serializable]
+    public class MontagePrepareForEditingCommand : MontageCommand, IMontagePrepareForEditingCommand
+    {
+        public override Type CommandType { get { return typeof(IMontagePrepareForEditingCommand); } }
+
+        protected override bool CanChange(MontageState state)
+        {
+            return EngineOperator.Find(state.Property.ID) != null;
+        }
+
+        protected override bool Change(MontageState state)
+        {
+            int count = EngineOperator.Find(state.Property.ID).InputNames.Count;
+            bool changed = state.Inputs.Count != count;
+            state.Inputs = state.Inputs.Take(count).ToList();
+            while (state.Inputs.Count < count)
+                state.Inputs.Add(new MontageInput { MarkIn = MTime.Zero, Duration = MTime.Zero });
+            return changed;
+        }
+    }
+
+    /// <summary>
+    /// Puts a library record's media into an input, from the info's mark in (its start) for the
+    /// info's length (all of it); a scene is taken as its file's media, as far as the info gives.
+    /// The input keeps its filters, and sounds.
+    /// </summary>
+    [Serializable]
+    public class MontageSetInputCommand : MontageCommand, IMontageSetInputCommand
+    {
+        private int _input;
+        private Guid _record;
+        private MTime _markIn;
+        private MTime _duration;
+
+        public override Type CommandType { get { return typeof(IMontageSetInputCommand); } }
+        public Int32 InputId { set { _input = value; } }
+
+        public bool SetInsertInfo(RecordInsertInfo info)
+        {
+            _record = info.RecordGuid;
+            _markIn = info.MarkIn;
+            _duration = info.Duration;
+            return true;
+        }
+
+        public bool SetInsertInfo(SceneInsertInfo info)
+        {
+            _record = info.SuperRecordId;
+            _markIn = info.MarkIn;
+            _duration = info.Duration;
+            return true;
+        }
+
+        private static DbFileRecord Media(Guid record)
+        {
+            DbRecord item = MediaInfo.RecordOf(record);
+            DbFileRecord file = item == null ? null : MediaInfo.FileOf(item);
+            return file != null && MediaInfo.CategoriesOf(file.AssetType) != SourceCategories.None ? file : null;
+        }
+
+        protected override bool CanChange(MontageState state)
+        {
+            return Input(state, _input) != null && Media(_record) != null;
+        }
+
+        protected override bool Change(MontageState state)
+        {
+            DbFileRecord file = Media(_record);
+            SourceCategories categories = MediaInfo.CategoriesOf(file.AssetType);
+            MontageInput input = state.Inputs[_input];
+            input.MediaGuid = file.Guid;
+            input.Name = file.DisplayName;
+            input.Categories = categories;
+            input.Type = categories == SourceCategories.Audio ? ObjectType.Audio_Clip : categories == SourceCategories.Video ? ObjectType.Still : ObjectType.AV_Clip;
+            input.MarkIn = _markIn.IsAssigned ? _markIn : MTime.Zero;
+            input.Duration = _duration.IsAssigned ? _duration : MediaInfo.MediaEnd(file, categories) - input.MarkIn;
+            input.Mute = false;
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// Empties an input: it holds no media and no filters.
+    /// </summary>
+    [Serializable]
+    public class MontageClearInputCommand : MontageCommand, IMontageClearInputCommand
+    {
+        private int _input;
+
+        public override Type CommandType { get { return typeof(IMontageClearInputCommand); } }
+        public Int32 InputId { set { _input = value; } }
+
+        protected override bool CanChange(MontageState state)
+        {
+            return Input(state, _input) != null && Input(state, _input).MediaGuid != Guid.Empty;
+        }
+
+        protected override bool Change(MontageState state)
+        {
+            state.Inputs[_input] = new MontageInput { MarkIn = MTime.Zero, Duration = MTime.Zero };
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// Mutes an input's sound, or lets it sound again.
+    /// </summary>
+    [Serializable]
+    public class MontageMuteAudioInputCommand : MontageCommand, IMontageMuteAudioInputCommand
+    {
+        private int _input;
+        private bool _mute;
+
+        public override Type CommandType { get { return typeof(IMontageMuteAudioInputCommand); } }
+        public Int32 InputId { set { _input = value; } }
+        public bool Mute { set { _mute = value; } }
+
+        protected override bool CanChange(MontageState state)
+        {
+            return Input(state, _input) != null;
+        }
+
+        protected override bool Change(MontageState state)
+        {
+            bool changed = state.Inputs[_input].Mute != _mute;
+            state.Inputs[_input].Mute = _mute;
+            return changed;
+        }
+    }
+
+    /// <summary>
+    /// Gives an input the filters (their settings) of the list, in its order; settings of an
+    /// operator the engine does not know are left out.
+    /// </summary>
+    [Serializable]
+    public class MontageSetFiltersInputCommand : MontageCommand, IMontageSetFiltersInputCommand
+    {
+        private int _input;
+        private List<OperatorProperty> _filters = new List<OperatorProperty>();
+
+        public override Type CommandType { get { return typeof(IMontageSetFiltersInputCommand); } }
+        public Int32 InputId { set { _input = value; } }
+
+        public IList<IOperatorProperty> FilterProperties
+        {
+            set
+            {
+                _filters = (value ?? new List<IOperatorProperty>())
+                    .Select(p => p is OperatorProperty ? ((OperatorProperty)p).Copy() : OperatorProperty.FromXml(p.XML))
+                    .Where(p => p != null).ToList();
+            }
+        }
+
+        protected override bool CanChange(MontageState state)
+        {
+            return Input(state, _input) != null;
+        }
+
+        protected override bool Change(MontageState state)
+        {
+            state.Inputs[_input].Filters = _filters.Select(f => f.Copy()).ToList();
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// Sets where an input begins in its media: the time given, within the media.
+    /// </summary>
+    [Serializable]
+    public class MontageShiftInputCommand : MontageCommand, IMontageShiftInputCommand
+    {
+        private int _input;
+        private MTime _start;
+
+        public override Type CommandType { get { return typeof(IMontageShiftInputCommand); } }
+        public Int32 InputId { set { _input = value; } }
+        public MTime TimeShift { set { _start = value; } }
+
+        protected override bool CanChange(MontageState state)
+        {
+            MontageInput input = Input(state, _input);
+            return input != null && input.MediaGuid != Guid.Empty && _start.IsAssigned && _start >= 0
+                && (!input.Duration.IsAssigned || input.Duration.IsInfinity || _start < input.MarkIn + input.Duration);
+        }
+
+        protected override bool Change(MontageState state)
+        {
+            MontageInput input = state.Inputs[_input];
+            if (input.Duration.IsAssigned && !input.Duration.IsInfinity)
+                input.Duration = input.MarkIn + input.Duration - _start;
+            bool changed = input.MarkIn != _start;
+            input.MarkIn = _start;
+            return changed;
+        }
+    }
+
+    /// <summary>
+    /// Sets the inner bounds of the montage's sections: times from the mark in, in order, within
+    /// the stretch from the mark in to the mark out.
+    /// </summary>
+    [Serializable]
+    public class MontageSetSectionsCommand : MontageCommand, IMontageSetSectionsCommand
+    {
+        private double[] _times;
+        private MTime _markIn;
+        private MTime _markOut;
+
+        public override Type CommandType { get { return typeof(IMontageSetSectionsCommand); } }
+        public MTime[] Times { set { _times = value == null ? null : value.Select(t => (double)t).ToArray(); } }
+        public MTime MarkIn { set { _markIn = value; } }
+        public MTime MarkOut { set { _markOut = value; } }
+
+        protected override bool CanChange(MontageState state)
+        {
+            double length = _markIn.IsAssigned && _markOut.IsAssigned ? (double)(_markOut - _markIn) : double.NaN;
+            return _times != null && _times.Length > 0 && _times.All(t => t >= 0 && t <= length)
+                && _times.Zip(_times.Skip(1), (a, b) => a <= b).All(ordered => ordered);
+        }
+
+        protected override bool Change(MontageState state)
+        {
+            bool changed = state.Sections == null || !state.Sections.SequenceEqual(_times);
+            state.Sections = (double[])_times.Clone();
+            return changed;
+        }
+    }
+
+    /// <summary>
+    /// Sets settings of a montage: each action that sets a value (a key, a constant) gives its
+    /// setting that number; the stand-in's settings have no keyframes, so there are none to remove.
+    /// </summary>
+    [Serializable]
+    public class EffectInterpolationCommand : MontageCommand, IEffectInterpolationCommand
+    {
+        private static readonly OperatorInterpolationActionType[] Setting =
+        {
+            OperatorInterpolationActionType.SetValue, OperatorInterpolationActionType.SetConstantValue, OperatorInterpolationActionType.AddKeyframe,
+            OperatorInterpolationActionType.InsertKeyFrame, OperatorInterpolationActionType.MofifyKeyframe,
+        };
+
+        private List<KeyValuePair<int, double>> _values = new List<KeyValuePair<int, double>>();
+
+        public override Type CommandType { get { return typeof(IEffectInterpolationCommand); } }
+        public ID EffectId { set { TargetObjectId = value; } }
+        public MTime EffectDuration { set { } }
+        public MTime KeySnapTolerance { set { } }
+
+        public void SetActions(OperatorInterpolationAction[] actions)
+        {
+            _values = new List<KeyValuePair<int, double>>();
+            foreach (OperatorInterpolationAction action in (actions ?? new OperatorInterpolationAction[0]).Where(a => Setting.Contains(a.type)))
+            {
+                double value;
+                _values.Add(new KeyValuePair<int, double>(action.ParameterID, OperatorParameter.TryRead(action.key.key.Value, out value) ? value : double.NaN));
+            }
+        }
+
+        protected override bool CanChange(MontageState state)
+        {
+            OperatorProperty property = state.Property.Copy();
+            return _values.Count > 0 && _values.All(v => property.GetParameter(v.Key) != null
+                && property.GetParameter(v.Key).SetConstantValue(new TypedParameterValue<double>(ParameterType.Double, v.Value)));
+        }
+
+        protected override bool Change(MontageState state)
+        {
+            foreach (KeyValuePair<int, double> value in _values)
+                state.Property.GetParameter(value.Key).SetConstantValue(new TypedParameterValue<double>(ParameterType.Double, value.Value));
+            return true;
+        }
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 // Stand-in for the native media engine, which is outside this code: its operator manager. The
-// engine's operators (effects, transitions, menus) are not in this code, so it knows none: every
-// look-up answers "no such operator", and a property keeps what it has.
+// engine's operators are the stand-in's own (Operators.cs): it describes them, by their id or by
+// a property XML that names them, and answers their settings and inputs; every other look-up
+// answers "no such operator", and a property keeps what it has.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,14 +17,33 @@ namespace EngineStandIn
             get { return "OperatorManager"; }
         }
 
-        public IOperatorTypeDescription GetOperatorTypeDescription(OperatorId ID) { return null; }
-        public IOperatorTypeDescription GetOperatorTypeDescription(XmlDocument xml) { return null; }
-        public IOperatorEditorDescription GetEditorDescription(OperatorId ID) { return null; }
-        public IOperatorEditorDescription GetEditorDescription(OperatorId ID, int EditorID) { return null; }
-        public IOperatorProperty GetOperatorProperties(OperatorId ID, int PresetID) { return null; }
-        public IOperatorProperty GetOperatorProperties(XmlDocument xml, bool bWritable) { return null; }
+        public IOperatorTypeDescription GetOperatorTypeDescription(OperatorId ID) { return EngineOperator.Find(ID); }
+        public IOperatorTypeDescription GetOperatorTypeDescription(XmlDocument xml) { return EngineOperator.Find(xml); }
+        public IOperatorEditorDescription GetEditorDescription(OperatorId ID) { return EngineOperator.Find(ID); }
+
+        /// <summary>
+        /// An operator has one editor, the first.
+        /// </summary>
+        public IOperatorEditorDescription GetEditorDescription(OperatorId ID, int EditorID) { return EditorID == 0 ? EngineOperator.Find(ID) : null; }
+
+        /// <summary>
+        /// The operator's default settings: it has no presets besides them.
+        /// </summary>
+        public IOperatorProperty GetOperatorProperties(OperatorId ID, int PresetID)
+        {
+            EngineOperator op = EngineOperator.Find(ID);
+            return op == null || PresetID != 0 ? null : op.NewProperty();
+        }
+
+        public IOperatorProperty GetOperatorProperties(XmlDocument xml, bool bWritable) { return OperatorProperty.FromXml(xml); }
         public IOperatorInitializationData GetInitializationData(OperatorId ID) { return null; }
-        public IOperatorInputs GetOperatorInputs(XmlDocument xml) { return null; }
+
+        public IOperatorInputs GetOperatorInputs(XmlDocument xml)
+        {
+            EngineOperator op = EngineOperator.Find(xml);
+            return op == null ? null : new OperatorInputs(op, null);
+        }
+
         public IOperatorButtons GetOperatorButtons(XmlDocument xml) { return null; }
 
         /// <summary>

@@ -139,8 +139,8 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// A clip of the library record (its media from its start), or null for records the
-        /// library doesn't hold.
+        /// A clip of the library record (its media from its start; a montage of a montage's
+        /// record), or null for records the library doesn't hold.
         /// </summary>
         protected static StandInClip NewClip(SequenceDocument document, Guid recordGuid, MTime markIn, MTime duration)
         {
@@ -148,6 +148,9 @@ namespace EngineStandIn
             if (item == null || item.Record == null)
                 return null;
             DbRecord record = item.Record;
+            StandInClip montage = MontageClip.New(document, record, markIn, duration);
+            if (montage != null)
+                return montage;
             string typeName = PublicInterface.Get<IAssetTypeRegistry>().GetTypeNameById(record.AssetType);
             ObjectType type = typeName == "Audio" ? ObjectType.Audio_Clip : typeName == "Picture" ? ObjectType.Still : ObjectType.AV_Clip;
             SourceCategories categories = typeName == "Audio" ? SourceCategories.Audio : typeName == "Picture" ? SourceCategories.Video : SourceCategories.AV;
@@ -216,6 +219,7 @@ namespace EngineStandIn
     public class SequenceInsertCommand : SequenceEditCommandBase, ISequenceInsertCommand
     {
         private readonly List<RecordInsertInfo> _records = new List<RecordInsertInfo>();
+        private readonly List<IDInsertInfo> _ids = new List<IDInsertInfo>();
         private MTime _position;
         private uint _trackIndex;
         private bool _insertNewTrack;
@@ -240,7 +244,16 @@ namespace EngineStandIn
             return true;
         }
 
-        public bool AddInsertInfo(IDInsertInfo info) { throw new NotSupportedException(); }
+        /// <summary>
+        /// Another document's object by its id (ContentClip.Of): a soundstage variation, or a
+        /// movie's clip.
+        /// </summary>
+        public bool AddInsertInfo(IDInsertInfo info)
+        {
+            _ids.Add(info);
+            return true;
+        }
+
         public bool AddInsertInfo(SceneInsertInfo info) { throw new NotSupportedException(); }
 
         /// <summary>
@@ -248,9 +261,10 @@ namespace EngineStandIn
         /// </summary>
         protected override bool CanEdit(StandInSequence sequence)
         {
-            return _records.Count > 0 && _position.IsAssigned && _position >= 0
+            return _records.Count + _ids.Count > 0 && _position.IsAssigned && _position >= 0
                 && (_insertNewTrack || _trackIndex < sequence.Tracks.Count)
-                && _records.All(r => PublicInterface.Get<IAssetDbQuery>().GetDbObject(r.RecordGuid) != null);
+                && _records.All(r => PublicInterface.Get<IAssetDbQuery>().GetDbObject(r.RecordGuid) != null)
+                && _ids.All(i => ContentClip.Of(sequence.Document, i) != null);
         }
 
         protected override IEnumerable<ID> Edit(StandInSequence sequence)
@@ -266,6 +280,7 @@ namespace EngineStandIn
                 track = sequence.Tracks[(int)_trackIndex];
             }
             List<StandInClip> clips = _records.Select(r => NewClip(sequence.Document, r.RecordGuid, r.MarkIn, r.Duration)).ToList();
+            clips.AddRange(_ids.Select(i => ContentClip.Of(sequence.Document, i)));
             return InsertClips(track, _position, clips);
         }
 
@@ -376,21 +391,23 @@ namespace EngineStandIn
 
     /// <summary>
     /// Gives a soundstage clip of the sequence another variation: the clip takes the variation's
-    /// name and length where it lies, and the clips after it stay where they are.
+    /// name, length and selection where it lies, and the clips after it stay where they are.
     /// </summary>
     [Serializable]
     public class SequenceSetSoundstageVariationCommand : SequenceEditCommandBase, ISequenceSetSoundstageVariationCommand
     {
         private ID _clipId;
         private string _variationName;
+        private string _organization;
+        private string _cookie;
         private MTime _duration;
 
         public override Type CommandType { get { return typeof(ISequenceSetSoundstageVariationCommand); } }
 
         public ID VariationId { set { _clipId = value; } }
         public string VariationName { set { _variationName = value; } }
-        public string Organization { set { } }
-        public string SelectionCookie { set { } }
+        public string Organization { set { _organization = value; } }
+        public string SelectionCookie { set { _cookie = value; } }
         public MTime Duration { set { _duration = value; } }
 
         private StandInClip Clip(StandInSequence sequence)
@@ -408,6 +425,7 @@ namespace EngineStandIn
             StandInClip clip = Clip(sequence);
             clip.Name = _variationName ?? clip.Name;
             clip.Duration = _duration;
+            SoundstageClip.Select(clip, _organization, _cookie);
             return new[] { clip.ObjectId };
         }
     }

@@ -51,7 +51,7 @@ namespace EngineStandIn
                 if (clip != null)
                     return clip;
             }
-            return null;
+            return MontageClip.Part(this, objectId);
         }
 
         /// <summary>
@@ -681,6 +681,7 @@ namespace EngineStandIn
         public TrimType TrimOut;
         public AudioKeys Fader;
         public AudioKeys Panner;
+        public ClipContent Content;
 
         internal static SequenceClipState Of(StandInClip c)
         {
@@ -689,16 +690,17 @@ namespace EngineStandIn
                 Id = (ObjectIdentifier)c.ObjectId, Name = c.Name, Type = c.Type, MediaGuid = c.MediaGuid, Categories = c.Categories,
                 RecIn = c.RecIn, MarkIn = c.MarkIn, Duration = c.Duration, FadeIn = c.FadeIn, FadeOut = c.FadeOut, Selected = c.Selected,
                 TrimIn = c.TrimIn, TrimOut = c.TrimOut, Fader = AudioKeys.Copy(c.Fader), Panner = AudioKeys.Copy(c.Panner),
+                Content = ClipContent.Of(c),
             };
         }
 
         internal StandInClip ToClip(SequenceDocument document, ObjectIdentifier id)
         {
-            return new StandInClip(document, id, Name, Type, MediaGuid, Categories)
+            return ClipContent.Restore(Content, new StandInClip(document, id, Name, Type, MediaGuid, Categories)
             {
                 RecIn = RecIn, MarkIn = MarkIn, Duration = Duration, FadeIn = FadeIn, FadeOut = FadeOut, Selected = Selected,
                 TrimIn = TrimIn, TrimOut = TrimOut, Fader = AudioKeys.Copy(Fader), Panner = AudioKeys.Copy(Panner),
-            };
+            });
         }
     }
 

@@ -1,7 +1,7 @@
 // Stand-in for the native media engine, which is outside this code: its soundstage service, the
-// manager of the music providers. The providers are the engine's plug-ins for outside music
-// applications, and none is installed on this machine: the service keeps the providers installed
-// into it in memory, by their ID, and answers from them.
+// manager of the music providers. The providers are the engine's plug-ins: the service installs
+// those that its music operators name (MusicProviders.cs) as it starts, keeps them and any others
+// installed into it in memory, by their ID, and answers from them.
 using System;
 using System.Collections.Generic;
 using Braveren.TaltaNia;
@@ -11,6 +11,12 @@ namespace EngineStandIn
     public class SoundstageService : ISoundstageService
     {
         private readonly Dictionary<Guid, ISoundstageProvider> _providers = new Dictionary<Guid, ISoundstageProvider>();
+
+        public SoundstageService()
+        {
+            Install(new MusicProvider());
+            Install(new OutsideMusicProvider());
+        }
 
         public string Description
         {

@@ -2,7 +2,8 @@
 // variation (a song of a music provider), which its document manager opens from a soundstage asset
 // record (DocumentManager.cs), and its command that sets the variation (part 004's
 // ISetSoundstageVariationCommand). The document holds its variation in memory; a change reports
-// the variation to Changed and to the next Refresh, and undo and redo put the state back.
+// the variation to Changed and to the next Refresh, and undo and redo put the state back. The
+// variation is also what a song clip of a movie holds (ContentClips.cs).
 using System;
 using System.Collections.Generic;
 using Braveren.AppFramework;
@@ -12,16 +13,22 @@ using Braveren.TaltaNia.AssetDb;
 namespace EngineStandIn
 {
     /// <summary>
-    /// What a variation holds, as the document keeps it and the command carries it.
+    /// What a variation holds, as the document keeps it, the command carries it and a song clip
+    /// holds it.
     /// </summary>
     [Serializable]
-    public class VariationState
+    public class VariationState : ClipContent
     {
         public Guid ProviderID;
         public string Name;
         public string Organization;
         public string SelectionCookie;
         public MTime DefaultDuration;
+
+        internal override ContentClip NewClip(StandInClip plain)
+        {
+            return new SoundstageClip(plain, this);
+        }
     }
 
     public class SoundstageVariationDocument : EngineDocument
@@ -34,6 +41,7 @@ namespace EngineStandIn
             : base(documentId)
         {
             RootObject = new SoundstageVariation(this, new ObjectIdentifier(documentId, 1));
+            RecordGuid = record.Guid;
             State = saved ?? new VariationState
             {
                 ProviderID = record.EffectGuid,
@@ -45,6 +53,11 @@ namespace EngineStandIn
         }
 
         internal VariationState State { get; private set; }
+
+        /// <summary>
+        /// The library's record of the song.
+        /// </summary>
+        internal Guid RecordGuid { get; private set; }
 
         public override string Name { get { return State.Name; } }
         public override string FileName { get { return State.Name; } }

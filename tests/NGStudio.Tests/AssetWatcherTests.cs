@@ -22,10 +22,12 @@ namespace NGStudio.Tests
         private readonly IAssetWatcherService _service;
         private readonly IAssetDbImport _importer;
         private readonly IAssetDbQuery _query;
+        private readonly ISettings _settings = MemorySettings.Create();
 
         public AssetWatcherTests()
         {
             PublicInterface.Publish<IStatistics>(new IdleStatistics());
+            PublicInterface.Publish<ISettings>(_settings);
             _host.Start(TestSetup.ExtendersOf(TestSetup.Engine, TestSetup.AssetWatcher));
             _service = PublicInterface.Get<IAssetWatcherService>();
             _importer = PublicInterface.Get<IAssetDbImport>();
@@ -36,6 +38,7 @@ namespace NGStudio.Tests
         public void Dispose()
         {
             _host.ShutDown();
+            PublicInterface.Revoke(_settings);
             Directory.Delete(_folder, true);
         }
 
@@ -115,6 +118,23 @@ namespace NGStudio.Tests
             DbFileRecord record = null;
             Assert.False(_importer.ImportFile(notes, false, ref record));
             Assert.Null(Record(notes));
+        }
+
+        [Fact]
+        public void TheEffectWatcherMakesOneRecordOfEachOperatorCategoryAndHidesTheUnnamedOne()
+        {
+            IAssetTypeRegistry types = PublicInterface.Get<IAssetTypeRegistry>();
+            string[] kinds = { "Montage", "SoundStage", "SoundStageExtUi", "Filter", "Transition", "TitleLook", "TitleMotion" };
+            Func<string, DbFxRecord[]> records = kind => _query.Query("<SELECT FIELD=\"DataType\" CONDITION=\"EQU\">" + types.GetTypeIdByName(kind) + "</SELECT>")
+                .Select(id => _query.GetDbObject(id).Record).OfType<DbFxRecord>().ToArray();
+            for (DateTime end = DateTime.Now.AddSeconds(10); kinds.Any(k => records(k).Length == 0) && DateTime.Now < end; )
+                System.Threading.Thread.Sleep(20);
+
+            Assert.Equal(kinds.Select(k => 1), kinds.Select(k => records(k).Length));
+            DbFxRecord outside = records("SoundStageExtUi")[0];
+            Assert.Equal("internal operator", outside.DisplayName);
+            Assert.Equal(DbRecordStatusFlags.Hidden, outside.StatusFlags & DbRecordStatusFlags.Hidden);
+            Assert.Equal(DbRecordStatusFlags.None, records("Montage")[0].StatusFlags & DbRecordStatusFlags.Hidden);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ namespace NGStudio.Tests
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Reflection;
     using System.Runtime.Remoting;
     using System.Runtime.Remoting.Messaging;
@@ -11,6 +12,8 @@ namespace NGStudio.Tests
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.ElromexTools;
     using Braveren.TaltaNia;
+    using Braveren.TaltaNia.AssetDb;
+    using Braveren.TaltaNia.Commands.Sequence;
     using EngineStandIn;
     using MontageEditor;
     using Xunit;
@@ -177,6 +180,161 @@ namespace NGStudio.Tests
 
             PublicInterface.Revoke(_operators);
             Assert.False(_factory.CanOpenFromContextMenu(Clip(MontageOperator), null));
+        }
+    }
+
+    /// <summary>
+    /// A montage of the library in a movie of the engine stand-in, as the timeline inserts it and
+    /// the montage editor (which builds WPF elements, so its commands are run here as it runs
+    /// them) fills its inputs and changes its settings.
+    /// </summary>
+    [Collection("Engine")]
+    public class MontageInMovieTests : IDisposable
+    {
+        private readonly ExtenderHost _host = new ExtenderHost();
+        private readonly ICommandSequence _commands;
+        private readonly IDocument _movie;
+        private readonly ISequence _sequence;
+
+        public MontageInMovieTests()
+        {
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
+            _commands = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Montage", true, null);
+            IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
+            _movie = documents.GetDocument(documents.NewSequenceDocument(1, new VideoFormat(), new AudioFormat(), "Holiday"));
+            _sequence = _movie.GetObject(_movie.RootObjectId).As<ISequence>();
+        }
+
+        public void Dispose()
+        {
+            _host.ShutDown();
+        }
+
+        private static uint Type(string name)
+        {
+            return PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName(name);
+        }
+
+        private static T Command<T>() where T : class, ICommand
+        {
+            return PublicInterface.Get<ICommandRegistry>().CreateCommand<T>();
+        }
+
+        private static DbRecord Add(DbRecord record)
+        {
+            Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(record));
+            return record;
+        }
+
+        /// <summary>
+        /// The library's record of an operator the effect watcher found (AssetWatcherTests), and
+        /// the record dropped at the start of the movie, as the timeline inserts library records.
+        /// </summary>
+        private IBaseClip DropMontage()
+        {
+            OperatorId op = EngineOperator.All.Single(o => o.Category == OperatorCategory.Montage).ID;
+            DbRecord montage = Add(new DbFxRecord(Type("Montage"), op.Engine, op.Operator, op.UI, "Split screen"));
+            ISequenceInsertCommand insert = Command<ISequenceInsertCommand>();
+            insert.AddInsertInfo(new RecordInsertInfo(montage.Guid, MTime.Unassigned, MTime.Unassigned));
+            ((ISequenceEditCommand)insert).SetSequence(_sequence.ObjectId);
+            insert.Position = MTime.Zero;
+            insert.TrackIndex = 0;
+            Assert.True(_commands.Execute(insert));
+            return _sequence.GetTrack(0).GetClip(0);
+        }
+
+        private bool Run(ICommand command)
+        {
+            return command.CanDo() && _commands.TryLockContext(command) && _commands.Execute(command);
+        }
+
+        [Fact]
+        public void ADroppedMontageOpensInTheMontageEditorAndTakesMediaIntoAnInputAndANewSetting()
+        {
+            IBaseClip montage = DropMontage();
+            EditorModelManager manager = new EditorModelManager();
+            MontageEditorModelFactory factory = new MontageEditorModelFactory();
+            manager.RegisterEditorModel(factory);
+            ObjectsInDocument edited = new ObjectsInDocument(_movie, new[] { montage.ObjectId, _sequence.ObjectId, _sequence.GetTrack(0).ObjectId });
+            Assert.Equal(new IEditorModelFactory[] { factory }, manager.GetMatchingEditors(edited, null));
+            Assert.True(factory.CanOpenFromContextMenu(montage, null));
+            Assert.Equal(10.0, _sequence.GetTrack(0).GetDuration(0).Seconds);
+
+            // A video of the library dropped on the first input (SetInput).
+            DbFileRecord video = (DbFileRecord)Add(new DbFileRecord(Type("Video"), @"C:\Media\dive.mp4") { Duration = new MTime(30) });
+            IMontageSetInputCommand setInput = Command<IMontageSetInputCommand>();
+            setInput.InputId = 0;
+            setInput.SetInsertInfo(new RecordInsertInfo(video.Guid, MTime.Unassigned, MTime.Unassigned));
+            setInput.TargetObjectId = montage.ObjectId;
+            Assert.True(Run(setInput));
+
+            IInputList inputs = _movie.GetObject(montage.ObjectId).As<IInputList>();
+            IBaseClip input = _movie.GetObject(inputs.GetInput(0)).As<IBaseClip>();
+            Assert.Equal(new object[] { "dive.mp4", 30.0, true }, new object[] { input.Name, input.ClipDuration.Seconds, inputs.IsPlaceholderInput(1) });
+
+            // The settings panel's new value of the first setting (SettingsChanged).
+            IAccessProperty settings = _movie.GetObject(montage.ObjectId).As<IAccessProperty>();
+            int divider = settings.GetProperty(SourceCategories.Video).Parameters[0].ID;
+            IEffectInterpolationCommand interpolation = Command<IEffectInterpolationCommand>();
+            interpolation.EffectId = montage.ObjectId;
+            interpolation.SetActions(new[] { new OperatorInterpolationAction { type = OperatorInterpolationActionType.SetValue, ParameterID = divider,
+                key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, 80.0), MTime.Zero), null, InterpolationTypes.hold, TimeInterpolation.linear) } });
+            interpolation.EffectDuration = MTime.Zero;
+            Assert.True(_commands.Execute(interpolation));
+            Func<double> value = () => ((TypedParameterValue<double>)_movie.GetObject(montage.ObjectId).As<IAccessProperty>().GetProperty(SourceCategories.Video).GetParameter(divider).InterpolatedValue(MTime.Zero)).Value;
+            Assert.Equal(80.0, value());
+
+            Assert.True(_commands.Wind(-2));
+            Assert.Equal(50.0, value());
+            Assert.Equal(ID.InvalidId, _movie.GetObject(montage.ObjectId).As<IInputList>().GetInput(0));
+        }
+
+        [Fact]
+        public void AnInputTakesOnlyMediaShiftsWithinItAndAMontageKeepsItsInputsThroughAnEditsUndo()
+        {
+            IBaseClip montage = DropMontage();
+            DbFileRecord song = (DbFileRecord)Add(new DbFileRecord(Type("Audio"), @"C:\Media\song.wav") { Duration = new MTime(20) });
+            DbRecord filter = Add(new DbFxRecord(Type("Filter"), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), "Blur"));
+            foreach (DbRecord record in new[] { filter, song })
+            {
+                IMontageSetInputCommand setInput = Command<IMontageSetInputCommand>();
+                setInput.InputId = 1;
+                setInput.SetInsertInfo(new RecordInsertInfo(record.Guid, MTime.Unassigned, MTime.Unassigned));
+                setInput.TargetObjectId = montage.ObjectId;
+                Assert.Equal(record == song, Run(setInput));
+            }
+
+            foreach (double start in new[] { 25.0, 5.0 })
+            {
+                IMontageShiftInputCommand shift = Command<IMontageShiftInputCommand>();
+                shift.InputId = 1;
+                shift.TimeShift = new MTime(start);
+                shift.TargetObjectId = montage.ObjectId;
+                Assert.Equal(start < 20, Run(shift));
+            }
+            MTime markIn, duration;
+            Assert.True(_movie.GetObject(montage.ObjectId).As<IInputList>().GetInputRange(1, out markIn, out duration));
+            Assert.Equal(5.0, markIn.Seconds);
+
+            // Muted, the input gives no sound.
+            IMontageMuteAudioInputCommand mute = Command<IMontageMuteAudioInputCommand>();
+            mute.InputId = 1;
+            mute.Mute = true;
+            mute.TargetObjectId = montage.ObjectId;
+            Assert.True(Run(mute));
+            bool video = false, audio = true;
+            Assert.True(_movie.GetObject(montage.ObjectId).As<IAccessProperty>().GetInputs(SourceCategories.Video).GetChannels(1, ref video, ref audio));
+            Assert.False(audio);
+
+            // A trim of the montage, taken back, leaves it a montage with its input.
+            ISequenceSetTransitionDurationCommand fade = Command<ISequenceSetTransitionDurationCommand>();
+            ((ISequenceEditCommand)fade).SetSequence(_sequence.ObjectId);
+            fade.Type = TransitionType.FadeIn;
+            fade.Duration = new MTime(1);
+            Assert.True(_commands.Execute(fade));
+            Assert.True(_commands.Wind(-1));
+            IInputList inputs = _sequence.GetTrack(0).GetClip(0).As<IInputList>();
+            Assert.Equal("song.wav", _movie.GetObject(inputs.GetInput(1)).As<IBaseClip>().Name);
         }
     }
 }

@@ -174,7 +174,14 @@ namespace NGStudio.Tests
                     result = _values.ContainsKey(key) ? _values[key] : call.GetArg(2);
                     break;
                 default:
-                    throw new NotSupportedException(call.MethodName);
+                    // The other kinds of values alike: written under their key, read back or the
+                    // default (an object: none).
+                    if (call.MethodName.StartsWith("Write"))
+                        _values[key] = call.GetArg(2);
+                    else if (!call.MethodName.StartsWith("Read"))
+                        throw new NotSupportedException(call.MethodName);
+                    result = call.MethodName.StartsWith("Write") ? true : _values.ContainsKey(key) ? _values[key] : call.MethodName == "ReadObjectBin" ? null : call.GetArg(2);
+                    break;
             }
             return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
         }

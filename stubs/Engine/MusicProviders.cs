@@ -1,0 +1,248 @@
+// Stand-in for the native media engine, which is outside this code: the music providers that its
+// soundstage service installs (the providers are the engine's plug-ins). The scored music provider
+// holds a small catalogue in memory: styles, their songs, and the versions of a song (a short one
+// only for lengths under half a minute); it keeps the current choice, makes a selection's name and
+// length from it, and plays a preview for the selection's length (no sound device is driven). The
+// provider of the outside music application stands for an application that is not on this
+// machine: its state says so and it can't be started. Members that no code calls throw
+// NotSupportedException.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Braveren.TaltaNia;
+
+namespace EngineStandIn
+{
+    /// <summary>
+    /// A style, song or version of the catalogue.
+    /// </summary>
+    public class MusicElement : ISoundstageElementDescription
+    {
+        public MusicElement(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; private set; }
+        public string Description { get { return Name; } }
+    }
+
+    public class MusicProvider : ISoundstageProvider
+    {
+        public static readonly Guid ProviderId = new Guid("6d1f8b42-3a95-4c07-b2e6-9e4a7c05d813");
+
+        private const string Style = "Style";
+        private const string Song = "Song";
+        private const string Version = "Version";
+        private static readonly string[] Categories = { Style, Song, Version };
+
+        /// <summary>
+        /// The songs of each style, with their full length in seconds.
+        /// </summary>
+        private static readonly Dictionary<string, Dictionary<string, double>> Catalogue = new Dictionary<string, Dictionary<string, double>>
+        {
+            { "Acoustic", new Dictionary<string, double> { { "Morning walk", 95 }, { "Campfire", 140 } } },
+            { "Electronic", new Dictionary<string, double> { { "Night drive", 120 }, { "Pulse", 75 } } },
+            { "Orchestral", new Dictionary<string, double> { { "Overture", 180 }, { "Horizons", 110 } } },
+        };
+
+        private readonly Dictionary<string, string> _current = new Dictionary<string, string>();
+        private MTime _duration = MTime.Unassigned;
+        private DateTime? _playing;
+
+        public Guid ID { get { return ProviderId; } }
+        public string Name { get { return "Scored music"; } }
+        public SoundstageProviderState State { get { return SoundstageProviderState.OK; } }
+        public string Organization { get; set; }
+        public string ScratchDirectory { get; set; }
+        public bool HasExternalUi { get { return false; } }
+        public string ExtUiTargetId { get; set; }
+        public string ExtUiTargetDescription { get; set; }
+        public bool ExtUiRenderEnable { get; set; }
+
+        public IList<ISoundstageElementDescription> CategoryNames
+        {
+            get { return Categories.Select(c => (ISoundstageElementDescription)new MusicElement(c)).ToList(); }
+        }
+
+        private static IList<ISoundstageElementDescription> Elements(IEnumerable<string> names)
+        {
+            return names.Select(n => (ISoundstageElementDescription)new MusicElement(n)).ToList();
+        }
+
+        private IEnumerable<string> Names(string category)
+        {
+            string style = GetCurrentSelection(Style);
+            switch (category)
+            {
+                case Style:
+                    return Catalogue.Keys;
+                case Song:
+                    return style == null ? new string[0] : (IEnumerable<string>)Catalogue[style].Keys;
+                case Version:
+                    return GetCurrentSelection(Song) == null ? new string[0] : (double)SelectionDuration < 30 ? new[] { "Short", "Full", "Loop" } : new[] { "Full", "Loop" };
+                default:
+                    return new string[0];
+            }
+        }
+
+        public IList<ISoundstageElementDescription> GetCategoryList(string category_name)
+        {
+            return Elements(Names(category_name));
+        }
+
+        /// <summary>
+        /// The choice in the category, while it is among the category's elements (a choice of an
+        /// earlier category decides them); null otherwise.
+        /// </summary>
+        public string GetCurrentSelection(string category_name)
+        {
+            string name;
+            return _current.TryGetValue(category_name, out name) && Names(category_name).Contains(name) ? name : null;
+        }
+
+        public bool SetCurrentSelection(string category_name, string element_name)
+        {
+            if (!Names(category_name).Contains(element_name))
+                return false;
+            _current[category_name] = element_name;
+            return true;
+        }
+
+        /// <summary>
+        /// The choices of the categories, one a line; empty while no version is chosen.
+        /// </summary>
+        public string SelectionCookie
+        {
+            get { return GetCurrentSelection(Version) == null ? string.Empty : string.Join("\n", Categories.Select(GetCurrentSelection)); }
+            set
+            {
+                _current.Clear();
+                string[] names = (value ?? string.Empty).Split('\n');
+                for (int i = 0; names.Length == Categories.Length && i < names.Length; i++)
+                    SetCurrentSelection(Categories[i], names[i]);
+            }
+        }
+
+        /// <summary>
+        /// The song and its version; the provider's name while no song is chosen.
+        /// </summary>
+        public string SelectionName
+        {
+            get
+            {
+                string song = GetCurrentSelection(Song);
+                string version = GetCurrentSelection(Version);
+                return song == null ? Name : version == null ? song : song + " (" + version + ")";
+            }
+        }
+
+        /// <summary>
+        /// The length asked for; without one, the chosen song's full length (a minute while none
+        /// is chosen).
+        /// </summary>
+        public MTime SelectionDuration
+        {
+            get
+            {
+                if (_duration.IsAssigned && !_duration.IsInfinity && _duration > 0)
+                    return _duration;
+                string style = GetCurrentSelection(Style);
+                string song = GetCurrentSelection(Song);
+                return new MTime(song == null ? 60 : Catalogue[style][song]);
+            }
+            set { _duration = value; }
+        }
+
+        /// <summary>
+        /// A preview plays from its start until it is stopped or the selection's length has gone.
+        /// </summary>
+        public SoundstagePlayState PreviewPlayState
+        {
+            get
+            {
+                return _playing != null && (DateTime.Now - _playing.Value).TotalSeconds < (double)SelectionDuration
+                    ? SoundstagePlayState.Playing : SoundstagePlayState.Stopped;
+            }
+        }
+
+        /// <summary>
+        /// Plays the chosen song; false while none is chosen.
+        /// </summary>
+        public bool Play()
+        {
+            _playing = GetCurrentSelection(Song) == null ? (DateTime?)null : DateTime.Now;
+            return _playing != null;
+        }
+
+        public bool Stop()
+        {
+            _playing = null;
+            return true;
+        }
+
+        /// <summary>
+        /// It has no outside application to start.
+        /// </summary>
+        public bool ExtUiActivate(bool blocking_mode) { return false; }
+        public bool ExtUiDeactivate() { return false; }
+
+        public event EventHandler<SoundstageSelectionEventArgs> ExtUiSelectionComplete { add { } remove { } }
+        public event EventHandler<SoundstageSaveEventArgs> ExtUiSaveRequest { add { } remove { } }
+
+        public SoundstageRenderState RenderState { get { throw new NotSupportedException(); } }
+        public float RenderCompletionProgress { get { throw new NotSupportedException(); } }
+        public IList<ISoundstageElementDescription> OrganizationNames { get { throw new NotSupportedException(); } }
+        public bool StartRender(string destination_file) { throw new NotSupportedException(); }
+        public bool CancelRender() { throw new NotSupportedException(); }
+        public bool NotifyCdInserted(int drive_index) { throw new NotSupportedException(); }
+        public bool NotifyCdRemoved(int drive_index) { throw new NotSupportedException(); }
+        public bool DisplayProviderAbout() { throw new NotSupportedException(); }
+        public bool GetMoreContent() { throw new NotSupportedException(); }
+    }
+
+    /// <summary>
+    /// The provider of the outside music application, which is not on this machine: it can't be
+    /// started, and says why.
+    /// </summary>
+    public class OutsideMusicProvider : ISoundstageProvider
+    {
+        public static readonly Guid ProviderId = new Guid("FD65071A-F7D3-4c33-8BAD-AB1B95DDB7A8");
+
+        public Guid ID { get { return ProviderId; } }
+        public string Name { get { return "Music application"; } }
+        public SoundstageProviderState State { get { return SoundstageProviderState.ExtUiAppNotValid; } }
+        public bool HasExternalUi { get { return true; } }
+        public string Organization { get; set; }
+        public string ScratchDirectory { get; set; }
+        public string SelectionCookie { get; set; }
+        public MTime SelectionDuration { get; set; }
+        public string ExtUiTargetId { get; set; }
+        public string ExtUiTargetDescription { get; set; }
+        public bool ExtUiRenderEnable { get; set; }
+
+        public bool ExtUiActivate(bool blocking_mode) { return false; }
+        public bool ExtUiDeactivate() { return true; }
+
+        public event EventHandler<SoundstageSelectionEventArgs> ExtUiSelectionComplete { add { } remove { } }
+        public event EventHandler<SoundstageSaveEventArgs> ExtUiSaveRequest { add { } remove { } }
+
+        public string SelectionName { get { throw new NotSupportedException(); } }
+        public SoundstagePlayState PreviewPlayState { get { throw new NotSupportedException(); } }
+        public SoundstageRenderState RenderState { get { throw new NotSupportedException(); } }
+        public float RenderCompletionProgress { get { throw new NotSupportedException(); } }
+        public IList<ISoundstageElementDescription> OrganizationNames { get { throw new NotSupportedException(); } }
+        public IList<ISoundstageElementDescription> CategoryNames { get { throw new NotSupportedException(); } }
+        public IList<ISoundstageElementDescription> GetCategoryList(string category_name) { throw new NotSupportedException(); }
+        public string GetCurrentSelection(string category_name) { throw new NotSupportedException(); }
+        public bool SetCurrentSelection(string category_name, string element_name) { throw new NotSupportedException(); }
+        public bool Play() { throw new NotSupportedException(); }
+        public bool Stop() { throw new NotSupportedException(); }
+        public bool StartRender(string destination_file) { throw new NotSupportedException(); }
+        public bool CancelRender() { throw new NotSupportedException(); }
+        public bool NotifyCdInserted(int drive_index) { throw new NotSupportedException(); }
+        public bool NotifyCdRemoved(int drive_index) { throw new NotSupportedException(); }
+        public bool DisplayProviderAbout() { throw new NotSupportedException(); }
+        public bool GetMoreContent() { throw new NotSupportedException(); }
+    }
+}
