@@ -72,12 +72,12 @@ namespace EngineStandIn
 
         private IEnumerable<string> Names(string category)
         {
-            string style = GetCurrentSelection(Style);
             switch (category)
             {
                 case Style:
                     return Catalogue.Keys;
                 case Song:
+                    string style = GetCurrentSelection(Style);
                     return style == null ? new string[0] : (IEnumerable<string>)Catalogue[style].Keys;
                 case Version:
                     return GetCurrentSelection(Song) == null ? new string[0] : (double)SelectionDuration < 30 ? new[] { "Short", "Full", "Loop" } : new[] { "Full", "Loop" };

@@ -3,11 +3,14 @@ namespace NGStudio.Tests
     using System;
     using System.Data;
     using System.IO;
+    using System.Reflection;
     using Braveren.AppFramework;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.ElromexTools;
     using Braveren.NGStudio.ElromexTools.ArchiveRestore;
     using Braveren.TaltaNia;
+    using Braveren.TaltaNia.AssetDb;
+    using Braveren.TaltaNia.Commands.Sequence;
     using Xunit;
 
     // The tools publish through the global PublicInterface: no other test runs beside them.
@@ -178,6 +181,60 @@ namespace NGStudio.Tests
                 PublicInterface.Revoke(PublicInterface.Get<IFolderSettingsInspectorControlPanelModel>());
                 if (Directory.Exists(folder))
                     Directory.Delete(folder, true);
+            }
+        }
+    
+        /// <summary>
+        /// A movie with a video of the library, archived and restored by the engine's archiver as
+        /// the archive/restore model's worker runs it (its dialog and questions need WPF), the
+        /// model following its progress; restored where the library lacks the video's record.
+        /// </summary>
+        [Fact]
+        public void AMovieIsArchivedWithItsMediaAndRestoredElsewhereAsTheModelFollowsIt()
+        {
+            string folder = TestSetup.NewFolder("bundle");
+            string restored = Path.Combine(folder, "Restored");
+            ExtenderHost host = new ExtenderHost();
+            host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
+            PublicInterface.Publish<IFolderSettingsInspectorControlPanelModel>(new FolderSettings { RestoreProjectFolder = restored });
+            try
+            {
+                string media = Path.Combine(folder, "dive.mp4");
+                File.WriteAllText(media, "video");
+                IAssetDb db = PublicInterface.Get<IAssetDb>();
+                DbFileRecord video = new DbFileRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Video"), media) { Duration = new MTime(30) };
+                Assert.True(db.AddRecord(video));
+                IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
+                IDocument movie = documents.GetDocument(documents.NewSequenceDocument(1, new VideoFormat(), new AudioFormat(), "Trip"));
+                ISequenceInsertCommand insert = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISequenceInsertCommand>();
+                insert.AddInsertInfo(new RecordInsertInfo(video.Guid));
+                ((ISequenceEditCommand)insert).SetSequence(movie.RootObjectId);
+                insert.Position = MTime.Zero;
+                Assert.True(PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Movie", true, null).Execute(insert));
+
+                var model = new ArchiveRestoreModel();
+                IArchiverService archiver = PublicInterface.Get<IArchiverService>();
+                Assert.False(archiver.HasMissingMedia(movie.DocumentId));
+                string bundle = Path.Combine(folder, "Trip.Movie.axx");
+                Assert.True(archiver.ArchiveProject(movie.DocumentId, bundle));
+                Assert.Equal(@"\dive.mp4", model.ProgressFileName);
+
+                // Elsewhere: the library lacks the video.
+                File.Delete(media);
+                Assert.True(archiver.HasMissingMedia(movie.DocumentId));
+                Assert.True(db.RemoveRecord(video.Id));
+                Assert.True(archiver.RestoreProject(bundle, restored, restored));
+                string project = Path.Combine(restored, "Trip.Movie.axp");
+                Assert.Equal(project, typeof(ArchiveRestoreModel).GetField("_projectFileName", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(model));
+                IDocument again = documents.GetDocument(documents.OpenDocument(project, false));
+                Assert.False(archiver.HasMissingMedia(again.DocumentId));
+                Assert.Equal("video", File.ReadAllText(((DbFileRecord)PublicInterface.Get<IAssetDbQuery>().GetDbObject(video.Guid).Record).FullPath));
+            }
+            finally
+            {
+                PublicInterface.Revoke(PublicInterface.Get<IFolderSettingsInspectorControlPanelModel>());
+                host.ShutDown();
+                Directory.Delete(folder, true);
             }
         }
     }

@@ -8,6 +8,7 @@ namespace NGStudio.Tests
     using Braveren.NGStudio.Editors.SoundstageEditor;
     using Braveren.TaltaNia;
     using Braveren.TaltaNia.AssetDb;
+    using Braveren.TaltaNia.Commands.Sequence;
     using EngineStandIn;
     using Xunit;
 
@@ -124,6 +125,33 @@ namespace NGStudio.Tests
             public bool ContainsEffect { get; private set; }
         }
 
+        /// <summary>
+        /// A movie, and its timeline's insert of an object by id at the movie's start.
+        /// </summary>
+        private class Movie
+        {
+            public readonly IDocument Document;
+            public readonly ISequence Sequence;
+
+            public Movie()
+            {
+                IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
+                Document = documents.GetDocument(documents.NewSequenceDocument(1, new VideoFormat(), new AudioFormat(), "Holiday"));
+                Sequence = Document.GetObject(Document.RootObjectId).As<ISequence>();
+            }
+
+            public bool InsertNewObject(object objData)
+            {
+                ISequenceInsertCommand insert = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISequenceInsertCommand>();
+                foreach (ID id in (IList<ID>)objData)
+                    insert.AddInsertInfo(new IDInsertInfo(id, MTime.Unassigned, MTime.Unassigned));
+                ((ISequenceEditCommand)insert).SetSequence(Sequence.ObjectId);
+                insert.Position = MTime.Zero;
+                insert.TrackIndex = 0;
+                return PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Movie", true, null).Execute(insert);
+            }
+        }
+
         private readonly ExtenderHost _host = new ExtenderHost();
         private readonly Provider _provider = new Provider();
         private readonly SoundstageEditorModelFactory _factory = new SoundstageEditorModelFactory();
@@ -159,9 +187,9 @@ namespace NGStudio.Tests
         /// the variation's length and choice and is handed from the leaf to the root, and the
         /// selections are validated from the root.
         /// </summary>
-        private CategoryView[] Open(string cookie, double seconds)
+        private CategoryView[] Open(string cookie, double seconds, Guid providerId = default(Guid))
         {
-            ISoundstageProvider provider = PublicInterface.Get<ISoundstageService>().GetProvider(_provider.ID);
+            ISoundstageProvider provider = PublicInterface.Get<ISoundstageService>().GetProvider(providerId == Guid.Empty ? _provider.ID : providerId);
             provider.SelectionDuration = new MTime(seconds);
             provider.SelectionCookie = cookie;
             CategoryView category2 = new CategoryView(2, null);
@@ -187,7 +215,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void A_variation_is_chosen_category_by_category_and_becomes_the_providers_choice()
+        public void AVariationIsChosenCategoryByCategoryAndBecomesTheProvidersChoice()
         {
             // A new variation: each category takes its first element, which narrows the next one.
             CategoryView[] views = Open("", 40);
@@ -206,7 +234,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void A_new_length_keeps_the_chosen_version_only_where_it_still_exists()
+        public void ANewLengthKeepsTheChosenVersionOnlyWhereItStillExists()
         {
             foreach (string version in new[] { "Full", "Short" })
             {
@@ -224,8 +252,60 @@ namespace NGStudio.Tests
             }
         }
 
+        /// <summary>
+        /// A song of the library, opened as the movie editor opens it (its model needs WPF's
+        /// command registry, so its steps are taken here as it takes them): the music operator's
+        /// provider, its choice made in the selectors and the length set, written into the song
+        /// and put into the movie by its timeline; the clip then opens in the editor again.
+        /// </summary>
         [Fact]
-        public void The_factory_takes_the_songs_of_the_soundstages_own_providers()
+        public void ASongChosenInTheEditorGoesIntoTheMovieAndReopensFromItsTimeline()
+        {
+            IDbObject song = AddSong("SoundStage", PublicInterface.Get<IEffectManager>().GetOperatorTypeDescription(EngineOperator.Music.ID).ID.Operator);
+            IDocument document = Open(song);
+            ISoundstageVariation variation = document.GetObject(document.RootObjectId).As<ISoundstageVariation>();
+            Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(new List<IDbObject> { song }, null));
+            ISoundstageProvider provider = PublicInterface.Get<ISoundstageService>().GetProvider(variation.ProviderID);
+            CategoryView[] views = Open(variation.SelectionCookie, 20, variation.ProviderID);
+            Select(views[0], "Electronic");
+            Select(views[2], "Short");
+
+            // AddToMovieState: SetVariation, then the host inserts the song by its id.
+            ISetSoundstageVariationCommand set = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISetSoundstageVariationCommand>();
+            set.VariationId = document.RootObjectId;
+            set.Organization = provider.Organization;
+            set.SelectionCookie = provider.SelectionCookie;
+            set.DefaultDuration = provider.SelectionDuration;
+            set.VariationName = provider.SelectionName;
+            Movie movie = new Movie();
+            Assert.True(PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Song", true, null).Execute(set));
+            Assert.True(movie.InsertNewObject(new List<ID> { document.RootObjectId }));
+
+            ITrack track = movie.Sequence.GetTrack(0);
+            ISoundstageVariation clip = track.GetClip(0).As<ISoundstageVariation>();
+            Assert.Equal(new object[] { "Night drive (Short)", "Electronic\nNight drive\nShort", 20.0 }, new object[] { clip.Name, clip.SelectionCookie, track.GetDuration(0).Seconds });
+            ObjectsInDocument onTimeline = new ObjectsInDocument(movie.Document, new[] { clip.ObjectId, movie.Sequence.ObjectId, track.ObjectId });
+            Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(onTimeline, null));
+            Assert.True(_factory.CanOpenFromContextMenu(track.GetClip(0), null));
+            CategoryView[] again = Open(clip.SelectionCookie, track.GetDuration(0).Seconds, clip.ProviderID);
+            Assert.Equal("Electronic/Night drive/Short", Selection(again));
+
+            // AcceptChangesState: SetSequenceVariation gives the clip the new choice.
+            Select(again[2], "Loop");
+            ISequenceSetSoundstageVariationCommand accept = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISequenceSetSoundstageVariationCommand>();
+            accept.VariationId = clip.ObjectId;
+            accept.SetSequence(movie.Sequence.ObjectId);
+            accept.SetEditMode(SequenceEditMode.Overwrite);
+            accept.Organization = provider.Organization;
+            accept.SelectionCookie = provider.SelectionCookie;
+            accept.Duration = provider.SelectionDuration;
+            accept.VariationName = clip.Name;
+            Assert.True(PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Song", true, null).Execute(accept));
+            Assert.Equal("Electronic\nNight drive\nLoop", track.GetClip(0).As<ISoundstageVariation>().SelectionCookie);
+        }
+
+        [Fact]
+        public void TheFactoryTakesTheSongsOfTheSoundstagesOwnProviders()
         {
             IDbObject song = AddSong("SoundStage", _provider.ID);
             Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(new List<IDbObject> { song }, null));

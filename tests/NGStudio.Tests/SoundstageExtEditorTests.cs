@@ -143,7 +143,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void A_new_song_gets_the_hosts_duration_and_the_providers_choice_and_goes_into_the_host()
+        public void ANewSongGetsTheHostsDurationAndTheProvidersChoiceAndGoesIntoTheHost()
         {
             List<string> closed = new List<string>();
             Host host = new Host();
@@ -163,7 +163,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void An_edited_variation_starts_from_its_own_duration_and_takes_the_providers_selection_name()
+        public void AnEditedVariationStartsFromItsOwnDurationAndTakesTheProvidersSelectionName()
         {
             List<string> closed = new List<string>();
             IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
@@ -180,7 +180,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void A_selection_without_cookie_a_missing_provider_or_a_failed_activation_change_nothing()
+        public void ASelectionWithoutCookieAMissingProviderOrAFailedActivationChangeNothing()
         {
             // No cookie: the editing is cancelled, nothing is written or inserted.
             List<string> closed = new List<string>();
