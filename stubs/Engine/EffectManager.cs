@@ -119,8 +119,17 @@ namespace EngineStandIn
         public IOperatorInputs GetOperatorInputs(OperatorId ID) { throw new NotSupportedException(); }
         public IOperatorInitializationData GetInitializationData(OperatorId ID) { throw new NotSupportedException(); }
         public IOperatorPreset GetPreset(OperatorId ID, int PresetID) { throw new NotSupportedException(); }
-        public int IsPresetOrDefault(IOperatorProperty iOP) { throw new NotSupportedException(); }
-        public int IsPresetOrDefault(IOperatorProperty iOP, int[] IgnoreParameterIds) { throw new NotSupportedException(); }
+        public int IsPresetOrDefault(IOperatorProperty iOP) { return IsPresetOrDefault(iOP, null); }
+
+        /// <summary>
+        /// 0 for settings that are the operator's defaults (the parameters given aside); -1
+        /// otherwise: the operators have no presets besides.
+        /// </summary>
+        public int IsPresetOrDefault(IOperatorProperty iOP, int[] IgnoreParameterIds)
+        {
+            EngineOperator op = iOP == null ? null : EngineOperator.Find(iOP.ID);
+            return op != null && op.NewProperty().Equals(iOP, IgnoreParameterIds ?? new int[0]) ? 0 : -1;
+        }
         public string V1PluginPath { get { throw new NotSupportedException(); } }
         public string V2PluginPath { get { throw new NotSupportedException(); } }
         public string SystemAudioPath { get { throw new NotSupportedException(); } }

@@ -27,7 +27,34 @@ namespace EngineStandIn
         public string Description { get { return Name; } }
     }
 
-    public class MusicProvider : ISoundstageProvider
+    /// <summary>
+    /// What the providers share: the settings the editors hand them, no events of an outside
+    /// application's choice (the one that could raise them is not on this machine), and the members
+    /// that no code calls.
+    /// </summary>
+    public abstract class ProviderBase
+    {
+        public string Organization { get; set; }
+        public string ScratchDirectory { get; set; }
+        public string ExtUiTargetId { get; set; }
+        public string ExtUiTargetDescription { get; set; }
+        public bool ExtUiRenderEnable { get; set; }
+
+        public event EventHandler<SoundstageSelectionEventArgs> ExtUiSelectionComplete { add { } remove { } }
+        public event EventHandler<SoundstageSaveEventArgs> ExtUiSaveRequest { add { } remove { } }
+
+        public SoundstageRenderState RenderState { get { throw new NotSupportedException(); } }
+        public float RenderCompletionProgress { get { throw new NotSupportedException(); } }
+        public IList<ISoundstageElementDescription> OrganizationNames { get { throw new NotSupportedException(); } }
+        public bool StartRender(string destination_file) { throw new NotSupportedException(); }
+        public bool CancelRender() { throw new NotSupportedException(); }
+        public bool NotifyCdInserted(int drive_index) { throw new NotSupportedException(); }
+        public bool NotifyCdRemoved(int drive_index) { throw new NotSupportedException(); }
+        public bool DisplayProviderAbout() { throw new NotSupportedException(); }
+        public bool GetMoreContent() { throw new NotSupportedException(); }
+    }
+
+    public class MusicProvider : ProviderBase, ISoundstageProvider
     {
         public static readonly Guid ProviderId = new Guid("6d1f8b42-3a95-4c07-b2e6-9e4a7c05d813");
 
@@ -53,12 +80,7 @@ namespace EngineStandIn
         public Guid ID { get { return ProviderId; } }
         public string Name { get { return "Scored music"; } }
         public SoundstageProviderState State { get { return SoundstageProviderState.OK; } }
-        public string Organization { get; set; }
-        public string ScratchDirectory { get; set; }
         public bool HasExternalUi { get { return false; } }
-        public string ExtUiTargetId { get; set; }
-        public string ExtUiTargetDescription { get; set; }
-        public bool ExtUiRenderEnable { get; set; }
 
         public IList<ISoundstageElementDescription> CategoryNames
         {
@@ -186,26 +208,13 @@ namespace EngineStandIn
         /// </summary>
         public bool ExtUiActivate(bool blocking_mode) { return false; }
         public bool ExtUiDeactivate() { return false; }
-
-        public event EventHandler<SoundstageSelectionEventArgs> ExtUiSelectionComplete { add { } remove { } }
-        public event EventHandler<SoundstageSaveEventArgs> ExtUiSaveRequest { add { } remove { } }
-
-        public SoundstageRenderState RenderState { get { throw new NotSupportedException(); } }
-        public float RenderCompletionProgress { get { throw new NotSupportedException(); } }
-        public IList<ISoundstageElementDescription> OrganizationNames { get { throw new NotSupportedException(); } }
-        public bool StartRender(string destination_file) { throw new NotSupportedException(); }
-        public bool CancelRender() { throw new NotSupportedException(); }
-        public bool NotifyCdInserted(int drive_index) { throw new NotSupportedException(); }
-        public bool NotifyCdRemoved(int drive_index) { throw new NotSupportedException(); }
-        public bool DisplayProviderAbout() { throw new NotSupportedException(); }
-        public bool GetMoreContent() { throw new NotSupportedException(); }
     }
 
     /// <summary>
     /// The provider of the outside music application, which is not on this machine: it can't be
     /// started, and says why.
     /// </summary>
-    public class OutsideMusicProvider : ISoundstageProvider
+    public class OutsideMusicProvider : ProviderBase, ISoundstageProvider
     {
         public static readonly Guid ProviderId = new Guid("FD65071A-F7D3-4c33-8BAD-AB1B95DDB7A8");
 
@@ -213,36 +222,19 @@ namespace EngineStandIn
         public string Name { get { return "Music application"; } }
         public SoundstageProviderState State { get { return SoundstageProviderState.ExtUiAppNotValid; } }
         public bool HasExternalUi { get { return true; } }
-        public string Organization { get; set; }
-        public string ScratchDirectory { get; set; }
         public string SelectionCookie { get; set; }
         public MTime SelectionDuration { get; set; }
-        public string ExtUiTargetId { get; set; }
-        public string ExtUiTargetDescription { get; set; }
-        public bool ExtUiRenderEnable { get; set; }
 
         public bool ExtUiActivate(bool blocking_mode) { return false; }
         public bool ExtUiDeactivate() { return true; }
 
-        public event EventHandler<SoundstageSelectionEventArgs> ExtUiSelectionComplete { add { } remove { } }
-        public event EventHandler<SoundstageSaveEventArgs> ExtUiSaveRequest { add { } remove { } }
-
         public string SelectionName { get { throw new NotSupportedException(); } }
         public SoundstagePlayState PreviewPlayState { get { throw new NotSupportedException(); } }
-        public SoundstageRenderState RenderState { get { throw new NotSupportedException(); } }
-        public float RenderCompletionProgress { get { throw new NotSupportedException(); } }
-        public IList<ISoundstageElementDescription> OrganizationNames { get { throw new NotSupportedException(); } }
         public IList<ISoundstageElementDescription> CategoryNames { get { throw new NotSupportedException(); } }
         public IList<ISoundstageElementDescription> GetCategoryList(string category_name) { throw new NotSupportedException(); }
         public string GetCurrentSelection(string category_name) { throw new NotSupportedException(); }
         public bool SetCurrentSelection(string category_name, string element_name) { throw new NotSupportedException(); }
         public bool Play() { throw new NotSupportedException(); }
         public bool Stop() { throw new NotSupportedException(); }
-        public bool StartRender(string destination_file) { throw new NotSupportedException(); }
-        public bool CancelRender() { throw new NotSupportedException(); }
-        public bool NotifyCdInserted(int drive_index) { throw new NotSupportedException(); }
-        public bool NotifyCdRemoved(int drive_index) { throw new NotSupportedException(); }
-        public bool DisplayProviderAbout() { throw new NotSupportedException(); }
-        public bool GetMoreContent() { throw new NotSupportedException(); }
     }
 }
