@@ -73,29 +73,31 @@ namespace EngineStandIn
         internal ClipContent Content;
 
         /// <summary>
-        /// A clip for an insert by id (IDInsertInfo) of another document's object: a song of a
-        /// soundstage variation, or a copy of another movie's clip; null for other objects. Its
-        /// mark in and length are the info's, where it gives them.
+        /// What an insert by id (IDInsertInfo) takes: a soundstage variation (its document) or
+        /// another movie's clip; null for other objects.
         /// </summary>
-        internal static StandInClip Of(SequenceDocument document, IDInsertInfo info)
+        internal static object Source(IDInsertInfo info)
         {
             ObjectIdentifier id = info.ObjectId as ObjectIdentifier;
             IDocument source = id == null ? null : PublicInterface.Get<IDocumentManager>().GetDocument(id.DocumentId);
             SoundstageVariationDocument song = source as SoundstageVariationDocument;
             SequenceDocument movie = source as SequenceDocument;
-            StandInClip clip = null;
-            if (song != null && song.RootObjectId.Equals(id))
-            {
-                clip = new SoundstageClip(new StandInClip(document, document.NewId(), song.Name, ObjectType.Soundstage, song.RecordGuid, SourceCategories.Audio)
+            return song != null && song.RootObjectId.Equals(id) ? song : movie == null ? null : movie.GetObject(id) as StandInClip;
+        }
+
+        /// <summary>
+        /// The clip of an insert by id: a song of the variation, or a copy of the clip; its mark
+        /// in and length are the info's, where it gives them.
+        /// </summary>
+        internal static StandInClip Of(SequenceDocument document, IDInsertInfo info)
+        {
+            SoundstageVariationDocument song = Source(info) as SoundstageVariationDocument;
+            StandInClip clip = song == null ? SequenceClipState.Of((StandInClip)Source(info)).ToClip(document, document.NewId())
+                : new SoundstageClip(new StandInClip(document, document.NewId(), song.Name, ObjectType.Soundstage, song.RecordGuid, SourceCategories.Audio)
                     { MarkIn = MTime.Zero, Duration = song.State.DefaultDuration }, song.State.Copy<VariationState>());
-            }
-            else if (movie != null && movie.GetObject(id) is StandInClip)
-            {
-                clip = SequenceClipState.Of((StandInClip)movie.GetObject(id)).ToClip(document, document.NewId());
-            }
-            if (clip != null && info.MarkIn.IsAssigned)
+            if (info.MarkIn.IsAssigned)
                 clip.MarkIn = info.MarkIn;
-            if (clip != null && info.Duration.IsAssigned)
+            if (info.Duration.IsAssigned)
                 clip.Duration = info.Duration;
             return clip;
         }

@@ -245,7 +245,7 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// Another document's object by its id (ContentClip.Of): a soundstage variation, or a
+        /// Another document's object by its id (ContentClip.Source): a soundstage variation, or a
         /// movie's clip.
         /// </summary>
         public bool AddInsertInfo(IDInsertInfo info)
@@ -264,7 +264,7 @@ namespace EngineStandIn
             return _records.Count + _ids.Count > 0 && _position.IsAssigned && _position >= 0
                 && (_insertNewTrack || _trackIndex < sequence.Tracks.Count)
                 && _records.All(r => PublicInterface.Get<IAssetDbQuery>().GetDbObject(r.RecordGuid) != null)
-                && _ids.All(i => ContentClip.Of(sequence.Document, i) != null);
+                && _ids.All(i => ContentClip.Source(i) != null);
         }
 
         protected override IEnumerable<ID> Edit(StandInSequence sequence)
