@@ -61,7 +61,15 @@ namespace EngineStandIn
 
         public uint OpenDocument(Guid superDbRecord, int[] subIdPath) { throw new NotSupportedException(); }
 
-        public uint CopyDocument(uint documentId) { throw new NotSupportedException(); }
+        /// <summary>
+        /// A new document holding what the movie holds; uint.MaxValue for a document that is no
+        /// movie.
+        /// </summary>
+        public uint CopyDocument(uint documentId)
+        {
+            SequenceDocument movie = GetDocument(documentId) as SequenceDocument;
+            return movie == null ? uint.MaxValue : Add(id => movie.Copy(id)).DocumentId;
+        }
 
         /// <summary>
         /// Whether a document of the file is open (a media document is of its media file).
@@ -78,7 +86,6 @@ namespace EngineStandIn
             }
         }
 
-        public bool SaveNewVariationOfEmbeddedObject(uint documentId, ID objectID, out Guid dbSubRecord) { throw new NotSupportedException(); }
 
         public bool HasReplacement(Guid dbRecord) { throw new NotSupportedException(); }
 

@@ -1,7 +1,9 @@
 // Stand-in for the native media engine, which is outside this code: what every command of the
 // engine stand-in shares (the command families of stubs/Engine derive from it). A command is its
 // own command info, named after the command interface it implements; it runs once, as the command
-// sequence asks, gives no progress, error or attachments, and can be undone and redone.
+// sequence asks, tells how it last ran (done, undone or redone), gives no progress or attachments,
+// and can be undone and redone. On a read-only document it is not done: it fails with a
+// DocumentReadOnlyError.
 using System;
 using System.Collections.Generic;
 using Braveren.AppFramework;
@@ -25,7 +27,11 @@ namespace EngineStandIn
         public bool IsWindable { get { return true; } }
         public bool ProvidesProgress { get { return false; } }
         public bool Success { get; protected set; }
-        public CommandExecutionMode ExecutionMode { get { return CommandExecutionMode.Execute; } }
+        public CommandExecutionMode ExecutionMode { get { return _mode; } }
+
+        private CommandExecutionMode _mode = CommandExecutionMode.Execute;
+        [NonSerialized]
+        private ICommandError _error;
 
         /// <summary>
         /// The context of the document the command edits; a command of no document has none.
@@ -40,7 +46,34 @@ namespace EngineStandIn
         public abstract void Undo();
         public abstract void Redo();
         public bool QuerySuccess() { return Success; }
-        public ICommandError GetExecutionError() { return null; }
+        public ICommandError GetExecutionError() { return _error; }
+
+        /// <summary>
+        /// The command sequence's run: a document that is read-only is not edited.
+        /// </summary>
+        void ICommandControl.Do()
+        {
+            _mode = CommandExecutionMode.Execute;
+            EngineDocument document = EngineDocument.Of(OperationContext);
+            _error = document != null && document.IsReadOnly ? new DocumentReadOnlyError() : null;
+            if (_error != null)
+                Success = false;
+            else
+                Do();
+        }
+
+        void ICommandControl.Undo()
+        {
+            _mode = CommandExecutionMode.Undo;
+            Undo();
+        }
+
+        void ICommandControl.Redo()
+        {
+            _mode = CommandExecutionMode.Redo;
+            Redo();
+        }
+
         public Dictionary<Type, object> GetAttachments() { return new Dictionary<Type, object>(); }
         public void Prologue() { }
         public void Epilogue() { }

@@ -1,12 +1,19 @@
 // Stand-in for the native media engine, which is outside this code: what its documents share (the
 // movie, smart collection, export collection and soundstage variation documents): the document's
 // id, context, root object and version, and each change reported to Changed and to the next
-// Refresh; and what the objects of a document share. Members that no code calls throw
+// Refresh; the versions it keeps for undo (each change makes one; the root and protected ones stay
+// when the versions between two are purged); the media its clips use; and what the objects of a
+// document share. A document whose project file is read-only refuses every edit (the commands'
+// DocumentReadOnlyError, EngineCommand.cs). Members that no code calls throw
 // NotSupportedException.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
 using Braveren.AppFramework;
 using Braveren.TaltaNia;
+using Braveren.TaltaNia.AssetDb;
 
 namespace EngineStandIn
 {
@@ -33,11 +40,24 @@ namespace EngineStandIn
         internal readonly object Lock = new object();
         private readonly List<ObjectChangedInfo> _pending = new List<ObjectChangedInfo>();
         private uint _version;
+        private readonly SortedSet<uint> _versions = new SortedSet<uint> { 0 };
+        private readonly HashSet<uint> _protected = new HashSet<uint> { 0 };
+        private static readonly ConditionalWeakTable<CommandContext, EngineDocument> Contexts = new ConditionalWeakTable<CommandContext, EngineDocument>();
 
         protected EngineDocument(uint documentId)
         {
             DocumentId = documentId;
             Context = new CommandContext(this);
+            Contexts.Add(Context, this);
+        }
+
+        /// <summary>
+        /// The document whose commands run in the context; null for a context of no document.
+        /// </summary>
+        internal static EngineDocument Of(CommandContext context)
+        {
+            EngineDocument document;
+            return context != null && Contexts.TryGetValue(context, out document) ? document : null;
         }
 
         public event EventHandler<DocumentChangedEventArgs> Changed;
@@ -51,7 +71,19 @@ namespace EngineStandIn
         public uint InstanceId { get { return DocumentId; } }
         public ID RootObjectId { get { return RootObject.ObjectId; } }
         public bool Modified { get { return _version > 0; } }
-        public bool IsReadOnly { get { return false; } }
+
+        /// <summary>
+        /// A document kept in a project file that is read-only can't be edited.
+        /// </summary>
+        public bool IsReadOnly
+        {
+            get { return ProjectFile != null && File.Exists(ProjectFile) && (File.GetAttributes(ProjectFile) & FileAttributes.ReadOnly) != 0; }
+        }
+
+        /// <summary>
+        /// The project file the document is kept in; null for a document of no project file.
+        /// </summary>
+        protected virtual string ProjectFile { get { return null; } }
 
         protected IObjectSnapshot RootObject { get; set; }
 
@@ -75,7 +107,7 @@ namespace EngineStandIn
                     change();
                 if (changes.Count == 0)
                     return;
-                ++_version;
+                _versions.Add(++_version);
                 _pending.AddRange(changes);
             }
             if (Changed != null)
@@ -104,11 +136,108 @@ namespace EngineStandIn
 
         public bool IsChangedFromVersion(uint version) { return _version > version; }
         public bool HasLockedContent() { return false; }
-        public bool SetVersionProtection(uint version, bool bProtected) { throw new NotSupportedException(); }
-        public uint GetPreviousVersion() { throw new NotSupportedException(); }
-        public bool PurgeBetween(uint purgeAfterVersion, uint purgeBeforeVersion) { throw new NotSupportedException(); }
+
+        /// <summary>
+        /// Protects a kept version from being purged, or lets it go again (the root stays
+        /// protected); false for a version that is not kept.
+        /// </summary>
+        public bool SetVersionProtection(uint version, bool bProtected)
+        {
+            lock (Lock)
+            {
+                if (!_versions.Contains(version))
+                    return false;
+                if (bProtected)
+                    _protected.Add(version);
+                else if (version != 0)
+                    _protected.Remove(version);
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// The kept version before the current one (the root's is the root).
+        /// </summary>
+        public uint GetPreviousVersion()
+        {
+            lock (Lock)
+            {
+                return _versions.Where(v => v < _version).DefaultIfEmpty(_version).Max();
+            }
+        }
+
+        /// <summary>
+        /// Lets go of the versions between the two, but the current, the root and protected ones.
+        /// </summary>
+        public bool PurgeBetween(uint purgeAfterVersion, uint purgeBeforeVersion)
+        {
+            lock (Lock)
+            {
+                _versions.RemoveWhere(v => v > purgeAfterVersion && v < purgeBeforeVersion && v != _version && !_protected.Contains(v));
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// The media the document's clips use, each with the parts of it they play.
+        /// </summary>
+        public IMediaContainer GetUsedMedia()
+        {
+            lock (Lock)
+            {
+                return new UsedMedia(UsedRanges());
+            }
+        }
+
+        /// <summary>
+        /// The records and the parts of their media that the document plays; a document of no
+        /// clips plays none.
+        /// </summary>
+        protected virtual IEnumerable<UsedMedia.Range> UsedRanges()
+        {
+            return Enumerable.Empty<UsedMedia.Range>();
+        }
+
         public int OwningThreadId { get { throw new NotSupportedException(); } }
-        public IMediaContainer GetUsedMedia() { throw new NotSupportedException(); }
+    }
+
+    /// <summary>
+    /// The media a document uses: library records, each with the parts of its media played (a
+    /// clip of a sub-record counts for its file too).
+    /// </summary>
+    public class UsedMedia : IMediaContainer
+    {
+        public class Range
+        {
+            public Guid Record;
+            public MTime In;
+            public MTime Out;
+        }
+
+        private readonly List<Range> _ranges;
+
+        public UsedMedia(IEnumerable<Range> ranges)
+        {
+            _ranges = ranges.ToList();
+            foreach (Range range in _ranges.ToList())
+            {
+                DbFileRecord file = MediaInfo.RecordOf(range.Record) == null ? null : MediaInfo.FileOf(MediaInfo.RecordOf(range.Record));
+                if (file != null && file.Guid != range.Record)
+                    _ranges.Add(new Range { Record = file.Guid, In = range.In, Out = range.Out });
+            }
+        }
+
+        public bool HasMedia { get { return _ranges.Count > 0; } }
+        public IList<Guid> GetMediaList() { return _ranges.Select(r => r.Record).Distinct().ToList(); }
+        public bool Contains(Guid guid) { return _ranges.Any(r => r.Record == guid); }
+
+        /// <summary>
+        /// Whether a played part of the record's media overlaps the range.
+        /// </summary>
+        public bool Contains(Guid guid, MTime clipIn, MTime clipOut)
+        {
+            return _ranges.Any(r => r.Record == guid && r.In < clipOut && clipIn < r.Out);
+        }
     }
 
     /// <summary>
@@ -131,14 +260,21 @@ namespace EngineStandIn
         public T As<T>() { return this is T ? (T)(object)this : default(T); }
         public bool Is<T>() { return this is T; }
 
+        /// <summary>
+        /// What the object carries beside its media (its markers among them); null: none.
+        /// </summary>
+        protected virtual SourceExtras Extras { get { return null; } }
+
+        public uint GetNumberOfMarkers() { return Extras == null ? 0 : (uint)Extras.Markers.Count; }
+        public MTime GetMarkerPosition(uint index) { return Markers.Marker(index).Position; }
+        public MTime GetMarkerDuration(uint index) { return Markers.Marker(index).Duration; }
+        public string GetMarkerProperty(uint index, string tagName) { return Markers.MarkerProperty(index, tagName); }
+        private SourceExtras Markers { get { return Extras ?? new SourceExtras(); } }
+
         public bool IsVersioned { get { throw new NotSupportedException(); } }
         public ChangeCount ObjectVersion { get { throw new NotSupportedException(); } }
         public int OwningThreadId { get { throw new NotSupportedException(); } }
         public ObjectType ObjectType { get { throw new NotSupportedException(); } }
         public string GetMetadata(string tagName) { throw new NotSupportedException(); }
-        public uint GetNumberOfMarkers() { throw new NotSupportedException(); }
-        public MTime GetMarkerPosition(uint index) { throw new NotSupportedException(); }
-        public MTime GetMarkerDuration(uint index) { throw new NotSupportedException(); }
-        public string GetMarkerProperty(uint index, string tagName) { throw new NotSupportedException(); }
     }
 }

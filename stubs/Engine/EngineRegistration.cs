@@ -23,6 +23,7 @@ namespace EngineStandIn
             "IVoiceOverRecorder",
             "IRuntime", "IGlobalSettings", "IConfiguration", "IContentAnalysisService", "IDVDInfo", "IDebugNGEBase",
             "IImageEncodingService", "IPlayerController", "IPlayeeController", "IProjectImporter", "ISequenceToSnapshot",
+            "ICustomFormatterSupport",
         };
 
         private AssetDb _assetDb;
@@ -75,6 +76,7 @@ namespace EngineStandIn
             PublicInterface.Publish<IPlayeeController>(new PlayeeController());
             PublicInterface.Publish<IProjectImporter>(new ProjectImporter());
             PublicInterface.Publish<ISequenceToSnapshot>(new SequenceToSnapshot());
+            PublicInterface.Publish<ICustomFormatterSupport>(new CustomFormatter());
             SequenceInsertCommand.Register();
             TitleCommandBase.Register();
             SetTextLayerAlignmentCommand.Register();

@@ -1,11 +1,12 @@
 // Stand-in for the native media engine, which is outside this code: the document of a library item
 // (a video, audio or picture record) that its document manager opens from the record
 // (DocumentManager.cs) for the media editor, and its root object, the record's media as a source.
-// The document keeps in memory the part of the media the source plays (clip in/out), its volume
-// and its scenes; the source commands (EffectCommands.cs) and the scene commands here (part 004's
-// IAddClipSceneCommand, IDeleteClipScenesCommand, IMoveClipSceneCommand, IHideClipSceneCommand,
-// IToggleHiddenClipScenesCommand) set them, a change is reported to Changed and to the next
-// Refresh, and undo puts the state back. The document manager saves the state under a record
+// The document keeps in memory the part of the media the source plays (clip in/out), its volume,
+// its scenes, and its effects, corrections and markers (SourceEffects.cs); the source commands
+// (EffectCommands.cs) and the scene commands here (part 004's IAddClipSceneCommand,
+// IDeleteClipScenesCommand, IMoveClipSceneCommand, IHideClipSceneCommand,
+// IToggleHiddenClipScenesCommand, IRehideClipScenesCommand) set them, a change is reported to
+// Changed and to the next Refresh, and undo puts the state back. The document manager saves the state under a record
 // of the media file (DocumentManager.SaveVariation), and the record opens with the state it
 // saved last. It decodes no media (as the media manager,
 // MediaManager.cs): the media's length and frame length are the record's (a picture's length is
@@ -40,11 +41,14 @@ namespace EngineStandIn
         public double Volume = 1.0;
         public List<Scene> Scenes = new List<Scene>();
         public bool HiddenScenesEnabled = true;
+        public SourceExtras Extras = new SourceExtras();
+        public uint LastNumber = 1;     // of the source's effects (the source is number 1)
 
         internal MediaState Copy()
         {
             MediaState copy = (MediaState)MemberwiseClone();
             copy.Scenes = Scenes.Select(b => new Scene { Start = b.Start, Hidden = b.Hidden }).ToList();
+            copy.Extras = Parts.Copy(Extras);
             return copy;
         }
     }
@@ -70,6 +74,14 @@ namespace EngineStandIn
 
         public override string Name { get { return Record.DisplayName; } }
         public override string FileName { get { return MediaInfo.FileOf(Record).FullPath; } }
+
+        /// <summary>
+        /// The source plays its record's media from clip in to clip out.
+        /// </summary>
+        protected override IEnumerable<UsedMedia.Range> UsedRanges()
+        {
+            return new[] { new UsedMedia.Range { Record = Record.Guid, In = State.ClipIn, Out = State.ClipOut } };
+        }
 
         /// <summary>
         /// The id of a new document of the video, audio or picture record (or of a sub-record of
@@ -107,12 +119,14 @@ namespace EngineStandIn
     /// <summary>
     /// The record's media as a source, the root object of its document.
     /// </summary>
-    public class MediaSource : EngineObject<MediaDocument>, ISource, IBaseClip, IMediaExtern, ISceneList
+    public class MediaSource : EngineObject<MediaDocument>, ISource, IBaseClip, IMediaExtern, ISceneList, ICorrections
     {
         public MediaSource(MediaDocument document, ID id)
             : base(document, id)
         {
         }
+
+        protected override SourceExtras Extras { get { return Document.State.Extras; } }
 
         public override string Name { get { return Document.Name; } }
         public MTime ClipIn { get { return Document.State.ClipIn; } }
@@ -132,7 +146,18 @@ namespace EngineStandIn
         public bool GetWavInfo(double SamplesPerSec, out Wavform WavInfo) { return MediaInfo.WavInfo(SamplesPerSec, out WavInfo); }
         public ICacheRequest GetWav(ICacheDataTarget target, Wavform WavInfo, ThumbnailRequestOptions options, object state) { return null; }
         public ICacheRequest GetImage(ICacheDataTarget target, ImageParameters parameters, ThumbnailRequestOptions options, object state) { return null; }
-        public IEffectCollection SourceEffects { get { return new StandInEffects(); } }
+        public IEffectCollection SourceEffects { get { return List(Parts.SourceEffects); } }
+        public IEffectCollection Corrections { get { return List(Parts.Corrections); } }
+        public IEffectCollection PropertyOverrides { get { return List(Parts.Overrides); } }
+        public IClipboardObject CorrectionsClipboard { get { return EngineStandIn.EffectsClipboard.Copy(Extras.Corrections); } }
+        public IClipboardObject EffectsClipboard { get { return EngineStandIn.EffectsClipboard.Copy(Extras.SourceEffects); } }
+        public bool HasCorrection { get { return Extras.Corrections.Items.Count > 0; } }
+        public bool HasPropertyOverride { get { return Extras.Overrides.Items.Count > 0; } }
+
+        private IEffectCollection List(uint part)
+        {
+            return new StandInEffects(Parts.Of(ObjectId, part), Extras.List(part));
+        }
 
         /// <summary>
         /// The scenes' boundaries in the media, in their order (copies: the list is the reader's).
@@ -144,7 +169,6 @@ namespace EngineStandIn
         public IMediaObject GetMediaObject(SourceCategories category, uint stream) { throw new NotSupportedException(); }
         public IMediaObject GetMediaObject(SourceCategories category, uint stream, uint index) { throw new NotSupportedException(); }
         public ImageParameterUsageFlags[] SupportedParameterUsages { get { throw new NotSupportedException(); } }
-        public IClipboardObject EffectsClipboard { get { throw new NotSupportedException(); } }
     }
 
     /// <summary>
@@ -295,7 +319,7 @@ namespace EngineStandIn
         public static void Register()
         {
             Register(typeof(AddClipSceneCommand), typeof(DeleteClipScenesCommand), typeof(MoveClipSceneCommand),
-                typeof(HideClipSceneCommand), typeof(ToggleHiddenClipScenesCommand));
+                typeof(HideClipSceneCommand), typeof(ToggleHiddenClipScenesCommand), typeof(RehideClipScenesCommand));
         }
     }
 
@@ -419,6 +443,60 @@ namespace EngineStandIn
         protected override void Edit(List<MediaState.Scene> scenes, MediaState source)
         {
             source.HiddenScenesEnabled = !_hide;
+        }
+    }
+
+    /// <summary>
+    /// Leaves the hidden scenes out again, after they were played.
+    /// </summary>
+    [Serializable]
+    public class RehideClipScenesCommand : ClipSceneCommandBase, IRehideClipScenesCommand
+    {
+        public override Type CommandType { get { return typeof(IRehideClipScenesCommand); } }
+
+        protected override bool CanEdit(MediaState source, MTime mediaEnd)
+        {
+            return source.HiddenScenesEnabled && source.Scenes.Any(b => b.Hidden);
+        }
+
+        protected override void Edit(List<MediaState.Scene> scenes, MediaState source)
+        {
+            source.HiddenScenesEnabled = false;
+        }
+    }
+
+    public partial class DocumentManager
+    {
+        /// <summary>
+        /// Saves the source of the document's object as a new variation (a sub-record) of its
+        /// media file: a library item's source as SaveNewVariation does; a timeline clip's part of
+        /// its media, volume, effects and markers under the clip's name.
+        /// </summary>
+        public bool SaveNewVariationOfEmbeddedObject(uint documentId, ID objectID, out Guid dbSubRecord)
+        {
+            dbSubRecord = Guid.Empty;
+            IDocument document = GetDocument(documentId);
+            MediaDocument media = document as MediaDocument;
+            if (media != null)
+                return media.RootObjectId.Equals(objectID) && SaveNewVariation(documentId, media.Record.Guid, out dbSubRecord);
+            StandInClip clip = document == null ? null : document.GetObject(objectID) as StandInClip;
+            DbRecord record = clip == null ? null : MediaInfo.RecordOf(clip.MediaGuid);
+            DbFileRecord file = record == null ? null : MediaInfo.FileOf(record);
+            if (file == null)
+                return false;
+            DbSubRecord variation = new DbSubRecord(file.AssetType, file.Guid, new int[0]) { DisplayName = clip.Name, Duration = file.Duration, FrameLength = file.FrameLength };
+            if (!PublicInterface.Get<IAssetDb>().AddRecord(variation))
+                return false;
+            lock (Saved)
+            {
+                Saved[variation.Guid] = new MediaState
+                {
+                    ClipIn = clip.MarkIn, ClipOut = clip.Type == ObjectType.Still ? MTime.PInfinity : clip.MarkIn + clip.Duration,
+                    Volume = clip.Volume, Extras = Parts.Copy(clip.ClipExtras),
+                };
+            }
+            dbSubRecord = variation.Guid;
+            return true;
         }
     }
 }

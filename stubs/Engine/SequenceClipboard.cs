@@ -61,7 +61,12 @@ namespace EngineStandIn
         /// </summary>
         internal List<StandInClip> NewClips(SequenceDocument document, int track)
         {
-            return Tracks[track].Select(c => c.ToClip(document, document.NewId())).Select(c => { c.Selected = true; return c; }).ToList();
+            return Tracks[track].Select(c => c.ToClip(document, document.NewId())).Select(c =>
+            {
+                c.Selected = true;
+                c.ClipExtras = c.ClipExtras.Renumbered(() => document.NewId().Number);
+                return c;
+            }).ToList();
         }
     }
 

@@ -142,7 +142,7 @@ namespace EngineStandIn
         /// A clip of the library record (its media from its start), or null for records the
         /// library doesn't hold.
         /// </summary>
-        protected static StandInClip NewClip(SequenceDocument document, Guid recordGuid, MTime markIn, MTime duration)
+        internal static StandInClip NewClip(SequenceDocument document, Guid recordGuid, MTime markIn, MTime duration)
         {
             IDbObject item = PublicInterface.Get<IAssetDbQuery>().GetDbObject(recordGuid);
             if (item == null || item.Record == null)
@@ -210,10 +210,11 @@ namespace EngineStandIn
     }
 
     /// <summary>
-    /// Inserts library records as clips into a track at a position (or into a new track).
+    /// Inserts library records (or scenes of them) as clips into a track at a position (or into a
+    /// new track), and tells which clips it inserted.
     /// </summary>
     [Serializable]
-    public class SequenceInsertCommand : SequenceEditCommandBase, ISequenceInsertCommand
+    public class SequenceInsertCommand : SequenceEditCommandBase, ISequenceInsertCommand, ISequenceInsertCommandInfo
     {
         private readonly List<RecordInsertInfo> _records = new List<RecordInsertInfo>();
         private MTime _position;
@@ -241,7 +242,21 @@ namespace EngineStandIn
         }
 
         public bool AddInsertInfo(IDInsertInfo info) { throw new NotSupportedException(); }
-        public bool AddInsertInfo(SceneInsertInfo info) { throw new NotSupportedException(); }
+        public bool AddInsertInfo(SceneInsertInfo info) { _records.Add(new RecordInsertInfo(SceneOf(info.SuperRecordId, info.SubIdPath), info.MarkIn, info.Duration)); return true; }
+
+        public ID[] InsertedClips { get; private set; }
+
+        /// <summary>
+        /// The scene's record: the sub-record of the path (Guid.Empty: the library holds none).
+        /// </summary>
+        internal static Guid SceneOf(Guid superRecord, uint[] subIdPath)
+        {
+            IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
+            IDbObject super = query.GetDbObject(superRecord);
+            DbSubRecord scene = super == null ? null : query.FindSubRecords(super.Record.Id).Select(id => query.GetDbObject(id).Record as DbSubRecord)
+                .FirstOrDefault(r => r != null && r.SubIdPath.Select(n => (uint)n).SequenceEqual(subIdPath ?? new uint[0]));
+            return scene == null ? Guid.Empty : scene.Guid;
+        }
 
         /// <summary>
         /// Something to insert from the library, at a time, into a track that exists.
@@ -266,6 +281,7 @@ namespace EngineStandIn
                 track = sequence.Tracks[(int)_trackIndex];
             }
             List<StandInClip> clips = _records.Select(r => NewClip(sequence.Document, r.RecordGuid, r.MarkIn, r.Duration)).ToList();
+            InsertedClips = clips.Select(c => c.ObjectId).ToArray();
             return InsertClips(track, _position, clips);
         }
 

@@ -33,25 +33,85 @@ namespace EngineStandIn
 
         public override string Name { get { return _name; } }
         public override string FileName { get { return Name; } }
+        protected override string ProjectFile { get { return FileName; } }
+
+        /// <summary>
+        /// Each clip plays its record's media from its mark-in for its length.
+        /// </summary>
+        protected override IEnumerable<UsedMedia.Range> UsedRanges()
+        {
+            return Sequence.Tracks.SelectMany(t => t.Clips).Select(c => new UsedMedia.Range { Record = c.MediaGuid, In = c.MarkIn, Out = c.MarkIn + c.Duration });
+        }
 
         internal ObjectIdentifier NewId()
         {
             return new ObjectIdentifier(DocumentId, ++_lastObjectNumber);
         }
 
+        /// <summary>
+        /// New numbers come after those (an effect's without its mark).
+        /// </summary>
+        internal void Reserve(IEnumerable<uint> numbers)
+        {
+            _lastObjectNumber = numbers.Select(n => n & 0xFFFFFF).Concat(new[] { _lastObjectNumber }).Max();
+        }
+
+        /// <summary>
+        /// A document of its own (of the id) that holds what this one holds: its objects keep
+        /// their numbers, with their settings and the sequence's metadata.
+        /// </summary>
+        internal SequenceDocument Copy(uint documentId)
+        {
+            lock (Lock)
+            {
+                SequenceDocument copy = new SequenceDocument(documentId, 0, Sequence.VideoFormat, Name) { _lastObjectNumber = _lastObjectNumber };
+                List<SequenceTrackState> tracks = Sequence.GetState();
+                foreach (SequenceTrackState track in tracks)
+                {
+                    track.Id = new ObjectIdentifier(documentId, track.Id.Number);
+                    foreach (SequenceClipState clip in track.Clips)
+                        clip.Id = new ObjectIdentifier(documentId, clip.Id.Number);
+                }
+                copy.Sequence.SetState(tracks);
+                copy.Sequence.Marks = Sequence.Marks.Copy();
+                copy.Sequence.CopyMetadata(Sequence);
+                SourceSettings.SetState(copy, SourceSettings.GetState(this).ToDictionary(e => new ObjectIdentifier(documentId, e.Key.Number), e => e.Value));
+                return copy;
+            }
+        }
+
+        /// <summary>
+        /// The sequence, a track or a clip; a clip's fade, effect list or effect.
+        /// </summary>
         public override IObjectSnapshot GetObject(ID objectId)
         {
             if (Sequence.ObjectId.Equals(objectId))
                 return Sequence;
+            ObjectIdentifier id = objectId as ObjectIdentifier;
+            uint part = id == null ? 0 : Parts.PartOf(id);
             foreach (StandInTrack track in Sequence.Tracks)
             {
                 if (track.ObjectId.Equals(objectId))
                     return track;
-                StandInClip clip = track.Clips.FirstOrDefault(c => c.ObjectId.Equals(objectId));
-                if (clip != null)
-                    return clip;
+                foreach (StandInClip clip in track.Clips)
+                {
+                    if (clip.ObjectId.Equals(objectId))
+                        return clip;
+                    if (part != 0 && part != Parts.Effect && clip.ObjectId.Equals(Parts.Owner(id)))
+                        return part == Parts.FadeIn ? track.GetFadeIn(track.GetClipIndex(clip.ObjectId)) : part == Parts.FadeOut ? track.GetFadeOut(track.GetClipIndex(clip.ObjectId))
+                            : clip.ClipExtras.List(part) == null ? null : new StandInEffects(id, clip.ClipExtras.List(part));
+                }
             }
-            return null;
+            EffectState effect = part != Parts.Effect ? null : EffectsOf().FirstOrDefault(e => e.Number == id.Number);
+            return effect == null ? null : new StandInEffect(DocumentId, effect);
+        }
+
+        /// <summary>
+        /// The effects of the tracks and their clips.
+        /// </summary>
+        internal IEnumerable<EffectState> EffectsOf()
+        {
+            return Sequence.Tracks.SelectMany(t => t.TrackEffects.Items.Concat(t.Clips.SelectMany(c => c.ClipExtras.AllEffects)));
         }
 
         /// <summary>
@@ -68,6 +128,11 @@ namespace EngineStandIn
     /// </summary>
     public abstract class StandInObject : IObjectSnapshot
     {
+        /// <summary>
+        /// What the object carries beside its place (null: an object of none, a track).
+        /// </summary>
+        internal virtual SourceExtras Extras { get { return null; } }
+
         private readonly Dictionary<string, string> _metadata = new Dictionary<string, string>();
 
         protected StandInObject(SequenceDocument document, ID id, string name)
@@ -96,10 +161,21 @@ namespace EngineStandIn
             _metadata[tagName] = value;
         }
 
-        public uint GetNumberOfMarkers() { return 0; }
-        public MTime GetMarkerPosition(uint index) { throw new ArgumentOutOfRangeException("index"); }
-        public MTime GetMarkerDuration(uint index) { throw new ArgumentOutOfRangeException("index"); }
-        public string GetMarkerProperty(uint index, string tagName) { throw new ArgumentOutOfRangeException("index"); }
+        internal void CopyMetadata(StandInObject from)
+        {
+            foreach (KeyValuePair<string, string> entry in from._metadata)
+                _metadata[entry.Key] = entry.Value;
+        }
+
+        /// <summary>
+        /// The object's markers, in the order they were set.
+        /// </summary>
+        public uint GetNumberOfMarkers() { return Extras == null ? 0 : (uint)Extras.Markers.Count; }
+        public MTime GetMarkerPosition(uint index) { return Markers.Marker(index).Position; }
+        public MTime GetMarkerDuration(uint index) { return Markers.Marker(index).Duration; }
+        public string GetMarkerProperty(uint index, string tagName) { return Markers.MarkerProperty(index, tagName); }
+
+        private SourceExtras Markers { get { return Extras ?? new SourceExtras(); } }
 
         public T As<T>() { return this is T ? (T)(object)this : default(T); }
         public bool Is<T>() { return this is T; }
@@ -114,7 +190,7 @@ namespace EngineStandIn
     /// in and fade out lengths; as a source it answers as its record's media does (MediaInfo,
     /// MediaDocument.cs).
     /// </summary>
-    public class StandInClip : StandInObject, IBaseClip, IMediaExtern, ICategories, ISource
+    public class StandInClip : StandInObject, IBaseClip, IMediaExtern, ICategories, ISource, ICorrections
     {
         public StandInClip(SequenceDocument document, ID id, string name, ObjectType type, Guid mediaGuid, SourceCategories categories)
             : base(document, id, name)
@@ -135,7 +211,9 @@ namespace EngineStandIn
         internal TrimType TrimOut;
         internal AudioKeys Fader;
         internal AudioKeys Panner;
+        internal SourceExtras ClipExtras = new SourceExtras();
 
+        internal override SourceExtras Extras { get { return ClipExtras; } }
         public override ObjectType ObjectType { get { return Type; } }
         public Guid MediaGuid { get; private set; }
         public SourceCategories Categories { get; internal set; }
@@ -163,47 +241,27 @@ namespace EngineStandIn
         public bool GetWavInfo(double SamplesPerSec, out Wavform WavInfo) { return MediaInfo.WavInfo(SamplesPerSec, out WavInfo); }
         public ICacheRequest GetWav(ICacheDataTarget target, Wavform WavInfo, ThumbnailRequestOptions options, object state) { return null; }
         public ICacheRequest GetImage(ICacheDataTarget target, ImageParameters parameters, ThumbnailRequestOptions options, object state) { return null; }
-        public IEffectCollection SourceEffects { get { return new StandInEffects(); } }
+        public IEffectCollection SourceEffects { get { return new StandInEffects(Parts.Of(ObjectId, Parts.SourceEffects), ClipExtras.SourceEffects); } }
+        public IClipboardObject EffectsClipboard { get { return EngineStandIn.EffectsClipboard.Copy(ClipExtras.SourceEffects); } }
+        public IEffectCollection Corrections { get { return new StandInEffects(Parts.Of(ObjectId, Parts.Corrections), ClipExtras.Corrections); } }
+        public IEffectCollection PropertyOverrides { get { return new StandInEffects(Parts.Of(ObjectId, Parts.Overrides), ClipExtras.Overrides); } }
+        public IClipboardObject CorrectionsClipboard { get { return EngineStandIn.EffectsClipboard.Copy(ClipExtras.Corrections); } }
+        public bool HasCorrection { get { return ClipExtras.Corrections.Items.Count > 0; } }
+        public bool HasPropertyOverride { get { return ClipExtras.Overrides.Items.Count > 0; } }
         public ImageParameterUsageFlags[] SupportedParameterUsages { get { throw new NotSupportedException(); } }
-        public IClipboardObject EffectsClipboard { get { throw new NotSupportedException(); } }
     }
 
     /// <summary>
-    /// The fade in or fade out of a clip (a plain dissolve).
+    /// The fade in or fade out of a clip (a plain dissolve), with an id of its own.
     /// </summary>
     public class StandInTransition : StandInObject, ITransition
     {
-        public StandInTransition(StandInClip clip, string name)
-            : base(clip.Document, clip.ObjectId, name)
+        public StandInTransition(StandInClip clip, string name, uint part)
+            : base(clip.Document, Parts.Of(clip.ObjectId, part), name)
         {
         }
 
         public override ObjectType ObjectType { get { return ObjectType.Transition; } }
-    }
-
-    /// <summary>
-    /// The effects of a clip: a clip of the stand-in has none.
-    /// </summary>
-    public class StandInEffects : List<IEffect>, IEffectCollection
-    {
-        public bool IsActive() { return false; }
-        public bool IsActive(int index) { throw new ArgumentOutOfRangeException("index"); }
-        public IClipboardObject Clipboard { get { throw new NotSupportedException(); } }
-        public ID ObjectId { get { throw new NotSupportedException(); } }
-        public string Name { get { return "Effects"; } }
-        public ObjectType ObjectType { get { return ObjectType.NGObject; } }
-        public uint DocumentInstanceId { get { throw new NotSupportedException(); } }
-        public bool Valid { get { return true; } }
-        public bool IsVersioned { get { throw new NotSupportedException(); } }
-        public ChangeCount ObjectVersion { get { throw new NotSupportedException(); } }
-        public int OwningThreadId { get { throw new NotSupportedException(); } }
-        public string GetMetadata(string tagName) { return null; }
-        public uint GetNumberOfMarkers() { return 0; }
-        public MTime GetMarkerPosition(uint index) { throw new ArgumentOutOfRangeException("index"); }
-        public MTime GetMarkerDuration(uint index) { throw new ArgumentOutOfRangeException("index"); }
-        public string GetMarkerProperty(uint index, string tagName) { throw new ArgumentOutOfRangeException("index"); }
-        public T As<T>() { return this is T ? (T)(object)this : default(T); }
-        public bool Is<T>() { return this is T; }
     }
 
     public class StandInTrack : StandInObject, ITrack
@@ -223,6 +281,7 @@ namespace EngineStandIn
         internal bool Collapsed;
         internal double Level;
         internal SourceCategories Categories = SourceCategories.AV;
+        internal EffectList TrackEffects = new EffectList();
 
         public override ObjectType ObjectType { get { return ObjectType.NGObject; } }
 
@@ -249,9 +308,19 @@ namespace EngineStandIn
         public MTime GetRecFadeOut(uint clipIndex) { return Clip(clipIndex).RecIn + Clip(clipIndex).Duration - Clip(clipIndex).FadeOut; }
         public MTime GetOverlapIn(uint clipIndex) { Clip(clipIndex); return MTime.Zero; }
         public MTime GetOverlapOut(uint clipIndex) { Clip(clipIndex); return MTime.Zero; }
-        public ITransition GetFadeIn(uint clipIndex) { return Clip(clipIndex).FadeIn > 0 ? new StandInTransition(Clip(clipIndex), "Fade in") : null; }
-        public ITransition GetFadeOut(uint clipIndex) { return Clip(clipIndex).FadeOut > 0 ? new StandInTransition(Clip(clipIndex), "Fade out") : null; }
-        public IEffectCollection GetClipEffects(uint clipIndex) { Clip(clipIndex); return new StandInEffects(); }
+        public ITransition GetFadeIn(uint clipIndex) { return Clip(clipIndex).FadeIn > 0 ? new StandInTransition(Clip(clipIndex), "Fade in", Parts.FadeIn) : null; }
+        public ITransition GetFadeOut(uint clipIndex) { return Clip(clipIndex).FadeOut > 0 ? new StandInTransition(Clip(clipIndex), "Fade out", Parts.FadeOut) : null; }
+        public ID GetFadeInId(uint clipIndex) { return Clip(clipIndex).FadeIn > 0 ? Parts.Of(Clip(clipIndex).ObjectId, Parts.FadeIn) : ID.InvalidId; }
+        public ID GetFadeOutId(uint clipIndex) { return Clip(clipIndex).FadeOut > 0 ? Parts.Of(Clip(clipIndex).ObjectId, Parts.FadeOut) : ID.InvalidId; }
+        public IEffectCollection GetClipEffects(uint clipIndex) { return new StandInEffects(Parts.Of(Clip(clipIndex).ObjectId, Parts.Effects), Clip(clipIndex).ClipExtras.Effects); }
+
+        /// <summary>
+        /// The effects of the track itself (null: it has none).
+        /// </summary>
+        public IEffectCollection Effects
+        {
+            get { return TrackEffects.Items.Count == 0 ? null : new StandInEffects(Parts.Of(ObjectId, Parts.Effects), TrackEffects); }
+        }
         public bool IsRippleTrim(uint clipIndex) { return false; }
         public bool IsOverwriteTrim(uint clipIndex) { return false; }
         public SpeedMode GetSpeedMode(uint clipIndex) { return SourceSettings.Of(Clip(clipIndex)).Mode; }
@@ -314,15 +383,21 @@ namespace EngineStandIn
         public ID GetVolumeID() { throw new NotSupportedException(); }
         public ID GetClipEntryId(uint clipIndex) { throw new NotSupportedException(); }
         public uint GetClipEntryIndex(uint clipEntryId) { throw new NotSupportedException(); }
-        public ISuggestions GetSuggestions(uint clipIndex) { throw new NotSupportedException(); }
-        public MTime GetPhysIn(uint clipIndex) { throw new NotSupportedException(); }
-        public MTime GetPhysOut(uint clipIndex) { throw new NotSupportedException(); }
+
+        /// <summary>
+        /// The engine suggests thumbnails from its content analysis, which the stand-in has none
+        /// of (ContentAnalysisService.cs): it suggests none, and the clip's own range is shown.
+        /// </summary>
+        public ISuggestions GetSuggestions(uint clipIndex) { Clip(clipIndex); return null; }
+
+        /// <summary>
+        /// Where the clip lies on the track with its overlaps.
+        /// </summary>
+        public MTime GetPhysIn(uint clipIndex) { return Clip(clipIndex).RecIn - GetOverlapIn(clipIndex); }
+        public MTime GetPhysOut(uint clipIndex) { return Clip(clipIndex).RecIn + Clip(clipIndex).Duration + GetOverlapOut(clipIndex); }
         public int GetZOrder(uint clipIndex) { throw new NotSupportedException(); }
         public ID GetAudioPannerId(uint clipIndex) { throw new NotSupportedException(); }
         public ID GetVideoFormatterId(uint clipIndex) { throw new NotSupportedException(); }
-        public ID GetFadeInId(uint clipIndex) { throw new NotSupportedException(); }
-        public ID GetFadeOutId(uint clipIndex) { throw new NotSupportedException(); }
-        public IEffectCollection Effects { get { throw new NotSupportedException(); } }
         /// <summary>
         /// The clip's volume over time (null: the clip's volume was never set).
         /// </summary>
@@ -342,20 +417,26 @@ namespace EngineStandIn
         /// </summary>
         public ID GetFormatter(uint clipIndex)
         {
-            ObjectIdentifier clip = (ObjectIdentifier)Clip(clipIndex).ObjectId;
-            return (Clip(clipIndex).Categories & SourceCategories.Video) == 0 ? ID.InvalidId : new ObjectIdentifier(clip.DocumentId, clip.Number | 0x80000000u);
+            return (Clip(clipIndex).Categories & SourceCategories.Video) == 0 ? ID.InvalidId : Parts.Of(Clip(clipIndex).ObjectId, Parts.Formatter);
         }
 
-        public IOperatorProperty GetFormatterCustomProperty(uint clipIndex) { throw new NotSupportedException(); }
+        /// <summary>
+        /// The clip's own framing (pan and zoom) of its picture: the setting it was given, else
+        /// the whole picture, still; a clip without video has none.
+        /// </summary>
+        public IOperatorProperty GetFormatterCustomProperty(uint clipIndex)
+        {
+            return (Clip(clipIndex).Categories & SourceCategories.Video) == 0 ? null : Clip(clipIndex).ClipExtras.Formatter ?? CustomFormatter.Default(Clip(clipIndex).Duration);
+        }
         public FormatterScalerModes GetFormatterScalerMode(uint clipIndex) { return SourceSettings.Of(Clip(clipIndex)).ScalerMode; }
         public FormatterAlphaModes GetFormatterAlphaMode(uint clipIndex) { return SourceSettings.Of(Clip(clipIndex)).AlphaMode; }
         public IClipboardObject GetFadeInClipboard(uint clipIndex) { return FadeClipboard.Copy(TransitionType.FadeIn, Clip(clipIndex).FadeIn); }
         public IClipboardObject GetFadeOutClipboard(uint clipIndex) { return FadeClipboard.Copy(TransitionType.FadeOut, Clip(clipIndex).FadeOut); }
 
         /// <summary>
-        /// The stand-in's clips carry no effects: there are none to copy.
+        /// A copy of the clip's effects (null: it has none).
         /// </summary>
-        public IClipboardObject GetEffectsClipboard(uint clipIndex) { Clip(clipIndex); return null; }
+        public IClipboardObject GetEffectsClipboard(uint clipIndex) { return EffectsClipboard.Copy(Clip(clipIndex).ClipExtras.Effects); }
     }
 
     public class StandInSequence : StandInObject, ISequence, ISource
@@ -378,6 +459,7 @@ namespace EngineStandIn
         internal Dictionary<ObjectIdentifier, SourceSettings> SimulationSettings;
 
         public override ObjectType ObjectType { get { return ObjectType.Sequence; } }
+        internal override SourceExtras Extras { get { return Marks.Extras; } }
 
         private StandInTrack Track(uint trackIndex)
         {
@@ -494,7 +576,7 @@ namespace EngineStandIn
                 Name = t.Name,
                 IsNarrator = t.IsNarrator, IsMain = t.IsMain, IsStory = t.IsStory, Protected = t.Protected, Collapsed = t.Collapsed,
                 Level = t.Level, Categories = t.Categories, Metadata = t.GetMetadata(TrackMetadataTag),
-                Clips = t.Clips.Select(SequenceClipState.Of).ToList(),
+                Clips = t.Clips.Select(SequenceClipState.Of).ToList(), Effects = Parts.Copy(t.TrackEffects),
             }).ToList();
         }
 
@@ -505,9 +587,11 @@ namespace EngineStandIn
                 IsNarrator = t.IsNarrator, IsMain = t.IsMain, IsStory = t.IsStory, Protected = t.Protected, Collapsed = t.Collapsed,
                 Level = t.Level, Categories = t.Categories == SourceCategories.None ? SourceCategories.AV : t.Categories,
                 Clips = t.Clips.Select(c => c.ToClip(Document, c.Id)).ToList(),
+                TrackEffects = Parts.Copy(t.Effects) ?? new EffectList(),
             }).ToList();
             foreach (SequenceTrackState track in state.Where(t => t.Metadata != null))
                 Tracks.First(t => t.ObjectId.Equals(track.Id)).SetMetadata(TrackMetadataTag, track.Metadata);
+            Document.Reserve(Tracks.SelectMany(t => t.TrackEffects.Items.Concat(t.Clips.SelectMany(c => c.ClipExtras.AllEffects))).Select(e => e.Number));
         }
 
         /// <summary>
@@ -530,9 +614,9 @@ namespace EngineStandIn
         public double Volume { get { return SourceSettings.Of(this).Volume; } }
         public uint GetTrackEntryId(uint trackIndex) { throw new NotSupportedException(); }
         /// <summary>
-        /// The stand-in's tracks carry no effects: there are none to copy.
+        /// A copy of the track's own effects (null: it has none).
         /// </summary>
-        public IClipboardObject GetTrackEffectsClipboard(uint trackIndex) { Track(trackIndex); return null; }
+        public IClipboardObject GetTrackEffectsClipboard(uint trackIndex) { return EngineStandIn.EffectsClipboard.Copy(Track(trackIndex).TrackEffects); }
 
         /// <summary>
         /// A copy of the selected clips (null: none is selected).
@@ -623,9 +707,69 @@ namespace EngineStandIn
         public uint GetNodeIdentifier(ID obj, IdentifierType eType) { throw new NotSupportedException(); }
         public IKeyFrameList GetMagneticPoints(MagneticPointType type) { throw new NotSupportedException(); }
         public ITransitionToken QueryTransition(ITransitionToken token, uint trackIndex, MTime MTRecIn, MTime MTDuration, SequenceEditMode mode, bool bStaticBehaviour, uint snap) { throw new NotSupportedException(); }
-        public MTime SnapToMagnetic(MTime position, int snapFrames) { throw new NotSupportedException(); }
-        public MTime SnapToGap(MTime position, TrackSelector track, bool forwards) { throw new NotSupportedException(); }
-        public MTime SnapToNonGap(MTime position, TrackSelector track, bool forwards) { throw new NotSupportedException(); }
+
+        private IEnumerable<StandInTrack> Selected(TrackSelector selector)
+        {
+            if (selector == TrackSelector.MainTrack)
+                return Tracks.Count == 0 ? Tracks : new[] { Tracks[(int)GetMainTrackIndex()] }.ToList();
+            return selector == TrackSelector.ActiveTracks ? Tracks.Where(t => !t.Protected) : Tracks;
+        }
+
+        /// <summary>
+        /// The edits of the tracks: where their clips start and end, in order.
+        /// </summary>
+        private List<double> Edits(TrackSelector selector)
+        {
+            return Selected(selector).SelectMany(t => t.Clips).SelectMany(c => new[] { (double)c.RecIn, (double)(c.RecIn + c.Duration) }).Distinct().OrderBy(e => e).ToList();
+        }
+
+        /// <summary>
+        /// The position moves onto the nearest edit of any track (or the start) within the frames.
+        /// </summary>
+        public MTime SnapToMagnetic(MTime position, int snapFrames)
+        {
+            double range = VideoFormat.FrameLength.IsAssigned ? snapFrames * (double)VideoFormat.FrameLength : 0;
+            double nearest = Edits(TrackSelector.All).Concat(new[] { 0.0 }).OrderBy(e => Math.Abs(e - (double)position)).First();
+            return Math.Abs(nearest - (double)position) <= range ? new MTime(nearest) : position;
+        }
+
+        /// <summary>
+        /// The next (or previous) place where a gap of the tracks begins: the end of clips that
+        /// no clip goes on from, and the start when the first clip begins later; Unassigned when
+        /// there is none.
+        /// </summary>
+        public MTime SnapToGap(MTime position, TrackSelector track, bool forwards)
+        {
+            List<double> gaps = new List<double>();
+            foreach (StandInTrack selected in Selected(track))
+            {
+                List<StandInClip> clips = selected.Clips.OrderBy(c => (double)c.RecIn).ToList();
+                if (clips.Count > 0 && clips[0].RecIn > 0)
+                    gaps.Add(0);
+                double covered = double.NegativeInfinity;
+                for (int i = 0; i < clips.Count; i++)
+                {
+                    covered = Math.Max(covered, (double)(clips[i].RecIn + clips[i].Duration));
+                    if (i + 1 == clips.Count || clips[i + 1].RecIn > covered)
+                        gaps.Add(covered);
+                }
+            }
+            return Next(gaps, position, forwards);
+        }
+
+        /// <summary>
+        /// The next (or previous) edit of the tracks; Unassigned when there is none.
+        /// </summary>
+        public MTime SnapToNonGap(MTime position, TrackSelector track, bool forwards)
+        {
+            return Next(Edits(track), position, forwards);
+        }
+
+        private static MTime Next(IEnumerable<double> times, MTime position, bool forwards)
+        {
+            List<double> found = forwards ? times.Where(t => t > (double)position).ToList() : times.Where(t => t < (double)position).ToList();
+            return found.Count == 0 ? MTime.Unassigned : new MTime(forwards ? found.Min() : found.Max());
+        }
     }
 
     [Serializable]
@@ -642,10 +786,11 @@ namespace EngineStandIn
         public SourceCategories Categories;
         public string Metadata;
         public List<SequenceClipState> Clips;
+        public EffectList Effects;
     }
 
     /// <summary>
-    /// What the sequence keeps beside its tracks: its play range and the clip in focus.
+    /// What the sequence keeps beside its tracks: its play range, the clip in focus and its markers.
     /// </summary>
     [Serializable]
     public class SequenceMarks
@@ -656,10 +801,13 @@ namespace EngineStandIn
         public bool HasFocus;
         public uint FocusTrack;
         public uint FocusClip;
+        public SourceExtras Extras = new SourceExtras();    // the sequence's markers
 
         public SequenceMarks Copy()
         {
-            return (SequenceMarks)MemberwiseClone();
+            SequenceMarks copy = (SequenceMarks)MemberwiseClone();
+            copy.Extras = Parts.Copy(Extras);
+            return copy;
         }
     }
 
@@ -681,6 +829,7 @@ namespace EngineStandIn
         public TrimType TrimOut;
         public AudioKeys Fader;
         public AudioKeys Panner;
+        public SourceExtras Extras;
 
         internal static SequenceClipState Of(StandInClip c)
         {
@@ -689,6 +838,7 @@ namespace EngineStandIn
                 Id = (ObjectIdentifier)c.ObjectId, Name = c.Name, Type = c.Type, MediaGuid = c.MediaGuid, Categories = c.Categories,
                 RecIn = c.RecIn, MarkIn = c.MarkIn, Duration = c.Duration, FadeIn = c.FadeIn, FadeOut = c.FadeOut, Selected = c.Selected,
                 TrimIn = c.TrimIn, TrimOut = c.TrimOut, Fader = AudioKeys.Copy(c.Fader), Panner = AudioKeys.Copy(c.Panner),
+                Extras = Parts.Copy(c.ClipExtras),
             };
         }
 
@@ -698,6 +848,7 @@ namespace EngineStandIn
             {
                 RecIn = RecIn, MarkIn = MarkIn, Duration = Duration, FadeIn = FadeIn, FadeOut = FadeOut, Selected = Selected,
                 TrimIn = TrimIn, TrimOut = TrimOut, Fader = AudioKeys.Copy(Fader), Panner = AudioKeys.Copy(Panner),
+                ClipExtras = Parts.Copy(Extras) ?? new SourceExtras(),
             };
         }
     }

@@ -1,10 +1,12 @@
 // Stand-in for the native media engine, which is outside this code: the sequence edit commands
 // that the movie editor's timeline runs on the movie document of SequenceDocument.cs beside those
-// of SequenceCommands.cs: selection, delete, move, slice, trim, streams, tracks, transitions, the
-// play range and the focus (part 004's ISequence...Command and IRoutingCommand), the storyline's
-// selection, move and insert (IStoryline...Command), the clip editor's transition
-// (ISequenceSetTransitionCommand) and the movie's video format (ISetVideoFormatCommand). Each
-// command puts the tracks back as they were on undo (SequenceEditCommandBase).
+// of SequenceCommands.cs: selection, delete, move, slice, trim (and stepping the trim points from
+// edit to edit), the selected clips' sound put onto a track of its own (disband), streams,
+// tracks, transitions, the play range and the focus (part 004's ISequence...Command and
+// IRoutingCommand), the storyline's selection, move and insert (IStoryline...Command), the clip
+// editor's transition (ISequenceSetTransitionCommand) and the movie's video format
+// (ISetVideoFormatCommand). Each command puts the tracks back as they were on undo
+// (SequenceEditCommandBase).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -50,6 +52,7 @@ namespace EngineStandIn
             {
                 RecIn = clip.RecIn, MarkIn = clip.MarkIn, Duration = clip.Duration, FadeIn = clip.FadeIn, FadeOut = clip.FadeOut, Selected = clip.Selected,
                 Fader = AudioKeys.Copy(clip.Fader), Panner = AudioKeys.Copy(clip.Panner),
+                ClipExtras = clip.ClipExtras.Renumbered(() => clip.Document.NewId().Number),
             };
         }
 
@@ -215,7 +218,8 @@ namespace EngineStandIn
                 typeof(SequenceDeleteRangeGapsCommand), typeof(SequenceMoveRangeCommand), typeof(StorylineSelectionSetCommand),
                 typeof(StorylineSelectionMoveCommand), typeof(StorylineSourceInsertCommand), typeof(SequenceSetTrimPointCommand),
                 typeof(SequenceClearTrimPointsCommand), typeof(SequenceTrimCommand), typeof(SequenceAdjustCommand),
-                typeof(SequenceAdjustFadeCommand), typeof(SetVideoFormatCommand));
+                typeof(SequenceAdjustFadeCommand), typeof(SetVideoFormatCommand), typeof(SequenceNextMonitorPositionCommand),
+                typeof(SequenceDisbandSelectedCommand));
         }
     }
 
@@ -1455,6 +1459,91 @@ namespace EngineStandIn
         {
             Document.Sequence.VideoFormat = format;
             Document.OnChanged(type);
+        }
+    }
+    /// <summary>
+    /// Moves the trim points of each track on to its next (or previous) edit: where a clip starts
+    /// or ends.
+    /// </summary>
+    [Serializable]
+    public class SequenceNextMonitorPositionCommand : TrimEditCommandBase, ISequenceNextMonitorPositionCommand
+    {
+        private int _direction = 1;
+
+        public override Type CommandType { get { return typeof(ISequenceNextMonitorPositionCommand); } }
+        public bool Direction { set { _direction = value ? 1 : -1; } }
+        public int direction { set { _direction = value; } }
+
+        private static IEnumerable<StandInTrack> Trimmed(StandInSequence sequence)
+        {
+            return sequence.Tracks.Where(t => !t.Protected && t.Clips.Any(c => c.TrimIn != TrimType.None || c.TrimOut != TrimType.None)).ToList();
+        }
+
+        /// <summary>
+        /// The track's edit after (before) its trim point; null when there is none.
+        /// </summary>
+        private double? Next(StandInTrack track)
+        {
+            StandInClip trimIn = track.Clips.FirstOrDefault(c => c.TrimIn != TrimType.None);
+            double at = trimIn != null ? (double)trimIn.RecIn : (double)End(track.Clips.First(c => c.TrimOut != TrimType.None));
+            IEnumerable<double> edits = track.Clips.SelectMany(c => new[] { (double)c.RecIn, (double)End(c) });
+            List<double> further = _direction >= 0 ? edits.Where(e => e > at).OrderBy(e => e).ToList() : edits.Where(e => e < at).OrderByDescending(e => e).ToList();
+            return further.Count == 0 ? (double?)null : further[0];
+        }
+
+        protected override bool CanEdit(StandInSequence sequence)
+        {
+            return _direction != 0 && Trimmed(sequence).Any() && Trimmed(sequence).All(t => Next(t) != null);
+        }
+
+        protected override IEnumerable<ID> Edit(StandInSequence sequence)
+        {
+            foreach (StandInTrack track in Trimmed(sequence))
+            {
+                double next = Next(track).Value;
+                bool both = track.Clips.Any(c => c.TrimIn != TrimType.None) && track.Clips.Any(c => c.TrimOut != TrimType.None);
+                ClearTrimPoints(track);
+                MarkTrimPoint(track, new MTime(next), false, both);
+            }
+            return AllTracks(sequence);
+        }
+    }
+
+    /// <summary>
+    /// Takes the sound of the selected clips that have picture and sound onto a new track of its
+    /// own: each keeps its picture, and a clip of its sound lies on the new track where it lies.
+    /// </summary>
+    [Serializable]
+    public class SequenceDisbandSelectedCommand : SequenceEditCommandBase, ISequenceDisbandSelectedCommand
+    {
+        public override Type CommandType { get { return typeof(ISequenceDisbandSelectedCommand); } }
+
+        private static List<StandInClip> Disbanded(StandInSequence sequence)
+        {
+            return Selected(sequence).Where(c => c.Categories == SourceCategories.AV).ToList();
+        }
+
+        protected override bool CanEdit(StandInSequence sequence)
+        {
+            return Disbanded(sequence).Count > 0;
+        }
+
+        protected override IEnumerable<ID> Edit(StandInSequence sequence)
+        {
+            List<StandInClip> clips = Disbanded(sequence);
+            StandInTrack sound = new StandInTrack(sequence, sequence.Document.NewId(), "Audio " + (sequence.Tracks.Count + 1)) { Categories = SourceCategories.Audio };
+            sequence.Tracks.Add(sound);
+            foreach (StandInClip clip in clips)
+            {
+                StandInClip audio = Duplicate(clip);
+                audio.Type = ObjectType.Audio_Clip;
+                audio.Categories = SourceCategories.Audio;
+                sound.Clips.Add(audio);
+                clip.Type = ObjectType.Video_Clip;
+                clip.Categories = SourceCategories.Video;
+            }
+            Sort(sound);
+            return clips.Select(c => c.ObjectId).Concat(sound.Clips.Select(c => c.ObjectId)).Concat(new[] { sound.ObjectId }).ToList();
         }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the native media engine, which is outside this code: its smart collection
 // documents. A smart collection document holds, under its root collection, sub-collections of
-// clips (the smart project: its media and its music), made from asset DB records. It keeps its
-// state in memory; every edit reports the changed objects (the changed collection, then its
+// clips (the smart project: its media and its music), made from asset DB records, and the theme's
+// settings (TransformerService.ThemeSettings). It keeps its state in memory; every edit reports the changed objects (the changed collection, then its
 // removed and added clips, a moved clip being both) to Changed and to the next Refresh.
 using System;
 using System.Collections.Generic;
@@ -62,13 +62,14 @@ namespace EngineStandIn
     }
 
     /// <summary>
-    /// Everything a smart collection document holds: the theme, the video settings and each
-    /// sub-collection's clips.
+    /// Everything a smart collection document holds: the theme and its settings, the video
+    /// settings and each sub-collection's clips.
     /// </summary>
     [Serializable]
     public class SmartState
     {
         public OperatorId Theme;
+        public EffectProperty Parameters;
         public VideoFormat VideoSettings;
         public List<List<ClipState>> Lists;
     }
@@ -96,6 +97,7 @@ namespace EngineStandIn
         internal SmartCollection Root { get; private set; }
         internal IList<SmartCollection> Lists { get { return _lists; } }
         internal OperatorId Theme { get; private set; }
+        internal EffectProperty Parameters { get; private set; }
         internal VideoFormat VideoSettings { get; private set; }
 
         internal ObjectIdentifier NewId()
@@ -128,6 +130,7 @@ namespace EngineStandIn
                 return new SmartState
                 {
                     Theme = Theme,
+                    Parameters = Parts.Copy(Parameters),
                     VideoSettings = VideoSettings,
                     Lists = _lists.Select(l => l.Clips.Select(c => c.State).ToList()).ToList(),
                 };
@@ -142,9 +145,11 @@ namespace EngineStandIn
             List<ObjectChangedInfo> changes = new List<ObjectChangedInfo>();
             Report(DocumentChangeType.Modified, changes, () =>
             {
-                if (!Theme.Equals(state.Theme) || !VideoSettings.Equals(state.VideoSettings))
+                bool sameSettings = state.Parameters == null ? Parameters == null : state.Parameters.Equals(Parameters);
+                if (!Theme.Equals(state.Theme) || !VideoSettings.Equals(state.VideoSettings) || !sameSettings)
                 {
                     Theme = state.Theme;
+                    Parameters = Parts.Copy(state.Parameters);
                     VideoSettings = state.VideoSettings;
                     changes.Add(Change(Root.ObjectId, ObjectChangeType.Modified));
                 }
@@ -269,9 +274,9 @@ namespace EngineStandIn
         public VideoFormat VideoSettings { get { return Document.VideoSettings; } }
 
         /// <summary>
-        /// The themes' settings are the engine's theme plugins' own: the stand-in's have none.
+        /// The theme's settings as the document holds them (null: no theme's yet).
         /// </summary>
-        public IOperatorProperty ParameterSet { get { return null; } }
+        public IOperatorProperty ParameterSet { get { lock (Document.Lock) return Parts.Copy(Document.Parameters); } }
 
         public IObjectSnapshot GetObject(uint index)
         {

@@ -1,6 +1,7 @@
 // Stand-in for the native media engine, which is outside this code: its commands that edit a smart
-// collection document (part 004's smart command interfaces). Each takes the document's state
-// before and after its edit, so that undo and redo put that state back.
+// collection document (part 004's smart command interfaces), its clips, theme and the theme's
+// settings. Each takes the document's state before and after its edit, so that undo and redo put
+// that state back.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,7 +22,8 @@ namespace EngineStandIn
         public static void Register()
         {
             Register(typeof(SmartInsertCommand), typeof(SmartDeleteCommand), typeof(SmartMoveCommand),
-                typeof(SmartSelectThemeCommand), typeof(SmartSetVideoSettingsCommand), typeof(SmartClearContentCommand));
+                typeof(SmartSelectThemeCommand), typeof(SmartSetVideoSettingsCommand), typeof(SmartClearContentCommand),
+                typeof(SmartInterpolationCommand), typeof(SmartParameterCommand));
         }
 
         public override CommandContext OperationContext
@@ -214,13 +216,14 @@ namespace EngineStandIn
         public OperatorId Theme { set { _theme = value; } }
 
         /// <summary>
-        /// The stand-in's themes have no settings of their own, global or other.
+        /// The stand-in's themes share no settings: each starts from its own.
         /// </summary>
         public bool ApplyGlobalParameters { set { } }
 
         protected override bool Edit(SmartCollectionDocument document, SmartState state)
         {
             state.Theme = _theme;
+            state.Parameters = TransformerService.ThemeSettings(_theme);
             return true;
         }
     }
@@ -241,7 +244,7 @@ namespace EngineStandIn
     }
 
     /// <summary>
-    /// Empties every sub-collection; with ResetSettings the video settings too.
+    /// Empties every sub-collection; with ResetSettings the video settings and the theme's too.
     /// </summary>
     [Serializable]
     public class SmartClearContentCommand : SmartEditCommand, ISmartClearContentCommand
@@ -255,8 +258,73 @@ namespace EngineStandIn
         {
             state.Lists = state.Lists.Select(l => new List<ClipState>()).ToList();
             if (_resetSettings)
+            {
                 state.VideoSettings = default(VideoFormat);
+                state.Parameters = TransformerService.ThemeSettings(state.Theme);
+            }
             return true;
         }
+    }
+
+    /// <summary>
+    /// What the edits of the theme's settings share: the settings the document holds (the
+    /// theme's own when it holds none), and each parameter edited.
+    /// </summary>
+    [Serializable]
+    public abstract class SmartSettingsCommand : SmartEditCommand
+    {
+        private MTime _duration = MTime.Unassigned;
+
+        public MTime EffectDuration { set { _duration = value; } }
+
+        protected abstract IEnumerable<int> ParameterIds { get; }
+        protected abstract bool Edit(EffectParameter parameter, int index);
+
+        protected override bool Edit(SmartCollectionDocument document, SmartState state)
+        {
+            EffectProperty settings = state.Parameters ?? TransformerService.ThemeSettings(state.Theme);
+            List<int> ids = ParameterIds.ToList();
+            if (settings == null || ids.Count == 0 || ids.Any(id => settings.Find(id) == null))
+                return false;
+            bool edited = true;
+            for (int i = 0; i < ids.Count; ++i)
+                edited &= Edit(settings.Find(ids[i]), i);
+            if (_duration.IsAssigned)
+                settings.Duration = _duration;
+            state.Parameters = settings;
+            return edited;
+        }
+    }
+
+    [Serializable]
+    public class SmartInterpolationCommand : SmartSettingsCommand, ISmartInterpolationCommand
+    {
+        private OperatorInterpolationAction[] _actions = new OperatorInterpolationAction[0];
+
+        public override Type CommandType { get { return typeof(ISmartInterpolationCommand); } }
+
+        public bool SetActions(OperatorInterpolationAction[] actions)
+        {
+            _actions = actions ?? new OperatorInterpolationAction[0];
+            return _actions.Length > 0;
+        }
+
+        protected override IEnumerable<int> ParameterIds { get { return _actions.Select(a => a.ParameterID); } }
+        protected override bool Edit(EffectParameter parameter, int index) { return parameter.Apply(_actions[index]); }
+    }
+
+    [Serializable]
+    public class SmartParameterCommand : SmartSettingsCommand, ISmartParameterCommand
+    {
+        private OperatorParameterAction _action;
+        private int[] _ids = new int[0];
+
+        public override Type CommandType { get { return typeof(ISmartParameterCommand); } }
+        public bool SetAction(OperatorParameterAction action) { _action = action; return action != OperatorParameterAction.none; }
+        public bool SetParameterIDs(int[] IDs) { _ids = IDs ?? new int[0]; return _ids.Length > 0; }
+        public bool SetPosition(MTime pos) { return pos.IsAssigned; }
+
+        protected override IEnumerable<int> ParameterIds { get { return _ids; } }
+        protected override bool Edit(EffectParameter parameter, int index) { return parameter.Apply(_action); }
     }
 }

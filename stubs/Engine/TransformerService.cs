@@ -1,10 +1,11 @@
 // Stand-in for the native media engine, which is outside this code: its transformer service, as
 // the smart generator (the unmanaged engine) and the export (the target engine being the export
 // engine) use it. The engine's theme plugins are not in this code; the stand-in has one theme of
-// its own, "Plain": the media in their order, each picture shown for PictureSeconds, the music
-// under them. Do makes the movie on a worker thread: it goes through the media (reporting
-// progress, and stopping when a handler cancels), then makes a new document that lists the movie's
-// clips with their lengths, and reports it as the new document.
+// its own, "Plain": the media in their order, each picture shown for its one setting's seconds
+// (PictureSeconds until changed), the music under them. Do makes the movie on a worker thread: it
+// goes through the media (reporting progress, and stopping when a handler cancels), then makes a
+// new movie document (SequenceDocument.cs) with the media one after the other on its first track
+// and the music on its second, and reports it as the new document.
 // For the export, the formats of the selected target are those of ExportFormats.cs; the document
 // is an export collection document. Do writes the export on a worker thread: it asks for the file
 // (a disc image for a disc that is not burnt), reports progress (and stops when a handler
@@ -20,6 +21,7 @@ using System.Linq;
 using System.Threading;
 using Braveren.AppFramework;
 using Braveren.TaltaNia;
+using Braveren.TaltaNia.AssetDb;
 
 namespace EngineStandIn
 {
@@ -56,6 +58,23 @@ namespace EngineStandIn
             new OperatorId(SmartGeneratorDefines.UnmanagedEngineGuid, new Guid("5d0c3f4e-2a8b-4c61-9f7e-1b3a6d2e8c40"), Guid.Empty);
 
         public const double PictureSeconds = 4;
+        public const int PictureSecondsParameter = 0;
+
+        /// <summary>
+        /// The settings a theme starts with: the plain theme's picture length; none for others.
+        /// </summary>
+        internal static EffectProperty ThemeSettings(OperatorId theme)
+        {
+            if (!theme.Equals(PlainTheme))
+                return null;
+            EffectProperty settings = new EffectProperty(PlainTheme);
+            settings.Items.Add(new EffectParameter
+            {
+                ID = PictureSecondsParameter, name = "Picture seconds", ValueType = ParameterType.Double, SupportedInterpolationTypes = InterpolationTypes.none,
+                Default = new TypedParameterValue<double>(ParameterType.Double, PictureSeconds), Min = 1, Max = 60, Granularity = 0.5, Numeric = true, IsActivated = true,
+            });
+            return settings;
+        }
 
         /// <summary>
         /// Messages of CanDo: no media to make a movie of; ready, the movie (slideshow) will be the
@@ -128,11 +147,22 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// The stand-in's theme has no settings.
+        /// The smart document's theme settings (the current theme's own while it holds none), as
+        /// long as the movie they make.
         /// </summary>
         public IOperatorProperty CurrentTransformerParameterSet
         {
-            get { return IsExport ? ExportParameterSet : null; }
+            get
+            {
+                if (IsExport)
+                    return ExportParameterSet;
+                SmartCollectionDocument source = Source;
+                SmartState state = source == null ? null : source.TakeState();
+                EffectProperty settings = state == null || state.Parameters == null ? ThemeSettings(_currentTransformer) : state.Parameters;
+                if (settings != null)
+                    settings.Duration = new MTime(state == null ? 0 : state.Lists[MediaList].Sum(c => Length(c, settings)));
+                return settings;
+            }
             set { throw new NotSupportedException(); }
         }
 
@@ -164,7 +194,8 @@ namespace EngineStandIn
                 pluginInfo = new PluginMediaInfo(NoMediaMessage, new List<string>(), null, null);
                 return false;
             }
-            int seconds = (int)Math.Round(media.Sum(c => Length(c)));
+            EffectProperty settings = source.TakeState().Parameters;
+            int seconds = (int)Math.Round(media.Sum(c => Length(c, settings)));
             int message = TargetType == SmartGeneratorDefines.SlideshowTarget ? SlideshowReadyMessage : MovieReadyMessage;
             pluginInfo = new PluginMediaInfo(message, new List<string> { seconds.ToString(CultureInfo.CurrentCulture) }, null, null);
             return true;
@@ -211,28 +242,39 @@ namespace EngineStandIn
                 Finish(new TransformationFinishedEventArgs(false, theme));
                 return;
             }
-            SmartCollectionDocument movie = DocumentManager.Add(id => new SmartCollectionDocument(id, 2, name));
-            SmartState made = movie.TakeState();
-            made.VideoSettings = state.VideoSettings;
-            made.Lists[MediaList].AddRange(media.Select(c => Clip(movie, c, Length(c))));
-            made.Lists[MusicList].AddRange(state.Lists[MusicList].Select(c => Clip(movie, c, c.Duration)));
-            movie.SetState(made);
+            SequenceDocument movie = DocumentManager.Add(id => new SequenceDocument(id, 2, state.VideoSettings, name));
+            Lay(movie, movie.Sequence.Tracks[MediaList], media, state.Parameters);
+            Lay(movie, movie.Sequence.Tracks[MusicList], state.Lists[MusicList], state.Parameters);
             Finish(new TransformationFinishedEventArgs(true, theme, movie.DocumentId));
         }
 
-        private static ClipState Clip(SmartCollectionDocument movie, ClipState clip, double length)
+        /// <summary>
+        /// Puts clips of the clips' records (or scenes) onto the track, one after the other.
+        /// </summary>
+        private static void Lay(SequenceDocument movie, StandInTrack track, IEnumerable<ClipState> clips, EffectProperty settings)
         {
-            ClipState made = movie.NewClip(clip);
-            made.Duration = length;
-            return made;
+            IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
+            MTime at = MTime.Zero;
+            foreach (ClipState clip in clips)
+            {
+                IDbObject file = query.GetDbObject(clip.PrimaryDbRecordId);
+                Guid record = file == null ? Guid.Empty : clip.SubIdPath.Length == 0 ? file.Record.Guid : SequenceInsertCommand.SceneOf(file.Record.Guid, clip.SubIdPath);
+                StandInClip made = SequenceEditCommandBase.NewClip(movie, record, new MTime(clip.ClipIn), new MTime(Length(clip, settings)));
+                if (made == null)
+                    continue;
+                made.RecIn = at;
+                at = at + made.Duration;
+                track.Clips.Add(made);
+            }
         }
 
         /// <summary>
-        /// A picture's length in the movie; a clip's own length.
+        /// A picture's length in the movie (the theme's setting); a clip's own length.
         /// </summary>
-        private static double Length(ClipState clip)
+        private static double Length(ClipState clip, EffectProperty settings)
         {
-            return double.IsInfinity(clip.Duration) ? PictureSeconds : clip.Duration;
+            EffectParameter seconds = settings == null ? null : settings.Find(PictureSecondsParameter);
+            return !double.IsInfinity(clip.Duration) ? clip.Duration : seconds == null ? PictureSeconds : EffectParameter.Number(seconds.InterpolatedValue(MTime.Zero));
         }
 
         /// <summary>
