@@ -380,7 +380,7 @@ namespace EngineStandIn
             return Clips.Count > 0;
         }
 
-        public ID GetVolumeID() { throw new NotSupportedException(); }
+        public ID GetVolumeID() { return Parts.Of(ObjectId, Parts.Volume); }
         public ID GetClipEntryId(uint clipIndex) { throw new NotSupportedException(); }
         public uint GetClipEntryIndex(uint clipEntryId) { throw new NotSupportedException(); }
 
@@ -396,7 +396,14 @@ namespace EngineStandIn
         public MTime GetPhysIn(uint clipIndex) { return Clip(clipIndex).RecIn - GetOverlapIn(clipIndex); }
         public MTime GetPhysOut(uint clipIndex) { return Clip(clipIndex).RecIn + Clip(clipIndex).Duration + GetOverlapOut(clipIndex); }
         public int GetZOrder(uint clipIndex) { throw new NotSupportedException(); }
-        public ID GetAudioPannerId(uint clipIndex) { throw new NotSupportedException(); }
+
+        /// <summary>
+        /// The id of the clip's audio panner; a clip without sound has none (ID.InvalidId).
+        /// </summary>
+        public ID GetAudioPannerId(uint clipIndex)
+        {
+            return (Clip(clipIndex).Categories & SourceCategories.Audio) == 0 ? ID.InvalidId : Parts.Of(Clip(clipIndex).ObjectId, Parts.Panner);
+        }
         public ID GetVideoFormatterId(uint clipIndex) { throw new NotSupportedException(); }
         /// <summary>
         /// The clip's volume over time (null: the clip's volume was never set).
@@ -704,7 +711,16 @@ namespace EngineStandIn
             trimIn = trimFadeIn = trimOut = trimFadeOut = trimRecIn = trimRecOut = MTime.Zero;
             return false;
         }
-        public uint GetNodeIdentifier(ID obj, IdentifierType eType) { throw new NotSupportedException(); }
+
+        /// <summary>
+        /// The player's node of an object of the movie (its volume, or a clip's panner): the
+        /// object's number.
+        /// </summary>
+        public uint GetNodeIdentifier(ID obj, IdentifierType eType)
+        {
+            ObjectIdentifier id = obj as ObjectIdentifier;
+            return id == null ? uint.MaxValue : id.Number;
+        }
         public IKeyFrameList GetMagneticPoints(MagneticPointType type) { throw new NotSupportedException(); }
         public ITransitionToken QueryTransition(ITransitionToken token, uint trackIndex, MTime MTRecIn, MTime MTDuration, SequenceEditMode mode, bool bStaticBehaviour, uint snap) { throw new NotSupportedException(); }
 

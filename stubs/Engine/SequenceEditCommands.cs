@@ -1366,7 +1366,7 @@ namespace EngineStandIn
     }
 
     /// <summary>
-    /// Inserts library records as clips into the storyline at a grid index (in place of the item
+    /// Inserts library records (or scenes of them) as clips into the storyline at a grid index (in place of the item
     /// there, when asked); the items after them move later.
     /// </summary>
     [Serializable]
@@ -1391,7 +1391,7 @@ namespace EngineStandIn
         }
 
         public bool AddInsertInfo(IDInsertInfo info) { throw new NotSupportedException(); }
-        public bool AddInsertInfo(SceneInsertInfo info) { throw new NotSupportedException(); }
+        public bool AddInsertInfo(SceneInsertInfo info) { _records.Add(new RecordInsertInfo(SequenceInsertCommand.SceneOf(info.SuperRecordId, info.SubIdPath), info.MarkIn, info.Duration)); return true; }
 
         protected override bool CanEdit(StandInSequence sequence)
         {

@@ -25,7 +25,8 @@ namespace EngineStandIn
     /// </summary>
     internal static class Parts
     {
-        internal const uint Formatter = 0x80, Corrections = 0x81, Overrides = 0x82, SourceEffects = 0x83, Effects = 0x84, FadeIn = 0x85, FadeOut = 0x86;
+        internal const uint Formatter = 0x80, Corrections = 0x81, Overrides = 0x82, SourceEffects = 0x83, Effects = 0x84, FadeIn = 0x85, FadeOut = 0x86,
+            Panner = 0x87, Volume = 0x88;
 
         /// <summary>
         /// An effect's number: a number of its document's, marked as an effect's.

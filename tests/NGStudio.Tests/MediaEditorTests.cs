@@ -3,7 +3,9 @@ namespace NGStudio.Tests
     using System;
     using System.Collections;
     using System.Collections.Generic;
+    using System.Reflection;
     using System.Windows;
+    using Braveren.AppFramework;
     using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
     using Braveren.TaltaNia;
     using Braveren.TaltaNia.AssetDb;
@@ -144,6 +146,88 @@ namespace NGStudio.Tests
             Assert.Equal(2, scenes.Count);
             Assert.Equal(10.0, scenes[1].EndTime);
             Assert.Equal(new MTime(3.0), scenes.ConvertPosition(new MTime(5.0), false));
+        }
+    }
+
+    /// <summary>
+    /// The media editor's corrections and markers (part 039's handlers) on a library item's
+    /// document of the engine stand-in.
+    /// </summary>
+    [Collection("Engine")]
+    public class MediaEditorDocumentTests : IDisposable
+    {
+        private readonly ExtenderHost _host = new ExtenderHost();
+        private readonly IDocumentManager _documents;
+        private readonly ICommandSequence _commands;
+
+        public MediaEditorDocumentTests()
+        {
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
+            _documents = PublicInterface.Get<IDocumentManager>();
+            // DbSubRecord keeps the query service of the first engine the process started.
+            typeof(DbSubRecord).GetField("_assetDbQuery", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, PublicInterface.Get<IAssetDbQuery>());
+            _commands = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Media", true, null);
+        }
+
+        public void Dispose()
+        {
+            _host.ShutDown();
+        }
+
+        /// <summary>
+        /// The source of a new document of a library item of the type.
+        /// </summary>
+        private ISource Open(string type, string file, out DbRecord record)
+        {
+            record = new DbFileRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName(type), file) { Duration = new MTime(10) };
+            Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(record));
+            IDocument document = _documents.GetDocument(_documents.OpenDocument(record.Guid, false));
+            return document.GetObject(document.RootObjectId).As<ISource>();
+        }
+
+        [Fact]
+        public void APhotosCorrectionIsSavedWithItsVariationAndUndoTakesItOff()
+        {
+            DbRecord photo;
+            ISource source = Open("Picture", "/photos/beach.jpg", out photo);
+            OperatorId geometry = new OperatorId(Guid.NewGuid(), Guid.NewGuid(), Guid.Empty);
+
+            Assert.True(EffectCollectionHandler.AddEffect(source, geometry, 0, 0, EffectUsage.Correction, _commands, false));
+            Assert.Equal(0, EffectCollectionHandler.FindCorrectionPos(source, geometry, SourceCategories.Video));
+            Assert.True(EffectCollectionHandler.SetEffectActive(source, 0, false, EffectUsage.Correction, _commands));
+            Guid variation;
+            Assert.True(_documents.SaveNewVariation(source.DocumentInstanceId, photo.Guid, out variation));
+
+            IDocument saved = _documents.GetDocument(_documents.OpenDocument(variation, false));
+            IEffectCollection corrections = EffectCollectionHandler.GetCollection(saved.GetObject(saved.RootObjectId).As<ISource>(), EffectUsage.Correction);
+            Assert.Equal(geometry, Assert.Single(corrections).GetProperty(SourceCategories.Video).ID);
+            Assert.False(corrections.IsActive(0));
+
+            Assert.True(_commands.Wind(-2));
+            Assert.Equal(-1, EffectCollectionHandler.FindCorrectionPos(source, geometry, SourceCategories.Video));
+            Assert.False(EffectCollectionHandler.RemoveEffect(source, 0, EffectUsage.Correction, _commands));
+        }
+
+        [Fact]
+        public void AVideosMarkersAreListedInTimeOrderWithTheirTitleAndColour()
+        {
+            DbRecord video;
+            ISource source = Open("Video", "/videos/trip.mp4", out video);
+            MarkerList markers = new MarkerList();
+
+            Assert.True(MarkersCommandsHandler.AddMarker(_commands, source, "Sunset & sea", new MTime(6), MTime.Zero, 2));
+            Assert.True(MarkersCommandsHandler.AddMarker(_commands, source, "Start", new MTime(1), MTime.Zero, 0));
+            MarkersCommandsHandler.UpdateList(source, markers);
+            Assert.Equal("Start", markers[0].Title);
+            Assert.Equal("Sunset & sea", markers[1].Title);
+            Assert.Equal(2, markers[1].MarkerColor);
+
+            Assert.True(MarkersCommandsHandler.ModifyMarker(_commands, source, markers[1], "Dusk", new MTime(0.5), MTime.Zero, "late", 4, true));
+            Assert.True(MarkersCommandsHandler.DeleteMarker(_commands, source, 1));
+            MarkersCommandsHandler.UpdateList(source, markers);
+            Assert.Equal("Dusk", markers[0].Title);
+            Assert.Equal("late", markers[0].Comment);
+            Assert.Throws<ArgumentOutOfRangeException>(() => markers[1]);
         }
     }
 }

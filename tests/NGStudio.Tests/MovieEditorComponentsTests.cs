@@ -6,6 +6,7 @@ namespace NGStudio.Tests
     using System.Linq;
     using Braveren.AppFramework;
     using Braveren.NGStudio.Api;
+    using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
     using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
     using Braveren.NGStudio.ElromexTools;
     using Braveren.TaltaNia;
@@ -140,21 +141,29 @@ namespace NGStudio.Tests
             Assert.Equal(VoiceOverState.Idle, voiceOver.State);
         }
 
-        [Fact]
-        public void Removing_a_transition_sets_its_duration_to_zero_on_its_side_of_the_clip()
+        /// <summary>
+        /// Inserts ten seconds of an imported video at the start of the first track.
+        /// </summary>
+        private void InsertVideo()
         {
             string file = Path.Combine(_folder, "beach.avi");
             Directory.CreateDirectory(_folder);
             File.WriteAllText(file, "video");
             DbFileRecord record = null;
             Assert.True(PublicInterface.Get<Braveren.TaltaNia.AssetWatcherService.IAssetDbImport>().ImportFile(file, false, ref record));
-            ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
-            ISequenceInsertCommand insert = registry.CreateCommand<ISequenceInsertCommand>();
+            ISequenceInsertCommand insert = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISequenceInsertCommand>();
             insert.SetSequence(_sequence.ObjectId);
             insert.Position = new MTime(0);
             insert.TrackIndex = 0;
             insert.AddInsertInfo(new RecordInsertInfo(record.Guid, new MTime(0), new MTime(10)));
             Assert.True(_commands.Execute(insert));
+        }
+
+        [Fact]
+        public void Removing_a_transition_sets_its_duration_to_zero_on_its_side_of_the_clip()
+        {
+            InsertVideo();
+            ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
             ISequenceSetTransitionDurationCommand fade = registry.CreateCommand<ISequenceSetTransitionDurationCommand>();
             fade.SetSequence(_sequence.ObjectId);
             fade.Type = TransitionType.FadeOut;
@@ -176,6 +185,26 @@ namespace NGStudio.Tests
             Assert.Equal(TransitionType.FadeOut, duration.TransitionType);
             Assert.Equal(0.0, duration.Duration.Seconds);
             Assert.Equal(0u, duration.ClipIndex);
+        }
+
+        [Fact]
+        public void An_insert_tells_the_timeline_its_clips_only_when_done_and_a_clip_effect_is_undone()
+        {
+            List<ICommandInfo> runs = new List<ICommandInfo>();
+            _commands.CommandExecuted += (sender, e) => runs.Add(e.CustomCommandInfo);
+            InsertVideo();
+            Assert.True(_commands.Wind(-1));
+            Assert.True(_commands.Wind(1));
+
+            Assert.Equal(new[] { CommandExecutionMode.Execute, CommandExecutionMode.Undo, CommandExecutionMode.Redo }, runs.Select(r => r.ExecutionMode).ToArray());
+            ITrack track = _sequence.GetTrack(0);
+            Assert.Equal(new[] { track.GetClipId(0) }, ((ISequenceInsertCommandInfo)runs[0]).InsertedClips);
+
+            OperatorId blur = new OperatorId(Guid.NewGuid(), Guid.NewGuid(), Guid.Empty);
+            Assert.True(EffectCollectionHandler.AddEffect(_sequence, track, track.GetClip(0), blur, 2, 0, _commands, false));
+            Assert.Equal(0, EffectCollectionHandler.FindOperatorPos(track, track.GetClip(0), blur, 0, SourceCategories.Video));
+            Assert.True(_commands.Wind(-1));
+            Assert.Empty(_sequence.GetTrack(0).GetClipEffects(0));
         }
     }
 }

@@ -1,6 +1,7 @@
 namespace NGStudio.Tests
 {
     using System;
+    using System.Collections.Concurrent;
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
@@ -11,6 +12,8 @@ namespace NGStudio.Tests
     using Braveren.TaltaNia;
     using Braveren.TaltaNia.AssetDb;
     using Braveren.TaltaNia.Commands.Documents;
+    using Braveren.TaltaNia.Commands.Sequence;
+    using Braveren.TaltaNia.Commands.Smart;
     using MovieEditorNS;
     using Xunit;
 
@@ -125,6 +128,70 @@ namespace NGStudio.Tests
             Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(sequence, "Effects"));
             uint collection = _documents.NewSmartCollectionDocument(1, "Smart");
             Assert.Equal(EditorModelRanking.MisMatch, _factory.GetRanking(collection, null));
+        }
+
+        private class ErrorsSeen : ICommandErrorHandler
+        {
+            public readonly List<ICommandError> Errors = new List<ICommandError>();
+            public bool Process(ICommandError error) { Errors.Add(error); return true; }
+        }
+
+        [Fact]
+        public void AMovieInAReadOnlyFileRefusesEditsWithTheReadOnlyError()
+        {
+            string path = Path.Combine(_folder, "Archive.Movie.axp");
+            Assert.True(_documents.SaveDocument(NewMovie().DocumentId, path, false, false, false));
+            File.SetAttributes(path, FileAttributes.ReadOnly);
+            IDocument movie = _documents.GetDocument(_documents.OpenDocument(path, false));
+            ICommandSequence commands = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Movie", true, null);
+            ErrorsSeen handler = new ErrorsSeen();
+            commands.RegisterErrorHandler(handler);
+
+            ISequenceInsertCommand insert = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISequenceInsertCommand>();
+            insert.SetSequence(movie.RootObjectId);
+            insert.Position = new MTime(0);
+            insert.AddInsertInfo(new RecordInsertInfo(Video("beach").Record.Guid, new MTime(0), new MTime(5)));
+            commands.Execute(insert);
+            File.SetAttributes(path, FileAttributes.Normal);
+
+            Assert.IsType<DocumentReadOnlyError>(Assert.Single(handler.Errors));
+            Assert.Equal(0u, movie.GetObject(movie.RootObjectId).As<ISequence>().GetTrack(0).GetClipCount());
+            Assert.Equal(0u, commands.UndoCount);
+        }
+
+        [Fact]
+        public void ASmartMovieOfAPhotoAndASongOpensInTheMovieEditor()
+        {
+            IAssetTypeRegistry types = PublicInterface.Get<IAssetTypeRegistry>();
+            IDbObject photo = Record(new DbFileRecord(types.GetTypeIdByName("Picture"), Path.Combine(_folder, "beach.jpg")));
+            IDbObject song = Record(new DbFileRecord(types.GetTypeIdByName("Audio"), Path.Combine(_folder, "song.mp3")) { Duration = new MTime(30) });
+            IDocument smart = _documents.GetDocument(_documents.NewSmartCollectionDocument(2, "Holiday"));
+            ISmartCollection lists = smart.GetObject(smart.RootObjectId).As<ISmartCollection>();
+            ICommandSequence commands = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Smart", true, null);
+            foreach (var media in new[] { Tuple.Create(0u, photo), Tuple.Create(1u, song) })
+            {
+                ISmartInsertCommand insert = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISmartInsertCommand>();
+                insert.SetSmartCollection(lists.GetObjectID(media.Item1));
+                insert.InsertInfos = new[] { new RecordInsertInfo(media.Item2.Record.Guid) };
+                Assert.True(commands.Execute(insert));
+            }
+
+            ITransformerService transformer = PublicInterface.Get<ITransformerService>();
+            transformer.TargetEngine = SmartGeneratorDefines.UnmanagedEngineGuid;
+            transformer.CurrentTransformer = transformer.Transformers[0].ID;
+            Assert.True(transformer.SetDocument(smart.DocumentId));
+            BlockingCollection<TransformationFinishedEventArgs> finished = new BlockingCollection<TransformationFinishedEventArgs>();
+            transformer.TransformationFinished += (sender, e) => finished.Add(e);
+            Assert.True(transformer.Do(true));
+            TransformationFinishedEventArgs made;
+            Assert.True(finished.TryTake(out made, 10000));
+
+            Assert.True(made.IsSucceed);
+            Assert.Equal(EditorModelRanking.GoodMatch, _factory.GetRanking(made.NewDocumentID, null));
+            IDocument movie = _documents.GetDocument(made.NewDocumentID);
+            ISequence sequence = movie.GetObject(movie.RootObjectId).As<ISequence>();
+            Assert.Equal(photo.Record.Guid, sequence.GetTrack(0).GetClip(0).As<IMediaExtern>().MediaGuid);
+            Assert.Equal(30.0, sequence.GetTrack(1).GetDuration(0).Seconds);
         }
     }
 }
