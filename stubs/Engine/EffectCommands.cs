@@ -531,12 +531,16 @@ namespace EngineStandIn
             return CanEdit(target.Extras, List(target));
         }
 
+        /// <summary>
+        /// The source changed, and its effect lists and effects that changed.
+        /// </summary>
         protected override IEnumerable<ID> Edit(StandInSequence sequence)
         {
             StandInObject target = Target(sequence);
             Aim(target, sequence);
+            SourceExtras before = Parts.Copy(target.Extras);
             Edit(target.Extras, List(target), () => Parts.EffectNumber(sequence.Document.NewId().Number));
-            return new[] { target.ObjectId };
+            return new[] { target.ObjectId }.Concat(target.Extras == null ? new[] { Parts.Of(target.ObjectId, Parts.Effects) } : target.Extras.ChangedSince(target.ObjectId, before)).ToList();
         }
 
         protected override bool CanEdit(MediaState source)

@@ -274,7 +274,7 @@ namespace EngineStandIn
         public bool IsVersioned { get { throw new NotSupportedException(); } }
         public ChangeCount ObjectVersion { get { throw new NotSupportedException(); } }
         public int OwningThreadId { get { throw new NotSupportedException(); } }
-        public ObjectType ObjectType { get { throw new NotSupportedException(); } }
+        public virtual ObjectType ObjectType { get { throw new NotSupportedException(); } }
         public string GetMetadata(string tagName) { throw new NotSupportedException(); }
     }
 }

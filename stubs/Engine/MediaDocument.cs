@@ -112,7 +112,21 @@ namespace EngineStandIn
         /// </summary>
         public void SetState(MediaState state)
         {
-            Report(DocumentChangeType.Modified, new List<ObjectChangedInfo> { Change(RootObjectId, ObjectChangeType.Modified) }, () => State = state);
+            List<ObjectChangedInfo> changes = new List<ObjectChangedInfo> { Change(RootObjectId, ObjectChangeType.Modified) };
+            changes.AddRange(state.Extras.ChangedSince(RootObjectId, State.Extras).Select(id => Change(id, ObjectChangeType.Modified)));
+            Report(DocumentChangeType.Modified, changes, () => State = state);
+        }
+
+        /// <summary>
+        /// The source; one of its effect lists or effects.
+        /// </summary>
+        public override IObjectSnapshot GetObject(ID objectId)
+        {
+            ObjectIdentifier id = objectId as ObjectIdentifier;
+            uint part = id == null || id.DocumentId != DocumentId ? 0 : Parts.PartOf(id);
+            EffectList list = part == 0 || part == Parts.Effect ? null : State.Extras.List(part);
+            EffectState effect = part == Parts.Effect ? State.Extras.AllEffects.FirstOrDefault(e => e.Number == id.Number) : null;
+            return list != null ? new StandInEffects(id, list) : effect != null ? new StandInEffect(DocumentId, effect) : base.GetObject(objectId);
         }
     }
 
@@ -127,6 +141,14 @@ namespace EngineStandIn
         }
 
         protected override SourceExtras Extras { get { return Document.State.Extras; } }
+
+        /// <summary>
+        /// A clip of the record's kind of media.
+        /// </summary>
+        public override ObjectType ObjectType
+        {
+            get { return Categories == SourceCategories.Video ? ObjectType.Still : Categories == SourceCategories.Audio ? ObjectType.Audio_Clip : ObjectType.AV_Clip; }
+        }
 
         public override string Name { get { return Document.Name; } }
         public MTime ClipIn { get { return Document.State.ClipIn; } }

@@ -50,6 +50,23 @@ namespace EngineStandIn
         }
 
         /// <summary>
+        /// Whether the two states hold the same.
+        /// </summary>
+        internal static bool Same(object a, object b)
+        {
+            return a == null ? b == null : b != null && Bytes(a).SequenceEqual(Bytes(b));
+        }
+
+        private static byte[] Bytes(object state)
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+                new BinaryFormatter().Serialize(stream, state);
+                return stream.ToArray();
+            }
+        }
+
+        /// <summary>
         /// A copy of a state of its own (the commands keep states serialized too).
         /// </summary>
         internal static T Copy<T>(T state) where T : class
@@ -112,6 +129,22 @@ namespace EngineStandIn
         internal IEnumerable<EffectState> AllEffects
         {
             get { return new[] { Corrections, Overrides, SourceEffects, Effects }.SelectMany(l => l.Items); }
+        }
+
+        /// <summary>
+        /// The source's effect lists and effects that differ from before (all: there was none).
+        /// </summary>
+        internal IEnumerable<ID> ChangedSince(ID source, SourceExtras before)
+        {
+            uint document = ((ObjectIdentifier)source).DocumentId;
+            foreach (uint part in new[] { Parts.Corrections, Parts.Overrides, Parts.SourceEffects, Parts.Effects })
+            {
+                EffectList list = List(part), old = before == null ? null : before.List(part);
+                if (!Parts.Same(list, old))
+                    yield return Parts.Of(source, part);
+                foreach (EffectState effect in list.Items.Where(e => old == null || !Parts.Same(e, old.Items.FirstOrDefault(o => o.Number == e.Number))))
+                    yield return new ObjectIdentifier(document, effect.Number);
+            }
         }
 
         /// <summary>
