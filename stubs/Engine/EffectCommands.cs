@@ -582,18 +582,6 @@ namespace EngineStandIn
         {
             list.Items.InsertRange(position < 0 ? list.Items.Count : position, effects);
         }
-
-        protected static bool Moves(EffectList list, int position, int target)
-        {
-            return list != null && position >= 0 && position < list.Items.Count && target >= 0 && target < list.Items.Count && position != target;
-        }
-
-        protected static void Move(EffectList list, int position, int target)
-        {
-            EffectState effect = list.Items[position];
-            list.Items.RemoveAt(position);
-            list.Items.Insert(target, effect);
-        }
     }
 
     /// <summary>
@@ -728,36 +716,45 @@ namespace EngineStandIn
         }
     }
 
+    /// <summary>
+    /// Moves the effect at the position of a list to the target position.
+    /// </summary>
     [Serializable]
-    public class MoveClipEffectCommand : ExtrasCommandBase, IMoveClipEffectCommand
+    public abstract class MoveEffectCommandBase : ExtrasCommandBase
     {
         private int _position;
         private int _target;
 
+        public int Position { set { _position = value; } }
+        public int TargetPosition { set { _target = value; } }
+
+        protected override bool CanEdit(SourceExtras extras, EffectList list)
+        {
+            return list != null && _position >= 0 && _position < list.Items.Count && _target >= 0 && _target < list.Items.Count && _position != _target;
+        }
+
+        protected override void Edit(SourceExtras extras, EffectList list, Func<uint> newNumber)
+        {
+            EffectState effect = list.Items[_position];
+            list.Items.RemoveAt(_position);
+            list.Items.Insert(_target, effect);
+        }
+    }
+
+    [Serializable]
+    public class MoveClipEffectCommand : MoveEffectCommandBase, IMoveClipEffectCommand
+    {
         public override Type CommandType { get { return typeof(IMoveClipEffectCommand); } }
         ID IMoveClipEffectCommand.SourceId { set { SetSource(value); } }
         public EffectUsage ListType { set { Part = Parts.ListOf(value); } }
         bool IMoveClipEffectCommand.SubCommand { set { } }
-        public int Position { set { _position = value; } }
-        public int TargetPosition { set { _target = value; } }
-
-        protected override bool CanEdit(SourceExtras extras, EffectList list) { return Moves(list, _position, _target); }
-        protected override void Edit(SourceExtras extras, EffectList list, Func<uint> newNumber) { Move(list, _position, _target); }
     }
 
     [Serializable]
-    public class MoveTrackEffectCommand : ExtrasCommandBase, IMoveTrackEffectCommand
+    public class MoveTrackEffectCommand : MoveEffectCommandBase, IMoveTrackEffectCommand
     {
-        private int _position;
-        private int _target;
-
         public override Type CommandType { get { return typeof(IMoveTrackEffectCommand); } }
         bool ITrackEffectBaseCommand.SubCommand { set { } }
-        public int Position { set { _position = value; } }
-        public int TargetPosition { set { _target = value; } }
-
-        protected override bool CanEdit(SourceExtras extras, EffectList list) { return Moves(list, _position, _target); }
-        protected override void Edit(SourceExtras extras, EffectList list, Func<uint> newNumber) { Move(list, _position, _target); }
     }
 
     /// <summary>
