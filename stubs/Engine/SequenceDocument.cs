@@ -1,10 +1,12 @@
 // Stand-in for the native media engine, which is outside this code: the movie document (a
-// sequence with its tracks and clips, and the clips' volume and panning keys) that the movie
-// editor's timeline edits. The document keeps
-// the sequence in memory; each change is reported to Changed and to the next Refresh, and the
-// edit commands (SequenceCommands.cs, SequenceEditCommands.cs, SequenceClipboard.cs) put a track
-// back as it was on undo; its clipboard objects (copies of clips or of a fade) are those of
-// SequenceClipboard.cs. Members that no code calls throw NotSupportedException.
+// sequence with its tracks and clips, the clips' volume and panning keys, and the effects,
+// markers and pan and zoom of SourceEffects.cs) that the movie editor's timeline edits. The
+// document keeps the sequence in memory; each change is reported to Changed and to the next
+// Refresh, and the edit commands (SequenceCommands.cs, SequenceEditCommands.cs,
+// SequenceClipboard.cs, EffectCommands.cs) put a track back as it was on undo; its clipboard
+// objects (copies of clips, of a fade or of effects) are those of SequenceClipboard.cs and
+// SourceEffects.cs. It finds the edits and gaps the timeline snaps to, and makes a copy of itself
+// for a save as. Members that no code calls throw NotSupportedException.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -704,7 +706,8 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// The stand-in keeps no earlier versions of the document to measure a trim against.
+        /// The stand-in keeps the numbers of earlier versions, not what the document held in them: it has
+        /// nothing to measure a trim against.
         /// </summary>
         public bool GetTrimmedAmounts(uint referenceDocVersion, ID objectIdCompare, out MTime trimIn, out MTime trimFadeIn, out MTime trimOut, out MTime trimFadeOut, out MTime trimRecIn, out MTime trimRecOut)
         {
