@@ -126,7 +126,7 @@ namespace EngineStandIn
             MontageInput input = montage.State.Inputs[index / 2];
             if (index % 2 == 1)
             {
-                StandInEffects filters = new StandInEffects();
+                StandInEffects filters = new StandInEffects(id, new EffectList());
                 filters.AddRange(input.Filters.Select(f => (IEffect)new MontageFilter(document, id, f)));
                 return filters;
             }
