@@ -21,7 +21,7 @@ using System.Windows.Threading;
 
 namespace  Braveren.NGStudio.Editors.DVDEditorNS
 {
-	public class DVDEditorModel : MovieEditorModel, IDVDEditorModel
+	public class DVDEditorModel : MovieEditorModel, IDVDEditorModel, IContextNavigationModel
     {
         #region Attributes
         private IDVDMenuListModel _dvdMenuListModel;

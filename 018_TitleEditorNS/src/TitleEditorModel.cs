@@ -1176,7 +1176,10 @@ namespace TitleEditorNS
 					// In-place edits are committed through the host document, never written to a
 					// project file from here.
 					_allowSave = false;
-					if (objSnapshot.ObjectType == ObjectType.Title)
+					// A title inside a document (a clip of a movie's track, a menu's page) is
+					// edited in place; a title that is its document's root stands alone.
+					bool isStandAlone = objSnapshot.ObjectId.Equals(objectsInDoc.Document.RootObjectId);
+					if (!isStandAlone && (objSnapshot.ObjectType == ObjectType.Title || objSnapshot.ObjectType == ObjectType.DVD))
 					{
 						IsOpenFromTimeline = true;
 						MTime recIn = MTime.Unassigned;
@@ -1284,7 +1287,7 @@ namespace TitleEditorNS
 						}
 					}
 
-					else if (objSnapshot.ObjectType == ObjectType.Title)
+					else if (isStandAlone && objSnapshot.ObjectType == ObjectType.Title)
 					{
 						IsOpenFromTimeline = false;
 						SetTitleName(objSnapshot.Name);

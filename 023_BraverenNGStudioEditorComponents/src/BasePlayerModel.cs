@@ -284,7 +284,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             if (objectID != null)
                 Load(objectID, customInfo, firstSeekPos);
             else
-                Show(document as IPlayee, firstSeekPos);
+                Show(document as IPlayee ?? PlayeeOf(document == null ? null : document.GetObject(document.RootObjectId)), firstSeekPos);
         }
 
         public void Load(ID objectID, object customInfo)
@@ -297,11 +297,33 @@ namespace Braveren.NGStudio.EditorComponents.Util
             Load(objectID, customInfo, FirstSeekPos, false);
         }
 
+        /// <summary>
+        /// Plays the object: of the document given, or (without one) of the open document that
+        /// holds it.
+        /// </summary>
         public void Load(ID objectID, object customInfo, MTime FirstSeekPos, bool bNoCompile)
         {
-            IObjectSnapshot snapshot = CanLoad(objectID) ? _document.GetObject(objectID) : null;
+            IObjectSnapshot snapshot = ObjectOf(objectID);
             _currentClip = snapshot == null ? null : snapshot.As<IBaseClip>();
-            Show(snapshot == null ? null : snapshot.As<IPlayee>(), FirstSeekPos);
+            Show(PlayeeOf(snapshot), FirstSeekPos);
+        }
+
+        private IObjectSnapshot ObjectOf(ID objectID)
+        {
+            IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
+            IDocument document = objectID == null ? null : _document ?? (documents == null ? null : documents.GetDocument(objectID));
+            return document == null ? null : document.GetObject(objectID);
+        }
+
+        /// <summary>
+        /// The object as the engine plays it: the object itself, or the playee the engine makes of it.
+        /// </summary>
+        private static IPlayee PlayeeOf(IObjectSnapshot snapshot)
+        {
+            IPlayeeController controller = PublicInterface.Get<IPlayeeController>();
+            if (snapshot == null || snapshot.Is<IPlayee>())
+                return snapshot == null ? null : snapshot.As<IPlayee>();
+            return controller == null ? null : controller.CreatePlayee(snapshot.ObjectId);
         }
 
         public void Unload()
@@ -317,7 +339,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
 
         public bool CanLoad(ID objectID)
         {
-            return _document != null && objectID != null && _document.GetObject(objectID) != null;
+            return ObjectOf(objectID) != null;
         }
 
         public void Play()
@@ -351,7 +373,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
     }
 
     /// <summary>
-    /// Publishes the class of the editors' player model.
+    /// Publishes the class of the editors' player model, and registers its view.
     /// </summary>
     public class BasePlayerRegistration : ExtenderRegistration
     {
@@ -365,6 +387,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
         public override Error Init()
         {
             ClassTypeImplementingInterface.Publish<IBasePlayerModel>(typeof(BasePlayerModel));
+            ModelViewManager.RegisterView(new BasePlayerViewFactory());
             return Error.NoError;
         }
     }

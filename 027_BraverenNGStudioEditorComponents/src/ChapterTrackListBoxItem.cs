@@ -84,4 +84,20 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
 
 
     }
+
+    /// <summary>
+    /// The chapter track's list: its items' containers are ChapterTrackListBoxItems.
+    /// </summary>
+    public class ChapterTrackListBox : ListBox
+    {
+        protected override DependencyObject GetContainerForItemOverride()
+        {
+            return new ChapterTrackListBoxItem();
+        }
+
+        protected override bool IsItemItsOwnContainerOverride(object item)
+        {
+            return item is ChapterTrackListBoxItem;
+        }
+    }
 }

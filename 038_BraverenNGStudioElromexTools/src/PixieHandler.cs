@@ -679,8 +679,8 @@ namespace Braveren.NGStudio.ElromexTools
             }
             bool retValue = false;
 
-            // These two IDs are aliases with no matrix row of their own. They are redirected to
-            // the feature row that shares their values before the range check, so both are then
+            // These IDs are aliases with no matrix row of their own. They are redirected to the
+            // feature row that shares their values before the range check, so they are then
             // handled as features.
             switch (feature)
             {
@@ -692,6 +692,23 @@ namespace Braveren.NGStudio.ElromexTools
                 case PixieFeatureenum.Pixie_IsImageSeqActivated:
                     feature = PixieFeatureenum.Export_Export_to_Image_Sequence_; 
                     // simply because the same matrix
+                    break;
+                // The names the editors ask by: the disc editor, disc projects, the compact
+                // library, the navigator and the titler's background section.
+                case PixieFeatureenum.ME_DVD:
+                    feature = PixieFeatureenum.MenuItem_New_Disc;
+                    break;
+                case PixieFeatureenum.DvdSupport:
+                    feature = PixieFeatureenum.OpenProjectDialog_DvdProjects;
+                    break;
+                case PixieFeatureenum.DiRichLibrary:
+                    feature = PixieFeatureenum.Titler_Compact_Library;
+                    break;
+                case PixieFeatureenum.Navigator:
+                    feature = PixieFeatureenum.Timeline_Navigator_view_in_timeline;
+                    break;
+                case PixieFeatureenum.titlersectionboxx:
+                    feature = PixieFeatureenum.Titler_Settings;
                     break;
             }
 

@@ -3,9 +3,11 @@
 // memory: its menus in order, each with its buttons; its one bucket, which holds the movie (a
 // movie document of its own) and the chapters (anchors) set on it, in time order; and the program
 // chains that link a button to a chapter (played from there to the next chapter or to the end) or
-// to a menu. Each menu is a menu sequence of its own. The stand-in knows no menu templates (the
-// engine's content), so a menu made from a template has no buttons until scene selection fills
-// it, and it renders no images. Each change is reported to Changed with the objects it changed;
+// to a menu. Each menu is a menu sequence of its own, and its page is a title (its page renderer,
+// of type DVD) whose button layers are the menu's buttons, laid out in rows, each under its render
+// id; the title editor edits it. The stand-in knows no menu templates (the engine's content), so a
+// menu made from a template has no buttons until scene selection fills it, and it renders no
+// images. Each change is reported to Changed with the objects it changed;
 // Refresh answers the changes of the document's last version to every model that asks (the DVD
 // editor's components each ask). The commands (DVDCommands.cs) put the project back as it
 // was on undo. Members that no code calls throw NotSupportedException.
@@ -151,6 +153,8 @@ namespace EngineStandIn
 
         private readonly CommandContext _context;
         private readonly Dictionary<DVDMenuState, StandInDVDMenu> _menus = new Dictionary<DVDMenuState, StandInDVDMenu>();
+        private readonly Dictionary<uint, Titler> _pages = new Dictionary<uint, Titler>();
+        private const int PageRendererBit = 0x40000000;     // of a menu's number, the id of its page
         private List<ObjectChangedInfo> _lastChanges = new List<ObjectChangedInfo>();
         private uint _version;
 
@@ -193,6 +197,43 @@ namespace EngineStandIn
             return new ObjectIdentifier(DocumentId, menu.Number);
         }
 
+        internal ObjectIdentifier PageId(DVDMenuState menu)
+        {
+            return new ObjectIdentifier(DocumentId, menu.Number | PageRendererBit);
+        }
+
+        /// <summary>
+        /// The titler of the menu's page, with a button layer (a text layer of its name, under its
+        /// render id) for each of the menu's buttons: a new button's layer goes after the others,
+        /// three to a row; a button that is gone takes its layer with it.
+        /// </summary>
+        internal Titler Page(DVDMenuState menu)
+        {
+            Titler page;
+            if (!_pages.TryGetValue(menu.UID, out page))
+            {
+                _pages.Add(menu.UID, page = new Titler(0, 0, menu.Duration > 0 ? menu.Duration : 5.0, PageRendererBit));
+                page.SetFormat(Movie.Sequence.VideoFormat);
+            }
+            List<int> layers = page.GetTopLevelLayers().Where(page.IsDVDButton).ToList();
+            foreach (int gone in layers.Where(id => !menu.Buttons.Any(b => b.UID == id)))
+                page.RemoveObject(gone);
+            foreach (DVDButtonState button in menu.Buttons.Where(b => !layers.Contains((int)b.UID)))
+            {
+                int index = menu.Buttons.IndexOf(button);
+                Titler.TitleObject layer = page.NewObject(TitlerObjectTypes.Text, button.Name, page.GetScene(), (int)button.UID);
+                layer.Text = button.Name ?? string.Empty;
+                layer.Font = new Titler.Font { FontFamily = "Arial", PointsHeight = 36 };
+                layer.LookId = page.CreateDefaultLook();
+                layer.ButtonType = button.Thumbnail != null ? DVDButtonType.Thumbnail : DVDButtonType.Normal;
+                layer.X = -0.3 + 0.3 * (index % 3);
+                layer.Y = 0.25 - 0.2 * (index / 3);
+                layer.Width = 0.25;
+                layer.Height = 0.12;
+            }
+            return page;
+        }
+
         internal StandInDVDMenu Menu(DVDMenuState menu)
         {
             StandInDVDMenu snapshot;
@@ -208,7 +249,8 @@ namespace EngineStandIn
             if (Bucket.ObjectId.Equals(objectId))
                 return Bucket;
             DVDMenuState menu = State.Menus.FirstOrDefault(m => MenuId(m).Equals(objectId));
-            return menu != null ? Menu(menu) : Movie.GetObject(objectId);
+            DVDMenuState paged = State.Menus.FirstOrDefault(m => PageId(m).Equals(objectId));
+            return menu != null ? Menu(menu) : paged != null ? new StandInDVDMenuPage(this, paged) : Movie.GetObject(objectId);
         }
 
         /// <summary>
@@ -269,7 +311,7 @@ namespace EngineStandIn
         public ID ObjectId { get; private set; }
         public uint DocumentInstanceId { get { return Document.InstanceId; } }
         public string Name { get { return Document.Name; } }
-        public ObjectType ObjectType { get { return ObjectType.NGObject; } }
+        public virtual ObjectType ObjectType { get { return ObjectType.NGObject; } }
         public bool Valid { get { return true; } }
 
         public string GetMetadata(string tagName) { return null; }
@@ -321,7 +363,7 @@ namespace EngineStandIn
         }
 
         public uint UID { get { return _menu.UID; } }
-        public ID PageRendererId { get { return ObjectId; } }
+        public ID PageRendererId { get { return Document.PageId(_menu); } }
         public uint LinkCount { get { return (uint)_menu.Buttons.Count; } }
         public MTime Duration { get { return _menu.Duration; } }
         public bool Selected { get { return _menu.Selected; } }
@@ -379,6 +421,23 @@ namespace EngineStandIn
             tEnd = MTime.Zero;
             return false;
         }
+    }
+
+    /// <summary>
+    /// A menu's page renderer: the title of its page.
+    /// </summary>
+    public class StandInDVDMenuPage : StandInDVDObject
+    {
+        private readonly DVDMenuState _menu;
+
+        public StandInDVDMenuPage(DVDProjectDocument document, DVDMenuState menu)
+            : base(document, document.PageId(menu))
+        {
+            _menu = menu;
+        }
+
+        public override ObjectType ObjectType { get { return ObjectType.DVD; } }
+        internal Titler Titler { get { return Document.Page(_menu); } }
     }
 
     public class StandInDVDProject : StandInDVDObject, IDVDProject

@@ -3,8 +3,8 @@
 // ISaveDocumentCommand and IObjectSetMetadataCommand), as the movie editor uses them. The engine's
 // file formats are not in this code: the stand-in writes a document as its class name and its
 // state (for a movie: the video format and the tracks with their clips; for a DVD project: its
-// movie's and its menus, chapters and links), reads back what it wrote, and answers for other
-// files that they hold no document.
+// movie's and its menus, chapters and links; for a title: its format and scene), reads back what it
+// wrote, and answers for other files that they hold no document.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,11 +26,13 @@ namespace EngineStandIn
     {
         public const string SequenceClass = "CNGSequence";  // the engine's class of a movie document
         public const string DVDClass = "CDVDProject";       // and of a DVD project
+        public const string TitleClass = "CTitle";          // and of a title
 
         public string DocumentClass;
         public VideoFormat VideoFormat;
         public List<SequenceTrackState> Tracks;
         public DVDProjectState DVD;
+        public TitleState Title;
 
         /// <summary>
         /// The document in the file; null for a file the stand-in did not write.
@@ -57,9 +59,10 @@ namespace EngineStandIn
         {
             DVDProjectDocument disc = GetDocument(documentId) as DVDProjectDocument;
             SequenceDocument document = disc != null ? disc.Movie : GetDocument(documentId) as SequenceDocument;
-            if (document == null || (File.Exists(filePath) && !overwrite))
+            TitleDocument title = GetDocument(documentId) as TitleDocument;
+            if ((document == null && title == null) || (File.Exists(filePath) && !overwrite))
                 return false;
-            SavedDocument saved = new SavedDocument
+            SavedDocument saved = title != null ? new SavedDocument { DocumentClass = SavedDocument.TitleClass, Title = title.Titler.Save() } : new SavedDocument
             {
                 DocumentClass = disc != null ? SavedDocument.DVDClass : SavedDocument.SequenceClass,
                 DVD = disc != null ? disc.State : null,
@@ -74,13 +77,15 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// A movie or DVD project saved by SaveDocument opens as a new document (its objects get
-        /// ids of their own; a DVD project's movie is a new movie document); other files open
+        /// A movie, DVD project or title saved by SaveDocument opens as a new document (its objects
+        /// get ids of their own; a DVD project's movie is a new movie document); other files open
         /// none (uint.MaxValue).
         /// </summary>
         public uint OpenDocument(string filePath, bool bRecover)
         {
             SavedDocument saved = SavedDocument.Read(filePath);
+            if (saved != null && saved.Title != null)
+                return Add(id => new TitleDocument(id, filePath, Titler.Load(saved.Title))).DocumentId;
             if (saved == null || (saved.DocumentClass != SavedDocument.SequenceClass && saved.DocumentClass != SavedDocument.DVDClass))
                 return uint.MaxValue;
             SequenceDocument movie = NewMovie(saved.VideoFormat, saved.Tracks, filePath);

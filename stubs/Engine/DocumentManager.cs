@@ -8,7 +8,8 @@
 // soundstage variation is saved under a record of the library, or as a new variation (a
 // sub-record) of the record's song; a media document's source (clip in/out, volume, scenes) under
 // a record of its media file, or as a new variation (a sub-record) of the file. The manager keeps
-// what was saved, by record, and the record opens with it.
+// what was saved, by record, and the record opens with it. A title record or title project opens
+// as a title document (TitleDocument.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,13 +26,36 @@ namespace EngineStandIn
             get { return "DocumentManager"; }
         }
 
-        public IDocument GetDocument(ID documentObjectID) { throw new NotSupportedException(); }
+        /// <summary>
+        /// The open document that holds the object; null when none does.
+        /// </summary>
+        public IDocument GetDocument(ID documentObjectID)
+        {
+            ObjectIdentifier id = documentObjectID as ObjectIdentifier;
+            IDocument document = id == null ? null : GetDocument(id.DocumentId);
+            return document != null && document.GetObject(id) != null ? document : null;
+        }
 
         public uint NewSequenceDocumentHDSKU(VideoFormat videoFormat, AudioFormat audioFormat, string tempName) { throw new NotSupportedException(); }
 
-        public uint NewDVDProjectDocumentHDSKU(VideoFormat videoFormat, AudioFormat audioFormat, string tempName) { throw new NotSupportedException(); }
+        /// <summary>
+        /// A new DVD project whose movie has one track.
+        /// </summary>
+        public uint NewDVDProjectDocumentHDSKU(VideoFormat videoFormat, AudioFormat audioFormat, string tempName)
+        {
+            return NewDVDProjectDocument(1, videoFormat, audioFormat, tempName);
+        }
 
-        public uint NewObjectIDDocument(ID objectID) { throw new NotSupportedException(); }
+        /// <summary>
+        /// A new title document, a copy of the title of the object (a title, or a title in a
+        /// movie); uint.MaxValue when the object is no title.
+        /// </summary>
+        public uint NewObjectIDDocument(ID objectID)
+        {
+            Titler titler = Titles.Of(objectID);
+            IObjectSnapshot title = titler == null ? null : GetDocument(objectID).GetObject(objectID);
+            return title == null ? uint.MaxValue : Add(id => new TitleDocument(id, title.Name, Titler.Load(titler.Save()))).DocumentId;
+        }
 
         public uint NewFXCollectionDocument(IList<IEffect> Effects) { throw new NotSupportedException(); }
 
@@ -119,6 +143,9 @@ namespace EngineStandIn
 
         public bool CloseDocument(uint documentId)
         {
+            TitleDocument title = GetDocument(documentId) as TitleDocument;
+            if (title != null)
+                title.Close();
             lock (Documents)
             {
                 return Documents.Remove(documentId);
@@ -135,7 +162,8 @@ namespace EngineStandIn
             IAssetTypeRegistry types = PublicInterface.Get<IAssetTypeRegistry>();
             if (record == null || (record.AssetType != types.GetTypeIdByName("SoundStage") && record.AssetType != types.GetTypeIdByName("SoundStageExtUi")))
             {
-                return MediaDocument.Open(dbRecord);
+                TitleDocument title = TitleDocument.Open(dbRecord);
+                return title != null ? title.DocumentId : MediaDocument.Open(dbRecord);
             }
             return Add(id => new SoundstageVariationDocument(id, record, SavedState<VariationState>(dbRecord))).DocumentId;
         }

@@ -1,8 +1,10 @@
 // Stand-in for the native media engine, which is outside this code: its playee controller, which
-// makes the playable views of media and of the inputs of an effect (the montage drop zones'
-// pictures). Playees are rendered by the engine: the stand-in makes none, so a drop zone shows no
-// picture.
+// makes the playable views of the objects of a document (what a player plays, PlayerController.cs)
+// and of the inputs of an effect (the montage drop zones' pictures). Playees are rendered by the
+// engine: a playee of an object answers its length and format from the object, and renders
+// nothing; the stand-in makes no playees of an effect's inputs, so a drop zone shows no picture.
 using System;
+using Braveren.AppFramework;
 using Braveren.TaltaNia;
 
 namespace EngineStandIn
@@ -19,9 +21,91 @@ namespace EngineStandIn
             return null;
         }
 
+        /// <summary>
+        /// The playee of an object of an open document (a disc's project plays as a disc); null
+        /// when no open document holds it.
+        /// </summary>
+        public IPlayee CreatePlayee(ID id)
+        {
+            IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
+            IDocument document = documents == null ? null : documents.GetDocument(id);
+            IObjectSnapshot obj = document == null ? null : document.GetObject(id);
+            return obj == null ? null : obj is StandInDVDProject ? new DVDPlayee(obj) : new Playee(obj);
+        }
+
+        public bool CanCreatePlayee(ID id) { return CreatePlayee(id) != null; }
+
         public IPlayee CreatePlayee(string fileName) { throw new NotSupportedException(); }
         public IPlayee CreatePlayee(Guid guidDB) { throw new NotSupportedException(); }
-        public IPlayee CreatePlayee(ID id) { throw new NotSupportedException(); }
-        public bool CanCreatePlayee(ID id) { throw new NotSupportedException(); }
+    }
+
+    /// <summary>
+    /// An object as a player plays it: from its start to its end (a title's duration, a clip's or
+    /// movie's length), in the object's format.
+    /// </summary>
+    public class Playee : IPlayee
+    {
+        private readonly IObjectSnapshot _object;
+
+        public Playee(IObjectSnapshot obj)
+        {
+            _object = obj;
+        }
+
+        public bool IsNullPlayee { get { return false; } }
+        public MTime Start { get { return MTime.Zero; } }
+
+        public MTime End
+        {
+            get
+            {
+                Titler title = Titles.Of(_object.ObjectId);
+                IBaseClip clip = _object.As<IBaseClip>();
+                return title != null ? new MTime(title.GetSceneDuration()) : clip != null ? clip.ClipDuration : MTime.Zero;
+            }
+        }
+
+        public SourceCategories Categories
+        {
+            get { return _object.Is<ICategories>() ? _object.As<ICategories>().Categories : SourceCategories.None; }
+        }
+
+        public Routings GetRoutings(SourceCategories categories)
+        {
+            return _object.Is<IRouting>() ? _object.As<IRouting>().GetRoutings(categories) : Routings.None;
+        }
+
+        public bool GetVideoSourceInfo(MTime position, out VideoSourceInfo info)
+        {
+            info = new VideoSourceInfo();
+            return _object.Is<IResolution>() && _object.As<IResolution>().GetVideoSourceInfo(position, out info);
+        }
+
+        public bool GetAudioSourceInfo(MTime position, out AudioSourceInfo info)
+        {
+            info = new AudioSourceInfo();
+            return _object.Is<IResolution>() && _object.As<IResolution>().GetAudioSourceInfo(position, out info);
+        }
+
+        public bool SetBoundaryMode(PlayeeBoundaryMode mode) { return true; }
+        public bool SetPreviewAdjustMode(bool active) { return true; }
+        public bool Has3DContent() { return false; }
+    }
+
+    /// <summary>
+    /// A disc's project as a player plays it: its menus, one of them selected.
+    /// </summary>
+    public class DVDPlayee : Playee, IDVDPlayee
+    {
+        public DVDPlayee(IObjectSnapshot project) : base(project) { }
+
+        public IMGMode RenderMode { get; set; }
+        public int SelectedMenu { get; private set; }
+
+        public bool SetSelectedMenu(int ID)
+        {
+            SelectedMenu = ID;
+            return true;
+        }
     }
 }

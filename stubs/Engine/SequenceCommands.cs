@@ -151,6 +151,11 @@ namespace EngineStandIn
             string typeName = PublicInterface.Get<IAssetTypeRegistry>().GetTypeNameById(record.AssetType);
             ObjectType type = typeName == "Audio" ? ObjectType.Audio_Clip : typeName == "Picture" ? ObjectType.Still : ObjectType.AV_Clip;
             SourceCategories categories = typeName == "Audio" ? SourceCategories.Audio : typeName == "Picture" ? SourceCategories.Video : SourceCategories.AV;
+            if (typeName == "Title" || typeName == "TitleProject")    // a title, with a titler of its own (TitleDocument.cs)
+            {
+                type = ObjectType.Title;
+                categories = SourceCategories.Video;
+            }
             DbFileRecord fileRecord = record as DbFileRecord;
             StandInClip clip = new StandInClip(document, document.NewId(), fileRecord != null ? fileRecord.DisplayName : record.Comment, type, record.Guid, categories);
             clip.MarkIn = markIn.IsAssigned ? markIn : MTime.Zero;

@@ -120,8 +120,10 @@ namespace EngineStandIn
             Register(typeof(CreateTextLayerTitleCommand), typeof(SetTextLayerFontTitleCommand), typeof(SelectObjectsTitleCommand),
                 typeof(ClearObjectSelectionTitleCommand), typeof(ReconnectObjectTitleCommand), typeof(OrderObjectTitleCommand),
                 typeof(SetObjectVisibilityTitleCommand), typeof(DestroyObjectsTitleCommand), typeof(InsertStringIntoTextLayerTitleCommand),
-                typeof(GroupObjectsTitleCommand));
+                typeof(GroupObjectsTitleCommand), typeof(PrepareTitleCommand));
             Register(TitleObjectCommands.Classes);
+            TitleParameters.Publish();
+            TitleDocument.AddDefaultTitle();
         }
     }
 
@@ -497,6 +499,58 @@ namespace EngineStandIn
                 Titler.Info(TitlerNotificationTypes.ConnectionChanged, parentId, "layers"),
                 Titler.Info(TitlerNotificationTypes.SelectSet, group.Id)
             };
+        }
+    }
+
+    /// <summary>
+    /// Shows a title (found by its object) in a video's format, and for a duration when one is
+    /// given; undo puts back the format and the duration it had.
+    /// </summary>
+    [Serializable]
+    public class PrepareTitleCommand : EngineCommand, IPrepareTitleCommand
+    {
+        private ID _title;
+        private VideoFormat? _format;
+        private double? _duration;
+        private VideoFormat _formatBefore;
+        private double _durationBefore;
+
+        public override Type CommandType { get { return typeof(IPrepareTitleCommand); } }
+        public VideoFormat VideoFormat { set { _format = value; } }
+        public MTime Duration { set { _duration = value.IsAssigned ? (double)value : (double?)null; } }
+
+        public bool SetObject(ID id)
+        {
+            _title = id;
+            return Titles.Of(id) != null;
+        }
+
+        public override bool CanDo()
+        {
+            return Titles.Of(_title) != null && (_format != null || _duration > 0);
+        }
+
+        public override void Do()
+        {
+            Titler titler = Titles.Of(_title);
+            Success = CanDo();
+            if (!Success)
+                return;
+            _formatBefore = titler.SceneFormat;
+            _durationBefore = titler.GetSceneDuration();
+            Set(titler, _format ?? _formatBefore, _duration ?? _durationBefore);
+        }
+
+        public override void Undo() { Set(Titles.Of(_title), _formatBefore, _durationBefore); }
+        public override void Redo() { Set(Titles.Of(_title), _format ?? _formatBefore, _duration ?? _durationBefore); }
+
+        private static void Set(Titler titler, VideoFormat format, double duration)
+        {
+            titler.SetFormat(format);
+            if (duration == titler.GetSceneDuration())
+                return;
+            titler.Scene.Values["Duration"] = duration;
+            titler.Notify(Titler.Info(TitlerNotificationTypes.SceneChange, titler.GetScene()));
         }
     }
 }

@@ -836,7 +836,8 @@ namespace EngineStandIn
     #region Looks, details and motions
 
     /// <summary>
-    /// Gives the objects (or the selected ones) that take looks a new look of the library look.
+    /// Gives the objects (or the selected ones) that take looks a new look of the library look (its
+    /// operator), named as the effect manager names that operator.
     /// </summary>
     [Serializable]
     public class ApplyLookTitleCommand : TitleCommandBase, IApplyLookTitleCommand
@@ -846,7 +847,8 @@ namespace EngineStandIn
         public override Type CommandType { get { return typeof(IApplyLookTitleCommand); } }
 
         public IList<Int32> ObjectIds { set { _ids = value == null ? null : new List<int>(value); } }
-        public OperatorId Operator { set { } }
+        public OperatorId Operator { set { _operator = value; } }
+        private OperatorId _operator;
 
         protected override bool CanEdit(Titler titler)
         {
@@ -856,6 +858,10 @@ namespace EngineStandIn
         protected override IEnumerable<TitleChangedInfo> Edit(Titler titler)
         {
             int look = titler.CreateDefaultLook();
+            IEffectManager effects = PublicInterface.Get<IEffectManager>();
+            IOperatorTypeDescription description = effects == null ? null : effects.GetOperatorTypeDescription(_operator);
+            if (description != null && !string.IsNullOrEmpty(description.name))
+                titler[look].Name = description.name;
             List<int> ids = ObjectsOrSelection(titler, _ids).Where(titler.DoesObjectAcceptLooks).ToList();
             foreach (int id in ids)
                 titler[id].LookId = look;

@@ -144,7 +144,7 @@ namespace EngineStandIn
         [Serializable]
         public class ImageValue : IImageParameterValue
         {
-            public ParameterTypes Type { get; set; }
+            public ParameterTypes Type { get; set; } = ParameterTypes.Image;
             public FillSpreadTypes FillSpreadType { get; set; }
             public string ImageName { get; set; }
             public int SourceRefID { get; set; }
@@ -164,11 +164,16 @@ namespace EngineStandIn
 
         private static readonly Dictionary<int, Titler> _titlers = new Dictionary<int, Titler>();
         private static int _lastTitlerId;
+        /// <summary>
+        /// What changes only how the title is shown, not the title.
+        /// </summary>
+        private static readonly TitlerNotificationTypes[] _viewChanges = { TitlerNotificationTypes.SelectSet, TitlerNotificationTypes.SelectClear,
+            TitlerNotificationTypes.ShowSafeAreas, TitlerNotificationTypes.LookCurrent };
         private static readonly int[] _fontSizes = { 6, 8, 9, 10, 11, 12, 14, 16, 18, 20, 24, 28, 32, 36, 48, 60, 72, 96, 120, 144, 200, 300, 400 };
 
         private readonly int _id;
-        private readonly uint _width;
-        private readonly uint _height;
+        private uint _width;
+        private uint _height;
         private readonly int _sceneId;
         private Dictionary<int, TitleObject> _objects = new Dictionary<int, TitleObject>();
         private List<int> _selection = new List<int>();
@@ -189,10 +194,18 @@ namespace EngineStandIn
 
         public event EventHandler<TitleChangedEventArgs> Changed;
 
-        public Titler(uint width, uint height, double duration)
+        public Titler(uint width, uint height, double duration) : this(width, height, duration, 0) { }
+
+        /// <summary>
+        /// A titler whose objects get ids above the first id; the ids below are left to the
+        /// objects that are given theirs (a disc menu's buttons, by their render ids).
+        /// </summary>
+        internal Titler(uint width, uint height, double duration, int firstId)
         {
+            _lastObjectId = firstId;
             _width = width;
             _height = height;
+            SceneFormat = new VideoFormat { PixelX = width, PixelY = height, PixelAspect = 1.0, FrameLength = new MTime(0.04), InterlacedType = InterlacedType.Progressive, StereoscopicType = StereoscopicType.None };
             _sceneId = NewObject(TitlerObjectTypes.Unknown, "Scene", 0).Id;
             Scene.Values["Duration"] = duration;
             lock (_titlers)
@@ -261,6 +274,43 @@ namespace EngineStandIn
             };
         }
 
+        /// <summary>
+        /// How many changes the title has had (the shown selection aside): its document's version.
+        /// </summary>
+        internal uint Version { get; private set; }
+
+        /// <summary>
+        /// The title as its document's file keeps it.
+        /// </summary>
+        internal TitleState Save()
+        {
+            return new TitleState { Format = SceneFormat, Scene = GetState() };
+        }
+
+        /// <summary>
+        /// A titler of a saved title.
+        /// </summary>
+        internal static Titler Load(TitleState saved)
+        {
+            Titler titler = new Titler(0, 0, 0);
+            titler.SetFormat(saved.Format);
+            titler.Restore(saved.Scene);
+            return titler;
+        }
+
+        /// <summary>
+        /// The format of the video the title is shown in (IPrepareTitleCommand): its picture size
+        /// is the scene's.
+        /// </summary>
+        internal VideoFormat SceneFormat { get; private set; }
+
+        internal void SetFormat(VideoFormat format)
+        {
+            SceneFormat = format;
+            _width = format.PixelX ?? _width;
+            _height = format.PixelY ?? _height;
+        }
+
         internal void SetState(State state)
         {
             Restore(state);
@@ -270,6 +320,7 @@ namespace EngineStandIn
         private void Restore(State state)
         {
             _objects = state.Objects.ToDictionary(p => p.Key, p => p.Value.Clone());
+            _lastObjectId = Math.Max(_lastObjectId, _objects.Keys.Max());
             _selection = new List<int>(state.Selection);
             _cursor = state.Cursor;
             _selectStart = state.SelectStart;
@@ -316,7 +367,12 @@ namespace EngineStandIn
         /// </summary>
         internal TitleObject NewObject(TitlerObjectTypes type, string name, int parentId)
         {
-            TitleObject obj = new TitleObject { Id = ++_lastObjectId, Type = type, Name = name, ParentId = parentId };
+            return NewObject(type, name, parentId, ++_lastObjectId);
+        }
+
+        internal TitleObject NewObject(TitlerObjectTypes type, string name, int parentId, int id)
+        {
+            TitleObject obj = new TitleObject { Id = id, Type = type, Name = name, ParentId = parentId };
             _objects.Add(obj.Id, obj);
             if (parentId != 0)
                 _objects[parentId].Children.Insert(0, obj.Id);
@@ -401,6 +457,8 @@ namespace EngineStandIn
         /// </summary>
         internal void Notify(params TitleChangedInfo[] infos)
         {
+            if (infos.Any(i => !_viewChanges.Contains(i.type)))
+                ++Version;
             EventHandler<TitleChangedEventArgs> handler = Changed;
             if (handler == null || infos.Length == 0)
                 return;

@@ -1,0 +1,216 @@
+// Stand-in for the native media engine, which is outside this code: its titles. A title document
+// holds one title, its root object (of type Title) with the titler (Titler.cs) that the title
+// editor works on; its version is the titler's. It opens from a title record of the library (the
+// engine's content has one title, the blank default title, which the library holds from the
+// start), from a title project in the library and from a title file the document manager wrote
+// (DocumentFiles.cs). A title put into a movie keeps its own titler, made from its record; a disc
+// menu's page has the titler of its buttons (DVDProjectDocument.cs). Titles.Of finds the titler of
+// an object, as the player opens it. Nothing is rendered.
+using System;
+using System.Collections.Generic;
+using Braveren.AppFramework;
+using Braveren.TaltaNia;
+using Braveren.TaltaNia.AssetDb;
+
+namespace EngineStandIn
+{
+    /// <summary>
+    /// A title as its file keeps it: the video format it is shown in, and its scene.
+    /// </summary>
+    [Serializable]
+    public class TitleState
+    {
+        public VideoFormat Format;
+        public Titler.State Scene;
+    }
+
+    public class TitleDocument : IDocument
+    {
+        /// <summary>
+        /// The UI id of the engine's default title (the one the title editor's New Title inserts).
+        /// </summary>
+        public static readonly Guid DefaultTitle = new Guid("{44c41490-277e-be61-a36c-790b4e764b5d}");
+        private const double DefaultDuration = 5.0;
+
+        private class ChangedArgs : DocumentChangedEventArgs
+        {
+            private readonly uint _version;
+            private readonly IList<ObjectChangedInfo> _changes;
+
+            public ChangedArgs(uint version, IList<ObjectChangedInfo> changes)
+            {
+                _version = version;
+                _changes = changes;
+            }
+
+            public override DocumentChangeType ChangeType { get { return DocumentChangeType.Modified; } }
+            public override uint DocumentVersion { get { return _version; } }
+            public override IList<ObjectChangedInfo> ChangedObjectIds { get { return _changes; } }
+        }
+
+        private readonly TitleSource _root;
+
+        public TitleDocument(uint documentId, string name, Titler titler)
+        {
+            DocumentId = documentId;
+            Name = name;
+            Titler = titler;
+            Context = new CommandContext(this);
+            _root = new TitleSource(this, new ObjectIdentifier(documentId, 1));
+            titler.Changed += (sender, e) =>
+            {
+                EventHandler<DocumentChangedEventArgs> changed = Changed;
+                if (changed != null)
+                    changed(this, new ChangedArgs(DocumentVersion, Refresh()));
+            };
+        }
+
+        /// <summary>
+        /// The engine's default title: blank, with the library's title name.
+        /// </summary>
+        public static void AddDefaultTitle()
+        {
+            uint title = PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Title");
+            DbFxRecord record = new DbFxRecord(title, Guid.NewGuid(), Guid.NewGuid(), DefaultTitle, "Title");
+            record.Duration = new MTime(DefaultDuration);
+            record.FrameLength = new MTime(0.04);
+            PublicInterface.Get<IAssetDb>().AddRecord(record);
+        }
+
+        /// <summary>
+        /// A new title document of a title record (a title, or a saved title project); null for
+        /// other records.
+        /// </summary>
+        internal static TitleDocument Open(Guid dbRecord)
+        {
+            IDbObject item = PublicInterface.Get<IAssetDbQuery>().GetDbObject(dbRecord);
+            Titler titler = item == null ? null : TitlerOf(item.Record);
+            return titler == null ? null : DocumentManager.Add(id => new TitleDocument(id, item.Record.DisplayName, titler));
+        }
+
+        /// <summary>
+        /// A new titler of a title record: a title of the engine's content starts blank, a title
+        /// project is read from its file; null for other records.
+        /// </summary>
+        internal static Titler TitlerOf(DbRecord record)
+        {
+            string type = PublicInterface.Get<IAssetTypeRegistry>().GetTypeNameById(record.AssetType);
+            DbFileRecord file = record as DbFileRecord;
+            if (type == "Title")
+                return new Titler(1920, 1080, record.Duration.IsAssigned && record.Duration > 0 ? (double)record.Duration : DefaultDuration);
+            SavedDocument saved = type == "TitleProject" && file != null ? SavedDocument.Read(file.FullPath) : null;
+            return saved == null || saved.Title == null ? null : Titler.Load(saved.Title);
+        }
+
+        public event EventHandler<DocumentChangedEventArgs> Changed;
+        public event EventHandler<DocumentStoredEventArgs> Stored { add { } remove { } }
+
+        internal Titler Titler { get; private set; }
+
+        public uint DocumentId { get; private set; }
+        public string Name { get; private set; }
+        public string FileName { get { return Name; } }
+        public CommandContext Context { get; private set; }
+        public uint DocumentVersion { get { return Titler.Version; } }
+        public uint InstanceId { get { return DocumentId; } }
+        public ID RootObjectId { get { return _root.ObjectId; } }
+        public bool Modified { get { return Titler.Version > 0; } }
+        public bool IsReadOnly { get { return false; } }
+
+        public IObjectSnapshot GetObject(ID objectId)
+        {
+            return _root.ObjectId.Equals(objectId) ? _root : null;
+        }
+
+        /// <summary>
+        /// A title changes as a whole: its root object.
+        /// </summary>
+        public List<ObjectChangedInfo> Refresh()
+        {
+            return new List<ObjectChangedInfo> { new ObjectChangedInfo { ObjectId = _root.ObjectId, ChangeType = ObjectChangeType.Modified } };
+        }
+
+        /// <summary>
+        /// Its titler takes no more commands.
+        /// </summary>
+        internal void Close()
+        {
+            Titler.ReleaseIMGInstance();
+        }
+
+        public bool IsChangedFromVersion(uint version) { return Titler.Version > version; }
+        public bool HasLockedContent() { return false; }
+        public bool SetVersionProtection(uint version, bool bProtected) { throw new NotSupportedException(); }
+        public uint GetPreviousVersion() { throw new NotSupportedException(); }
+        public bool PurgeBetween(uint purgeAfterVersion, uint purgeBeforeVersion) { throw new NotSupportedException(); }
+        public int OwningThreadId { get { throw new NotSupportedException(); } }
+        public IMediaContainer GetUsedMedia() { throw new NotSupportedException(); }
+    }
+
+    /// <summary>
+    /// A title as an object: of its document, or (with no document) a title put into a movie. It
+    /// shows in the video format it was prepared for.
+    /// </summary>
+    public class TitleSource : EngineObject<TitleDocument>, IObjectSnapshot, IResolution, ICategories
+    {
+        public TitleSource(TitleDocument document, ID id) : base(document, id) { }
+
+        internal Titler Titler { get { return Document.Titler; } }
+        public override string Name { get { return Document.Name; } }
+        public new ObjectType ObjectType { get { return ObjectType.Title; } }
+        public SourceCategories Categories { get { return SourceCategories.Video; } }
+
+        public bool GetVideoSourceInfo(MTime position, out VideoSourceInfo info)
+        {
+            info = new VideoSourceInfo { VideoFormat = Titler.SceneFormat, FrameStart = MTime.Zero };
+            return true;
+        }
+
+        public bool GetAudioSourceInfo(MTime position, out AudioSourceInfo info)
+        {
+            info = new AudioSourceInfo();
+            return false;
+        }
+
+        public MTime GetMediaStart() { return MTime.Zero; }
+        public MTime GetMediaEnd() { return new MTime(Titler.GetSceneDuration()); }
+    }
+
+    /// <summary>
+    /// The titlers of the objects that are titles.
+    /// </summary>
+    public static class Titles
+    {
+        private static readonly Dictionary<ID, Titler> _clips = new Dictionary<ID, Titler>();
+
+        /// <summary>
+        /// The titler of the object: a title document's title, a disc menu's page, or a title in a
+        /// movie (made from its record when first asked for; its changes are the movie's); null
+        /// for other objects.
+        /// </summary>
+        public static Titler Of(ID id)
+        {
+            IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
+            IDocument document = documents == null || id == null ? null : documents.GetDocument(id);
+            IObjectSnapshot obj = document == null ? null : document.GetObject(id);
+            if (obj is TitleSource)
+                return ((TitleSource)obj).Titler;
+            if (obj is StandInDVDMenuPage)
+                return ((StandInDVDMenuPage)obj).Titler;
+            StandInClip clip = obj as StandInClip;
+            DbRecord record = clip == null || clip.ObjectType != ObjectType.Title ? null : MediaInfo.RecordOf(clip.MediaGuid);
+            if (record == null)
+                return null;
+            lock (_clips)
+            {
+                Titler titler;
+                if (!_clips.TryGetValue(id, out titler) && (titler = TitleDocument.TitlerOf(record)) != null)
+                {
+                    _clips.Add(id, titler);
+                    titler.Changed += (sender, e) => clip.Document.OnChanged(DocumentChangeType.Modified, id);
+                }
+                return titler;
+            }
+        }
+    }
+}
