@@ -4,16 +4,19 @@ namespace NGStudio.Tests
     using System.Collections.Generic;
     using System.Linq;
     using Braveren.AppFramework;
+    using Braveren.NGStudio.Api;
     using Braveren.NGStudio.EditorComponents.DVDEditorComponents;
     using Braveren.TaltaNia;
     using Braveren.TaltaNia.AssetDb;
+    using TitleEditorNS;
     using Xunit;
 
     /// <summary>
     /// The DVD editor's components (part 027) on the engine stand-in's DVD project: menus,
     /// chapters and menu buttons. The menu list, chapter list and menu overlay models can't run
     /// under Mono (they hold or draw with WPF brushes and cursors), so their edits are run here as
-    /// those models build them; the tool bar model runs itself.
+    /// those models build them; the tool bar model runs itself. A menu's page goes to the title
+    /// editor, as the DVD editor's Edit Menu hands it over.
     /// </summary>
     public class DVDEditorComponentsTests : IDisposable
     {
@@ -168,7 +171,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void The_tool_bar_cycles_through_the_buttons_renames_and_unlinks_the_selected_one()
+        public void TheToolBarCyclesThroughTheButtonsRenamesAndUnlinksTheSelectedOne()
         {
             AddMenu(0);
             FillSceneSelection(10);
@@ -201,7 +204,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void Without_menus_the_tool_bar_has_no_button_and_does_nothing()
+        public void WithoutMenusTheToolBarHasNoButtonAndDoesNothing()
         {
             DVDToolbarModel toolbar = Toolbar();
             toolbar.SelectNextButton.Execute(null);
@@ -210,6 +213,26 @@ namespace NGStudio.Tests
             Assert.True(toolbar.IsNoButtonSelected);
             Assert.False(toolbar.SetButtonNameCommand.CanExecute(null));
             Assert.False(_commands.Wind(-1));
+        }
+
+        [Fact]
+        public void AMenusPageGoesToTheTitleEditorAndItsButtonsLieOnThePageUnderTheirRenderIds()
+        {
+            AddMenu(0);
+            FillSceneSelection(10);
+            Assert.True(InsertButton(25));
+            IDVDMenu menu = _project.GetMenu(0);
+
+            // Edit Menu hands the menu over; the title editor edits its page.
+            Assert.Equal(EditorModelRanking.PerfectMatch, new TitleEditorModelFactory().GetRanking(new ObjectsInDocument(_disc, new[] { menu.ObjectId }), null));
+
+            // The menu overlay finds each button's link by its render id, where its page shows it.
+            IDVDMenuInfo info = PublicInterface.Get<IDVDInfo>().GetMenuInfo(_project, menu, new VideoFormat());
+            Assert.Equal(new[] { menu.Links_GetRenderID(0), menu.Links_GetRenderID(1) }, info.Buttons.Select(b => (uint)b.RefId));
+            Assert.All(info.Buttons, b => Assert.True(b.Geometry.LeftTopX >= 0 && b.Geometry.LeftTopX < b.Geometry.RightBottomX && b.Geometry.RightBottomY <= 1));
+            uint link, index;
+            Assert.True(_project.MenuRenderID_GetLink(0, (uint)info.Buttons[1].RefId, out link, out index));
+            Assert.Equal(menu.Page_GetLinkUID(0, 1), link);
         }
     }
 }

@@ -8,17 +8,21 @@ namespace NGStudio.Tests
     using Braveren.AppFramework;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.EditorComponents.TitleEditorComponents;
+    using Braveren.NGStudio.EditorComponents.Util;
     using Braveren.NGStudio.ElromexTools;
     using Braveren.TaltaNia;
     using Braveren.TaltaNia.AssetDb;
+    using Braveren.TaltaNia.Commands.Documents;
+    using Braveren.TaltaNia.Commands.Sequence;
     using EngineStandIn;
     using TitleEditorNS;
     using Xunit;
 
     /// <summary>
     /// The title editor (parts 018 and 036) on the engine stand-in's titler: a text layer and its
-    /// font, the layer list's order and moves, and the title editor's place among the editors. The
-    /// title editor's own model and its player and font models hold WPF types, which do not load
+    /// font, the layer list's order and moves, the title editor's place among the editors, and a
+    /// title opened, edited and saved as the title editor does, through the editors' player (023).
+    /// The title editor's own model and its player and font models hold WPF types, which do not load
     /// here; the adapter (in the program the title editor model) is a plain one on the titler, and
     /// the titler's notifications are handed to a model as its UI thread would.
     /// </summary>
@@ -68,10 +72,10 @@ namespace NGStudio.Tests
             _host.ShutDown();
         }
 
-        private T Model<T>(T model) where T : BaseTitleEditorModel
+        private T Model<T>(T model, ITitler titler = null) where T : BaseTitleEditorModel
         {
             model.CommandSequence = _commands;
-            model.Adapter = new Adapter(_titler);
+            model.Adapter = new Adapter(titler ?? _titler);
             return model;
         }
 
@@ -80,7 +84,29 @@ namespace NGStudio.Tests
             ICreateTextLayerTitleCommand create = model.CreateTitleCommand<ICreateTextLayerTitleCommand>();
             create.InitialText = text;
             _commands.Execute(create);
-            return _titler.GetSelectedObject(0);
+            return model.Adapter.Titler.GetSelectedObject(0);
+        }
+
+        private static string[] LayerNames(ITitler titler)
+        {
+            return titler.GetTopLevelLayers().Select(titler.GetObjectName).ToArray();
+        }
+
+        /// <summary>
+        /// The titler of the edited object, as the title player has its inlay load the view and
+        /// asks the inlay's player for the titler.
+        /// </summary>
+        private static ITitler OpenTitler(ID view, ID edit)
+        {
+            BasePlayerModel inlay = new BasePlayerModel();
+            inlay.Load(view, null, MTime.Unassigned, true);
+            Assert.NotNull(inlay.Player);
+            return inlay.Player.EndOpenRTInterface<ITitler>(inlay.Player.BeginOpenRTInterface<ITitler>(edit, null, null, true));
+        }
+
+        private static IDbObject DefaultTitle()
+        {
+            return (IDbObject)typeof(TitleEditorModelFactory).GetMethod("GetDefaultTitle", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         }
 
         private static string[] Names(IEnumerable<HierarchicalLayer> layers)
@@ -89,7 +115,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void A_title_gets_a_text_layer_whose_font_the_editor_changes()
+        public void ATitleGetsATextLayerWhoseFontTheEditorChanges()
         {
             TitleToolbarModel toolbar = Model(new TitleToolbarModel());
             int layer = AddText(toolbar, "Summer");
@@ -109,7 +135,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void The_toolbar_sets_how_long_the_title_lasts_and_undo_takes_it_back()
+        public void TheToolbarSetsHowLongTheTitleLastsAndUndoTakesItBack()
         {
             TitleToolbarModel toolbar = Model(new TitleToolbarModel());
 
@@ -123,7 +149,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void The_font_attributes_are_open_for_one_selected_text_layer_only()
+        public void TheFontAttributesAreOpenForOneSelectedTextLayerOnly()
         {
             TitleToolbarModel toolbar = Model(new TitleToolbarModel());
             AddText(toolbar, "One");
@@ -137,7 +163,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void The_layer_list_shows_the_front_layer_first_and_moves_the_selected_layer_above_another()
+        public void TheLayerListShowsTheFrontLayerFirstAndMovesTheSelectedLayerAboveAnother()
         {
             LayerListModel list = Model(new LayerListModel());
             AddText(list, "Back");
@@ -162,7 +188,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void Layers_go_into_a_group_only_and_never_into_themselves()
+        public void LayersGoIntoAGroupOnlyAndNeverIntoThemselves()
         {
             LayerListModel list = Model(new LayerListModel());
             AddText(list, "Title");
@@ -193,7 +219,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void The_title_editor_is_offered_for_titles_and_title_projects_and_less_so_for_effects()
+        public void TheTitleEditorIsOfferedForTitlesAndTitleProjectsAndLessSoForEffects()
         {
             IAssetTypeRegistry types = PublicInterface.Get<IAssetTypeRegistry>();
             // As TitleEditorRegistration.Init registers it.
@@ -211,6 +237,79 @@ namespace NGStudio.Tests
             Assert.Equal(EditorModelRanking.MisMatch, factory.GetRanking(videos, null));
             Assert.Equal(EditorModelRanking.MisMatch, factory.GetRanking(new List<IDbObject>(), null));
             Assert.Equal(EditorModelRanking.PerfectMatch, factory.GetRanking(videos, "Title"));
+        }
+
+        [Fact]
+        public void ALibraryTitleOpensInThePlayerIsEditedUndoneSavedAndReopened()
+        {
+            IDbObject title = DefaultTitle();
+            Assert.Equal(EditorModelRanking.PerfectMatch, new TitleEditorModelFactory().GetRanking(new List<IDbObject> { title }, null));
+
+            // As the title editor opens a library title: its document, prepared for the project's
+            // video format, in the player.
+            IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
+            IDocument document = documents.GetDocument(documents.OpenDocument(title.Record.Guid, false));
+            IPrepareTitleCommand prepare = PublicInterface.Get<ICommandRegistry>().CreateCommand<IPrepareTitleCommand>();
+            Assert.True(prepare.SetObject(document.RootObjectId));
+            prepare.VideoFormat = new VideoFormat { PixelX = 1280, PixelY = 720, PixelAspect = 1.0 };
+            Assert.True(_commands.Execute(prepare));
+            uint loaded = document.DocumentVersion;
+            ITitler titler = OpenTitler(document.RootObjectId, document.RootObjectId);
+            Assert.Equal(1280u, titler.GetSceneWidth());
+
+            TitleToolbarModel toolbar = Model(new TitleToolbarModel(), titler);
+            AddText(toolbar, "Summer");
+            Assert.True(document.IsChangedFromVersion(loaded));
+            Assert.True(_commands.Wind(-1));
+            Assert.Empty(titler.GetTopLevelLayers());
+            Assert.True(_commands.Wind(1));
+
+            // Saved as the title editor saves it: a copy of the title, into a title file.
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + TitleEditorAssetTypes.TitleFileType);
+            ISaveDocumentCommand save = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISaveDocumentCommand>();
+            save.DocumentId = documents.NewObjectIDDocument(document.RootObjectId);
+            save.FilePath = path;
+            try
+            {
+                Assert.True(_commands.Execute(save));
+                IDocument reopened = documents.GetDocument(documents.OpenDocument(path, false));
+                ITitler saved = OpenTitler(reopened.RootObjectId, reopened.RootObjectId);
+                Assert.Equal(new[] { "Summer" }, LayerNames(saved));
+                Assert.Equal(720u, saved.GetSceneHeight());
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void ATitlePutIntoAMovieGoesToTheTitleEditorAndIsEditedInPlace()
+        {
+            IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
+            IDocument movie = documents.GetDocument(documents.NewSequenceDocument(1, new VideoFormat(), new AudioFormat(), "Holiday"));
+            ISequence sequence = movie.GetObject(movie.RootObjectId).As<ISequence>();
+            ISequenceInsertCommand insert = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISequenceInsertCommand>();
+            insert.SetSequence(sequence.ObjectId);
+            insert.Position = new MTime(0);
+            insert.TrackIndex = 0;
+            insert.AddInsertInfo(new RecordInsertInfo(DefaultTitle().Record.Guid, MTime.Unassigned, MTime.Unassigned));
+            Assert.True(_commands.Execute(insert));
+
+            // The timeline hands the clip with its track and sequence to the editors.
+            ITrack track = sequence.GetTrack(0);
+            ID clip = track.GetClip(0).ObjectId;
+            EditorModelManager manager = new EditorModelManager();
+            manager.RegisterEditorModel(new global::MediaEditor.MediaEditorModelFactory());
+            manager.RegisterEditorModel(new TitleEditorModelFactory());
+            Assert.IsType<TitleEditorModelFactory>(manager.GetMatchingEditors(new ObjectsInDocument(movie, new[] { clip, track.ObjectId, sequence.ObjectId }, MTime.Unassigned), null).First());
+
+            // The player plays the movie and opens the title of the clip.
+            ITitler titler = OpenTitler(sequence.ObjectId, clip);
+            AddText(Model(new TitleToolbarModel(), titler), "Credits");
+            Assert.Equal(new[] { "Credits" }, LayerNames(OpenTitler(sequence.ObjectId, clip)));
+            IDocument copy = documents.GetDocument(documents.NewObjectIDDocument(clip));
+            Assert.Equal(new[] { "Credits" }, LayerNames(OpenTitler(copy.RootObjectId, copy.RootObjectId)));
         }
     }
 }
