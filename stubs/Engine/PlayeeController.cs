@@ -41,7 +41,7 @@ namespace EngineStandIn
 
     /// <summary>
     /// An object as a player plays it: from its start to its end (a title's duration, a clip's or
-    /// movie's length), in the object's format.
+    /// movie's length), in its format.
     /// </summary>
     public class Playee : IPlayee
     {
@@ -75,10 +75,16 @@ namespace EngineStandIn
             return _object.Is<IRouting>() ? _object.As<IRouting>().GetRoutings(categories) : Routings.None;
         }
 
+        /// <summary>
+        /// A title shows in the format it was prepared for, a disc in its movie's.
+        /// </summary>
         public bool GetVideoSourceInfo(MTime position, out VideoSourceInfo info)
         {
-            info = new VideoSourceInfo();
-            return _object.Is<IResolution>() && _object.As<IResolution>().GetVideoSourceInfo(position, out info);
+            Titler title = Titles.Of(_object.ObjectId);
+            IDVDProject disc = _object.As<IDVDProject>();
+            IObjectSnapshot source = disc != null ? disc.GetBucket(0).GetSequence() : _object;
+            info = new VideoSourceInfo { VideoFormat = title == null ? new VideoFormat() : title.SceneFormat, FrameStart = MTime.Zero };
+            return title != null || (source.Is<IResolution>() && source.As<IResolution>().GetVideoSourceInfo(position, out info));
         }
 
         public bool GetAudioSourceInfo(MTime position, out AudioSourceInfo info)

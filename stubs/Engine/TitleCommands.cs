@@ -79,14 +79,19 @@ namespace EngineStandIn
             titler.Notify(changes);
         }
 
+        /// <summary>
+        /// A titler that is gone (its title closed) has nothing to put back.
+        /// </summary>
         public override void Undo()
         {
-            Titler.SetState(_before);
+            if (Titler != null)
+                Titler.SetState(_before);
         }
 
         public override void Redo()
         {
-            Titler.SetState(_after);
+            if (Titler != null)
+                Titler.SetState(_after);
         }
 
         /// <summary>
@@ -123,7 +128,7 @@ namespace EngineStandIn
                 typeof(GroupObjectsTitleCommand), typeof(PrepareTitleCommand));
             Register(TitleObjectCommands.Classes);
             TitleParameters.Publish();
-            TitleDocument.AddDefaultTitle();
+            TitleDocument.HoldDefaultTitle();
         }
     }
 

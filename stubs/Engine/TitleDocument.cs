@@ -1,10 +1,10 @@
 // Stand-in for the native media engine, which is outside this code: its titles. A title document
 // holds one title, its root object (of type Title) with the titler (Titler.cs) that the title
 // editor works on; its version is the titler's. It opens from a title record of the library (the
-// engine's content has one title, the blank default title, which the library holds from the
-// start), from a title project in the library and from a title file the document manager wrote
-// (DocumentFiles.cs). A title put into a movie keeps its own titler, made from its record; a disc
-// menu's page has the titler of its buttons (DVDProjectDocument.cs). Titles.Of finds the titler of
+// engine's content has one title, the blank default title, which the library holds once the
+// content is loaded), from a title project in the library and from a title file the document
+// manager wrote (DocumentFiles.cs). A title put into a movie keeps its own titler, made from its
+// record; a disc menu's page has the titler of its buttons (DVDProjectDocument.cs). Titles.Of finds the titler of
 // an object, as the player opens it. Nothing is rendered.
 using System;
 using System.Collections.Generic;
@@ -66,15 +66,22 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// The engine's default title: blank, with the library's title name.
+        /// The engine's content holds its default title (blank, with the library's title name):
+        /// the library has it once the content's operators are loaded, also after the library's
+        /// effects were rebuilt (a record that is there stays).
         /// </summary>
-        public static void AddDefaultTitle()
+        public static void HoldDefaultTitle()
         {
-            uint title = PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Title");
-            DbFxRecord record = new DbFxRecord(title, Guid.NewGuid(), Guid.NewGuid(), DefaultTitle, "Title");
-            record.Duration = new MTime(DefaultDuration);
-            record.FrameLength = new MTime(0.04);
-            PublicInterface.Get<IAssetDb>().AddRecord(record);
+            PublicInterface.Get<IEffectManager>().PrioGroupInitialized += (object sender, OperatorLoadingPriority prio, List<string> directories, ref bool bContinue) =>
+            {
+                if (prio != OperatorLoadingPriority.Content)
+                    return;
+                DbFxRecord record = new DbFxRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Title"), DefaultTitle, DefaultTitle, DefaultTitle, "Title");
+                record.Guid = DefaultTitle;
+                record.Duration = new MTime(DefaultDuration);
+                record.FrameLength = new MTime(0.04);
+                PublicInterface.Get<IAssetDb>().AddRecord(record);
+            };
         }
 
         /// <summary>
@@ -148,32 +155,15 @@ namespace EngineStandIn
     }
 
     /// <summary>
-    /// A title as an object: of its document, or (with no document) a title put into a movie. It
-    /// shows in the video format it was prepared for.
+    /// A title document's root object: the title.
     /// </summary>
-    public class TitleSource : EngineObject<TitleDocument>, IObjectSnapshot, IResolution, ICategories
+    public class TitleSource : EngineObject<TitleDocument>, IObjectSnapshot
     {
         public TitleSource(TitleDocument document, ID id) : base(document, id) { }
 
         internal Titler Titler { get { return Document.Titler; } }
         public override string Name { get { return Document.Name; } }
         public new ObjectType ObjectType { get { return ObjectType.Title; } }
-        public SourceCategories Categories { get { return SourceCategories.Video; } }
-
-        public bool GetVideoSourceInfo(MTime position, out VideoSourceInfo info)
-        {
-            info = new VideoSourceInfo { VideoFormat = Titler.SceneFormat, FrameStart = MTime.Zero };
-            return true;
-        }
-
-        public bool GetAudioSourceInfo(MTime position, out AudioSourceInfo info)
-        {
-            info = new AudioSourceInfo();
-            return false;
-        }
-
-        public MTime GetMediaStart() { return MTime.Zero; }
-        public MTime GetMediaEnd() { return new MTime(Titler.GetSceneDuration()); }
     }
 
     /// <summary>
