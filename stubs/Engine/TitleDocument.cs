@@ -1,6 +1,6 @@
 // Stand-in for the native media engine, which is outside this code: its titles. A title document
 // holds one title, its root object (of type Title) with the titler (Titler.cs) that the title
-// editor works on; its version is the titler's. It opens from a title record of the library (the
+// editor works on; each change of the title is the document's. It opens from a title record of the library (the
 // engine's content has one title, the blank default title, which the library holds once the
 // content is loaded), from a title project in the library and from a title file the document
 // manager wrote (DocumentFiles.cs). A title put into a movie keeps its own titler, made from its
@@ -24,7 +24,7 @@ namespace EngineStandIn
         public Titler.State Scene;
     }
 
-    public class TitleDocument : IDocument
+    public class TitleDocument : EngineDocument
     {
         /// <summary>
         /// The UI id of the engine's default title (the one the title editor's New Title inserts).
@@ -32,37 +32,15 @@ namespace EngineStandIn
         public static readonly Guid DefaultTitle = new Guid("{44c41490-277e-be61-a36c-790b4e764b5d}");
         private const double DefaultDuration = 5.0;
 
-        private class ChangedArgs : DocumentChangedEventArgs
-        {
-            private readonly uint _version;
-            private readonly IList<ObjectChangedInfo> _changes;
-
-            public ChangedArgs(uint version, IList<ObjectChangedInfo> changes)
-            {
-                _version = version;
-                _changes = changes;
-            }
-
-            public override DocumentChangeType ChangeType { get { return DocumentChangeType.Modified; } }
-            public override uint DocumentVersion { get { return _version; } }
-            public override IList<ObjectChangedInfo> ChangedObjectIds { get { return _changes; } }
-        }
-
-        private readonly TitleSource _root;
+        private readonly string _name;
 
         public TitleDocument(uint documentId, string name, Titler titler)
+            : base(documentId)
         {
-            DocumentId = documentId;
-            Name = name;
+            _name = name;
             Titler = titler;
-            Context = new CommandContext(this);
-            _root = new TitleSource(this, new ObjectIdentifier(documentId, 1));
-            titler.Changed += (sender, e) =>
-            {
-                EventHandler<DocumentChangedEventArgs> changed = Changed;
-                if (changed != null)
-                    changed(this, new ChangedArgs(DocumentVersion, Refresh()));
-            };
+            RootObject = new TitleSource(this, new ObjectIdentifier(documentId, 1));
+            titler.Modified += () => Report(DocumentChangeType.Modified, new List<ObjectChangedInfo> { Change(RootObjectId, ObjectChangeType.Modified) }, null);
         }
 
         /// <summary>
@@ -109,33 +87,9 @@ namespace EngineStandIn
             return saved == null || saved.Title == null ? null : Titler.Load(saved.Title);
         }
 
-        public event EventHandler<DocumentChangedEventArgs> Changed;
-        public event EventHandler<DocumentStoredEventArgs> Stored { add { } remove { } }
-
         internal Titler Titler { get; private set; }
-
-        public uint DocumentId { get; private set; }
-        public string Name { get; private set; }
-        public string FileName { get { return Name; } }
-        public CommandContext Context { get; private set; }
-        public uint DocumentVersion { get { return Titler.Version; } }
-        public uint InstanceId { get { return DocumentId; } }
-        public ID RootObjectId { get { return _root.ObjectId; } }
-        public bool Modified { get { return Titler.Version > 0; } }
-        public bool IsReadOnly { get { return false; } }
-
-        public IObjectSnapshot GetObject(ID objectId)
-        {
-            return _root.ObjectId.Equals(objectId) ? _root : null;
-        }
-
-        /// <summary>
-        /// A title changes as a whole: its root object.
-        /// </summary>
-        public List<ObjectChangedInfo> Refresh()
-        {
-            return new List<ObjectChangedInfo> { new ObjectChangedInfo { ObjectId = _root.ObjectId, ChangeType = ObjectChangeType.Modified } };
-        }
+        public override string Name { get { return _name; } }
+        public override string FileName { get { return _name; } }
 
         /// <summary>
         /// Its titler takes no more commands.
@@ -144,14 +98,6 @@ namespace EngineStandIn
         {
             Titler.ReleaseIMGInstance();
         }
-
-        public bool IsChangedFromVersion(uint version) { return Titler.Version > version; }
-        public bool HasLockedContent() { return false; }
-        public bool SetVersionProtection(uint version, bool bProtected) { throw new NotSupportedException(); }
-        public uint GetPreviousVersion() { throw new NotSupportedException(); }
-        public bool PurgeBetween(uint purgeAfterVersion, uint purgeBeforeVersion) { throw new NotSupportedException(); }
-        public int OwningThreadId { get { throw new NotSupportedException(); } }
-        public IMediaContainer GetUsedMedia() { throw new NotSupportedException(); }
     }
 
     /// <summary>
@@ -197,7 +143,7 @@ namespace EngineStandIn
                 if (!_clips.TryGetValue(id, out titler) && (titler = TitleDocument.TitlerOf(record)) != null)
                 {
                     _clips.Add(id, titler);
-                    titler.Changed += (sender, e) => clip.Document.OnChanged(DocumentChangeType.Modified, id);
+                    titler.Modified += () => clip.Document.OnChanged(DocumentChangeType.Modified, id);
                 }
                 return titler;
             }

@@ -275,9 +275,9 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// How many changes the title has had (the shown selection aside): its document's version.
+        /// Raised, as it happens, on each change of the title (the shown selection aside).
         /// </summary>
-        internal uint Version { get; private set; }
+        internal event Action Modified;
 
         /// <summary>
         /// The title as its document's file keeps it.
@@ -457,8 +457,9 @@ namespace EngineStandIn
         /// </summary>
         internal void Notify(params TitleChangedInfo[] infos)
         {
-            if (infos.Any(i => !_viewChanges.Contains(i.type)))
-                ++Version;
+            Action modified = Modified;
+            if (modified != null && infos.Any(i => !_viewChanges.Contains(i.type)))
+                modified();
             EventHandler<TitleChangedEventArgs> handler = Changed;
             if (handler == null || infos.Length == 0)
                 return;
