@@ -180,7 +180,8 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
     }
 
     /// <summary>
-    /// Creates the transport bar for a TransportModel asked for with the hint "TransportControls".
+    /// Creates the transport bar for a TransportModel asked for with the hint "TransportControls",
+    /// or "Inlay" (over a full-screen player).
     /// </summary>
     public class TransportView_ControlsFactory : IViewFactory
     {
@@ -191,7 +192,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
         public MvRanking GetRanking(IModel model, MvViewHint hint)
         {
-            if (model is TransportModel && "TransportControls".Equals(hint.config as string))
+            if (model is TransportModel && ("TransportControls".Equals(hint.config as string) || "Inlay".Equals(hint.config as string)))
                 return MvRanking.PerfectMatch;
             return MvRanking.MisMatch;
         }
