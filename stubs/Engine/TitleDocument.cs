@@ -15,12 +15,14 @@ using Braveren.TaltaNia.AssetDb;
 namespace EngineStandIn
 {
     /// <summary>
-    /// A title as its file keeps it: the video format it is shown in, and its scene.
+    /// A title as its file keeps it: the video format it is shown in, and its scene (with the id
+    /// of the scene object).
     /// </summary>
     [Serializable]
     public class TitleState
     {
         public VideoFormat Format;
+        public int SceneId;
         public Titler.State Scene;
     }
 

@@ -284,7 +284,7 @@ namespace EngineStandIn
         /// </summary>
         internal TitleState Save()
         {
-            return new TitleState { Format = SceneFormat, Scene = GetState() };
+            return new TitleState { Format = SceneFormat, SceneId = _sceneId, Scene = GetState() };
         }
 
         /// <summary>
@@ -292,7 +292,7 @@ namespace EngineStandIn
         /// </summary>
         internal static Titler Load(TitleState saved)
         {
-            Titler titler = new Titler(0, 0, 0);
+            Titler titler = new Titler(0, 0, 0, saved.SceneId - 1);
             titler.SetFormat(saved.Format);
             titler.Restore(saved.Scene);
             return titler;
