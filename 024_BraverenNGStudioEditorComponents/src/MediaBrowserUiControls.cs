@@ -81,12 +81,11 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         }
     }
 
-    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    internal class RatingControl : UserControl, IComponentConnector
+    /// <summary>
+    /// The rating filter of the library (RichLibraryCommon/RatingControl.xaml).
+    /// </summary>
+    internal partial class RatingControl : UserControl
     {
-        internal RatingControl @this;
-        private bool _contentLoaded;
-
         private MediaLibraryModel LibModel
         {
             get
@@ -111,34 +110,6 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             }
         }
         public static RoutedCommand CmdSetRatingFilterMode = new RoutedCommand();
-        [DebuggerNonUserCode()]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            Uri resourceLocater = new Uri("/X_MediaBrowserComponents;component/richlibrarycommon/ratingcontrol.xaml", UriKind.Relative);
-            Application.LoadComponent(this, resourceLocater);
-        }
-
-        [DebuggerNonUserCode()]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        [EditorBrowsable(EditorBrowsableState.Never)]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    @this = (RatingControl)target;
-                    return;
-                default:
-                    _contentLoaded = true;
-                    return;
-            }
-        }
     }
 
     [ValueConversion(typeof(RatingMode), typeof(string))]
@@ -174,12 +145,11 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         }
     }
 
-    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    public class AddNewTagView : UserControlView, IComponentConnector
+    /// <summary>
+    /// The button that adds a collection (Tagging/Controls/AddNewTagView.xaml).
+    /// </summary>
+    public partial class AddNewTagView : UserControlView
     {
-        internal Button addButton;
-        private bool _contentLoaded;
-
         public override string ViewName
         {
             get
@@ -207,48 +177,13 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             LibraryCollectionsConnector.CreateNewCollectionDialog(StringTranslator.GetString("newCollectionWindowTitleString"),
                 DataContext as TagEditorModel, Screen.PointToNormalizedScreen(addButton, new Point(-2, -2)), null);
         }
-        [DebuggerNonUserCode()]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            Uri resourceLocater = new Uri("/X_MediaBrowserComponents;component/tagging/controls/addnewtagview.xaml", UriKind.Relative);
-            Application.LoadComponent(this, resourceLocater);
-        }
-        [DebuggerNonUserCode()]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        [EditorBrowsable(EditorBrowsableState.Never)]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    addButton = (Button)target;
-                    addButton.Click += new RoutedEventHandler(OnClick);
-                    return;
-                default:
-                    _contentLoaded = true;
-                    return;
-            }
-        }
     }
 
-    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-    public class SceneDetectionWindow : BraverenWindow, IComponentConnector
+    /// <summary>
+    /// The window that detects or removes the scenes of videos (Scenes/SceneDetectionWindow.xaml).
+    /// </summary>
+    public partial class SceneDetectionWindow : BraverenWindow
     {
-        internal TextBlock detectScenesQuestion;
-        internal ListBox itemListBox;
-        internal TextBlock canDetectText;
-        internal TextBlock progressText;
-        internal ProgressBar progressBar;
-        internal CheckBox enterScenesViewCheckBox;
-        internal Button startStopButton;
-        private bool _contentLoaded;
-
         public bool RemoveScenes { get; set; }
 
         private SceneDetectionModel DetectionModel
@@ -402,58 +337,6 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             }
         }
 
-        [DebuggerNonUserCode()]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            Uri resourceLocater = new Uri("/X_MediaBrowserComponents;component/scenes/scenedetectionwindow.xaml", UriKind.Relative);
-            Application.LoadComponent(this, resourceLocater);
-        }
-
-        [DebuggerNonUserCode()]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        [EditorBrowsable(EditorBrowsableState.Never)]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    ((SceneDetectionWindow)target).Loaded += new RoutedEventHandler(OnLoaded);
-                    ((SceneDetectionWindow)target).Unloaded += new RoutedEventHandler(OnUnloaded);
-                    ((SceneDetectionWindow)target).Closing += new System.ComponentModel.CancelEventHandler(OnClosing);
-                    return;
-                case 2:
-                    detectScenesQuestion = (TextBlock)target;
-                    return;
-                case 3:
-                    itemListBox = (ListBox)target;
-                    return;
-                case 4:
-                    canDetectText = (TextBlock)target;
-                    return;
-                case 5:
-                    progressText = (TextBlock)target;
-                    return;
-                case 6:
-                    progressBar = (ProgressBar)target;
-                    return;
-                case 7:
-                    enterScenesViewCheckBox = (CheckBox)target;
-                    return;
-                case 8:
-                    startStopButton = (Button)target;
-                    startStopButton.Click += new RoutedEventHandler(OnStartStopClicked);
-                    return;
-                default:
-                    _contentLoaded = true;
-                    return;
-            }
-        }
     }
 
     internal class RelinkMissingMediaView : View

@@ -24,7 +24,17 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
         public RichLibraryView View { get; set; }
 
-        public MediaLibraryView LibView { get; set; }
+        /// <summary>
+        /// The library view the control embeds; its icon zoom slider works on it.
+        /// </summary>
+        public MediaLibraryView LibView
+        {
+            get { return (MediaLibraryView)GetValue(LibViewProperty); }
+            set { SetValue(LibViewProperty, value); }
+        }
+
+        public static readonly DependencyProperty LibViewProperty =
+            DependencyProperty.Register("LibView", typeof(MediaLibraryView), typeof(RichLibraryControl));
 
         public BrowserLayoutParts VisibleParts
         {

@@ -72,6 +72,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             _viewControl.DataContext = model;
 
             InitSettings();
+            InitCommands();
         }
 
         void InitSettings()
@@ -79,14 +80,36 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         }
 
         /// <summary>
-        /// The null checks make repeated Initialize calls reuse the existing scene helpers instead
-        /// of creating and initialising a second set.
+        /// Joins the view's own copy of its commands (RichLibraryViewCommands.xaml) to their
+        /// handlers by name and gives it to the control. Showing the tags needs the GlobalSysTags
+        /// feature.
+        /// </summary>
+        private void InitCommands()
+        {
+            ResourceDictionary commands = new ResourceDictionary();
+            commands.Source = new Uri("pack://application:,,,/X_MediaBrowserComponents;component/RichLibraryCommon/RichLibraryViewCommands.xaml");
+            ViewCommandList viewCommands = (ViewCommandList)commands["richLibraryViewCommands"];
+            foreach (ViewCommand command in viewCommands)
+            {
+                if (command.Name == "RichLibraryView.DeleteSelectedItems")
+                    command.Command = new ModelCommand(parameter => DeleteSelectedItems());
+                else if (command.Name == "RichLibraryView.ToggleTaggingPanel")
+                    command.Command = new ModelCommand(parameter => ToggleTaggingPanel(),
+                        parameter => _libraryModel.IsFeatureEnabled[PixieFeatureenum.GlobalSysTags.ToString()]);
+            }
+            CommandRegistry.SetViewCommands(_viewControl, viewCommands);
+        }
+
+        /// <summary>
+        /// The null checks make repeated Initialize calls reuse the existing scene helpers (and the
+        /// item actions registered with them) instead of creating and initialising a second set.
         /// </summary>
         public override void Initialize(MVCInfo info)
         {
             base.Initialize(info);
             if (_sceneDetection == null)
             {
+                RegisterItemActions();
                 _sceneDetection = new SceneDetection();
                 _sceneDetection.Init(_libraryModel, this);
             }

@@ -188,7 +188,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         private void UpdateSceneInformation(DbRecord record, bool hasScenes)
         {
             if (UiDispatcher != null && !UiDispatcher.CheckAccess())
-                UiDispatcher.Invoke(new Action(() => _libraryModel.UpdateSceneInformation(record, hasScenes)));
+                UiDispatcher.Invoke(DispatcherPriority.Send, new Action(() => _libraryModel.UpdateSceneInformation(record, hasScenes)));
             else
                 _libraryModel.UpdateSceneInformation(record, hasScenes);
         }
@@ -200,7 +200,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             if (handler == null)
                 return;
             if (UiDispatcher != null && !UiDispatcher.CheckAccess())
-                UiDispatcher.BeginInvoke(new Action(() => handler(this, new DetectionEndedEventArgs(reason))));
+                UiDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => handler(this, new DetectionEndedEventArgs(reason))));
             else
                 handler(this, new DetectionEndedEventArgs(reason));
         }

@@ -242,9 +242,10 @@ namespace Braveren.TaltaNia.AssetWatcherService
                 }
 
                 // The record is unchanged on disk and no update was forced, so the import succeeds
-                // without touching it.
+                // without touching it, but for a record that was offline: its file is back.
                 if (!update && !fileIsModified) // up to date, skip importing
                 {
+                    rec.UpdateOfflineStatus();
                     existingOrNewDbRecord = rec;
                     return true;
                 }

@@ -171,7 +171,7 @@ namespace Braveren.NGStudio
 							cmd.SysTagClassId = SystemTagsClass.Collection;
 							cmd.PathSeparator = '/';
 
-							Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, (Action)(() => mainLibraryModel.CommandSequence.Execute(cmd)));
+							ExecuteOnUiThread(mainLibraryModel, cmd);
 						}
 					}
 				}
@@ -202,6 +202,14 @@ namespace Braveren.NGStudio
 				throw new MediaImportException("DB import failed for file " + _currentImportFile);
 
 			return importedRecord;
+		}
+
+		/// <summary>
+		/// Runs the command in the model's command sequence on the UI thread, at Send priority.
+		/// </summary>
+		static void ExecuteOnUiThread(ICommandEnabledModel model, ICommand command)
+		{
+			Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, (Action)(() => model.CommandSequence.Execute(command)));
 		}
 
 		/// <summary>

@@ -39,6 +39,9 @@ namespace Braveren.NGStudio
 			// Resources.xaml is merged into the application resources before the access object is
 			// published.
 			Application.Current.Resources.MergedDictionaries.Add(resDict);
+			ResourceDictionary commands = new ResourceDictionary();
+			commands.Source = new Uri("pack://application:,,,/X_MediaImportAccess;Component/ImportCommands.xaml", UriKind.Absolute);
+			CommandRegistry.AddCommands((ViewCommandList)commands["ImportCommands"], typeof(ImportCommands));
 			var access = new MediaImportAccess();
 			PublicInterface.Publish<IMediaImportAccess>(access);
 			// One instance serves both interfaces, so the tracker events follow the same jobs that

@@ -1,7 +1,8 @@
 // Stand-in for the native media engine, which is outside this code: its commands that edit the
 // asset database (part 012's command interfaces) as the media library uses them: tag, untag, rate,
-// title, comment, commit and remove records, add, rename and delete tags. A record command keeps
-// each record as it was before and after its edit, so that undo and redo put that state back.
+// title, comment, commit and remove records, add, rename and delete tags, split a scene of a video
+// and combine its scenes. A record command keeps each record as it was before and after its edit,
+// so that undo and redo put that state back; a scene command keeps the video's scene starts.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,7 +21,7 @@ namespace EngineStandIn
             Register(typeof(RecordAddTagsCommand), typeof(RecordRemoveTagsCommand), typeof(RecordSetRatingCommand),
                 typeof(AddTagCommand), typeof(DeleteTagsCommand), typeof(RecordSetTitleCommand), typeof(RecordSetCommentCommand),
                 typeof(RecordReplaceTagCommand), typeof(RenameTagCommand), typeof(AddTagPathCommand), typeof(CommitRecordCommand),
-                typeof(RemoveRecordCommand));
+                typeof(RemoveRecordCommand), typeof(SplitSubClipCommand), typeof(CombineSubClipsCommand));
         }
 
         protected static AssetDb Db
@@ -456,6 +457,126 @@ namespace EngineStandIn
                 _untag.Redo();
             foreach (string tag in _deleted)
                 Db.DeleteSystemTag(SysTagClassId, tag);
+        }
+    }
+
+    /// <summary>
+    /// Edits the scene starts of the video whose scenes the command is given, and makes its scene
+    /// records match them; undo puts the starts (and so the records) back.
+    /// </summary>
+    [Serializable]
+    public abstract class SceneCommand : RecordCommand
+    {
+        private List<double> _before, _after;
+
+        /// <summary>
+        /// The video whose scenes were edited.
+        /// </summary>
+        protected Guid Video { get; private set; }
+
+        /// <summary>
+        /// The scenes given (all of one video: the first's), each with its index.
+        /// </summary>
+        protected List<Tuple<int, DbSubRecord>> Scenes(out Guid video, out List<double> starts)
+        {
+            List<DbSubRecord> scenes = Gather().OfType<DbSubRecord>().Where(r => (r.StatusFlags & DbRecordStatusFlags.Scene) != 0).ToList();
+            video = scenes.Count > 0 ? scenes[0].SuperRecordId : Guid.Empty;
+            lock (Db.Lock)
+                starts = Db.SceneStarts.TryGetValue(video, out starts) ? starts.ToList() : new List<double>();
+            Guid of = video;
+            return scenes.Where(r => r.SuperRecordId == of).Select(r => Tuple.Create(r.SubIdPath[0], r)).ToList();
+        }
+
+        /// <summary>
+        /// The scene starts of the video after the edit; null when the scenes given can't be edited.
+        /// </summary>
+        protected abstract List<double> Edit(List<Tuple<int, DbSubRecord>> scenes, List<double> starts);
+
+        public override bool CanDo()
+        {
+            Guid video;
+            List<double> starts;
+            return base.CanDo() && Edit(Scenes(out video, out starts), starts) != null;
+        }
+
+        public override void Do()
+        {
+            Guid video;
+            List<Tuple<int, DbSubRecord>> scenes = Scenes(out video, out _before);
+            Video = video;
+            _after = Edit(scenes, _before.ToList());
+            Success = _after != null;
+            if (Success)
+                Redo();
+        }
+
+        public override void Undo() { if (Success) Write(_before); }
+        public override void Redo() { if (Success) Write(_after); }
+
+        private void Write(List<double> starts)
+        {
+            lock (Db.Lock)
+                Db.SceneStarts[Video] = starts.ToList();
+            Db.CreateSubClips(Video);
+        }
+
+        protected override void Edit(DbRecord record) { throw new NotSupportedException(); }
+    }
+
+    /// <summary>
+    /// Splits the scene at the time (in its video), strictly inside it; the second part is a new
+    /// scene record (NewRecord).
+    /// </summary>
+    [Serializable]
+    public class SplitSubClipCommand : SceneCommand, IAssetDbSplitSubClipCmd
+    {
+        private double _time;
+
+        public override Type CommandType { get { return typeof(IAssetDbSplitSubClipCmd); } }
+        public MTime SplitTime { set { _time = value; } }
+
+        public DbSubRecord NewRecord
+        {
+            get
+            {
+                if (!Success)
+                    return null;
+                uint id;
+                IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
+                IDbObject video = query.GetDbObject(Video);
+                return video != null && query.FindRecord(new DbSubClipKeyPattern { SuperRecordId = video.Record.Id, Offset = _time }, out id)
+                    ? (DbSubRecord)query.GetDbObject(id).Record : null;
+            }
+        }
+
+        protected override List<double> Edit(List<Tuple<int, DbSubRecord>> scenes, List<double> starts)
+        {
+            if (scenes.Count != 1 || scenes[0].Item1 >= starts.Count)
+                return null;
+            int index = scenes[0].Item1;
+            double end = index + 1 < starts.Count ? starts[index + 1] : (double)scenes[0].Item2.Duration + starts[index];
+            if (_time <= starts[index] || _time >= end)
+                return null;
+            starts.Insert(index + 1, _time);
+            return starts;
+        }
+    }
+
+    /// <summary>
+    /// Combines adjacent scenes of one video into the first of them.
+    /// </summary>
+    [Serializable]
+    public class CombineSubClipsCommand : SceneCommand, IAssetDbCombineSubClipsCmd
+    {
+        public override Type CommandType { get { return typeof(IAssetDbCombineSubClipsCmd); } }
+
+        protected override List<double> Edit(List<Tuple<int, DbSubRecord>> scenes, List<double> starts)
+        {
+            List<int> indexes = scenes.Select(s => s.Item1).Distinct().OrderBy(i => i).ToList();
+            if (indexes.Count < 2 || scenes.Count != RecordIds.Count || indexes.Last() >= starts.Count || indexes.Last() - indexes[0] != indexes.Count - 1)
+                return null;
+            starts.RemoveRange(indexes[0] + 1, indexes.Count - 1);
+            return starts;
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the native media engine, which is outside this code: the query service of its asset
 // database. It answers from the records that AssetDb holds; the XML queries are read by
-// QueryExpression. A record is handed out as a copy in a database object, which renders no images.
+// QueryExpression. A record is handed out as a copy in a database object, whose images the
+// thumbnail cache (ThumbnailCache.cs) makes.
 // It keeps the sorted query results for a caller (under the caller's results id), so that Locate
 // can tell where a record falls in them as records change, come and go; it gives the groups a
 // record falls in when the library groups by a key, and refreshes a database object handed out
@@ -29,14 +30,22 @@ namespace EngineStandIn
 
             public DbRecord Record { get; set; }
 
+            /// <summary>
+            /// The size of the image and whether it keeps the record's aspect.
+            /// </summary>
             public ImageParameterUsageFlags[] SupportedParameterUsages
             {
-                get { throw new NotSupportedException(); }
+                get { return new[] { ImageParameterUsageFlags.Width, ImageParameterUsageFlags.Height, ImageParameterUsageFlags.DontKeepAspect }; }
             }
 
+            /// <summary>
+            /// The record's thumbnail from the published thumbnail cache, of the size asked for.
+            /// </summary>
             public ICacheRequest GetImage(ICacheDataTarget target, ImageParameters parameters, ThumbnailRequestOptions options, object state)
             {
-                throw new NotSupportedException();
+                ThumbnailCache cache = PublicInterface.Get<ICache>() as ThumbnailCache;
+                return cache == null ? null : cache.RequestThumbnail(Record, target, (int)parameters.Width, (int)parameters.Height,
+                    !parameters.DontKeepAspect, (options & ThumbnailRequestOptions.GetCachedOnly) != 0, state);
             }
         }
 
@@ -77,6 +86,9 @@ namespace EngineStandIn
             Func<DbRecord, bool> match;
             DbFileRecordKeyPattern file = pattern as DbFileRecordKeyPattern;
             DbFxRecordKeyPattern fx = pattern as DbFxRecordKeyPattern;
+            DbSubClipKeyPattern scene = pattern as DbSubClipKeyPattern;
+            if (scene != null)
+                return FindScene(scene, out recordId);
             if (file != null && file.Crc != Guid.Empty)
                 match = r => r is DbFileRecord && r.Crc == file.Crc;
             else if (file != null)
@@ -197,7 +209,7 @@ namespace EngineStandIn
 
         public IEnumerable<string> RecentlyAddedTags
         {
-            get { throw new NotSupportedException(); }
+            get { return GetRecentlyAddedSystemTags(null); }
         }
 
         public IEnumerable<string> GetSystemTags(string systemTagId)
@@ -206,9 +218,13 @@ namespace EngineStandIn
                 return _db.TagsOf(systemTagId).ToList();
         }
 
+        /// <summary>
+        /// The tags of the class, the one added last first.
+        /// </summary>
         public IEnumerable<string> GetRecentlyAddedSystemTags(string systemTagId)
         {
-            throw new NotSupportedException();
+            lock (_db.Lock)
+                return _db.RecentTagsOf(systemTagId).ToList();
         }
 
         public bool QueryTag(string tag)
@@ -222,24 +238,68 @@ namespace EngineStandIn
                 return _db.TagsOf(systemTagId).Contains(tag);
         }
 
+        /// <summary>
+        /// The id of the virtual clip (a record with no file of its own) of the guid; InvalidId
+        /// when there is none.
+        /// </summary>
         public uint VirtualIdForGuid(Guid recordGuid)
         {
-            throw new NotSupportedException();
+            DbRecord found = Where(r => r.Guid == recordGuid && (r.StatusFlags & DbRecordStatusFlags.VirtualClip) != 0).FirstOrDefault();
+            return found == null ? DbRecord.InvalidId : found.Id;
         }
 
+        /// <summary>
+        /// The virtual clip of the id; null when the id is of none.
+        /// </summary>
         public DbRecord GetVirtualRecord(uint recordId)
         {
-            throw new NotSupportedException();
+            DbRecord record = Get(recordId);
+            return record != null && (record.StatusFlags & DbRecordStatusFlags.VirtualClip) != 0 ? record : null;
         }
 
+        /// <summary>
+        /// The part of its media that the record stands for: a scene's part of its video, all of
+        /// another record's media. False when there is no such record.
+        /// </summary>
         public bool GetRecordClipInOut(Guid recordGuid, out MTime clipIn, out MTime clipOut)
         {
-            throw new NotSupportedException();
+            DbRecord record = Where(r => r.Guid == recordGuid).FirstOrDefault();
+            DbSubRecord scene = record as DbSubRecord;
+            if (scene != null)
+                return GetSubRecordClipInOut(scene.SuperRecordId, scene.SubIdPath, out clipIn, out clipOut);
+            clipIn = record == null ? MTime.Unassigned : MTime.Zero;
+            clipOut = record == null ? MTime.Unassigned : record.Duration;
+            return record != null;
         }
 
         public bool GetSubRecordClipInOut(Guid masterGuid, int[] subIdPath, out MTime clipIn, out MTime clipOut)
         {
-            throw new NotSupportedException();
+            lock (_db.Lock)
+                return _db.SceneClipInOut(masterGuid, subIdPath, out clipIn, out clipOut);
+        }
+
+        /// <summary>
+        /// The scene of the video (by its record id) that holds the offset; with no offset, the
+        /// first.
+        /// </summary>
+        private bool FindScene(DbSubClipKeyPattern pattern, out uint recordId)
+        {
+            recordId = DbRecord.InvalidId;
+            DbRecord master = Get(pattern.SuperRecordId);
+            if (master == null)
+                return false;
+            lock (_db.Lock)
+                foreach (DbSubRecord scene in _db.ScenesOf(master.Guid).OrderBy(r => r.SubIdPath[0]))
+                {
+                    MTime clipIn, clipOut;
+                    if (_db.SceneClipInOut(master.Guid, scene.SubIdPath, out clipIn, out clipOut)
+                        && (!pattern.Offset.IsAssigned || (pattern.Offset >= clipIn && pattern.Offset < clipOut)))
+                    {
+                        recordId = scene.Id;
+                        return true;
+                    }
+                }
+            return false;
         }
 
         public bool IsRecordLocked(Guid recordGuid)

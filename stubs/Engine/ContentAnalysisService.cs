@@ -1,10 +1,11 @@
 // Stand-in for the native media engine, which is outside this code: its content analysis (video
-// scene detection, audio beat detection, image region detection). The analysers are the engine's
-// own and not in this code: the stand-in holds none, so scene detection and automatic pan and
-// zoom are not offered.
+// scene detection, audio beat detection, image region detection). It holds one analyser: the video
+// scene detector (VideoSceneDetector.cs); beat and region detection are not offered.
 using System;
 using System.Collections.Generic;
+using Braveren.AppFramework;
 using Braveren.TaltaNia;
+using Braveren.TaltaNia.AssetDb;
 
 namespace EngineStandIn
 {
@@ -15,9 +16,13 @@ namespace EngineStandIn
             get { return "ContentAnalysisService"; }
         }
 
+        /// <summary>
+        /// A new scene detector of the published asset database; null for the other analysers.
+        /// </summary>
         public IContentAnalyzer GetAnalyzer(ContentAnalyzerIdentifier id)
         {
-            return null;
+            AssetDb db = PublicInterface.Get<IAssetDb>() as AssetDb;
+            return id == ContentAnalyzerIdentifier.VideoSceneDetector && db != null ? new VideoSceneDetector(db) : null;
         }
 
         public IList<IContentAnalyzerDescriptor> Analyzers { get { throw new NotSupportedException(); } }

@@ -3,8 +3,12 @@
 //   <SELECT FIELD="f" CONDITION="c">value</SELECT>   a test of one field of the record
 //   <SELECT />                                       every record
 //   <AND>...</AND>, <OR>...</OR>, <NOT>x</NOT>       the tests combined
-// Conditions: EQU (equal), PEQ (starts with), CNT (contains), LSE (at most), GTE (at least),
-// TST (every bit of the value set), TNT (no bit of the value set). Text compares ignore case.
+//   <VSELECT SUBCLIPS>id</VSELECT>                   the scenes of the video record of the id
+// Conditions: EQU (equal), PEQ (starts with), NPEQ (does not start with), CNT (contains), LSE (at
+// most), GTE (at least), TST (every bit of the value set), TNT (no bit of the value set). A '*' that
+// ends a PEQ or NPEQ value stands for the rest of the text. Text compares ignore case. A field
+// that holds several values (Tag: the record's tags, and its system tags as "systag:class:tag")
+// passes a test when one of them does.
 // Numbers are decimal, except Status, FX.TypeFlags, Created and Modified (file time), which are
 // hexadecimal. FX.Path is the effect group of an effect record. File.Path is the folder with '/' and no trailing '/', File.Name the name without
 // extension, File.Extension the extension with its dot. A field, condition or element it doesn't
@@ -13,7 +17,9 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml;
+using Braveren.AppFramework;
 using Braveren.TaltaNia.AssetDb;
 
 namespace EngineStandIn
@@ -25,6 +31,13 @@ namespace EngineStandIn
         /// </summary>
         public static Func<DbRecord, bool> Parse(string query)
         {
+            Match scenes = Regex.Match(query, @"^\s*<VSELECT SUBCLIPS>\s*(\d+)\s*</VSELECT>\s*$");
+            if (scenes.Success)
+            {
+                uint masterId = uint.Parse(scenes.Groups[1].Value);
+                return r => r is DbSubRecord && (r.StatusFlags & DbRecordStatusFlags.Scene) != 0
+                    && PublicInterface.Get<IAssetDbQuery>().GetSuperRecord((DbSubRecord)r) == masterId;
+            }
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(query);
             return Element(doc.DocumentElement);
@@ -68,7 +81,7 @@ namespace EngineStandIn
                 case "Name":
                     return Text(condition, value, r => new[] { r.DisplayName });
                 case "Tag":
-                    return Text(condition, value, r => r.Tags);
+                    return Text(condition, value, r => r.Tags.Concat(r.SystemTagClassIds.ToList().SelectMany(c => r.GetSystemTags(c).Select(t => "systag:" + c + ":" + t))));
                 case "File.Path":
                     return Text(condition, value, r => FilePart(r, 0));
                 case "FX.Path":     // the effect group an effect record is shown in
@@ -104,10 +117,12 @@ namespace EngineStandIn
         private static Func<DbRecord, bool> Text(string condition, string value, Func<DbRecord, IEnumerable<string>> field)
         {
             Func<string, bool> test;
+            string prefix = value.EndsWith("*") ? value.Substring(0, value.Length - 1) : value;
             switch (condition)
             {
                 case "EQU": test = x => string.Equals(x, value, StringComparison.OrdinalIgnoreCase); break;
-                case "PEQ": test = x => x.StartsWith(value, StringComparison.OrdinalIgnoreCase); break;
+                case "PEQ": test = x => x.StartsWith(prefix, StringComparison.OrdinalIgnoreCase); break;
+                case "NPEQ": test = x => !x.StartsWith(prefix, StringComparison.OrdinalIgnoreCase); break;
                 case "CNT": test = x => x.IndexOf(value, StringComparison.OrdinalIgnoreCase) >= 0; break;
                 default: throw new ArgumentException("Unknown query condition " + condition);
             }

@@ -66,7 +66,7 @@ namespace NGStudio.Tests
             Assert.True(_db.RemoveRecord(id));
             Assert.Null(_query.GetDbObject(id));
             Assert.False(_query.FindRecord(new DbFileRecordKeyPattern(path), out id));
-            Assert.Equal(new List<AssetDbChangedAction> { AssetDbChangedAction.RecordAdded, AssetDbChangedAction.RecordAdded, AssetDbChangedAction.RecordChanged, AssetDbChangedAction.RecordDeleted }, changes);
+            Assert.Equal(new List<AssetDbChangedAction> { AssetDbChangedAction.RecordAdded, AssetDbChangedAction.RecordAdded, AssetDbChangedAction.RecordChanged, AssetDbChangedAction.Offline, AssetDbChangedAction.RecordDeleted }, changes);
         }
     }
 }

@@ -5,6 +5,7 @@ namespace NGStudio.Tests
     using System.IO;
     using System.Linq;
     using Braveren.AppFramework;
+    using Braveren.TaltaNia;
     using Braveren.TaltaNia.AssetDb;
     using Braveren.TaltaNia.AssetWatcherService;
     using Xunit;
@@ -26,6 +27,9 @@ namespace NGStudio.Tests
         public AssetWatcherTests()
         {
             PublicInterface.Publish<IStatistics>(new IdleStatistics());
+            // The thumbnail creator is made once, for the engine that is there first; each test
+            // has an engine of its own.
+            typeof(DbThumbnailCreator).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             _host.Start(TestSetup.ExtendersOf(TestSetup.Engine, TestSetup.AssetWatcher));
             _service = PublicInterface.Get<IAssetWatcherService>();
             _importer = PublicInterface.Get<IAssetDbImport>();
@@ -64,7 +68,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void Media_files_of_a_watch_folder_are_imported_into_the_asset_db_and_reported()
+        public void MediaFilesOfAWatchFolderAreImportedIntoTheAssetDbAndReported()
         {
             ConcurrentQueue<ImportFileStage> stages = new ConcurrentQueue<ImportFileStage>();
             _importer.ImportStatusChanged += (sender, e) => stages.Enqueue(e.Stage);
@@ -85,7 +89,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void A_file_that_vanishes_keeps_its_record_offline()
+        public void AFileThatVanishesKeepsItsRecordOffline()
         {
             WatchFolder();
             string beach = NewFile("beach.jpg");
@@ -98,10 +102,61 @@ namespace NGStudio.Tests
             Assert.Equal(AssetDbImportCheckResult.DbEntryExists, _importer.IsFileAlreadyImported(beach, false));
             DbFileRecord record = null;
             Assert.False(_importer.ImportFile(beach, false, ref record));
+
+            // The file comes back as it was: its record is online again, and so reported.
+            BlockingCollection<AssetDbChangedEventArgs> online = new BlockingCollection<AssetDbChangedEventArgs>();
+            _query.AssetDbChanged += (sender, e) => { if (e.Action == AssetDbChangedAction.Online) online.Add(e); };
+            string kept = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".jpg");
+            File.WriteAllText(kept, "beach.jpg");
+            File.SetLastWriteTime(kept, Record(beach).ModificationTime);
+            File.Move(kept, beach);
+            Assert.True(_importer.ImportFile(beach, false, ref record));
+            AssetDbChangedEventArgs change;
+            Assert.True(online.TryTake(out change, 10000));
+            Assert.Equal(new[] { record.Id }, change.RecordIds.ToArray());
+            Assert.Equal(DbRecordStatusFlags.None, Record(beach).StatusFlags & DbRecordStatusFlags.Offline);
+        }
+
+        /// <summary>
+        /// Keeps the description of the thumbnail pixels it is given.
+        /// </summary>
+        private class ThumbnailTarget : ICacheDataTarget
+        {
+            public ThumbnailBufferDescription Description;
+            public CacheItemCreationHints CreationHints { get { return CacheItemCreationHints.PreferDataAsPointer; } }
+            public bool NotifyNewRequest(ICacheRequest request) { return true; }
+            public bool Create(ICacheRequest request, IntPtr buffer, object bufferDesc) { Description = (ThumbnailBufferDescription)bufferDesc; return true; }
+            public bool Create(ICacheRequest request, byte[] buffer, object bufferDesc) { return false; }
         }
 
         [Fact]
-        public void Only_supported_media_of_the_watched_kinds_are_imported()
+        public void TheThumbnailCreatorHasTheThumbnailOfANewPictureMadeFromItsFile()
+        {
+            string beach = Path.Combine(_folder, "beach.png");
+            using (System.Drawing.Bitmap picture = new System.Drawing.Bitmap(200, 100))
+                picture.Save(beach, System.Drawing.Imaging.ImageFormat.Png);
+            DbFileRecord record = new DbFileRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Picture"), beach);
+            Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(record));
+
+            // The creator asks for the 64 x 64 thumbnail of each new record; once it has, the
+            // thumbnail is there without being made again.
+            ImageParameters size = new ImageParameters { Width = 64, Height = 64 };
+            ThumbnailTarget cached = new ThumbnailTarget();
+            for (int wait = 0; wait < 100 && cached.Description == null; wait++)
+            {
+                System.Threading.Thread.Sleep(100);
+                _query.GetDbObject(record.Id).GetImage(cached, size, ThumbnailRequestOptions.GetCachedOnly, null);
+            }
+            Assert.Equal(new[] { 64, 32, 32 }, new[] { cached.Description.PixelWidth, cached.Description.PixelHeight, cached.Description.BitsPerPixel });
+
+            ThumbnailTarget large = new ThumbnailTarget();
+            ICacheRequest request = _query.GetDbObject(record.Id).GetImage(large, new ImageParameters { Width = 100, Height = 100 }, ThumbnailRequestOptions.None, null);
+            Assert.Equal(CacheRequestState.Complete, request.State);
+            Assert.Equal(new[] { 100, 50 }, new[] { large.Description.PixelWidth, large.Description.PixelHeight });
+        }
+
+        [Fact]
+        public void OnlySupportedMediaOfTheWatchedKindsAreImported()
         {
             string notes = NewFile("notes.txt");
             string song = NewFile("song.wav");
@@ -118,7 +173,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void The_unlicensed_library_puts_no_OEM_restriction_on_effects_and_sound_effects()
+        public void TheUnlicensedLibraryPutsNoOEMRestrictionOnEffectsAndSoundEffects()
         {
             Assert.False(AssetOEMRestrictions.InOEMMode);
             Assert.False(AssetOEMRestrictions.SoundEffectIsOEMRestricted(Path.Combine(_folder, "Thunder.wav")));

@@ -34,6 +34,10 @@ namespace NGStudio.Tests
 
         public void Dispose()
         {
+            // The libraries share one cache of the database's objects, made for the engine that
+            // was there first; each test has an engine of its own.
+            typeof(MediaLibraryModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.MediaBrowser.MediaBrowserSharedBackEnd", true)
+                .GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             PublicInterface.Revoke<IPixieHelper>(PixieHelper.Instance);
             _host.ShutDown();
             Directory.Delete(_folder, true);
@@ -58,18 +62,13 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void The_library_lists_the_assets_and_tags_and_rates_the_selected_ones()
+        public void TheLibraryListsTheAssetsAndTagsAndRatesTheSelectedOnes()
         {
             DbFileRecord beach = AddPicture("beach.jpg");
             DbFileRecord dive = AddPicture("dive.jpg");
             MediaLibraryModel library = NewLibrary();
 
-            // The view list that the library's (internal) back end queried; the shown view copies
-            // it through the UI dispatcher.
-            Type backEndType = typeof(MediaLibraryModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.MediaBrowser.MediaBrowserBackEnd", true);
-            IModel backEnd = library.FindModel(backEndType);
-            List<uint> view = (List<uint>)backEndType.GetProperty("CurrentView").GetValue(backEnd);
-            Assert.Equal(new[] { beach.Id, dive.Id }, view.OrderBy(id => id).ToArray());
+            Assert.Equal(new[] { beach.Id, dive.Id }, View(library));
 
             library.SelectedRecords = new List<uint> { dive.Id };
             library.AddTagsToSelectedItems(new List<string> { "Sea" });
@@ -82,13 +81,91 @@ namespace NGStudio.Tests
             Assert.Contains("Sea", PublicInterface.Get<IAssetDbQuery>().Tags);
         }
 
+        /// <summary>
+        /// The records of the view that the library's (internal) back end queried, in the order of
+        /// their ids; the shown view copies it through the UI dispatcher.
+        /// </summary>
+        private static uint[] View(MediaLibraryModel library)
+        {
+            library.UpdateViewImmediate(true);
+            Type backEndType = typeof(MediaLibraryModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.MediaBrowser.MediaBrowserBackEnd", true);
+            IModel backEnd = library.FindModel(backEndType);
+            return ((List<uint>)backEndType.GetProperty("CurrentView").GetValue(backEnd)).OrderBy(id => id).ToArray();
+        }
+
+        [Fact]
+        public void SearchingListsTheRecordsWhoseNameTagOrCollectionHoldsTheWord()
+        {
+            DbFileRecord beach = AddPicture("beach.jpg");
+            DbFileRecord dive = AddPicture("dive.jpg");
+            DbFileRecord trip = AddPicture("trip.jpg");
+            DbFileRecord sea = AddPicture("sea.jpg");
+            MediaLibraryModel library = NewLibrary();
+            library.SelectedRecords = new List<uint> { dive.Id };
+            library.AddTagsToSelectedItems(new List<string> { "Beachball" });
+            DbRecord collected = library.GetDbObject(trip.Id).Record;
+            collected.GetSystemTagList(SystemTagsClass.Collection).Add("Beach days");
+            _db.UpdateRecord(collected);
+
+            library.CurrentViewFilter.SearchPattern = "beach";
+            Assert.Equal(new[] { beach.Id, dive.Id, trip.Id }, View(library));
+            library.CurrentViewFilter.SearchPattern = "";
+            Assert.Equal(new[] { beach.Id, dive.Id, trip.Id, sea.Id }, View(library));
+        }
+
+        private static MTime ClipIn(MediaLibraryModel library, uint scene)
+        {
+            MTime clipIn, clipOut;
+            Assert.True(library.GetSubRecordClipInOut((DbSubRecord)library.GetDbObject(scene).Record, out clipIn, out clipOut));
+            return clipIn;
+        }
+
+        [Fact]
+        public void ScenesDetectedByIntervalShowInTheScenesViewAndCanBeSplitAndCombined()
+        {
+            string path = Path.Combine(_folder, "dive.mp4");
+            File.WriteAllText(path, "dive");
+            DbFileRecord video = new DbFileRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Video"), path) { Duration = 30 };
+            Assert.True(_db.AddRecord(video));
+            MediaLibraryModel library = NewLibrary();
+            // The model behind the scene detection window (internal to the library), as its item
+            // action makes it.
+            Type detectionType = typeof(MediaLibraryModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.MediaBrowser.SceneDetectionModel", true);
+            object detection = Activator.CreateInstance(detectionType, library, (IList<IDbObject>)new List<IDbObject> { library.GetDbObject(video.Id) });
+            detectionType.GetProperty("DetectionType").SetValue(detection, SceneDetectionType.Interval);
+            detectionType.GetProperty("TimeIntervalSeconds").SetValue(detection, 10.0);
+            Call(detection, "DetectScenes");
+            Assert.Equal("AllSucceeded", detectionType.GetProperty("DetectionEndedWithReason").GetValue(detection).ToString());
+
+            library.SelectedRecords = new List<uint> { video.Id };
+            library.IsScenesViewActive = true;
+            uint[] scenes = View(library);
+            Assert.Equal(new[] { 0.0, 10.0, 20.0 }, scenes.Select(id => (double)ClipIn(library, id)).ToArray());
+
+            IAssetDbSplitSubClipCmd split = library.CreateCommand<IAssetDbSplitSubClipCmd>();
+            split.Record = library.GetDbObject(scenes[1]).Record;
+            split.SplitTime = 15;
+            library.CommandSequence.Execute(split);
+            Assert.Equal(15.0, (double)ClipIn(library, split.NewRecord.Id));
+            Assert.Equal(4, View(library).Length);
+
+            IAssetDbCombineSubClipsCmd combine = library.CreateCommand<IAssetDbCombineSubClipsCmd>();
+            combine.Records.Add(library.GetDbObject(scenes[1]).Record);
+            combine.Records.Add(split.NewRecord);
+            library.CommandSequence.Execute(combine);
+            Assert.Equal(scenes, View(library));
+            MTime clipIn, clipOut;
+            library.GetSubRecordClipInOut((DbSubRecord)library.GetDbObject(scenes[1]).Record, out clipIn, out clipOut);
+            Assert.Equal(20.0, (double)clipOut);
+        }
+
         private static object Call(object target, string method, params object[] args)
         {
             return target.GetType().GetMethod(method).Invoke(target, args);
         }
 
         [Fact]
-        public void The_relink_model_takes_a_moved_file_and_finds_the_files_moved_with_it()
+        public void TheRelinkModelTakesAMovedFileAndFindsTheFilesMovedWithIt()
         {
             DbFileRecord beach = AddPicture("beach.jpg");
             DbFileRecord dive = AddPicture("dive.jpg");
@@ -110,7 +187,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void Deleting_items_with_their_files_removes_records_and_files()
+        public void DeletingItemsWithTheirFilesRemovesRecordsAndFiles()
         {
             DbFileRecord beach = AddPicture("beach.jpg");
             DbFileRecord dive = AddPicture("dive.jpg");
@@ -128,7 +205,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void A_tag_name_is_trimmed_and_must_be_neither_empty_nor_too_long()
+        public void ATagNameIsTrimmedAndMustBeNeitherEmptyNorTooLong()
         {
             string name = "  Sea ";
             Assert.Equal(TagValidationResult.Ok, Tag.ValidateTagName(ref name));

@@ -41,7 +41,37 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void An_import_job_reports_its_progress_file_by_file_until_it_ends()
+        public void TheImportCommandImportsTheFileIntoTheLatestImportCollectionThatTheLibrarySwitchesTo()
+        {
+            PublicInterface.Publish<IMediaImportAccess>(_access);
+            PublicInterface.Publish<IMediaImportTracker>(_tracker);
+            ImportJobEndedEventArgs ended = null;
+            _tracker.ImportJobEnded += (sender, e) => ended = e;
+            string beach = Path.Combine(_folder, "beach.jpg");
+            File.WriteAllText(beach, "beach");
+            try
+            {
+                // The command that the library names PoeImportCommands.Import (ImportCommands.xaml).
+                Assert.True(Braveren.NGStudio.ImportCommands.ImportFile.CanExecute(beach));
+                Braveren.NGStudio.ImportCommands.ImportFile.Execute(beach);
+            }
+            finally
+            {
+                PublicInterface.Revoke<IMediaImportAccess>(_access);
+                PublicInterface.Revoke<IMediaImportTracker>(_tracker);
+            }
+
+            IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
+            DbFileRecord record = (DbFileRecord)query.GetDbObject(ended.ImportedRecordIds.Single()).Record;
+            Assert.Equal("beach.jpg", record.FileName);
+            Assert.Equal(new[] { _access.LatestImportCollectionName }, record.GetSystemTags(SystemTagsClass.Collection).ToArray());
+            Assert.True(ended.JobSummary.SwitchToLatestImportCollection);
+            Assert.Equal(_access.LatestImportCollectionName, query.GetRecentlyAddedSystemTags(SystemTagsClass.Collection).First());
+            Assert.False(_tracker.IsImportActive);
+        }
+
+        [Fact]
+        public void AnImportJobReportsItsProgressFileByFileUntilItEnds()
         {
             List<ImportStatusEventArgs> progress = new List<ImportStatusEventArgs>();
             ImportJobEndedEventArgs ended = null;
@@ -69,7 +99,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void File_steps_outside_a_job_and_a_second_job_are_refused_and_cancel_needs_a_listener()
+        public void FileStepsOutsideAJobAndASecondJobAreRefusedAndCancelNeedsAListener()
         {
             Assert.Throws<MediaImportException>(() => _access.PrepareFileImport(@"D:\Import\beach.jpg", null));
             Assert.Throws<MediaImportException>(() => _access.ReportProgress(1));
@@ -89,7 +119,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void Imported_media_is_known_by_its_checksums_and_without_its_file_only_as_a_duplicate()
+        public void ImportedMediaIsKnownByItsChecksumsAndWithoutItsFileOnlyAsADuplicate()
         {
             string beach = Path.Combine(_folder, "beach.jpg");
             File.WriteAllText(beach, "beach");
@@ -110,7 +140,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void Supported_extensions_are_those_of_the_kinds_asked_for()
+        public void SupportedExtensionsAreThoseOfTheKindsAskedFor()
         {
             IEnumerable<string> audio = _access.GetSupportedFileExtensions(AssetImportFileType.Audio | AssetImportFileType.Project);
             IEnumerable<string> video = _access.GetSupportedFileExtensions(AssetImportFileType.Video);
@@ -126,7 +156,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void A_watch_folder_covers_its_subfolders_whatever_the_separators()
+        public void AWatchFolderCoversItsSubfoldersWhateverTheSeparators()
         {
             _access.AddWatchFolder(@"D:\Media\");
 
