@@ -114,8 +114,9 @@ namespace Braveren.TaltaNia.AssetWatcherService
                 _creatorThread = new Thread(OnThreadStart);
                 _creatorThread.IsBackground = true;
                 _creatorThread.Priority = ThreadPriority.Lowest;
-                _creatorThread.Start();
+                // Alive before the thread starts, which ends as soon as it finds itself not alive.
                 _alive = true;
+                _creatorThread.Start();
             }
 
             // First tick after 1 s, then every 1 s.
