@@ -80,7 +80,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void The_test_viewer_lists_the_launchers_tests_under_their_groups()
+        public void TheTestViewerListsTheLaunchersTestsUnderTheirGroups()
         {
             HierarchicalTAUTestRootClass root = Tree();
 
@@ -91,7 +91,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void A_run_runs_the_ticked_tests_fails_with_one_failure_and_counts_the_unticked_as_not_run()
+        public void ARunRunsTheTickedTestsFailsWithOneFailureAndCountsTheUntickedAsNotRun()
         {
             HierarchicalTAUTestRootClass root = Tree();
             HierarchicalTAUTestClass export = root.Value.Single(g => g.Name == "Export");

@@ -20,7 +20,7 @@ namespace NGStudio.Tests
     public class EditorComponentsUtilTests
     {
         [Fact]
-        public void Aggregator_event_reaches_its_subscribers_through_filter_and_until_unsubscribed()
+        public void AggregatorEventReachesItsSubscribersThroughFilterAndUntilUnsubscribed()
         {
             OnPlayerModeChanged modeChanged = EventAggregator.GetInstance().GetEvent<OnPlayerModeChanged>();
             Assert.Same(modeChanged, EventAggregator.GetInstance().GetEvent<OnPlayerModeChanged>());

@@ -73,7 +73,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void First_time_usage_watches_the_users_and_the_public_media_folders_and_reads_the_choice_back()
+        public void FirstTimeUsageWatchesTheUsersAndThePublicMediaFoldersAndReadsTheChoiceBack()
         {
             Call("SetWatchFolderSettings", false);
 
@@ -93,7 +93,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void A_group_counts_as_chosen_only_while_all_its_folders_are_watched_and_unticking_removes_none()
+        public void AGroupCountsAsChosenOnlyWhileAllItsFoldersAreWatchedAndUntickingRemovesNone()
         {
             _model.UsePublicMedia = false;
             Call("SetWatchFolderSettings", false);
@@ -112,7 +112,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void A_message_check_is_refused_while_a_background_check_is_pending()
+        public void AMessageCheckIsRefusedWhileABackgroundCheckIsPending()
         {
             FieldInfo pending = typeof(SmartMessageManager).GetField("_bkg_check_active", BindingFlags.NonPublic | BindingFlags.Static);
             FieldInfo forced = typeof(SmartMessageManager).GetField("_force_message_check", BindingFlags.NonPublic | BindingFlags.Static);
@@ -129,7 +129,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void Pending_reliability_data_needs_work_time_and_stays_when_no_messages_could_be_loaded()
+        public void PendingReliabilityDataNeedsWorkTimeAndStaysWhenNoMessagesCouldBeLoaded()
         {
             const string key = @"Software\Braveren\Studio 2\MTBF";
             using (RegistryKey mtbf = Registry.CurrentUser.CreateSubKey(key))

@@ -82,7 +82,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void A_voice_over_goes_into_the_movie_as_a_narration_clip_and_undo_takes_it_out()
+        public void AVoiceOverGoesIntoTheMovieAsANarrationClipAndUndoTakesItOut()
         {
             VoiceOverModel voiceOver = NewVoiceOver();
             voiceOver.SetDefaultFileName();
@@ -104,7 +104,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void The_voice_over_records_pauses_and_stops_in_turn()
+        public void TheVoiceOverRecordsPausesAndStopsInTurn()
         {
             VoiceOverModel voiceOver = NewVoiceOver();
             voiceOver.FileName = "Take";
@@ -124,7 +124,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void A_voice_over_does_not_start_over_an_existing_file_or_without_a_movie()
+        public void AVoiceOverDoesNotStartOverAnExistingFileOrWithoutAMovie()
         {
             VoiceOverModel voiceOver = NewVoiceOver();
             Directory.CreateDirectory(_folder);
@@ -160,7 +160,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void Removing_a_transition_sets_its_duration_to_zero_on_its_side_of_the_clip()
+        public void RemovingATransitionSetsItsDurationToZeroOnItsSideOfTheClip()
         {
             InsertVideo();
             ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
@@ -188,7 +188,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void An_insert_tells_the_timeline_its_clips_only_when_done_and_a_clip_effect_is_undone()
+        public void AnInsertTellsTheTimelineItsClipsOnlyWhenDoneAndAClipEffectIsUndone()
         {
             List<ICommandInfo> runs = new List<ICommandInfo>();
             _commands.CommandExecuted += (sender, e) => runs.Add(e.CustomCommandInfo);

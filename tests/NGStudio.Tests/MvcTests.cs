@@ -62,7 +62,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void FindRules_RecurseLimitsTheSearch_AndMissesGiveNull()
+        public void FindRulesRecurseLimitsTheSearchAndMissesGiveNull()
         {
             var (root, panel, sub, subPanel) = BuildTree();
 
@@ -216,7 +216,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void MergeKeepsPropertiesTheXmlDoesNotName_AndSkipsUnknownIds()
+        public void MergeKeepsPropertiesTheXmlDoesNotNameAndSkipsUnknownIds()
         {
             var older = new ValuePropertyBag("MetaData");
             var olderTimeline = new ValuePropertyBag("TimelineModel");

@@ -52,7 +52,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void A_folder_added_and_applied_is_watched_with_its_subfolders_and_its_media_imported()
+        public void AFolderAddedAndAppliedIsWatchedWithItsSubfoldersAndItsMediaImported()
         {
             string beach = Path.Combine(_folder, "beach.jpg");
             File.WriteAllText(beach, "beach");
@@ -65,7 +65,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void A_folder_in_the_list_or_below_one_is_refused_and_the_refusal_is_told()
+        public void AFolderInTheListOrBelowOneIsRefusedAndTheRefusalIsTold()
         {
             Assert.True(AddAndApply(_folder));
             string clips = Path.Combine(_folder, "clips");
@@ -79,7 +79,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void A_removed_folder_is_no_longer_watched_and_its_media_leaves_the_library()
+        public void ARemovedFolderIsNoLongerWatchedAndItsMediaLeavesTheLibrary()
         {
             string beach = Path.Combine(_folder, "beach.jpg");
             File.WriteAllText(beach, "beach");
