@@ -691,7 +691,7 @@ namespace EngineStandIn
             SequenceDocument source = id == null ? null : GetDocument(id.DocumentId) as SequenceDocument;
             if (source == null || !source.Sequence.ObjectId.Equals(sequenceId))
                 return uint.MaxValue;
-            SequenceDocument movie = NewMovie(source.Sequence.VideoFormat, source.Sequence.GetState(), tempName);
+            SequenceDocument movie = NewMovie(source, tempName);
             return Add(documentId => new DVDProjectDocument(documentId, movie, tempName)).DocumentId;
         }
 
@@ -702,7 +702,7 @@ namespace EngineStandIn
         public uint CopyAsSequenceDocument(uint documentId)
         {
             DVDProjectDocument disc = GetDocument(documentId) as DVDProjectDocument;
-            return disc == null ? uint.MaxValue : NewMovie(disc.Movie.Sequence.VideoFormat, disc.Movie.Sequence.GetState(), disc.Name).DocumentId;
+            return disc == null ? uint.MaxValue : NewMovie(disc.Movie, disc.Name).DocumentId;
         }
     }
 }

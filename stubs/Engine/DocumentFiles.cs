@@ -2,9 +2,9 @@
 // files, and the commands that save a document and set an object's metadata (part 004's
 // ISaveDocumentCommand and IObjectSetMetadataCommand), as the movie editor uses them. The engine's
 // file formats are not in this code: the stand-in writes a document as its class name and its
-// state (for a movie: the video format and the tracks with their clips; for a DVD project: its
-// movie's and its menus, chapters and links; for a title: its format and scene), reads back what it
-// wrote, and answers for other files that they hold no document.
+// state (for a movie: all its document holds, MovieState; for a DVD project: its movie's and its
+// menus, chapters and links; for a title: its format and scene), reads back what it wrote, and
+// answers for other files that they hold no document.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,8 +29,7 @@ namespace EngineStandIn
         public const string TitleClass = "CTitle";          // and of a title
 
         public string DocumentClass;
-        public VideoFormat VideoFormat;
-        public List<SequenceTrackState> Tracks;
+        public MovieState Movie;
         public DVDProjectState DVD;
         public TitleState Title;
 
@@ -66,8 +65,7 @@ namespace EngineStandIn
             {
                 DocumentClass = disc != null ? SavedDocument.DVDClass : SavedDocument.SequenceClass,
                 DVD = disc != null ? disc.State : null,
-                VideoFormat = document.Sequence.VideoFormat,
-                Tracks = document.Sequence.GetState(),
+                Movie = document.GetMovieState(),
             };
             using (FileStream stream = File.Create(filePath))
             {
@@ -77,9 +75,8 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// A movie, DVD project or title saved by SaveDocument opens as a new document (its objects
-        /// get ids of their own; a DVD project's movie is a new movie document); other files open
-        /// none (uint.MaxValue).
+        /// A movie, DVD project or title saved by SaveDocument opens as a new document (a DVD
+        /// project's movie is a new movie document); other files open none (uint.MaxValue).
         /// </summary>
         public uint OpenDocument(string filePath, bool bRecover)
         {
@@ -88,27 +85,17 @@ namespace EngineStandIn
                 return Add(id => new TitleDocument(id, filePath, Titler.Load(saved.Title))).DocumentId;
             if (saved == null || (saved.DocumentClass != SavedDocument.SequenceClass && saved.DocumentClass != SavedDocument.DVDClass))
                 return uint.MaxValue;
-            SequenceDocument movie = NewMovie(saved.VideoFormat, saved.Tracks, filePath);
+            SequenceDocument movie = Add(id => new SequenceDocument(id, saved.Movie, filePath));
             return saved.DVD == null ? movie.DocumentId : Add(id => new DVDProjectDocument(id, movie, filePath, saved.DVD)).DocumentId;
         }
 
         /// <summary>
-        /// A new movie document of the tracks and their clips (given new ids).
+        /// A new movie document, a copy of the movie.
         /// </summary>
-        internal static SequenceDocument NewMovie(VideoFormat videoFormat, List<SequenceTrackState> tracks, string name)
+        internal static SequenceDocument NewMovie(SequenceDocument movie, string name)
         {
-            return Add(id =>
-            {
-                SequenceDocument document = new SequenceDocument(id, 0, videoFormat, name);
-                foreach (SequenceTrackState track in tracks)
-                {
-                    track.Id = document.NewId();
-                    foreach (SequenceClipState clip in track.Clips)
-                        clip.Id = document.NewId();
-                }
-                document.Sequence.SetState(tracks);
-                return document;
-            });
+            MovieState state = movie.GetMovieState();
+            return Add(id => new SequenceDocument(id, state, name));
         }
 
         public bool QueryDocumentClass(string filePath, out string type)

@@ -79,11 +79,19 @@ namespace EngineStandIn
             return document;
         }
 
-        public IDocument OpenReadOnlyDocument(Guid superDbRecord, int[] subIdPath) { throw new NotSupportedException(); }
+        public IDocument OpenReadOnlyDocument(Guid superDbRecord, int[] subIdPath) { return ReadOnly(OpenDocument(superDbRecord, subIdPath)); }
 
         public IDocument OpenReadOnlyDocument(string filePath) { return ReadOnly(OpenDocument(filePath, false)); }
 
-        public uint OpenDocument(Guid superDbRecord, int[] subIdPath) { throw new NotSupportedException(); }
+        /// <summary>
+        /// The document of the record's sub-record of the path (a scene of a video), as the
+        /// sub-record opens; uint.MaxValue when the library holds no such sub-record.
+        /// </summary>
+        public uint OpenDocument(Guid superDbRecord, int[] subIdPath)
+        {
+            Guid scene = SequenceInsertCommand.SceneOf(superDbRecord, subIdPath == null ? null : subIdPath.Select(n => (uint)n).ToArray());
+            return scene == Guid.Empty ? uint.MaxValue : OpenDocument(scene, false);
+        }
 
         /// <summary>
         /// A new document holding what the movie holds; uint.MaxValue for a document that is no
@@ -92,7 +100,7 @@ namespace EngineStandIn
         public uint CopyDocument(uint documentId)
         {
             SequenceDocument movie = GetDocument(documentId) as SequenceDocument;
-            return movie == null ? uint.MaxValue : Add(id => movie.Copy(id)).DocumentId;
+            return movie == null ? uint.MaxValue : NewMovie(movie, movie.Name).DocumentId;
         }
 
         /// <summary>

@@ -1,11 +1,12 @@
 // Stand-in for the native media engine, which is outside this code: what its documents share (the
 // movie, smart collection, export collection and soundstage variation documents): the document's
 // id, context, root object and version, and each change reported to Changed and to the next
-// Refresh; the versions it keeps for undo (each change makes one; the root and protected ones stay
-// when the versions between two are purged); the media its clips use; and what the objects of a
-// document share. A document whose project file is read-only refuses every edit (the commands'
-// DocumentReadOnlyError, EngineCommand.cs). Members that no code calls throw
-// NotSupportedException.
+// Refresh; the versions it keeps for undo, each with what the document held in it as far as the
+// document keeps that (a movie: where its clips lie, which the trim previews measure against); the
+// root and protected ones stay when the versions between two are purged; the media its clips use;
+// and what the objects of a document share. A document whose project file is read-only refuses
+// every edit (the commands' DocumentReadOnlyError, EngineCommand.cs). Members that no code calls
+// throw NotSupportedException.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -40,7 +41,7 @@ namespace EngineStandIn
         internal readonly object Lock = new object();
         private readonly List<ObjectChangedInfo> _pending = new List<ObjectChangedInfo>();
         private uint _version;
-        private readonly SortedSet<uint> _versions = new SortedSet<uint> { 0 };
+        private readonly SortedDictionary<uint, object> _versions = new SortedDictionary<uint, object> { { 0, null } };   // each with its content
         private readonly HashSet<uint> _protected = new HashSet<uint> { 0 };
         private static readonly ConditionalWeakTable<CommandContext, EngineDocument> Contexts = new ConditionalWeakTable<CommandContext, EngineDocument>();
 
@@ -107,7 +108,7 @@ namespace EngineStandIn
                     change();
                 if (changes.Count == 0)
                     return;
-                _versions.Add(++_version);
+                _versions.Add(++_version, Content);
                 _pending.AddRange(changes);
             }
             if (Changed != null)
@@ -145,7 +146,7 @@ namespace EngineStandIn
         {
             lock (Lock)
             {
-                if (!_versions.Contains(version))
+                if (!_versions.ContainsKey(version))
                     return false;
                 if (bProtected)
                     _protected.Add(version);
@@ -162,7 +163,7 @@ namespace EngineStandIn
         {
             lock (Lock)
             {
-                return _versions.Where(v => v < _version).DefaultIfEmpty(_version).Max();
+                return _versions.Keys.Where(v => v < _version).DefaultIfEmpty(_version).Max();
             }
         }
 
@@ -173,8 +174,38 @@ namespace EngineStandIn
         {
             lock (Lock)
             {
-                _versions.RemoveWhere(v => v > purgeAfterVersion && v < purgeBeforeVersion && v != _version && !_protected.Contains(v));
+                foreach (uint version in _versions.Keys.Where(v => v > purgeAfterVersion && v < purgeBeforeVersion && v != _version && !_protected.Contains(v)).ToList())
+                    _versions.Remove(version);
                 return true;
+            }
+        }
+
+        /// <summary>
+        /// What the document holds now, as a version keeps it; null: the document's versions keep
+        /// no content.
+        /// </summary>
+        protected virtual object Content { get { return null; } }
+
+        /// <summary>
+        /// The current version keeps what the document holds now (once it is made).
+        /// </summary>
+        protected void KeepContent()
+        {
+            lock (Lock)
+            {
+                _versions[_version] = Content;
+            }
+        }
+
+        /// <summary>
+        /// What the document held in the version; null when the version is not kept.
+        /// </summary>
+        protected object ContentAt(uint version)
+        {
+            lock (Lock)
+            {
+                object content;
+                return _versions.TryGetValue(version, out content) ? content : null;
             }
         }
 

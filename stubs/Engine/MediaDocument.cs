@@ -56,8 +56,8 @@ namespace EngineStandIn
     public class MediaDocument : EngineDocument
     {
         /// <summary>
-        /// The source holds the state saved under the record; without one, it plays all of the
-        /// record's media.
+        /// The source holds the state saved under the record; without one, it plays the part of
+        /// its file's media that the record stands for (a scene's part of its video, else all).
         /// </summary>
         public MediaDocument(uint documentId, DbRecord record, SourceCategories categories, MediaState saved)
             : base(documentId)
@@ -65,8 +65,15 @@ namespace EngineStandIn
             Record = record;
             Categories = categories;
             RootObject = new MediaSource(this, new ObjectIdentifier(documentId, 1));
-            State = saved ?? new MediaState { ClipIn = MTime.Zero, ClipOut = MediaInfo.MediaEnd(record, categories) };
+            MTime clipIn, clipOut;
+            MediaInfo.ClipInOut(record, categories, out clipIn, out clipOut);
+            State = saved ?? new MediaState { ClipIn = clipIn, ClipOut = clipOut };
         }
+
+        /// <summary>
+        /// The end of the media: its file's.
+        /// </summary>
+        internal MTime MediaEnd { get { return MediaInfo.MediaEnd(MediaInfo.FileOf(Record), Categories); } }
 
         internal DbRecord Record { get; private set; }
         internal SourceCategories Categories { get; private set; }
@@ -164,7 +171,7 @@ namespace EngineStandIn
         public bool GetVideoSourceInfo(MTime position, out VideoSourceInfo info) { return MediaInfo.VideoInfo(Document.Record, Categories, out info); }
         public bool GetAudioSourceInfo(MTime position, out AudioSourceInfo info) { return MediaInfo.AudioInfo(out info); }
         public MTime GetMediaStart() { return MTime.Zero; }
-        public MTime GetMediaEnd() { return MediaInfo.MediaEnd(Document.Record, Categories); }
+        public MTime GetMediaEnd() { return Document.MediaEnd; }
         public bool GetWavInfo(double SamplesPerSec, out Wavform WavInfo) { return MediaInfo.WavInfo(SamplesPerSec, out WavInfo); }
         public ICacheRequest GetWav(ICacheDataTarget target, Wavform WavInfo, ThumbnailRequestOptions options, object state) { return null; }
         public ICacheRequest GetImage(ICacheDataTarget target, ImageParameters parameters, ThumbnailRequestOptions options, object state) { return null; }
@@ -226,6 +233,19 @@ namespace EngineStandIn
         internal static MTime MediaEnd(DbRecord record, SourceCategories categories)
         {
             return categories == SourceCategories.Video ? MTime.PInfinity : record == null ? MTime.Unassigned : record.Duration;
+        }
+
+        /// <summary>
+        /// The part of its file's media that the record stands for: a scene's part of its video,
+        /// all of it for another record.
+        /// </summary>
+        internal static void ClipInOut(DbRecord record, SourceCategories categories, out MTime clipIn, out MTime clipOut)
+        {
+            if (!(record is DbSubRecord && PublicInterface.Get<IAssetDbQuery>().GetRecordClipInOut(record.Guid, out clipIn, out clipOut)))
+            {
+                clipIn = MTime.Zero;
+                clipOut = MediaEnd(FileOf(record), categories);
+            }
         }
 
         /// <summary>
@@ -308,7 +328,7 @@ namespace EngineStandIn
 
         public override bool CanDo()
         {
-            return Document != null && Document.GetObject(_source) != null && CanEdit(Document.State, MediaInfo.MediaEnd(Document.Record, Document.Categories));
+            return Document != null && Document.GetObject(_source) != null && CanEdit(Document.State, Document.MediaEnd);
         }
 
         protected abstract bool CanEdit(MediaState source, MTime mediaEnd);

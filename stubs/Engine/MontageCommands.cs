@@ -158,9 +158,9 @@ namespace EngineStandIn
     }
 
     /// <summary>
-    /// Puts a library record's media into an input, from the info's mark in (its start) for the
-    /// info's length (all of it); a scene is taken as its file's media, as far as the info gives.
-    /// The input keeps its filters, and sounds.
+    /// Puts a library record's media into an input, from the info's mark in for the info's length
+    /// (else the part of its file the record stands for: a scene's part, or all of it). The input
+    /// keeps its filters, and sounds.
     /// </summary>
     [Serializable]
     public class MontageSetInputCommand : MontageCommand, IMontageSetInputCommand
@@ -183,7 +183,7 @@ namespace EngineStandIn
 
         public bool SetInsertInfo(SceneInsertInfo info)
         {
-            _record = info.SuperRecordId;
+            _record = SequenceInsertCommand.SceneOf(info.SuperRecordId, info.SubIdPath);
             _markIn = info.MarkIn;
             _duration = info.Duration;
             return true;
@@ -210,8 +210,10 @@ namespace EngineStandIn
             input.Name = file.DisplayName;
             input.Categories = categories;
             input.Type = categories == SourceCategories.Audio ? ObjectType.Audio_Clip : categories == SourceCategories.Video ? ObjectType.Still : ObjectType.AV_Clip;
-            input.MarkIn = _markIn.IsAssigned ? _markIn : MTime.Zero;
-            input.Duration = _duration.IsAssigned ? _duration : MediaInfo.MediaEnd(file, categories) - input.MarkIn;
+            MTime clipIn, clipOut;
+            MediaInfo.ClipInOut(MediaInfo.RecordOf(_record), categories, out clipIn, out clipOut);
+            input.MarkIn = _markIn.IsAssigned ? _markIn : clipIn;
+            input.Duration = _duration.IsAssigned ? _duration : clipOut - input.MarkIn;
             input.Mute = false;
             return true;
         }

@@ -5,8 +5,10 @@
 // Refresh, and the edit commands (SequenceCommands.cs, SequenceEditCommands.cs,
 // SequenceClipboard.cs, EffectCommands.cs) put a track back as it was on undo; its clipboard
 // objects (copies of clips, of a fade or of effects) are those of SequenceClipboard.cs and
-// SourceEffects.cs. It finds the edits and gaps the timeline snaps to, and makes a copy of itself
-// for a save as. Members that no code calls throw NotSupportedException.
+// SourceEffects.cs. It finds the edits and gaps the timeline snaps to; all it holds (MovieState)
+// makes a copy of it (a save as) and goes into its project file (DocumentFiles.cs); its versions
+// keep where its clips lay, which a trim is measured against. Members that no code calls throw
+// NotSupportedException.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,6 +31,7 @@ namespace EngineStandIn
             RootObject = Sequence = new StandInSequence(this, NewId(), videoFormat);
             for (uint t = 0; t < trackCount; t++)
                 Sequence.Tracks.Add(new StandInTrack(Sequence, NewId(), "Track " + (t + 1)));
+            KeepContent();
         }
 
         internal StandInSequence Sequence { get; private set; }
@@ -59,27 +62,65 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// A document of its own (of the id) that holds what this one holds: its objects keep
-        /// their numbers, with their settings and the sequence's metadata.
+        /// A document of the id that holds what the state holds (as GetMovieState gave it, or a
+        /// project file kept it): its objects keep their numbers, with their settings, the
+        /// sequence's markers and metadata, and the titles of its title clips.
         /// </summary>
-        internal SequenceDocument Copy(uint documentId)
+        internal SequenceDocument(uint documentId, MovieState state, string name)
+            : this(documentId, 0, state.VideoFormat, name)
+        {
+            Func<ObjectIdentifier, ObjectIdentifier> ours = id => new ObjectIdentifier(documentId, id.Number);
+            foreach (SequenceTrackState track in state.Tracks)
+            {
+                track.Id = ours(track.Id);
+                foreach (SequenceClipState clip in track.Clips)
+                    clip.Id = ours(clip.Id);
+            }
+            Sequence.SetState(state.Tracks);
+            Sequence.Marks = state.Marks;
+            foreach (KeyValuePair<string, string> entry in state.Metadata)
+                Sequence.SetMetadata(entry.Key, entry.Value);
+            SourceSettings.SetState(this, state.Settings.ToDictionary(e => ours(e.Key), e => e.Value));
+            foreach (KeyValuePair<ObjectIdentifier, TitleState> title in state.Titles)
+                Titles.Keep(this, ours(title.Key), Titler.Load(title.Value));
+            _lastObjectNumber = Math.Max(_lastObjectNumber, state.LastObjectNumber);
+            KeepContent();
+        }
+
+        /// <summary>
+        /// What the document holds, apart from it (a copy or a project file keeps it).
+        /// </summary>
+        internal MovieState GetMovieState()
         {
             lock (Lock)
             {
-                SequenceDocument copy = new SequenceDocument(documentId, 0, Sequence.VideoFormat, Name) { _lastObjectNumber = _lastObjectNumber };
-                List<SequenceTrackState> tracks = Sequence.GetState();
-                foreach (SequenceTrackState track in tracks)
+                return new MovieState
                 {
-                    track.Id = new ObjectIdentifier(documentId, track.Id.Number);
-                    foreach (SequenceClipState clip in track.Clips)
-                        clip.Id = new ObjectIdentifier(documentId, clip.Id.Number);
-                }
-                copy.Sequence.SetState(tracks);
-                copy.Sequence.Marks = Sequence.Marks.Copy();
-                copy.Sequence.CopyMetadata(Sequence);
-                SourceSettings.SetState(copy, SourceSettings.GetState(this).ToDictionary(e => new ObjectIdentifier(documentId, e.Key.Number), e => e.Value));
-                return copy;
+                    VideoFormat = Sequence.VideoFormat, Tracks = Sequence.GetState(), Marks = Sequence.Marks.Copy(), Metadata = Sequence.GetMetadata(),
+                    Settings = SourceSettings.GetState(this), LastObjectNumber = _lastObjectNumber,
+                    Titles = Sequence.Tracks.SelectMany(t => t.Clips).Where(c => Titles.Kept(c.ObjectId) != null)
+                        .ToDictionary(c => (ObjectIdentifier)c.ObjectId, c => Titles.Kept(c.ObjectId).Save()),
+                };
             }
+        }
+
+        /// <summary>
+        /// Where each clip lies, as a version keeps it.
+        /// </summary>
+        protected override object Content
+        {
+            get { return Sequence.Tracks.SelectMany(t => t.Clips).ToDictionary(c => c.ObjectId, c => new ClipTimes { RecIn = c.RecIn, MarkIn = c.MarkIn, Duration = c.Duration, FadeIn = c.FadeIn, FadeOut = c.FadeOut }); }
+        }
+
+        /// <summary>
+        /// Where a clip lay in a version of the document; null when the version is not kept or
+        /// held no such clip.
+        /// </summary>
+        internal ClipTimes ClipAt(uint version, ID clip)
+        {
+            Dictionary<ID, ClipTimes> clips = ContentAt(version) as Dictionary<ID, ClipTimes>;
+            ClipTimes times;
+            return clips != null && clips.TryGetValue(clip, out times) ? times : null;
         }
 
         /// <summary>
@@ -163,10 +204,12 @@ namespace EngineStandIn
             _metadata[tagName] = value;
         }
 
-        internal void CopyMetadata(StandInObject from)
+        /// <summary>
+        /// A copy of all the object's metadata, by tag.
+        /// </summary>
+        internal Dictionary<string, string> GetMetadata()
         {
-            foreach (KeyValuePair<string, string> entry in from._metadata)
-                _metadata[entry.Key] = entry.Value;
+            return new Dictionary<string, string>(_metadata);
         }
 
         /// <summary>
@@ -706,13 +749,26 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// The stand-in keeps the numbers of earlier versions, not what the document held in them: it has
-        /// nothing to measure a trim against.
+        /// How far the clip was trimmed since the version of the document: how its mark in and
+        /// out, its fades and its start and end on the track moved; false when the version is not
+        /// kept or the clip is not in it and in the movie now.
         /// </summary>
         public bool GetTrimmedAmounts(uint referenceDocVersion, ID objectIdCompare, out MTime trimIn, out MTime trimFadeIn, out MTime trimOut, out MTime trimFadeOut, out MTime trimRecIn, out MTime trimRecOut)
         {
-            trimIn = trimFadeIn = trimOut = trimFadeOut = trimRecIn = trimRecOut = MTime.Zero;
-            return false;
+            ClipTimes then = Document.ClipAt(referenceDocVersion, objectIdCompare);
+            StandInClip now = Tracks.SelectMany(t => t.Clips).FirstOrDefault(c => c.ObjectId.Equals(objectIdCompare));
+            if (then == null || now == null)
+            {
+                trimIn = trimFadeIn = trimOut = trimFadeOut = trimRecIn = trimRecOut = MTime.Zero;
+                return false;
+            }
+            trimIn = now.MarkIn - then.MarkIn;
+            trimOut = now.MarkIn + now.Duration - (then.MarkIn + then.Duration);
+            trimFadeIn = now.FadeIn - then.FadeIn;
+            trimFadeOut = now.FadeOut - then.FadeOut;
+            trimRecIn = now.RecIn - then.RecIn;
+            trimRecOut = now.RecIn + now.Duration - (then.RecIn + then.Duration);
+            return true;
         }
 
         /// <summary>
@@ -789,6 +845,35 @@ namespace EngineStandIn
             List<double> found = forwards ? times.Where(t => t > (double)position).ToList() : times.Where(t => t < (double)position).ToList();
             return found.Count == 0 ? MTime.Unassigned : new MTime(forwards ? found.Min() : found.Max());
         }
+    }
+
+    /// <summary>
+    /// What a movie document holds: its video format, tracks and clips, the sequence's marks
+    /// (markers among them) and metadata, the sources' settings (volume, speed, scaling), the
+    /// titles of its title clips, and the last number its objects took.
+    /// </summary>
+    [Serializable]
+    public class MovieState
+    {
+        public VideoFormat VideoFormat;
+        public List<SequenceTrackState> Tracks;
+        public SequenceMarks Marks;
+        public Dictionary<string, string> Metadata;
+        public Dictionary<ObjectIdentifier, SourceSettings> Settings;
+        public Dictionary<ObjectIdentifier, TitleState> Titles;
+        public uint LastObjectNumber;
+    }
+
+    /// <summary>
+    /// Where a clip lies: its place on the track, the part of its media and its fades.
+    /// </summary>
+    public class ClipTimes
+    {
+        public MTime RecIn;
+        public MTime MarkIn;
+        public MTime Duration;
+        public MTime FadeIn;
+        public MTime FadeOut;
     }
 
     [Serializable]

@@ -4,8 +4,9 @@
 // engine's content has one title, the blank default title, which the library holds once the
 // content is loaded), from a title project in the library and from a title file the document
 // manager wrote (DocumentFiles.cs). A title put into a movie keeps its own titler, made from its
-// record; a disc menu's page has the titler of its buttons (DVDProjectDocument.cs). Titles.Of finds the titler of
-// an object, as the player opens it. Nothing is rendered.
+// record, which the movie's project file keeps; a disc menu's page has the titler of its buttons
+// (DVDProjectDocument.cs). Titles.Of finds the titler of an object, as the player opens it.
+// Nothing is rendered.
 using System;
 using System.Collections.Generic;
 using Braveren.AppFramework;
@@ -141,14 +142,36 @@ namespace EngineStandIn
                 return null;
             lock (_clips)
             {
-                Titler titler;
-                if (!_clips.TryGetValue(id, out titler) && (titler = TitleDocument.TitlerOf(record)) != null)
-                {
-                    _clips.Add(id, titler);
-                    titler.Modified += () => clip.Document.OnChanged(DocumentChangeType.Modified, id);
-                }
+                Titler titler = Kept(id);
+                if (titler == null && (titler = TitleDocument.TitlerOf(record)) != null)
+                    Keep(clip.Document, id, titler);
                 return titler;
             }
+        }
+
+        /// <summary>
+        /// The titler kept for the title in a movie; null while it has none.
+        /// </summary>
+        internal static Titler Kept(ID id)
+        {
+            lock (_clips)
+            {
+                Titler titler;
+                return _clips.TryGetValue(id, out titler) ? titler : null;
+            }
+        }
+
+        /// <summary>
+        /// Keeps the titler for the title in the movie (as its project file held it); its changes
+        /// are the movie's.
+        /// </summary>
+        internal static void Keep(SequenceDocument movie, ID id, Titler titler)
+        {
+            lock (_clips)
+            {
+                _clips[id] = titler;
+            }
+            titler.Modified += () => movie.OnChanged(DocumentChangeType.Modified, id);
         }
     }
 }

@@ -6,14 +6,17 @@ namespace NGStudio.Tests
     using System.IO;
     using System.Linq;
     using System.Reflection;
+    using System.Threading;
     using Braveren.AppFramework;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.ElromexTools;
     using Braveren.TaltaNia;
     using Braveren.TaltaNia.AssetDb;
+    using Braveren.TaltaNia.Commands;
     using Braveren.TaltaNia.Commands.Documents;
     using Braveren.TaltaNia.Commands.Sequence;
     using Braveren.TaltaNia.Commands.Smart;
+    using EngineStandIn;
     using MovieEditorNS;
     using Xunit;
 
@@ -64,7 +67,53 @@ namespace NGStudio.Tests
 
         private IDbObject Video(string name)
         {
-            return Record(new DbFileRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Video"), Path.Combine(_folder, name + ".mp4")));
+            return Record(new DbFileRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Video"), Path.Combine(_folder, name + ".mp4")) { Duration = new MTime(30) });
+        }
+
+        private static T Command<T>() where T : class, ICommand
+        {
+            return PublicInterface.Get<ICommandRegistry>().CreateCommand<T>();
+        }
+
+        private static ICommandSequence Commands()
+        {
+            return PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Movie", true, null);
+        }
+
+        /// <summary>
+        /// The movie with the video's first ten seconds put at each start, as the timeline inserts
+        /// library records.
+        /// </summary>
+        private ISequence WithClips(IDocument movie, ICommandSequence commands, params double[] starts)
+        {
+            ISequence sequence = movie.GetObject(movie.RootObjectId).As<ISequence>();
+            Guid video = Video("beach").Record.Guid;
+            foreach (double start in starts)
+            {
+                ISequenceInsertCommand insert = Command<ISequenceInsertCommand>();
+                insert.SetSequence(sequence.ObjectId);
+                insert.Position = new MTime(start);
+                insert.AddInsertInfo(new RecordInsertInfo(video, new MTime(0), new MTime(10)));
+                Assert.True(commands.Execute(insert));
+            }
+            return sequence;
+        }
+
+        /// <summary>
+        /// Saves the document into the file as the movie editor does (ExecuteSaveProject), and
+        /// opens the file as the desktop's Open does (OpenDocFile).
+        /// </summary>
+        private IDocument SavedAndReopened(IDocument document, string name)
+        {
+            string path = Path.Combine(_folder, name + ".Movie.axp");
+            ISaveDocumentCommand save = Command<ISaveDocumentCommand>();
+            save.Overwrite = File.Exists(path);
+            save.DocumentId = document.DocumentId;
+            save.FilePath = path;
+            save.ProjectAssetTypeId = _projectType;
+            Assert.True(Commands().Execute(save));
+            Assert.Equal(EditorModelRanking.GoodMatch, _factory.GetRanking(path, "File"));
+            return _documents.GetDocument(_documents.OpenDocument(path, true));
         }
 
         private IDocument NewMovie()
@@ -189,6 +238,115 @@ namespace NGStudio.Tests
             ISequence sequence = movie.GetObject(movie.RootObjectId).As<ISequence>();
             Assert.Equal(photo.Record.Guid, sequence.GetTrack(0).GetClip(0).As<IMediaExtern>().MediaGuid);
             Assert.Equal(30.0, sequence.GetTrack(1).GetDuration(0).Seconds);
+        }
+    
+        [Fact]
+        public void AMovieSavedAsAndReopenedKeepsItsClipsSettingsMarkersAndMetadata()
+        {
+            IDocument movie = NewMovie();
+            ICommandSequence commands = Commands();
+            ISequence sequence = WithClips(movie, commands, 0);
+            ISourceSetVolumeCommand volume = Command<ISourceSetVolumeCommand>();
+            volume.SourceId = sequence.GetTrack(0).GetClipId(0);
+            volume.Volume = 0.5;
+            IClipSpeedSetSpeedCommand speed = Command<IClipSpeedSetSpeedCommand>();
+            speed.Speed = 2.0;
+            ISetFormatterModesCommand scaling = Command<ISetFormatterModesCommand>();
+            scaling.TrackIndex = speed.TrackIndex = 0;
+            scaling.ClipIndex = speed.ClipIndex = 0;
+            scaling.ScalerMode = FormatterScalerModes.FitAspectCrop;
+            IObjectAddMarkerCommand marker = Command<IObjectAddMarkerCommand>();
+            Assert.True(marker.SetObject(sequence.ObjectId));
+            marker.Position = new MTime(3);
+            marker.Duration = MTime.Zero;
+            marker.Property = "Chapter";
+            // As the movie editor stores its navigation on the sequence (StoreMetadata).
+            string navigation = "<MovieEditorMetadata><MovieEditorModel NavigationMode=\"Storyline\" /></MovieEditorMetadata>";
+            IObjectSetMetadataCommand metadata = Command<IObjectSetMetadataCommand>();
+            metadata.Metadata = navigation;
+            Assert.True(metadata.SetObject(sequence.ObjectId));
+            foreach (ISequenceEditCommand edit in new ISequenceEditCommand[] { speed, scaling })
+                edit.SetSequence(sequence.ObjectId);
+            foreach (ICommand command in new ICommand[] { volume, speed, scaling, marker, metadata })
+                Assert.True(commands.Execute(command));
+
+            // Saved as the movie editor saves as (SaveAsProjectCore): a copy of the document.
+            IDocument reopened = SavedAndReopened(_documents.GetDocument(_documents.CopyDocument(movie.DocumentId)), "Holiday");
+            ISequence saved = reopened.GetObject(reopened.RootObjectId).As<ISequence>();
+            ITrack track = saved.GetTrack(0);
+            Assert.Equal(new object[] { 0.5, 2.0, FormatterScalerModes.FitAspectCrop, 5.0, 1u, 3.0, navigation },
+                new object[] { track.GetClip(0).As<ISource>().Volume, track.GetSpeedValue(0), track.GetFormatterScalerMode(0), track.GetDuration(0).Seconds,
+                    saved.GetNumberOfMarkers(), saved.GetMarkerPosition(0).Seconds, saved.GetMetadata("MovieEditorMetadata") });
+        }
+    
+        [Fact]
+        public void TheTrimPreviewShowsHowFarTheClipWasTrimmedSinceTrimModeBegan()
+        {
+            IDocument movie = NewMovie();
+            ICommandSequence commands = Commands();
+            ISequence sequence = WithClips(movie, commands, 0, 10);
+            ISequenceSetTrimPointCommand point = Command<ISequenceSetTrimPointCommand>();
+            point.SetSequence(sequence.ObjectId);
+            point.Position = new MTime(10);
+            point.TrackIndex = 0;
+            Assert.True(commands.Execute(point));
+
+            // As the movie editor enters trim mode (IsTrimMode): the version before is kept as the
+            // reference; then the trim editor trims and shows the trim focus.
+            uint reference = movie.GetPreviousVersion();
+            Assert.True(movie.SetVersionProtection(reference, true));
+            ISequenceTrimCommand trim = Command<ISequenceTrimCommand>();
+            trim.SetSequence(sequence.ObjectId);
+            trim.TrimTime = new MTime(-2);
+            Assert.True(commands.Execute(trim));
+            ITrimEditorModel editor = (ITrimEditorModel)Activator.CreateInstance(Type.GetType("Braveren.NGStudio.EditorComponents.MovieEditorComponents.TrimEditorModel, X_MovieEditorComponents", true));
+            editor.Activate(sequence, reference);
+
+            object outgoing = editor.GetType().GetProperty("LeftPreviewModel").GetValue(editor);
+            Assert.Equal(-2.0, ((MTime)outgoing.GetType().GetProperty("TrimmedTime").GetValue(outgoing)).Seconds);
+        }
+
+        [Fact]
+        public void ASceneDroppedOnAMontageInputOpensAtItsPartOfTheVideoAndFillsTheInput()
+        {
+            IDbObject video = Video("dive");
+            // Scenes every ten seconds, as the library's scene detection finds and records them.
+            IVideoSceneDetector detector = (IVideoSceneDetector)PublicInterface.Get<IContentAnalysisService>().GetAnalyzer(ContentAnalyzerIdentifier.VideoSceneDetector);
+            ManualResetEvent done = new ManualResetEvent(false);
+            detector.JobEvents += (sender, e) => { if (e.ProgressionState == JobProgressionState.Completed) done.Set(); };
+            Assert.True(detector.SetContent(video.Record.Guid));
+            detector.SceneType = SceneDetectionType.Interval;
+            detector.TimeInterval = new MTime(10);
+            Assert.True(detector.Analyze() && done.WaitOne(10000));
+            PublicInterface.Get<IAssetDb>().CreateSubClips(video.Record.Guid);
+            IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
+            DbSubRecord scene = query.FindSubRecords(video.Record.Id).Select(id => (DbSubRecord)query.GetDbObject(id).Record).Single(r => r.SubIdPath[0] == 1);
+
+            // The drop zone shows the scene's document, opened by its video and path: the video,
+            // marked from the scene's start to its end.
+            IDocument dropped = _documents.OpenReadOnlyDocument(scene.SuperRecordId, scene.SubIdPath);
+            IBaseClip shown = dropped.GetObject(dropped.RootObjectId).As<IBaseClip>();
+            Assert.Equal(new[] { 10.0, 20.0, 30.0 }, new[] { shown.ClipIn.Seconds, shown.ClipOut.Seconds, shown.As<ISource>().GetMediaEnd().Seconds });
+
+            // The montage editor sets the input by the scene's video and path (SetInput).
+            IDocument movie = NewMovie();
+            ICommandSequence commands = Commands();
+            OperatorId op = EngineOperator.All.Single(o => o.Category == OperatorCategory.Montage).ID;
+            Guid montage = Record(new DbFxRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Montage"), op.Engine, op.Operator, op.UI, "Split screen")).Record.Guid;
+            ISequenceInsertCommand insert = Command<ISequenceInsertCommand>();
+            insert.SetSequence(movie.RootObjectId);
+            insert.Position = MTime.Zero;
+            insert.AddInsertInfo(new RecordInsertInfo(montage, MTime.Unassigned, MTime.Unassigned));
+            Assert.True(commands.Execute(insert));
+            ID clip = movie.GetObject(movie.RootObjectId).As<ISequence>().GetTrack(0).GetClipId(0);
+            IMontageSetInputCommand setInput = Command<IMontageSetInputCommand>();
+            setInput.InputId = 0;
+            setInput.SetInsertInfo(new SceneInsertInfo(scene.SuperRecordId, scene.SubIdPath.Select(n => (uint)n).ToArray(), MTime.Unassigned, MTime.Unassigned));
+            setInput.TargetObjectId = clip;
+            Assert.True(commands.Execute(setInput));
+
+            IBaseClip input = movie.GetObject(movie.GetObject(clip).As<IInputList>().GetInput(0)).As<IBaseClip>();
+            Assert.Equal(new[] { 10.0, 20.0 }, new[] { input.ClipIn.Seconds, input.ClipOut.Seconds });
         }
     }
 }

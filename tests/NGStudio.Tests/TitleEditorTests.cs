@@ -286,7 +286,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void ATitlePutIntoAMovieGoesToTheTitleEditorAndIsEditedInPlace()
+        public void ATitlePutIntoAMovieGoesToTheTitleEditorIsEditedInPlaceAndSavedWithTheMovie()
         {
             IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
             IDocument movie = documents.GetDocument(documents.NewSequenceDocument(1, new VideoFormat(), new AudioFormat(), "Holiday"));
@@ -312,6 +312,23 @@ namespace NGStudio.Tests
             Assert.Equal(new[] { "Credits" }, LayerNames(OpenTitler(sequence.ObjectId, clip)));
             IDocument copy = documents.GetDocument(documents.NewObjectIDDocument(clip));
             Assert.Equal(new[] { "Credits" }, LayerNames(OpenTitler(copy.RootObjectId, copy.RootObjectId)));
+
+            // The movie saved as the movie editor saves it, and opened again.
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".Movie.axp");
+            ISaveDocumentCommand save = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISaveDocumentCommand>();
+            save.DocumentId = movie.DocumentId;
+            save.FilePath = path;
+            try
+            {
+                Assert.True(_commands.Execute(save));
+                IDocument reopened = documents.GetDocument(documents.OpenDocument(path, true));
+                ISequence saved = reopened.GetObject(reopened.RootObjectId).As<ISequence>();
+                Assert.Equal(new[] { "Credits" }, LayerNames(OpenTitler(saved.ObjectId, saved.GetTrack(0).GetClip(0).ObjectId)));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }
