@@ -139,8 +139,8 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// A clip of the library record (its media from its start; a montage of a montage's
-        /// record), or null for records the library doesn't hold.
+        /// A clip of the library record (its media from its start, a scene's from the scene's start;
+        /// a montage of a montage's record), or null for records the library doesn't hold.
         /// </summary>
         internal static StandInClip NewClip(SequenceDocument document, Guid recordGuid, MTime markIn, MTime duration)
         {
@@ -161,7 +161,9 @@ namespace EngineStandIn
             }
             DbFileRecord fileRecord = record as DbFileRecord;
             StandInClip clip = new StandInClip(document, document.NewId(), fileRecord != null ? fileRecord.DisplayName : record.Comment, type, record.Guid, categories);
-            clip.MarkIn = markIn.IsAssigned ? markIn : MTime.Zero;
+            MTime clipIn, clipOut;
+            MediaInfo.ClipInOut(record, categories, out clipIn, out clipOut);
+            clip.MarkIn = markIn.IsAssigned ? markIn : clipIn;
             clip.Duration = duration.IsAssigned ? duration : record.Duration;
             return clip;
         }
