@@ -26,6 +26,7 @@ namespace EngineStandIn
                 RegisterAssetType(name, AssetTypeOption.FileAsset | AssetTypeOption.Playable);
             foreach (string name in new[] { "Filter", "Transition", "Title", "DVDMenu", "Montage", "TitleLook", "TitleMotion", "MenuButton", "SmartMovie", "SoundStage", "SoundStageExtUi" })
                 RegisterAssetType(name, AssetTypeOption.FxAsset);
+            RegisterAssetType(EffectCompositionDocument.AssetType, AssetTypeOption.FileAsset, f => f.EndsWith(".EffectComposition.AXP", StringComparison.OrdinalIgnoreCase));
         }
 
         public string Description

@@ -1,5 +1,6 @@
 // Stand-in for the native media engine, which is outside this code: the custom setting of a
-// timeline clip's video formatter (its pan and zoom: zoom, x and y over the clip's time), and the
+// timeline clip's video formatter (its pan and zoom: zoom, x and y over the clip's time, the
+// settings of the engine's formatter operator, Operators.cs), and the
 // engine's maths of it (ICustomFormatterSupport) that the media editor's pan and zoom uses. Zoom 1
 // is the picture fitted into the movie's frame as the scaler mode says; x and y move the picture's
 // middle away from the frame's middle, in halves of the frame's width and height.
@@ -13,7 +14,7 @@ namespace EngineStandIn
 {
     public class CustomFormatter : ICustomFormatterSupport
     {
-        public static readonly OperatorId Operator = new OperatorId(new Guid("3c6f0e52-8b1d-4f0a-9d27-5e4a1b7c9f01"), new Guid("3c6f0e52-8b1d-4f0a-9d27-5e4a1b7c9f02"), Guid.Empty);
+        public static readonly OperatorId Operator = EngineOperator.Formatter.ID;
         public const int Zoom = 0, X = 1, Y = 2;
 
         private Size _frame;
@@ -25,21 +26,9 @@ namespace EngineStandIn
         /// </summary>
         internal static EffectProperty Default(MTime duration)
         {
-            EffectProperty property = new EffectProperty(Operator) { Duration = duration };
-            property.Items.Add(Parameter(Zoom, "Zoom", 1, 0.1, 10));
-            property.Items.Add(Parameter(X, "X", 0, -2, 2));
-            property.Items.Add(Parameter(Y, "Y", 0, -2, 2));
+            EffectProperty property = EngineOperator.Formatter.NewProperty();
+            property.Duration = duration;
             return property;
-        }
-
-        private static EffectParameter Parameter(int id, string name, double value, double min, double max)
-        {
-            return new EffectParameter
-            {
-                ID = id, name = name, ValueType = ParameterType.Double, SupportedInterpolationTypes = InterpolationTypes.linear,
-                Default = new TypedParameterValue<double>(ParameterType.Double, value), Min = min, Max = max, Granularity = 0.001,
-                Numeric = true, KeyframesEnabled = true, IsActivated = true,
-            };
         }
 
         /// <summary>

@@ -57,6 +57,8 @@ namespace EngineStandIn
     {
         public bool SaveDocument(uint documentId, string filePath, bool move, bool overwrite, bool isTemporary)
         {
+            if (GetDocument(documentId) is EffectCompositionDocument)
+                return ((EffectCompositionDocument)GetDocument(documentId)).Save(filePath, overwrite);
             DVDProjectDocument disc = GetDocument(documentId) as DVDProjectDocument;
             SequenceDocument document = disc != null ? disc.Movie : GetDocument(documentId) as SequenceDocument;
             TitleDocument title = GetDocument(documentId) as TitleDocument;

@@ -9,7 +9,8 @@
 // sub-record) of the record's song; a media document's source (clip in/out, volume, scenes) under
 // a record of its media file, or as a new variation (a sub-record) of the file. The manager keeps
 // what was saved, by record, and the record opens with it. A title record or title project opens
-// as a title document (TitleDocument.cs).
+// as a title document (TitleDocument.cs), an effect composition's record as the composition
+// (EffectComposition.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -57,7 +58,13 @@ namespace EngineStandIn
             return title == null ? uint.MaxValue : Add(id => new TitleDocument(id, title.Name, Titler.Load(titler.Save()))).DocumentId;
         }
 
-        public uint NewFXCollectionDocument(IList<IEffect> Effects) { throw new NotSupportedException(); }
+        /// <summary>
+        /// A new effect composition of copies of the effects (EffectComposition.cs).
+        /// </summary>
+        public uint NewFXCollectionDocument(IList<IEffect> Effects)
+        {
+            return Add(id => new EffectCompositionDocument(id, null, EffectCompositionDocument.Of(Effects))).DocumentId;
+        }
 
         public uint NewPlayableFXDocument(Guid engineGuid, Guid effectGuid, Guid uiGuid, int PresetID) { throw new NotSupportedException(); }
 
@@ -170,7 +177,8 @@ namespace EngineStandIn
             if (record == null || (record.AssetType != types.GetTypeIdByName("SoundStage") && record.AssetType != types.GetTypeIdByName("SoundStageExtUi")))
             {
                 TitleDocument title = TitleDocument.Open(dbRecord);
-                return title != null ? title.DocumentId : MediaDocument.Open(dbRecord);
+                uint composition = EffectCompositionDocument.Open(dbRecord);
+                return title != null ? title.DocumentId : composition != uint.MaxValue ? composition : MediaDocument.Open(dbRecord);
             }
             return Add(id => new SoundstageVariationDocument(id, record, SavedState<VariationState>(dbRecord))).DocumentId;
         }

@@ -105,18 +105,63 @@ namespace EngineStandIn
         protected virtual bool CanEdit(MediaState source) { return false; }
         protected virtual void Edit(MediaState source) { throw new NotSupportedException(); }
 
+        /// <summary>
+        /// A library item's source from before its preview (Simulate): previews replace each
+        /// other, and the edit that ends them starts from there.
+        /// </summary>
+        private static readonly ConditionalWeakTable<MediaDocument, MediaState> Previews = new ConditionalWeakTable<MediaDocument, MediaState>();
+
         public override void Do()
         {
-            if (Media != null)
+            MediaDocument media = Media;
+            if (media != null)
             {
-                _mediaBefore = Media.State;
+                MediaState preview;
+                _mediaBefore = Previews.TryGetValue(media, out preview) ? preview : media.State;
+                Previews.Remove(media);
+                if (Simulate)
+                    Previews.Add(media, _mediaBefore);
                 _mediaAfter = _mediaBefore.Copy();
                 Edit(_mediaAfter);
-                Media.SetState(_mediaAfter);
+                media.SetState(_mediaAfter);
                 Success = true;
                 return;
             }
             base.Do();
+        }
+
+        /// <summary>
+        /// Takes back the preview: of a library item's source, or of the movie.
+        /// </summary>
+        public override Braveren.AppFramework.ICommand CancelSimulationCommand
+        {
+            get { return Media != null ? new CancelPreviewCommand(SourceId) : base.CancelSimulationCommand; }
+        }
+
+        [Serializable]
+        private class CancelPreviewCommand : SourceEditCommandBase, Braveren.AppFramework.ICommand
+        {
+            public CancelPreviewCommand(ID source)
+            {
+                SetSource(source);
+                Simulate = true;
+            }
+
+            public override Type CommandType { get { return typeof(Braveren.AppFramework.ICommand); } }
+            public override bool CanDo() { return true; }
+            protected override bool CanEdit(StandInSequence sequence) { return true; }
+            protected override IEnumerable<ID> Edit(StandInSequence sequence) { throw new NotSupportedException(); }
+
+            public override void Do()
+            {
+                MediaState preview;
+                Success = true;
+                if (Media != null && Previews.TryGetValue(Media, out preview))
+                {
+                    Previews.Remove(Media);
+                    Media.SetState(preview);
+                }
+            }
         }
 
         public override void Undo()
@@ -166,7 +211,7 @@ namespace EngineStandIn
                 typeof(ResetSourceCorrectionsCommand), typeof(AddClipEffectCommand), typeof(AddTrackEffectCommand),
                 typeof(AddTrackEffectListCommand), typeof(RemoveClipEffectCommand), typeof(MoveClipEffectCommand),
                 typeof(MoveTrackEffectCommand), typeof(ModifyEffectCommand), typeof(ResetAllClipEffectCommand),
-                typeof(PasteTrackEffectsCommand), typeof(EffectPropertySetCommand), typeof(AddDefaultCorrectionsCommand),
+                typeof(PasteTrackEffectsCommand), typeof(EffectPropertySetCommand), typeof(EffectInterpolationCommand), typeof(AddDefaultCorrectionsCommand),
                 typeof(AdjustmentsEffectPropertyPresetCommand), typeof(StorylineAddFilterCommand),
                 typeof(ObjectAddMarkerCommand), typeof(ObjectModifyMarkerCommand), typeof(ObjectRemoveMarkerCommand),
                 typeof(FormatterInterpolationCommand), typeof(FormatterPropertyPresetCommand), typeof(FormatterPropertyParameterCommand),
@@ -565,12 +610,15 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// The effects an effect composition of the library holds: the stand-in holds no
-        /// compositions (its document manager makes no effect collection documents), so none.
+        /// The effects an effect composition of the library holds (EffectComposition.cs), with
+        /// new numbers; none for a record that is no composition.
         /// </summary>
-        internal static IEnumerable<EffectState> Composition(Guid composition)
+        internal static IEnumerable<EffectState> Composition(Guid composition, Func<uint> newNumber)
         {
-            return Enumerable.Empty<EffectState>();
+            EffectList effects = EffectCompositionDocument.Read(composition);
+            List<EffectState> copies = effects == null ? new List<EffectState>() : Parts.Copy(effects.Items);
+            copies.ForEach(e => e.Number = newNumber());
+            return copies;
         }
 
         protected static bool Inserts(EffectList list, int position)
@@ -630,7 +678,7 @@ namespace EngineStandIn
         private IEnumerable<EffectState> Effects(Func<uint> newNumber)
         {
             IEnumerable<KeyValuePair<OperatorId, int>> named = _effect.IsEmpty ? _effects : new[] { new KeyValuePair<OperatorId, int>(_effect, _presetId) }.Concat(_effects);
-            return named.Select(e => NewEffect(e.Key, e.Value, newNumber)).Concat(_compositions.SelectMany(Composition)).ToList();
+            return named.Select(e => NewEffect(e.Key, e.Value, newNumber)).Concat(_compositions.SelectMany(c => Composition(c, newNumber))).ToList();
         }
 
         protected override bool CanEdit(SourceExtras extras, EffectList list) { return Inserts(list, _position) && Effects(() => 0).Any(); }
@@ -651,8 +699,8 @@ namespace EngineStandIn
         public Guid EffectListGuid { set { _composition = value; } }
         public int Position { set { _position = value; } }
 
-        protected override bool CanEdit(SourceExtras extras, EffectList list) { return Inserts(list, _position) && Composition(_composition).Any(); }
-        protected override void Edit(SourceExtras extras, EffectList list, Func<uint> newNumber) { Insert(list, _position, Composition(_composition)); }
+        protected override bool CanEdit(SourceExtras extras, EffectList list) { return Inserts(list, _position) && Composition(_composition, () => 0).Any(); }
+        protected override void Edit(SourceExtras extras, EffectList list, Func<uint> newNumber) { Insert(list, _position, Composition(_composition, newNumber)); }
     }
 
     [Serializable]
@@ -883,6 +931,65 @@ namespace EngineStandIn
     }
 
     /// <summary>
+    /// Changes the settings of an effect (by its id) as the editors' actions say (values, keys),
+    /// for the length; or those of a montage of the movie (by its id), which take no length.
+    /// </summary>
+    [Serializable]
+    public class EffectInterpolationCommand : ExtrasCommandBase, IEffectInterpolationCommand
+    {
+        private OperatorInterpolationAction[] _actions = new OperatorInterpolationAction[0];
+
+        public override Type CommandType { get { return typeof(IEffectInterpolationCommand); } }
+        public ID EffectId { set { SetPart(value); } }
+        public MTime KeySnapTolerance { set { } }
+        public void SetActions(OperatorInterpolationAction[] actions) { _actions = actions ?? new OperatorInterpolationAction[0]; }
+
+        private MontageClip Montage(StandInSequence sequence)
+        {
+            return EffectNumber == null ? Target(sequence) as MontageClip : null;
+        }
+
+        private bool Applies(EffectProperty property)
+        {
+            return property != null && _actions.Length > 0 && _actions.All(a => property.Find(a.ParameterID) != null);
+        }
+
+        private static bool Apply(EffectProperty property, IEnumerable<OperatorInterpolationAction> actions)
+        {
+            return actions.Aggregate(false, (changed, a) => property.Find(a.ParameterID).Apply(a) | changed);
+        }
+
+        protected override bool CanEdit(StandInSequence sequence)
+        {
+            MontageClip montage = Montage(sequence);
+            return montage != null ? Applies(montage.State.Property) : base.CanEdit(sequence);
+        }
+
+        protected override IEnumerable<ID> Edit(StandInSequence sequence)
+        {
+            MontageClip montage = Montage(sequence);
+            if (montage == null)
+                return base.Edit(sequence);
+            Apply(montage.State.Property, _actions);
+            return new[] { montage.ObjectId };
+        }
+
+        protected override bool CanEdit(SourceExtras extras, EffectList list)
+        {
+            EffectState effect = Effect(list);
+            return effect != null && Applies(effect.Property);
+        }
+
+        protected override void Edit(SourceExtras extras, EffectList list, Func<uint> newNumber)
+        {
+            EffectState effect = Effect(list);
+            Apply(effect.Property, _actions);
+            if (Length.IsAssigned)
+                effect.Property.Duration = Length;
+        }
+    }
+
+    /// <summary>
     /// Gives a timeline clip the corrections its library item was saved with (the media editor's,
     /// DocumentManager.SaveVariation) that it lacks.
     /// </summary>
@@ -963,7 +1070,7 @@ namespace EngineStandIn
 
         protected override bool CanEdit(StandInSequence sequence)
         {
-            return Items(sequence).Count > 0 && (_effects.Count > 0 || _compositions.SelectMany(ExtrasCommandBase.Composition).Any());
+            return Items(sequence).Count > 0 && (_effects.Count > 0 || _compositions.SelectMany(c => ExtrasCommandBase.Composition(c, () => 0)).Any());
         }
 
         protected override IEnumerable<ID> Edit(StandInSequence sequence)
@@ -971,10 +1078,11 @@ namespace EngineStandIn
             List<StandInClip> items = Items(sequence);
             foreach (StandInClip clip in items)
             {
+                Func<uint> newNumber = () => Parts.EffectNumber(sequence.Document.NewId().Number);
                 clip.ClipExtras.Effects.Items.AddRange(_effects.Select(e => new EffectState
                 {
-                    Number = Parts.EffectNumber(sequence.Document.NewId().Number), PresetId = e.Value, Categories = clip.Categories, Property = EffectProperty.Of(e.Key, e.Value),
-                }).Concat(Parts.Copy(_compositions.SelectMany(ExtrasCommandBase.Composition).ToList())));
+                    Number = newNumber(), PresetId = e.Value, Categories = clip.Categories, Property = EffectProperty.Of(e.Key, e.Value),
+                }).Concat(_compositions.SelectMany(c => ExtrasCommandBase.Composition(c, newNumber))).ToList());
             }
             return items.Select(c => c.ObjectId);
         }

@@ -122,13 +122,13 @@ namespace EngineStandIn
         public int IsPresetOrDefault(IOperatorProperty iOP) { return IsPresetOrDefault(iOP, null); }
 
         /// <summary>
-        /// 0 for settings that are the operator's defaults (the parameters given aside); -1
-        /// otherwise: the operators have no presets besides.
+        /// The preset whose values the settings have (the parameters given aside): 0 for the
+        /// operator's defaults; -1 for none.
         /// </summary>
         public int IsPresetOrDefault(IOperatorProperty iOP, int[] IgnoreParameterIds)
         {
             EngineOperator op = iOP == null ? null : EngineOperator.Find(iOP.ID);
-            return op != null && op.NewProperty().Equals(iOP, IgnoreParameterIds ?? new int[0]) ? 0 : -1;
+            return op == null ? -1 : op.PresetOf(iOP, IgnoreParameterIds);
         }
         public string V1PluginPath { get { throw new NotSupportedException(); } }
         public string V2PluginPath { get { throw new NotSupportedException(); } }

@@ -21,7 +21,7 @@ namespace EngineStandIn
     [Serializable]
     public class MontageState : ClipContent
     {
-        public OperatorProperty Property;
+        public EffectProperty Property;
         public List<MontageInput> Inputs;
         public double[] Sections;
 
@@ -50,7 +50,7 @@ namespace EngineStandIn
         public MTime MarkIn;
         public MTime Duration;
         public bool Mute;
-        public List<OperatorProperty> Filters = new List<OperatorProperty>();
+        public List<EffectProperty> Filters = new List<EffectProperty>();
     }
 
     public class MontageClip : ContentClip, IAccessProperty, IInputList
@@ -212,9 +212,9 @@ namespace EngineStandIn
     /// </summary>
     public class MontageFilter : StandInObject, IEffect
     {
-        private readonly OperatorProperty _property;
+        private readonly EffectProperty _property;
 
-        public MontageFilter(SequenceDocument document, ID id, OperatorProperty property)
+        public MontageFilter(SequenceDocument document, ID id, EffectProperty property)
             : base(document, id, EngineOperator.Find(property.ID).name)
         {
             _property = property;

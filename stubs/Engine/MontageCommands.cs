@@ -1,7 +1,7 @@
 // Stand-in for the native media engine, which is outside this code: the montage commands (part
-// 004's IMontage...Command and IEffectInterpolationCommand) on the montages of a movie
-// (MontageClip.cs): prepare for editing, set, clear, mute and shift an input, set an input's
-// filters, set the sections, and set the montage's settings; and the opening of a document from
+// 004's IMontage...Command) on the montages of a movie (MontageClip.cs): prepare for editing, set,
+// clear, mute and shift an input, set an input's filters and set the sections (a montage's
+// settings change as an effect's do, EffectCommands.cs); and the opening of a document from
 // its file (IOpenDocumentCommand, the title editor's Open). The title's background, look and
 // stereoscopic panels run the input shift on a title's inputs too: no object of the titler is a
 // montage, so there it can't be done and fails. A command may be previewed (Simulate): previews
@@ -32,7 +32,7 @@ namespace EngineStandIn
         {
             Register(typeof(MontagePrepareForEditingCommand), typeof(MontageSetInputCommand), typeof(MontageClearInputCommand),
                 typeof(MontageMuteAudioInputCommand), typeof(MontageSetFiltersInputCommand), typeof(MontageShiftInputCommand),
-                typeof(MontageSetSectionsCommand), typeof(EffectInterpolationCommand), typeof(OpenDocumentCommand));
+                typeof(MontageSetSectionsCommand), typeof(OpenDocumentCommand));
         }
 
         public ID TargetObjectId { set { _target = value as ObjectIdentifier; } }
@@ -274,7 +274,7 @@ namespace EngineStandIn
     public class MontageSetFiltersInputCommand : MontageCommand, IMontageSetFiltersInputCommand
     {
         private int _input;
-        private List<OperatorProperty> _filters = new List<OperatorProperty>();
+        private List<EffectProperty> _filters = new List<EffectProperty>();
 
         public override Type CommandType { get { return typeof(IMontageSetFiltersInputCommand); } }
         public Int32 InputId { set { _input = value; } }
@@ -284,7 +284,7 @@ namespace EngineStandIn
             set
             {
                 _filters = (value ?? new List<IOperatorProperty>())
-                    .Select(p => p is OperatorProperty ? ((OperatorProperty)p).Copy() : OperatorProperty.FromXml(p.XML))
+                    .Select(p => EngineOperator.Find(p.ID) == null ? null : EffectProperty.Of(p))
                     .Where(p => p != null).ToList();
             }
         }
@@ -360,51 +360,6 @@ namespace EngineStandIn
             bool changed = state.Sections == null || !state.Sections.SequenceEqual(_times);
             state.Sections = (double[])_times.Clone();
             return changed;
-        }
-    }
-
-    /// <summary>
-    /// Sets settings of a montage: each action that sets a value (a key, a constant) gives its
-    /// setting that number; the stand-in's settings have no keyframes, so there are none to remove.
-    /// </summary>
-    [Serializable]
-    public class EffectInterpolationCommand : MontageCommand, IEffectInterpolationCommand
-    {
-        private static readonly OperatorInterpolationActionType[] Setting =
-        {
-            OperatorInterpolationActionType.SetValue, OperatorInterpolationActionType.SetConstantValue, OperatorInterpolationActionType.AddKeyframe,
-            OperatorInterpolationActionType.InsertKeyFrame, OperatorInterpolationActionType.MofifyKeyframe,
-        };
-
-        private List<KeyValuePair<int, double>> _values = new List<KeyValuePair<int, double>>();
-
-        public override Type CommandType { get { return typeof(IEffectInterpolationCommand); } }
-        public ID EffectId { set { TargetObjectId = value; } }
-        public MTime EffectDuration { set { } }
-        public MTime KeySnapTolerance { set { } }
-
-        public void SetActions(OperatorInterpolationAction[] actions)
-        {
-            _values = new List<KeyValuePair<int, double>>();
-            foreach (OperatorInterpolationAction action in (actions ?? new OperatorInterpolationAction[0]).Where(a => Setting.Contains(a.type)))
-            {
-                double value;
-                _values.Add(new KeyValuePair<int, double>(action.ParameterID, OperatorParameter.TryRead(action.key.key.Value, out value) ? value : double.NaN));
-            }
-        }
-
-        protected override bool CanChange(MontageState state)
-        {
-            OperatorProperty property = state.Property.Copy();
-            return _values.Count > 0 && _values.All(v => property.GetParameter(v.Key) != null
-                && property.GetParameter(v.Key).SetConstantValue(new TypedParameterValue<double>(ParameterType.Double, v.Value)));
-        }
-
-        protected override bool Change(MontageState state)
-        {
-            foreach (KeyValuePair<int, double> value in _values)
-                state.Property.GetParameter(value.Key).SetConstantValue(new TypedParameterValue<double>(ParameterType.Double, value.Value));
-            return true;
         }
     }
 

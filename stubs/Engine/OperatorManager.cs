@@ -1,7 +1,7 @@
 // Stand-in for the native media engine, which is outside this code: its operator manager. The
 // engine's operators are the stand-in's own (Operators.cs): it describes them, by their id or by
-// a property XML that names them, and answers their settings and inputs; every other look-up
-// answers "no such operator", and a property keeps what it has.
+// a property XML that names them, and answers their settings, presets and inputs; every other
+// look-up answers "no such operator", and a property keeps what it has.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,15 +27,15 @@ namespace EngineStandIn
         public IOperatorEditorDescription GetEditorDescription(OperatorId ID, int EditorID) { return EditorID == 0 ? EngineOperator.Find(ID) : null; }
 
         /// <summary>
-        /// The operator's default settings: it has no presets besides them.
+        /// The settings of the operator's preset (0: its defaults).
         /// </summary>
         public IOperatorProperty GetOperatorProperties(OperatorId ID, int PresetID)
         {
             EngineOperator op = EngineOperator.Find(ID);
-            return op == null || PresetID != 0 ? null : op.NewProperty();
+            return op == null ? null : op.PresetProperty(PresetID);
         }
 
-        public IOperatorProperty GetOperatorProperties(XmlDocument xml, bool bWritable) { return OperatorProperty.FromXml(xml); }
+        public IOperatorProperty GetOperatorProperties(XmlDocument xml, bool bWritable) { return EffectProperty.FromXml(xml); }
         public IOperatorInitializationData GetInitializationData(OperatorId ID) { return null; }
 
         public IOperatorInputs GetOperatorInputs(XmlDocument xml)

@@ -2,10 +2,14 @@
 // engine's effect, montage, music and title plug-ins are not in this code, so the stand-in holds a
 // small fixed set, one of each kind that the program's jobs use: a montage, a filter effect, a
 // transition, a title look, a title motion, and the two music operators whose providers the
-// soundstage service installs (MusicProviders.cs). Each answers its description, its editor
-// description (a number control for each setting and, for a montage, a drop zone for each
-// input), its default settings and its inputs. A setting is a number that holds all through
-// (no keyframes); the property XML names the operator and its settings' values.
+// soundstage service installs (MusicProviders.cs); these are announced to the effect library.
+// Beside them are the engine's own operators that the editors name by their ids and the library
+// does not list: the media editor's corrections and adjustments of pictures, video and sound (the
+// photo's 2D geometry with the settings CombinedGeometry reads, the others with one setting, their
+// amount) and a timeline clip's pan and zoom (CustomFormatter.cs), with its presets. Each answers
+// its description, its editor description (a number control for each setting and, for a montage,
+// a drop zone for each input), its default settings (an EffectProperty, SourceEffects.cs), its
+// presets and its inputs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -19,40 +23,86 @@ namespace EngineStandIn
     {
         public static readonly Guid EngineGuid = new Guid("3f6b2a90-1c47-4d85-9e20-7a5c8d1b4e63");
 
-        public static readonly EngineOperator Montage = new EngineOperator("c1a5e7d2-4b08-4f3a-a6e9-2d7f0b83c514", "Split screen",
+        public static readonly EngineOperator Montage = new EngineOperator(Own("c1a5e7d2-4b08-4f3a-a6e9-2d7f0b83c514"), "Split screen",
             OperatorCategory.Montage, OperatorUsage.Source, SourceCategories.AV, "Split screens", 10,
-            new[] { new OperatorParameter(0, "Divider", 0, 100, 50) }, "Left", "Right");
-        public static readonly EngineOperator Filter = new EngineOperator("5e9d3b71-0a26-4c8f-b4d1-6f2e8a7c9035", "Soft focus",
+            new[] { EffectParameter.Number(0, "Divider", 0, 100, 50) }, "Left", "Right");
+        public static readonly EngineOperator Filter = new EngineOperator(Own("5e9d3b71-0a26-4c8f-b4d1-6f2e8a7c9035"), "Soft focus",
             OperatorCategory.Filter, OperatorUsage.Filter, SourceCategories.Video, "Blur", 0,
-            new[] { new OperatorParameter(0, "Amount", 0, 100, 30) });
-        public static readonly EngineOperator Transition = new EngineOperator("9b2c6f40-7d13-4e58-8a0b-c3e1d5f67a28", "Dissolve",
+            new[] { EffectParameter.Number(0, "Amount", 0, 100, 30) });
+        public static readonly EngineOperator Transition = new EngineOperator(Own("9b2c6f40-7d13-4e58-8a0b-c3e1d5f67a28"), "Dissolve",
             OperatorCategory.Transition, OperatorUsage.Transition, SourceCategories.AV, "Dissolves", 2,
-            new[] { new OperatorParameter(0, "Softness", 0, 100, 50) });
-        public static readonly EngineOperator TitleLook = new EngineOperator("2d7e4a18-95c3-4b60-9f2e-81b0c6d4e7a9", "Outline",
+            new[] { EffectParameter.Number(0, "Softness", 0, 100, 50) });
+        public static readonly EngineOperator TitleLook = new EngineOperator(Own("2d7e4a18-95c3-4b60-9f2e-81b0c6d4e7a9"), "Outline",
             OperatorCategory.TitleLook, OperatorUsage.Source, SourceCategories.Video, "Outlines", 0,
-            new[] { new OperatorParameter(0, "Width", 0, 20, 4) });
-        public static readonly EngineOperator TitleMotion = new EngineOperator("7f0a9c35-2e64-4d1b-b8c7-5a3d9e2f1064", "Fly in",
+            new[] { EffectParameter.Number(0, "Width", 0, 20, 4) });
+        public static readonly EngineOperator TitleMotion = new EngineOperator(Own("7f0a9c35-2e64-4d1b-b8c7-5a3d9e2f1064"), "Fly in",
             OperatorCategory.TitleMotion, OperatorUsage.Source, SourceCategories.Video, "Enter", 1,
-            new[] { new OperatorParameter(0, "Speed", 1, 10, 5) });
-        public static readonly EngineOperator Music = new EngineOperator(MusicProvider.ProviderId.ToString(), "Scored music",
-            OperatorCategory.SoundStage, OperatorUsage.Source, SourceCategories.Audio, "Music", 60, new OperatorParameter[0]);
+            new[] { EffectParameter.Number(0, "Speed", 1, 10, 5) });
+        public static readonly EngineOperator Music = new EngineOperator(Own(MusicProvider.ProviderId.ToString()), "Scored music",
+            OperatorCategory.SoundStage, OperatorUsage.Source, SourceCategories.Audio, "Music", 60, new EffectParameter[0]);
 
         /// <summary>
         /// The operator of the outside music application; it has no name, so the library keeps it
         /// hidden as an internal operator that its editor looks up.
         /// </summary>
-        public static readonly EngineOperator OutsideMusic = new EngineOperator(OutsideMusicProvider.ProviderId.ToString(), "",
-            OperatorCategory.SoundStageExtUi, OperatorUsage.Source, SourceCategories.Audio, "", 60, new OperatorParameter[0]);
+        public static readonly EngineOperator OutsideMusic = new EngineOperator(Own(OutsideMusicProvider.ProviderId.ToString()), "",
+            OperatorCategory.SoundStageExtUi, OperatorUsage.Source, SourceCategories.Audio, "", 60, new EffectParameter[0]);
 
+        /// <summary>
+        /// The operators the effect library lists.
+        /// </summary>
         public static readonly IList<EngineOperator> All = new[] { Montage, Filter, Transition, TitleLook, TitleMotion, Music, OutsideMusic };
 
-        private readonly OperatorParameter[] _parameters;
-        private readonly string[] _inputs;
+        /// <summary>
+        /// The photo's 2D geometry (039 ImageOperator.Image2dID): quarter turns, straightening and
+        /// the crop's edges and aspect, as CombinedGeometry numbers them.
+        /// </summary>
+        public static readonly EngineOperator Geometry = Correction("6c1d2f4e-8a3b-4d57-9e21-3f0b5a7c9d11", "3d5f7a9c-2e4b-4c6d-8f1a-5b7d9e1f3a52", null, "2D geometry",
+            SourceCategories.Video, EffectParameter.Number(0, "Rotation", 0, 270, 0), EffectParameter.Number(1, "Straighten", -45, 45, 0),
+            EffectParameter.Number(2, "Crop left", 0, 1, 0), EffectParameter.Number(3, "Crop top", 0, 1, 0), EffectParameter.Number(4, "Crop right", 0, 1, 1),
+            EffectParameter.Number(5, "Crop bottom", 0, 1, 1), EffectParameter.Number(6, "Crop aspect", 0, 5, 0));
 
-        private EngineOperator(string guid, string name, OperatorCategory category, OperatorUsage usage, SourceCategories categories,
-            string groupName, double seconds, OperatorParameter[] parameters, params string[] inputs)
+        /// <summary>
+        /// A timeline clip's pan and zoom (its formatter's setting, CustomFormatter.cs): zoom, x and
+        /// y over the clip's time; its presets are the whole picture and a close-up.
+        /// </summary>
+        public static readonly EngineOperator Formatter = new EngineOperator(new OperatorId(new Guid("3c6f0e52-8b1d-4f0a-9d27-5e4a1b7c9f01"), new Guid("3c6f0e52-8b1d-4f0a-9d27-5e4a1b7c9f02"), Guid.Empty),
+            "Pan and zoom", OperatorCategory.Unknown, OperatorUsage.Formatter, SourceCategories.Video, "", 0,
+            new[] { EffectParameter.Number(0, "Zoom", 0.1, 10, 1, true), EffectParameter.Number(1, "X", -2, 2, 0, true), EffectParameter.Number(2, "Y", -2, 2, 0, true) })
         {
-            ID = new OperatorId(EngineGuid, new Guid(guid), Guid.Empty);
+            _presets = new[] { new OperatorPreset(0, "Whole picture", 1, 0, 0), new OperatorPreset(1, "Close-up", 2, 0, 0) },
+        };
+
+        /// <summary>
+        /// The engine's own operators that the editors name by their ids: the formatter, and the
+        /// media editor's corrections and adjustments (039 ImageOperators.cs, 003 ClipEditorImgModel
+        /// and ClipEditorAVModel).
+        /// </summary>
+        private static readonly IList<EngineOperator> Internal = new[]
+        {
+            Formatter, Geometry,
+            Correction("6c1d2f4e-8a3b-4d57-9e21-3f0b5a7c9d11", "7a9c1e3f-5b2d-4f6a-9c8e-1d3f5a7b9c63", null, "Enhance", SourceCategories.Video),
+            Correction("92983A6D-9BFE-4753-96A4-1C7A633EC8EB", "7893BF2A-3B70-8AA4-A13D-75FED93B1530", "43A2920E-95C6-4DFB-B170-096C96664D9E", "Adjustments", SourceCategories.Video),
+            Correction("92983A6D-9BFE-4753-96A4-1C7A633EC8EB", "7893BF2A-3B70-8AA4-A13D-75FED93B1530", "7893BF2A-3B70-8AA4-A13D-75FED93B1530", "Adjustments", SourceCategories.Video),
+            Correction("92983A6D-9BFE-4753-96A4-1C7A633EC8EB", "CFE6A5A6-1761-47ca-A78D-D3ACF95B73F9", "181C1E99-DFFD-4138-8322-8E4D77E062A4", "Enhance", SourceCategories.Video),
+            Correction("92983A6D-9BFE-4753-96A4-1C7A633EC8EB", "776A7F08-937B-465e-8C98-2802047FDCD5", "776A7F08-937B-465e-8C98-2802047FDCD5", "Stabilize", SourceCategories.Video),
+            Correction("1E033E48-0FCA-433e-A45E-2FFF730C6269", "863C4711-4C4A-4679-AC26-1444ED4807D3", "00000000-0000-0000-0000-000000000001", "Channel mixer", SourceCategories.Audio),
+            Correction("1E033E48-0FCA-433e-A45E-2FFF730C6269", "AE9D4C1F-7826-405e-A839-B0A0215C9BD8", "00000000-0000-0000-0000-000000000001", "Equalizer", SourceCategories.Audio),
+            Correction("1E033E48-0FCA-433e-A45E-2FFF730C6269", "AB2475E7-0E82-479e-ACE1-429B45D0DB0A", "00000000-0000-0000-0000-000000000001", "Compressor", SourceCategories.Audio),
+            Correction("1E033E48-0FCA-433e-A45E-2FFF730C6269", "36E0FECC-3BB6-4bb7-B853-057B75756C8B", "00000000-0000-0000-0000-000000000001", "Expander", SourceCategories.Audio),
+            Correction("1E033E48-0FCA-433e-A45E-2FFF730C6269", "7300E325-0E97-4cd2-A609-67B49933E520", "00000000-0000-0000-0000-000000000001", "De-esser", SourceCategories.Audio),
+            Correction("1E033E48-0FCA-433e-A45E-2FFF730C6269", "628662FD-AAF5-429c-8419-CF1070958FBA", "00000000-0000-0000-0000-000000000001", "Noise reduction", SourceCategories.Audio),
+            Correction("1E033E48-0FCA-433e-A45E-2FFF730C6269", "7893BF2A-3B70-8AA4-A13D-75FED93B1530", "7893BF2A-3B70-8AA4-A13D-75FED93B1530", "Adjustments", SourceCategories.Audio),
+        };
+
+        private readonly EffectParameter[] _parameters;
+        private readonly string[] _inputs;
+        private OperatorPreset[] _presets = new OperatorPreset[0];
+
+        private EngineOperator(OperatorId id, string name, OperatorCategory category, OperatorUsage usage, SourceCategories categories,
+            string groupName, double seconds, EffectParameter[] parameters, params string[] inputs)
+        {
+            ID = id;
             this.name = name;
             Category = category;
             Usage = usage;
@@ -63,12 +113,32 @@ namespace EngineStandIn
             _inputs = inputs;
         }
 
+        private static OperatorId Own(string guid)
+        {
+            return new OperatorId(EngineGuid, new Guid(guid), Guid.Empty);
+        }
+
+        /// <summary>
+        /// A correction of the engine's, with the settings given or one setting, its amount (none
+        /// at first); its preset 1, which the media editor's corrections start with, is its
+        /// defaults.
+        /// </summary>
+        private static EngineOperator Correction(string engine, string effect, string ui, string name, SourceCategories categories, params EffectParameter[] parameters)
+        {
+            OperatorId id = new OperatorId(new Guid(engine), new Guid(effect), ui == null ? Guid.Empty : new Guid(ui));
+            parameters = parameters.Length > 0 ? parameters : new[] { EffectParameter.Number(0, "Amount", 0, 100, 0) };
+            return new EngineOperator(id, name, OperatorCategory.Filter, OperatorUsage.Filter, categories, "", 0, parameters)
+            {
+                _presets = new[] { new OperatorPreset(1, "Standard", parameters.Select(p => EffectParameter.Number(p.Default)).ToArray()) },
+            };
+        }
+
         /// <summary>
         /// The operator of the id; null for one the engine does not know.
         /// </summary>
         public static EngineOperator Find(OperatorId id)
         {
-            return All.FirstOrDefault(o => o.ID == id);
+            return All.Concat(Internal).FirstOrDefault(o => o.ID == id);
         }
 
         /// <summary>
@@ -91,10 +161,10 @@ namespace EngineStandIn
         public IList<string> InputNames { get { return _inputs; } }
 
         /// <summary>
-        /// The stand-in's operators have no presets: the library shows each once.
+        /// The presets' names; an operator without presets shows once in the library.
         /// </summary>
-        public IList<string> Presets { get { return new List<string>(); } }
-        IList<IOperatorPreset> IOperatorEditorDescription.Presets { get { return new List<IOperatorPreset>(); } }
+        public IList<string> Presets { get { return _presets.Select(p => p.PresetName).ToList(); } }
+        IList<IOperatorPreset> IOperatorEditorDescription.Presets { get { return _presets.Cast<IOperatorPreset>().ToList(); } }
 
         /// <summary>
         /// A group of drop zones, one for each input (its first parameter is the input's number),
@@ -123,9 +193,28 @@ namespace EngineStandIn
         /// <summary>
         /// The operator's settings at their defaults.
         /// </summary>
-        public OperatorProperty NewProperty()
+        public EffectProperty NewProperty()
         {
-            return new OperatorProperty(ID, _parameters.Select(p => p.Copy()));
+            return new EffectProperty(ID) { Items = _parameters.Select(p => p.Copy()).ToList() };
+        }
+
+        /// <summary>
+        /// The settings of a preset (0: the defaults); null for a preset the operator lacks.
+        /// </summary>
+        public EffectProperty PresetProperty(int presetId)
+        {
+            OperatorPreset preset = _presets.FirstOrDefault(p => p.PresetID == presetId);
+            EffectProperty property = NewProperty();
+            return preset != null && property.ApplyPreset(preset) || presetId == 0 ? property : null;
+        }
+
+        /// <summary>
+        /// The preset whose values the settings have (the parameters given aside): 0 for the
+        /// defaults; -1 for none.
+        /// </summary>
+        public int PresetOf(IOperatorProperty property, int[] ignoreIds)
+        {
+            return new[] { 0 }.Concat(_presets.Select(p => p.PresetID)).Where(id => PresetProperty(id).Equals(property, ignoreIds ?? new int[0])).DefaultIfEmpty(-1).First();
         }
     }
 
@@ -189,175 +278,41 @@ namespace EngineStandIn
     }
 
     /// <summary>
-    /// A setting of an operator: a number within its range, the same all through.
+    /// A preset of an operator: a value for each of its settings (numbered from 0), the same all
+    /// through.
     /// </summary>
-    [Serializable]
-    public class OperatorParameter : IParameter
+    public class OperatorPreset : IOperatorPreset
     {
-        public OperatorParameter(int id, string name, double min, double max, double value)
+        private readonly double[] _values;
+
+        public OperatorPreset(int id, string name, params double[] values)
         {
-            ID = id;
-            this.name = name;
-            Min = min;
-            Max = max;
-            Default = value;
-            Value = value;
+            PresetID = id;
+            PresetName = name;
+            _values = values;
         }
 
-        public int ID { get; private set; }
-        public string name { get; private set; }
-        public double Min { get; private set; }
-        public double Max { get; private set; }
-        public double Default { get; private set; }
-        public double Value { get; private set; }
-        public ParameterType ValueType { get { return ParameterType.Double; } }
-        public InterpolationTypes SupportedInterpolationTypes { get { return InterpolationTypes.none; } }
-        public IList<Keyframe> Keyframes { get { return new List<Keyframe>(); } }
-        public bool KeyframesEnabled { get { return false; } }
-        public bool EaseInOutEnabled { get { return false; } }
-        public bool CanDeactivate { get { return false; } }
-        public bool IsActivated { get { return true; } }
-        public bool Writable { get { return true; } }
-
-        public ParameterValue InterpolatedValue(MTime position)
-        {
-            return new TypedParameterValue<double>(ParameterType.Double, Value);
-        }
-
-        public double[] InterpolatedValues(MTime start, MTime step, int samples)
-        {
-            return Enumerable.Repeat(Value, samples).ToArray();
-        }
+        public int PresetID { get; private set; }
+        public string PresetName { get; private set; }
+        public string Group { get { return string.Empty; } }
 
         /// <summary>
-        /// A number within the range; false for anything else.
+        /// The setting's value as text; null for a setting the preset does not give.
         /// </summary>
-        public bool SetConstantValue(ParameterValue pv)
+        public string GetParameterValue(int parameterId)
         {
-            double value;
-            if (!TryRead(pv, out value) || value < Min || value > Max)
-                return false;
-            Value = value;
-            return true;
+            return parameterId >= 0 && parameterId < _values.Length ? _values[parameterId].ToString("R", CultureInfo.InvariantCulture) : null;
         }
 
-        internal static bool TryRead(ParameterValue pv, out double value)
-        {
-            TypedParameterValue<double> number = pv as TypedParameterValue<double>;
-            TypedParameterValue<int> whole = pv as TypedParameterValue<int>;
-            value = number != null ? number.Value : whole != null ? whole.Value : double.NaN;
-            return !double.IsNaN(value);
-        }
+        public ConditionAction CheckConditions(IOperatorProperty iOP, MTime pos, IConditionEnvironment env) { return ConditionAction.None; }
 
-        public OperatorParameter Copy()
-        {
-            return (OperatorParameter)MemberwiseClone();
-        }
-    }
-
-    /// <summary>
-    /// The settings of an operator (an effect's, a montage's, a title look's), as an object of a
-    /// document or a library preset holds them.
-    /// </summary>
-    [Serializable]
-    public class OperatorProperty : IOperatorProperty
-    {
-        private readonly List<OperatorParameter> _parameters;
-
-        public OperatorProperty(OperatorId id, IEnumerable<OperatorParameter> parameters)
-        {
-            ID = id;
-            _parameters = parameters.ToList();
-            Duration = MTime.Unassigned;
-        }
-
-        public OperatorId ID { get; private set; }
-        public IList<IParameter> Parameters { get { return _parameters.Cast<IParameter>().ToList(); } }
-        public bool IsActive { get { return true; } }
-        public bool IsStatic { get { return true; } }
-        public bool GeneratesAlpha { get { return false; } }
-        public MTime Duration { get; set; }
-        public bool Writable { get { return true; } }
-
-        public IParameter GetParameter(int ParamID)
-        {
-            return _parameters.FirstOrDefault(p => p.ID == ParamID);
-        }
-
-        public bool GetNumericParameterInfo(int ParamID, out double dmin, out double dmax, out double ddefault, out double dgranularity)
-        {
-            OperatorParameter parameter = _parameters.FirstOrDefault(p => p.ID == ParamID);
-            dmin = parameter == null ? 0 : parameter.Min;
-            dmax = parameter == null ? 0 : parameter.Max;
-            ddefault = parameter == null ? 0 : parameter.Default;
-            dgranularity = parameter == null ? 0 : 1;
-            return parameter != null;
-        }
-
-        /// <summary>
-        /// The operator and its settings' values.
-        /// </summary>
-        public XmlDocument XML
-        {
-            get
-            {
-                XmlDocument xml = new XmlDocument();
-                XmlElement root = xml.CreateElement("Operator");
-                xml.AppendChild(root);
-                root.AppendChild(xml.ImportNode(ID.XML.DocumentElement, true));
-                foreach (OperatorParameter parameter in _parameters)
-                {
-                    XmlElement element = xml.CreateElement("Parameter");
-                    element.SetAttribute("id", parameter.ID.ToString(CultureInfo.InvariantCulture));
-                    element.SetAttribute("value", parameter.Value.ToString("R", CultureInfo.InvariantCulture));
-                    root.AppendChild(element);
-                }
-                return xml;
-            }
-        }
-
-        /// <summary>
-        /// The settings that a property XML gives (the operator's defaults for those it leaves
-        /// out); null when it names no operator that the engine knows.
-        /// </summary>
-        public static OperatorProperty FromXml(XmlDocument xml)
-        {
-            EngineOperator op = EngineOperator.Find(xml);
-            if (op == null)
-                return null;
-            OperatorProperty property = op.NewProperty();
-            foreach (XmlElement element in xml.GetElementsByTagName("Parameter"))
-            {
-                IParameter parameter = property.GetParameter(int.Parse(element.GetAttribute("id"), CultureInfo.InvariantCulture));
-                if (parameter != null)
-                    parameter.SetConstantValue(new TypedParameterValue<double>(ParameterType.Double, double.Parse(element.GetAttribute("value"), CultureInfo.InvariantCulture)));
-            }
-            return property;
-        }
-
-        public OperatorProperty Copy()
-        {
-            return new OperatorProperty(ID, _parameters.Select(p => p.Copy())) { Duration = Duration };
-        }
-
-        public bool Equals(IOperatorProperty other)
-        {
-            return Equals(other, new int[0]);
-        }
-
-        public bool Equals(IOperatorProperty other, int[] IgnoreIDs)
-        {
-            return other != null && other.ID == ID && _parameters.Where(p => !IgnoreIDs.Contains(p.ID))
-                .All(p => other.GetParameter(p.ID) != null && p.InterpolatedValue(MTime.Zero).EqualValues(other.GetParameter(p.ID).InterpolatedValue(MTime.Zero)));
-        }
-
-        /// <summary>
-        /// The stand-in's operators have no presets to apply.
-        /// </summary>
-        public bool ApplyPreset(IOperatorPreset iEP) { return false; }
-
-        public double[] GetNumericValuePositions(int ParamID, Keyframe Start, double value) { throw new NotSupportedException(); }
-        public bool InterpolatePositions(int ParamIDX, int ParamIDY, MTime start, MTime step, int samples, double[] PosX, double[] PosY) { throw new NotSupportedException(); }
+        public string PresetDescription { get { throw new NotSupportedException(); } }
+        public string PresetAspectMask { get { throw new NotSupportedException(); } }
+        public string PresetHostMask { get { throw new NotSupportedException(); } }
+        public string PresetTimecodeMask { get { throw new NotSupportedException(); } }
+        public int PresetEditable { get { throw new NotSupportedException(); } }
+        public bool ResetToDefault { get { throw new NotSupportedException(); } }
+        public XmlDocument XML { get { throw new NotSupportedException(); } }
     }
 
     /// <summary>

@@ -202,6 +202,27 @@ namespace EngineStandIn
         public bool Writable { get { return true; } }
 
         /// <summary>
+        /// A number setting within its range, at its value all through until it is changed (with
+        /// keyframes, when they are on from the start).
+        /// </summary>
+        internal static EffectParameter Number(int id, string name, double min, double max, double value, bool keyframes = false)
+        {
+            return new EffectParameter
+            {
+                ID = id, name = name, ValueType = ParameterType.Double, SupportedInterpolationTypes = InterpolationTypes.linear,
+                Default = new TypedParameterValue<double>(ParameterType.Double, value), Min = min, Max = max, Granularity = 0.001,
+                Numeric = true, KeyframesEnabled = keyframes, IsActivated = true,
+            };
+        }
+
+        internal EffectParameter Copy()
+        {
+            EffectParameter copy = (EffectParameter)MemberwiseClone();
+            copy.Keys = new List<Keyframe>(Keys);
+            return copy;
+        }
+
+        /// <summary>
         /// A copy of another's parameter: its keyframes, or its value at the start.
         /// </summary>
         internal static EffectParameter Of(IParameter parameter, IOperatorProperty property)
@@ -340,6 +361,7 @@ namespace EngineStandIn
         public EffectProperty(OperatorId id)
         {
             ID = id;
+            Duration = MTime.Unassigned;
         }
 
         public OperatorId ID { get; private set; }
@@ -423,14 +445,19 @@ namespace EngineStandIn
         public bool Equals(IOperatorProperty other) { return Equals(other, new int[0]); }
 
         /// <summary>
-        /// The same operator with the same parameter values at their keyframes (but those ignored).
+        /// The same operator with the same parameter values at the start and at either's
+        /// keyframes (but those ignored).
         /// </summary>
         public bool Equals(IOperatorProperty other, int[] IgnoreIDs)
         {
             return other != null && other.ID == ID && Items.Where(p => IgnoreIDs == null || !IgnoreIDs.Contains(p.ID)).All(p =>
             {
                 IParameter theirs = other.GetParameter(p.ID);
-                return theirs != null && p.Keys.All(k => k.key.Value == null ? theirs.InterpolatedValue(k.key.Time) == null : k.key.Value.EqualValues(theirs.InterpolatedValue(k.key.Time)));
+                return theirs != null && p.Keys.Concat(theirs.Keyframes ?? new List<Keyframe>()).Select(k => k.key.Time).Concat(new[] { MTime.Zero }).All(t =>
+                {
+                    ParameterValue mine = p.InterpolatedValue(t), their = theirs.InterpolatedValue(t);
+                    return mine == null ? their == null : their != null && mine.EqualValues(their);
+                });
             });
         }
 
@@ -465,27 +492,53 @@ namespace EngineStandIn
             }
         }
 
+        public EffectProperty Copy()
+        {
+            return Parts.Copy(this);
+        }
+
         /// <summary>
-        /// The setting as a document: each parameter with its value at the start.
+        /// The setting as a document: the operator, and each parameter with its value at the start.
         /// </summary>
         public XmlDocument XML
         {
             get
             {
                 XmlDocument xml = new XmlDocument();
-                XmlElement root = xml.CreateElement("Property");
+                XmlElement root = xml.CreateElement("Operator");
                 xml.AppendChild(root);
+                root.AppendChild(xml.ImportNode(ID.XML.DocumentElement, true));
                 foreach (EffectParameter parameter in Items)
                 {
                     XmlElement element = xml.CreateElement("Parameter");
-                    element.SetAttribute("ID", parameter.ID.ToString(CultureInfo.InvariantCulture));
+                    element.SetAttribute("id", parameter.ID.ToString(CultureInfo.InvariantCulture));
                     ParameterValue value = parameter.InterpolatedValue(MTime.Zero);
                     double number = EffectParameter.Number(value);
-                    element.SetAttribute("Value", !double.IsNaN(number) ? number.ToString(CultureInfo.InvariantCulture) : value is TypedParameterValue<string> ? ((TypedParameterValue<string>)value).Value : string.Empty);
+                    element.SetAttribute("value", !double.IsNaN(number) ? number.ToString("R", CultureInfo.InvariantCulture) : value is TypedParameterValue<string> ? ((TypedParameterValue<string>)value).Value : string.Empty);
                     root.AppendChild(element);
                 }
                 return xml;
             }
+        }
+
+        /// <summary>
+        /// The setting that a property document gives (the operator's defaults for the parameters
+        /// it leaves out); null when it names no operator that the engine knows.
+        /// </summary>
+        public static EffectProperty FromXml(XmlDocument xml)
+        {
+            EngineOperator op = EngineOperator.Find(xml);
+            if (op == null)
+                return null;
+            EffectProperty property = op.NewProperty();
+            foreach (XmlElement element in xml.GetElementsByTagName("Parameter"))
+            {
+                EffectParameter parameter = property.Find(int.Parse(element.GetAttribute("id"), CultureInfo.InvariantCulture));
+                ParameterValue value = parameter == null ? null : Parse(parameter.ValueType, element.GetAttribute("value"));
+                if (value != null)
+                    parameter.SetConstantValue(value);
+            }
+            return property;
         }
     }
 
@@ -504,7 +557,17 @@ namespace EngineStandIn
 
         public ID ObjectId { get; private set; }
         public SourceCategories Categories { get { return _state.Categories; } }
-        public string Name { get { return _state.Property.ID.Operator.ToString(); } }
+        /// <summary>
+        /// The operator's name (its id, for an operator the engine does not know).
+        /// </summary>
+        public string Name
+        {
+            get
+            {
+                EngineOperator op = EngineOperator.Find(_state.Property.ID);
+                return op != null ? op.name : _state.Property.ID.Operator.ToString();
+            }
+        }
         public ObjectType ObjectType { get { return ObjectType.Filter; } }
         public uint DocumentInstanceId { get { return ((ObjectIdentifier)ObjectId).DocumentId; } }
         public bool Valid { get { return true; } }

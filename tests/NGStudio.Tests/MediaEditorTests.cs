@@ -3,12 +3,19 @@ namespace NGStudio.Tests
     using System;
     using System.Collections;
     using System.Collections.Generic;
+    using System.Globalization;
+    using System.IO;
+    using System.Linq;
     using System.Reflection;
     using System.Windows;
     using Braveren.AppFramework;
     using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
+    using Braveren.NGStudio.EditorComponents.Util;
     using Braveren.TaltaNia;
     using Braveren.TaltaNia.AssetDb;
+    using Braveren.TaltaNia.AssetWatcherService;
+    using Braveren.TaltaNia.Commands;
+    using Braveren.TaltaNia.Commands.Sequence;
     using EngineStandIn;
     using MediaEditor;
     using Xunit;
@@ -165,26 +172,70 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void APhotosCorrectionIsSavedWithItsVariationAndUndoTakesItOff()
+        public void APhotosCropAndTurnAreSavedInItsGeometryCorrectionAndUndoTakesThemOff()
         {
             DbRecord photo;
             ISource source = Open("Picture", "/photos/beach.jpg", out photo);
-            OperatorId geometry = new OperatorId(Guid.NewGuid(), Guid.NewGuid(), Guid.Empty);
+            OperatorId geometry = new OperatorId(new Guid("6c1d2f4e-8a3b-4d57-9e21-3f0b5a7c9d11"), new Guid("3d5f7a9c-2e4b-4c6d-8f1a-5b7d9e1f3a52"), Guid.Empty);    // ImageOperator.Image2dID
 
+            // A geometric tool adds the correction (ClipEditorImgModel.SetCurrentUserOperations);
+            // applying it writes the turn and the crop into the engine's geometry settings
+            // (ApplyCommandExecute, GeometricProcessingHelper.GetCombinedGeoEffect).
             Assert.True(EffectCollectionHandler.AddEffect(source, geometry, 0, 0, EffectUsage.Correction, _commands, false));
-            Assert.Equal(0, EffectCollectionHandler.FindCorrectionPos(source, geometry, SourceCategories.Video));
-            Assert.True(EffectCollectionHandler.SetEffectActive(source, 0, false, EffectUsage.Correction, _commands));
+            IOperatorProperty settings = PublicInterface.Get<IOperatorManager>().GetOperatorProperties(geometry, 0);
+            CombinedGeometry written = CombinedGeometry.None;
+            written.Rotation = 90;
+            written.SetCropRect(new Rect(30, 40, 150, 200), written.GetTurnedSize(new Size(400, 300)));
+            written.Write(settings);
+            Assert.True(EffectCollectionHandler.SetEffectProperty(source, settings, EffectUsage.Correction, SourceCategories.Video, _commands));
             Guid variation;
             Assert.True(_documents.SaveNewVariation(source.DocumentInstanceId, photo.Guid, out variation));
 
             IDocument saved = _documents.GetDocument(_documents.OpenDocument(variation, false));
             IEffectCollection corrections = EffectCollectionHandler.GetCollection(saved.GetObject(saved.RootObjectId).As<ISource>(), EffectUsage.Correction);
-            Assert.Equal(geometry, Assert.Single(corrections).GetProperty(SourceCategories.Video).ID);
-            Assert.False(corrections.IsActive(0));
+            CombinedGeometry read = CombinedGeometry.Read(Assert.Single(corrections).GetProperty(SourceCategories.Video));
+            Assert.Equal(90, read.Rotation);
+            Assert.Equal(new Rect(30, 40, 150, 200), read.GetCropRect(new Size(400, 300)));
 
-            Assert.True(_commands.Wind(-2));
+            Assert.True(_commands.Wind(-1));
+            Assert.Equal(Rect.Empty, CombinedGeometry.Read(EffectCollectionHandler.GetCollection(source, EffectUsage.Correction)[0].GetProperty(SourceCategories.Video)).GetCropRect(new Size(400, 300)));
+            Assert.True(_commands.Wind(-1));
             Assert.Equal(-1, EffectCollectionHandler.FindCorrectionPos(source, geometry, SourceCategories.Video));
-            Assert.False(EffectCollectionHandler.RemoveEffect(source, 0, EffectUsage.Correction, _commands));
+        }
+
+        [Fact]
+        public void AVideosCorrectionKeepsItsEditorsLastValueAndUndoGoesBackToBeforeItsPreviews()
+        {
+            DbRecord video;
+            ISource source = Open("Video", "/videos/trip.mp4", out video);
+            OperatorId enhance = new OperatorId(new Guid("92983A6D-9BFE-4753-96A4-1C7A633EC8EB"), new Guid("CFE6A5A6-1761-47ca-A78D-D3ACF95B73F9"), new Guid("181C1E99-DFFD-4138-8322-8E4D77E062A4"));    // ClipEditorAVModel's m_EnhanceID
+            EffectsOperationsHandler effects = new EffectsOperationsHandler { _Source = source, _CommandSequence = _commands };
+
+            // The Enhance button adds the correction (ToggleCorrection); its editor's slider sends
+            // previews while it is dragged and the value where it stops (EffectModel.OnEffectParametersChanged).
+            Assert.Equal(-1, effects.GetIndex_Correction(SourceCategories.Video, enhance));
+            effects.Add_Correction(enhance, 0, 1);
+            IEffect correction = effects.Corrections[effects.GetIndex_Correction(SourceCategories.Video, enhance)];
+            IParameter amount = correction.GetProperty(SourceCategories.Video).Parameters[0];
+            foreach (double slider in new[] { 20.0, 35.0, 40.0 })
+            {
+                IEffectInterpolationCommand change = PublicInterface.Get<ICommandRegistry>().CreateCommand<IEffectInterpolationCommand>();
+                change.EffectId = correction.ObjectId;
+                change.EffectDuration = new MTime(10);
+                change.SetActions(new[] { new OperatorInterpolationAction { type = OperatorInterpolationActionType.SetValue, ParameterID = amount.ID,
+                    key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, slider), MTime.Zero), null, InterpolationTypes.linear, TimeInterpolation.linear) } });
+                change.Simulate = slider < 40;
+                Assert.True(_commands.Execute(change));
+            }
+            Guid variation;
+            Assert.True(_documents.SaveNewVariation(source.DocumentInstanceId, video.Guid, out variation));
+
+            IDocument saved = _documents.GetDocument(_documents.OpenDocument(variation, false));
+            IEffectCollection corrections = EffectCollectionHandler.GetCollection(saved.GetObject(saved.RootObjectId).As<ISource>(), EffectUsage.Correction);
+            Func<IEffectCollection, double> value = list => ((TypedParameterValue<double>)list[0].GetProperty(SourceCategories.Video).GetParameter(amount.ID).InterpolatedValue(new MTime(5))).Value;
+            Assert.Equal(40.0, value(corrections));
+            Assert.True(_commands.Wind(-1));
+            Assert.Equal(((TypedParameterValue<double>)amount.InterpolatedValue(MTime.Zero)).Value, value(effects.Corrections));
         }
 
         [Fact]
@@ -207,6 +258,102 @@ namespace NGStudio.Tests
             Assert.Equal("Dusk", markers[0].Title);
             Assert.Equal("late", markers[0].Comment);
             Assert.Throws<ArgumentOutOfRangeException>(() => markers[1]);
+        }
+    }
+
+    /// <summary>
+    /// The media editor on the pictures of a movie of the engine stand-in: a picture's pan and
+    /// zoom (003 PanAndZoomModel, which builds WPF brushes, so its command is run here as it runs
+    /// it) and effect compositions (023 EffectCompositionModel, 039 EffectsOperationsHandler).
+    /// </summary>
+    [Collection("Engine")]
+    public class MediaEditorMovieTests : IDisposable
+    {
+        private readonly ExtenderHost _host = new ExtenderHost();
+        private readonly ICommandSequence _commands;
+        private readonly ISequence _sequence;
+
+        public MediaEditorMovieTests()
+        {
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, TestSetup.AssetWatcher));
+            _commands = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Media", true, null);
+            IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
+            IDocument movie = documents.GetDocument(documents.NewSequenceDocument(1, new VideoFormat(), new AudioFormat(), "Holiday"));
+            _sequence = movie.GetObject(movie.RootObjectId).As<ISequence>();
+            ISequenceInsertCommand insert = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISequenceInsertCommand>();
+            foreach (string photo in new[] { "/photos/beach.jpg", "/photos/dune.jpg" })
+            {
+                DbRecord record = new DbFileRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Picture"), photo) { Duration = new MTime(5) };
+                Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(record));
+                insert.AddInsertInfo(new RecordInsertInfo(record.Guid, MTime.Unassigned, MTime.Unassigned));
+            }
+            ((ISequenceEditCommand)insert).SetSequence(_sequence.ObjectId);
+            insert.Position = MTime.Zero;
+            insert.TrackIndex = 0;
+            Assert.True(_commands.Execute(insert));
+        }
+
+        public void Dispose()
+        {
+            _host.ShutDown();
+        }
+
+        private EffectsOperationsHandler Effects(uint clip)
+        {
+            IBaseClip picture = _sequence.GetTrack(0).GetClip(clip);
+            return new EffectsOperationsHandler { _ParentSequence = _sequence, _ParentTrack = _sequence.GetTrack(0), _iClip = picture, _Source = picture.As<ISource>(), _CommandSequence = _commands };
+        }
+
+        [Fact]
+        public void APicturesPanAndZoomTakesAPresetOfItsFormatterAndUndoGivesTheWholePictureBack()
+        {
+            // The editor's presets are those of the formatter's editor (OperatorPropertyBag.Init,
+            // Presets); the clip's framing is the first, the whole picture.
+            IOperatorProperty framing = _sequence.GetTrack(0).GetFormatterCustomProperty(0);
+            IList<IOperatorPreset> presets = PublicInterface.Get<IOperatorManager>().GetEditorDescription(framing.ID).Presets;
+            IEffectManager effects = PublicInterface.Get<IEffectManager>();
+            Assert.Equal(0, effects.IsPresetOrDefault(framing, null));
+
+            // Another preset chosen (SetFormatterPresetGALROZA).
+            IFormatterPropertyPresetCommand preset = PublicInterface.Get<ICommandRegistry>().CreateCommand<IFormatterPropertyPresetCommand>();
+            preset.SetEditMode(SequenceEditMode.None);
+            preset.SetSequence(_sequence.ObjectId);
+            preset.TrackIndex = 0;
+            preset.ClipIndex = 0;
+            preset.EffectDuration = new MTime(5);
+            preset.SetPresetName(presets[1].PresetName);
+            Assert.True(_commands.TryLockContext(preset, 0) && _commands.Execute(preset));
+            framing = _sequence.GetTrack(0).GetFormatterCustomProperty(0);
+            Assert.Equal(presets[1].PresetID, effects.IsPresetOrDefault(framing, null));
+            Assert.Equal(double.Parse(presets[1].GetParameterValue(0), CultureInfo.InvariantCulture), ((TypedParameterValue<double>)framing.Parameters[0].InterpolatedValue(new MTime(2))).Value);
+
+            Assert.True(_commands.Wind(-1));
+            Assert.Equal(0, effects.IsPresetOrDefault(_sequence.GetTrack(0).GetFormatterCustomProperty(0), null));
+        }
+
+        [Fact]
+        public void AClipsEffectsSavedAsACompositionAreNamedInTheLibraryAndAddedToAnotherClip()
+        {
+            OperatorId blur = EngineOperator.Filter.ID;
+            Assert.True(Effects(0).Add_Effect(blur, 0, true));
+
+            // Saved as a composition (EffectCompositionModel.Save): a collection document of the
+            // chosen effects, saved into its file and imported into the library.
+            IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
+            uint composition = documents.NewFXCollectionDocument(Effects(0).Effects.ToList());
+            string file = Path.Combine(TestSetup.NewFolder("Compositions"), "Soft" + EffectCompositionModel.EffectCompositionFileType);
+            Assert.True(documents.SaveDocument(composition, file, false, true, false));
+            documents.CloseDocument(composition);
+            DbFileRecord record = null;
+            Assert.True(PublicInterface.Get<IAssetDbImport>().ImportFile(file, true, new ImportInfo { DisplayName = "Soft" }, ref record));
+            Assert.Equal(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName(EffectCompositionModel.AssetTypeString), record.AssetType);
+            Assert.Equal(new List<string> { EngineOperator.Filter.name }, EffectCompositionModel.EffectNamesFromDBItem(record.Guid));
+
+            // Added from the library to the other picture (MediaEditorSubEditorModel.AddEffectList).
+            Assert.True(Effects(1).Add_EffectList(record.Guid, true));
+            Assert.Equal(blur, Assert.Single(Effects(1).Effects).GetProperty(SourceCategories.Video).ID);
+            Assert.True(_commands.Wind(-1));
+            Assert.Empty(Effects(1).Effects);
         }
     }
 }
