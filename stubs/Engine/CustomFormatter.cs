@@ -1,7 +1,7 @@
 // Stand-in for the native media engine, which is outside this code: the custom setting of a
 // timeline clip's video formatter (its pan and zoom: zoom, x and y over the clip's time, the
-// settings of the engine's formatter operator, Operators.cs), and the
-// engine's maths of it (ICustomFormatterSupport) that the media editor's pan and zoom uses. Zoom 1
+// settings of the engine's formatter operator, Operators.cs), and the engine's maths of it
+// (ICustomFormatterSupport) that the media editor's pan and zoom uses. Zoom 1
 // is the picture fitted into the movie's frame as the scaler mode says; x and y move the picture's
 // middle away from the frame's middle, in halves of the frame's width and height.
 using System;

@@ -4,9 +4,10 @@
 // setting). The lists, markers and setting are kept in the state of the document that holds the
 // source (a timeline clip's SequenceClipState, the sequence's SequenceMarks, a library item's
 // MediaState), so that the commands' undo puts them back with it. An effect is an operator with
-// its setting (EffectProperty): the parameters and keyframes the code gives it, or those the
-// operator manager has for the operator; the engine's renderer is not stood in for, so an effect
-// changes no picture or sound.
+// its setting (EffectProperty, the settings of every operator of Operators.cs, of a montage and of
+// a library preset): the parameters and keyframes the code gives it, or those the operator manager
+// has for the operator's preset; the engine's renderer is not stood in for, so an effect changes
+// no picture or sound.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
