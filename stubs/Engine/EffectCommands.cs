@@ -954,9 +954,10 @@ namespace EngineStandIn
             return property != null && _actions.Length > 0 && _actions.All(a => property.Find(a.ParameterID) != null);
         }
 
-        private static bool Apply(EffectProperty property, IEnumerable<OperatorInterpolationAction> actions)
+        private void Apply(EffectProperty property)
         {
-            return actions.Aggregate(false, (changed, a) => property.Find(a.ParameterID).Apply(a) | changed);
+            foreach (OperatorInterpolationAction action in _actions)
+                property.Find(action.ParameterID).Apply(action);
         }
 
         protected override bool CanEdit(StandInSequence sequence)
@@ -970,7 +971,7 @@ namespace EngineStandIn
             MontageClip montage = Montage(sequence);
             if (montage == null)
                 return base.Edit(sequence);
-            Apply(montage.State.Property, _actions);
+            Apply(montage.State.Property);
             return new[] { montage.ObjectId };
         }
 
@@ -983,7 +984,7 @@ namespace EngineStandIn
         protected override void Edit(SourceExtras extras, EffectList list, Func<uint> newNumber)
         {
             EffectState effect = Effect(list);
-            Apply(effect.Property, _actions);
+            Apply(effect.Property);
             if (Length.IsAssigned)
                 effect.Property.Duration = Length;
         }

@@ -25,19 +25,19 @@ namespace EngineStandIn
 
         public static readonly EngineOperator Montage = new EngineOperator(Own("c1a5e7d2-4b08-4f3a-a6e9-2d7f0b83c514"), "Split screen",
             OperatorCategory.Montage, OperatorUsage.Source, SourceCategories.AV, "Split screens", 10,
-            new[] { EffectParameter.Number(0, "Divider", 0, 100, 50) }, "Left", "Right");
+            new[] { EffectParameter.Setting(0, "Divider", 0, 100, 50) }, "Left", "Right");
         public static readonly EngineOperator Filter = new EngineOperator(Own("5e9d3b71-0a26-4c8f-b4d1-6f2e8a7c9035"), "Soft focus",
             OperatorCategory.Filter, OperatorUsage.Filter, SourceCategories.Video, "Blur", 0,
-            new[] { EffectParameter.Number(0, "Amount", 0, 100, 30) });
+            new[] { EffectParameter.Setting(0, "Amount", 0, 100, 30) });
         public static readonly EngineOperator Transition = new EngineOperator(Own("9b2c6f40-7d13-4e58-8a0b-c3e1d5f67a28"), "Dissolve",
             OperatorCategory.Transition, OperatorUsage.Transition, SourceCategories.AV, "Dissolves", 2,
-            new[] { EffectParameter.Number(0, "Softness", 0, 100, 50) });
+            new[] { EffectParameter.Setting(0, "Softness", 0, 100, 50) });
         public static readonly EngineOperator TitleLook = new EngineOperator(Own("2d7e4a18-95c3-4b60-9f2e-81b0c6d4e7a9"), "Outline",
             OperatorCategory.TitleLook, OperatorUsage.Source, SourceCategories.Video, "Outlines", 0,
-            new[] { EffectParameter.Number(0, "Width", 0, 20, 4) });
+            new[] { EffectParameter.Setting(0, "Width", 0, 20, 4) });
         public static readonly EngineOperator TitleMotion = new EngineOperator(Own("7f0a9c35-2e64-4d1b-b8c7-5a3d9e2f1064"), "Fly in",
             OperatorCategory.TitleMotion, OperatorUsage.Source, SourceCategories.Video, "Enter", 1,
-            new[] { EffectParameter.Number(0, "Speed", 1, 10, 5) });
+            new[] { EffectParameter.Setting(0, "Speed", 1, 10, 5) });
         public static readonly EngineOperator Music = new EngineOperator(Own(MusicProvider.ProviderId.ToString()), "Scored music",
             OperatorCategory.SoundStage, OperatorUsage.Source, SourceCategories.Audio, "Music", 60, new EffectParameter[0]);
 
@@ -58,9 +58,9 @@ namespace EngineStandIn
         /// the crop's edges and aspect, as CombinedGeometry numbers them.
         /// </summary>
         public static readonly EngineOperator Geometry = Correction("6c1d2f4e-8a3b-4d57-9e21-3f0b5a7c9d11", "3d5f7a9c-2e4b-4c6d-8f1a-5b7d9e1f3a52", null, "2D geometry",
-            SourceCategories.Video, EffectParameter.Number(0, "Rotation", 0, 270, 0), EffectParameter.Number(1, "Straighten", -45, 45, 0),
-            EffectParameter.Number(2, "Crop left", 0, 1, 0), EffectParameter.Number(3, "Crop top", 0, 1, 0), EffectParameter.Number(4, "Crop right", 0, 1, 1),
-            EffectParameter.Number(5, "Crop bottom", 0, 1, 1), EffectParameter.Number(6, "Crop aspect", 0, 5, 0));
+            SourceCategories.Video, EffectParameter.Setting(0, "Rotation", 0, 270, 0), EffectParameter.Setting(1, "Straighten", -45, 45, 0),
+            EffectParameter.Setting(2, "Crop left", 0, 1, 0), EffectParameter.Setting(3, "Crop top", 0, 1, 0), EffectParameter.Setting(4, "Crop right", 0, 1, 1),
+            EffectParameter.Setting(5, "Crop bottom", 0, 1, 1), EffectParameter.Setting(6, "Crop aspect", 0, 5, 0));
 
         /// <summary>
         /// A timeline clip's pan and zoom (its formatter's setting, CustomFormatter.cs): zoom, x and
@@ -68,7 +68,7 @@ namespace EngineStandIn
         /// </summary>
         public static readonly EngineOperator Formatter = new EngineOperator(new OperatorId(new Guid("3c6f0e52-8b1d-4f0a-9d27-5e4a1b7c9f01"), new Guid("3c6f0e52-8b1d-4f0a-9d27-5e4a1b7c9f02"), Guid.Empty),
             "Pan and zoom", OperatorCategory.Unknown, OperatorUsage.Formatter, SourceCategories.Video, "", 0,
-            new[] { EffectParameter.Number(0, "Zoom", 0.1, 10, 1, true), EffectParameter.Number(1, "X", -2, 2, 0, true), EffectParameter.Number(2, "Y", -2, 2, 0, true) })
+            new[] { EffectParameter.Setting(0, "Zoom", 0.1, 10, 1, true), EffectParameter.Setting(1, "X", -2, 2, 0, true), EffectParameter.Setting(2, "Y", -2, 2, 0, true) })
         {
             _presets = new[] { new OperatorPreset(0, "Whole picture", 1, 0, 0), new OperatorPreset(1, "Close-up", 2, 0, 0) },
         };
@@ -126,7 +126,7 @@ namespace EngineStandIn
         private static EngineOperator Correction(string engine, string effect, string ui, string name, SourceCategories categories, params EffectParameter[] parameters)
         {
             OperatorId id = new OperatorId(new Guid(engine), new Guid(effect), ui == null ? Guid.Empty : new Guid(ui));
-            parameters = parameters.Length > 0 ? parameters : new[] { EffectParameter.Number(0, "Amount", 0, 100, 0) };
+            parameters = parameters.Length > 0 ? parameters : new[] { EffectParameter.Setting(0, "Amount", 0, 100, 0) };
             return new EngineOperator(id, name, OperatorCategory.Filter, OperatorUsage.Filter, categories, "", 0, parameters)
             {
                 _presets = new[] { new OperatorPreset(1, "Standard", parameters.Select(p => EffectParameter.Number(p.Default)).ToArray()) },

@@ -206,7 +206,7 @@ namespace EngineStandIn
         /// A number setting within its range, at its value all through until it is changed (with
         /// keyframes, when they are on from the start).
         /// </summary>
-        internal static EffectParameter Number(int id, string name, double min, double max, double value, bool keyframes = false)
+        internal static EffectParameter Setting(int id, string name, double min, double max, double value, bool keyframes = false)
         {
             return new EffectParameter
             {
