@@ -140,7 +140,7 @@ namespace EngineStandIn
     /// <summary>
     /// The record's media as a source, the root object of its document.
     /// </summary>
-    public class MediaSource : EngineObject<MediaDocument>, ISource, IBaseClip, IMediaExtern, ISceneList, ICorrections
+    public class MediaSource : EngineObject<MediaDocument>, ISource, IBaseClip, IMediaExtern, ISceneList, ICorrections, IImageSource
     {
         public MediaSource(MediaDocument document, ID id)
             : base(document, id)
@@ -174,7 +174,7 @@ namespace EngineStandIn
         public MTime GetMediaEnd() { return Document.MediaEnd; }
         public bool GetWavInfo(double SamplesPerSec, out Wavform WavInfo) { return MediaInfo.WavInfo(SamplesPerSec, out WavInfo); }
         public ICacheRequest GetWav(ICacheDataTarget target, Wavform WavInfo, ThumbnailRequestOptions options, object state) { return null; }
-        public ICacheRequest GetImage(ICacheDataTarget target, ImageParameters parameters, ThumbnailRequestOptions options, object state) { return null; }
+        public ICacheRequest GetImage(ICacheDataTarget target, ImageParameters parameters, ThumbnailRequestOptions options, object state) { return MediaInfo.Image(MediaGuid, target, parameters, options, state); }
         public IEffectCollection SourceEffects { get { return List(Parts.SourceEffects); } }
         public IEffectCollection Corrections { get { return List(Parts.Corrections); } }
         public IEffectCollection PropertyOverrides { get { return List(Parts.Overrides); } }
@@ -197,7 +197,7 @@ namespace EngineStandIn
         public bool GetLinearRange(out MTime inTime, out MTime outTime) { throw new NotSupportedException(); }
         public IMediaObject GetMediaObject(SourceCategories category, uint stream) { throw new NotSupportedException(); }
         public IMediaObject GetMediaObject(SourceCategories category, uint stream, uint index) { throw new NotSupportedException(); }
-        public ImageParameterUsageFlags[] SupportedParameterUsages { get { throw new NotSupportedException(); } }
+        public ImageParameterUsageFlags[] SupportedParameterUsages { get { return MediaInfo.ImageUsages; } }
     }
 
     /// <summary>
@@ -247,6 +247,18 @@ namespace EngineStandIn
                 clipOut = MediaEnd(FileOf(record), categories);
             }
         }
+
+        /// <summary>
+        /// The picture of the library's record of the guid, of the size asked for (0: the picture's
+        /// own), as the record's thumbnail; null when the library doesn't hold the record.
+        /// </summary>
+        internal static ICacheRequest Image(Guid dbRecord, ICacheDataTarget target, ImageParameters parameters, ThumbnailRequestOptions options, object state)
+        {
+            IDbObject item = PublicInterface.Get<IAssetDbQuery>().GetDbObject(dbRecord);
+            return item == null ? null : item.GetImage(target, parameters, options, state);
+        }
+
+        internal static readonly ImageParameterUsageFlags[] ImageUsages = { ImageParameterUsageFlags.Width, ImageParameterUsageFlags.Height, ImageParameterUsageFlags.DontKeepAspect };
 
         /// <summary>
         /// The library's record of the guid; null when it holds none.

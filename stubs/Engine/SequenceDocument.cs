@@ -235,7 +235,7 @@ namespace EngineStandIn
     /// in and fade out lengths; as a source it answers as its record's media does (MediaInfo,
     /// MediaDocument.cs).
     /// </summary>
-    public class StandInClip : StandInObject, IBaseClip, IMediaExtern, ICategories, ISource, ICorrections
+    public class StandInClip : StandInObject, IBaseClip, IMediaExtern, ICategories, ISource, ICorrections, IImageSource
     {
         public StandInClip(SequenceDocument document, ID id, string name, ObjectType type, Guid mediaGuid, SourceCategories categories)
             : base(document, id, name)
@@ -285,7 +285,7 @@ namespace EngineStandIn
         public MTime GetMediaEnd() { return MediaInfo.MediaEnd(MediaInfo.RecordOf(MediaGuid), Categories); }
         public bool GetWavInfo(double SamplesPerSec, out Wavform WavInfo) { return MediaInfo.WavInfo(SamplesPerSec, out WavInfo); }
         public ICacheRequest GetWav(ICacheDataTarget target, Wavform WavInfo, ThumbnailRequestOptions options, object state) { return null; }
-        public ICacheRequest GetImage(ICacheDataTarget target, ImageParameters parameters, ThumbnailRequestOptions options, object state) { return null; }
+        public ICacheRequest GetImage(ICacheDataTarget target, ImageParameters parameters, ThumbnailRequestOptions options, object state) { return MediaInfo.Image(MediaGuid, target, parameters, options, state); }
         public IEffectCollection SourceEffects { get { return new StandInEffects(Parts.Of(ObjectId, Parts.SourceEffects), ClipExtras.SourceEffects); } }
         public IClipboardObject EffectsClipboard { get { return EngineStandIn.EffectsClipboard.Copy(ClipExtras.SourceEffects); } }
         public IEffectCollection Corrections { get { return new StandInEffects(Parts.Of(ObjectId, Parts.Corrections), ClipExtras.Corrections); } }
@@ -293,7 +293,7 @@ namespace EngineStandIn
         public IClipboardObject CorrectionsClipboard { get { return EngineStandIn.EffectsClipboard.Copy(ClipExtras.Corrections); } }
         public bool HasCorrection { get { return ClipExtras.Corrections.Items.Count > 0; } }
         public bool HasPropertyOverride { get { return ClipExtras.Overrides.Items.Count > 0; } }
-        public ImageParameterUsageFlags[] SupportedParameterUsages { get { throw new NotSupportedException(); } }
+        public ImageParameterUsageFlags[] SupportedParameterUsages { get { return MediaInfo.ImageUsages; } }
     }
 
     /// <summary>

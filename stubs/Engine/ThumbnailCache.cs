@@ -1,8 +1,9 @@
 // Stand-in for the native media engine, which is outside this code: its thumbnail cache, which
 // renders the thumbnails. It makes the thumbnail of a picture (a picture record, or a picture file
-// named by its path) from its file with System.Drawing, scaled to fit the size asked for (keeping
-// the picture's aspect unless told otherwise), as 32-bit BGR pixels, and keeps the thumbnails it
-// made until Clear. It decodes no video or sound: a request for other media fails. A request is
+// named by its path) from its file with System.Drawing, scaled to fit the size asked for (no size:
+// the picture's own; keeping the picture's aspect unless told otherwise), as 32-bit BGR pixels,
+// and keeps the thumbnails it made until Clear. Library items and timeline clips hand out their
+// record's picture from here. It decodes no video or sound: a request for other media fails. A request is
 // answered at once: the target gets the pixels (a pointer to them) before the request is handed
 // out, and the request is complete, or failed.
 using System;
@@ -95,7 +96,8 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// The picture of the file scaled into width x height; null when it can't be read.
+        /// The picture of the file scaled into width x height (no size: its own); null when it can't
+        /// be read.
         /// </summary>
         private static Thumbnail Make(string path, int width, int height, bool keepAspect)
         {
@@ -103,7 +105,12 @@ namespace EngineStandIn
             {
                 using (Image picture = Image.FromFile(path))
                 {
-                    if (keepAspect)
+                    if (width <= 0 || height <= 0)
+                    {
+                        width = picture.Width;
+                        height = picture.Height;
+                    }
+                    else if (keepAspect)
                     {
                         double scale = Math.Min((double)width / picture.Width, (double)height / picture.Height);
                         width = Math.Max(1, (int)Math.Round(picture.Width * scale));
