@@ -1,14 +1,18 @@
-// Stand-in for the native media engine, which is outside this code: its media manager. It decodes
-// no media: it knows the media files by their extension (pictures: Video, still; video files:
-// Video and Audio, stream; sound files: Audio, stream) and opens a media object of a file that is
-// there, whose checksums it reads from the file's bytes (Crc: all of them; QuickCrc: the length
-// and the first 64 KiB). The length of the media is unknown to it, and it needs no codec that
-// could be locked. It also answers for media known by their asset DB record.
+// Stand-in for the native media engine, which is outside this code: its media manager. It knows
+// the media files by their extension (pictures: Video, still; video files: Video and Audio,
+// stream; sound files: Audio, stream) and opens a media object of a file that is there, whose
+// checksums it reads from the file's bytes (Crc: all of them; QuickCrc: the length and the first
+// 64 KiB). It decodes no media: the package TagLib# reads the media's length, the video's frame
+// length (MPEG video, AVI) and the author from the file's headers; of a file that TagLib# can't
+// read, they are unknown. It needs no codec that could be locked. It also answers for media known
+// by their asset DB record.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Xml.Linq;
 using Braveren.AppFramework;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
@@ -20,10 +24,11 @@ namespace EngineStandIn
         /// <summary>
         /// A file's stream of one category.
         /// </summary>
-        private class MediaObject : IMediaObject
+        private class MediaObject : IMediaObject, IMediaMetaData
         {
             private readonly string _path;
             private readonly SourceCategories _category;
+            private FileProperties _properties;
 
             public MediaObject(string path, SourceCategories category)
             {
@@ -35,10 +40,29 @@ namespace EngineStandIn
             public string CodecName { get { throw new NotSupportedException(); } }
             public SourceCategories Category { get { return _category; } }
             public uint Stream { get { throw new NotSupportedException(); } }
-            public MTime Duration { get { return MTime.Unassigned; } }
+            public MTime Duration { get { return Properties.Duration; } }
             public uint Streams { get { throw new NotSupportedException(); } }
             public Guid Crc { get { return Checksum(_path, long.MaxValue); } }
             public Guid QuickCrc { get { return MediaManager.QuickCrc(_path); } }
+
+            private FileProperties Properties
+            {
+                get { return _properties ?? (_properties = FileProperties.Read(_path)); }
+            }
+
+            /// <summary>
+            /// Resolution: the video's frame length in seconds (Framelen), where the file names
+            /// it; Asset: the file's author.
+            /// </summary>
+            public string GetInfo(MediaMetaDataCategory category)
+            {
+                if (category == MediaMetaDataCategory.Resolution)
+                    return new XElement("Resolution", _category != SourceCategories.Video || !Properties.FrameLength.IsAssigned ? null
+                        : new XElement("Video", new XAttribute("Framelen", ((double)Properties.FrameLength).ToString("R", CultureInfo.InvariantCulture)))).ToString();
+                if (category == MediaMetaDataCategory.Asset)
+                    return new XElement("Asset", new XElement("Meta", string.IsNullOrEmpty(Properties.Author) ? null : new XAttribute("Author", Properties.Author))).ToString();
+                throw new NotSupportedException();
+            }
 
             public bool QuerySplit(MediaSplitType splitType)
             {
@@ -58,6 +82,59 @@ namespace EngineStandIn
             public bool Is<T>()
             {
                 return this is T;
+            }
+        }
+
+        /// <summary>
+        /// What TagLib# reads from a media file's headers; unassigned (null) what the file doesn't
+        /// name or TagLib# can't read.
+        /// </summary>
+        private class FileProperties
+        {
+            public MTime Duration = MTime.Unassigned;
+            public MTime FrameLength = MTime.Unassigned;
+            public string Author;
+
+            public static FileProperties Read(string path)
+            {
+                FileProperties read = new FileProperties();
+                try
+                {
+                    using (TagLib.File file = TagLib.File.Create(path))
+                    {
+                        if (file.Properties.Duration > TimeSpan.Zero)
+                            read.Duration = file.Properties.Duration.TotalSeconds;
+                        double frameLength = FrameLengthOf(file);
+                        if (frameLength > 0)
+                            read.FrameLength = frameLength;
+                        read.Author = file.Tag.JoinedPerformers;
+                    }
+                }
+                catch (Exception)
+                {
+                    // TagLib# refuses a file it can't read with exceptions of several kinds
+                    // (Matroska's is a plain Exception): nothing of the file is known.
+                }
+                return read;
+            }
+
+            /// <summary>
+            /// The frame length in seconds that MPEG video names, or that an AVI file's main header
+            /// (its first list, "hdrl") does; 0 for other files.
+            /// </summary>
+            private static double FrameLengthOf(TagLib.File file)
+            {
+                TagLib.Mpeg.VideoHeader mpeg = file.Properties.Codecs.OfType<TagLib.Mpeg.VideoHeader>().FirstOrDefault();
+                if (mpeg.VideoFrameRate > 0)
+                    return 1 / mpeg.VideoFrameRate;
+                if (!(file is TagLib.Riff.File))
+                    return 0;
+                file.Mode = TagLib.File.AccessMode.Read;
+                file.Seek(12);
+                TagLib.ByteVector list = file.ReadBlock(12);
+                if (!list.StartsWith("LIST") || list.Mid(8) != "hdrl")
+                    return 0;
+                return new TagLib.Riff.AviHeaderList(file, 24, (int)list.Mid(4, 4).ToUInt(false) - 4).Header.MicrosecondsPerFrame / 1e6;
             }
         }
 

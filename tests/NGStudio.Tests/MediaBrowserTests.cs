@@ -15,7 +15,8 @@ namespace NGStudio.Tests
 
     /// <summary>
     /// The media library (part 024) on the engine stand-in's asset database, with the command
-    /// registry and the licence handler as the program's start joins them.
+    /// registry, the asset watcher service (its import) and the licence handler as the program's start
+    /// joins them.
     /// </summary>
     [Collection("Engine")]
     public class MediaBrowserTests : IDisposable
@@ -26,7 +27,7 @@ namespace NGStudio.Tests
 
         public MediaBrowserTests()
         {
-            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, "Braveren.TaltaNia.AssetWatcherService.AssetWatcherServiceRegistration,"));
             _db = PublicInterface.Get<IAssetDb>();
             // As PixieHandlerRegistration publishes it; with no licence every feature is off.
             PublicInterface.Publish<IPixieHelper>(PixieHelper.Instance);
@@ -120,13 +121,36 @@ namespace NGStudio.Tests
             return clipIn;
         }
 
-        [Fact]
-        public void ScenesDetectedByIntervalShowInTheScenesViewAndCanBeSplitAndCombined()
+        /// <summary>
+        /// The headers of an AVI file of one video stream (no frames), which name its frame count
+        /// and frame length.
+        /// </summary>
+        private static byte[] Avi(int frames, int microsecondsPerFrame)
         {
-            string path = Path.Combine(_folder, "dive.mp4");
-            File.WriteAllText(path, "dive");
-            DbFileRecord video = new DbFileRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Video"), path) { Duration = 30 };
-            Assert.True(_db.AddRecord(video));
+            MemoryStream bytes = new MemoryStream();
+            BinaryWriter writer = new BinaryWriter(bytes);
+            Action<string, int[]> chunk = (id, fields) => { writer.Write(id.ToCharArray()); foreach (int field in fields) writer.Write(field); };
+            chunk("RIFF", new[] { 4 + 12 + 64 + 12 + 64 + 48 });
+            chunk("AVI LIST", new[] { 4 + 64 + 12 + 64 + 48 });
+            chunk("hdrlavih", new[] { 56, microsecondsPerFrame, 0, 0, 0, frames, 0, 1, 0, 64, 48, 0, 0, 0, 0 });
+            chunk("LIST", new[] { 4 + 64 + 48 });
+            chunk("strlstrh", new[] { 56 });
+            chunk("vids", new[] { 0, 0, 0, 0, microsecondsPerFrame, 1000000, 0, frames, 0, 0, 0, 0, 0 });
+            chunk("strf", new[] { 40, 40, 64, 48, 1 | 24 << 16, 0, 0, 0, 0, 0, 0 });
+            return bytes.ToArray();
+        }
+
+        [Fact]
+        public void ScenesDetectedByIntervalInAnImportedVideoShowInTheScenesViewAndCanBeSplitAndCombined()
+        {
+            // Thirty seconds of 25 frames a second, imported as the watch folders and the import
+            // commands import a file.
+            string path = Path.Combine(_folder, "dive.avi");
+            File.WriteAllBytes(path, Avi(750, 40000));
+            DbFileRecord video = null;
+            Assert.True(PublicInterface.Get<Braveren.TaltaNia.AssetWatcherService.IAssetDbImport>().ImportFile(path, false, ref video));
+            Assert.Equal(30.0, (double)video.Duration, 6);
+            Assert.Equal(0.04, (double)video.FrameLength, 6);
             MediaLibraryModel library = NewLibrary();
             // The model behind the scene detection window (internal to the library), as its item
             // action makes it.
