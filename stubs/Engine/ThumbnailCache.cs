@@ -30,6 +30,12 @@ namespace EngineStandIn
         }
 
         private readonly Dictionary<string, Thumbnail> _thumbnails = new Dictionary<string, Thumbnail>();
+
+        /// <summary>
+        /// System.Drawing (libgdiplus under Mono) draws one picture at a time: the thumbnail
+        /// creator's thread and the screens ask at once.
+        /// </summary>
+        private static readonly object Drawing = new object();
         private int _lastRequestId;
 
         /// <summary>
@@ -88,7 +94,8 @@ namespace EngineStandIn
             lock (_thumbnails)
                 if (_thumbnails.TryGetValue(key, out thumbnail) || cachedOnly)
                     return thumbnail;
-            thumbnail = make();
+            lock (Drawing)
+                thumbnail = make();
             if (thumbnail != null)
                 lock (_thumbnails)
                     _thumbnails[key] = thumbnail;
