@@ -13,7 +13,12 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser {
     /// <summary>
     /// The full-size library (FullSizeLibrary/FullSizeLibraryControl.xaml).
     /// </summary>
+#if false   // generated from the XAML, which builds these members now
+    [GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
+    internal class FullSizeLibraryControl : Braveren.NGStudio.EditorComponents.MediaBrowser.RichLibraryControl, System.Windows.Markup.IComponentConnector
+#else
     internal partial class FullSizeLibraryControl : Braveren.NGStudio.EditorComponents.MediaBrowser.RichLibraryControl
+#endif
     {
         private bool _isLoaded;
 
@@ -22,6 +27,163 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser {
         private bool _isInspectorVisible;
 
         private IAddNewTag _addNewTagControl;
+#if false   // generated from the XAML, which builds these members now
+
+        #pragma warning disable 169
+        internal System.Windows.Controls.Grid mediaLibraryTopLevelGrid;
+
+        internal System.Windows.Controls.Grid searchControlsHolder;
+
+        internal Braveren.AppFramework.WPF.StateButton _S3DButton;
+
+        internal Braveren.AppFramework.WPF.StateButton taggingButton;
+
+        internal SearchBox searchBox;
+
+        internal Braveren.AppFramework.WPF.ExtendedTabControl libraryPresetTabs;
+
+        internal System.Windows.Controls.Border tabControlBorder;
+
+        internal Braveren.NGStudio.EditorComponents.MediaBrowser.NavigationPanel filterPane;
+
+        internal FilterBarControl filterBarControl;
+
+        internal System.Windows.Controls.Border mediaLibraryBorder;
+
+        internal System.Windows.Controls.Border tagEditorPanel;
+
+        internal System.Windows.Controls.Border tagEditorContainer;
+
+        internal System.Windows.Controls.Grid animatedAssetInspectorBorder;
+
+        internal System.Windows.Controls.Border assetInspectorBorder;
+
+        internal BarToolPanel barToolPanel;
+
+        internal System.Windows.Controls.StackPanel statusText;
+
+        internal Braveren.AppFramework.WPF.StateButton gotoNewItemButton;
+
+        internal Braveren.NGStudio.EditorComponents.MediaBrowser.BarToolButtonBox barToolButtonBox;
+
+        internal Braveren.AppFramework.WPF.StateButton infoToggleButton;
+
+        internal Braveren.AppFramework.WPF.StateButton scenesToggleButton;
+
+        internal Braveren.NGStudio.EditorComponents.MediaBrowser.ViewMenus menuButtonPane;
+
+        internal Braveren.NGStudio.EditorComponents.MediaBrowser.IconZoomSlider iconZoomSlider;
+
+        #pragma warning restore 169
+
+        private bool _contentLoaded;
+
+        /// <summary>
+        /// InitializeComponent
+        /// </summary>
+        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
+        public void InitializeComponent() {
+            if (_contentLoaded) {
+                return;
+            }
+            _contentLoaded = true;
+            System.Uri resourceLocater = new System.Uri("/X_MediaBrowserComponents;component/fullsizelibrary/fullsizelibrarycontrol.xaml", System.UriKind.Relative);
+            
+            #line 1 "..\..\FullSizeLibrary\FullSizeLibraryControl.xaml"
+            System.Windows.Application.LoadComponent(this, resourceLocater);
+            
+            #line default
+            #line hidden
+        }
+
+        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
+        internal System.Delegate _CreateDelegate(System.Type delegateType, string handler) {
+            return System.Delegate.CreateDelegate(delegateType, this, handler);
+        }
+
+        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
+        [EditorBrowsableAttribute(EditorBrowsableState.Never)]
+        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
+            switch (connectionId) {
+                case 1:
+                    this.mediaLibraryTopLevelGrid = ((System.Windows.Controls.Grid)(target));
+                    return;
+                case 2:
+                    ((Braveren.AppFramework.WPF.StateButton)(target)).Click += new System.Windows.RoutedEventHandler(this.OnQuickImportClicked);
+                    return;
+                case 3:
+                    this.searchControlsHolder = ((System.Windows.Controls.Grid)(target));
+                    return;
+                case 4:
+                    this._S3DButton = ((Braveren.AppFramework.WPF.StateButton)(target));
+                    return;
+                case 5:
+                    this.taggingButton = ((Braveren.AppFramework.WPF.StateButton)(target));
+                    this.taggingButton.Click += new System.Windows.RoutedEventHandler(this.OnTaggingButtonClicked);
+                    return;
+                case 6:
+                    this.searchBox = ((SearchBox)(target));
+                    return;
+                case 7:
+                    this.libraryPresetTabs = ((Braveren.AppFramework.WPF.ExtendedTabControl)(target));
+                    this.libraryPresetTabs.Loaded += new System.Windows.RoutedEventHandler(this.OnTabControlLoaded);
+                    return;
+                case 8:
+                    this.tabControlBorder = ((System.Windows.Controls.Border)(target));
+                    return;
+                case 9:
+                    this.filterPane = ((Braveren.NGStudio.EditorComponents.MediaBrowser.NavigationPanel)(target));
+                    return;
+                case 10:
+                    this.filterBarControl = ((FilterBarControl)(target));
+                    return;
+                case 11:
+                    this.mediaLibraryBorder = ((System.Windows.Controls.Border)(target));
+                    return;
+                case 12:
+                    this.tagEditorPanel = ((System.Windows.Controls.Border)(target));
+                    return;
+                case 13:
+                    this.tagEditorContainer = ((System.Windows.Controls.Border)(target));
+                    return;
+                case 14:
+                    this.animatedAssetInspectorBorder = ((System.Windows.Controls.Grid)(target));
+                    return;
+                case 15:
+                    this.assetInspectorBorder = ((System.Windows.Controls.Border)(target));
+                    return;
+                case 16:
+                    this.barToolPanel = ((BarToolPanel)(target));
+                    return;
+                case 17:
+                    this.statusText = ((System.Windows.Controls.StackPanel)(target));
+                    return;
+                case 18:
+                    this.gotoNewItemButton = ((Braveren.AppFramework.WPF.StateButton)(target));
+                    return;
+                case 19:
+                    this.barToolButtonBox = ((Braveren.NGStudio.EditorComponents.MediaBrowser.BarToolButtonBox)(target));
+                    return;
+                case 20:
+                    this.infoToggleButton = ((Braveren.AppFramework.WPF.StateButton)(target));
+                    this.infoToggleButton.Click += new System.Windows.RoutedEventHandler(this.OnInfoToggleClicked);
+                    return;
+                case 21:
+                    this.scenesToggleButton = ((Braveren.AppFramework.WPF.StateButton)(target));
+                    return;
+                case 22:
+                    this.menuButtonPane = ((Braveren.NGStudio.EditorComponents.MediaBrowser.ViewMenus)(target));
+                    return;
+                case 23:
+                    this.iconZoomSlider = ((Braveren.NGStudio.EditorComponents.MediaBrowser.IconZoomSlider)(target));
+                    return;
+            }
+            this._contentLoaded = true;
+        }
+#endif
 
         public FullSizeLibraryControl() {
             InitializeComponent();

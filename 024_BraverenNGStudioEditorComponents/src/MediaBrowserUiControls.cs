@@ -81,11 +81,21 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         }
     }
 
+#if false   // generated from the XAML, which builds these members now
+    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+    internal class RatingControl : UserControl, IComponentConnector
+#else
     /// <summary>
     /// The rating filter of the library (RichLibraryCommon/RatingControl.xaml).
     /// </summary>
     internal partial class RatingControl : UserControl
+#endif
     {
+#if false   // generated from the XAML, which builds these members now
+        internal RatingControl @this;
+        private bool _contentLoaded;
+
+#endif
         private MediaLibraryModel LibModel
         {
             get
@@ -110,6 +120,36 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             }
         }
         public static RoutedCommand CmdSetRatingFilterMode = new RoutedCommand();
+#if false   // generated from the XAML, which builds these members now
+        [DebuggerNonUserCode()]
+        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+        public void InitializeComponent()
+        {
+            if (_contentLoaded)
+            {
+                return;
+            }
+            _contentLoaded = true;
+            Uri resourceLocater = new Uri("/X_MediaBrowserComponents;component/richlibrarycommon/ratingcontrol.xaml", UriKind.Relative);
+            Application.LoadComponent(this, resourceLocater);
+        }
+
+        [DebuggerNonUserCode()]
+        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+        [EditorBrowsable(EditorBrowsableState.Never)]
+        void IComponentConnector.Connect(int connectionId, object target)
+        {
+            switch (connectionId)
+            {
+                case 1:
+                    @this = (RatingControl)target;
+                    return;
+                default:
+                    _contentLoaded = true;
+                    return;
+            }
+        }
+#endif
     }
 
     [ValueConversion(typeof(RatingMode), typeof(string))]
@@ -145,11 +185,21 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         }
     }
 
+#if false   // generated from the XAML, which builds these members now
+    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+    public class AddNewTagView : UserControlView, IComponentConnector
+#else
     /// <summary>
     /// The button that adds a collection (Tagging/Controls/AddNewTagView.xaml).
     /// </summary>
     public partial class AddNewTagView : UserControlView
+#endif
     {
+#if false   // generated from the XAML, which builds these members now
+        internal Button addButton;
+        private bool _contentLoaded;
+
+#endif
         public override string ViewName
         {
             get
@@ -177,13 +227,59 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             LibraryCollectionsConnector.CreateNewCollectionDialog(StringTranslator.GetString("newCollectionWindowTitleString"),
                 DataContext as TagEditorModel, Screen.PointToNormalizedScreen(addButton, new Point(-2, -2)), null);
         }
+#if false   // generated from the XAML, which builds these members now
+        [DebuggerNonUserCode()]
+        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+        public void InitializeComponent()
+        {
+            if (_contentLoaded)
+            {
+                return;
+            }
+            _contentLoaded = true;
+            Uri resourceLocater = new Uri("/X_MediaBrowserComponents;component/tagging/controls/addnewtagview.xaml", UriKind.Relative);
+            Application.LoadComponent(this, resourceLocater);
+        }
+        [DebuggerNonUserCode()]
+        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+        [EditorBrowsable(EditorBrowsableState.Never)]
+        void IComponentConnector.Connect(int connectionId, object target)
+        {
+            switch (connectionId)
+            {
+                case 1:
+                    addButton = (Button)target;
+                    addButton.Click += new RoutedEventHandler(OnClick);
+                    return;
+                default:
+                    _contentLoaded = true;
+                    return;
+            }
+        }
+#endif
     }
 
+#if false   // generated from the XAML, which builds these members now
+    [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+    public class SceneDetectionWindow : BraverenWindow, IComponentConnector
+#else
     /// <summary>
     /// The window that detects or removes the scenes of videos (Scenes/SceneDetectionWindow.xaml).
     /// </summary>
     public partial class SceneDetectionWindow : BraverenWindow
+#endif
     {
+#if false   // generated from the XAML, which builds these members now
+        internal TextBlock detectScenesQuestion;
+        internal ListBox itemListBox;
+        internal TextBlock canDetectText;
+        internal TextBlock progressText;
+        internal ProgressBar progressBar;
+        internal CheckBox enterScenesViewCheckBox;
+        internal Button startStopButton;
+        private bool _contentLoaded;
+
+#endif
         public bool RemoveScenes { get; set; }
 
         private SceneDetectionModel DetectionModel
@@ -337,6 +433,60 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             }
         }
 
+#if false   // generated from the XAML, which builds these members now
+        [DebuggerNonUserCode()]
+        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+        public void InitializeComponent()
+        {
+            if (_contentLoaded)
+            {
+                return;
+            }
+            _contentLoaded = true;
+            Uri resourceLocater = new Uri("/X_MediaBrowserComponents;component/scenes/scenedetectionwindow.xaml", UriKind.Relative);
+            Application.LoadComponent(this, resourceLocater);
+        }
+
+        [DebuggerNonUserCode()]
+        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+        [EditorBrowsable(EditorBrowsableState.Never)]
+        void IComponentConnector.Connect(int connectionId, object target)
+        {
+            switch (connectionId)
+            {
+                case 1:
+                    ((SceneDetectionWindow)target).Loaded += new RoutedEventHandler(OnLoaded);
+                    ((SceneDetectionWindow)target).Unloaded += new RoutedEventHandler(OnUnloaded);
+                    ((SceneDetectionWindow)target).Closing += new System.ComponentModel.CancelEventHandler(OnClosing);
+                    return;
+                case 2:
+                    detectScenesQuestion = (TextBlock)target;
+                    return;
+                case 3:
+                    itemListBox = (ListBox)target;
+                    return;
+                case 4:
+                    canDetectText = (TextBlock)target;
+                    return;
+                case 5:
+                    progressText = (TextBlock)target;
+                    return;
+                case 6:
+                    progressBar = (ProgressBar)target;
+                    return;
+                case 7:
+                    enterScenesViewCheckBox = (CheckBox)target;
+                    return;
+                case 8:
+                    startStopButton = (Button)target;
+                    startStopButton.Click += new RoutedEventHandler(OnStartStopClicked);
+                    return;
+                default:
+                    _contentLoaded = true;
+                    return;
+            }
+        }
+#endif
     }
 
     internal class RelinkMissingMediaView : View
