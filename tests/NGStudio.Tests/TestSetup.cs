@@ -7,7 +7,8 @@ using Braveren.TaltaNia.AssetWatcherService;
 using Xunit;
 
 // The framework's services are process-wide (PublicInterface, the command registry and the
-// sequence manager), so the tests run one at a time.
+// sequence manager), so the tests run one at a time (the runner under Mono reads this from
+// xunit.runner.json).
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace NGStudio.Tests
