@@ -35,7 +35,7 @@ namespace EngineStandIn
             /// </summary>
             public ImageParameterUsageFlags[] SupportedParameterUsages
             {
-                get { return new[] { ImageParameterUsageFlags.Width, ImageParameterUsageFlags.Height, ImageParameterUsageFlags.DontKeepAspect }; }
+                get { return MediaInfo.ImageUsages; }
             }
 
             /// <summary>

@@ -1373,6 +1373,7 @@ namespace EngineStandIn
     public class StorylineSourceInsertCommand : StorylineEditCommandBase, IStorylineSourceInsertCommand
     {
         private readonly List<RecordInsertInfo> _records = new List<RecordInsertInfo>();
+        private readonly List<IDInsertInfo> _ids = new List<IDInsertInfo>();
         private uint _index;
         private bool _replace;
 
@@ -1390,13 +1391,22 @@ namespace EngineStandIn
             return true;
         }
 
-        public bool AddInsertInfo(IDInsertInfo info) { throw new NotSupportedException(); }
+        /// <summary>
+        /// Another document's object by its id, as the timeline's insert takes it.
+        /// </summary>
+        public bool AddInsertInfo(IDInsertInfo info)
+        {
+            _ids.Add(info);
+            return true;
+        }
+
         public bool AddInsertInfo(SceneInsertInfo info) { _records.Add(new RecordInsertInfo(SequenceInsertCommand.SceneOf(info.SuperRecordId, info.SubIdPath), info.MarkIn, info.Duration)); return true; }
 
         protected override bool CanEdit(StandInSequence sequence)
         {
-            return sequence.Tracks.Count > 0 && !StoryTrack(sequence).Protected && _records.Count > 0 && _index <= StoryTrack(sequence).Clips.Count
-                && _records.All(r => PublicInterface.Get<IAssetDbQuery>().GetDbObject(r.RecordGuid) != null);
+            return sequence.Tracks.Count > 0 && !StoryTrack(sequence).Protected && _records.Count + _ids.Count > 0 && _index <= StoryTrack(sequence).Clips.Count
+                && _records.All(r => PublicInterface.Get<IAssetDbQuery>().GetDbObject(r.RecordGuid) != null)
+                && _ids.All(i => ContentClip.Source(i) != null);
         }
 
         protected override IEnumerable<ID> Edit(StandInSequence sequence)
@@ -1406,7 +1416,9 @@ namespace EngineStandIn
             if (_replace && _index < track.Clips.Count)
                 Cut(track, position, End(track.Clips[(int)_index]), true);
             SetEditMode(SequenceEditMode.Ripple);
-            return InsertClips(track, position, _records.Select(r => NewClip(sequence.Document, r.RecordGuid, r.MarkIn, r.Duration)).ToList());
+            List<StandInClip> clips = _records.Select(r => NewClip(sequence.Document, r.RecordGuid, r.MarkIn, r.Duration)).ToList();
+            clips.AddRange(_ids.Select(i => ContentClip.Of(sequence.Document, i)));
+            return InsertClips(track, position, clips);
         }
     }
 
