@@ -36,6 +36,8 @@ namespace Braveren.NGStudio.Editors.SoundstageExtEditor
                 // Register commands
                 CommandRegistry.RegisterCommandList((ViewCommandList)pDictCommands["SoundstageExtEditorViewCommands"]);
                 CommandRegistry.AddCommands((ViewCommandList)pDictCommands["SoundstageExtEditorStaticCommands"], typeof(SoundstageExtEditorModelFactory));
+                // Registered with the whole application, the keyboard page lists it.
+                CommandRegistry.RegisterCommandList((ViewCommandList)pDictCommands["SoundstageExtEditorStaticCommands"]);
             }
 		}
 

@@ -200,6 +200,8 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
             // and aborts Init.
             CommandRegistry.RegisterCommandList((ViewCommandList)viewCommands["DVDEditorViewCommands"]);
             CommandRegistry.AddCommands((ViewCommandList)viewCommands["DVDEditorStaticCommands"], typeof(DVDEditorModelFactory));
+            // Registered with the whole application, the keyboard page lists them.
+            CommandRegistry.RegisterCommandList((ViewCommandList)viewCommands["DVDEditorStaticCommands"]);
 
 			return Error.NoError;
 		}

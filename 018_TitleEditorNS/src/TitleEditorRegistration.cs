@@ -98,6 +98,8 @@ namespace TitleEditorNS
             // TitleEditorModelFactory, which exposes NewTitleCommand.
             CommandRegistry.RegisterCommandList((ViewCommandList)commandResources["TitleEditorViewCommands"]);
             CommandRegistry.AddCommands((ViewCommandList)commandResources["TitleEditorStaticCommands"], typeof(TitleEditorModelFactory));
+            // Registered with the whole application, the keyboard page lists it.
+            CommandRegistry.RegisterCommandList((ViewCommandList)commandResources["TitleEditorStaticCommands"]);
 
 
             IAssetTypeRegistry assetTypeRegistry = PublicInterface.Get<IAssetTypeRegistry>();

@@ -93,6 +93,8 @@ namespace MovieEditorNS
             // another type.
             CommandRegistry.RegisterCommandList((ViewCommandList)dictCommands["MovieEditorViewCommands"]);
             CommandRegistry.AddCommands((ViewCommandList)dictCommands["MovieEditorStaticCommands"], typeof(MovieEditorModelFactory));
+            // Registered with the whole application, the keyboard page lists them.
+            CommandRegistry.RegisterCommandList((ViewCommandList)dictCommands["MovieEditorStaticCommands"]);
 
             var typeReg = PublicInterface.Get<IAssetTypeRegistry>();
 

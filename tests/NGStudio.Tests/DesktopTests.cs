@@ -227,5 +227,96 @@ namespace NGStudio.Tests
             typing.ReportUptimeActivity(ActivityType.UserActivity);
             Assert.Equal(double.MaxValue, typing.GetLastActivity(ActivityType.MainWindowActivity));
         }
+
+        /// <summary>
+        /// The desktop's Undo and Redo (its Edit menu, Ctrl+Z, Ctrl+Y) wind the command sequence of
+        /// the current editor, and that of the other open editor once the user switches to it.
+        /// </summary>
+        [Fact]
+        public void UndoAndRedoWindTheCurrentEditorsCommandsAndFollowTheSwitchToTheOtherEditor()
+        {
+            var host = new ExtenderHost();
+            host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework));
+            try
+            {
+                ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
+                registry.RegisterCommandClass(typeof(NoteCommand));
+                string key = Guid.NewGuid().ToString("N");
+                IEditorModel movie = _desktop.OpenNewEditor("movie", null, false, null, false, null);
+                IEditorModel disc = _desktop.OpenNewEditor("disc", null, false, null, false, null);
+                foreach (IEditorModel editor in new[] { movie, disc })
+                {
+                    editor.CommandSequence = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence((string)editor.objData, null);
+                    INoteCommand note = registry.CreateCommand<INoteCommand>();
+                    note.Key = key;
+                    note.Note = (string)editor.objData;
+                    Assert.True(editor.CommandSequence.Execute(note));
+                }
+
+                Assert.False(_desktop.CanWindCurrentEditor(1));
+                _desktop.WindCurrentEditor(-1);
+                _desktop.WindCurrentEditor(-1);
+                Assert.Equal(new[] { "movie" }, NoteCommand.Of(key));
+
+                _desktop.ActivateEditor(movie);
+                Assert.True(_desktop.CanWindCurrentEditor(-1));
+                _desktop.WindCurrentEditor(-1);
+                Assert.Empty(NoteCommand.Of(key));
+                _desktop.WindCurrentEditor(1);
+                Assert.Equal(new[] { "movie" }, NoteCommand.Of(key));
+            }
+            finally
+            {
+                host.ShutDown();
+            }
+        }
+
+        /// <summary>
+        /// Each item of the desktop's menu runs the command its ViewCommandName names: a command of
+        /// one of the command lists compiled into the program's assemblies.
+        /// </summary>
+        [Fact]
+        public void EveryCommandTheDesktopsMenuNamesIsACommandOfTheProgramsCommandLists()
+        {
+            var commands = new HashSet<string>();
+            byte[] menu = null;
+            foreach (string name in Extenders.TypeNames.Select(n => n.Split(',')[1].Trim()).Distinct())
+            {
+                System.IO.Stream stream = Assembly.Load(name).GetManifestResourceStream(name + ".g.resources");
+                if (stream == null)
+                    continue;
+                using (var resources = new System.Resources.ResourceReader(stream))
+                    foreach (System.Collections.DictionaryEntry entry in resources)
+                    {
+                        string type;
+                        byte[] baml;
+                        resources.GetResourceData((string)entry.Key, out type, out baml);
+                        if (entry.Key.Equals("desktopns/desktopmenu.baml"))
+                            menu = baml;
+                        else if (System.Text.Encoding.UTF8.GetString(baml).Contains("ViewCommandList"))
+                            commands.UnionWith(BamlValues(baml, "Name"));
+                    }
+            }
+
+            List<string> items = BamlValues(menu, "ViewCommandName").ToList();
+            Assert.Contains("MovieEditor.Save", items);
+            Assert.Contains("DVDEditor.Disc", items);
+            Assert.All(items, n => Assert.Contains(n, commands));
+        }
+
+        /// <summary>
+        /// The values that a compiled XAML (BAML) gives a property of the name: its AttributeInfo
+        /// record (0x1F, size, id, owner type, usage, name) gives the id that each of its Property
+        /// records (0x24, size, id, length, value) carries.
+        /// </summary>
+        private static IEnumerable<string> BamlValues(byte[] baml, string property)
+        {
+            byte[] name = System.Text.Encoding.UTF8.GetBytes(property);
+            for (int i = 0; i + 8 + name.Length <= baml.Length; i++)
+                if (baml[i] == 0x1F && baml[i + 7] == name.Length && baml.Skip(i + 8).Take(name.Length).SequenceEqual(name))
+                    for (int j = 0; j + 5 < baml.Length; j++)
+                        if (baml[j] == 0x24 && baml[j + 2] == baml[i + 2] && baml[j + 3] == baml[i + 3] && baml[j + 1] == baml[j + 4] + 6 && j + 5 + baml[j + 4] <= baml.Length)
+                            yield return System.Text.Encoding.UTF8.GetString(baml, j + 5, baml[j + 4]);
+        }
     }
 }

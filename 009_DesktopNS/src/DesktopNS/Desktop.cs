@@ -71,6 +71,10 @@ namespace DesktopNS
 			_window = new Window { Title = "NGStudio", Content = root, Width = 1280, Height = 800, WindowStartupLocation = WindowStartupLocation.CenterScreen };
 			_window.Closing += OnWindowClosing;
 			_window.InputBindings.Add(new KeyBinding(_openCommand, Key.O, ModifierKeys.Control));
+			// Save (Ctrl+S) saves the current editor by name; Undo and Redo (Ctrl+Z, Ctrl+Y) wind its command sequence.
+			_window.InputBindings.Add(new KeyBinding(((MenuItem)LogicalTreeHelper.FindLogicalNode(menu, "SaveMenuItem")).Command, Key.S, ModifierKeys.Control));
+			_window.CommandBindings.Add(new CommandBinding(ApplicationCommands.Undo, (s, e) => WindCurrentEditor(-1), (s, e) => e.CanExecute = CanWindCurrentEditor(-1)));
+			_window.CommandBindings.Add(new CommandBinding(ApplicationCommands.Redo, (s, e) => WindCurrentEditor(1), (s, e) => e.CanExecute = CanWindCurrentEditor(1)));
 			if (Application.Current != null)
 			{
 				Application.Current.MainWindow = _window;

@@ -233,6 +233,28 @@ namespace DesktopNS
 		}
 
 		/// <summary>
+		/// Whether the current editor's command sequence has a command to undo (step -1) or to
+		/// redo (step 1).
+		/// </summary>
+		public bool CanWindCurrentEditor(int step)
+		{
+			ICommandSequence sequence = _currentEditor != null ? _currentEditor.CommandSequence : null;
+			return sequence != null && (step < 0 ? sequence.UndoCount : sequence.RedoCount) > 0;
+		}
+
+		/// <summary>
+		/// Undoes (step -1) or redoes (step 1) a command of the current editor's command sequence,
+		/// as an EditorWindow does for its editor: the desktop's Undo and Redo (Ctrl+Z, Ctrl+Y).
+		/// </summary>
+		public void WindCurrentEditor(int step)
+		{
+			if (CanWindCurrentEditor(step))
+			{
+				_currentEditor.CommandSequence.Wind(step);
+			}
+		}
+
+		/// <summary>
 		/// Shows the view of an editor added to the desktop (nothing without a window).
 		/// </summary>
 		protected virtual void ShowEditorView(IEditorModel editor, bool bModal)
