@@ -2,8 +2,8 @@
 // the records in memory, each as a copy of the record it was given (made with the record's copy
 // constructor), gives a new record the next id from 1 and a Guid, and tells of every change
 // through the AssetDbChanged event of the query service (AssetDbQuery). The tags a written record
-// carries join the database's tags of their class, which remember the order they were added in.
-// It keeps the scene starts that the scene detector (VideoSceneDetector.cs) found in a video, and
+// carries join the database's tags of their class, which remember the order they were added in;
+// a system tag (a collection) that is deleted is taken off the records that carry it. It keeps the scene starts that the scene detector (VideoSceneDetector.cs) found in a video, and
 // makes a scene sub-record of the video for each scene (CreateSubClips); a video whose scene
 // information is taken away loses its scenes.
 using System;
@@ -199,15 +199,24 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// Deletes the tag from the tags of its class; the records that carry it keep it.
+        /// Deletes the tag from the tags of its class; the records that carry a system tag (a
+        /// collection) lose it, while those that carry a filter tag (null class) keep it.
         /// </summary>
         public bool DeleteSystemTag(string systemTagClassId, string tag)
         {
+            List<DbRecord> tagged;
             lock (Lock)
             {
                 if (!TagsOf(systemTagClassId).Remove(tag))
                     return false;
                 RecentTagsOf(systemTagClassId).RemoveAll(t => string.Equals(t, tag, StringComparison.OrdinalIgnoreCase));
+                tagged = Records.Values.Where(r => systemTagClassId != null && r.GetSystemTags(systemTagClassId).Contains(tag, StringComparer.OrdinalIgnoreCase)).Select(Copy).ToList();
+            }
+            foreach (DbRecord record in tagged)
+            {
+                IList<string> tags = record.GetSystemTagList(systemTagClassId);
+                tags.Remove(tags.First(t => string.Equals(t, tag, StringComparison.OrdinalIgnoreCase)));
+                UpdateRecord(record);
             }
             Raise(AssetDbChangedAction.TagDeleted, null, tag, systemTagClassId);
             return true;

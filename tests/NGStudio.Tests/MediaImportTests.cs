@@ -164,5 +164,33 @@ namespace NGStudio.Tests
             Assert.True(_access.IsWatchFolder(@"D:\\Media\Clips\"));
             Assert.False(_access.IsWatchFolder(@"D:\Mediathek"));
         }
+
+        [Fact]
+        public void AnImportThatKeepsNoLatestImportLeavesOnlyItsOwnFilesInTheCollection()
+        {
+            List<uint> imported = new List<uint>();
+            _tracker.ImportJobEnded += (sender, e) => imported.AddRange(e.ImportedRecordIds);
+            PublicInterface.Publish<IMediaImportAccess>(_access);
+            try
+            {
+                foreach (string name in new[] { "beach.jpg", "dive.jpg" })
+                {
+                    string file = Path.Combine(_folder, name);
+                    File.WriteAllText(file, name);
+                    // As the editors import a snapshot (CreateSnapshot): a job that starts the collection anew.
+                    _access.BeginJob(new MediaImportJobSummary { TotalFileCount = 1, AddToLatestImportCollection = true, KeepLatestImportCollection = false });
+                    _access.PrepareFileImport(file, null);
+                    _access.ImportFile(null);
+                    _access.EndJob();
+                }
+            }
+            finally
+            {
+                PublicInterface.Revoke<IMediaImportAccess>(_access);
+            }
+
+            IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
+            Assert.Equal(new[] { false, true }, imported.Select(id => query.GetDbObject(id).Record.GetSystemTags(SystemTagsClass.Collection).Contains(_access.LatestImportCollectionName)).ToArray());
+        }
     }
 }
