@@ -4,15 +4,19 @@
 // file formats are not in this code: the stand-in writes a document as its class name and its
 // state (for a movie: all its document holds, MovieState; for a DVD project: its movie's and its
 // menus, chapters and links; for a title: its format and scene), reads back what it wrote, and
-// answers for other files that they hold no document.
+// answers for other files that they hold no document. A document saved (not as a temporary copy)
+// is no longer modified; a file that can't be written is a failed save. The save command puts a
+// saved project into the library as a record of the project type it is given.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml;
 using Braveren.AppFramework;
 using Braveren.TaltaNia;
+using Braveren.TaltaNia.AssetDb;
 using Braveren.TaltaNia.Commands;
 using Braveren.TaltaNia.Commands.Documents;
 
@@ -69,10 +73,20 @@ namespace EngineStandIn
                 DVD = disc != null ? disc.State : null,
                 Movie = document.GetMovieState(),
             };
-            using (FileStream stream = File.Create(filePath))
+            try
             {
-                new BinaryFormatter().Serialize(stream, saved);
+                using (FileStream stream = File.Create(filePath))
+                {
+                    new BinaryFormatter().Serialize(stream, saved);
+                }
             }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                return false;
+            }
+            if (!isTemporary)
+                foreach (EngineDocument kept in new EngineDocument[] { document, title }.Where(d => d != null))
+                    kept.Saved();
             return true;
         }
 
@@ -134,12 +148,13 @@ namespace EngineStandIn
         private uint _documentId;
         private string _filePath;
         private bool _overwrite;
+        private uint _projectType;
 
         public override Type CommandType { get { return typeof(ISaveDocumentCommand); } }
         public uint DocumentId { set { _documentId = value; } }
         public string FilePath { set { _filePath = value; } }
         public bool Overwrite { set { _overwrite = value; } }
-        public uint ProjectAssetTypeId { set { } }     // the library finds the saved project through its watched folders
+        public uint ProjectAssetTypeId { set { _projectType = value; } }
         public bool ImportDocumentFile { set { } }
 
         public override bool CanDo()
@@ -147,9 +162,16 @@ namespace EngineStandIn
             return Documents != null && !string.IsNullOrEmpty(_filePath);
         }
 
+        /// <summary>
+        /// A project saved with its asset type joins the library as a record of that type, unless
+        /// the library holds its file already.
+        /// </summary>
         public override void Do()
         {
             Success = Documents.SaveDocument(_documentId, _filePath, false, _overwrite, false);
+            uint recordId;
+            if (Success && _projectType != 0 && !PublicInterface.Get<IAssetDbQuery>().FindRecord(new DbFileRecordKeyPattern(_filePath), out recordId))
+                PublicInterface.Get<IAssetDb>().AddRecord(new DbFileRecord(_projectType, _filePath));
         }
 
         public override void Undo() { }

@@ -4,9 +4,10 @@
 // Refresh; the versions it keeps for undo, each with what the document held in it as far as the
 // document keeps that (a movie: where its clips lie, which the trim previews measure against); the
 // root and protected ones stay when the versions between two are purged; the media its clips use;
-// and what the objects of a document share. A document whose project file is read-only refuses
-// every edit (the commands' DocumentReadOnlyError, EngineCommand.cs). Members that no code calls
-// throw NotSupportedException.
+// and what the objects of a document share. A document is modified when it changed since it was
+// last saved. A document whose project file is read-only refuses every edit (the commands'
+// DocumentReadOnlyError, EngineCommand.cs). Members that no code calls throw
+// NotSupportedException.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -41,6 +42,7 @@ namespace EngineStandIn
         internal readonly object Lock = new object();
         private readonly List<ObjectChangedInfo> _pending = new List<ObjectChangedInfo>();
         private uint _version;
+        private uint _savedVersion;
         private readonly SortedDictionary<uint, object> _versions = new SortedDictionary<uint, object> { { 0, null } };   // each with its content
         private readonly HashSet<uint> _protected = new HashSet<uint> { 0 };
         private static readonly ConditionalWeakTable<CommandContext, EngineDocument> Contexts = new ConditionalWeakTable<CommandContext, EngineDocument>();
@@ -71,7 +73,12 @@ namespace EngineStandIn
         public uint DocumentVersion { get { return _version; } }
         public uint InstanceId { get { return DocumentId; } }
         public ID RootObjectId { get { return RootObject.ObjectId; } }
-        public bool Modified { get { return _version > 0; } }
+        public bool Modified { get { return _version > _savedVersion; } }
+
+        /// <summary>
+        /// The document is saved as it is now: it is no longer modified.
+        /// </summary>
+        internal void Saved() { _savedVersion = _version; }
 
         /// <summary>
         /// A document kept in a project file that is read-only can't be edited.
@@ -305,7 +312,7 @@ namespace EngineStandIn
         public bool IsVersioned { get { throw new NotSupportedException(); } }
         public ChangeCount ObjectVersion { get { throw new NotSupportedException(); } }
         public int OwningThreadId { get { throw new NotSupportedException(); } }
-        public virtual ObjectType ObjectType { get { throw new NotSupportedException(); } }
+        public virtual ObjectType ObjectType { get { return ObjectType.NGObject; } }    // an object of no clip kind (a collection)
         public string GetMetadata(string tagName) { throw new NotSupportedException(); }
     }
 }

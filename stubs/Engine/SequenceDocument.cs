@@ -1,5 +1,6 @@
 // Stand-in for the native media engine, which is outside this code: the movie document (a
-// sequence with its tracks and clips, the clips' volume and panning keys, and the effects,
+// sequence with its tracks and clips, the clips' fades with the transitions chosen for them, the
+// clips' volume and panning keys, and the effects,
 // markers and pan and zoom of SourceEffects.cs) that the movie editor's timeline edits. The
 // document keeps the sequence in memory; each change is reported to Changed and to the next
 // Refresh, and the edit commands (SequenceCommands.cs, SequenceEditCommands.cs,
@@ -251,6 +252,8 @@ namespace EngineStandIn
         internal MTime Duration;
         internal MTime FadeIn;
         internal MTime FadeOut;
+        internal EffectProperty FadeInTransition;     // the transition chosen for each fade (null: none chosen)
+        internal EffectProperty FadeOutTransition;
         internal bool Selected;
         internal TrimType TrimIn;
         internal TrimType TrimOut;
@@ -297,16 +300,25 @@ namespace EngineStandIn
     }
 
     /// <summary>
-    /// The fade in or fade out of a clip (a plain dissolve), with an id of its own.
+    /// The fade in or fade out of a clip, with an id of its own, and the settings of the transition
+    /// chosen for it (none chosen: a plain dissolve, of no settings).
     /// </summary>
-    public class StandInTransition : StandInObject, ITransition
+    public class StandInTransition : StandInObject, ITransition, IAccessProperty
     {
+        private readonly EffectProperty _chosen;
+
         public StandInTransition(StandInClip clip, string name, uint part)
             : base(clip.Document, Parts.Of(clip.ObjectId, part), name)
         {
+            _chosen = part == Parts.FadeIn ? clip.FadeInTransition : clip.FadeOutTransition;
         }
 
         public override ObjectType ObjectType { get { return ObjectType.Transition; } }
+        public IOperatorProperty GetProperty(SourceCategories type) { return _chosen == null ? null : _chosen.Copy(); }
+        public IOperatorEditorDescription GetEditorDescription(SourceCategories type) { return _chosen == null ? null : EngineOperator.Find(_chosen.ID); }
+        public System.Xml.XmlDocument GetFullPropertyXML(SourceCategories type) { return _chosen == null ? null : _chosen.XML; }
+        public IOperatorInputs GetInputs(SourceCategories type) { return null; }
+        public IOperatorInitializationData GetInitializationData(SourceCategories type) { return null; }
     }
 
     public class StandInTrack : StandInObject, ITrack
@@ -928,6 +940,8 @@ namespace EngineStandIn
         public MTime Duration;
         public MTime FadeIn;
         public MTime FadeOut;
+        public EffectProperty FadeInTransition;
+        public EffectProperty FadeOutTransition;
         public bool Selected;
         public TrimType TrimIn;
         public TrimType TrimOut;
@@ -942,6 +956,7 @@ namespace EngineStandIn
             {
                 Id = (ObjectIdentifier)c.ObjectId, Name = c.Name, Type = c.Type, MediaGuid = c.MediaGuid, Categories = c.Categories,
                 RecIn = c.RecIn, MarkIn = c.MarkIn, Duration = c.Duration, FadeIn = c.FadeIn, FadeOut = c.FadeOut, Selected = c.Selected,
+                FadeInTransition = c.FadeInTransition, FadeOutTransition = c.FadeOutTransition,
                 TrimIn = c.TrimIn, TrimOut = c.TrimOut, Fader = AudioKeys.Copy(c.Fader), Panner = AudioKeys.Copy(c.Panner),
                 Content = ClipContent.Of(c),
                 Extras = Parts.Copy(c.ClipExtras),
@@ -953,6 +968,7 @@ namespace EngineStandIn
             return ClipContent.Restore(Content, new StandInClip(document, id, Name, Type, MediaGuid, Categories)
             {
                 RecIn = RecIn, MarkIn = MarkIn, Duration = Duration, FadeIn = FadeIn, FadeOut = FadeOut, Selected = Selected,
+                FadeInTransition = FadeInTransition, FadeOutTransition = FadeOutTransition,
                 TrimIn = TrimIn, TrimOut = TrimOut, Fader = AudioKeys.Copy(Fader), Panner = AudioKeys.Copy(Panner),
                 ClipExtras = Parts.Copy(Extras) ?? new SourceExtras(),
             });

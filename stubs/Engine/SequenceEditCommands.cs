@@ -2,11 +2,11 @@
 // that the movie editor's timeline runs on the movie document of SequenceDocument.cs beside those
 // of SequenceCommands.cs: selection, delete, move, slice, trim (and stepping the trim points from
 // edit to edit), the selected clips' sound put onto a track of its own (disband), streams,
-// tracks, transitions, the play range and the focus (part 004's ISequence...Command and
-// IRoutingCommand), the storyline's selection, move and insert (IStoryline...Command), the clip
-// editor's transition (ISequenceSetTransitionCommand) and the movie's video format
-// (ISetVideoFormatCommand). Each command puts the tracks back as they were on undo
-// (SequenceEditCommandBase).
+// tracks, transitions (a fade keeps the transition chosen for it), the play range and the focus
+// (part 004's ISequence...Command and IRoutingCommand), the storyline's selection, move and
+// insert (IStoryline...Command), the clip editor's transition (ISequenceSetTransitionCommand) and
+// the movie's video format (ISetVideoFormatCommand). Each command puts the tracks back as they
+// were on undo (SequenceEditCommandBase).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -136,14 +136,28 @@ namespace EngineStandIn
 
         /// <summary>
         /// Gives the clip a fade in or out of the length, as far as the clip holds it beside its
-        /// other fade.
+        /// other fade, and the transition chosen for it (null: it keeps the one it has).
         /// </summary>
-        protected static void SetFade(StandInClip clip, TransitionType type, MTime length)
+        protected static void SetFade(StandInClip clip, TransitionType type, MTime length, EffectProperty transition = null)
         {
             if (type == TransitionType.FadeIn)
                 clip.FadeIn = Math.Min((double)length, clip.Duration - clip.FadeOut);
             else
                 clip.FadeOut = Math.Min((double)length, clip.Duration - clip.FadeIn);
+            if (type == TransitionType.FadeIn)
+                clip.FadeInTransition = transition ?? clip.FadeInTransition;
+            else
+                clip.FadeOutTransition = transition ?? clip.FadeOutTransition;
+        }
+
+        /// <summary>
+        /// The settings of the transition operator's preset; null for an operator the engine
+        /// doesn't know.
+        /// </summary>
+        protected static EffectProperty Transition(OperatorId id, int presetId)
+        {
+            EngineOperator op = EngineOperator.Find(id);
+            return op == null ? null : op.PresetProperty(presetId);
         }
     }
 
@@ -682,7 +696,7 @@ namespace EngineStandIn
     /// <summary>
     /// Drops a transition on the clip at the position: its fade in when the position is nearer its
     /// start, else its fade out (or the other way round), of the default length as far as the clip
-    /// holds it.
+    /// holds it, with the library record's transition (at the preset).
     /// </summary>
     [Serializable]
     public class SequenceInsertTransitionCommand : SequenceEditCommandBase, ISequenceInsertTransitionCommand
@@ -691,16 +705,18 @@ namespace EngineStandIn
         private uint _trackIndex;
         private MTime _duration;
         private bool _switchInOut;
+        private Guid _record;
+        private int _presetId;
 
         public override Type CommandType { get { return typeof(ISequenceInsertTransitionCommand); } }
 
         public MTime Position { set { _position = value; } }
         public uint TrackIndex { set { _trackIndex = value; } }
-        public Guid DbRecordGuid { set { } }
+        public Guid DbRecordGuid { set { _record = value; } }
         public MTime DefaultDuration { set { _duration = value; } }
         public int SnapFrames { set { } }
         public bool SwitchInOut { set { _switchInOut = value; } }
-        public int PresetID { set { } }
+        public int PresetID { set { _presetId = value; } }
         public bool IsDynamic { set { } }
         public bool CheckSelection { set { } }
 
@@ -726,14 +742,15 @@ namespace EngineStandIn
         protected override IEnumerable<ID> Edit(StandInSequence sequence)
         {
             StandInClip clip = Target(sequence);
-            SetFade(clip, Side(clip), _duration);
+            DbFxRecord fx = PublicInterface.Get<IAssetDbQuery>().GetDbObject(_record)?.Record as DbFxRecord;
+            SetFade(clip, Side(clip), _duration, fx == null ? null : Transition(new OperatorId(fx.EngineGuid, fx.EffectGuid, fx.UIGuid), _presetId));
             return new[] { clip.ObjectId };
         }
     }
 
     /// <summary>
-    /// Applies a transition to a clip's fade in or out: of the default length as far as the clip
-    /// holds it.
+    /// Applies a transition (the operator at the preset) to a clip's fade in or out: of the default
+    /// length as far as the clip holds it.
     /// </summary>
     [Serializable]
     public class SequenceSetTransitionCommand : SequenceEditCommandBase, ISequenceSetTransitionCommand
@@ -742,6 +759,8 @@ namespace EngineStandIn
         private uint _objectIndex;
         private MTime _duration;
         private TransitionType _type;
+        private Guid _engine, _operator, _ui;
+        private int _presetId;
 
         public override Type CommandType { get { return typeof(ISequenceSetTransitionCommand); } }
 
@@ -749,10 +768,10 @@ namespace EngineStandIn
         public uint ObjectIndex { set { _objectIndex = value; } }
         public MTime DefaultDuration { set { _duration = value; } }
         public TransitionType Type { set { _type = value; } }
-        public Guid EngGuid { set { } }
-        public Guid FxGuid { set { } }
-        public Guid UiGuid { set { } }
-        public int PresetID { set { } }
+        public Guid EngGuid { set { _engine = value; } }
+        public Guid FxGuid { set { _operator = value; } }
+        public Guid UiGuid { set { _ui = value; } }
+        public int PresetID { set { _presetId = value; } }
 
         protected override bool CanEdit(StandInSequence sequence)
         {
@@ -762,7 +781,7 @@ namespace EngineStandIn
         protected override IEnumerable<ID> Edit(StandInSequence sequence)
         {
             StandInClip clip = Clip(sequence, _trackIndex, _objectIndex);
-            SetFade(clip, _type, _duration);
+            SetFade(clip, _type, _duration, Transition(new OperatorId(_engine, _operator, _ui), _presetId));
             return new[] { clip.ObjectId };
         }
     }
@@ -784,7 +803,10 @@ namespace EngineStandIn
         {
             List<StandInClip> clips = Selected(sequence).ToList();
             foreach (StandInClip clip in clips)
+            {
                 clip.FadeIn = clip.FadeOut = MTime.Zero;
+                clip.FadeInTransition = clip.FadeOutTransition = null;
+            }
             return clips.Select(c => c.ObjectId);
         }
     }
@@ -821,7 +843,7 @@ namespace EngineStandIn
             StandInClip source = Clip(sequence, _trackIndex, _clipIndex);
             List<StandInClip> clips = Selected(sequence).Where(c => c != source).ToList();
             foreach (StandInClip clip in clips)
-                SetFade(clip, _type, Length(source));
+                SetFade(clip, _type, Length(source), _type == TransitionType.FadeIn ? source.FadeInTransition : source.FadeOutTransition);
             return clips.Select(c => c.ObjectId);
         }
     }

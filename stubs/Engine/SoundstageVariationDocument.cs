@@ -82,6 +82,7 @@ namespace EngineStandIn
         }
 
         public override string Name { get { return Document.State.Name; } }
+        public override ObjectType ObjectType { get { return ObjectType.Soundstage; } }
         public Guid ProviderID { get { return Document.State.ProviderID; } }
         public string Organization { get { return Document.State.Organization; } }
         public string SelectionCookie { get { return Document.State.SelectionCookie; } }

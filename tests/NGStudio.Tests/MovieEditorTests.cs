@@ -348,5 +348,63 @@ namespace NGStudio.Tests
             IBaseClip input = movie.GetObject(movie.GetObject(clip).As<IInputList>().GetInput(0)).As<IBaseClip>();
             Assert.Equal(new[] { 10.0, 20.0 }, new[] { input.ClipIn.Seconds, input.ClipOut.Seconds });
         }
+
+        /// <summary>
+        /// The save command as the movie editor runs it (ExecuteSaveProject), which then reads its
+        /// success.
+        /// </summary>
+        private ISaveDocumentCommand Saved(IDocument movie, string path, ICommandSequence commands)
+        {
+            ISaveDocumentCommand save = Command<ISaveDocumentCommand>();
+            save.Overwrite = File.Exists(path);
+            save.DocumentId = movie.DocumentId;
+            save.FilePath = path;
+            save.ProjectAssetTypeId = _projectType;
+            commands.Execute(save);
+            return save;
+        }
+
+        [Fact]
+        public void AMovieSavedIsALibraryProjectThatOpensFromThereAndASaveIntoAGoneFolderFails()
+        {
+            IDocument movie = NewMovie();
+            ICommandSequence commands = Commands();
+            WithClips(movie, commands, 0);
+            Assert.False(Saved(movie, Path.Combine(_folder, "gone", "Holiday.Movie.axp"), commands).QuerySuccess());
+            Assert.True(movie.Modified);
+
+            string path = Path.Combine(_folder, "Holiday.Movie.axp");
+            Assert.True(Saved(movie, path, commands).QuerySuccess());
+            Assert.False(movie.Modified);
+            // The library's record of the file, opened as the movie editor opens a project (OpenDocFile).
+            uint id;
+            Assert.True(PublicInterface.Get<IAssetDbQuery>().FindRecord(new DbFileRecordKeyPattern(path), out id));
+            IDbObject project = PublicInterface.Get<IAssetDbQuery>().GetDbObject(id);
+            Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(new List<IDbObject> { project }, null));
+            IDocument reopened = _documents.GetDocument(_documents.OpenDocument(((DbFileRecord)project.Record).FullPath, true));
+            Assert.Equal(1u, reopened.GetObject(reopened.RootObjectId).As<ISequence>().GetTrack(0).GetClipCount());
+        }
+
+        [Fact]
+        public void TheReopenedMovieKnowsWhichTransitionWasDroppedOnItsClip()
+        {
+            IDocument movie = NewMovie();
+            ICommandSequence commands = Commands();
+            ISequence sequence = WithClips(movie, commands, 0);
+            OperatorId op = EngineOperator.All.Single(o => o.Category == OperatorCategory.Transition).ID;
+            IDbObject dissolve = Record(new DbFxRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Transition"), op.Engine, op.Operator, op.UI, "Dissolve"));
+            // As the timeline drops a transition of the library near the clip's start (DoEditAction_transitionInsert).
+            ISequenceInsertTransitionCommand insert = Command<ISequenceInsertTransitionCommand>();
+            insert.SetSequence(sequence.ObjectId);
+            insert.Position = new MTime(1);
+            insert.TrackIndex = 0;
+            insert.DbRecordGuid = dissolve.Record.Guid;
+            insert.DefaultDuration = new MTime(2);
+            Assert.True(commands.Execute(insert));
+
+            IDocument reopened = SavedAndReopened(movie, "Holiday");
+            ITrack track = reopened.GetObject(reopened.RootObjectId).As<ISequence>().GetTrack(0);
+            Assert.Equal(op.Operator, Braveren.NGStudio.EditorComponents.MovieEditorComponents.SequenceHelper.GetTransitionGuid(track.GetFadeIn(0)));
+        }
     }
 }

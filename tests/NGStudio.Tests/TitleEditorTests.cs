@@ -330,5 +330,38 @@ namespace NGStudio.Tests
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void ATitleSavedByTheTitleEditorIsALibraryTitleProjectThatOpensFromThere()
+        {
+            // As TitleEditorRegistration.Init registers it.
+            PublicInterface.Get<IAssetTypeRegistry>().RegisterAssetType(TitleEditorAssetTypes.TitleProject, AssetTypeOption.ProjectAsset | AssetTypeOption.DocumentAsset);
+            IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
+            IDocument document = documents.GetDocument(documents.OpenDocument(DefaultTitle().Record.Guid, false));
+            AddText(Model(new TitleToolbarModel(), OpenTitler(document.RootObjectId, document.RootObjectId)), "Summer");
+
+            // Saved as the title editor saves a title as (SaveCmd): a copy, into a title file.
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + TitleEditorAssetTypes.TitleFileType);
+            ISaveDocumentCommand save = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISaveDocumentCommand>();
+            save.DocumentId = documents.NewObjectIDDocument(document.RootObjectId);
+            save.FilePath = path;
+            save.ProjectAssetTypeId = AssetDbHelper.GetTypeId(TitleEditorAssetTypes.TitleProject);
+            try
+            {
+                Assert.True(_commands.Execute(save));
+                // The library's record of the file, opened as the title editor opens a title project.
+                uint id;
+                Assert.True(PublicInterface.Get<IAssetDbQuery>().FindRecord(new DbFileRecordKeyPattern(path), out id));
+                IDbObject project = PublicInterface.Get<IAssetDbQuery>().GetDbObject(id);
+                Assert.Equal(EditorModelRanking.PerfectMatch, new TitleEditorModelFactory().GetRanking(new List<IDbObject> { project }, null));
+                string file = ((DbFileRecord)project.Record).FullPath;
+                IDocument reopened = documents.IsDocumentEdited(file) ? documents.OpenReadOnlyDocument(file) : documents.GetDocument(documents.OpenDocument(file, false));
+                Assert.Equal(new[] { "Summer" }, LayerNames(OpenTitler(reopened.RootObjectId, reopened.RootObjectId)));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }

@@ -1,0 +1,64 @@
+namespace NGStudio.Tests
+{
+    using System;
+    using System.IO;
+    using System.Reflection;
+    using Braveren.AppFramework;
+    using Braveren.NGStudio.Api;
+    using Braveren.NGStudio.ElromexTools;
+    using Braveren.TaltaNia;
+    using Braveren.TaltaNia.AssetDb;
+    using Braveren.TaltaNia.Commands.Smart;
+    using Xunit;
+
+    /// <summary>
+    /// The smart movie tool (part 002): an item of its media, double-clicked, goes to the editors
+    /// the program registers. The tool's model and views hold WPF types, which do not load here;
+    /// the item is handed over as the tool hands it (SmartModel.SendToEditor).
+    /// </summary>
+    [Collection("Engine")]
+    public class SmartEditorTests : IDisposable
+    {
+        private readonly ExtenderHost _host = new ExtenderHost();
+
+        public SmartEditorTests()
+        {
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
+            // The DVD editor's factory reports through the error handler; AssetDbHelper keeps the
+            // type registry of the first engine the process started (here each test starts its own).
+            PublicInterface.Publish<IErrorHandler>(ErrorHandler.Instance);
+            typeof(AssetDbHelper).GetField("_assetTypeRegistry", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, PublicInterface.Get<IAssetTypeRegistry>());
+        }
+
+        public void Dispose()
+        {
+            PublicInterface.Revoke<IErrorHandler>(ErrorHandler.Instance);
+            _host.ShutDown();
+        }
+
+        [Fact]
+        public void ADoubleClickedPictureOfTheSmartMovieGoesToTheMediaEditor()
+        {
+            DbFileRecord photo = new DbFileRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Picture"), Path.Combine(Path.GetTempPath(), "beach.jpg"));
+            Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(photo));
+            IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
+            IDocument smart = documents.GetDocument(documents.NewSmartCollectionDocument(2, "Holiday"));
+            ISmartCollection lists = smart.GetObject(smart.RootObjectId).As<ISmartCollection>();
+            ISmartInsertCommand insert = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISmartInsertCommand>();
+            insert.SetSmartCollection(lists.GetObjectID(0));
+            insert.InsertInfos = new[] { new RecordInsertInfo(photo.Guid) };
+            Assert.True(PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Smart", true, null).Execute(insert));
+
+            // The factories that the editors' registrations register (but the soundstage editor's
+            // of part 005, which names WPF types), asked for the clip in the tool's id array.
+            EditorModelManager manager = new EditorModelManager();
+            foreach (IEditorModelFactory factory in new IEditorModelFactory[] { new Braveren.NGStudio.Editors.DVDEditorNS.DVDEditorModelFactory(),
+                new TitleEditorNS.TitleEditorModelFactory(), new MovieEditorNS.MovieEditorModelFactory(), new global::MediaEditor.MediaEditorModelFactory(),
+                new Braveren.NGStudio.EditorComponents.MediaBrowser.RichLibraryModelFactory(), new global::MontageEditor.MontageEditorModelFactory(),
+                new Braveren.NGStudio.Editors.SoundstageEditor.SoundstageEditorModelFactory() })
+                manager.RegisterEditorModel(factory);
+            ID clip = lists.GetObject(0).As<ISmartCollection>().GetObjectID(0);
+            Assert.IsType<global::MediaEditor.MediaEditorModelFactory>(Assert.Single(manager.GetMatchingEditors(new ObjectsInDocument(smart, new ID[] { clip, null, null }), null)));
+        }
+    }
+}
