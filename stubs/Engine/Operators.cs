@@ -1,8 +1,9 @@
 // Stand-in for the native media engine, which is outside this code: the operators it knows. The
 // engine's effect, montage, music and title plug-ins are not in this code, so the stand-in holds a
 // small fixed set, one of each kind that the program's jobs use: a montage, a filter effect, a
-// transition, a title look, a title motion, and the two music operators whose providers the
-// soundstage service installs (MusicProviders.cs); these are announced to the effect library.
+// transition, a title look, a title motion, a disc menu, a disc menu button, and the two music
+// operators whose providers the soundstage service installs (MusicProviders.cs); these are
+// announced to the effect library.
 // Beside them are the engine's own operators that the editors name by their ids and the library
 // does not list: the media editor's corrections and adjustments of pictures, video and sound (the
 // photo's 2D geometry with the settings CombinedGeometry reads, the others with one setting, their
@@ -38,6 +39,10 @@ namespace EngineStandIn
         public static readonly EngineOperator TitleMotion = new EngineOperator(Own("7f0a9c35-2e64-4d1b-b8c7-5a3d9e2f1064"), "Fly in",
             OperatorCategory.TitleMotion, OperatorUsage.Source, SourceCategories.Video, "Enter", 1,
             new[] { EffectParameter.Setting(0, "Speed", 1, 10, 5) });
+        public static readonly EngineOperator DiscMenu = new EngineOperator(Own("4a8e1c63-d2b7-4f05-8c91-0e6b3a5f7d24"), "Plain menu",
+            OperatorCategory.DVDMenu, OperatorUsage.Source, SourceCategories.Video, "Menus", 30, new EffectParameter[0]);
+        public static readonly EngineOperator MenuButton = new EngineOperator(Own("b6d20f58-3e9a-4c17-a4f3-91c7e5d8b062"), "Frame",
+            OperatorCategory.MenuButton, OperatorUsage.Source, SourceCategories.Video, "Buttons", 0, new EffectParameter[0]);
         public static readonly EngineOperator Music = new EngineOperator(Own(MusicProvider.ProviderId.ToString()), "Scored music",
             OperatorCategory.SoundStage, OperatorUsage.Source, SourceCategories.Audio, "Music", 60, new EffectParameter[0]);
 
@@ -51,7 +56,7 @@ namespace EngineStandIn
         /// <summary>
         /// The operators the effect library lists.
         /// </summary>
-        public static readonly IList<EngineOperator> All = new[] { Montage, Filter, Transition, TitleLook, TitleMotion, Music, OutsideMusic };
+        public static readonly IList<EngineOperator> All = new[] { Montage, Filter, Transition, TitleLook, TitleMotion, DiscMenu, MenuButton, Music, OutsideMusic };
 
         /// <summary>
         /// The photo's 2D geometry (039 ImageOperator.Image2dID): quarter turns, straightening and
