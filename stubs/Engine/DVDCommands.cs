@@ -437,12 +437,12 @@ namespace EngineStandIn
 
         protected override bool CanEdit(DVDProjectState project)
         {
-            return _menuIndex < project.Menus.Count && project.Menus[(int)_menuIndex].Buttons.Any(b => b.UID == _refId);
+            return _menuIndex < project.Menus.Count && project.Menus[(int)_menuIndex].Buttons.Any(b => b.RenderID == _refId);
         }
 
         protected override void Edit(DVDProjectState project)
         {
-            Select(project.Menus[(int)_menuIndex].Buttons, b => b.UID == _refId, b => b.Selected, (b, s) => b.Selected = s, _type);
+            Select(project.Menus[(int)_menuIndex].Buttons, b => b.RenderID == _refId, b => b.Selected, (b, s) => b.Selected = s, _type);
         }
     }
 
@@ -695,7 +695,7 @@ namespace EngineStandIn
 
         private DVDButtonState Button(DVDProjectState project)
         {
-            return _menuIndex < project.Menus.Count ? project.Menus[(int)_menuIndex].Buttons.FirstOrDefault(b => b.UID == _layer) : null;
+            return _menuIndex < project.Menus.Count ? project.Menus[(int)_menuIndex].Buttons.FirstOrDefault(b => b.RenderID == _layer) : null;
         }
 
         protected override bool CanEdit(DVDProjectState project)

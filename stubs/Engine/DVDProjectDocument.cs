@@ -5,9 +5,11 @@
 // chains that link a button to a chapter (played from there to the next chapter or to the end) or
 // to a menu. Each menu is a menu sequence of its own, and its page is a title (its page renderer,
 // of type DVD) whose button layers are the menu's buttons, laid out in rows, each under its render
-// id; the title editor edits it. The stand-in knows no menu templates (the engine's content), so a
-// menu made from a template has no buttons until scene selection fills it, and it renders no
-// images. Each change is reported to Changed with the objects it changed;
+// id; the title editor (the menu editor) edits it, and the project keeps the page as it was left
+// there: a layer made a button there is a button of the menu. The stand-in's disc menu operator
+// (Operators.cs) lays out no buttons, so a menu made from it has none until scene selection fills
+// it or the menu editor makes them, and it renders no images. Each change is reported to Changed
+// with the objects it changed;
 // Refresh answers the changes of the document's last version to every model that asks (the DVD
 // editor's components each ask). The commands (DVDCommands.cs) put the project back as it
 // was on undo. Members that no code calls throw NotSupportedException.
@@ -91,20 +93,25 @@ namespace EngineStandIn
         public uint Pages = 1;
         public uint NextMenuUID;    // the menu after it, when the two are connected (next/previous)
         public List<DVDButtonState> Buttons = new List<DVDButtonState>();
+        public TitleState PageTitle;    // its page, as the last change left it
     }
 
     /// <summary>
-    /// A button (link) of a menu; its render id is its UID.
+    /// A button (link) of a menu; its render id is the id of its layer on the menu's page: its
+    /// UID, or the layer's id for a layer that the menu editor made a button.
     /// </summary>
     [Serializable]
     public class DVDButtonState
     {
         public uint UID;
+        public int LayerId;         // 0: its layer is made under its UID
         public string Name;
         public string TemplateName;
         public bool Selected;
         public uint ChainUID;
         public double? Thumbnail;   // the movie position whose frame it shows
+
+        public int RenderID { get { return LayerId != 0 ? LayerId : (int)UID; } }
     }
 
     [Serializable]
@@ -157,6 +164,7 @@ namespace EngineStandIn
         private const int PageRendererBit = 0x40000000;     // of a menu's number, the id of its page
         private List<ObjectChangedInfo> _lastChanges = new List<ObjectChangedInfo>();
         private uint _version;
+        private bool _settingPages;     // while the pages take the project's state
 
         public DVDProjectDocument(uint documentId, SequenceDocument movie, string name, DVDProjectState state = null)
         {
@@ -203,25 +211,30 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// The titler of the menu's page, with a button layer (a text layer of its name, under its
-        /// render id) for each of the menu's buttons: a new button's layer goes after the others,
-        /// three to a row; a button that is gone takes its layer with it.
+        /// The titler of the menu's page (as the project keeps it, or new), with a button layer (a
+        /// text layer of its name, under its render id) for each of the menu's buttons: a new
+        /// button's layer goes after the others, three to a row; a button that is gone takes its
+        /// layer with it. The page's changes are the project's.
         /// </summary>
         internal Titler Page(DVDMenuState menu)
         {
             Titler page;
             if (!_pages.TryGetValue(menu.UID, out page))
             {
-                _pages.Add(menu.UID, page = new Titler(0, 0, menu.Duration > 0 ? menu.Duration : 5.0, PageRendererBit));
-                page.SetFormat(Movie.Sequence.VideoFormat);
+                page = menu.PageTitle != null ? Titler.Load(menu.PageTitle) : new Titler(0, 0, menu.Duration > 0 ? menu.Duration : 5.0, PageRendererBit);
+                if (menu.PageTitle == null)
+                    page.SetFormat(Movie.Sequence.VideoFormat);
+                _pages.Add(menu.UID, page);
+                uint uid = menu.UID;
+                page.Modified += () => OnPageModified(uid, page);
             }
             List<int> layers = page.GetTopLevelLayers().Where(page.IsDVDButton).ToList();
-            foreach (int gone in layers.Where(id => !menu.Buttons.Any(b => b.UID == id)))
+            foreach (int gone in layers.Where(id => !menu.Buttons.Any(b => b.RenderID == id)))
                 page.RemoveObject(gone);
-            foreach (DVDButtonState button in menu.Buttons.Where(b => !layers.Contains((int)b.UID)))
+            foreach (DVDButtonState button in menu.Buttons.Where(b => !layers.Contains(b.RenderID)))
             {
                 int index = menu.Buttons.IndexOf(button);
-                Titler.TitleObject layer = page.NewObject(TitlerObjectTypes.Text, button.Name, page.GetScene(), (int)button.UID);
+                Titler.TitleObject layer = page.NewObject(TitlerObjectTypes.Text, button.Name, page.GetScene(), button.RenderID);
                 layer.Text = button.Name ?? string.Empty;
                 layer.Font = new Titler.Font { FontFamily = "Arial", PointsHeight = 36 };
                 layer.LookId = page.CreateDefaultLook();
@@ -232,6 +245,32 @@ namespace EngineStandIn
                 layer.Height = 0.12;
             }
             return page;
+        }
+
+        /// <summary>
+        /// A change of a menu's page (in the menu editor) is the project's, in a new version: its
+        /// button layers are the menu's buttons, a layer made a button is a new one (unlinked, of
+        /// the layer's name), and a button whose layer is gone or no button any more goes with its
+        /// link.
+        /// </summary>
+        private void OnPageModified(uint menuUID, Titler page)
+        {
+            if (_settingPages || State.Menu(menuUID) == null)
+                return;
+            DVDProjectState after = State.Copy();
+            DVDMenuState menu = after.Menu(menuUID);
+            List<int> layers = page.GetTopLevelLayers().Where(page.IsDVDButton).Reverse().ToList();
+            foreach (DVDButtonState gone in menu.Buttons.Where(b => !layers.Contains(b.RenderID)).ToList())
+            {
+                after.Unlink(gone);
+                menu.Buttons.Remove(gone);
+            }
+            foreach (int layer in layers.Where(id => !menu.Buttons.Any(b => b.RenderID == id)))
+            {
+                string name = page.GetObjectName(layer);
+                menu.Buttons.Add(new DVDButtonState { UID = ++after.LastUID, LayerId = layer, Name = name, TemplateName = name });
+            }
+            SetState(State, after, DocumentChangeType.Modified);
         }
 
         internal StandInDVDMenu Menu(DVDMenuState menu)
@@ -254,13 +293,23 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// The project takes the state; the menus added, gone and changed, and the project and its
-        /// bucket are reported changed, in a new version.
+        /// The project takes the state, and its menus' pages (put back as they were on undo and
+        /// redo) with it; the menus added, gone and changed, and the project and its bucket are
+        /// reported changed, in a new version.
         /// </summary>
         internal void SetState(DVDProjectState before, DVDProjectState after, DocumentChangeType type)
         {
             State = after;
             _menus.Clear();
+            _settingPages = true;
+            foreach (DVDMenuState menu in after.Menus)
+            {
+                Titler page;
+                if (type == DocumentChangeType.UndoRedo && menu.PageTitle != null && _pages.TryGetValue(menu.UID, out page))
+                    page.SetState(menu.PageTitle.Scene);
+                menu.PageTitle = Page(menu).Save();
+            }
+            _settingPages = false;
             List<ObjectChangedInfo> changes = new List<ObjectChangedInfo>();
             foreach (DVDMenuState menu in after.Menus.Where(m => !before.Menus.Any(b => b.Number == m.Number)))
                 changes.Add(new ObjectChangedInfo { ObjectId = MenuId(menu), ChangeType = ObjectChangeType.Added });
@@ -390,7 +439,7 @@ namespace EngineStandIn
 
         public uint GetLinkUID(uint uIndex) { return Button(uIndex).UID; }
         public uint GetLinkIndex(uint linkUID) { return Index(linkUID); }
-        public uint Links_GetRenderID(uint uIndex) { return Button(uIndex).UID; }
+        public uint Links_GetRenderID(uint uIndex) { return (uint)Button(uIndex).RenderID; }
         public uint Link_GetTargetUID(uint uIndex) { return Button(uIndex).ChainUID; }
 
         public bool Links_GetPageAndButtonIndex(uint uLinkIndex, out uint uPageIndex, out uint uButtonIndex)
@@ -494,8 +543,8 @@ namespace EngineStandIn
         public bool MenuRenderID_GetLink(uint uMenuIndex, uint renderID, out uint linkUID, out uint uLinkIndex)
         {
             DVDMenuState menu = uMenuIndex < State.Menus.Count ? State.Menus[(int)uMenuIndex] : null;
-            int index = menu == null ? -1 : menu.Buttons.FindIndex(b => b.UID == renderID);
-            linkUID = index < 0 ? 0 : renderID;
+            int index = menu == null ? -1 : menu.Buttons.FindIndex(b => b.RenderID == renderID);
+            linkUID = index < 0 ? 0 : menu.Buttons[index].UID;
             uLinkIndex = index < 0 ? None : (uint)index;
             return index >= 0;
         }
@@ -510,7 +559,7 @@ namespace EngineStandIn
         }
 
         public bool Link_IsSelected(uint linkUID) { return State.Button(linkUID) != null && State.Button(linkUID).Selected; }
-        public uint Link_GetRenderID(uint linkUID) { return linkUID; }
+        public uint Link_GetRenderID(uint linkUID) { return State.Button(linkUID) == null ? linkUID : (uint)State.Button(linkUID).RenderID; }
         public string Link_GetName(uint linkUID) { return State.Button(linkUID) == null ? null : State.Button(linkUID).Name; }
         public uint Link_GetTargetUID(uint linkUID) { return State.Button(linkUID) == null ? 0 : State.Button(linkUID).ChainUID; }
         public eMenuButtonType Link_GetType(uint linkUID) { return State.Button(linkUID) == null ? eMenuButtonType.None : eMenuButtonType.Regular; }
