@@ -2,12 +2,16 @@ namespace NGStudio.Tests
 {
     using System;
     using System.Collections.Generic;
+    using System.IO;
     using System.Linq;
+    using System.Threading;
     using Braveren.AppFramework;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.EditorComponents.DVDEditorComponents;
+    using Braveren.NGStudio.EditorComponents.Util;
     using Braveren.TaltaNia;
     using Braveren.TaltaNia.AssetDb;
+    using Braveren.TaltaNia.Commands.Documents;
     using TitleEditorNS;
     using Xunit;
 
@@ -15,8 +19,9 @@ namespace NGStudio.Tests
     /// The DVD editor's components (part 027) on the engine stand-in's DVD project: the tool bar
     /// model's menu buttons. The menu list, chapter list and menu overlay models can't run under
     /// Mono (they hold or draw with WPF brushes and cursors), so the menus and chapters the tool
-    /// bar works on are made here as those models make them. A menu's page goes to the title
-    /// editor, as the DVD editor's Edit Menu hands it over.
+    /// bar works on are made here as those models make them, of the library's disc menu (the effect
+    /// watcher's record of the engine's operator). A menu's page goes to the title editor, as the
+    /// DVD editor's Edit Menu hands it over, where it is edited as the menu editor edits it.
     /// </summary>
     public class DVDEditorComponentsTests : IDisposable
     {
@@ -25,12 +30,16 @@ namespace NGStudio.Tests
         private readonly IDVDProject _project;
         private readonly ICommandSequence _commands;
         private readonly ICommandRegistry _registry;
+        private readonly ISettings _settings = MemorySettings.Create();
 
         public DVDEditorComponentsTests()
         {
-            _host.Start(Extenders.TypeNames.Where(n => n.StartsWith("Braveren.TaltaNia.Registration,") || n.StartsWith("EngineStandIn.")));
+            // The effect watcher reads the settings as it starts.
+            PublicInterface.Publish<ISettings>(_settings);
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, TestSetup.AssetWatcher));
             IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
-            _disc = documents.GetDocument(documents.NewDVDProjectDocument(1, new VideoFormat(), new AudioFormat(), "Holiday disc"));
+            VideoFormat pal = new VideoFormat { PixelX = 720, PixelY = 576, PixelAspect = 1.0 };
+            _disc = documents.GetDocument(documents.NewDVDProjectDocument(1, pal, new AudioFormat(), "Holiday disc"));
             _project = _disc.GetObject(_disc.RootObjectId).As<IDVDProject>();
             _commands = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("DVD", true, null);
             _registry = PublicInterface.Get<ICommandRegistry>();
@@ -39,21 +48,33 @@ namespace NGStudio.Tests
         public void Dispose()
         {
             _host.ShutDown();
+            PublicInterface.Revoke(_settings);
         }
 
         /// <summary>
-        /// A menu of a new menu record, before the index, as the menu list adds a dropped menu.
+        /// The library's record of the type, once the effect watcher has made it.
+        /// </summary>
+        private static IDbObject Library(string type)
+        {
+            IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
+            string select = "<SELECT FIELD=\"DataType\" CONDITION=\"EQU\">" + PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName(type) + "</SELECT>";
+            for (DateTime end = DateTime.Now.AddSeconds(10); !query.Query(select).Any() && DateTime.Now < end; )
+                Thread.Sleep(20);
+            return query.GetDbObject(query.Query(select).First());
+        }
+
+        /// <summary>
+        /// A menu of the library's disc menu, before the index, as the menu list adds a dropped menu.
         /// </summary>
         private uint AddMenu(int insertIndex)
         {
-            DbFxRecord record = new DbFxRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("DVDMenu"), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), "Menu");
-            Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(record));
+            IDbObject record = Library("DVDMenu");
             IDVDAddItemsCommand add = _registry.CreateCommand<IDVDAddItemsCommand>();
             add.DVDProjectId = _project.ObjectId;
             add.TrackIndex = 0;
             add.DefaultDuration = new MTime(1.0);
             add.InsertBeforeIndex = (uint)insertIndex;
-            add.AddInsertInfo(new RecordInsertInfo(record.Guid));
+            add.AddInsertInfo(new RecordInsertInfo(record.Record.Guid));
             Assert.True(_commands.Execute(add));
             return _project.GetMenu((uint)insertIndex).UID;
         }
@@ -157,6 +178,89 @@ namespace NGStudio.Tests
             uint link, index;
             Assert.True(_project.MenuRenderID_GetLink(0, (uint)info.Buttons[1].RefId, out link, out index));
             Assert.Equal(menu.Page_GetLinkUID(0, 1), link);
+        }
+
+        /// <summary>
+        /// The titler of the menu's page, as the menu editor's player opens it.
+        /// </summary>
+        private static ITitler Page(IDVDMenu menu)
+        {
+            BasePlayerModel inlay = new BasePlayerModel();
+            inlay.Load(menu.PageRendererId, null, MTime.Unassigned, true);
+            return inlay.Player.EndOpenRTInterface<ITitler>(inlay.Player.BeginOpenRTInterface<ITitler>(menu.PageRendererId, null, null, true));
+        }
+
+        private static string[] PageLayers(IDVDMenu menu)
+        {
+            ITitler page = Page(menu);
+            return page.GetTopLevelLayers().Select(page.GetObjectName).ToArray();
+        }
+
+        /// <summary>
+        /// The menu's buttons by their render ids, as the menu overlay finds them on the page.
+        /// </summary>
+        private void AssertButtonsOnThePage(IDVDProject project, int count)
+        {
+            IDVDMenu menu = project.GetMenu(0);
+            IDVDMenuInfo info = PublicInterface.Get<IDVDInfo>().GetMenuInfo(project, menu, new VideoFormat());
+            Assert.Equal(Enumerable.Range(0, count).Select(i => menu.Links_GetRenderID((uint)i)), info.Buttons.Select(b => (uint)b.RefId));
+            Assert.Equal(count, (int)project.GetMenu(0).LinkCount);
+        }
+
+        [Fact]
+        public void AMenusPageAndTheButtonsTheMenuEditorMakesOnItAreTheDiscsThroughUndoAndASavedProject()
+        {
+            AddMenu(0);
+            FillSceneSelection(10);
+            IDVDMenu menu = _project.GetMenu(0);
+            Assert.True(menu.Selected);
+
+            // On the page in the menu editor, its tool bar adds a text, and a button of the
+            // library's menu buttons is put on it.
+            ITitler page = Page(menu);
+            ICreateTextLayerTitleCommand text = _registry.CreateCommand<ICreateTextLayerTitleCommand>();
+            text.InstanceId = page.GetTitlerID();
+            text.InitialText = "Summer";
+            Assert.True(_commands.Execute(text));
+            ICreateDVDButtonLayersTitleCommand button = _registry.CreateCommand<ICreateDVDButtonLayersTitleCommand>();
+            button.InstanceId = page.GetTitlerID();
+            button.AddInsertInfo(new RecordInsertInfo(Library("MenuButton").Record.Guid));
+            Assert.True(_commands.Execute(button));
+            string[] layers = { "Frame", "Summer", "Chapter 1" };
+            Assert.Equal(layers, PageLayers(_project.GetMenu(0)));
+            AssertButtonsOnThePage(_project, 2);
+
+            // The new button is a button of the disc: a link to the chapter is set on it.
+            IDVDLinkButtonToPositionCommand link = _registry.CreateCommand<IDVDLinkButtonToPositionCommand>();
+            link.DVDProjectId = _project.ObjectId;
+            link.LinkUID = _project.GetMenu(0).GetLinkUID(1);
+            link.Position = new MTime(0);
+            Assert.True(_commands.Execute(link));
+            Assert.Equal(layers, PageLayers(_project.GetMenu(0)));
+            Assert.True(_commands.Wind(-2));
+            AssertButtonsOnThePage(_project, 1);
+            Assert.True(_commands.Wind(2));
+            AssertButtonsOnThePage(_project, 2);
+
+            // The disc saved as the disc editor saves it, and opened again.
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".Disc.axp");
+            ISaveDocumentCommand save = _registry.CreateCommand<ISaveDocumentCommand>();
+            save.DocumentId = _disc.DocumentId;
+            save.FilePath = path;
+            try
+            {
+                Assert.True(_commands.Execute(save));
+                IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
+                IDocument reopened = documents.GetDocument(documents.OpenDocument(path, false));
+                IDVDProject project = reopened.GetObject(reopened.RootObjectId).As<IDVDProject>();
+                Assert.Equal(layers, PageLayers(project.GetMenu(0)));
+                AssertButtonsOnThePage(project, 2);
+                Assert.NotEqual(0u, project.GetMenu(0).Link_GetTargetUID(1));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }
