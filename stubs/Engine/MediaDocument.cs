@@ -10,12 +10,16 @@
 // of the media file (DocumentManager.SaveVariation), and the record opens with the state it
 // saved last. It decodes no media (as the media manager,
 // MediaManager.cs): the media's length and frame length are the record's (a picture's length is
-// endless), each file has one stream of each of its kinds, and it gives no frames, sound samples
-// or effects and detects no scenes. What the media editor asks of a timeline clip as a source
-// (StandInClip, SequenceDocument.cs) is answered here too (MediaInfo).
+// endless), each file has one stream of each of its kinds, and it gives no frames or effects and
+// detects no scenes; its sound's samples are those a PCM WAV file holds (MediaInfo.Wav). What the
+// media editor asks of a timeline clip as a source (StandInClip, SequenceDocument.cs) is answered
+// here too (MediaInfo).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
+using System.Threading;
 using Braveren.AppFramework;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
@@ -173,7 +177,7 @@ namespace EngineStandIn
         public MTime GetMediaStart() { return MTime.Zero; }
         public MTime GetMediaEnd() { return Document.MediaEnd; }
         public bool GetWavInfo(double SamplesPerSec, out Wavform WavInfo) { return MediaInfo.WavInfo(SamplesPerSec, out WavInfo); }
-        public ICacheRequest GetWav(ICacheDataTarget target, Wavform WavInfo, ThumbnailRequestOptions options, object state) { return null; }
+        public ICacheRequest GetWav(ICacheDataTarget target, Wavform WavInfo, ThumbnailRequestOptions options, object state) { return MediaInfo.Wav(MediaGuid, target, WavInfo, state); }
         public ICacheRequest GetImage(ICacheDataTarget target, ImageParameters parameters, ThumbnailRequestOptions options, object state) { return MediaInfo.Image(MediaGuid, target, parameters, options, state); }
         public IEffectCollection SourceEffects { get { return List(Parts.SourceEffects); } }
         public IEffectCollection Corrections { get { return List(Parts.Corrections); } }
@@ -306,8 +310,93 @@ namespace EngineStandIn
             return false;
         }
 
+        private static int _lastWavRequest;
+
         /// <summary>
-        /// No samples are decoded: the waveform has none.
+        /// The sound of the record's file where it is a PCM WAV file, as the media editor asks for
+        /// it (Normalize, the waveform): from the first sample asked for, as many as asked for while
+        /// the file lasts, at the rate asked for (each sample the loudest of the file's samples it
+        /// stands for), in 8 bits about 128, one list a channel; the target gets them at once, in
+        /// the waveform cache's description (WavCacheResult). Null when the file holds no such sound.
+        /// </summary>
+        internal static ICacheRequest Wav(Guid dbRecord, ICacheDataTarget target, Wavform info, object state)
+        {
+            DbRecord record = RecordOf(dbRecord);
+            DbFileRecord file = record == null ? null : FileOf(record);
+            WavSamples samples = file == null || info.SamplesPerSec <= 0 || !File.Exists(file.FullPath) ? null : ReadWav(file.FullPath, Math.Max(0, info.FirstSample), info.SampleCount, info.SamplesPerSec);
+            if (samples == null)
+                return null;
+            ThumbnailCache.Request request = new ThumbnailCache.Request((uint)Interlocked.Increment(ref _lastWavRequest), state);
+            if (target.NotifyNewRequest(request) && target.Create(request, (byte[])null, new WavCacheResult(samples, info.FirstSample)))
+                request.State = CacheRequestState.Complete;
+            return request;
+        }
+
+        /// <summary>
+        /// The samples of a WAV file's data chunk (PCM of 8 to 32 bits, as its "fmt " chunk says)
+        /// at the rate; null for another file.
+        /// </summary>
+        private static WavSamples ReadWav(string path, int first, int count, int rate)
+        {
+            using (BinaryReader reader = new BinaryReader(File.OpenRead(path)))
+            {
+                Stream stream = reader.BaseStream;
+                byte[] head = reader.ReadBytes(12);
+                if (head.Length < 12 || Encoding.ASCII.GetString(head, 0, 4) != "RIFF" || Encoding.ASCII.GetString(head, 8, 4) != "WAVE")
+                    return null;
+                int format = 0, channels = 0, fileRate = 0, bytes = 0;
+                while (stream.Position + 8 <= stream.Length)
+                {
+                    string chunk = Encoding.ASCII.GetString(reader.ReadBytes(4));
+                    long size = reader.ReadUInt32(), next = stream.Position + size + (size & 1);
+                    if (chunk == "fmt " && size >= 16)
+                    {
+                        format = reader.ReadUInt16();
+                        channels = reader.ReadUInt16();
+                        fileRate = reader.ReadInt32();
+                        reader.ReadBytes(6);
+                        bytes = (reader.ReadUInt16() + 7) / 8;
+                    }
+                    else if (chunk == "data" && (format == 1 || format == 0xFFFE) && channels > 0 && fileRate > 0 && bytes > 0 && bytes <= 4)
+                        return Peaks(reader, Math.Min(size, stream.Length - stream.Position) / (channels * bytes), channels, bytes, (double)fileRate / rate, first, count);
+                    stream.Position = next;
+                }
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// From the frames of the data chunk at the reader: sample i (counted from first) of each
+        /// channel is the loudest of the frames from i * step to (i + 1) * step (one at least).
+        /// </summary>
+        private static WavSamples Peaks(BinaryReader reader, long frames, int channels, int bytes, double step, int first, int count)
+        {
+            int n = (int)Math.Max(0, Math.Min(count, Math.Ceiling(frames / step) - first));
+            long from = (long)(first * step), to = Math.Min(frames, (long)((first + n) * step) + 1);
+            reader.BaseStream.Position += from * channels * bytes;
+            byte[] data = reader.ReadBytes((int)Math.Max(0, (to - from) * channels * bytes));
+            byte[][] peaks = Enumerable.Range(0, channels).Select(c => new byte[n]).ToArray();
+            for (int i = 0; i < n; i++)
+                for (int c = 0; c < channels; c++)
+                {
+                    int peak = 0;
+                    long start = (long)((first + i) * step), end = Math.Max(start + 1, (long)((first + i + 1) * step));
+                    for (long f = start; f < end && f < to; f++)
+                    {
+                        int p = (int)((f - from) * channels + c) * bytes;
+                        int value = bytes == 1 ? (data[p] - 128) << 24 : 0;
+                        for (int k = 0; bytes > 1 && k < bytes; k++)
+                            value |= data[p + k] << (32 - 8 * (bytes - k));
+                        if (Math.Abs((long)value) > Math.Abs((long)peak))
+                            peak = value;
+                    }
+                    peaks[c][i] = (byte)(128 + (peak >> 24));
+                }
+            return new WavSamples(first, n, peaks);
+        }
+
+        /// <summary>
+        /// The sound's format is not told: only the rate asked for is given back.
         /// </summary>
         internal static bool WavInfo(double samplesPerSec, out Wavform info)
         {

@@ -284,7 +284,7 @@ namespace EngineStandIn
         public MTime GetMediaStart() { return MTime.Zero; }
         public MTime GetMediaEnd() { return MediaInfo.MediaEnd(MediaInfo.RecordOf(MediaGuid), Categories); }
         public bool GetWavInfo(double SamplesPerSec, out Wavform WavInfo) { return MediaInfo.WavInfo(SamplesPerSec, out WavInfo); }
-        public ICacheRequest GetWav(ICacheDataTarget target, Wavform WavInfo, ThumbnailRequestOptions options, object state) { return null; }
+        public ICacheRequest GetWav(ICacheDataTarget target, Wavform WavInfo, ThumbnailRequestOptions options, object state) { return MediaInfo.Wav(MediaGuid, target, WavInfo, state); }
         public ICacheRequest GetImage(ICacheDataTarget target, ImageParameters parameters, ThumbnailRequestOptions options, object state) { return MediaInfo.Image(MediaGuid, target, parameters, options, state); }
         public IEffectCollection SourceEffects { get { return new StandInEffects(Parts.Of(ObjectId, Parts.SourceEffects), ClipExtras.SourceEffects); } }
         public IClipboardObject EffectsClipboard { get { return EngineStandIn.EffectsClipboard.Copy(ClipExtras.SourceEffects); } }

@@ -170,7 +170,7 @@ namespace EngineStandIn
         /// <summary>
         /// A request, done when it is handed out.
         /// </summary>
-        private class Request : ICacheRequest
+        internal class Request : ICacheRequest
         {
             private readonly uint _requestId;
             private readonly object _state;

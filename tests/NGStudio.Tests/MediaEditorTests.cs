@@ -259,6 +259,62 @@ namespace NGStudio.Tests
             Assert.Equal("late", markers[0].Comment);
             Assert.Throws<ArgumentOutOfRangeException>(() => markers[1]);
         }
+
+        /// <summary>
+        /// The peak of the samples that a waveform request gives, as the media editor's Normalize
+        /// target scans them (WaveformCacheDataTarget, which hands the level to ClipEditorAVModel:
+        /// Mono cannot load that model, its fields are WPF's).
+        /// </summary>
+        private class Peak : ICacheDataTarget
+        {
+            public int Value;
+            public CacheItemCreationHints CreationHints { get { return CacheItemCreationHints.None; } }
+            public bool NotifyNewRequest(ICacheRequest request) { return true; }
+            public bool Create(ICacheRequest request, IntPtr buffer, object bufferDesc) { return false; }
+
+            public bool Create(ICacheRequest request, byte[] buffer, object bufferDesc)
+            {
+                WavSamples samples = ((WavCacheResult)bufferDesc)._ws;
+                Value = Enumerable.Range(0, samples.Channels).Max(c => samples.GetSamples((byte)c).Take(samples.Count).Max(s => Math.Abs(s - 128)));
+                return true;
+            }
+        }
+
+        [Fact]
+        public void NormalizeTakesTheLevelFromThePeakOfTheWavFilesSoundBetweenTheMarks()
+        {
+            // 16 bits, 8000 a second: a second at a quarter of full scale, then one at a half.
+            string file = Path.Combine(TestSetup.NewFolder("Sound"), "voice.wav");
+            using (BinaryWriter wav = new BinaryWriter(File.Create(file)))
+            {
+                wav.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
+                wav.Write(36 + 32000);
+                wav.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
+                foreach (int field in new[] { 16, 1 | 1 << 16, 8000, 16000, 2 | 16 << 16 })
+                    wav.Write(field);
+                wav.Write(System.Text.Encoding.ASCII.GetBytes("data"));
+                wav.Write(32000);
+                for (int i = 0; i < 16000; i++)
+                    wav.Write((short)((i < 8000 ? 8192 : 16384) * (i % 2 == 0 ? 1 : -1)));
+            }
+            DbRecord voice;
+            ISource source = Open("Audio", file, out voice);
+
+            // ClipEditorAVModel.NormalizeCommandExecute: the samples between the marks at the rate
+            // of the waveform's info; the level is 64 over their peak (WaveformCacheDataTarget).
+            Func<double, double, double> level = (markIn, markOut) =>
+            {
+                Wavform info;
+                source.GetWavInfo(300, out info);
+                info.FirstSample = (int)Math.Floor(markIn * info.SamplesPerSec);
+                info.SampleCount = (int)Math.Floor((markOut - markIn) * info.SamplesPerSec);
+                Peak peak = new Peak();
+                source.GetWav(peak, info, ThumbnailRequestOptions.None, null);
+                return 64.0 / peak.Value;
+            };
+            Assert.Equal(2.0, level(0.5, 1.0));
+            Assert.Equal(1.0, level(0.5, 1.5));
+        }
     }
 
     /// <summary>
