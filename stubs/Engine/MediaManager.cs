@@ -4,8 +4,10 @@
 // checksums it reads from the file's bytes (Crc: all of them; QuickCrc: the length and the first
 // 64 KiB). It decodes no media: the package TagLib# reads the media's length, the video's frame
 // length (MPEG video, AVI) and the author from the file's headers; of a file that TagLib# can't
-// read, they are unknown. It needs no codec that could be locked. It also answers for media known
-// by their asset DB record.
+// read, they are unknown. A medium is locked while its codec needs the licence's activation and
+// the licence handler (IPixieHandler) does not say it is activated: MPEG-2 video and Dolby Digital
+// sound, found in the headers of an MPEG-2 program stream. It also answers for media known by their
+// asset DB record.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -14,6 +16,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Xml.Linq;
 using Braveren.AppFramework;
+using Braveren.NGStudio.ElromexTools;
 using Braveren.TaltaNia;
 using Braveren.TaltaNia.AssetDb;
 
@@ -69,9 +72,16 @@ namespace EngineStandIn
                 throw new NotSupportedException();
             }
 
+            /// <summary>
+            /// Whether the stream's codec needs an activation that the licence handler does not
+            /// report (asked with its dialog when showDialog); without a licence handler, nothing
+            /// reports it.
+            /// </summary>
             public bool IsLocked(bool showDialog)
             {
-                return false;
+                PixieFeatureenum codec;
+                IPixieHandler licence = PublicInterface.Get<IPixieHandler>();
+                return Properties.Codecs.TryGetValue(_category, out codec) && (licence == null || !licence.IsCodecEnabled(codec, !showDialog));
             }
 
             public T As<T>()
@@ -94,12 +104,14 @@ namespace EngineStandIn
             public MTime Duration = MTime.Unassigned;
             public MTime FrameLength = MTime.Unassigned;
             public string Author;
+            public readonly Dictionary<SourceCategories, PixieFeatureenum> Codecs = new Dictionary<SourceCategories, PixieFeatureenum>();
 
             public static FileProperties Read(string path)
             {
                 FileProperties read = new FileProperties();
                 try
                 {
+                    ReadLicensedCodecs(path, read.Codecs);
                     using (TagLib.File file = TagLib.File.Create(path))
                     {
                         if (file.Properties.Duration > TimeSpan.Zero)
@@ -116,6 +128,27 @@ namespace EngineStandIn
                     // (Matroska's is a plain Exception): nothing of the file is known.
                 }
                 return read;
+            }
+
+            /// <summary>
+            /// The codecs that need the licence's activation, from the start of an MPEG-2 program
+            /// stream (a pack header of MPEG-2): MPEG-2 video (its extension start code, B5) and
+            /// Dolby Digital sound (AC-3 in the private stream, BD; more than two channels: 5.1).
+            /// </summary>
+            private static void ReadLicensedCodecs(string path, Dictionary<SourceCategories, PixieFeatureenum> codecs)
+            {
+                byte[] buffer = new byte[1 << 20];
+                TagLib.ByteVector head;
+                using (FileStream file = File.OpenRead(path))
+                    head = new TagLib.ByteVector(buffer, file.Read(buffer, 0, buffer.Length));
+                if (head.Count < 5 || !head.StartsWith(new TagLib.ByteVector(0, 0, 1, 0xBA)) || (head[4] & 0xC0) != 0x40)
+                    return;
+                if (head.Find(new TagLib.ByteVector(0, 0, 1, 0xB5)) >= 0)
+                    codecs[SourceCategories.Video] = PixieFeatureenum.Pixie_Mpeg2Activated;
+                int sound = head.Find(new TagLib.ByteVector(0, 0, 1, 0xBD));
+                int frame = sound < 0 || sound + 8 >= head.Count ? -1 : sound + 9 + head[sound + 8];
+                if (frame >= 0 && frame + 10 < head.Count && (head[frame] & 0xF8) == 0x80 && head[frame + 4] == 0x0B && head[frame + 5] == 0x77)
+                    codecs[SourceCategories.Audio] = head[frame + 10] >> 5 > 2 ? PixieFeatureenum.Pixie_IsDolby5Activated : PixieFeatureenum.Pixie_IsDolby2Activated;
             }
 
             /// <summary>

@@ -6,6 +6,7 @@ namespace NGStudio.Tests
     using System.Linq;
     using Braveren.AppFramework;
     using Braveren.NGStudio.Api;
+    using Braveren.NGStudio.ElromexTools;
     using Braveren.TaltaNia;
     using Braveren.TaltaNia.AssetDb;
     using Braveren.TaltaNia.AssetWatcherService;
@@ -137,6 +138,33 @@ namespace NGStudio.Tests
             string moved = Path.Combine(_folder, "moved.jpg");
             File.Move(beach, moved);
             Assert.Equal(FileImportCheckResult.DuplicateExists, _access.IsMediaImportedFullCrcAndFileCheck(mediaManager.GetMediaObject(moved, SourceCategories.Video)));
+        }
+
+        /// <summary>
+        /// An MPEG-2 program stream (its pack header, and the video's sequence header and
+        /// extension) imported behind the licence handler as PixieHandlerRegistration starts it, whose
+        /// licence (the stand-in) has not activated the codec: the record and the import's check say
+        /// it is locked.
+        /// </summary>
+        [Fact]
+        public void AnMpeg2VideoIsLockedWhileTheLicenceHasNotActivatedItsCodec()
+        {
+            string holiday = Path.Combine(_folder, "holiday.mpg");
+            string bytes = "000001BA4400040004010189C3F8" + "000001E0001E8180052100010001" + "000001B32D01E024FFFFE018" + "000001B5148A00010000" + "000001B9";
+            File.WriteAllBytes(holiday, Enumerable.Range(0, bytes.Length / 2).Select(i => Convert.ToByte(bytes.Substring(2 * i, 2), 16)).ToArray());
+            PixieHandler.Instance.Init();
+            PublicInterface.Publish<IPixieHandler>(PixieHandler.Instance);
+            try
+            {
+                DbFileRecord record = null;
+                Assert.True(PublicInterface.Get<IAssetDbImport>().ImportFile(holiday, false, ref record));
+                Assert.Equal(DbRecordStatusFlags.ContentLocked, record.StatusFlags & DbRecordStatusFlags.ContentLocked);
+                Assert.True(_access.IsMediaFileFeatureLocked(holiday));
+            }
+            finally
+            {
+                PublicInterface.Revoke<IPixieHandler>(PixieHandler.Instance);
+            }
         }
 
         [Fact]
