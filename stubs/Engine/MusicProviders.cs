@@ -3,11 +3,13 @@
 // holds a small catalogue in memory: styles, their songs, and the versions of a song (a short one
 // only for lengths under half a minute); it keeps the current choice, makes a selection's name and
 // length from it, and plays a preview for the selection's length (no sound device is driven). The
-// provider of the outside music application stands for an application that is not on this
-// machine: its state says so and it can't be started. Members that no code calls throw
+// outside music application, a host program that is not in this code, has a plain stand-in in its
+// provider: started, it runs until it is closed, and what its user chooses in it (a song and its
+// length) becomes the selection that it reports. Members that no code calls throw
 // NotSupportedException.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Braveren.TaltaNia;
 
@@ -29,7 +31,7 @@ namespace EngineStandIn
 
     /// <summary>
     /// What the providers share: the settings the editors hand them, no events of an outside
-    /// application's choice (the one that could raise them is not on this machine), and the members
+    /// application's choice (the outside application's provider has its own), and the members
     /// that no code calls.
     /// </summary>
     public abstract class ProviderBase
@@ -211,24 +213,83 @@ namespace EngineStandIn
     }
 
     /// <summary>
-    /// The provider of the outside music application, which is not on this machine: it can't be
-    /// started, and says why.
+    /// The provider of the outside music application, with a plain stand-in of the application:
+    /// started, it runs until it is closed (one at a time), showing the song of the cookie it was
+    /// given; its user's choice, a song and its length, becomes the selection (the cookie names
+    /// both), which it reports, as it reports a close without a choice (no cookie).
     /// </summary>
     public class OutsideMusicProvider : ProviderBase, ISoundstageProvider
     {
         public static readonly Guid ProviderId = new Guid("FD65071A-F7D3-4c33-8BAD-AB1B95DDB7A8");
 
+        private bool _running;
+
         public Guid ID { get { return ProviderId; } }
         public string Name { get { return "Music application"; } }
-        public SoundstageProviderState State { get { return SoundstageProviderState.ExtUiAppNotValid; } }
+        public SoundstageProviderState State { get { return SoundstageProviderState.OK; } }
         public bool HasExternalUi { get { return true; } }
         public string SelectionCookie { get; set; }
         public MTime SelectionDuration { get; set; }
 
-        public bool ExtUiActivate(bool blocking_mode) { return false; }
-        public bool ExtUiDeactivate() { return true; }
+        public new event EventHandler<SoundstageSelectionEventArgs> ExtUiSelectionComplete;
 
-        public string SelectionName { get { throw new NotSupportedException(); } }
+        /// <summary>
+        /// The song the cookie names; the provider's name while there is none.
+        /// </summary>
+        public string SelectionName
+        {
+            get { return string.IsNullOrEmpty(SelectionCookie) ? Name : SelectionCookie.Split('\n')[0]; }
+        }
+
+        /// <summary>
+        /// Starts the application; false while it runs already.
+        /// </summary>
+        public bool ExtUiActivate(bool blocking_mode)
+        {
+            bool started = !_running;
+            _running = true;
+            return started;
+        }
+
+        /// <summary>
+        /// Closes the application; false when it was not running.
+        /// </summary>
+        public bool ExtUiDeactivate()
+        {
+            bool wasRunning = _running;
+            _running = false;
+            return wasRunning;
+        }
+
+        /// <summary>
+        /// The user chooses the song and its length in the running application and confirms; false
+        /// while it is not running.
+        /// </summary>
+        public bool Choose(string song, MTime length)
+        {
+            if (!_running)
+                return false;
+            SelectionCookie = song + "\n" + ((double)length).ToString("R", CultureInfo.InvariantCulture);
+            SelectionDuration = length;
+            return Report(SelectionCookie);
+        }
+
+        /// <summary>
+        /// The user closes the running application without a choice.
+        /// </summary>
+        public bool Cancel()
+        {
+            return _running && Report(string.Empty);
+        }
+
+        private bool Report(string cookie)
+        {
+            EventHandler<SoundstageSelectionEventArgs> handler = ExtUiSelectionComplete;
+            if (handler != null)
+                handler(this, new SoundstageSelectionEventArgs(ExtUiTargetId, cookie, SelectionDuration));
+            return true;
+        }
+
         public SoundstagePlayState PreviewPlayState { get { throw new NotSupportedException(); } }
         public IList<ISoundstageElementDescription> CategoryNames { get { throw new NotSupportedException(); } }
         public IList<ISoundstageElementDescription> GetCategoryList(string category_name) { throw new NotSupportedException(); }

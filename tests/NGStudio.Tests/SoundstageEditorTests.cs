@@ -128,7 +128,7 @@ namespace NGStudio.Tests
         /// <summary>
         /// A movie, and its timeline's insert of an object by id at the movie's start.
         /// </summary>
-        private class Movie
+        internal class Movie
         {
             public readonly IDocument Document;
             public readonly ISequence Sequence;

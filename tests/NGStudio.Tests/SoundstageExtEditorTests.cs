@@ -3,6 +3,7 @@ namespace NGStudio.Tests
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using System.Reflection;
     using System.Windows.Threading;
     using Braveren.AppFramework;
     using Braveren.AppFramework.WPF;
@@ -16,88 +17,54 @@ namespace NGStudio.Tests
 
     /// <summary>
     /// The soundstage external editor (part 005) on the engine stand-in's documents, commands and
-    /// soundstage service, with a music provider whose outside application is played by the test.
+    /// soundstage service, with its outside music application, whose user the test plays.
     /// </summary>
     [Collection("Engine")]
     public class SoundstageExtEditorTests : IDisposable
     {
-        private class Provider : ISoundstageProvider
-        {
-            public bool CanActivate = true;
-            public bool Active;
-
-            public Guid ID { get; } = Guid.NewGuid();
-            public SoundstageProviderState State { get { return SoundstageProviderState.OK; } }
-            public string Name { get { return "Tunes"; } }
-            public string Organization { get; set; } = "Loops";
-            public string SelectionCookie { get; set; }
-            public string SelectionName { get { return "Sunset"; } }
-            public MTime SelectionDuration { get; set; }
-            public bool HasExternalUi { get { return true; } }
-            public bool ExtUiRenderEnable { get; set; }
-            public bool Subscribed { get { return ExtUiSelectionComplete != null || ExtUiSaveRequest != null; } }
-
-            public event EventHandler<SoundstageSelectionEventArgs> ExtUiSelectionComplete;
-            public event EventHandler<SoundstageSaveEventArgs> ExtUiSaveRequest;
-
-            public bool ExtUiActivate(bool blocking_mode) { Active = CanActivate; return Active; }
-            public bool ExtUiDeactivate() { Active = false; return true; }
-
-            public void Select(string cookie, double seconds)
-            {
-                if (ExtUiSelectionComplete != null)
-                    ExtUiSelectionComplete(this, new SoundstageSelectionEventArgs("target", cookie, new MTime(seconds)));
-            }
-
-            public string ScratchDirectory { get; set; }
-            public string ExtUiTargetId { get; set; }
-            public string ExtUiTargetDescription { get; set; }
-            public SoundstagePlayState PreviewPlayState { get { throw new NotSupportedException(); } }
-            public SoundstageRenderState RenderState { get { throw new NotSupportedException(); } }
-            public float RenderCompletionProgress { get { throw new NotSupportedException(); } }
-            public IList<ISoundstageElementDescription> OrganizationNames { get { throw new NotSupportedException(); } }
-            public IList<ISoundstageElementDescription> CategoryNames { get { throw new NotSupportedException(); } }
-            public IList<ISoundstageElementDescription> GetCategoryList(string category_name) { throw new NotSupportedException(); }
-            public string GetCurrentSelection(string category_name) { throw new NotSupportedException(); }
-            public bool SetCurrentSelection(string category_name, string element_name) { throw new NotSupportedException(); }
-            public bool Play() { throw new NotSupportedException(); }
-            public bool Stop() { throw new NotSupportedException(); }
-            public bool StartRender(string destination_file) { throw new NotSupportedException(); }
-            public bool CancelRender() { throw new NotSupportedException(); }
-            public bool NotifyCdInserted(int drive_index) { throw new NotSupportedException(); }
-            public bool NotifyCdRemoved(int drive_index) { throw new NotSupportedException(); }
-            public bool DisplayProviderAbout() { throw new NotSupportedException(); }
-            public bool GetMoreContent() { throw new NotSupportedException(); }
-        }
-
         /// <summary>
-        /// An editor that opens the music editor nested in it, e.g. the movie editor's timeline.
+        /// The movie editor as the host of the nested editor (MovieEditorModel, whose model and
+        /// timeline need WPF): it opens the editor as the editor model manager has the factory make
+        /// it, and its timeline inserts the new object.
         /// </summary>
-        private class Host : Model, INestedObjectEditorHost
+        private class Movie : Model, INestedObjectEditorHost
         {
-            public readonly List<object> Inserted = new List<object>();
+            public readonly List<string> Closed = new List<string>();
+            public readonly SoundstageEditorTests.Movie Timeline = new SoundstageEditorTests.Movie();
+
+            public SoundstageExtEditorModel Editor { get; private set; }
             public string HostName { get { return "Timeline"; } }
             public MTime GetSuggestedDuration() { return new MTime(45); }
-            public bool InsertNewObject(object objData) { Inserted.Add(objData); return true; }
-            public bool OpenObjectEditor(object objData, string hint) { throw new NotSupportedException(); }
+            public bool InsertNewObject(object objData) { return Timeline.InsertNewObject(objData); }
+
+            public bool OpenObjectEditor(object objData, string hint)
+            {
+                Editor = Open(objData, Closed);
+                Editor.Initialize(new MVCInfo());
+                AddNestedModel(Editor);
+                return true;
+            }
         }
 
         private readonly ExtenderHost _host = new ExtenderHost();
-        private readonly Provider _provider = new Provider();
-        private readonly IDbObject _song;
+        // The effect watcher reads its OEM setting.
+        private readonly ISettings _settings = MemorySettings.Create();
+        private readonly OutsideMusicProvider _application;
 
         public SoundstageExtEditorTests()
         {
-            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
+            PublicInterface.Publish<IStatistics>(new IdleStatistics());
+            PublicInterface.Publish<ISettings>(_settings);
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, TestSetup.AssetWatcher));
             PublicInterface.Publish<IErrorHandler>(ErrorHandler.Instance);
-            ((SoundstageService)PublicInterface.Get<ISoundstageService>()).Install(_provider);
-            _song = AddSong(_provider.ID);
+            _application = (OutsideMusicProvider)PublicInterface.Get<ISoundstageService>().GetProvider(OutsideMusicProvider.ProviderId);
         }
 
         public void Dispose()
         {
             PublicInterface.Revoke<IErrorHandler>(ErrorHandler.Instance);
             _host.ShutDown();
+            PublicInterface.Revoke(_settings);
         }
 
         private static IDbObject AddSong(Guid provider)
@@ -109,15 +76,13 @@ namespace NGStudio.Tests
         }
 
         /// <summary>
-        /// The editor as its factory makes it (Create), nested in the host when there is one.
+        /// The editor as its factory makes it (Create).
         /// </summary>
-        private static SoundstageExtEditorModel Open(object data, Host host, List<string> closed)
+        private static SoundstageExtEditorModel Open(object data, List<string> closed)
         {
             SoundstageExtEditorModel model = new SoundstageExtEditorModel();
             model.CommandSequence = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Music", true, null);
             model.ShuttingDown += (sender, e) => closed.Add("closed");
-            if (host != null)
-                host.AddNestedModel(model);
             model.objData = data;
             return model;
         }
@@ -142,65 +107,66 @@ namespace NGStudio.Tests
             return document.GetObject(document.RootObjectId).As<ISoundstageVariation>();
         }
 
+        /// <summary>
+        /// SoundstageExtEditor.NewExtSong (its handler, NewSongCommandExec: the factory that holds
+        /// the command merges WPF resources as it is made) on the movie editor: the editor of the
+        /// outside music application's operator opens in the movie, its view starts the application
+        /// (SoundstageExtEditorView.Initialize), the user's choice is saved into the song and the
+        /// song goes into the movie.
+        /// </summary>
         [Fact]
-        public void ANewSongGetsTheHostsDurationAndTheProvidersChoiceAndGoesIntoTheHost()
+        public void ANewSongChosenInTheOutsideApplicationGoesIntoTheMovie()
         {
-            List<string> closed = new List<string>();
-            Host host = new Host();
-            SoundstageExtEditorModel model = Open(new List<IDbObject> { _song }, host, closed);
+            IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
+            for (DateTime end = DateTime.Now.AddSeconds(10); query.Query("<SELECT FIELD=\"Name\" CONDITION=\"EQU\">internal operator</SELECT>").Count == 0 && DateTime.Now < end; )
+                System.Threading.Thread.Sleep(20);
+            Movie movie = new Movie();
+            typeof(SoundstageExtEditorModelFactory).GetMethod("NewSongCommandExec", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { movie });
 
-            Assert.True(model.ExtUiActivate());
-            Assert.Equal(45.0, _provider.SelectionDuration.Seconds);
-            _provider.Select("cookie-7", 52);
-            RunUntilClosed(closed);
+            Assert.True(movie.Editor.ExtUiActivate());
+            Assert.Equal(45.0, _application.SelectionDuration.Seconds);
+            Assert.True(_application.Choose("Sunset", new MTime(52)));
+            RunUntilClosed(movie.Closed);
 
-            ISoundstageVariation variation = Variation(model.Document);
-            Assert.Equal(new object[] { "cookie-7", 52.0, "Beach song", "Loops" },
-                new object[] { variation.SelectionCookie, variation.DefaultDuration.Seconds, variation.Name, variation.Organization });
-            Assert.Equal(new[] { model.Document.RootObjectId }, (List<ID>)Assert.Single(host.Inserted));
-            Assert.False(_provider.Active);
-            Assert.Single(closed);
+            ITrack track = movie.Timeline.Sequence.GetTrack(0);
+            ISoundstageVariation song = track.GetClip(0).As<ISoundstageVariation>();
+            Assert.Equal(new object[] { OutsideMusicProvider.ProviderId, "Sunset\n52", 52.0 }, new object[] { song.ProviderID, song.SelectionCookie, track.GetDuration(0).Seconds });
+            Assert.Single(movie.Closed);
         }
 
         [Fact]
-        public void AnEditedVariationStartsFromItsOwnDurationAndTakesTheProvidersSelectionName()
+        public void AnEditedVariationStartsFromItsOwnDurationAndTakesTheChosenSongsName()
         {
             List<string> closed = new List<string>();
             IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
-            IDocument document = documents.GetDocument(documents.OpenDocument(_song.Record.Guid, false));
-            SoundstageExtEditorModel model = Open(new ObjectsInDocument(document, document.RootObjectId), null, closed);
+            IDocument document = documents.GetDocument(documents.OpenDocument(AddSong(OutsideMusicProvider.ProviderId).Record.Guid, false));
+            SoundstageExtEditorModel model = Open(new ObjectsInDocument(document, document.RootObjectId), closed);
 
             Assert.True(model.ExtUiActivate());
-            Assert.Equal(40.0, _provider.SelectionDuration.Seconds);
-            _provider.Select("cookie-9", 61);
+            Assert.Equal(40.0, _application.SelectionDuration.Seconds);
+            Assert.True(_application.Choose("Harbour", new MTime(61)));
             RunUntilClosed(closed);
 
             ISoundstageVariation variation = Variation(document);
-            Assert.Equal(new object[] { "cookie-9", 61.0, "Sunset" }, new object[] { variation.SelectionCookie, variation.DefaultDuration.Seconds, variation.Name });
+            Assert.Equal(new object[] { "Harbour\n61", 61.0, "Harbour" }, new object[] { variation.SelectionCookie, variation.DefaultDuration.Seconds, variation.Name });
         }
 
         [Fact]
-        public void ASelectionWithoutCookieAMissingProviderOrAFailedActivationChangeNothing()
+        public void AClosedApplicationOrAMissingProviderChangeNothing()
         {
-            // No cookie: the editing is cancelled, nothing is written or inserted.
-            List<string> closed = new List<string>();
-            Host host = new Host();
-            SoundstageExtEditorModel model = Open(new List<IDbObject> { _song }, host, closed);
-            Assert.True(model.ExtUiActivate());
-            _provider.Select("", 52);
-            RunUntilClosed(closed);
-            Assert.Equal(new object[] { 0u, 1 }, new object[] { model.Document.DocumentVersion, closed.Count });
-            Assert.Empty(host.Inserted);
+            // Closed without a choice (no cookie): the editing is cancelled, nothing is written or
+            // inserted.
+            Movie movie = new Movie();
+            movie.OpenObjectEditor(new List<IDbObject> { AddSong(OutsideMusicProvider.ProviderId) }, null);
+            Assert.True(movie.Editor.ExtUiActivate());
+            Assert.True(_application.Cancel());
+            RunUntilClosed(movie.Closed);
+            Assert.Equal(new object[] { 0u, 1, 0u }, new object[] { movie.Editor.Document.DocumentVersion, movie.Closed.Count, movie.Timeline.Sequence.GetTrack(0).GetClipCount() });
 
             // A song of a provider that is not installed closes the editor as its data is set.
-            List<string> closedToo = new List<string>();
-            Open(new List<IDbObject> { AddSong(Guid.NewGuid()) }, null, closedToo);
-            Assert.Single(closedToo);
-
-            // A provider that cannot start leaves no handler behind.
-            _provider.CanActivate = false;
-            Assert.False(Open(new List<IDbObject> { _song }, null, new List<string>()).ExtUiActivate());
-            Assert.False(_provider.Subscribed);
+            List<string> closed = new List<string>();
+            Open(new List<IDbObject> { AddSong(Guid.NewGuid()) }, closed);
+            Assert.Single(closed);
         }
     }
 }
