@@ -241,7 +241,7 @@ namespace Braveren.AppFramework.WPF
 		  FrameworkElement.DataContextProperty.AddOwner(typeof(DataContextSpy));
 	}
 
-	public class UserControlView : System.Windows.Controls.UserControl, IView, INotifyPropertyChanged, IPublicInterface
+	public class UserControlView : System.Windows.Controls.UserControl, IView, INotifyPropertyChanged, IPublicInterface, IChildViewsOnce
 	{
 		#region INotifyPropertyChanged implementation
 
@@ -385,6 +385,11 @@ namespace Braveren.AppFramework.WPF
 		public void CreateChildViews()
 		{
 			m_View.CreateChildViews();
+		}
+
+		void IChildViewsOnce.EnsureChildViews()
+		{
+			((IChildViewsOnce)m_View).EnsureChildViews();
 		}
 
 		public void DeleteChildViews()

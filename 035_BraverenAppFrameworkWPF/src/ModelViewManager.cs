@@ -29,7 +29,9 @@ namespace Braveren.AppFramework.WPF
 
         /// <summary>
         /// Returns null when there is no model or no factory can view it. The view gets the model
-        /// and the hint before it is returned; the caller initializes it.
+        /// and the hint, then its child views (and theirs), before it is returned: callers use
+        /// them at once, and a parent's CreateChildViews finds views nested deeper. The caller
+        /// initializes it.
         /// </summary>
         public static IView GetView(IModel model, MvViewHint hint)
         {
@@ -47,6 +49,11 @@ namespace Braveren.AppFramework.WPF
                     view.Model = model;
                 }
                 view.MvViewHint = hint;
+                IChildViewsOnce childViews = view as IChildViewsOnce;
+                if (childViews != null)
+                {
+                    childViews.EnsureChildViews();
+                }
             }
             return view;
         }

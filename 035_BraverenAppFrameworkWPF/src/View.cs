@@ -7,12 +7,22 @@ using System.Windows.Controls;
 namespace Braveren.AppFramework.WPF
 {
     /// <summary>
-    /// Base of the views. A view shows one model through its UIElement; its nested views mirror
-    /// the model's nested models. The child views are created once, when Initialize or a FindView
-    /// first needs them (a view may read them while it initializes itself); Initialize then
-    /// initializes every nested view, and Shutdown takes them down again.
+    /// A view whose child views are created once: ModelViewManager creates them before it hands
+    /// the view out.
     /// </summary>
-    public abstract class View : IView
+    internal interface IChildViewsOnce
+    {
+        void EnsureChildViews();
+    }
+
+    /// <summary>
+    /// Base of the views. A view shows one model through its UIElement; its nested views mirror
+    /// the model's nested models. The child views are created once: ModelViewManager.GetView
+    /// creates them (the callers read them at once), Initialize or a FindView those of a view
+    /// made otherwise. Initialize then initializes every nested view, and Shutdown takes them
+    /// down again.
+    /// </summary>
+    public abstract class View : IView, IChildViewsOnce
     {
         private readonly List<IView> _nestedViews = new List<IView>();
         private bool _childViewsCreated;
@@ -103,7 +113,7 @@ namespace Braveren.AppFramework.WPF
         }
 
         /// <summary>
-        /// Creates the child views, unless a FindView did already, and then initializes every
+        /// Creates the child views, unless they are there already, and then initializes every
         /// nested view.
         /// </summary>
         public virtual void Initialize(MVCInfo info)
@@ -185,6 +195,11 @@ namespace Braveren.AppFramework.WPF
                     AddNestedView(view);
                 }
             }
+        }
+
+        void IChildViewsOnce.EnsureChildViews()
+        {
+            EnsureChildViews();
         }
 
         private void EnsureChildViews()

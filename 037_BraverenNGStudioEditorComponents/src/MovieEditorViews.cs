@@ -187,6 +187,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         }
 
         /// <summary>
+        /// The tool bar has no child views: the views of the editor's nested models are the
+        /// editor's own.
+        /// </summary>
+        public override void CreateChildViews()
+        {
+        }
+
+        /// <summary>
         /// Adds a collection of tool bar items (buttons bound to commands) to the tool bar.
         /// </summary>
         public void AddToolBarButtonsCollection(IEnumerable items)
