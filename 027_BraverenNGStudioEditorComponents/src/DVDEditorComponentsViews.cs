@@ -144,6 +144,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
 
     /// <summary>
     /// The inlay of the DVD menu preview: the preview's own inlay, with the menu overlay on top.
+    /// These two are its child views (not a view of each of the preview's nested models).
     /// </summary>
     internal class DVDInlayView : View
     {
@@ -156,7 +157,6 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
 
         public override void CreateChildViews()
         {
-            base.CreateChildViews();
             DVDMenuPreviewModel model = Model as DVDMenuPreviewModel;
             if (model == null)
             {

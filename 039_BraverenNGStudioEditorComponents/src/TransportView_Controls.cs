@@ -180,20 +180,38 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
     }
 
     /// <summary>
+    /// The disc buttons of a TransportModel (hint "DVDInlay"): play, stop and the chapter steps,
+    /// shown while a disc plays (the export preview's scrubber area, the info player's disc
+    /// panel). Its name differs from the transport bar's, so that FindView tells them apart.
+    /// </summary>
+    public class DVDTransportView_Controls : TransportView_Controls
+    {
+        public DVDTransportView_Controls()
+        {
+            Elements = TransportElements.DVDInfoPlayer;
+        }
+
+        public override string ViewName
+        {
+            get { return "DVD Transport Controls"; }
+        }
+    }
+
+    /// <summary>
     /// Creates the transport bar for a TransportModel asked for with the hint "TransportControls",
-    /// or "Inlay" for the overlay of a full-screen player.
+    /// or "Inlay" for the overlay of a full-screen player, and its disc buttons for "DVDInlay".
     /// </summary>
     public class TransportView_ControlsFactory : IViewFactory
     {
         public IView Create(IModel model, MvViewHint hint)
         {
-            return new TransportView_Controls();
+            return "DVDInlay".Equals(hint.config) ? new DVDTransportView_Controls() : new TransportView_Controls();
         }
 
         public MvRanking GetRanking(IModel model, MvViewHint hint)
         {
             string config = hint.config as string;
-            if (model is TransportModel && (config == "TransportControls" || config == "Inlay"))
+            if (model is TransportModel && (config == "TransportControls" || config == "Inlay" || config == "DVDInlay"))
                 return MvRanking.PerfectMatch;
             return MvRanking.MisMatch;
         }
