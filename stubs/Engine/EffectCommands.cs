@@ -1,10 +1,11 @@
 // Stand-in for the native media engine, which is outside this code: the clip and source commands
 // that the movie editor's timeline, clip menu and speed dialog and the media editor run on the
-// movie document of SequenceDocument.cs: a source's volume and clip in/out (part 004's
-// ISourceSetVolumeCommand, ISourceSetClipInOutCommand; also on a library item's source of
+// movie document of SequenceDocument.cs: a source's volume, stream and clip in/out (part 004's
+// ISourceSetVolumeCommand, ISourceSetRoutingCommand, ISourceSetClipInOutCommand; also on a
+// library item's source of
 // MediaDocument.cs), a clip's speed (IClipSpeed...Command) and its formatter's scaling and alpha
 // modes (ISetFormatterModesCommand). What a clip or the sequence has beside its place on the track
-// (volume, speed, formatter modes) is kept here, per document and object (SourceSettings); a
+// (volume, stream, speed, formatter modes) is kept here, per document and object (SourceSettings); a
 // command puts the tracks and these settings back as they were on undo. The commands of a
 // source's effects, corrections, markers and pan and zoom (SourceEffects.cs, CustomFormatter.cs)
 // are here too: of a source by its id (a clip, the sequence, a library item's source), of a
@@ -30,6 +31,8 @@ namespace EngineStandIn
             new ConditionalWeakTable<SequenceDocument, Dictionary<ObjectIdentifier, SourceSettings>>();
 
         public double Volume = 1.0;
+        public Routings VideoRouting;   // the stream played (None: the first)
+        public Routings AudioRouting;
         public SpeedMode Mode = SpeedMode.None;
         public double Speed = 1.0;
         public SpeedOptions Options = SpeedOptions.None;
@@ -216,6 +219,7 @@ namespace EngineStandIn
                 typeof(ObjectAddMarkerCommand), typeof(ObjectModifyMarkerCommand), typeof(ObjectRemoveMarkerCommand),
                 typeof(FormatterInterpolationCommand), typeof(FormatterPropertyPresetCommand), typeof(FormatterPropertyParameterCommand),
                 typeof(FormatterPropertyInterpolationModeCommand), typeof(FormatterPropertySetCommand));
+            Register(typeof(SourceSetRoutingCommand));
         }
     }
 
@@ -245,6 +249,66 @@ namespace EngineStandIn
 
         protected override bool CanEdit(MediaState source) { return _volume >= 0; }
         protected override void Edit(MediaState source) { source.Volume = _volume; }
+    }
+
+    /// <summary>
+    /// Chooses the stream of its media that a source plays, of its video, its sound or both: one
+    /// that the source allows (GetAllowedRoutings). A routing not given stays as it was.
+    /// </summary>
+    [Serializable]
+    public class SourceSetRoutingCommand : SourceEditCommandBase, ISourceSetRoutingCommand
+    {
+        private Routings? _video;
+        private Routings? _audio;
+
+        public override Type CommandType { get { return typeof(ISourceSetRoutingCommand); } }
+
+        ID ISourceSetRoutingCommand.SourceId { set { SetSource(value); } }
+        public int RoutingVideo { set { _video = (Routings)value; } }
+        public int RoutingAudio { set { _audio = (Routings)value; } }
+
+        private static bool Allows(SourceCategories has, SourceCategories category, Routings? routing)
+        {
+            Routings allowed = MediaInfo.Routing(has, category);
+            return routing == null || (routing.Value != Routings.None && (allowed & routing.Value) == routing.Value);
+        }
+
+        private bool Allowed(SourceCategories has)
+        {
+            return (_video.HasValue || _audio.HasValue) && Allows(has, SourceCategories.Video, _video) && Allows(has, SourceCategories.Audio, _audio);
+        }
+
+        /// <summary>
+        /// What a source of the categories plays of the category: the stream chosen (while the
+        /// source has it), else the first.
+        /// </summary>
+        internal static Routings Routing(SourceCategories has, SourceCategories category, Routings video, Routings audio)
+        {
+            Routings chosen = category == SourceCategories.Video ? video : category == SourceCategories.Audio ? audio : Routings.None;
+            return chosen != Routings.None && Allows(has, category, chosen) ? chosen : MediaInfo.Routing(has, category);
+        }
+
+        protected override bool CanEdit(StandInSequence sequence)
+        {
+            StandInClip clip = Source(sequence) as StandInClip;
+            return clip != null && Allowed(clip.Categories);
+        }
+
+        protected override IEnumerable<ID> Edit(StandInSequence sequence)
+        {
+            SourceSettings settings = SourceSettings.For(Source(sequence));
+            settings.VideoRouting = _video ?? settings.VideoRouting;
+            settings.AudioRouting = _audio ?? settings.AudioRouting;
+            return new ID[] { SourceId };
+        }
+
+        protected override bool CanEdit(MediaState source) { return Allowed(Media.Categories); }
+
+        protected override void Edit(MediaState source)
+        {
+            source.VideoRouting = _video ?? source.VideoRouting;
+            source.AudioRouting = _audio ?? source.AudioRouting;
+        }
     }
 
     /// <summary>

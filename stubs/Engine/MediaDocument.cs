@@ -39,6 +39,8 @@ namespace EngineStandIn
         public MTime ClipIn;
         public MTime ClipOut;
         public double Volume = 1.0;
+        public Routings VideoRouting;   // the stream played (None: the first)
+        public Routings AudioRouting;
         public List<Scene> Scenes = new List<Scene>();
         public bool HiddenScenesEnabled = true;
         public SourceExtras Extras = new SourceExtras();
@@ -167,7 +169,7 @@ namespace EngineStandIn
 
         public IMediaObject GetMediaObject(SourceCategories category) { return MediaInfo.MediaObject(MediaGuid, category); }
         public Routings GetAllowedRoutings(SourceCategories categories) { return MediaInfo.Routing(Categories, categories); }
-        public Routings GetRoutings(SourceCategories categories) { return MediaInfo.Routing(Categories, categories); }
+        public Routings GetRoutings(SourceCategories categories) { return SourceSetRoutingCommand.Routing(Categories, categories, Document.State.VideoRouting, Document.State.AudioRouting); }
         public bool GetVideoSourceInfo(MTime position, out VideoSourceInfo info) { return MediaInfo.VideoInfo(Document.Record, Categories, out info); }
         public bool GetAudioSourceInfo(MTime position, out AudioSourceInfo info) { return MediaInfo.AudioInfo(out info); }
         public MTime GetMediaStart() { return MTime.Zero; }

@@ -189,7 +189,7 @@ namespace EngineStandIn
             return true;
         }
 
-        private static DbFileRecord Media(Guid record)
+        internal static DbFileRecord Media(Guid record)
         {
             DbRecord item = MediaInfo.RecordOf(record);
             DbFileRecord file = item == null ? null : MediaInfo.FileOf(item);
@@ -203,19 +203,27 @@ namespace EngineStandIn
 
         protected override bool Change(MontageState state)
         {
-            DbFileRecord file = Media(_record);
+            Fill(state.Inputs[_input], _record, _markIn, _duration);
+            return true;
+        }
+
+        /// <summary>
+        /// Puts the record's media into the input, from the mark in for the length where they are
+        /// given; its sound is on.
+        /// </summary>
+        internal static void Fill(MontageInput input, Guid record, MTime markIn, MTime duration)
+        {
+            DbFileRecord file = Media(record);
             SourceCategories categories = MediaInfo.CategoriesOf(file.AssetType);
-            MontageInput input = state.Inputs[_input];
             input.MediaGuid = file.Guid;
             input.Name = file.DisplayName;
             input.Categories = categories;
             input.Type = categories == SourceCategories.Audio ? ObjectType.Audio_Clip : categories == SourceCategories.Video ? ObjectType.Still : ObjectType.AV_Clip;
             MTime clipIn, clipOut;
-            MediaInfo.ClipInOut(MediaInfo.RecordOf(_record), categories, out clipIn, out clipOut);
-            input.MarkIn = _markIn.IsAssigned ? _markIn : clipIn;
-            input.Duration = _duration.IsAssigned ? _duration : clipOut - input.MarkIn;
+            MediaInfo.ClipInOut(MediaInfo.RecordOf(record), categories, out clipIn, out clipOut);
+            input.MarkIn = markIn.IsAssigned ? markIn : clipIn;
+            input.Duration = duration.IsAssigned ? duration : clipOut - input.MarkIn;
             input.Mute = false;
-            return true;
         }
     }
 

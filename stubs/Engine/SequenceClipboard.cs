@@ -1,9 +1,10 @@
 // Stand-in for the native media engine, which is outside this code: the clipboard objects of the
 // movie document of SequenceDocument.cs (a copy of the selected clips, or of a clip's fade, that
 // the timeline and the storyline put on the clipboard) and the commands that paste them (part
-// 004's IPasteToSequenceCommand, IPasteToTrackPositionCommand, IPasteToStorylineCommand). A paste
-// puts copies of the clips (new ids) into the movie, or gives a clip the fade; it is undone by
-// putting the tracks back as they were (SequenceEditCommandBase).
+// 004's IPasteToSequenceCommand, IPasteToTrackPositionCommand, IPasteToStorylineCommand, and
+// IPasteToMontageInputCommand into a montage's input). A paste puts copies of the clips (new ids)
+// into the movie, a copied clip's media into a montage's input, or gives a clip the fade; it is
+// undone by putting the tracks back as they were (SequenceEditCommandBase).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -176,6 +177,7 @@ namespace EngineStandIn
         public static void Register()
         {
             Register(typeof(PasteToSequenceCommand), typeof(PasteToTrackPositionCommand), typeof(PasteToStorylineCommand));
+            Register(typeof(PasteToMontageInputCommand));
         }
     }
 
@@ -253,6 +255,46 @@ namespace EngineStandIn
             IEnumerable<ID> changed = InsertClips(track, position, copies).ToList();
             Focus(sequence, copies[0]);
             return changed.Concat(AllTracks(sequence));
+        }
+    }
+
+    /// <summary>
+    /// Pastes the earliest copied clip into an input (drop zone) of a montage: the clip at the
+    /// index of the track. The input plays the clip's media from its mark in for its length, as
+    /// one set from the library does (MontageSetInputCommand), and keeps its filters.
+    /// </summary>
+    [Serializable]
+    public class PasteToMontageInputCommand : PasteCommandBase, IPasteToMontageInputCommand
+    {
+        private uint _trackIndex;
+        private uint _clipIndex;
+        private uint _dropZoneIndex;
+
+        public override Type CommandType { get { return typeof(IPasteToMontageInputCommand); } }
+
+        public uint TrackIndex { set { _trackIndex = value; } }
+        public uint ClipIndex { set { _clipIndex = value; } }
+        public uint DropZoneIndex { set { _dropZoneIndex = value; } }
+
+        private SequenceClipState Copied
+        {
+            get { return Clips == null ? null : Clips.Tracks.SelectMany(t => t).OrderBy(c => (double)c.RecIn).FirstOrDefault(); }
+        }
+
+        protected override bool CanEdit(StandInSequence sequence)
+        {
+            MontageClip montage = Clip(sequence, _trackIndex, _clipIndex) as MontageClip;
+            SequenceClipState copied = Copied;
+            return montage != null && !sequence.Tracks[(int)_trackIndex].Protected && _dropZoneIndex < montage.State.Inputs.Count
+                && copied != null && copied.Content == null && MontageSetInputCommand.Media(copied.MediaGuid) != null;
+        }
+
+        protected override IEnumerable<ID> Edit(StandInSequence sequence)
+        {
+            MontageClip montage = (MontageClip)Clip(sequence, _trackIndex, _clipIndex);
+            SequenceClipState copied = Copied;
+            MontageSetInputCommand.Fill(montage.State.Inputs[(int)_dropZoneIndex], copied.MediaGuid, copied.MarkIn, copied.Duration);
+            return new[] { montage.ObjectId };
         }
     }
 }

@@ -278,7 +278,7 @@ namespace EngineStandIn
 
         public double Volume { get { return SourceSettings.Of(this).Volume; } }
         public Routings GetAllowedRoutings(SourceCategories categories) { return MediaInfo.Routing(Categories, categories); }
-        public Routings GetRoutings(SourceCategories categories) { return MediaInfo.Routing(Categories, categories); }
+        public Routings GetRoutings(SourceCategories categories) { return SourceSetRoutingCommand.Routing(Categories, categories, SourceSettings.Of(this).VideoRouting, SourceSettings.Of(this).AudioRouting); }
         public bool GetVideoSourceInfo(MTime position, out VideoSourceInfo info) { return MediaInfo.VideoInfo(MediaInfo.RecordOf(MediaGuid), Categories, out info); }
         public bool GetAudioSourceInfo(MTime position, out AudioSourceInfo info) { return MediaInfo.AudioInfo(out info); }
         public MTime GetMediaStart() { return MTime.Zero; }

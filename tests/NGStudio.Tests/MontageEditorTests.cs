@@ -336,5 +336,50 @@ namespace NGStudio.Tests
             IInputList inputs = _sequence.GetTrack(0).GetClip(0).As<IInputList>();
             Assert.Equal("song.wav", _movie.GetObject(inputs.GetInput(1)).As<IBaseClip>().Name);
         }
+
+        /// <summary>
+        /// A clip of the movie copied as the timeline copies its selection, pasted into a drop zone
+        /// of the montage as the timeline's PasteInputToMontage runs the paste (the timeline model
+        /// names WPF types, so its steps are taken here).
+        /// </summary>
+        [Fact]
+        public void AClipPastedIntoAMontagesDropZoneFillsThatInputAndUndoEmptiesIt()
+        {
+            IBaseClip montage = DropMontage();
+            DbFileRecord video = (DbFileRecord)Add(new DbFileRecord(Type("Video"), @"C:\Media\dive.mp4") { Duration = new MTime(30) });
+            ISequenceInsertCommand insert = Command<ISequenceInsertCommand>();
+            insert.AddInsertInfo(new RecordInsertInfo(video.Guid, new MTime(4), new MTime(6)));
+            ((ISequenceEditCommand)insert).SetSequence(_sequence.ObjectId);
+            insert.Position = new MTime(10);
+            insert.TrackIndex = 0;
+            Assert.True(_commands.Execute(insert));
+            ISequenceSelectCommand select = Command<ISequenceSelectCommand>();
+            select.SetSequence(_sequence.ObjectId);
+            select.SetRegion(0, 0, new MTime(12), new MTime(12), SelectionType.Exclusive, false);
+            Assert.True(_commands.Execute(select));
+            IClipboardObject copied = _sequence.Clipboard;
+
+            Func<uint, uint, bool> paste = (clipIndex, dropZone) =>
+            {
+                IPasteToMontageInputCommand command = Command<IPasteToMontageInputCommand>();
+                command.SetSequence(_sequence.ObjectId);
+                command.SetEditMode(SequenceEditMode.Smart);
+                command.Clipboard = copied;
+                command.TrackIndex = 0;
+                command.ClipIndex = clipIndex;
+                command.DropZoneIndex = dropZone;
+                return Run(command);
+            };
+            Assert.False(paste(1, 1));      // the copied clip is no montage
+            Assert.False(paste(0, 2));      // the montage has two inputs
+            Assert.True(paste(0, 1));
+
+            IInputList inputs = _movie.GetObject(montage.ObjectId).As<IInputList>();
+            MTime markIn, duration;
+            Assert.True(inputs.GetInputRange(1, out markIn, out duration));
+            Assert.Equal(new object[] { "dive.mp4", 4.0, true }, new object[] { _movie.GetObject(inputs.GetInput(1)).As<IBaseClip>().Name, markIn.Seconds, inputs.IsPlaceholderInput(0) });
+            Assert.True(_commands.Wind(-1));
+            Assert.True(_movie.GetObject(montage.ObjectId).As<IInputList>().IsPlaceholderInput(1));
+        }
     }
 }
