@@ -20,9 +20,10 @@ namespace MediaEditor
 
     /// <summary>
     /// A sub-editor of the media editor (image corrections, pan and zoom, audio/video): what the
-    /// media editor's model and view ask of the current one.
+    /// media editor's model and view ask of the current one. Nested in the media editor's model,
+    /// it is handed that editor's command sequence.
     /// </summary>
-    public interface IMediaEditorSubEditorModel : IModel
+    public interface IMediaEditorSubEditorModel : IModel, ICommandSequenceHolder
     {
         event Action<object> ViewModeChanged;
 
