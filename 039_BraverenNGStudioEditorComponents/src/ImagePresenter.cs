@@ -123,17 +123,26 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         /// </summary>
         public BitmapSource UserImage
         {
-            get
+            get { return GetUserImage(new List<OperatorId>()); }
+        }
+
+        /// <summary>
+        /// The user image without the operators of the IDs (applied or being edited).
+        /// </summary>
+        public BitmapSource GetUserImage(ICollection<OperatorId> leftOut)
+        {
+            ImageOperations all = new ImageOperations();
+            foreach (ImageOperations list in new[] { _userOperations, _currentUserOperations })
             {
-                ImageOperations all = new ImageOperations();
-                foreach (IImageOperator op in _userOperations)
-                    all.Add(op);
-                foreach (IImageOperator op in _currentUserOperations)
-                    all.Add(op);
-                ImageViewer viewer = new ImageViewer { Source = _originalImage, UserOperations = all };
-                viewer.TransformPreview();
-                return viewer.ResultImage;
+                foreach (IImageOperator op in list)
+                {
+                    if (!leftOut.Contains(op.ID))
+                        all.Add(op);
+                }
             }
+            ImageViewer viewer = new ImageViewer { Source = _originalImage, UserOperations = all };
+            viewer.TransformPreview();
+            return viewer.ResultImage;
         }
 
         public bool SplitActive
@@ -241,18 +250,127 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
     }
 
     /// <summary>
-    /// Shows the image of its model, with the overlays of the operators being edited.
+    /// Shows the image of its model, with the overlays of the operators being edited: the crop
+    /// frame over the image the crop cuts, the straighten frame over the whole presenter. The
+    /// image leaves out the operators that have an overlay, so it shows what they work on.
     /// </summary>
     public class ImagePresenter : ContentControl
     {
+        public static readonly DependencyProperty MyModelProperty = DependencyProperty.Register("MyModel", typeof(ImagePresenterModel), typeof(ImagePresenter),
+            new PropertyMetadata(null, (d, e) => ((ImagePresenter)d).OnMyModelChanged((ImagePresenterModel)e.OldValue)));
+
         public readonly Dictionary<IImageOperator, UIElement> overlays = new Dictionary<IImageOperator, UIElement>();
 
-        public ImagePresenterModel MyModel { get; set; }
+        private readonly Grid _grid = new Grid();
+        private readonly Rectangle _image = new Rectangle();
+        private Size _shownSize = Size.Empty;
+
+        public ImagePresenter()
+        {
+            _grid.Children.Add(_image);
+            Content = _grid;
+            SizeChanged += (sender, e) => SizeOverlays();
+        }
+
+        public ImagePresenterModel MyModel
+        {
+            get { return (ImagePresenterModel)GetValue(MyModelProperty); }
+            set { SetValue(MyModelProperty, value); }
+        }
+
+        private void OnMyModelChanged(ImagePresenterModel old)
+        {
+            if (old != null)
+                old.PropertyChanged -= OnModelPropertyChanged;
+            if (MyModel != null)
+                MyModel.PropertyChanged += OnModelPropertyChanged;
+            Refresh();
+        }
+
+        private void OnModelPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "UserImage" || e.PropertyName == "CurrentUserOperations")
+                Refresh();
+        }
+
+        private static UIElement CreateOverlay(IImageOperator op)
+        {
+            if (op is ImageCrop)
+                return new CropFrame();
+            if (op is ImageStraighten)
+                return new StraightenFrame();
+            return null;
+        }
+
+        /// <summary>
+        /// Closes the overlays, shows the image again and opens an overlay for each operator
+        /// being edited that has one.
+        /// </summary>
+        private void Refresh()
+        {
+            foreach (KeyValuePair<IImageOperator, UIElement> pair in overlays)
+            {
+                ((IImageOperatorOvelayControl)pair.Value).Close();
+                _grid.Children.Remove(pair.Value);
+            }
+            overlays.Clear();
+            if (MyModel == null)
+            {
+                _image.Fill = null;
+                return;
+            }
+
+            List<OperatorId> overlaid = new List<OperatorId>();
+            foreach (IImageOperator op in MyModel.CurrentUserOperations)
+            {
+                UIElement overlay = CreateOverlay(op);
+                if (overlay != null)
+                {
+                    overlays[op] = overlay;
+                    overlaid.Add(op.ID);
+                }
+            }
+
+            BitmapSource shown = MyModel.GetUserImage(overlaid);
+            _shownSize = shown == null ? Size.Empty : new Size(shown.PixelWidth, shown.PixelHeight);
+            _image.Fill = shown == null ? null : new ImageBrush(shown) { Stretch = Stretch.Uniform };
+
+            foreach (KeyValuePair<IImageOperator, UIElement> pair in overlays)
+            {
+                IImageOperatorOvelayControl control = (IImageOperatorOvelayControl)pair.Value;
+                control.SetModel(MyModel);
+                _grid.Children.Add(pair.Value);
+                control.Init(pair.Key, this, _image);
+            }
+            SizeOverlays();
+        }
+
+        /// <summary>
+        /// The crop frame covers the image as the presenter shows it (fitted, centered); the
+        /// straighten frame covers the presenter, and reads its place from Canvas.Left and Top.
+        /// </summary>
+        private void SizeOverlays()
+        {
+            foreach (UIElement overlay in overlays.Values)
+            {
+                FrameworkElement element = (FrameworkElement)overlay;
+                Size size = new Size(ActualWidth, ActualHeight);
+                if (overlay is CropFrame && _shownSize.Width > 0 && _shownSize.Height > 0)
+                {
+                    double scale = Math.Min(ActualWidth / _shownSize.Width, ActualHeight / _shownSize.Height);
+                    size = new Size(_shownSize.Width * scale, _shownSize.Height * scale);
+                }
+                element.Width = size.Width;
+                element.Height = size.Height;
+                Canvas.SetLeft(element, 0);
+                Canvas.SetTop(element, 0);
+            }
+        }
     }
 
     /// <summary>
-    /// The overlay of the crop: the kept rectangle drawn over the image, hidden while the result
-    /// is previewed.
+    /// The overlay of the crop: the kept rectangle drawn over the image it cuts, hidden while the
+    /// result is previewed. Dragging over the image draws a new rectangle.
     /// </summary>
     public class CropFrame : UserControl, IImageOperatorOvelayControl
     {
@@ -261,11 +379,14 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         private IImageOperatorOvelayControlHost _model;
         private ImageCrop _crop;
         private bool _showPreview;
+        private Point _dragStart;
 
         public CropFrame()
         {
             _canvas.Children.Add(_frame);
             Content = _canvas;
+            Background = Brushes.Transparent;
+            Cursor = System.Windows.Input.Cursors.Cross;
             SizeChanged += (sender, e) => UpdateFrame();
         }
 
@@ -289,6 +410,14 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             _crop = op as ImageCrop;
             if (_crop == null)
                 return false;
+            // The crop works in pixels of the image the geometry before it gives.
+            ImageOperations before = new ImageOperations();
+            foreach (IImageOperator other in _model.UserOperations)
+            {
+                if (!(other is ImageCrop))
+                    before.Add(other);
+            }
+            _crop.SetCropRect(_crop.CropRect, new GeometricProcessingHelper(before, _model.OriginalImageSize, true).FinalClipping.Size);
             _crop.PropertyChanged += OnCropChanged;
             UpdateFrame();
             return true;
@@ -304,6 +433,38 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         private void OnCropChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             UpdateFrame();
+        }
+
+        /// <summary>
+        /// A point of this control in pixels of the image the crop cuts.
+        /// </summary>
+        private Point ToImage(Point point)
+        {
+            return new Point(point.X * _crop.ImageSize.Width / ActualWidth, point.Y * _crop.ImageSize.Height / ActualHeight);
+        }
+
+        protected override void OnMouseLeftButtonDown(System.Windows.Input.MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonDown(e);
+            _dragStart = ToImage(e.GetPosition(this));
+            CaptureMouse();
+            e.Handled = true;
+        }
+
+        protected override void OnMouseMove(System.Windows.Input.MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+            if (!IsMouseCaptured)
+                return;
+            Rect rect = new Rect(_dragStart, ToImage(e.GetPosition(this)));
+            if (rect.Width > 0 && rect.Height > 0)
+                _crop.SetCropRect(rect, _crop.ImageSize);
+        }
+
+        protected override void OnMouseLeftButtonUp(System.Windows.Input.MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonUp(e);
+            ReleaseMouseCapture();
         }
 
         /// <summary>
