@@ -6,6 +6,9 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Braveren.TaltaNia;
 
+// The default styles of this assembly's controls (the drop zone's) are in Themes/Generic.xaml.
+[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
+
 namespace Braveren.NGStudio.EditorComponents.Util
 {
     using ICommand = System.Windows.Input.ICommand;
@@ -37,10 +40,16 @@ namespace Braveren.NGStudio.EditorComponents.Util
     /// <summary>
     /// Base of the drop zone controls: the state their template binds to (mute, scrubbing, the
     /// effects and the commands) and the template parts they fill (PART_PreviewBorder,
-    /// PART_ThumbnailBorder, PART_SliderBorder, PART_Slider, PART_MuteButton).
+    /// PART_ThumbnailBorder, PART_SliderBorder, PART_Slider, PART_MuteButton). Their style and
+    /// template are this class's, in Themes/Generic.xaml.
     /// </summary>
     public class BraverenDropzoneBase : Control, INotifyPropertyChanged
     {
+        static BraverenDropzoneBase()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(BraverenDropzoneBase), new FrameworkPropertyMetadata(typeof(BraverenDropzoneBase)));
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         protected Border _previewBorder;
