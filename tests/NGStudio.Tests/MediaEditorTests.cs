@@ -259,6 +259,34 @@ namespace NGStudio.Tests
             Assert.Equal("late", markers[0].Comment);
             Assert.Throws<ArgumentOutOfRangeException>(() => markers[1]);
         }
+
+        [Fact]
+        public void APhotosEnhanceIsSavedIntoItsLibraryItemWhichOpensWithIt()
+        {
+            // As the photo editor opens a library item (MediaEditorSubEditorModel.SetAsset; its
+            // ApplyStaticCorrections runs through the editor's command sequence), Enhance adds its
+            // correction (ClipEditorImgModel.SetCurrentUserOperations), and saving puts it into the
+            // item (SaveDocument); opened again, the item has it once.
+            OperatorId enhance = new OperatorId(new Guid("6c1d2f4e-8a3b-4d57-9e21-3f0b5a7c9d11"), new Guid("7a9c1e3f-5b2d-4f6a-9c8e-1d3f5a7b9c63"), Guid.Empty);    // ImageOperator.ImageCorrectionID
+            Func<ISource, IEffectCollection> opened = s =>
+            {
+                IAddDefaultCorrectionsCommand defaults = PublicInterface.Get<ICommandRegistry>().CreateCommand<IAddDefaultCorrectionsCommand>();
+                defaults.SourceId = s.ObjectId;
+                _commands.Execute(defaults);
+                return EffectCollectionHandler.GetCollection(s, EffectUsage.Correction);
+            };
+            DbRecord photo;
+            ISource source = Open("Picture", "/photos/beach.jpg", out photo);
+            Assert.Empty(opened(source));
+
+            Assert.True(EffectCollectionHandler.AddEffect(source, enhance, 0, 0, EffectUsage.Correction, _commands, false));
+            Guid saved;
+            Assert.True(_documents.SaveVariation(source.DocumentInstanceId, photo.Guid, out saved));
+            _documents.CloseDocument(source.DocumentInstanceId);
+
+            IDocument reopened = _documents.GetDocument(_documents.OpenDocument(photo.Guid, false));
+            Assert.Equal(enhance, Assert.Single(opened(reopened.GetObject(reopened.RootObjectId).As<ISource>())).GetProperty(SourceCategories.Video).ID);
+        }
     }
 
     /// <summary>
