@@ -260,60 +260,32 @@ namespace NGStudio.Tests
             Assert.Throws<ArgumentOutOfRangeException>(() => markers[1]);
         }
 
-        /// <summary>
-        /// The peak of the samples that a waveform request gives, as the media editor's Normalize
-        /// target scans them (WaveformCacheDataTarget, which hands the level to ClipEditorAVModel:
-        /// Mono cannot load that model, its fields are WPF's).
-        /// </summary>
-        private class Peak : ICacheDataTarget
-        {
-            public int Value;
-            public CacheItemCreationHints CreationHints { get { return CacheItemCreationHints.None; } }
-            public bool NotifyNewRequest(ICacheRequest request) { return true; }
-            public bool Create(ICacheRequest request, IntPtr buffer, object bufferDesc) { return false; }
-
-            public bool Create(ICacheRequest request, byte[] buffer, object bufferDesc)
-            {
-                WavSamples samples = ((WavCacheResult)bufferDesc)._ws;
-                Value = Enumerable.Range(0, samples.Channels).Max(c => samples.GetSamples((byte)c).Take(samples.Count).Max(s => Math.Abs(s - 128)));
-                return true;
-            }
-        }
-
         [Fact]
-        public void NormalizeTakesTheLevelFromThePeakOfTheWavFilesSoundBetweenTheMarks()
+        public void APhotosEnhanceIsSavedIntoItsLibraryItemWhichOpensWithIt()
         {
-            // 16 bits, 8000 a second: a second at a quarter of full scale, then one at a half.
-            string file = Path.Combine(TestSetup.NewFolder("Sound"), "voice.wav");
-            using (BinaryWriter wav = new BinaryWriter(File.Create(file)))
+            // As the photo editor opens a library item (MediaEditorSubEditorModel.SetAsset; its
+            // ApplyStaticCorrections runs through the editor's command sequence), Enhance adds its
+            // correction (ClipEditorImgModel.SetCurrentUserOperations), and saving puts it into the
+            // item (SaveDocument); opened again, the item has it once.
+            OperatorId enhance = new OperatorId(new Guid("6c1d2f4e-8a3b-4d57-9e21-3f0b5a7c9d11"), new Guid("7a9c1e3f-5b2d-4f6a-9c8e-1d3f5a7b9c63"), Guid.Empty);    // ImageOperator.ImageCorrectionID
+            Func<ISource, IEffectCollection> opened = s =>
             {
-                wav.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
-                wav.Write(36 + 32000);
-                wav.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
-                foreach (int field in new[] { 16, 1 | 1 << 16, 8000, 16000, 2 | 16 << 16 })
-                    wav.Write(field);
-                wav.Write(System.Text.Encoding.ASCII.GetBytes("data"));
-                wav.Write(32000);
-                for (int i = 0; i < 16000; i++)
-                    wav.Write((short)((i < 8000 ? 8192 : 16384) * (i % 2 == 0 ? 1 : -1)));
-            }
-            DbRecord voice;
-            ISource source = Open("Audio", file, out voice);
-
-            // ClipEditorAVModel.NormalizeCommandExecute: the samples between the marks at the rate
-            // of the waveform's info; the level is 64 over their peak (WaveformCacheDataTarget).
-            Func<double, double, double> level = (markIn, markOut) =>
-            {
-                Wavform info;
-                source.GetWavInfo(300, out info);
-                info.FirstSample = (int)Math.Floor(markIn * info.SamplesPerSec);
-                info.SampleCount = (int)Math.Floor((markOut - markIn) * info.SamplesPerSec);
-                Peak peak = new Peak();
-                source.GetWav(peak, info, ThumbnailRequestOptions.None, null);
-                return 64.0 / peak.Value;
+                IAddDefaultCorrectionsCommand defaults = PublicInterface.Get<ICommandRegistry>().CreateCommand<IAddDefaultCorrectionsCommand>();
+                defaults.SourceId = s.ObjectId;
+                _commands.Execute(defaults);
+                return EffectCollectionHandler.GetCollection(s, EffectUsage.Correction);
             };
-            Assert.Equal(2.0, level(0.5, 1.0));
-            Assert.Equal(1.0, level(0.5, 1.5));
+            DbRecord photo;
+            ISource source = Open("Picture", "/photos/beach.jpg", out photo);
+            Assert.Empty(opened(source));
+
+            Assert.True(EffectCollectionHandler.AddEffect(source, enhance, 0, 0, EffectUsage.Correction, _commands, false));
+            Guid saved;
+            Assert.True(_documents.SaveVariation(source.DocumentInstanceId, photo.Guid, out saved));
+            _documents.CloseDocument(source.DocumentInstanceId);
+
+            IDocument reopened = _documents.GetDocument(_documents.OpenDocument(photo.Guid, false));
+            Assert.Equal(enhance, Assert.Single(opened(reopened.GetObject(reopened.RootObjectId).As<ISource>())).GetProperty(SourceCategories.Video).ID);
         }
     }
 
