@@ -164,6 +164,7 @@ namespace EngineStandIn
         private const int PageRendererBit = 0x40000000;     // of a menu's number, the id of its page
         private List<ObjectChangedInfo> _lastChanges = new List<ObjectChangedInfo>();
         private uint _version;
+        private uint _savedVersion;
         private bool _settingPages;     // while the pages take the project's state
 
         public DVDProjectDocument(uint documentId, SequenceDocument movie, string name, DVDProjectState state = null)
@@ -197,7 +198,12 @@ namespace EngineStandIn
         public uint DocumentVersion { get { return _version; } }
         public uint InstanceId { get { return DocumentId; } }
         public ID RootObjectId { get { return Project.ObjectId; } }
-        public bool Modified { get { return _version > 0; } }
+        public bool Modified { get { return _version > _savedVersion; } }
+
+        /// <summary>
+        /// The project is saved as it is now: it is no longer modified.
+        /// </summary>
+        internal void Saved() { _savedVersion = _version; }
         public bool IsReadOnly { get { return false; } }
 
         internal ObjectIdentifier MenuId(DVDMenuState menu)

@@ -87,6 +87,8 @@ namespace EngineStandIn
             if (!isTemporary)
                 foreach (EngineDocument kept in new EngineDocument[] { document, title }.Where(d => d != null))
                     kept.Saved();
+            if (disc != null && !isTemporary)
+                disc.Saved();
             return true;
         }
 

@@ -86,7 +86,7 @@ namespace EngineStandIn
         internal MediaState State { get; private set; }
 
         public override string Name { get { return Record.DisplayName; } }
-        public override string FileName { get { return MediaInfo.FileOf(Record).FullPath; } }
+        public override string FileName { get { return MediaInfo.FileOf(Record)?.FullPath; } }
 
         /// <summary>
         /// The source plays its record's media from clip in to clip out.

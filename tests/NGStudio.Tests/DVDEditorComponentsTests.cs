@@ -250,6 +250,7 @@ namespace NGStudio.Tests
             try
             {
                 Assert.True(_commands.Execute(save));
+                Assert.False(_disc.Modified);
                 IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
                 IDocument reopened = documents.GetDocument(documents.OpenDocument(path, false));
                 IDVDProject project = reopened.GetObject(reopened.RootObjectId).As<IDVDProject>();
