@@ -287,9 +287,10 @@ namespace Braveren.NGStudio.ElromexTools
             _CurrentActiveEditor = em;
 
             ISettings settings = PublicInterface.Get<ISettings>();
-            if (settings != null)
+            // The settings refuse an empty string: an editor without a file (a new one, or none)
+            // leaves the last stored editor that had one.
+            if (settings != null && !string.IsNullOrEmpty(editorFile))
             {
-                // Passing null clears both stored values to empty strings.
                 settings.WriteSettingString("Editors", "ActiveEditorName", em != null ? em.GetType().FullName : "");
                 settings.WriteSettingString("Editors", "ActiveEditorFile", editorFile);
             }

@@ -211,17 +211,15 @@ namespace EngineStandIn
             throw new NotSupportedException();
         }
 
-        public event EventHandler<MediaFeatureActivationEventArgs> FeatureActivation
-        {
-            add { throw new NotSupportedException(); }
-            remove { throw new NotSupportedException(); }
-        }
+        /// <summary>
+        /// Never raised: the stand-in has no media feature to activate.
+        /// </summary>
+        public event EventHandler<MediaFeatureActivationEventArgs> FeatureActivation;
 
-        public event EventHandler<LockedMediaUsageEventArgs> LockedMediaUsage
-        {
-            add { throw new NotSupportedException(); }
-            remove { throw new NotSupportedException(); }
-        }
+        /// <summary>
+        /// Never raised: no codec of the stand-in is locked.
+        /// </summary>
+        public event EventHandler<LockedMediaUsageEventArgs> LockedMediaUsage;
 
         /// <summary>
         /// Never raised: the stand-in has no auxiliary initialisation.
