@@ -294,12 +294,15 @@ namespace Braveren.AppFramework
     #region SerializableObservableCollection
 
     /// <summary>
-    /// An ObservableCollection whose items go through runtime serialization.
+    /// An ObservableCollection whose items go through runtime serialization. The items are added
+    /// once the whole graph is read: while the constructor runs, items that are themselves read
+    /// through ISerializable may still be missing from the array.
     /// </summary>
     [Serializable]
-    public class SerializableObservableCollection<T> : ObservableCollection<T>, ISerializable
+    public class SerializableObservableCollection<T> : ObservableCollection<T>, ISerializable, IDeserializationCallback
     {
         private const string ItemsKey = "Items";
+        private T[] _readItems;
 
         public SerializableObservableCollection()
         {
@@ -307,10 +310,18 @@ namespace Braveren.AppFramework
 
         protected SerializableObservableCollection(SerializationInfo info, StreamingContext context)
         {
-            T[] items = (T[])info.GetValue(ItemsKey, typeof(T[]));
-            foreach (T item in items)
+            _readItems = (T[])info.GetValue(ItemsKey, typeof(T[]));
+        }
+
+        public void OnDeserialization(object sender)
+        {
+            if (_readItems != null)
             {
-                Add(item);
+                foreach (T item in _readItems)
+                {
+                    Add(item);
+                }
+                _readItems = null;
             }
         }
 

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Markup;
 using System.Xml;
 
@@ -220,17 +221,17 @@ namespace Braveren.AppFramework.WPF
 
         public bool WriteObjectBin(string tagPath, string tagName, Object obj)
         {
-            return this.SetObjectCore(this.GetKey(tagPath, tagName), obj, false);
+            return this.SetObjectCore(this.GetKey(tagPath, tagName), ToBin(obj), false);
         }
 
         public bool WriteObjectBin(string tagPath, string tagName, Object obj, bool bAllUsers)
         {
-            return this.SetObjectCore(this.GetKey(tagPath, tagName), obj, bAllUsers);
+            return this.SetObjectCore(this.GetKey(tagPath, tagName), ToBin(obj), bAllUsers);
         }
 
         public bool WriteObjectBin(string tagPath, string tagName, Object obj, bool bAllUsers, string moduleName)
         {
-            return this.SetObjectCore(this.GetKey(moduleName, tagPath, tagName), obj, bAllUsers);
+            return this.SetObjectCore(this.GetKey(moduleName, tagPath, tagName), ToBin(obj), bAllUsers);
         }
         #endregion
 
@@ -433,6 +434,7 @@ namespace Braveren.AppFramework.WPF
             object value;
             if (this.GetObjectCore(this.GetKey(tagPath, tagName), out value))
             {
+                value = FromBin(value);
                 if (value is TSerializedObject)
                     return (TSerializedObject)value;
             }
@@ -451,6 +453,7 @@ namespace Braveren.AppFramework.WPF
             object value;
             if (this.GetObjectCore(this.GetKey(moduleName, tagPath, tagName), out value))
             {
+                value = FromBin(value);
                 if (value is TSerializedObject)
                     return (TSerializedObject)value;
             }
@@ -524,6 +527,30 @@ namespace Braveren.AppFramework.WPF
                 }
             }
             return dictionary;
+        }
+
+        /// <summary>
+        /// An object of WriteObjectBin is kept as the text (Base64) of its runtime serialization:
+        /// the XAML of the settings file holds no generic type, array or object without a default
+        /// constructor. Null stays null, which SetObjectCore refuses.
+        /// </summary>
+        private static string ToBin(object obj)
+        {
+            if (obj == null)
+                return null;
+            using (MemoryStream stream = new MemoryStream())
+            {
+                new BinaryFormatter().Serialize(stream, obj);
+                return Convert.ToBase64String(stream.ToArray());
+            }
+        }
+
+        private static object FromBin(object value)
+        {
+            using (MemoryStream stream = new MemoryStream(Convert.FromBase64String((string)value)))
+            {
+                return new BinaryFormatter().Deserialize(stream);
+            }
         }
 
         private string GetKey(string path, string name)
