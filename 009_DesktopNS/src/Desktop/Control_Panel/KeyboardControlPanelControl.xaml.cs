@@ -1,5 +1,7 @@
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Braveren.AppFramework.WPF;
 
 namespace Desktop.Control_Panel
 {
@@ -15,14 +17,16 @@ namespace Desktop.Control_Panel
         }
 
         /// <summary>
-        /// A key pressed in the gesture box becomes the new gesture.
+        /// A key pressed in the gesture box becomes the new gesture: the command takes the event
+        /// as an event trigger hands it on.
         /// </summary>
         private void OnNewGestureKeyDown(object sender, KeyEventArgs e)
         {
             KeyboardControlPanelModel model = DataContext as KeyboardControlPanelModel;
-            if (model != null && model.ModifyNewGestureCommand.CanExecute(e))
+            EventCommandParameter<object, RoutedEventArgs> parameter = new EventCommandParameter<object, RoutedEventArgs>(null, sender, e.RoutedEvent, e);
+            if (model != null && model.ModifyNewGestureCommand.CanExecute(parameter))
             {
-                model.ModifyNewGestureCommand.Execute(e);
+                model.ModifyNewGestureCommand.Execute(parameter);
             }
             e.Handled = true;
         }

@@ -17,7 +17,7 @@ namespace Desktop.Control_Panel {
     /// ContextGesture objects, and nothing reaches the published commands until ApplyChanges copies
     /// them back and calls CommandRegistry.Update.
     /// </summary>
-    class KeyboardControlPanelModel : Model, IKeyboardControlPanelModel {
+    class KeyboardControlPanelModel : Model, IKeyboardControlPanelModel, IApplyCancel {
         public event Func<bool> OnApplyChanges;
         public event Func<bool> OnCancelChanges;
 
