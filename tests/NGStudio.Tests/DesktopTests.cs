@@ -89,6 +89,28 @@ namespace NGStudio.Tests
             Assert.Contains("CurrentEditor", changed);
         }
 
+        /// <summary>
+        /// The first editor of the start is a new one, without a file: activating it stores the
+        /// active editor in the program's settings, which refuse an empty string.
+        /// </summary>
+        [Fact]
+        public void ANewEditorWithoutAFileOpensAsTheCurrentEditorWithTheProgramsSettings()
+        {
+            ISettings settings = new Braveren.AppFramework.WPF.Settings(null, null);
+            PublicInterface.Publish<ISettings>(settings);
+            try
+            {
+                IEditorModel editor = _desktop.OpenNewEditor("Movie", null, false, null, false, null);
+
+                Assert.Equal("", editor.FilePath);
+                Assert.Same(editor, _desktop.CurrentEditor);
+            }
+            finally
+            {
+                PublicInterface.Revoke(settings);
+            }
+        }
+
         [Fact]
         public void ActivatingSwitchesTheCurrentEditorAndAClosedCurrentEditorHandsOnToTheLatest()
         {

@@ -145,12 +145,15 @@ namespace NGStudio.Tests
     }
 
     /// <summary>
-    /// The application's settings as the pages use them: strings by section and key, in memory
-    /// (the program's Settings class saves through WPF, which does not load here).
+    /// The application's settings as the pages use them: values by section and key, in memory.
+    /// The program's Settings reads and writes its file through WPF's XAML reader and writer,
+    /// which do not load here (its constructor with a file throws); without a file it keeps
+    /// nothing, but it refuses what it refuses in the program: each write goes through it first.
     /// </summary>
     internal class MemorySettings : RealProxy
     {
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+        private readonly ISettings _program = new Braveren.AppFramework.WPF.Settings(null, null);
 
         private MemorySettings() : base(typeof(ISettings)) { }
 
@@ -162,6 +165,17 @@ namespace NGStudio.Tests
         public override IMessage Invoke(IMessage msg)
         {
             IMethodCallMessage call = (IMethodCallMessage)msg;
+            if (call.MethodName.StartsWith("Write"))
+            {
+                try
+                {
+                    call.MethodBase.Invoke(_program, call.Args);
+                }
+                catch (System.Reflection.TargetInvocationException e)
+                {
+                    return new ReturnMessage(e.InnerException, call);
+                }
+            }
             string key = call.GetArg(0) + "." + call.GetArg(1);
             object result;
             switch (call.MethodName)
