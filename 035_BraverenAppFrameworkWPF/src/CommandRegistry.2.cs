@@ -699,9 +699,13 @@ public class CommandRegistry
                     }
                 }
 
+                // The registered gestures are read before the clear: a list registered as it is
+                // active (a Registration's AddCommands and RegisterCommandList of one list) holds
+                // the same command here.
+                List<ContextGesture> registered = new List<ContextGesture>(c.ContextGestures);
                 command.ContextGestures.Clear();
 
-                foreach (ContextGesture cg in c.ContextGestures)
+                foreach (ContextGesture cg in registered)
                 {
                     ContextGesture newGest = new ContextGesture(cg.Context, cg.Key, cg.Modifiers);
                     newGest.ProcessRepeat = cg.ProcessRepeat;
