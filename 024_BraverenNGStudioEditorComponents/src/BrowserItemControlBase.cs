@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
 using Braveren.NGStudio.EditorComponents.Util;
@@ -33,6 +35,9 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             Loaded += OnLoaded;
             Unloaded += OnUnloaded;
             DataContextChanged += (s, e) => InitFromItemModel();
+            DragManager dragManager = new DragManager(this);
+            dragManager.CanDrag += OnCanDrag;
+            dragManager.BeginDrag += OnBeginDrag;
         }
 
         public IBrowserItemModel ItemModel
@@ -139,6 +144,39 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         protected virtual DragFeedbackControl CreateCustomFeedbackControl(ref Point? offset)
         {
             return null;
+        }
+
+        /// <summary>
+        /// A press on the item may start a drag while the list that shows it supports drag and drop.
+        /// </summary>
+        private void OnCanDrag(object sender, CanDragEventArgs e)
+        {
+            BrowserListBox listBox = VisualTree.FindAssignableParent<BrowserListBox>(this);
+            e.CanDrag = _itemModel != null && listBox != null && listBox.SupportDragAndDrop;
+        }
+
+        /// <summary>
+        /// The drag carries the library's selected items, or the pressed item alone when it was not
+        /// selected, as a DbObjectList (what the timeline, storyline, drop zones, disc menu list,
+        /// smart boxes and tag lists take), and tells the editors which item started it. A part of
+        /// the item that holds the mouse (scrubber, button, caption) keeps the press to itself.
+        /// </summary>
+        private void OnBeginDrag(object sender, DraggingEventArgs e)
+        {
+            if (Mouse.Captured != null)
+            {
+                e.Canceled = true;
+                return;
+            }
+            if (!_itemModel.IsSelected)
+                _libraryModel.SingleSelect(_itemModel.RecordId);
+            IList<IDbObject> dbObjects = _libraryModel.SelectedDbObjects;
+            e.DataObject = new DataObject(DragDropFormats.DbObjectList, dbObjects);
+            e.AllowedEffects = DragDropEffects.All;
+            Point? offset = e.StartPoint;
+            e.DragFeedback = CreateCustomFeedbackControl(ref offset) ?? new DragFeedbackControl(new List<UIElement> { this }, dbObjects.Count);
+            e.DragFeedbackOffset = offset;
+            ((MediaLibraryModel)_libraryModel).OnDragStarted(_itemModel.RecordId);
         }
 
         private void InitFromItemModel()
