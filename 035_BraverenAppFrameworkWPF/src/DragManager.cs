@@ -175,7 +175,7 @@ namespace Braveren.AppFramework.WPF
 
     /// <summary>
     /// Starts drags from its source element. A left press (or a RequestBeginDragEvent raised by an
-    /// item) asks CanDrag; when a handler allows it, moving the mouse beyond the system drag
+    /// item) asks CanDrag's handlers, if any, to allow it; moving the mouse beyond the system drag
     /// distance raises BeginDrag, whose handler supplies the data, effects and feedback, then runs
     /// the OLE drag and raises EndDrag and DragEnded. A press that ends without a drag raises
     /// NoDrag when a CanDrag handler asked for it.
@@ -284,7 +284,7 @@ namespace Braveren.AppFramework.WPF
             {
                 CanDrag(_Source, args);
             }
-            if (!args.CanDrag)
+            if (CanDrag != null && !args.CanDrag)
             {
                 return;
             }
