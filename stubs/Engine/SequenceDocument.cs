@@ -573,12 +573,15 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// The storyline: the clips of the story track, one item each, in their order.
+        /// The storyline: the clips of the story track, one item each, in their order, and after them
+        /// the open end, a gap (no clip index) of infinite length, where a drop after the last clip lands.
         /// </summary>
         public IList<IStoryItem> GetStorylineItems(bool bIgnoreSelection)
         {
             List<StandInClip> clips = Tracks.Count == 0 ? new List<StandInClip>() : Tracks[(int)GetStoryTrackIndex()].Clips;
-            return clips.Select((c, i) => (IStoryItem)new StoryItem { Start = c.RecIn, Duration = c.Duration, Id = ((ObjectIdentifier)c.ObjectId).Number, ClipIndex = (uint)i }).ToList();
+            List<IStoryItem> items = clips.Select((c, i) => (IStoryItem)new StoryItem { Start = c.RecIn, Duration = c.Duration, Id = ((ObjectIdentifier)c.ObjectId).Number, ClipIndex = (uint)i }).ToList();
+            items.Add(new StoryItem { Start = clips.Count == 0 ? MTime.Zero : clips.Last().RecIn + clips.Last().Duration, Duration = MTime.PInfinity, ClipIndex = uint.MaxValue });
+            return items;
         }
 
         private class StoryItem : IStoryItem
