@@ -123,28 +123,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
 
 			IDB.IAssetTypeRegistry Registry = PublicInterface.Get<IDB.IAssetTypeRegistry>();
 
-            // The filter decides by name first and only asks the document manager for files with
-            // the project extension, so other files never pay for the query.
-            uint dvdProjectType = Registry.RegisterAssetType(DVDEditorAssetTypes.DVDProject, 
-																 AssetTypeOption.REQUIRED_CHILD | AssetTypeOption.TIMELINE_CLIP, delegate(string filename)
-				{
-					// Must have a project extension.
-					if (!filename.ToLower().EndsWith(ProjectFileTypes.ProjectExt))
-						return false;
-
-					// Must be the right project type.
-					Braveren.TaltaNia.IDocumentManager dm = PublicInterface.Get<Braveren.TaltaNia.IDocumentManager>();
-
-		            // Without a document manager the file's class cannot be checked, so the file
-		            // is rejected rather than assumed.
-		            if (dm == null)
-			            return false;
-
-		            string fileType;
-		            dm.QueryDocumentClass(filename, out fileType);
-					return fileType == ProjectFileTypes.DVDProjectFileType;
-				});
-			Registry.SetTypeLabel(dvdProjectType, StringTranslator.GetString("Braveren.NGStudio.Editors.DVDEditorNS.ProjectTypeLabel"));
+			uint dvdProjectType = RegisterProjectType(Registry);
 
 
 			// Bundles are recognised by extension alone, ignoring case.
@@ -202,6 +181,37 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
             CommandRegistry.AddCommands((ViewCommandList)viewCommands["DVDEditorStaticCommands"], typeof(DVDEditorModelFactory));
 
 			return Error.NoError;
+		}
+
+		/// <summary>
+		/// Registers the disc project asset type, behind the licence check of Init; it needs no
+		/// WPF, unlike the rest of Init (the tests, which run without WPF, call it as Init does).
+		/// </summary>
+		public static uint RegisterProjectType(IDB.IAssetTypeRegistry Registry)
+		{
+            // The filter decides by name first and only asks the document manager for files with
+            // the project extension, so other files never pay for the query.
+            uint dvdProjectType = Registry.RegisterAssetType(DVDEditorAssetTypes.DVDProject, 
+																 AssetTypeOption.REQUIRED_CHILD | AssetTypeOption.TIMELINE_CLIP, delegate(string filename)
+				{
+					// Must have a project extension.
+					if (!filename.ToLower().EndsWith(ProjectFileTypes.ProjectExt))
+						return false;
+
+					// Must be the right project type.
+					Braveren.TaltaNia.IDocumentManager dm = PublicInterface.Get<Braveren.TaltaNia.IDocumentManager>();
+
+		            // Without a document manager the file's class cannot be checked, so the file
+		            // is rejected rather than assumed.
+		            if (dm == null)
+			            return false;
+
+		            string fileType;
+		            dm.QueryDocumentClass(filename, out fileType);
+					return fileType == ProjectFileTypes.DVDProjectFileType;
+				});
+			Registry.SetTypeLabel(dvdProjectType, StringTranslator.GetString("Braveren.NGStudio.Editors.DVDEditorNS.ProjectTypeLabel"));
+			return dvdProjectType;
 		}
 
 		public override Error ShutDown() 

@@ -96,25 +96,7 @@ namespace MovieEditorNS
 
             var typeReg = PublicInterface.Get<IAssetTypeRegistry>();
 
-            // The filter accepts only names with the project extension whose document class is the
-            // sequence project type; extension matching uses ToLower, so it is case-insensitive
-            // only when the extension constant is lower case.
-            uint am_assetType = typeReg.RegisterAssetType("MovieProject", AssetTypeOption.FileAsset
-                                                            | AssetTypeOption.ProjectAsset
-                                                            | AssetTypeOption.DocumentAsset
-                                                            | AssetTypeOption.Previewable, (s) =>
-                    {
-                        if (!s.ToLower().EndsWith(ProjectFileTypes.ProjectExt))
-                            return false;
-                        var dm = PublicInterface.Get<IDocumentManager>();
-                        // Without a document manager no file is classified as a movie project.
-                        if (dm == null)
-                            return false;
-
-                        String docClass;
-                        dm.QueryDocumentClass(s, out docClass);
-                        return (docClass == ProjectFileTypes.SequenceProjectFileType);
-                    });
+            uint am_assetType = RegisterProjectType(typeReg);
 
             // Bundle files match either the bundle extension or the mobile app project extension,
             // ignoring case.
@@ -150,6 +132,33 @@ namespace MovieEditorNS
             }
 
             return Error.NoError;
+        }
+
+        /// <summary>
+        /// Registers the movie project asset type; it needs no WPF, unlike the rest of Init (the
+        /// tests, which run without WPF, call it as Init does).
+        /// </summary>
+        public static uint RegisterProjectType(IAssetTypeRegistry typeReg)
+        {
+            // The filter accepts only names with the project extension whose document class is the
+            // sequence project type; extension matching uses ToLower, so it is case-insensitive
+            // only when the extension constant is lower case.
+            return typeReg.RegisterAssetType("MovieProject", AssetTypeOption.FileAsset
+                                                            | AssetTypeOption.ProjectAsset
+                                                            | AssetTypeOption.DocumentAsset
+                                                            | AssetTypeOption.Previewable, (s) =>
+                    {
+                        if (!s.ToLower().EndsWith(ProjectFileTypes.ProjectExt))
+                            return false;
+                        var dm = PublicInterface.Get<IDocumentManager>();
+                        // Without a document manager no file is classified as a movie project.
+                        if (dm == null)
+                            return false;
+
+                        String docClass;
+                        dm.QueryDocumentClass(s, out docClass);
+                        return (docClass == ProjectFileTypes.SequenceProjectFileType);
+                    });
         }
 
         /// <summary>

@@ -62,8 +62,24 @@ namespace EngineStandIn
             get { return "AssetDb"; }
         }
 
+        /// <summary>
+        /// Opens the database empty: no records, tags, scenes or listeners of an earlier start.
+        /// </summary>
         public void StartUp()
         {
+            lock (Lock)
+            {
+                Records.Clear();
+                QuickCrcs.Clear();
+                Tags.Clear();
+                SystemTags.Clear();
+                RecentTags.Clear();
+                SceneStarts.Clear();
+                _recordedSceneStarts.Clear();
+                _newTags.Clear();
+                _lastId = 0;
+                Changed = null;
+            }
             IsRunning = true;
             Raise(AssetDbChangedAction.StartSessionCompleted, null);
         }

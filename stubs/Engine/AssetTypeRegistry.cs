@@ -16,12 +16,23 @@ namespace EngineStandIn
             public string Name;
             public AssetTypeOption Options;
             public Predicate<string> MatchFileName;
+            public string Label;
         }
 
         private readonly List<AssetType> _types = new List<AssetType>();
 
         public AssetTypeRegistry()
         {
+            Reset();
+        }
+
+        /// <summary>
+        /// The engine's own types only, as at its start.
+        /// </summary>
+        internal void Reset()
+        {
+            lock (_types)
+                _types.Clear();
             foreach (string name in new[] { "Video", "Audio", "Picture" })
                 RegisterAssetType(name, AssetTypeOption.FileAsset | AssetTypeOption.Playable);
             foreach (string name in new[] { "Filter", "Transition", "Title", "DVDMenu", "Montage", "TitleLook", "TitleMotion", "MenuButton", "SmartMovie", "SoundStage", "SoundStageExtUi" })
@@ -72,12 +83,15 @@ namespace EngineStandIn
 
         public void SetTypeLabel(uint typeId, string label)
         {
-            throw new NotSupportedException();
+            AssetType type = Find(t => t.Id == typeId);
+            if (type != null)
+                type.Label = label;
         }
 
         public string GetTypeLabelById(uint typeId)
         {
-            throw new NotSupportedException();
+            AssetType type = Find(t => t.Id == typeId);
+            return type == null ? null : type.Label;
         }
 
         public bool IsFileAsset(uint typeId)

@@ -26,7 +26,12 @@ namespace EngineStandIn
             "ICustomFormatterSupport",
         };
 
-        private AssetDb _assetDb;
+        // One engine per process, as the native one: the code keeps its type registry and asset
+        // database in statics (DbRecord, AssetDbHelper, DbSubRecord), so a later start of the
+        // extender (the tests start one each) opens the same ones again.
+        private static readonly AssetTypeRegistry _types = new AssetTypeRegistry();
+        private static readonly AssetDb _assetDb = new AssetDb();
+        private static readonly AssetDbQuery _assetDbQuery = new AssetDbQuery(_assetDb);
         private EngineSystem _system;
 
         public override Error GetDependencies(out string[] depending, out string[] publishing)
@@ -42,10 +47,10 @@ namespace EngineStandIn
         public override Error Init()
         {
             MTimeFactory.Register();
-            PublicInterface.Publish<IAssetTypeRegistry>(new AssetTypeRegistry());
-            _assetDb = new AssetDb();
+            _types.Reset();
+            PublicInterface.Publish<IAssetTypeRegistry>(_types);
             PublicInterface.Publish<IAssetDb>(_assetDb);
-            PublicInterface.Publish<IAssetDbQuery>(new AssetDbQuery(_assetDb));
+            PublicInterface.Publish<IAssetDbQuery>(_assetDbQuery);
             PublicInterface.Publish<IMediaManager>(new MediaManager());
             PublicInterface.Publish<IDocumentManager>(new DocumentManager());
             PublicInterface.Publish<IFileMetaDataAccess>(new FileMetaDataAccess());

@@ -4,7 +4,6 @@ namespace NGStudio.Tests
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
-    using System.Reflection;
     using Braveren.AppFramework;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.Editors.DVDEditorNS;
@@ -24,29 +23,29 @@ namespace NGStudio.Tests
     {
         private readonly ExtenderHost _host = new ExtenderHost();
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "dvdeditor-" + Guid.NewGuid().ToString("N"));
-        private readonly EditorModelManager _manager = new EditorModelManager();
+        private readonly EditorModelManager _manager;
         private readonly DVDEditorModelFactory _factory;
         private readonly MovieEditorModelFactory _movieFactory = new MovieEditorModelFactory();
         private readonly uint _discType;
 
         public DVDEditorTests()
         {
-            _host.Start(Extenders.TypeNames.Where(n => n.StartsWith("Braveren.TaltaNia.Registration,") || n.StartsWith("EngineStandIn.")));
+            // The factory reports through the error handler.
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, "Braveren.NGStudio.ElromexTools.EditorModelManager,", "Braveren.NGStudio.ElromexTools.ErrorHandlerRegistration,"));
             Directory.CreateDirectory(_folder);
-            // The factory reports through the error handler; AssetDbHelper keeps the type registry
-            // of the first engine the process started (here each test starts its own).
-            PublicInterface.Publish<IErrorHandler>(ErrorHandler.Instance);
-            typeof(AssetDbHelper).GetField("_assetTypeRegistry", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, PublicInterface.Get<IAssetTypeRegistry>());
-            // As DVDEditorRegistration.Init registers it.
-            _discType = PublicInterface.Get<IAssetTypeRegistry>().RegisterAssetType(DVDEditorAssetTypes.DVDProject, AssetTypeOption.ProjectAsset | AssetTypeOption.Playable);
-            _factory = new DVDEditorModelFactory();
+            _manager = (EditorModelManager)PublicInterface.Get<IEditorModelManager>();
+            // What MovieEditorRegistration.Init and, behind the licence check (the licence stand-in
+            // refuses), DVDEditorRegistration.Init register (the rest of their Init needs WPF).
+            IAssetTypeRegistry types = PublicInterface.Get<IAssetTypeRegistry>();
+            MovieEditorRegistration.RegisterProjectType(types);
             _manager.RegisterEditorModel(_movieFactory);
+            _discType = DVDEditorRegistration.RegisterProjectType(types);
+            _factory = new DVDEditorModelFactory();
             _manager.RegisterEditorModel(_factory);
         }
 
         public void Dispose()
         {
-            PublicInterface.Revoke<IErrorHandler>(ErrorHandler.Instance);
             _host.ShutDown();
             Directory.Delete(_folder, true);
         }

@@ -150,8 +150,6 @@ namespace NGStudio.Tests
         {
             _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
             _documents = PublicInterface.Get<IDocumentManager>();
-            // DbSubRecord keeps the query service of the first engine the process started.
-            typeof(DbSubRecord).GetField("_assetDbQuery", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, PublicInterface.Get<IAssetDbQuery>());
             _commands = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Media", true, null);
         }
 

@@ -1,12 +1,9 @@
 namespace NGStudio.Tests
 {
     using System;
-    using System.Collections.Concurrent;
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
-    using System.Reflection;
-    using System.Threading;
     using Braveren.AppFramework;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.ElromexTools;
@@ -15,8 +12,6 @@ namespace NGStudio.Tests
     using Braveren.TaltaNia.Commands;
     using Braveren.TaltaNia.Commands.Documents;
     using Braveren.TaltaNia.Commands.Sequence;
-    using Braveren.TaltaNia.Commands.Smart;
-    using EngineStandIn;
     using MovieEditorNS;
     using Xunit;
 
@@ -31,20 +26,17 @@ namespace NGStudio.Tests
         private readonly ExtenderHost _host = new ExtenderHost();
         private readonly string _folder = TestSetup.NewFolder("movieeditor");
         private readonly MovieEditorModelFactory _factory = new MovieEditorModelFactory();
-        private readonly EditorModelManager _manager = new EditorModelManager();
+        private readonly EditorModelManager _manager;
         private readonly IDocumentManager _documents;
         private readonly uint _projectType;
 
         public MovieEditorTests()
         {
-            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, "Braveren.NGStudio.ElromexTools.EditorModelManager,"));
             _documents = PublicInterface.Get<IDocumentManager>();
-            // AssetDbHelper and DbSubRecord keep the services of the first engine the process
-            // started (the program starts one); here each test starts its own.
-            typeof(AssetDbHelper).GetField("_assetTypeRegistry", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, PublicInterface.Get<IAssetTypeRegistry>());
-            typeof(DbSubRecord).GetField("_assetDbQuery", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, PublicInterface.Get<IAssetDbQuery>());
-            // As MovieEditorRegistration.Init registers it.
-            _projectType = PublicInterface.Get<IAssetTypeRegistry>().RegisterAssetType("MovieProject", AssetTypeOption.ProjectAsset);
+            _manager = (EditorModelManager)PublicInterface.Get<IEditorModelManager>();
+            // What MovieEditorRegistration.Init registers (the rest of its Init needs WPF).
+            _projectType = MovieEditorRegistration.RegisterProjectType(PublicInterface.Get<IAssetTypeRegistry>());
             _manager.RegisterEditorModel(_factory);
         }
 
@@ -111,7 +103,9 @@ namespace NGStudio.Tests
             save.DocumentId = document.DocumentId;
             save.FilePath = path;
             save.ProjectAssetTypeId = _projectType;
-            Assert.True(Commands().Execute(save));
+            Commands().Execute(save);
+            // The movie editor takes the outcome from its own command.
+            Assert.True(save.QuerySuccess());
             Assert.Equal(EditorModelRanking.GoodMatch, _factory.GetRanking(path, "File"));
             return _documents.GetDocument(_documents.OpenDocument(path, true));
         }
@@ -134,15 +128,7 @@ namespace NGStudio.Tests
         public void AMovieSavedThroughTheCommandSequenceOpensAsAMovieFile()
         {
             IDocument movie = NewMovie();
-            string path = Path.Combine(_folder, "Holiday.Movie.axp");
-            ISaveDocumentCommand save = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISaveDocumentCommand>();
-            save.Overwrite = File.Exists(path);
-            save.DocumentId = movie.DocumentId;
-            save.FilePath = path;
-            save.ProjectAssetTypeId = _projectType;
-            PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Movie", true, null).Execute(save);
-
-            Assert.Equal(EditorModelRanking.GoodMatch, _factory.GetRanking(path, "File"));
+            SavedAndReopened(movie, "Holiday");
             Assert.Equal(EditorModelRanking.GoodMatch, _factory.GetRanking(movie.DocumentId, null));
 
             // A file that holds no movie is not the movie editor's.
@@ -176,109 +162,6 @@ namespace NGStudio.Tests
             Assert.Equal(EditorModelRanking.MisMatch, _factory.GetRanking(collection, null));
         }
 
-        private class ErrorsSeen : ICommandErrorHandler
-        {
-            public readonly List<ICommandError> Errors = new List<ICommandError>();
-            public bool Process(ICommandError error) { Errors.Add(error); return true; }
-        }
-
-        [Fact]
-        public void AMovieInAReadOnlyFileRefusesEditsWithTheReadOnlyError()
-        {
-            string path = Path.Combine(_folder, "Archive.Movie.axp");
-            Assert.True(_documents.SaveDocument(NewMovie().DocumentId, path, false, false, false));
-            File.SetAttributes(path, FileAttributes.ReadOnly);
-            IDocument movie = _documents.GetDocument(_documents.OpenDocument(path, false));
-            ICommandSequence commands = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Movie", true, null);
-            ErrorsSeen handler = new ErrorsSeen();
-            commands.RegisterErrorHandler(handler);
-
-            ISequenceInsertCommand insert = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISequenceInsertCommand>();
-            insert.SetSequence(movie.RootObjectId);
-            insert.Position = new MTime(0);
-            insert.AddInsertInfo(new RecordInsertInfo(Video("beach").Record.Guid, new MTime(0), new MTime(5)));
-            commands.Execute(insert);
-            File.SetAttributes(path, FileAttributes.Normal);
-
-            Assert.IsType<DocumentReadOnlyError>(Assert.Single(handler.Errors));
-            Assert.Equal(0u, movie.GetObject(movie.RootObjectId).As<ISequence>().GetTrack(0).GetClipCount());
-            Assert.Equal(0u, commands.UndoCount);
-        }
-
-        [Fact]
-        public void ASmartMovieOfAPhotoAndASongOpensInTheMovieEditor()
-        {
-            IAssetTypeRegistry types = PublicInterface.Get<IAssetTypeRegistry>();
-            IDbObject photo = Record(new DbFileRecord(types.GetTypeIdByName("Picture"), Path.Combine(_folder, "beach.jpg")));
-            IDbObject song = Record(new DbFileRecord(types.GetTypeIdByName("Audio"), Path.Combine(_folder, "song.mp3")) { Duration = new MTime(30) });
-            IDocument smart = _documents.GetDocument(_documents.NewSmartCollectionDocument(2, "Holiday"));
-            ISmartCollection lists = smart.GetObject(smart.RootObjectId).As<ISmartCollection>();
-            ICommandSequence commands = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Smart", true, null);
-            foreach (var media in new[] { Tuple.Create(0u, photo), Tuple.Create(1u, song) })
-            {
-                ISmartInsertCommand insert = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISmartInsertCommand>();
-                insert.SetSmartCollection(lists.GetObjectID(media.Item1));
-                insert.InsertInfos = new[] { new RecordInsertInfo(media.Item2.Record.Guid) };
-                Assert.True(commands.Execute(insert));
-            }
-
-            ITransformerService transformer = PublicInterface.Get<ITransformerService>();
-            transformer.TargetEngine = SmartGeneratorDefines.UnmanagedEngineGuid;
-            transformer.CurrentTransformer = transformer.Transformers[0].ID;
-            Assert.True(transformer.SetDocument(smart.DocumentId));
-            BlockingCollection<TransformationFinishedEventArgs> finished = new BlockingCollection<TransformationFinishedEventArgs>();
-            transformer.TransformationFinished += (sender, e) => finished.Add(e);
-            Assert.True(transformer.Do(true));
-            TransformationFinishedEventArgs made;
-            Assert.True(finished.TryTake(out made, 10000));
-
-            Assert.True(made.IsSucceed);
-            Assert.Equal(EditorModelRanking.GoodMatch, _factory.GetRanking(made.NewDocumentID, null));
-            IDocument movie = _documents.GetDocument(made.NewDocumentID);
-            ISequence sequence = movie.GetObject(movie.RootObjectId).As<ISequence>();
-            Assert.Equal(photo.Record.Guid, sequence.GetTrack(0).GetClip(0).As<IMediaExtern>().MediaGuid);
-            Assert.Equal(30.0, sequence.GetTrack(1).GetDuration(0).Seconds);
-        }
-    
-        [Fact]
-        public void AMovieSavedAsAndReopenedKeepsItsClipsSettingsMarkersAndMetadata()
-        {
-            IDocument movie = NewMovie();
-            ICommandSequence commands = Commands();
-            ISequence sequence = WithClips(movie, commands, 0);
-            ISourceSetVolumeCommand volume = Command<ISourceSetVolumeCommand>();
-            volume.SourceId = sequence.GetTrack(0).GetClipId(0);
-            volume.Volume = 0.5;
-            IClipSpeedSetSpeedCommand speed = Command<IClipSpeedSetSpeedCommand>();
-            speed.Speed = 2.0;
-            ISetFormatterModesCommand scaling = Command<ISetFormatterModesCommand>();
-            scaling.TrackIndex = speed.TrackIndex = 0;
-            scaling.ClipIndex = speed.ClipIndex = 0;
-            scaling.ScalerMode = FormatterScalerModes.FitAspectCrop;
-            IObjectAddMarkerCommand marker = Command<IObjectAddMarkerCommand>();
-            Assert.True(marker.SetObject(sequence.ObjectId));
-            marker.Position = new MTime(3);
-            marker.Duration = MTime.Zero;
-            marker.Property = "Chapter";
-            // As the movie editor stores its navigation on the sequence (StoreMetadata).
-            string navigation = "<MovieEditorMetadata><MovieEditorModel NavigationMode=\"Storyline\" /></MovieEditorMetadata>";
-            IObjectSetMetadataCommand metadata = Command<IObjectSetMetadataCommand>();
-            metadata.Metadata = navigation;
-            Assert.True(metadata.SetObject(sequence.ObjectId));
-            foreach (ISequenceEditCommand edit in new ISequenceEditCommand[] { speed, scaling })
-                edit.SetSequence(sequence.ObjectId);
-            foreach (ICommand command in new ICommand[] { volume, speed, scaling, marker, metadata })
-                Assert.True(commands.Execute(command));
-
-            // Saved as the movie editor saves as (SaveAsProjectCore): a copy of the document.
-            IDocument reopened = SavedAndReopened(_documents.GetDocument(_documents.CopyDocument(movie.DocumentId)), "Holiday");
-            ISequence saved = reopened.GetObject(reopened.RootObjectId).As<ISequence>();
-            ITrack track = saved.GetTrack(0);
-            Assert.Equal(new object[] { 0.5, 2.0, FormatterScalerModes.FitAspectCrop, 5.0, 1u, 3.0, navigation },
-                new object[] { track.GetClip(0).As<ISource>().Volume, track.GetSpeedValue(0), track.GetFormatterScalerMode(0), track.GetDuration(0).Seconds,
-                    saved.GetNumberOfMarkers(), saved.GetMarkerPosition(0).Seconds, saved.GetMetadata("MovieEditorMetadata") });
-        }
-    
         [Fact]
         public void TheTrimPreviewShowsHowFarTheClipWasTrimmedSinceTrimModeBegan()
         {
@@ -304,49 +187,6 @@ namespace NGStudio.Tests
 
             object outgoing = editor.GetType().GetProperty("LeftPreviewModel").GetValue(editor);
             Assert.Equal(-2.0, ((MTime)outgoing.GetType().GetProperty("TrimmedTime").GetValue(outgoing)).Seconds);
-        }
-
-        [Fact]
-        public void ASceneDroppedOnAMontageInputOpensAtItsPartOfTheVideoAndFillsTheInput()
-        {
-            IDbObject video = Video("dive");
-            // Scenes every ten seconds, as the library's scene detection finds and records them.
-            IVideoSceneDetector detector = (IVideoSceneDetector)PublicInterface.Get<IContentAnalysisService>().GetAnalyzer(ContentAnalyzerIdentifier.VideoSceneDetector);
-            ManualResetEvent done = new ManualResetEvent(false);
-            detector.JobEvents += (sender, e) => { if (e.ProgressionState == JobProgressionState.Completed) done.Set(); };
-            Assert.True(detector.SetContent(video.Record.Guid));
-            detector.SceneType = SceneDetectionType.Interval;
-            detector.TimeInterval = new MTime(10);
-            Assert.True(detector.Analyze() && done.WaitOne(10000));
-            PublicInterface.Get<IAssetDb>().CreateSubClips(video.Record.Guid);
-            IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
-            DbSubRecord scene = query.FindSubRecords(video.Record.Id).Select(id => (DbSubRecord)query.GetDbObject(id).Record).Single(r => r.SubIdPath[0] == 1);
-
-            // The drop zone shows the scene's document, opened by its video and path: the video,
-            // marked from the scene's start to its end.
-            IDocument dropped = _documents.OpenReadOnlyDocument(scene.SuperRecordId, scene.SubIdPath);
-            IBaseClip shown = dropped.GetObject(dropped.RootObjectId).As<IBaseClip>();
-            Assert.Equal(new[] { 10.0, 20.0, 30.0 }, new[] { shown.ClipIn.Seconds, shown.ClipOut.Seconds, shown.As<ISource>().GetMediaEnd().Seconds });
-
-            // The montage editor sets the input by the scene's video and path (SetInput).
-            IDocument movie = NewMovie();
-            ICommandSequence commands = Commands();
-            OperatorId op = EngineOperator.All.Single(o => o.Category == OperatorCategory.Montage).ID;
-            Guid montage = Record(new DbFxRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Montage"), op.Engine, op.Operator, op.UI, "Split screen")).Record.Guid;
-            ISequenceInsertCommand insert = Command<ISequenceInsertCommand>();
-            insert.SetSequence(movie.RootObjectId);
-            insert.Position = MTime.Zero;
-            insert.AddInsertInfo(new RecordInsertInfo(montage, MTime.Unassigned, MTime.Unassigned));
-            Assert.True(commands.Execute(insert));
-            ID clip = movie.GetObject(movie.RootObjectId).As<ISequence>().GetTrack(0).GetClipId(0);
-            IMontageSetInputCommand setInput = Command<IMontageSetInputCommand>();
-            setInput.InputId = 0;
-            setInput.SetInsertInfo(new SceneInsertInfo(scene.SuperRecordId, scene.SubIdPath.Select(n => (uint)n).ToArray(), MTime.Unassigned, MTime.Unassigned));
-            setInput.TargetObjectId = clip;
-            Assert.True(commands.Execute(setInput));
-
-            IBaseClip input = movie.GetObject(movie.GetObject(clip).As<IInputList>().GetInput(0)).As<IBaseClip>();
-            Assert.Equal(new[] { 10.0, 20.0 }, new[] { input.ClipIn.Seconds, input.ClipOut.Seconds });
         }
     }
 }

@@ -61,8 +61,6 @@ namespace NGStudio.Tests
         public TitleEditorTests()
         {
             _host.Start(Extenders.TypeNames.Where(n => n.StartsWith("Braveren.TaltaNia.Registration,") || n.StartsWith("EngineStandIn.")));
-            // AssetDbHelper keeps the type registry of the first engine the process started.
-            typeof(AssetDbHelper).GetField("_assetTypeRegistry", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, PublicInterface.Get<IAssetTypeRegistry>());
             // The effect watcher loads the engine's effects at start; its content holds the default title.
             PublicInterface.Get<IEffectManager>().InitializeDirectories(new List<string>());
             _commands = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("TitleEditor Sequence", true, null);
