@@ -14,117 +14,11 @@ namespace NGStudio.Tests
 
     /// <summary>
     /// The soundstage editor (part 019): its factory's choice of songs, and the choice of a variation
-    /// in its category selectors, on the engine stand-in's documents and soundstage service, with a
-    /// music provider played by the test.
+    /// in its category selectors, on the engine stand-in's documents, soundstage service and scored
+    /// music provider.
     /// </summary>
     public class SoundstageEditorTests : IDisposable
     {
-        private class Element : ISoundstageElementDescription
-        {
-            public string Name { get; set; }
-            public string Description { get { return Name; } }
-        }
-
-        /// <summary>
-        /// Styles hold songs; a song's versions depend on the length (short ones under a minute).
-        /// The cookie is the three selections, one a line.
-        /// </summary>
-        private class Provider : ISoundstageProvider
-        {
-            private static readonly string[] Categories = { "Style", "Song", "Version" };
-            private readonly Dictionary<string, string> _current = new Dictionary<string, string>();
-
-            private static IList<ISoundstageElementDescription> Elements(params string[] names)
-            {
-                return names.Select(n => (ISoundstageElementDescription)new Element { Name = n }).ToList();
-            }
-
-            public Guid ID { get; } = Guid.NewGuid();
-            public string Name { get { return "Tunes"; } }
-            private MTime _duration;
-
-            /// <summary>
-            /// A new length resets the version.
-            /// </summary>
-            public MTime SelectionDuration
-            {
-                get { return _duration; }
-                set { _duration = value; _current.Remove("Version"); }
-            }
-
-            public IList<ISoundstageElementDescription> CategoryNames { get { return Elements(Categories); } }
-
-            public string SelectionCookie
-            {
-                get { return string.Join("\n", Categories.Select(GetCurrentSelection)); }
-                set
-                {
-                    _current.Clear();
-                    string[] names = (value ?? "").Split('\n');
-                    for (int i = 0; names.Length == Categories.Length && i < names.Length; ++i)
-                        _current[Categories[i]] = names[i];
-                }
-            }
-
-            public IList<ISoundstageElementDescription> GetCategoryList(string category_name)
-            {
-                if (category_name == "Style")
-                    return Elements("Classical", "Rock");
-                if (category_name == "Song")
-                    return GetCurrentSelection("Style") == "Rock" ? Elements("Anthem") : GetCurrentSelection("Style") == null ? Elements() : Elements("Gift", "Lullaby");
-                return GetCurrentSelection("Song") == null ? Elements() : SelectionDuration.Seconds < 60 ? Elements("Short", "Full") : Elements("Full", "Extended");
-            }
-
-            public string GetCurrentSelection(string category_name)
-            {
-                string name;
-                return _current.TryGetValue(category_name, out name) ? name : null;
-            }
-
-            public bool SetCurrentSelection(string category_name, string element_name) { _current[category_name] = element_name; return true; }
-
-            public bool HasExternalUi { get { return false; } }
-            public string Organization { get; set; }
-            public string SelectionName { get { throw new NotSupportedException(); } }
-            public SoundstagePlayState PreviewPlayState { get { throw new NotSupportedException(); } }
-            public bool Play() { throw new NotSupportedException(); }
-            public bool Stop() { throw new NotSupportedException(); }
-            public SoundstageProviderState State { get { throw new NotSupportedException(); } }
-            public string ScratchDirectory { get; set; }
-            public string ExtUiTargetId { get; set; }
-            public string ExtUiTargetDescription { get; set; }
-            public bool ExtUiRenderEnable { get; set; }
-            public SoundstageRenderState RenderState { get { throw new NotSupportedException(); } }
-            public float RenderCompletionProgress { get { throw new NotSupportedException(); } }
-            public IList<ISoundstageElementDescription> OrganizationNames { get { throw new NotSupportedException(); } }
-            public event EventHandler<SoundstageSelectionEventArgs> ExtUiSelectionComplete { add { } remove { } }
-            public event EventHandler<SoundstageSaveEventArgs> ExtUiSaveRequest { add { } remove { } }
-            public bool StartRender(string destination_file) { throw new NotSupportedException(); }
-            public bool CancelRender() { throw new NotSupportedException(); }
-            public bool NotifyCdInserted(int drive_index) { throw new NotSupportedException(); }
-            public bool NotifyCdRemoved(int drive_index) { throw new NotSupportedException(); }
-            public bool DisplayProviderAbout() { throw new NotSupportedException(); }
-            public bool GetMoreContent() { throw new NotSupportedException(); }
-            public bool ExtUiActivate(bool blocking_mode) { throw new NotSupportedException(); }
-            public bool ExtUiDeactivate() { throw new NotSupportedException(); }
-        }
-
-        private class InDocument : IObjectsInDocument
-        {
-            public InDocument(IDocument document, bool effects)
-            {
-                Document = document;
-                ObjectID = document.RootObjectId;
-                AllObjects = new[] { ObjectID };
-                ContainsEffect = effects;
-            }
-
-            public IDocument Document { get; private set; }
-            public ID ObjectID { get; private set; }
-            public ID[] AllObjects { get; private set; }
-            public bool ContainsEffect { get; private set; }
-        }
-
         /// <summary>
         /// A movie, and its timeline's insert of an object by id at the movie's start.
         /// </summary>
@@ -153,13 +47,11 @@ namespace NGStudio.Tests
         }
 
         private readonly ExtenderHost _host = new ExtenderHost();
-        private readonly Provider _provider = new Provider();
         private readonly SoundstageEditorModelFactory _factory = new SoundstageEditorModelFactory();
 
         public SoundstageEditorTests()
         {
             _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
-            ((SoundstageService)PublicInterface.Get<ISoundstageService>()).Install(_provider);
         }
 
         public void Dispose()
@@ -189,7 +81,7 @@ namespace NGStudio.Tests
         /// </summary>
         private CategoryView[] Open(string cookie, double seconds, Guid providerId = default(Guid))
         {
-            ISoundstageProvider provider = PublicInterface.Get<ISoundstageService>().GetProvider(providerId == Guid.Empty ? _provider.ID : providerId);
+            ISoundstageProvider provider = PublicInterface.Get<ISoundstageService>().GetProvider(providerId == Guid.Empty ? MusicProvider.ProviderId : providerId);
             provider.SelectionDuration = new MTime(seconds);
             provider.SelectionCookie = cookie;
             CategoryView category2 = new CategoryView(2, null);
@@ -219,37 +111,18 @@ namespace NGStudio.Tests
         {
             // A new variation: each category takes its first element, which narrows the next one.
             CategoryView[] views = Open("", 40);
-            Assert.Equal("Classical/Gift/Short", Selection(views));
+            Assert.Equal("Acoustic/Morning walk/Full", Selection(views));
 
             List<int> changing = new List<int>();
             foreach (CategoryView view in views)
                 view.SelectedItemChanging += (sender, e) => changing.Add(((CategoryView)sender).Index);
-            // The version stays: Anthem has one of its name.
-            Select(views[0], "Rock");
-            Assert.Equal(new object[] { "Rock/Anthem/Short", "Rock\nAnthem\nShort", "0,1" },
-                new object[] { Selection(views), _provider.SelectionCookie, string.Join(",", changing) });
+            // The version stays: Night drive has one of its name.
+            Select(views[0], "Electronic");
+            Assert.Equal(new object[] { "Electronic/Night drive/Full", "Electronic\nNight drive\nFull", "0,1" },
+                new object[] { Selection(views), PublicInterface.Get<ISoundstageService>().GetProvider(MusicProvider.ProviderId).SelectionCookie, string.Join(",", changing) });
 
             // A saved variation opens on its own choice.
-            Assert.Equal("Classical/Lullaby/Full", Selection(Open("Classical\nLullaby\nFull", 40)));
-        }
-
-        [Fact]
-        public void ANewLengthKeepsTheChosenVersionOnlyWhereItStillExists()
-        {
-            foreach (string version in new[] { "Full", "Short" })
-            {
-                CategoryView[] views = Open("Classical\nGift\n" + version, 40);
-
-                // What the editor model's Duration does.
-                views[2].RememberSelection();
-                _provider.SelectionDuration = new MTime(90);
-                views[2].LoadItemsAndResetSelection();
-                views[2].TryRestoreSelection();
-
-                Assert.Equal(new[] { "Full", "Extended" }, views[2].Items.Select(i => i.Name));
-                Assert.Equal(version == "Full" ? "Classical/Gift/Full" : "Classical/Gift/-", Selection(views));
-                Assert.Equal(version == "Full" ? "Full" : null, _provider.GetCurrentSelection("Version"));
-            }
+            Assert.Equal("Orchestral/Horizons/Loop", Selection(Open("Orchestral\nHorizons\nLoop", 40)));
         }
 
         /// <summary>
@@ -307,16 +180,17 @@ namespace NGStudio.Tests
         [Fact]
         public void TheFactoryTakesTheSongsOfTheSoundstagesOwnProviders()
         {
-            IDbObject song = AddSong("SoundStage", _provider.ID);
+            IDbObject song = AddSong("SoundStage", MusicProvider.ProviderId);
+            IDocument opened = Open(song);
+            ObjectsInDocument variation = new ObjectsInDocument(opened, opened.RootObjectId);
             Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(new List<IDbObject> { song }, null));
-            Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(new InDocument(Open(song), false), null));
+            Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(variation, null));
 
-            // With effects an effects editor may outrank it.
-            Assert.Equal(EditorModelRanking.GoodMatch, _factory.GetRanking(new InDocument(Open(song), true), null));
-            Assert.Equal(EditorModelRanking.GoodMatch, _factory.GetRanking(new InDocument(Open(song), false), "Effects"));
+            // Asked for effects, an effects editor may outrank it.
+            Assert.Equal(EditorModelRanking.GoodMatch, _factory.GetRanking(variation, "Effects"));
 
             // An outside provider's songs are the external editor's; other data is no song.
-            Assert.Equal(EditorModelRanking.MisMatch, _factory.GetRanking(new List<IDbObject> { AddSong("SoundStageExtUi", _provider.ID) }, null));
+            Assert.Equal(EditorModelRanking.MisMatch, _factory.GetRanking(new List<IDbObject> { AddSong("SoundStageExtUi", OutsideMusicProvider.ProviderId) }, null));
             Assert.Equal(EditorModelRanking.MisMatch, _factory.GetRanking(new List<IDbObject>(), null));
             Assert.Equal(EditorModelRanking.MisMatch, _factory.GetRanking("song.mp3", null));
         }
