@@ -63,7 +63,8 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// Opens the database empty: no records, tags, scenes or listeners of an earlier start.
+        /// Opens the database empty: no records, tags, scenes or listeners of an earlier start; the
+        /// ids go on from there, as the code keeps records by their ids.
         /// </summary>
         public void StartUp()
         {
@@ -77,7 +78,6 @@ namespace EngineStandIn
                 SceneStarts.Clear();
                 _recordedSceneStarts.Clear();
                 _newTags.Clear();
-                _lastId = 0;
                 Changed = null;
             }
             IsRunning = true;
