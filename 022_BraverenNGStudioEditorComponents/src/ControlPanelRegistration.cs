@@ -28,15 +28,7 @@ namespace Braveren.NGStudio.EditorComponents.ControlPanelComponents
 		// set up your register interface for the extender
 		public override ExtenderRegistration.Error Init()
 		{
-			// register the view factory itself
-			ModelViewManager.RegisterView(new ControlPanelViewFactory());
-
-			// create the public interface
-			ControlPanel IControlPanel = ControlPanel.Instance;
-			
-			// Publishing the singleton makes ShowControlPanelCanExec return true and lets other
-			// components reach Register.
-			PublicInterface.Publish<Api.IControlPanel>(IControlPanel);
+			RegisterControlPanel();
 			
 			//---------------------------------------
 			// Resources:
@@ -63,6 +55,23 @@ namespace Braveren.NGStudio.EditorComponents.ControlPanelComponents
 			Application.Current.Resources.MergedDictionaries.Add(dict);
 			
 			return ExtenderRegistration.Error.NoError;
+		}
+
+		/// <summary>
+		/// Registers the view factory and publishes the control panel; it needs no WPF, unlike the
+		/// rest of Init (the tests, which run without WPF, call it as Init does).
+		/// </summary>
+		public static void RegisterControlPanel()
+		{
+			// register the view factory itself
+			ModelViewManager.RegisterView(new ControlPanelViewFactory());
+
+			// create the public interface
+			ControlPanel IControlPanel = ControlPanel.Instance;
+			
+			// Publishing the singleton makes ShowControlPanelCanExec return true and lets other
+			// components reach Register.
+			PublicInterface.Publish<Api.IControlPanel>(IControlPanel);
 		}
 
 

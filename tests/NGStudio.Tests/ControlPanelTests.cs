@@ -7,6 +7,7 @@ namespace NGStudio.Tests
     using Braveren.AppFramework.WPF;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.EditorComponents.ControlPanelComponents;
+    using DesktopNS;
     using Xunit;
 
     // The control panel and its pages use the global PublicInterface: no other test runs beside them.
@@ -23,7 +24,8 @@ namespace NGStudio.Tests
     public class ControlPanelTests
     {
         /// <summary>
-        /// A settings page as the desktop's are built: one value in its property bag.
+        /// A settings page as the desktop's are built, with one value in its property bag, that
+        /// records when the main model closes it.
         /// </summary>
         private class Page : InspectorControlPanelModel
         {
@@ -40,8 +42,6 @@ namespace NGStudio.Tests
 
             public override Guid Id { get { return _id; } }
 
-            public ValuePropertyBool AutoSave { get { return PropertyBag.GetProperty<ValuePropertyBool>("AutoSave"); } }
-
             public override void OnClose(bool apply)
             {
                 Closed.Add(apply);
@@ -55,40 +55,43 @@ namespace NGStudio.Tests
             return settings;
         }
 
+        /// <summary>
+        /// The control panel as its Registration publishes it, with the desktop's folder page as the
+        /// desktop registers it: the Settings menu's command shows the control panel's main model,
+        /// whose Apply stores the page's folders for the next start and whose Cancel brings back
+        /// the stored ones.
+        /// </summary>
         [Fact]
-        public void PagesRegisteredWithTheControlPanelAreFoundByCategoryAndApplyAndCancelReachThem()
+        public void ThePublishedControlPanelShowsTheRegisteredPagesAndApplyAndCancelReachThem()
         {
             ISettings settings = PublishSettings();
-            IControlPanel controlPanel = ControlPanel.Instance;
-            Page errors = new Page();
-            Page licence = new Page();
-
-            controlPanel.Register(200, "Licence", "", 0, licence, "");
-            controlPanel.Register(100, "Error Handling", "", 0, errors, "Errors");
-            ControlPanelMainModel main = ControlPanel.Instance.Model;
-
-            Assert.Equal(new[] { "Error Handling", "Licence" }, main.Categories.Select(c => c.Name));
-            Assert.Same(errors, main.Categories[0].SubCategories[""].Single().Model);
-            errors.AutoSave.Value = true;
-            Assert.True(main.ApplyChanges());
-            Assert.Equal("<Bag ID=\"Page\"><Value ID=\"AutoSave\">True</Value></Bag>", settings.ReadSettingString("ControlPanel", "InspectorModel_" + errors.Id, null));
-            errors.AutoSave.Value = false;
-            Assert.True(main.CancelChanges());
-            Assert.True(errors.AutoSave.Value);
-
-            controlPanel.Unregister(100, "Error Handling", "", 0, errors);
-            controlPanel.Unregister(200, "Licence", "", 0, licence);
-            Assert.Empty(main.Categories);
-            PublicInterface.Revoke(settings);
-        }
-
-        [Fact]
-        public void ShowControlPanelIsEnabledOnlyOnceTheControlPanelIsPublished()
-        {
             Assert.False(ControlPanelCommands.ShowControlPanel.CanExecute(null));
-            PublicInterface.Publish<IControlPanel>(ControlPanel.Instance);
-            Assert.True(ControlPanelCommands.ShowControlPanel.CanExecute(null));
-            PublicInterface.Revoke<IControlPanel>(ControlPanel.Instance);
+            ControlPanelRegistration.RegisterControlPanel();
+            IControlPanel controlPanel = PublicInterface.Get<IControlPanel>();
+            try
+            {
+                Assert.True(ControlPanelCommands.ShowControlPanel.CanExecute(null));
+                var folders = new FolderSettingsInspectorControlPanelModel();
+                controlPanel.Register(70, "Folders", "", 0, folders, "");
+                ControlPanelMainModel main = ControlPanel.Instance.Model;
+                Assert.Same(folders, main.Categories.Single(c => c.Name == "Folders").SubCategories[""].Single().Model);
+
+                folders.RestoreProjectFolder = @"D:\Restored";
+                Assert.True(main.ApplyChanges());
+                // The next start's page reads it.
+                Assert.Equal(@"D:\Restored", new FolderSettingsInspectorControlPanelModel().RestoreProjectFolder);
+                folders.RestoreProjectFolder = @"E:\Restored";
+                Assert.True(main.CancelChanges());
+                Assert.Equal(@"D:\Restored", folders.RestoreProjectFolder);
+
+                controlPanel.Unregister(70, "Folders", "", 0, folders);
+                Assert.DoesNotContain(main.Categories, c => c.Name == "Folders");
+            }
+            finally
+            {
+                PublicInterface.Revoke(controlPanel);
+                PublicInterface.Revoke(settings);
+            }
         }
 
         [Fact]

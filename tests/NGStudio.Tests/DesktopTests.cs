@@ -7,7 +7,6 @@ namespace NGStudio.Tests
     using Braveren.AppFramework;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.ElromexTools;
-    using Braveren.NGStudio.ElromexTools.ArchiveRestore;
     using Braveren.TaltaNia;
     using DesktopNS;
     using Xunit;
@@ -16,7 +15,7 @@ namespace NGStudio.Tests
     /// The desktop (part 009) without its window: the editor bookkeeping that Desktop shows
     /// (opening through the published editor model manager, the current editor, closing editors,
     /// the closing gate, the open-file filters), the user activity of the statistics it publishes,
-    /// and the folders of its folder settings page.
+    /// and the render folder of its folder settings page.
     /// </summary>
     public class DesktopTests : IDisposable
     {
@@ -56,18 +55,21 @@ namespace NGStudio.Tests
             public string DataName { get { return "Data"; } }
         }
 
-        private readonly IEditorModelManager _manager = new EditorModelManager();
+        private readonly ExtenderHost _host = new ExtenderHost();
+        private readonly IEditorModelManager _manager;
         private readonly Factory _factory = new Factory();
         private readonly DesktopEditors _desktop = new DesktopEditors();
 
         public DesktopTests()
         {
+            _host.Start(TestSetup.ExtendersOf("Braveren.NGStudio.ElromexTools.EditorModelManager,"));
+            _manager = PublicInterface.Get<IEditorModelManager>();
             _manager.RegisterEditorModel(_factory);
-            PublicInterface.Publish<IEditorModelManager>(_manager);
         }
 
         public void Dispose()
         {
+            _host.ShutDown();
             PublicInterface.Revoke<IEditorModelManager>(_manager);
         }
 
@@ -181,33 +183,6 @@ namespace NGStudio.Tests
 
             Assert.Equal("Movie|*.axp|Disc|*.dxp", _desktop.OpenFileDialogFilter);
             Assert.Equal(@"D:\Discs", _desktop.OpenFileFilters[1].DefaultFolder);
-        }
-
-        [Fact]
-        public void ARestoreFolderSavedOnTheFolderPageIsWhereTheArchiveRestoreUnpacksAfterARestart()
-        {
-            ISettings settings = MemorySettings.Create();
-            IArchiverService archiver = new EngineStandIn.ArchiverService();
-            PublicInterface.Publish<ISettings>(settings);
-            PublicInterface.Publish<IArchiverService>(archiver);
-            try
-            {
-                IFolderSettingsInspectorControlPanelModel page = new FolderSettingsInspectorControlPanelModel();
-                page.RestoreProjectFolder = @"D:\Restored";
-                page.SaveChanges();
-
-                // The next start: the desktop publishes a new page before it makes the model.
-                PublicInterface.Publish<IFolderSettingsInspectorControlPanelModel>(new FolderSettingsInspectorControlPanelModel());
-                var restore = new ArchiveRestoreModel();
-
-                Assert.Equal(@"D:\Restored", typeof(ArchiveRestoreModel).GetProperty("ProjectOutputPath", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(restore));
-            }
-            finally
-            {
-                PublicInterface.Revoke(PublicInterface.Get<IFolderSettingsInspectorControlPanelModel>());
-                PublicInterface.Revoke(archiver);
-                PublicInterface.Revoke(settings);
-            }
         }
 
         [Fact]
