@@ -27,11 +27,8 @@ namespace NGStudio.Tests
 
         public AssetWatcherTests()
         {
-            PublicInterface.Publish<IStatistics>(new IdleStatistics());
+            PublicInterface.Publish<IStatistics>(new DesktopNS.Statistics());
             PublicInterface.Publish<ISettings>(_settings);
-            // The thumbnail creator is made once, for the engine that is there first; each test
-            // has an engine of its own.
-            typeof(DbThumbnailCreator).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             _host.Start(TestSetup.ExtendersOf(TestSetup.Engine, TestSetup.AssetWatcher));
             _service = PublicInterface.Get<IAssetWatcherService>();
             _importer = PublicInterface.Get<IAssetDbImport>();

@@ -47,51 +47,6 @@ namespace NGStudio.Tests
             public string DataName { get { return "Data"; } }
         }
 
-        /// <summary>
-        /// The engine's archiver, reporting its progress as it packs or unpacks.
-        /// </summary>
-        private class Archiver : IArchiverService
-        {
-            public string Description { get { return "Archiver"; } }
-            public event EventHandler ProgressStart;
-            public event EventHandler<ArchiverProgressEventArgs> ProgressInfo;
-            public event EventHandler ProgressEnd;
-            public event EventHandler<FileOverwriteEventArgs> Overwrite;
-            public bool HasMissingMedia(uint docID) { return false; }
-            public bool ArchiveProject(uint docId, string archivePath) { return false; }
-            public bool ArchiveProject(string projectPath, string archivePath) { return false; }
-            public bool RestoreProject(string archivePath, string projectPath, string mediaPath) { return false; }
-            public string ErrorDescription { get { return "DiskFull"; } }
-
-            public ArchiverProgressEventArgs Report(string fileName, double percent)
-            {
-                var e = new ArchiverProgressEventArgs(fileName, percent);
-                ProgressInfo(this, e);
-                return e;
-            }
-        }
-
-        /// <summary>
-        /// The desktop's folder settings: only the restore folder is read.
-        /// </summary>
-        private class FolderSettings : IFolderSettingsInspectorControlPanelModel
-        {
-            public string Description { get { return "FolderSettings"; } }
-            public void DeleteRenderFiles() { }
-            public string TempDocumentsFolder { get; set; }
-            public string DefaultDocumentsFolder { get; set; }
-            public string MovieDocumentsFolder { get; set; }
-            public string MovieDocumentDefaultName { get; set; }
-            public string DvdDocumentsFolder { get; set; }
-            public string TitleFilesFolder { get; set; }
-            public string TitleFileDefaultName { get; set; }
-            public string RenderFilesFolder { get; set; }
-            public string MenuFilesFolder { get; set; }
-            public string MenuFileDefaultName { get; set; }
-            public string RestoreProjectFolder { get; set; }
-            public void SaveChanges() { }
-        }
-
         [Fact]
         public void PublishedManagerCreatesTheModelOfARegisteredEditorFactory()
         {
@@ -148,55 +103,23 @@ namespace NGStudio.Tests
             PublicInterface.Revoke<IPixieHandler>(pixie);
         }
 
-        [Fact]
-        public void ArchiverProgressIsShownAndACancelIsHandedBackToIt()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "restore-" + Guid.NewGuid().ToString("N"));
-            var archiver = new Archiver();
-            PublicInterface.Publish<IArchiverService>(archiver);
-            PublicInterface.Publish<IFolderSettingsInspectorControlPanelModel>(new FolderSettings { RestoreProjectFolder = folder });
-            try
-            {
-                var model = new ArchiveRestoreModel();
-                // Nothing starts before a bundle is chosen.
-                Assert.False(model.StartOkCancelCommand.CanExecute(null));
-                model.DestinationFile = Path.Combine(folder, "trip.arb");
-                Assert.True(model.StartOkCancelCommand.CanExecute(null));
-
-                ArchiverProgressEventArgs progress = archiver.Report(Path.Combine(folder, "clip.mp4"), 40);
-                Assert.Equal(folder, model.ProgressFilePath);
-                Assert.Equal(@"\clip.mp4", model.ProgressFileName);
-                Assert.Equal(40, model.ProgressStep);
-                Assert.False(progress.Cancel);
-
-                model.StartOkCancelCommand.Execute(null);
-                Assert.Equal(ArchiveRestoreButtonState.Cancel, model.ButtonState);
-                model.StartOkCancelCommand.Execute(null);
-                Assert.False(model.DialogResult.Value);
-                Assert.True(archiver.Report(Path.Combine(folder, "clip2.mp4"), 50).Cancel);
-            }
-            finally
-            {
-                PublicInterface.Revoke<IArchiverService>(archiver);
-                PublicInterface.Revoke(PublicInterface.Get<IFolderSettingsInspectorControlPanelModel>());
-                if (Directory.Exists(folder))
-                    Directory.Delete(folder, true);
-            }
-        }
-    
         /// <summary>
         /// A movie with a video of the library, archived and restored by the engine's archiver as
-        /// the archive/restore model's worker runs it (its dialog and questions need WPF), the
-        /// model following its progress; restored where the library lacks the video's record.
+        /// the archive/restore model's worker runs it (the worker and the dialog need WPF), into
+        /// the restore folder of the desktop's folder page, the model following the progress;
+        /// restored where the library lacks the video's record. A cancel on the model's button is
+        /// handed back to the archiver at its next report.
         /// </summary>
         [Fact]
-        public void AMovieIsArchivedWithItsMediaAndRestoredElsewhereAsTheModelFollowsIt()
+        public void AMovieIsArchivedWithItsMediaAndRestoredElsewhereAsTheModelFollowsItUntilACancel()
         {
             string folder = TestSetup.NewFolder("bundle");
-            string restored = Path.Combine(folder, "Restored");
             ExtenderHost host = new ExtenderHost();
             host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
-            PublicInterface.Publish<IFolderSettingsInspectorControlPanelModel>(new FolderSettings { RestoreProjectFolder = restored });
+            // The desktop publishes its folder page as it is made (its window needs WPF); the user
+            // chose the restore folder on it.
+            var page = new DesktopNS.FolderSettingsInspectorControlPanelModel { RestoreProjectFolder = Path.Combine(folder, "Restored") };
+            PublicInterface.Publish<IFolderSettingsInspectorControlPanelModel>(page);
             try
             {
                 string media = Path.Combine(folder, "dive.mp4");
@@ -213,22 +136,37 @@ namespace NGStudio.Tests
                 Assert.True(PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Movie", true, null).Execute(insert));
 
                 var model = new ArchiveRestoreModel();
+                // Nothing starts before a bundle is chosen.
+                Assert.False(model.StartOkCancelCommand.CanExecute(null));
                 IArchiverService archiver = PublicInterface.Get<IArchiverService>();
                 Assert.False(archiver.HasMissingMedia(movie.DocumentId));
                 string bundle = Path.Combine(folder, "Trip.Movie.axx");
                 Assert.True(archiver.ArchiveProject(movie.DocumentId, bundle));
+                Assert.Equal(folder, model.ProgressFilePath);
                 Assert.Equal(@"\dive.mp4", model.ProgressFileName);
+                Assert.Equal(50, model.ProgressStep);
 
                 // Elsewhere: the library lacks the video.
                 File.Delete(media);
                 Assert.True(archiver.HasMissingMedia(movie.DocumentId));
                 Assert.True(db.RemoveRecord(video.Id));
-                Assert.True(archiver.RestoreProject(bundle, restored, restored));
-                string project = Path.Combine(restored, "Trip.Movie.axp");
+                Assert.True(archiver.RestoreProject(bundle, page.RestoreProjectFolder, page.RestoreProjectFolder));
+                string project = Path.Combine(page.RestoreProjectFolder, "Trip.Movie.axp");
+                // The project file UnPackBundle hands the movie editor, read where UnPackBundle
+                // reads it: UnPackBundle shows the dialog (WPF) before it returns.
                 Assert.Equal(project, typeof(ArchiveRestoreModel).GetField("_projectFileName", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(model));
                 IDocument again = documents.GetDocument(documents.OpenDocument(project, false));
                 Assert.False(archiver.HasMissingMedia(again.DocumentId));
                 Assert.Equal("video", File.ReadAllText(((DbFileRecord)PublicInterface.Get<IAssetDbQuery>().GetDbObject(video.Guid).Record).FullPath));
+
+                model.DestinationFile = bundle;
+                Assert.True(model.StartOkCancelCommand.CanExecute(null));
+                model.StartOkCancelCommand.Execute(null);
+                Assert.Equal(ArchiveRestoreButtonState.Cancel, model.ButtonState);
+                model.StartOkCancelCommand.Execute(null);
+                Assert.False(model.DialogResult.Value);
+                Assert.False(archiver.ArchiveProject(again.DocumentId, Path.Combine(folder, "Again.axx")));
+                Assert.False(File.Exists(Path.Combine(folder, "Again.axx")));
             }
             finally
             {

@@ -27,7 +27,7 @@ namespace NGStudio.Tests
 
         public MediaImportTests()
         {
-            PublicInterface.Publish<IStatistics>(new IdleStatistics());
+            PublicInterface.Publish<IStatistics>(new DesktopNS.Statistics());
             _host.Start(TestSetup.ExtendersOf(TestSetup.Engine, TestSetup.AssetWatcher));
             // The registration's Init merges WPF resources first, which don't load here; it
             // creates the access object as the start creates the internal registrations.

@@ -53,7 +53,7 @@ namespace NGStudio.Tests
 
         public SoundstageExtEditorTests()
         {
-            PublicInterface.Publish<IStatistics>(new IdleStatistics());
+            PublicInterface.Publish<IStatistics>(new DesktopNS.Statistics());
             PublicInterface.Publish<ISettings>(_settings);
             _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, TestSetup.AssetWatcher));
             PublicInterface.Publish<IErrorHandler>(ErrorHandler.Instance);

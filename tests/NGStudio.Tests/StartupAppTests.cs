@@ -2,8 +2,10 @@ namespace NGStudio.Tests
 {
     using System;
     using System.IO;
+    using System.Linq;
     using System.Reflection;
     using System.Text;
+    using Microsoft.Win32;
     using Xunit;
 
     [CollectionDefinition("StartupApp", DisableParallelization = true)]
@@ -12,39 +14,40 @@ namespace NGStudio.Tests
     }
 
     /// <summary>
-    /// StartupApp's error report sweep (Program.MoveWerReports), run on a temporary report folder
-    /// (XDG_DATA_HOME is Mono's LocalApplicationData) and a temporary dump folder. The collection
-    /// runs alone, as it changes a process-wide environment variable.
+    /// StartupApp, the crash-dump upload program, run as a program is (its Main, in a domain of its
+    /// own) with its folders and registry in a temporary folder, as the README runs it: Mono's
+    /// LocalApplicationData (the report folder) is under XDG_DATA_HOME, its ApplicationData (the
+    /// dump folder) is XDG_CONFIG_HOME, its machine registry is at MONO_REGISTRY_PATH. The
+    /// collection runs alone, as it changes process-wide environment variables.
     /// </summary>
     [Collection("StartupApp")]
     public class StartupAppTests : IDisposable
     {
-        private static readonly Type Program = Assembly.Load("StartupApp").GetType("StartupApp.Program");
-        private static readonly FieldInfo DumpPath = Program.GetField("DumpPath", BindingFlags.NonPublic | BindingFlags.Static);
+        private static readonly string[] Variables = { "XDG_DATA_HOME", "XDG_CONFIG_HOME", "MONO_REGISTRY_PATH" };
 
-        private readonly string root = Path.Combine(Path.GetTempPath(), "StartupAppTests_" + Guid.NewGuid().ToString("N"));
+        private readonly string root = TestSetup.NewFolder("StartupApp");
+        private readonly string[] oldValues = Array.ConvertAll(Variables, Environment.GetEnvironmentVariable);
         private readonly string dumps;
         private readonly string queue;
-        private readonly string oldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-        private readonly object oldDumpPath = DumpPath.GetValue(null);
 
         public StartupAppTests()
         {
-            dumps = Directory.CreateDirectory(Path.Combine(root, "dumps")).FullName;
-            DumpPath.SetValue(null, dumps);
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(root, "data"));
+            foreach (string variable in Variables)
+                Environment.SetEnvironmentVariable(variable, Path.Combine(root, variable));
+            dumps = Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)).FullName;
             // The same string the program builds, so that the test holds with or without MONO_IOMAP.
             queue = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\" + @"Microsoft\Windows\WER\ReportQueue";
         }
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldDataHome);
-            DumpPath.SetValue(null, oldDumpPath);
+            for (int i = 0; i < Variables.Length; i++)
+                Environment.SetEnvironmentVariable(Variables[i], oldValues[i]);
             Directory.Delete(root, true);
         }
 
-        /// Writes a report folder with its report.wer and the dump it names; returns the dump's path.
+        /// Writes a report folder with its report.wer and the dump it names, which holds the
+        /// program's name; returns the dump's path.
         private string Report(string folder, string app)
         {
             string dir = Path.Combine(queue, folder);
@@ -52,13 +55,8 @@ namespace NGStudio.Tests
             File.WriteAllText(Path.Combine(dir, "report.wer"),
                 "Sig[0].Value=" + app + "\r\nSig[1].Value=2.10.3.4117\r\nFile[0].CabName=wer1a2b.tmp.mdmp\r\n", Encoding.Unicode);
             string dump = dir + "\\" + "wer1a2b.tmp.mdmp";
-            File.WriteAllText(dump, "dump");
+            File.WriteAllText(dump, app);
             return dump;
-        }
-
-        private static void Sweep()
-        {
-            Program.GetMethod("MoveWerReports", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         }
 
         /// The dump name: machine, version part 3, date, free slot, version parts 2, 1, 0.
@@ -68,40 +66,34 @@ namespace NGStudio.Tests
                 Environment.MachineName, created.Year, created.Month, created.Day, slot));
         }
 
-        [Fact]
-        public void SweepMovesStudioCrashDumpIntoDumpFolderUnderItsDumpName()
+        /// Windows error reporting is on for the studio (its installer sets the value).
+        private static void TurnOnErrorReporting()
         {
-            string dump = Report("AppCrash_NGStudio.exe_1", "NGStudio.exe");
-            DateTime created = File.GetCreationTime(dump);
-
-            Sweep();
-
-            Assert.False(File.Exists(dump));
-            Assert.Equal(new[] { DumpName(created, 1) }, Directory.GetFiles(dumps));
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Braveren\Studio 2", "WER", 1, RegistryValueKind.DWord);
         }
 
+        /// <summary>
+        /// The studio's crash dumps (its own and those rm.exe reported) move into the dump folder
+        /// under their dump names, each in the next free slot; another program's report stays.
+        /// </summary>
         [Fact]
-        public void SweepLeavesReportOfAnotherProgram()
+        public void TheProgramMovesTheStudiosCrashDumpsIntoFreeSlotsOfTheDumpFolderAndLeavesOtherReports()
         {
-            string dump = Report("AppCrash_Other.exe_1", "Other.exe");
-
-            Sweep();
-
-            Assert.True(File.Exists(dump));
-            Assert.Empty(Directory.GetFiles(dumps));
-        }
-
-        [Fact]
-        public void SweepTakesNextSlotWhenDumpNameIsTaken()
-        {
-            string dump = Report("AppCrash_rm.exe_1", "rm.exe");
-            DateTime created = File.GetCreationTime(dump);
+            string studio = Report("AppCrash_NGStudio.exe_1", "NGStudio.exe");
+            string rm = Report("AppCrash_rm.exe_1", "rm.exe");
+            string other = Report("AppCrash_Other.exe_1", "Other.exe");
+            DateTime created = File.GetCreationTime(studio);
             File.WriteAllText(DumpName(created, 1), "not uploaded yet");
 
-            Sweep();
+            AppDomain program = AppDomain.CreateDomain("StartupApp", null, AppDomain.CurrentDomain.SetupInformation);
+            program.DoCallBack(TurnOnErrorReporting);
+            program.ExecuteAssembly(Assembly.Load("StartupApp").Location);
+            AppDomain.Unload(program);
 
+            Assert.False(File.Exists(studio) || File.Exists(rm));
             Assert.Equal("not uploaded yet", File.ReadAllText(DumpName(created, 1)));
-            Assert.Equal("dump", File.ReadAllText(DumpName(created, 2)));
+            Assert.Equal(new[] { "NGStudio.exe", "rm.exe" }, new[] { File.ReadAllText(DumpName(created, 2)), File.ReadAllText(DumpName(created, 3)) }.OrderBy(n => n));
+            Assert.True(File.Exists(other));
         }
     }
 }

@@ -130,21 +130,6 @@ namespace NGStudio.Tests
     }
 
     /// <summary>
-    /// The desktop publishes the statistics the folder watchers read; it is not started here:
-    /// nobody has been active for a long time.
-    /// </summary>
-    internal class IdleStatistics : IStatistics
-    {
-        public string Description { get { return "IdleStatistics"; } }
-        public double GetLastActivity(ActivityType type) { return double.MaxValue; }
-        public MemoryInfo GetMemoryInfo() { throw new NotSupportedException(); }
-        public double QueryUptime() { throw new NotSupportedException(); }
-        public void GetMouseStatistics(out double distance, out int movesPerSecond) { throw new NotSupportedException(); }
-        public void ReportUptimeActivity(ActivityType type) { throw new NotSupportedException(); }
-        public void FlushCacheRequest(object hint) { throw new NotSupportedException(); }
-    }
-
-    /// <summary>
     /// The application's settings as the pages use them: values by section and key, in memory.
     /// The program's Settings reads and writes its file through WPF's XAML reader and writer,
     /// which do not load here (its constructor with a file throws); without a file it keeps

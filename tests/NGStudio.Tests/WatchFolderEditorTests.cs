@@ -25,7 +25,7 @@ namespace NGStudio.Tests
 
         public WatchFolderEditorTests()
         {
-            PublicInterface.Publish<IStatistics>(new IdleStatistics());
+            PublicInterface.Publish<IStatistics>(new DesktopNS.Statistics());
             _host.Start(TestSetup.ExtendersOf(TestSetup.Engine, TestSetup.AssetWatcher));
             IAssetWatcherService service = PublicInterface.Get<IAssetWatcherService>();
             _activities = new WatcherActivities(service);
