@@ -199,12 +199,7 @@ namespace MontageEditor
             System.Windows.Application.Current.Resources.MergedDictionaries.Add(dic2);
 
 			ClassTypeImplementingInterface.Publish<IMontageEditorModel>	(typeof(MontageEditorModel));
-			IEditorModelManager		modelManager						= PublicInterface.Get<IEditorModelManager>();
-			
-			if (modelManager != null) 
-			{
-				modelManager.RegisterEditorModel (new MontageEditorModelFactory());
-			}
+			RegisterModelFactory();
 
 			ModelViewManager.RegisterView (new MontageEditorViewFactory());
 
@@ -240,6 +235,20 @@ namespace MontageEditor
 			}
           
 			return Error.NoError;
+		}
+
+		/// <summary>
+		/// Registers the model factory with the editor model manager; it needs no WPF, unlike the
+		/// rest of Init (the tests, which run without WPF, call it as Init does).
+		/// </summary>
+		public static void RegisterModelFactory()
+		{
+			IEditorModelManager		modelManager						= PublicInterface.Get<IEditorModelManager>();
+			
+			if (modelManager != null) 
+			{
+				modelManager.RegisterEditorModel (new MontageEditorModelFactory());
+			}
 		}
 	}
 }
