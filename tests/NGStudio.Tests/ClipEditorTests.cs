@@ -1,207 +1,151 @@
 namespace NGStudio.Tests
 {
     using System;
-    using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Linq;
     using Braveren.AppFramework;
+    using Braveren.NGStudio.Api;
     using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
     using Braveren.TaltaNia;
     using EngineStandIn;
     using Xunit;
 
     /// <summary>
-    /// Test double of the engine's keyframe command (the engine implements IEffectInterpolationCommand):
-    /// it keeps what it was run with.
+    /// The clip editor components (part 039): the keyframed parameters list of the media editor's
+    /// effect editor, on the soft focus of a movie's video of the engine stand-in. It adds, removes
+    /// and moves the effect's keys through the engine's keyframe command, and the transport's player
+    /// follows a moved key. (The media editor's ClipEditorAVModel names WPF types, which Mono cannot
+    /// load, so the list is filled here as its RefreshEffectEditor fills it.)
     /// </summary>
-    [Serializable]
-    public class EffectInterpolationCommandDouble : CommandDouble, IEffectInterpolationCommand
-    {
-        public static readonly List<EffectInterpolationCommandDouble> Executed = new List<EffectInterpolationCommandDouble>();
-
-        public OperatorInterpolationAction[] Actions;
-        public ID Effect;
-
-        public void SetActions(OperatorInterpolationAction[] actions) { Actions = actions; }
-        public ID EffectId { set { Effect = value; } }
-        public MTime EffectDuration { set { } }
-        public MTime KeySnapTolerance { set { } }
-
-        public override string Name { get { return "Keyframes"; } }
-        public override Type CommandType { get { return typeof(IEffectInterpolationCommand); } }
-
-        public override void Do() { success = true; Executed.Add(this); }
-        public override void Undo() { }
-        public override void Redo() { }
-    }
-
-    /// <summary>
-    /// The clip editor components (part 039): the keyframed parameters list that adds, removes and
-    /// moves an effect's keyframes through the engine's keyframe command. (The photo operators
-    /// name WPF's bitmap types in their virtual methods, which Mono cannot load.)
-    /// </summary>
+    [Collection("Engine")]
     public class ClipEditorTests : IDisposable
     {
-        private class Seek : System.Windows.Input.ICommand
-        {
-            public readonly List<object> Targets = new List<object>();
-            public event EventHandler CanExecuteChanged { add { } remove { } }
-            public bool CanExecute(object parameter) { return true; }
-            public void Execute(object parameter) { Targets.Add(parameter); }
-        }
-
-        private readonly ICommandRegistry _registry;
+        private readonly ExtenderHost _host = new ExtenderHost();
+        private readonly ICommandSequence _commands;
+        private readonly ISequence _movie;
+        private readonly IPlayer _player;
         private readonly KeyframedParametersList _list;
-        private readonly Seek _seek = new Seek();
 
         public ClipEditorTests()
         {
-            MTimeFactory.Register();
-            Assert.Equal(ExtenderRegistration.Error.NoError, new Registration().Init());
-            _registry = PublicInterface.Get<ICommandRegistry>();
-            _registry.RegisterCommandClass(typeof(EffectInterpolationCommandDouble));
-            EffectInterpolationCommandDouble.Executed.Clear();
-            _list = new KeyframedParametersList
-            {
-                EffectID = new ObjectIdDouble(),
-                CommandSequence = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Clip editor", true, null),
-                FrameLength = new MTime(0.04),
-                SeekCommand = _seek,
-            };
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, "Braveren.NGStudio.EditorComponents.ClipEditorComponents.TransportModelRegistration,"));
+            _commands = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Clip editor", true, null);
+            _movie = MediaEditorMovieTests.Movie(_commands, MediaEditorMovieTests.Item("Video", "/videos/trip.mp4"));
+            Assert.True(MediaEditorMovieTests.Effects(_movie, _commands, 0).Add_Effect(EngineOperator.Filter.ID, 0, true));
+
+            // The editor's transport plays the movie.
+            ITransportModel transport = ClassTypeImplementingInterface.CreateInstance<ITransportModel>();
+            _player = PublicInterface.Get<IPlayerController>().CreatePlayer(IntPtr.Zero, null, null, null);
+            _player.SetPlayee(PublicInterface.Get<IPlayeeController>().CreatePlayee(_movie.ObjectId));
+            transport.SetPlayer(_player, true);
+
+            // The amount's keys: 10 at the start, 50 at 4 s.
+            IEffectInterpolationCommand keys = PublicInterface.Get<ICommandRegistry>().CreateCommand<IEffectInterpolationCommand>();
+            keys.EffectId = Effect.ObjectId;
+            keys.EffectDuration = new MTime(5);
+            keys.SetActions(new[] { Key(0, 10), Key(4, 50) }.Select(k => new OperatorInterpolationAction { type = OperatorInterpolationActionType.InsertKeyFrame, key = k }).ToArray());
+            Assert.True(_commands.Execute(keys));
+            _list = new KeyframedParametersList { EffectID = Effect.ObjectId, EffectDuration = new MTime(5), CommandSequence = _commands, FrameLength = new MTime(0.04), SeekCommand = transport.SeekCommand };
         }
 
         public void Dispose()
         {
-            _registry.UnRegisterCommandClass(typeof(EffectInterpolationCommandDouble));
+            _host.ShutDown();
         }
 
         /// <summary>
-        /// The effect's parameters 1 and 2, whose values grow with time (10 per second).
+        /// The effect as the movie now has it (an undo gives the movie its clips of before).
         /// </summary>
-        private static OperatorPropertyDouble Property()
+        private IEffect Effect
         {
-            OperatorPropertyDouble property = new OperatorPropertyDouble(3);
-            property.Params.ForEach(p => { p.Value = 0; p.PerSecond = 10; });
-            return property;
+            get { return MediaEditorMovieTests.Effects(_movie, _commands, 0).Effects[0]; }
         }
 
-        private static Keyframe Key(double seconds)
+        private static Keyframe Key(double seconds, double value)
         {
-            return new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, 1), new MTime(seconds)), null, InterpolationTypes.linear, TimeInterpolation.linear);
+            return new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, value), new MTime(seconds)), null, InterpolationTypes.linear, TimeInterpolation.linear);
         }
 
-        private KeyframeList AddList(int parameterId, params double[] keys)
+        /// <summary>
+        /// The times of the amount's keys in the engine, and the list the editor shows of them: the
+        /// parameter's keyframes (ClipEditorAVModel.RefreshEffectPropertyBagImpl), selected as the
+        /// only list (KeyframedParametersList.LoadNewList, which reads WPF's application resources).
+        /// </summary>
+        private double[] Listed()
         {
-            KeyframeList list = new KeyframeList { ParameterID = parameterId };
-            foreach (double key in keys)
-                list.Add(new KeyframeListItem(Key(key), "p" + parameterId));
-            _list.Add(list);
-            return list;
+            IParameter amount = Effect.GetProperty(SourceCategories.Video).GetParameter(0);
+            KeyframeList keys = new KeyframeList { ParameterID = amount.ID };
+            foreach (Keyframe key in amount.Keyframes)
+                keys.Add(new KeyframeListItem(key, amount.name));
+            _list.Clear();
+            _list.Add(keys);
+            keys.Properties.IsSelected = true;
+            return keys.Select(k => Math.Round(k.Time.Seconds, 6)).ToArray();
         }
 
-        private OperatorInterpolationAction[] LastActions
+        private double Value(double seconds)
         {
-            get { return EffectInterpolationCommandDouble.Executed.Last().Actions; }
+            return ((TypedParameterValue<double>)Effect.GetProperty(SourceCategories.Video).GetParameter(0).InterpolatedValue(new MTime(seconds))).Value;
         }
 
         [Fact]
-        public void KeyframesAreAddedAndRemovedForEveryParameterThroughTheKeyframeCommand()
+        public void AKeyIsAddedToEveryParameterAtThePlayheadAndRemovedAgain()
         {
-            AddList(1, 2.0);
-            AddList(2);
+            Listed();
+            _list.AddKeyframeAtPosForAll(new MTime(2.0), Effect.GetProperty(SourceCategories.Video));
+            Assert.Equal(new[] { 0.0, 2.0, 4.0 }, Listed());
 
-            _list.AddKeyframeAtPosForAll(new MTime(2.0), Property());
-
-            OperatorInterpolationAction[] added = LastActions;
-            Assert.Equal(OperatorInterpolationActionType.none, added[0].type);
-            Assert.Equal(OperatorInterpolationActionType.InsertKeyFrame, added[1].type);
-            Assert.Equal(2, added[1].ParameterID);
-            Assert.Equal(20.0, ((TypedParameterValue<double>)added[1].key.key.Value).Value);
-            Assert.Same(_list.EffectID, EffectInterpolationCommandDouble.Executed.Last().Effect);
+            // Where every parameter has a key, or none has, nothing runs.
+            uint done = _commands.UndoCount;
+            _list.AddKeyframeAtPosForAll(new MTime(2.0), Effect.GetProperty(SourceCategories.Video));
+            _list.DeleteKeyframeAtPosForAll(new MTime(3.0));
+            Assert.Equal(done, _commands.UndoCount);
 
             _list.DeleteKeyframeAtPosForAll(new MTime(2.0));
-
-            OperatorInterpolationAction[] removed = LastActions;
-            Assert.Equal(OperatorInterpolationActionType.RemoveKeyframe, removed[0].type);
-            Assert.Equal(new MTime(2.0), removed[0].key.key.Time);
-            Assert.Equal(OperatorInterpolationActionType.none, removed[1].type);
-
-            // Nothing to remove at a time without keys: no command runs.
-            _list.DeleteKeyframeAtPosForAll(new MTime(3.0));
-            Assert.Equal(2, EffectInterpolationCommandDouble.Executed.Count);
+            Assert.Equal(new[] { 0.0, 4.0 }, Listed());
+            Assert.True(_commands.Wind(-1));
+            Assert.Equal(new[] { 0.0, 2.0, 4.0 }, Listed());
         }
 
         [Fact]
-        public void ASingleKeyGoesIntoTheSelectedParameterOnly()
+        public void AKeyTakesTheValueAtItsTimeAndTheKeysInTheFrameAtThePlayheadAreDeleted()
         {
-            AddList(1);
-            KeyframeList second = AddList(2);
+            Listed();
+            foreach (double seconds in new[] { 0.04, 0.07, 0.08 })
+                _list.AddKeyframeAtPos(new MTime(seconds), Effect.GetProperty(SourceCategories.Video));
+            Assert.Equal(new[] { 0.0, 0.04, 0.07, 0.08, 4.0 }, Listed());
+            Assert.Equal(10.8, Value(0.08), 6);
 
-            _list.AddKeyframeAtPos(new MTime(1.0), Property());
-            Assert.Empty(EffectInterpolationCommandDouble.Executed);
-
-            second.Properties.IsSelected = true;
-            Assert.Same(second, _list.Properties.SelectedKeyframeList);
-            _list.AddKeyframeAtPos(new MTime(1.0), Property());
-
-            OperatorInterpolationAction action = Assert.Single(LastActions);
-            Assert.Equal(2, action.ParameterID);
-            Assert.Equal(10.0, ((TypedParameterValue<double>)action.key.key.Value).Value);
-        }
-
-        [Fact]
-        public void KeysWithinTheFrameAtThePlayheadAreSelectedAndDeleted()
-        {
-            KeyframeList keys = AddList(1, 1.0, 1.03, 1.04);
-            keys.Properties.IsSelected = true;
-
-            _list.PlayerPos = new MTime(1.0);
-
-            Assert.Equal(new[] { true, true, false }, keys.Select(k => k.IsSelected));
-            Assert.Same(keys[0], keys.Properties.SelectedKeyframe);
-
+            _list.PlayerPos = new MTime(0.04);
+            Assert.Equal(new[] { false, true, true, false, false }, _list[0].Select(k => k.IsSelected));
             _list.DeleteSelectedKeyframes();
-            Assert.Equal(new[] { 1.0, 1.03 }, LastActions.Select(a => a.key.key.Time.Seconds));
-            Assert.All(LastActions, a => Assert.Equal(OperatorInterpolationActionType.RemoveKeyframe, a.type));
+            Assert.Equal(new[] { 0.0, 0.08, 4.0 }, Listed());
         }
 
         [Fact]
-        public void MovedKeysLandOnFramesSkipAnchorsAndThePlayerFollowsTheLatest()
+        public void MovedKeysLandOnFramesAndThePlayerFollowsTheLatestUnlessTheChangeRequestTakesTheMoveOver()
         {
-            KeyframeList keys = AddList(1);
-            keys.Add(new KeyframeListItem(Key(1.0)));
-            keys.Add(new KeyframeListItem(Key(1.0), new ParameterPoint(null, new MTime(1.5))));
-            keys.Add(new KeyframeListItem(Key(2.0)));
+            Listed();
             _list.SeekOffset = new MTime(10.0);
 
-            Assert.True(_list.ModifyKeyframesPos(1, new Collection<KeyframeListItem>(keys), new MTime(0.31), true));
+            Assert.True(_list.ModifyKeyframesPos(0, new Collection<KeyframeListItem>(_list[0]), new MTime(0.31), true));
+            Assert.Equal(new[] { 0.32, 4.32 }, Listed());
+            Assert.Equal(14.32, _player.Position.Seconds, 6);
 
-            Assert.Equal(new[] { 1.32, 2.32 }, LastActions.Select(a => Math.Round(a.ModifiedKey.key.Time.Seconds, 6)));
-            Assert.All(LastActions, a => Assert.Equal(OperatorInterpolationActionType.MofifyKeyframe, a.type));
-            Assert.Equal(12.32, double.Parse((string)_seek.Targets.Single()), 6);
-        }
-
-        [Fact]
-        public void AMoveTakenOverByTheChangeRequestRunsNoCommand()
-        {
-            KeyframeList keys = AddList(1, 1.0);
             KeyframedParametersListChangeRequestArgs request = null;
             _list.ChangeRequest += (s, e) => { request = e; e.Handled = true; };
-
-            Assert.True(_list.ModifyKeyframesPos(1, new Collection<KeyframeListItem>(keys), new MTime(0.5), false));
-
-            Assert.Equal(KeyframedParametersListChangeRequestType.Move, request.Type);
+            Assert.True(_list.ModifyKeyframesPos(0, new Collection<KeyframeListItem>(_list[0]), new MTime(0.5), true));
             Assert.Equal(new MTime(0.5), request.MoveOffset);
-            Assert.Empty(EffectInterpolationCommandDouble.Executed);
+            Assert.Equal(new[] { 0.32, 4.32 }, Listed());
         }
 
         [Fact]
         public void KeyListStaysInTimeOrderAndFindsOnlyRealKeysAtATime()
         {
             KeyframeList list = new KeyframeList();
-            list.InsertAtPos(new KeyframeListItem(Key(2.0)));
-            list.InsertAtPos(new KeyframeListItem(Key(1.0), new ParameterPoint(null, new MTime(3.0))));
-            list.InsertAtPos(new KeyframeListItem(Key(1.0)));
+            list.InsertAtPos(new KeyframeListItem(Key(2.0, 1)));
+            list.InsertAtPos(new KeyframeListItem(Key(1.0, 1), new ParameterPoint(null, new MTime(3.0))));
+            list.InsertAtPos(new KeyframeListItem(Key(1.0, 1)));
 
             Assert.Equal(new[] { 1.0, 2.0, 3.0 }, list.Select(k => k.Time.Seconds));
             Assert.Same(list[0], list.KeyAtPos(new MTime(1.0)));

@@ -22,34 +22,14 @@ namespace NGStudio.Tests
 
     /// <summary>
     /// The media editor (part 003) and the parts of the clip editor components it adds (039): the
-    /// photo's 2D geometry (turn, straighten, crop) kept in one engine effect, the crop aspect,
-    /// the effect library's categories, the effect stack's positions and the scenes list. (The
-    /// sub-editor models and the photo operators name WPF's bitmap types, which Mono cannot load.)
+    /// crop aspect, the effect library's categories and the scenes list. (The sub-editor models and
+    /// the photo operators name WPF's bitmap types, which Mono cannot load.)
     /// </summary>
     public class MediaEditorTests
     {
         public MediaEditorTests()
         {
             MTimeFactory.Register();
-        }
-
-        [Fact]
-        public void TheGeometryEffectGivesBackTheCropOfTheTurnedPhoto()
-        {
-            // A 400x300 photo turned a quarter is 300x400; the kept part is given in its pixels.
-            CombinedGeometry written = CombinedGeometry.None;
-            written.Rotation = 90;
-            written.Straighten = -2.5;
-            written.Aspect = 3;
-            written.SetCropRect(new Rect(30, 40, 150, 200), written.GetTurnedSize(new Size(400, 300)));
-            OperatorPropertyDouble property = new OperatorPropertyDouble(7);
-            written.Write(property);
-
-            CombinedGeometry read = CombinedGeometry.Read(property);
-            Assert.Equal(90, read.Rotation);
-            Assert.Equal(-2.5, read.Straighten);
-            Assert.Equal(3, read.Aspect);
-            Assert.Equal(new Rect(30, 40, 150, 200), read.GetCropRect(new Size(400, 300)));
         }
 
         [Fact]
@@ -79,32 +59,6 @@ namespace NGStudio.Tests
             Assert.Null(categories.SelectedSubCategory);
             categories.ToggleSubCategory("Unknown");
             Assert.Null(categories.SelectedSubCategory);
-        }
-
-        [Fact]
-        public void AStackItemIsFoundAsTheNthEffectOfItsOperatorAndList()
-        {
-            OperatorId blur = new OperatorId(Guid.NewGuid(), Guid.Empty, Guid.Empty), glow = new OperatorId(Guid.NewGuid(), Guid.Empty, Guid.Empty);
-            FxStackEffectsCollection stack = new FxStackEffectsCollection();
-            Func<OperatorId, EffectUsage, FxStackEffectItem> item = (id, usage) =>
-                new FxStackEffectItem(stack, null, null, null, null, new ObjectIdDouble(), null, id, usage, SourceCategories.Video, "fx", true, true, true, true, null);
-            ID second = new ObjectIdDouble();
-            stack.Add(item(blur, EffectUsage.Effect));
-            stack.Add(item(glow, EffectUsage.Effect));
-            stack.Add(item(blur, EffectUsage.Correction));
-            stack.Add(new FxStackEffectItem(stack, null, null, null, null, second, null, blur, EffectUsage.Effect, SourceCategories.Video, "fx", true, true, true, true, null));
-
-            OperatorId id;
-            int pos;
-            EffectUsage usage;
-            SourceCategories category;
-            Assert.True(stack.GetEffectIDIdx(3, out id, out pos, out usage, out category));
-            Assert.Equal(blur, id);
-            Assert.Equal(1, pos);
-            Assert.Equal(EffectUsage.Effect, usage);
-            Assert.Equal(3, stack.GetEffectIndex(second));
-            Assert.False(stack.GetEffectIDIdx(4, out id, out pos, out usage, out category));
-            Assert.False(stack.GetEffectIDIdx(item(glow, EffectUsage.Effect), out id, out pos, out usage, out category));
         }
 
         [Fact]
@@ -183,6 +137,8 @@ namespace NGStudio.Tests
             IOperatorProperty settings = PublicInterface.Get<IOperatorManager>().GetOperatorProperties(geometry, 0);
             CombinedGeometry written = CombinedGeometry.None;
             written.Rotation = 90;
+            written.Straighten = -2.5;
+            written.Aspect = 3;
             written.SetCropRect(new Rect(30, 40, 150, 200), written.GetTurnedSize(new Size(400, 300)));
             written.Write(settings);
             Assert.True(EffectCollectionHandler.SetEffectProperty(source, settings, EffectUsage.Correction, SourceCategories.Video, _commands));
@@ -192,7 +148,7 @@ namespace NGStudio.Tests
             IDocument saved = _documents.GetDocument(_documents.OpenDocument(variation, false));
             IEffectCollection corrections = EffectCollectionHandler.GetCollection(saved.GetObject(saved.RootObjectId).As<ISource>(), EffectUsage.Correction);
             CombinedGeometry read = CombinedGeometry.Read(Assert.Single(corrections).GetProperty(SourceCategories.Video));
-            Assert.Equal(90, read.Rotation);
+            Assert.Equal(new object[] { 90, -2.5, 3 }, new object[] { read.Rotation, read.Straighten, read.Aspect });
             Assert.Equal(new Rect(30, 40, 150, 200), read.GetCropRect(new Size(400, 300)));
 
             Assert.True(_commands.Wind(-1));
@@ -303,20 +259,7 @@ namespace NGStudio.Tests
         {
             _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, TestSetup.AssetWatcher));
             _commands = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Media", true, null);
-            IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
-            IDocument movie = documents.GetDocument(documents.NewSequenceDocument(1, new VideoFormat(), new AudioFormat(), "Holiday"));
-            _sequence = movie.GetObject(movie.RootObjectId).As<ISequence>();
-            ISequenceInsertCommand insert = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISequenceInsertCommand>();
-            foreach (string photo in new[] { "/photos/beach.jpg", "/photos/dune.jpg" })
-            {
-                DbRecord record = new DbFileRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Picture"), photo) { Duration = new MTime(5) };
-                Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(record));
-                insert.AddInsertInfo(new RecordInsertInfo(record.Guid, MTime.Unassigned, MTime.Unassigned));
-            }
-            ((ISequenceEditCommand)insert).SetSequence(_sequence.ObjectId);
-            insert.Position = MTime.Zero;
-            insert.TrackIndex = 0;
-            Assert.True(_commands.Execute(insert));
+            _sequence = Movie(_commands, Item("Picture", "/photos/beach.jpg"), Item("Picture", "/photos/dune.jpg"));
         }
 
         public void Dispose()
@@ -324,10 +267,48 @@ namespace NGStudio.Tests
             _host.ShutDown();
         }
 
+        /// <summary>
+        /// A library item of the file, 5 s long.
+        /// </summary>
+        internal static DbRecord Item(string type, string file)
+        {
+            return new DbFileRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName(type), file) { Duration = new MTime(5) };
+        }
+
+        /// <summary>
+        /// A new movie with the records (added to the library) one after the other, as the timeline
+        /// inserts library records.
+        /// </summary>
+        internal static ISequence Movie(ICommandSequence commands, params DbRecord[] records)
+        {
+            IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
+            IDocument movie = documents.GetDocument(documents.NewSequenceDocument(1, new VideoFormat(), new AudioFormat(), "Holiday"));
+            ISequence sequence = movie.GetObject(movie.RootObjectId).As<ISequence>();
+            ISequenceInsertCommand insert = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISequenceInsertCommand>();
+            foreach (DbRecord record in records)
+            {
+                Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(record));
+                insert.AddInsertInfo(new RecordInsertInfo(record.Guid, MTime.Unassigned, MTime.Unassigned));
+            }
+            ((ISequenceEditCommand)insert).SetSequence(sequence.ObjectId);
+            insert.Position = MTime.Zero;
+            insert.TrackIndex = 0;
+            Assert.True(commands.Execute(insert));
+            return sequence;
+        }
+
+        /// <summary>
+        /// The effects of the movie's clip, as the media editor handles them.
+        /// </summary>
+        internal static EffectsOperationsHandler Effects(ISequence sequence, ICommandSequence commands, uint clip)
+        {
+            IBaseClip edited = sequence.GetTrack(0).GetClip(clip);
+            return new EffectsOperationsHandler { _ParentSequence = sequence, _ParentTrack = sequence.GetTrack(0), _iClip = edited, _Source = edited.As<ISource>(), _CommandSequence = commands };
+        }
+
         private EffectsOperationsHandler Effects(uint clip)
         {
-            IBaseClip picture = _sequence.GetTrack(0).GetClip(clip);
-            return new EffectsOperationsHandler { _ParentSequence = _sequence, _ParentTrack = _sequence.GetTrack(0), _iClip = picture, _Source = picture.As<ISource>(), _CommandSequence = _commands };
+            return Effects(_sequence, _commands, clip);
         }
 
         [Fact]
@@ -380,6 +361,31 @@ namespace NGStudio.Tests
             Assert.Equal(blur, Assert.Single(Effects(1).Effects).GetProperty(SourceCategories.Video).ID);
             Assert.True(_commands.Wind(-1));
             Assert.Empty(Effects(1).Effects);
+        }
+
+        [Fact]
+        public void AnEffectMovedInTheStackIsFoundAsTheNthEffectOfItsOperator()
+        {
+            // The stack lists the clip's effects (MediaEditorSubEditorModel.UpdateFxStack); a drag in
+            // it names both effects by their operator and their place among its effects
+            // (MoveFxStackEffect). The sub-editor model names WPF types, so its steps are taken here.
+            EffectsOperationsHandler effects = Effects(0);
+            Assert.True(effects.Add_Effect(EngineOperator.Filter.ID, 0, true) && effects.Add_Effect(EngineOperator.Filter.ID, 0, true));
+            ID first = effects.Effects[0].ObjectId, second = effects.Effects[1].ObjectId;
+            FxStackEffectsCollection stack = new FxStackEffectsCollection();
+            foreach (IEffect effect in effects.Effects)
+                stack.Add(new FxStackEffectItem(stack, effects._Source, _sequence, effects._ParentTrack, effects._iClip, effect.ObjectId, _commands, effect.GetProperty(SourceCategories.Video).ID, EffectUsage.Effect, SourceCategories.Video, effect.Name, true, true, true, true, null));
+
+            OperatorId from, to;
+            int fromPos, toPos;
+            EffectUsage usage;
+            SourceCategories category;
+            Assert.True(stack.GetEffectIDIdx(1, out from, out fromPos, out usage, out category));
+            Assert.True(stack.GetEffectIDIdx(0, out to, out toPos, out usage, out category));
+            Assert.True(effects.Move_Effect(from, fromPos, category, to, toPos, category));
+            Assert.Equal(new[] { second, first }, Effects(0).Effects.Select(e => e.ObjectId));
+            Assert.Equal(1, stack.GetEffectIndex(second));
+            Assert.False(stack.GetEffectIDIdx(2, out from, out fromPos, out usage, out category));
         }
     }
 }

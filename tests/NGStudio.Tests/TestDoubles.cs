@@ -2,10 +2,8 @@ namespace NGStudio.Tests
 {
     using System;
     using System.Collections.Generic;
-    using System.Linq;
     using System.Runtime.Remoting.Messaging;
     using System.Runtime.Remoting.Proxies;
-    using System.Xml;
     using Braveren.AppFramework;
     using Braveren.TaltaNia;
 
@@ -53,80 +51,6 @@ namespace NGStudio.Tests
     [Serializable]
     public class CommandDoubleError : ICommandError
     {
-    }
-
-    /// <summary>
-    /// An effect's number parameter as the engine hands it out: its value (none until one is set)
-    /// grows by PerSecond with the position.
-    /// </summary>
-    public class ParameterDouble : IParameter
-    {
-        public double? Value;
-        public double PerSecond;
-        public int ID { get; set; }
-        public string name { get { return "p" + ID; } }
-        public ParameterType ValueType { get { return ParameterType.Double; } }
-        public InterpolationTypes SupportedInterpolationTypes { get { return InterpolationTypes.none; } }
-        public IList<Keyframe> Keyframes { get { return new List<Keyframe>(); } }
-        public bool KeyframesEnabled { get { return false; } }
-        public bool EaseInOutEnabled { get { return false; } }
-        public bool CanDeactivate { get { return false; } }
-        public bool IsActivated { get { return true; } }
-        public ParameterValue InterpolatedValue(MTime position) { return Value == null ? null : new TypedParameterValue<double>(ParameterType.Double, Value.Value + PerSecond * position.Seconds); }
-        public double[] InterpolatedValues(MTime start, MTime step, int samples) { throw new NotSupportedException(); }
-        public bool Writable { get { return true; } }
-        public bool SetConstantValue(ParameterValue pv) { Value = ((TypedParameterValue<double>)pv).Value; return true; }
-    }
-
-    /// <summary>
-    /// An effect's settings as the engine hands them out: the parameters in Params, each a number
-    /// from 0 to 10.
-    /// </summary>
-    public class OperatorPropertyDouble : IOperatorProperty
-    {
-        public readonly List<ParameterDouble> Params = new List<ParameterDouble>();
-
-        /// <summary>
-        /// Parameters 0 to count - 1, without values.
-        /// </summary>
-        public OperatorPropertyDouble(int count = 0)
-        {
-            for (int i = 0; i < count; i++)
-                Params.Add(new ParameterDouble { ID = i });
-        }
-
-        public OperatorId ID { get { return new OperatorId(Guid.Empty, Guid.Empty, Guid.Empty); } }
-        public IList<IParameter> Parameters { get { return Params.Cast<IParameter>().ToList(); } }
-        public XmlDocument XML { get { return null; } }
-        public bool IsActive { get { return true; } }
-        public bool IsStatic { get { return true; } }
-        public bool GeneratesAlpha { get { return false; } }
-        public IParameter GetParameter(int ParamID) { return Params.FirstOrDefault(p => p.ID == ParamID); }
-
-        public bool GetNumericParameterInfo(int ParamID, out double dmin, out double dmax, out double ddefault, out double dgranularity)
-        {
-            dmin = 0; dmax = 10; ddefault = 0; dgranularity = 0.1;
-            return GetParameter(ParamID) != null;
-        }
-
-        public double[] GetNumericValuePositions(int ParamID, Keyframe Start, double value) { throw new NotSupportedException(); }
-        public bool InterpolatePositions(int ParamIDX, int ParamIDY, MTime start, MTime step, int samples, double[] PosX, double[] PosY) { throw new NotSupportedException(); }
-        public bool Equals(IOperatorProperty other) { return ReferenceEquals(this, other); }
-        public bool Equals(IOperatorProperty other, int[] IgnoreIDs) { return ReferenceEquals(this, other); }
-        public MTime Duration { get; set; }
-        public bool Writable { get { return true; } }
-        public bool ApplyPreset(IOperatorPreset iEP) { throw new NotSupportedException(); }
-    }
-
-    /// <summary>
-    /// An engine object's ID, equal only to itself.
-    /// </summary>
-    [Serializable]
-    public class ObjectIdDouble : ID
-    {
-        public override bool IsInvalid() { return false; }
-        public override bool Equals(object obj) { return ReferenceEquals(this, obj); }
-        public override int GetHashCode() { return 1; }
     }
 
     /// <summary>
