@@ -105,8 +105,7 @@ namespace TitleEditorNS
             IAssetTypeRegistry assetTypeRegistry = PublicInterface.Get<IAssetTypeRegistry>();
             // The returned id is used below for the library filter and the project thumbnail.
             // Files are matched by extension, ignoring case.
-            uint MenuProject = assetTypeRegistry.RegisterAssetType(TitleEditorAssetTypes.TitleProject, AssetTypeOption.AssetType_ShowCreationMenu | AssetTypeOption.AssetType_StoreObject | AssetTypeOption.MustInstantiateBeforeUsed,
-            filename => filename.ToLower().EndsWith(TitleEditorAssetTypes.TitleFileType.ToLower()));
+            uint MenuProject = RegisterProjectType(assetTypeRegistry);
 
 
             assetTypeRegistry.RegisterAssetType(TitleEditorAssetTypes.MenuProject, AssetTypeOption.AssetType_ShowCreationMenu | AssetTypeOption.AssetType_StoreObject | AssetTypeOption.MustInstantiateBeforeUsed,
@@ -154,6 +153,16 @@ namespace TitleEditorNS
             }
 
             return ExtenderRegistration.Error.NoError;
+        }
+
+        /// <summary>
+        /// Registers the title project asset type; it needs no WPF, unlike the rest of Init (the
+        /// tests, which run without WPF, call it as Init does).
+        /// </summary>
+        public static uint RegisterProjectType(IAssetTypeRegistry assetTypeRegistry)
+        {
+            return assetTypeRegistry.RegisterAssetType(TitleEditorAssetTypes.TitleProject, AssetTypeOption.AssetType_ShowCreationMenu | AssetTypeOption.AssetType_StoreObject | AssetTypeOption.MustInstantiateBeforeUsed,
+            filename => filename.ToLower().EndsWith(TitleEditorAssetTypes.TitleFileType.ToLower()));
         }
     }
 }

@@ -42,11 +42,7 @@ namespace Braveren.NGStudio
 			ResourceDictionary commands = new ResourceDictionary();
 			commands.Source = new Uri("pack://application:,,,/X_MediaImportAccess;Component/ImportCommands.xaml", UriKind.Absolute);
 			CommandRegistry.AddCommands((ViewCommandList)commands["ImportCommands"], typeof(ImportCommands));
-			var access = new MediaImportAccess();
-			PublicInterface.Publish<IMediaImportAccess>(access);
-			// One instance serves both interfaces, so the tracker events follow the same jobs that
-			// IMediaImportAccess runs.
-			PublicInterface.Publish<IMediaImportTracker>(access);
+			var access = PublishAccess();
 
 			IBackgroundJobDisplay bgDisplay = PublicInterface.Get<IBackgroundJobDisplay>();
 
@@ -55,6 +51,20 @@ namespace Braveren.NGStudio
 				_importProgressDisplay = new ImportProgressDisplay(bgDisplay, access);
 
 			return Error.NoError;
+		}
+
+		/// <summary>
+		/// Creates the access object and publishes it; it needs no WPF, unlike the rest of Init (the
+		/// tests, which run without WPF, call it as Init does).
+		/// </summary>
+		public static IMediaImportTracker PublishAccess()
+		{
+			var access = new MediaImportAccess();
+			PublicInterface.Publish<IMediaImportAccess>(access);
+			// One instance serves both interfaces, so the tracker events follow the same jobs that
+			// IMediaImportAccess runs.
+			PublicInterface.Publish<IMediaImportTracker>(access);
+			return access;
 		}
 
 		public override Error ShutDown()

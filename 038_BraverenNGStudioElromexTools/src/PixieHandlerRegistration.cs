@@ -38,11 +38,7 @@ namespace Braveren.NGStudio.ElromexTools
 
       // create and publish the pixie handler
 
-      _pixieHandler = PixieHandler.Instance;
-      // Both interfaces are published before the handler's own Init runs, so they are visible even
-      // when Init fails.
-      PublicInterface.Publish<IPixieHandler>(_pixieHandler);
-      PublicInterface.Publish<IPixieHelper>(PixieHelper.Instance);
+      bool started = StartHandler();
       
       IControlPanel cp = PublicInterface.Get<IControlPanel>();
       // The panel entry is always registered here when a panel exists. PostInit removes it again
@@ -50,10 +46,25 @@ namespace Braveren.NGStudio.ElromexTools
       if (cp != null)
         cp.Register(200, StringTranslator.GetString("ElromexTools.Pixie"), "", 0, _pixieHandler.Model, "", (ILinkedToolTip)null);
 
-      if (!_pixieHandler.Init())
+      if (!started)
         return Error.SERVICE_BLANK;
 
       return Error.NoError;
+    }
+
+    /// <summary>
+    /// Publishes the licence handler and its helper, then starts the handler; false when it does
+    /// not start. It needs no WPF, unlike the rest of Init (the tests, which run without WPF, call
+    /// it as Init does).
+    /// </summary>
+    public static bool StartHandler()
+    {
+      _pixieHandler = PixieHandler.Instance;
+      // Both interfaces are published before the handler's own Init runs, so they are visible even
+      // when Init fails.
+      PublicInterface.Publish<IPixieHandler>(_pixieHandler);
+      PublicInterface.Publish<IPixieHelper>(PixieHelper.Instance);
+      return _pixieHandler.Init();
     }
 
     public override ExtenderRegistration.Error PostInit()
