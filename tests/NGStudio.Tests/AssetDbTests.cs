@@ -5,12 +5,11 @@ namespace NGStudio.Tests
     using System.IO;
     using Braveren.AppFramework;
     using Braveren.TaltaNia.AssetDb;
-    using EngineStandIn;
     using Xunit;
 
     /// <summary>
-    /// The tests that start the engine's extender: each publishes a fresh engine, so they don't
-    /// run beside other tests.
+    /// The tests that start the engine's extender: each start opens the one engine's database
+    /// empty, so they don't run beside other tests.
     /// </summary>
     [CollectionDefinition("Engine", DisableParallelization = true)]
     public class EngineCollection
@@ -18,16 +17,22 @@ namespace NGStudio.Tests
     }
 
     [Collection("Engine")]
-    public class AssetDbTests
+    public class AssetDbTests : IDisposable
     {
+        private readonly ExtenderHost _host = new ExtenderHost();
         private readonly IAssetDb _db;
         private readonly IAssetTypeRegistry _types;
 
         public AssetDbTests()
         {
-            Assert.Equal(ExtenderRegistration.Error.NoError, new EngineRegistration().Init());
+            _host.Start(TestSetup.ExtendersOf(TestSetup.Engine));
             _db = PublicInterface.Get<IAssetDb>();
             _types = PublicInterface.Get<IAssetTypeRegistry>();
+        }
+
+        public void Dispose()
+        {
+            _host.ShutDown();
         }
 
         [Fact]

@@ -3,10 +3,12 @@ namespace NGStudio.Tests
     using System;
     using System.Collections.Concurrent;
     using System.Collections.Generic;
+    using System.IO;
     using System.Linq;
     using System.Threading;
     using Braveren.AppFramework;
     using Braveren.TaltaNia;
+    using Braveren.TaltaNia.AssetDb;
     using Xunit;
 
     public interface INoteCommand : ICommand
@@ -55,8 +57,12 @@ namespace NGStudio.Tests
 
     /// <summary>
     /// Part 015's command framework as the program reaches it: Registration publishes the command
-    /// registry and the sequence manager, the registry creates commands, sequences run them.
+    /// registry and the sequence manager, the registry creates commands, sequences run them. The
+    /// rules of the sequence beyond doing and winding are checked with a command of the test's
+    /// own: the engine stand-in's commands are all windable, compute no checksum and report an
+    /// error only for a read-only document (the native engine's have all these).
     /// </summary>
+    [Collection("Engine")]
     public class CommandFrameworkTests
     {
         private readonly string key = Guid.NewGuid().ToString("N");
@@ -81,24 +87,43 @@ namespace NGStudio.Tests
 
         private List<string> Notes { get { lock (NoteCommand.Of(key)) return NoteCommand.Of(key).ToList(); } }
 
+        /// <summary>
+        /// As the library rates a record: the program's start joins the engine's commands to the
+        /// registry, which makes one; a sequence runs, undoes and redoes it.
+        /// </summary>
         [Fact]
-        public void SequenceExecutesUndoesAndRedoes()
+        public void SequenceExecutesUndoesAndRedoesTheEnginesCommand()
         {
-            ICommandSequence seq = manager.CreateCommandSequence("Edit " + key, null);
+            ExtenderHost host = new ExtenderHost();
+            host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
+            try
+            {
+                DbFileRecord beach = new DbFileRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Picture"), Path.Combine(Path.GetTempPath(), "beach.jpg"));
+                Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(beach));
+                Func<int> rating = () => PublicInterface.Get<IAssetDbQuery>().GetDbObject(beach.Id).Record.Rating;
+                ICommandSequence seq = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Library " + key, null);
+                IAssetDbRecordSetRatingCmd rate = PublicInterface.Get<ICommandRegistry>().CreateCommand<IAssetDbRecordSetRatingCmd>();
+                rate.RecordId = beach.Id;
+                rate.Rating = 4;
 
-            Assert.True(seq.Execute(Note("A")));
-            Assert.Equal(new[] { "A" }, Notes);
-            Assert.Equal(1u, seq.UndoCount);
+                Assert.True(seq.Execute(rate));
+                Assert.Equal(4, rating());
+                Assert.Equal(1u, seq.UndoCount);
 
-            Assert.True(seq.Wind(-1));
-            Assert.Empty(Notes);
-            Assert.Equal(0u, seq.UndoCount);
-            Assert.Equal(1u, seq.RedoCount);
+                Assert.True(seq.Wind(-1));
+                Assert.Equal(0, rating());
+                Assert.Equal(0u, seq.UndoCount);
+                Assert.Equal(1u, seq.RedoCount);
 
-            Assert.True(seq.Wind(1));
-            Assert.Equal(new[] { "A" }, Notes);
-            Assert.Equal(1u, seq.UndoCount);
-            Assert.Equal(0u, seq.RedoCount);
+                Assert.True(seq.Wind(1));
+                Assert.Equal(4, rating());
+                Assert.Equal(1u, seq.UndoCount);
+                Assert.Equal(0u, seq.RedoCount);
+            }
+            finally
+            {
+                host.ShutDown();
+            }
         }
 
         [Fact]

@@ -30,13 +30,14 @@ namespace NGStudio.Tests
         private readonly IDVDProject _project;
         private readonly ICommandSequence _commands;
         private readonly ICommandRegistry _registry;
-        private readonly ISettings _settings = MemorySettings.Create();
+        // The effect watcher reads the settings as it starts (the program's, which keep nothing here).
+        private readonly ISettings _settings = new Braveren.AppFramework.WPF.Settings(null, null);
 
         public DVDEditorComponentsTests()
         {
-            // The effect watcher reads the settings as it starts.
             PublicInterface.Publish<ISettings>(_settings);
-            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, TestSetup.AssetWatcher));
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, TestSetup.AssetWatcher,
+                "Braveren.NGStudio.EditorComponents.Util.BasePlayerRegistration,"));
             IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
             VideoFormat pal = new VideoFormat { PixelX = 720, PixelY = 576, PixelAspect = 1.0 };
             _disc = documents.GetDocument(documents.NewDVDProjectDocument(1, pal, new AudioFormat(), "Holiday disc"));
@@ -181,11 +182,12 @@ namespace NGStudio.Tests
         }
 
         /// <summary>
-        /// The titler of the menu's page, as the menu editor's player opens it.
+        /// The titler of the menu's page, as the menu editor's player opens it in its inlay (of the
+        /// class BasePlayerRegistration publishes).
         /// </summary>
         private static ITitler Page(IDVDMenu menu)
         {
-            BasePlayerModel inlay = new BasePlayerModel();
+            IBasePlayerModel inlay = ClassTypeImplementingInterface.CreateInstance<IBasePlayerModel>();
             inlay.Load(menu.PageRendererId, null, MTime.Unassigned, true);
             return inlay.Player.EndOpenRTInterface<ITitler>(inlay.Player.BeginOpenRTInterface<ITitler>(menu.PageRendererId, null, null, true));
         }

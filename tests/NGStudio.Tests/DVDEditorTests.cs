@@ -112,7 +112,9 @@ namespace NGStudio.Tests
             string path = Path.Combine(_folder, "Holiday.Disc.axp");
             Assert.True(documents.SaveDocument(disc.DocumentId, path, false, false, true));
 
-            ISettings settings = MemorySettings.Create();
+            // The program's settings (which keep nothing here) and its folder settings page, which the
+            // desktop publishes as it is made (the desktop needs WPF).
+            ISettings settings = new Braveren.AppFramework.WPF.Settings(null, null);
             PublicInterface.Publish<ISettings>(settings);
             PublicInterface.Publish<IFolderSettingsInspectorControlPanelModel>(new DesktopNS.FolderSettingsInspectorControlPanelModel());
             try

@@ -21,21 +21,25 @@ namespace NGStudio.Tests
     /// bag, which reads WPF's application resources; the views are WPF's.)
     /// </summary>
     [Collection("Engine")]
-    public class ExportTests
+    public class ExportTests : IDisposable
     {
+        private readonly ExtenderHost _host = new ExtenderHost();
         private readonly ExportModel _export = new ExportModel();
         private readonly ITransformerService _exporter;
 
         public ExportTests()
         {
-            MTimeFactory.Register();
-            Assert.Equal(ExtenderRegistration.Error.NoError, new Registration().Init());
-            Assert.Equal(ExtenderRegistration.Error.NoError, new EngineRegistration().Init());
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
             _export.Initialize(new MVCInfo());
             _exporter = _export.Exporter;
             _exporter.TargetType = ExporterDefines.FileTargetGuid;
             IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
             _export.Document = documents.GetDocument(documents.NewSmartCollectionDocument(2, "Holiday"));
+        }
+
+        public void Dispose()
+        {
+            _host.ShutDown();
         }
 
         private OperatorId Format(string name)

@@ -3,6 +3,8 @@ namespace NGStudio.Tests
     using System;
     using System.IO;
     using Braveren.AppFramework;
+    using Braveren.NGStudio.Api;
+    using Braveren.NGStudio.EditorComponents.Util;
     using Xunit;
 
     /// <summary>
@@ -10,24 +12,25 @@ namespace NGStudio.Tests
     /// </summary>
     public class FrameworkCoreTests
     {
-        interface IPublishedModel { }
-        class PublishedModel : IPublishedModel { }
         interface INeverPublishedModel { }
 
         /// <summary>
-        /// An extender publishes its model class; every editor then gets a model of its own.
+        /// An extender publishes its model class (here the editors' player, as the program's start
+        /// joins BasePlayerRegistration); every editor then gets a model of its own.
         /// </summary>
         [Fact]
         public void PublishedClassGivesANewInstanceEachTime()
         {
-            ClassTypeImplementingInterface.Publish<IPublishedModel>(typeof(PublishedModel));
+            ExtenderHost host = new ExtenderHost();
+            host.Start(TestSetup.ExtendersOf("Braveren.NGStudio.EditorComponents.Util.BasePlayerRegistration,"));
+            host.ShutDown();
 
             Type found;
-            Assert.True(ClassTypeImplementingInterface.Find<IPublishedModel>(out found));
-            Assert.Equal(typeof(PublishedModel), found);
-            var first = ClassTypeImplementingInterface.CreateInstance<IPublishedModel>();
-            var second = ClassTypeImplementingInterface.CreateInstance<IPublishedModel>();
-            Assert.IsType<PublishedModel>(first);
+            Assert.True(ClassTypeImplementingInterface.Find<IBasePlayerModel>(out found));
+            Assert.Equal(typeof(BasePlayerModel), found);
+            var first = ClassTypeImplementingInterface.CreateInstance<IBasePlayerModel>();
+            var second = ClassTypeImplementingInterface.CreateInstance<IBasePlayerModel>();
+            Assert.IsType<BasePlayerModel>(first);
             Assert.NotSame(first, second);
         }
 

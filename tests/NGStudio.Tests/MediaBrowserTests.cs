@@ -24,21 +24,25 @@ namespace NGStudio.Tests
         private readonly ExtenderHost _host = new ExtenderHost();
         private readonly string _folder = TestSetup.NewFolder("library");
         private readonly IAssetDb _db;
+        private readonly List<MediaLibraryModel> _libraries = new List<MediaLibraryModel>();
 
         public MediaBrowserTests()
         {
             _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, "Braveren.TaltaNia.AssetWatcherService.AssetWatcherServiceRegistration,"));
             _db = PublicInterface.Get<IAssetDb>();
-            // As PixieHandlerRegistration publishes it; with no licence every feature is off.
-            PublicInterface.Publish<IPixieHelper>(PixieHelper.Instance);
+            // As PixieHandlerRegistration starts the licence handler (the rest of its Init needs
+            // WPF); with no licence every feature is off.
+            PixieHandlerRegistration.StartHandler();
         }
 
         public void Dispose()
         {
-            // The libraries share one cache of the database's objects, made for the engine that
-            // was there first; each test has an engine of its own.
-            typeof(MediaLibraryModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.MediaBrowser.MediaBrowserSharedBackEnd", true)
-                .GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            // The libraries' back ends shut down as the libraries shut them down (a library's own
+            // Shutdown first unregisters it from WPF's test automation, which doesn't load here): the
+            // last takes the shared back end off the database, whose listeners the next start drops.
+            foreach (MediaLibraryModel library in _libraries)
+                Assert.True(library.FindModel(BackEndType).Shutdown());
+            PublicInterface.Revoke<IPixieHandler>(PixieHandler.Instance);
             PublicInterface.Revoke<IPixieHelper>(PixieHelper.Instance);
             _host.ShutDown();
             Directory.Delete(_folder, true);
@@ -53,9 +57,10 @@ namespace NGStudio.Tests
             return record;
         }
 
-        private static MediaLibraryModel NewLibrary()
+        private MediaLibraryModel NewLibrary()
         {
             MediaLibraryModel library = new MediaLibraryModel();
+            _libraries.Add(library);
             library.CommandSequence = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Library", true, null);
             library.IsUpdateViewEnabled = true;
             library.UpdateViewImmediate(true);
@@ -89,10 +94,11 @@ namespace NGStudio.Tests
         private static uint[] View(MediaLibraryModel library)
         {
             library.UpdateViewImmediate(true);
-            Type backEndType = typeof(MediaLibraryModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.MediaBrowser.MediaBrowserBackEnd", true);
-            IModel backEnd = library.FindModel(backEndType);
-            return ((List<uint>)backEndType.GetProperty("CurrentView").GetValue(backEnd)).OrderBy(id => id).ToArray();
+            IModel backEnd = library.FindModel(BackEndType);
+            return ((List<uint>)BackEndType.GetProperty("CurrentView").GetValue(backEnd)).OrderBy(id => id).ToArray();
         }
+
+        private static readonly Type BackEndType = typeof(MediaLibraryModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.MediaBrowser.MediaBrowserBackEnd", true);
 
         [Fact]
         public void SearchingListsTheRecordsWhoseNameTagOrCollectionHoldsTheWord()

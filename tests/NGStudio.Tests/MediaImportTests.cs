@@ -15,7 +15,8 @@ namespace NGStudio.Tests
     /// <summary>
     /// Media import access (part 033), the object that MediaImportRegistration publishes as
     /// IMediaImportAccess and IMediaImportTracker, on the asset watcher service and the engine
-    /// stand-in as the program's start joins them.
+    /// stand-in as the program's start joins them. (The desktop, which publishes the statistics
+    /// the folder watchers read, needs WPF.)
     /// </summary>
     [Collection("Engine")]
     public class MediaImportTests : IDisposable
@@ -29,14 +30,15 @@ namespace NGStudio.Tests
         {
             PublicInterface.Publish<IStatistics>(new IdleStatistics());
             _host.Start(TestSetup.ExtendersOf(TestSetup.Engine, TestSetup.AssetWatcher));
-            // The registration's Init merges WPF resources first, which don't load here; it
-            // creates the access object as the start creates the internal registrations.
-            _access = (IMediaImportAccess)Activator.CreateInstance(Type.GetType("Braveren.NGStudio.MediaImportAccess, X_MediaImportAccess", true), true);
-            _tracker = (IMediaImportTracker)_access;
+            // What MediaImportRegistration.Init publishes (the rest of its Init needs WPF).
+            _tracker = Braveren.NGStudio.MediaImportRegistration.PublishAccess();
+            _access = PublicInterface.Get<IMediaImportAccess>();
         }
 
         public void Dispose()
         {
+            PublicInterface.Revoke(_access);
+            PublicInterface.Revoke(_tracker);
             _host.ShutDown();
             Directory.Delete(_folder, true);
         }
@@ -44,23 +46,13 @@ namespace NGStudio.Tests
         [Fact]
         public void TheImportCommandImportsTheFileIntoTheLatestImportCollectionThatTheLibrarySwitchesTo()
         {
-            PublicInterface.Publish<IMediaImportAccess>(_access);
-            PublicInterface.Publish<IMediaImportTracker>(_tracker);
             ImportJobEndedEventArgs ended = null;
             _tracker.ImportJobEnded += (sender, e) => ended = e;
             string beach = Path.Combine(_folder, "beach.jpg");
             File.WriteAllText(beach, "beach");
-            try
-            {
-                // The command that the library names PoeImportCommands.Import (ImportCommands.xaml).
-                Assert.True(Braveren.NGStudio.ImportCommands.ImportFile.CanExecute(beach));
-                Braveren.NGStudio.ImportCommands.ImportFile.Execute(beach);
-            }
-            finally
-            {
-                PublicInterface.Revoke<IMediaImportAccess>(_access);
-                PublicInterface.Revoke<IMediaImportTracker>(_tracker);
-            }
+            // The command that the library names PoeImportCommands.Import (ImportCommands.xaml).
+            Assert.True(Braveren.NGStudio.ImportCommands.ImportFile.CanExecute(beach));
+            Braveren.NGStudio.ImportCommands.ImportFile.Execute(beach);
 
             IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
             DbFileRecord record = (DbFileRecord)query.GetDbObject(ended.ImportedRecordIds.Single()).Record;
@@ -142,9 +134,9 @@ namespace NGStudio.Tests
 
         /// <summary>
         /// An MPEG-2 program stream (its pack header, and the video's sequence header and
-        /// extension) imported behind the licence handler as PixieHandlerRegistration starts it, whose
-        /// licence (the stand-in) has not activated the codec: the record and the import's check say
-        /// it is locked.
+        /// extension) imported behind the licence handler as PixieHandlerRegistration starts it (the
+        /// rest of its Init needs WPF), whose licence (the stand-in) has not activated the codec: the
+        /// record and the import's check say it is locked.
         /// </summary>
         [Fact]
         public void AnMpeg2VideoIsLockedWhileTheLicenceHasNotActivatedItsCodec()
@@ -152,8 +144,7 @@ namespace NGStudio.Tests
             string holiday = Path.Combine(_folder, "holiday.mpg");
             string bytes = "000001BA4400040004010189C3F8" + "000001E0001E8180052100010001" + "000001B32D01E024FFFFE018" + "000001B5148A00010000" + "000001B9";
             File.WriteAllBytes(holiday, Enumerable.Range(0, bytes.Length / 2).Select(i => Convert.ToByte(bytes.Substring(2 * i, 2), 16)).ToArray());
-            PixieHandler.Instance.Init();
-            PublicInterface.Publish<IPixieHandler>(PixieHandler.Instance);
+            PixieHandlerRegistration.StartHandler();
             try
             {
                 DbFileRecord record = null;
@@ -164,6 +155,7 @@ namespace NGStudio.Tests
             finally
             {
                 PublicInterface.Revoke<IPixieHandler>(PixieHandler.Instance);
+                PublicInterface.Revoke<IPixieHelper>(PixieHelper.Instance);
             }
         }
 
@@ -198,23 +190,15 @@ namespace NGStudio.Tests
         {
             List<uint> imported = new List<uint>();
             _tracker.ImportJobEnded += (sender, e) => imported.AddRange(e.ImportedRecordIds);
-            PublicInterface.Publish<IMediaImportAccess>(_access);
-            try
+            foreach (string name in new[] { "beach.jpg", "dive.jpg" })
             {
-                foreach (string name in new[] { "beach.jpg", "dive.jpg" })
-                {
-                    string file = Path.Combine(_folder, name);
-                    File.WriteAllText(file, name);
-                    // As the editors import a snapshot (CreateSnapshot): a job that starts the collection anew.
-                    _access.BeginJob(new MediaImportJobSummary { TotalFileCount = 1, AddToLatestImportCollection = true, KeepLatestImportCollection = false });
-                    _access.PrepareFileImport(file, null);
-                    _access.ImportFile(null);
-                    _access.EndJob();
-                }
-            }
-            finally
-            {
-                PublicInterface.Revoke<IMediaImportAccess>(_access);
+                string file = Path.Combine(_folder, name);
+                File.WriteAllText(file, name);
+                // As the editors import a snapshot (CreateSnapshot): a job that starts the collection anew.
+                _access.BeginJob(new MediaImportJobSummary { TotalFileCount = 1, AddToLatestImportCollection = true, KeepLatestImportCollection = false });
+                _access.PrepareFileImport(file, null);
+                _access.ImportFile(null);
+                _access.EndJob();
             }
 
             IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();

@@ -18,7 +18,9 @@ namespace NGStudio.Tests
     /// <summary>
     /// The movie editor components (part 037) on the engine stand-in's movie document: the
     /// voice-over that records a narration into the movie, and the clip menu's transition rule.
-    /// The timeline model itself can't load under Mono (its interface names WPF's IDataObject).
+    /// The timeline model itself can't load under Mono (its interface names WPF's IDataObject), nor
+    /// can the movie editor model that holds the voice-over (it gives it its movie, scrubber time
+    /// and command sequence; here the test does).
     /// </summary>
     [Collection("Engine")]
     public class MovieEditorComponentsTests : IDisposable
@@ -50,9 +52,10 @@ namespace NGStudio.Tests
 
         public MovieEditorComponentsTests()
         {
-            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, "Braveren.TaltaNia.AssetWatcherService.AssetWatcherServiceRegistration,"));
-            PixieHandler.Instance.Init();
-            PublicInterface.Publish<IPixieHandler>(PixieHandler.Instance);
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, "Braveren.TaltaNia.AssetWatcherService.AssetWatcherServiceRegistration,",
+                "Braveren.NGStudio.EditorComponents.MovieEditorComponents.VoiceOverRegistration,"));
+            // As PixieHandlerRegistration starts the licence handler (the rest of its Init needs WPF).
+            PixieHandlerRegistration.StartHandler();
             IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
             _movie = documents.GetDocument(documents.NewSequenceDocument(2, new VideoFormat(), new AudioFormat(), "Holiday"));
             _sequence = _movie.GetObject(_movie.RootObjectId).As<ISequence>();
@@ -62,6 +65,7 @@ namespace NGStudio.Tests
         public void Dispose()
         {
             PublicInterface.Revoke<IPixieHandler>(PixieHandler.Instance);
+            PublicInterface.Revoke<IPixieHelper>(PixieHelper.Instance);
             _host.ShutDown();
             if (Directory.Exists(_folder))
                 Directory.Delete(_folder, true);
@@ -76,9 +80,17 @@ namespace NGStudio.Tests
             return (ISequenceClipModel)Activator.CreateInstance(type, timeline, trackIndex, clipIndex);
         }
 
+        /// <summary>
+        /// The voice-over as the movie editor makes it (of the class VoiceOverRegistration publishes).
+        /// </summary>
         private VoiceOverModel NewVoiceOver()
         {
-            return new VoiceOverModel { Directory = _folder, Sequence = _sequence, RecordingPosition = 4.0, CommandSequence = _commands };
+            VoiceOverModel voiceOver = (VoiceOverModel)ClassTypeImplementingInterface.CreateInstance<IVoiceOverModel>();
+            voiceOver.Directory = _folder;
+            voiceOver.Sequence = _sequence;
+            voiceOver.RecordingPosition = 4.0;
+            voiceOver.CommandSequence = _commands;
+            return voiceOver;
         }
 
         [Fact]

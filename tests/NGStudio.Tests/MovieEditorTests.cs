@@ -36,7 +36,8 @@ namespace NGStudio.Tests
             _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, "Braveren.NGStudio.ElromexTools.EditorModelManager,"));
             _documents = PublicInterface.Get<IDocumentManager>();
             _manager = (EditorModelManager)PublicInterface.Get<IEditorModelManager>();
-            // What MovieEditorRegistration.Init registers (the rest of its Init needs WPF).
+            // What MovieEditorRegistration.Init registers (the rest of its Init needs WPF): the
+            // project type, and the factory with the published manager.
             _projectType = MovieEditorRegistration.RegisterProjectType(PublicInterface.Get<IAssetTypeRegistry>());
             _manager.RegisterEditorModel(_factory);
         }
@@ -175,8 +176,9 @@ namespace NGStudio.Tests
             point.TrackIndex = 0;
             Assert.True(commands.Execute(point));
 
-            // As the movie editor enters trim mode (IsTrimMode): the version before is kept as the
-            // reference; then the trim editor trims and shows the trim focus.
+            // As the movie editor enters trim mode (IsTrimMode; its model needs WPF, so its two steps
+            // are taken here): the version before is kept as the reference; then the trim editor
+            // (of the class MovieEditorComponentsRegistration publishes) trims and shows the trim focus.
             uint reference = movie.GetPreviousVersion();
             Assert.True(movie.SetVersionProtection(reference, true));
             ISequenceTrimCommand trim = Command<ISequenceTrimCommand>();

@@ -2,7 +2,6 @@ namespace NGStudio.Tests
 {
     using System;
     using System.IO;
-    using System.Reflection;
     using Braveren.AppFramework;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.ElromexTools;
@@ -23,16 +22,13 @@ namespace NGStudio.Tests
 
         public SmartEditorTests()
         {
-            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
-            // The DVD editor's factory reports through the error handler; AssetDbHelper keeps the
-            // type registry of the first engine the process started (here each test starts its own).
-            PublicInterface.Publish<IErrorHandler>(ErrorHandler.Instance);
-            typeof(AssetDbHelper).GetField("_assetTypeRegistry", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, PublicInterface.Get<IAssetTypeRegistry>());
+            // The DVD editor's factory reports through the error handler.
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine,
+                "Braveren.NGStudio.ElromexTools.EditorModelManager,", "Braveren.NGStudio.ElromexTools.ErrorHandlerRegistration,"));
         }
 
         public void Dispose()
         {
-            PublicInterface.Revoke<IErrorHandler>(ErrorHandler.Instance);
             _host.ShutDown();
         }
 
@@ -49,9 +45,10 @@ namespace NGStudio.Tests
             insert.InsertInfos = new[] { new RecordInsertInfo(photo.Guid) };
             Assert.True(PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Smart", true, null).Execute(insert));
 
-            // The factories that the editors' registrations register (but the soundstage editor's
-            // of part 005, which names WPF types), asked for the clip in the tool's id array.
-            EditorModelManager manager = new EditorModelManager();
+            // The factories that the editors' registrations register with the published manager (the
+            // rest of their Init needs WPF; the soundstage editor's factory of part 005 names WPF
+            // types), asked for the clip in the tool's id array.
+            IEditorModelManager manager = PublicInterface.Get<IEditorModelManager>();
             foreach (IEditorModelFactory factory in new IEditorModelFactory[] { new Braveren.NGStudio.Editors.DVDEditorNS.DVDEditorModelFactory(),
                 new TitleEditorNS.TitleEditorModelFactory(), new MovieEditorNS.MovieEditorModelFactory(), new global::MediaEditor.MediaEditorModelFactory(),
                 new Braveren.NGStudio.EditorComponents.MediaBrowser.RichLibraryModelFactory(), new global::MontageEditor.MontageEditorModelFactory(),

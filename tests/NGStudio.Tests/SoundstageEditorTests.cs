@@ -20,7 +20,9 @@ namespace NGStudio.Tests
     public class SoundstageEditorTests : IDisposable
     {
         /// <summary>
-        /// A movie, and its timeline's insert of an object by id at the movie's start.
+        /// A movie, and its timeline's insert of an object by id at the movie's start (as
+        /// TimelineModel.InsertNewObject inserts it: the timeline model and the movie editor model
+        /// hold WPF types, which do not load here).
         /// </summary>
         internal class Movie
         {
@@ -74,10 +76,11 @@ namespace NGStudio.Tests
         }
 
         /// <summary>
-        /// The editor model's selectors as it joins them (its constructor and objData; the model
-        /// itself needs WPF's command registry): each feeds the next, the service's provider takes
-        /// the variation's length and choice and is handed from the leaf to the root, and the
-        /// selections are validated from the root.
+        /// The editor model's selectors as it joins them (its constructor and objData; the model's
+        /// constructor takes a command from WPF's command registry, whose class does not load
+        /// here): each feeds the next, the service's provider takes the variation's length and
+        /// choice and is handed from the leaf to the root, and the selections are validated from
+        /// the root.
         /// </summary>
         private CategoryView[] Open(string cookie, double seconds, Guid providerId = default(Guid))
         {

@@ -47,22 +47,22 @@ namespace NGStudio.Tests
         }
 
         private readonly ExtenderHost _host = new ExtenderHost();
-        // The effect watcher reads its OEM setting.
-        private readonly ISettings _settings = MemorySettings.Create();
+        // The effect watcher reads its OEM setting (the program's settings, which keep nothing here).
+        private readonly ISettings _settings = new Settings(null, null);
         private readonly OutsideMusicProvider _application;
 
         public SoundstageExtEditorTests()
         {
+            // The statistics the desktop publishes (it needs WPF), which the asset watchers read.
             PublicInterface.Publish<IStatistics>(new IdleStatistics());
             PublicInterface.Publish<ISettings>(_settings);
-            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, TestSetup.AssetWatcher));
-            PublicInterface.Publish<IErrorHandler>(ErrorHandler.Instance);
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, TestSetup.AssetWatcher,
+                "Braveren.NGStudio.ElromexTools.ErrorHandlerRegistration,"));
             _application = (OutsideMusicProvider)PublicInterface.Get<ISoundstageService>().GetProvider(OutsideMusicProvider.ProviderId);
         }
 
         public void Dispose()
         {
-            PublicInterface.Revoke<IErrorHandler>(ErrorHandler.Instance);
             _host.ShutDown();
             PublicInterface.Revoke(_settings);
         }
@@ -76,7 +76,8 @@ namespace NGStudio.Tests
         }
 
         /// <summary>
-        /// The editor as its factory makes it (Create).
+        /// The editor as its factory makes it (Create; the factory merges WPF resources as it is
+        /// made, and the model's own command sequence reports through WPF's dispatcher).
         /// </summary>
         private static SoundstageExtEditorModel Open(object data, List<string> closed)
         {

@@ -4,7 +4,6 @@ namespace NGStudio.Tests
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
-    using System.Reflection;
     using Braveren.AppFramework;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.EditorComponents.TitleEditorComponents;
@@ -24,7 +23,8 @@ namespace NGStudio.Tests
     /// title opened, edited and saved as the title editor does, through the editors' player (023).
     /// The title editor's own model and its player and font models hold WPF types, which do not load
     /// here; the adapter (in the program the title editor model) is a plain one on the titler, and
-    /// the titler's notifications are handed to a model as its UI thread would.
+    /// the titler's notifications are handed to a model as its UI thread would (the models reach
+    /// that thread through WPF's Application).
     /// </summary>
     public class TitleEditorTests : IDisposable
     {
@@ -57,12 +57,15 @@ namespace NGStudio.Tests
         private readonly ExtenderHost _host = new ExtenderHost();
         private readonly Titler _titler = new Titler(1920, 1080, 5.0);
         private readonly ICommandSequence _commands;
+        // The effect watcher reads the settings as it starts (the program's, which keep nothing here).
+        private readonly ISettings _settings = new Braveren.AppFramework.WPF.Settings(null, null);
 
         public TitleEditorTests()
         {
-            _host.Start(Extenders.TypeNames.Where(n => n.StartsWith("Braveren.TaltaNia.Registration,") || n.StartsWith("EngineStandIn.")));
+            PublicInterface.Publish<ISettings>(_settings);
             // The effect watcher loads the engine's effects at start; its content holds the default title.
-            PublicInterface.Get<IEffectManager>().InitializeDirectories(new List<string>());
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, TestSetup.AssetWatcher,
+                "Braveren.NGStudio.ElromexTools.EditorModelManager,", "Braveren.NGStudio.EditorComponents.Util.BasePlayerRegistration,"));
             _commands = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("TitleEditor Sequence", true, null);
         }
 
@@ -70,6 +73,7 @@ namespace NGStudio.Tests
         {
             _titler.ReleaseIMGInstance();
             _host.ShutDown();
+            PublicInterface.Revoke(_settings);
         }
 
         private T Model<T>(T model, ITitler titler = null) where T : BaseTitleEditorModel
@@ -93,20 +97,27 @@ namespace NGStudio.Tests
         }
 
         /// <summary>
-        /// The titler of the edited object, as the title player has its inlay load the view and
-        /// asks the inlay's player for the titler.
+        /// The titler of the edited object, as the title player makes its inlay (of the class
+        /// BasePlayerRegistration publishes), has it load the view and asks its player for the titler.
         /// </summary>
         private static ITitler OpenTitler(ID view, ID edit)
         {
-            BasePlayerModel inlay = new BasePlayerModel();
+            IBasePlayerModel inlay = ClassTypeImplementingInterface.CreateInstance<IBasePlayerModel>();
             inlay.Load(view, null, MTime.Unassigned, true);
             Assert.NotNull(inlay.Player);
             return inlay.Player.EndOpenRTInterface<ITitler>(inlay.Player.BeginOpenRTInterface<ITitler>(edit, null, null, true));
         }
 
+        /// <summary>
+        /// The library's default title (the one New Title inserts), once the effect watcher has
+        /// loaded the engine's content.
+        /// </summary>
         private static IDbObject DefaultTitle()
         {
-            return (IDbObject)typeof(TitleEditorModelFactory).GetMethod("GetDefaultTitle", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
+            for (DateTime end = DateTime.Now.AddSeconds(10); query.GetDbObject(TitleDocument.DefaultTitle) == null && DateTime.Now < end; )
+                System.Threading.Thread.Sleep(20);
+            return query.GetDbObject(TitleDocument.DefaultTitle);
         }
 
         private static string[] Names(IEnumerable<HierarchicalLayer> layers)
@@ -222,8 +233,8 @@ namespace NGStudio.Tests
         public void TheTitleEditorIsOfferedForTitlesAndTitleProjectsAndLessSoForEffects()
         {
             IAssetTypeRegistry types = PublicInterface.Get<IAssetTypeRegistry>();
-            // As TitleEditorRegistration.Init registers it.
-            uint projectType = types.RegisterAssetType(TitleEditorAssetTypes.TitleProject, AssetTypeOption.ProjectAsset | AssetTypeOption.DocumentAsset);
+            // As TitleEditorRegistration.Init registers it (the rest of its Init needs WPF).
+            uint projectType = TitleEditorRegistration.RegisterProjectType(types);
             DbFileRecord project = new DbFileRecord(projectType, Path.Combine(Path.GetTempPath(), "Opening" + TitleEditorAssetTypes.TitleFileType));
             DbFileRecord video = new DbFileRecord(types.GetTypeIdByName("Video"), Path.Combine(Path.GetTempPath(), "Opening.mp4"));
             Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(project));
@@ -296,10 +307,12 @@ namespace NGStudio.Tests
             insert.AddInsertInfo(new RecordInsertInfo(DefaultTitle().Record.Guid, MTime.Unassigned, MTime.Unassigned));
             Assert.True(_commands.Execute(insert));
 
-            // The timeline hands the clip with its track and sequence to the editors.
+            // The timeline hands the clip with its track and sequence to the editors (the factories
+            // as the media and title editors' registrations register them; the rest of their Init
+            // needs WPF).
             ITrack track = sequence.GetTrack(0);
             ID clip = track.GetClip(0).ObjectId;
-            EditorModelManager manager = new EditorModelManager();
+            IEditorModelManager manager = PublicInterface.Get<IEditorModelManager>();
             manager.RegisterEditorModel(new global::MediaEditor.MediaEditorModelFactory());
             manager.RegisterEditorModel(new TitleEditorModelFactory());
             Assert.IsType<TitleEditorModelFactory>(manager.GetMatchingEditors(new ObjectsInDocument(movie, new[] { clip, track.ObjectId, sequence.ObjectId }, MTime.Unassigned), null).First());
@@ -332,8 +345,8 @@ namespace NGStudio.Tests
         [Fact]
         public void ATitleSavedByTheTitleEditorIsALibraryTitleProjectThatOpensFromThere()
         {
-            // As TitleEditorRegistration.Init registers it.
-            PublicInterface.Get<IAssetTypeRegistry>().RegisterAssetType(TitleEditorAssetTypes.TitleProject, AssetTypeOption.ProjectAsset | AssetTypeOption.DocumentAsset);
+            // As TitleEditorRegistration.Init registers it (the rest of its Init needs WPF).
+            TitleEditorRegistration.RegisterProjectType(PublicInterface.Get<IAssetTypeRegistry>());
             IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
             IDocument document = documents.GetDocument(documents.OpenDocument(DefaultTitle().Record.Guid, false));
             AddText(Model(new TitleToolbarModel(), OpenTitler(document.RootObjectId, document.RootObjectId)), "Summer");

@@ -22,10 +22,14 @@ namespace NGStudio.Tests
         private readonly WatcherActivities _activities;
         private readonly IFolderWatcher _watcher;
         private readonly WatchFolderEditorModel _model = new WatchFolderEditorModel();
+        // The watch folders keep their folders in the settings (the program's, which keep nothing here).
+        private readonly ISettings _settings = new Braveren.AppFramework.WPF.Settings(null, null);
 
         public WatchFolderEditorTests()
         {
+            // The statistics the desktop publishes (it needs WPF), which the folder watchers read.
             PublicInterface.Publish<IStatistics>(new IdleStatistics());
+            PublicInterface.Publish<ISettings>(_settings);
             _host.Start(TestSetup.ExtendersOf(TestSetup.Engine, TestSetup.AssetWatcher));
             IAssetWatcherService service = PublicInterface.Get<IAssetWatcherService>();
             _activities = new WatcherActivities(service);
@@ -37,6 +41,7 @@ namespace NGStudio.Tests
         {
             _model.Shutdown();
             _host.ShutDown();
+            PublicInterface.Revoke(_settings);
             Directory.Delete(_folder, true);
         }
 
