@@ -402,7 +402,9 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
         public void ClearSelection()
         {
-            _settings.WriteSettingString(LibraryModel.SettingsCategory, SelectedNodeSettingsTag, "");
+            // The settings refuse an empty string: a separator alone holds no entry, which reads
+            // back as no selected node.
+            _settings.WriteSettingString(LibraryModel.SettingsCategory, SelectedNodeSettingsTag, ";");
             ClearTreeSelection();
         }
 

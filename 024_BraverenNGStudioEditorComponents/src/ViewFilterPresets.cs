@@ -175,7 +175,9 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             _settings.WriteSettingString(settingsCategory, "FilterPresetLabels", labelsList);
 
             string iconsList = string.Join(";", new List<ViewFilterPresetInfo>(_filterPresetsSorted).ConvertAll<string>(delegate(ViewFilterPresetInfo preset) { return preset.IconGeometryResourceKey; }).ToArray());
-            _settings.WriteSettingString(settingsCategory, "FilterPresetIcons", iconsList);
+            // The settings refuse an empty string (a single preset without an icon): a separator
+            // alone reads back as that preset's empty icon.
+            _settings.WriteSettingString(settingsCategory, "FilterPresetIcons", iconsList.Length > 0 ? iconsList : ";");
 
             string presetCategories = string.Join(";", new List<ViewFilterPresetInfo>(_filterPresetsSorted).ConvertAll<string>(delegate(ViewFilterPresetInfo preset) { return preset.Category; }).ToArray());
             _settings.WriteSettingString(settingsCategory, "FilterPresetCategories", presetCategories);

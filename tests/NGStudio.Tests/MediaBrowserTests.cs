@@ -245,5 +245,40 @@ namespace NGStudio.Tests
             name = new string('x', Tag.MaxLength + 1);
             Assert.Equal(TagValidationResult.TooLongName, Tag.ValidateTagName(ref name));
         }
+
+        /// <summary>
+        /// The library shows a whole category (NavigationModel.InitFilterFromCategory, also as the
+        /// library starts): a tree of the category, built and read as the navigation builds it,
+        /// drops its selection, and the preset takes the category's label without an icon, in the
+        /// program's settings, which refuse an empty string.
+        /// </summary>
+        [Fact]
+        public void ShowingAWholeCategoryClearsItsTreesSelectionAndLabelsThePreset()
+        {
+            ISettings settings = new Braveren.AppFramework.WPF.Settings(null, null);
+            PublicInterface.Publish<ISettings>(settings);
+            try
+            {
+                MediaLibraryModel library = NewLibrary();
+                library.SettingsCategory = "MediaLibrary2";
+                library.UseStoredSettings = true;
+                GroupTreeModel tree = new GroupTreeModel(library, "Picture");
+                tree.IsTreeTrimmed = true;
+                tree.Filter = new CustomFilterDescription(new AssetTypeSet("Picture", PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Picture")), null);
+                tree.Initialize(new MVCInfo());
+                tree.InitFromLibrarySettings(library.CurrentViewFilterPreset.Name);
+                tree.RootNode.IsSelected = true;
+
+                tree.ClearSelection();
+                library.SetCurrentViewFilterPreset("All media", null, "AllMedia");
+
+                Assert.Empty(tree.SelectedGroups);
+                Assert.Equal("All media", library.CurrentViewFilterPresetLabel);
+            }
+            finally
+            {
+                PublicInterface.Revoke(settings);
+            }
+        }
     }
 }
