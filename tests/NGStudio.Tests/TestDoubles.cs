@@ -98,12 +98,12 @@ namespace NGStudio.Tests
                     break;
                 default:
                     // The other kinds of values alike: written under their key, read back or the
-                    // default (an object: none).
+                    // default.
                     if (call.MethodName.StartsWith("Write"))
                         _values[key] = call.GetArg(2);
                     else if (!call.MethodName.StartsWith("Read"))
                         throw new NotSupportedException(call.MethodName);
-                    result = call.MethodName.StartsWith("Write") ? true : _values.ContainsKey(key) ? _values[key] : call.MethodName == "ReadObjectBin" ? null : call.GetArg(2);
+                    result = call.MethodName.StartsWith("Write") ? true : _values.ContainsKey(key) ? _values[key] : call.GetArg(2);
                     break;
             }
             return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
