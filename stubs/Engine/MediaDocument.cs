@@ -160,7 +160,7 @@ namespace EngineStandIn
         /// </summary>
         public override ObjectType ObjectType
         {
-            get { return Categories == SourceCategories.Video ? ObjectType.Still : Categories == SourceCategories.Audio ? ObjectType.Audio_Clip : ObjectType.AV_Clip; }
+            get { return MediaInfo.ClipTypeOf(Categories); }
         }
 
         public override string Name { get { return Document.Name; } }
@@ -219,6 +219,14 @@ namespace EngineStandIn
         {
             DbSubRecord sub = record as DbSubRecord;
             return (sub != null ? sub.SuperRecord : record) as DbFileRecord;
+        }
+
+        /// <summary>
+        /// The kind of clip of media of these kinds: a still picture, a sound or a video.
+        /// </summary>
+        internal static ObjectType ClipTypeOf(SourceCategories categories)
+        {
+            return categories == SourceCategories.Video ? ObjectType.Still : categories == SourceCategories.Audio ? ObjectType.Audio_Clip : ObjectType.AV_Clip;
         }
 
         /// <summary>

@@ -327,7 +327,7 @@ namespace EngineStandIn
         internal ClipState State { get; private set; }
 
         public override string Name { get { return State.Name; } }
-        public override ObjectType ObjectType { get { return Categories == SourceCategories.Video ? ObjectType.Still : Categories == SourceCategories.Audio ? ObjectType.Audio_Clip : ObjectType.AV_Clip; } }
+        public override ObjectType ObjectType { get { return MediaInfo.ClipTypeOf(Categories); } }
         public SourceCategories Categories { get { return State.Categories; } }
         public MTime ClipIn { get { return new MTime(State.ClipIn); } }
         public MTime ClipDuration { get { return new MTime(State.Duration); } }
