@@ -70,6 +70,9 @@ namespace DesktopNS
 			root.Children.Add(editorArea);
 			_window = new Window { Title = "NGStudio", Content = root, Width = 1280, Height = 800, WindowStartupLocation = WindowStartupLocation.CenterScreen };
 			_window.Closing += OnWindowClosing;
+			// The window is the command lists' default context: their gestures (the lists' own and
+			// those of the keyboard page) become key bindings under it once it shows.
+			CommandRegistry.SetContext(_window, CommandRegistry.DefaultContext);
 			_window.InputBindings.Add(new KeyBinding(_openCommand, Key.O, ModifierKeys.Control));
 			// Save (Ctrl+S) saves the current editor by name; Undo and Redo (Ctrl+Z, Ctrl+Y) wind its command sequence.
 			_window.InputBindings.Add(new KeyBinding(((MenuItem)LogicalTreeHelper.FindLogicalNode(menu, "SaveMenuItem")).Command, Key.S, ModifierKeys.Control));
