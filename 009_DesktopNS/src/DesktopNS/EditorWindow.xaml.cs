@@ -87,6 +87,7 @@ namespace DesktopNS
 				// subscribed, so bindings and the PropertyChanged handler never see them as null.
 				_undoCmd = new ModelCommand2(UndoCommandExecute, UndoCommandCanExecute);
 				_redoCmd = new ModelCommand2(RedoCommandExecute, RedoCommandCanExecute);
+				_saveCmd = new ModelCommand2(SaveCommandExecute, SaveCommandCanExecute);
 				_closeCmd = new ModelCommand(CloseCommandExecute, CloseCommandCanExecute);
 
 				DataContext = this;
@@ -196,6 +197,7 @@ namespace DesktopNS
 			{
 				_undoCmd.OnCanExecuteChanged();
 				_redoCmd.OnCanExecuteChanged();
+				_saveCmd.OnCanExecuteChanged();
 			}
 		}
 
@@ -281,6 +283,13 @@ namespace DesktopNS
 			this.InputBindings.Add(new KeyBinding(_redoCmd, new KeyGesture(Key.Y,
 				ModifierKeys.Control)));
 
+			// Hook up save: ctrl-s (the Save button) saves the hosted editor and keeps it open
+			this.CommandBindings.Add(new CommandBinding(ApplicationCommands.Save,
+				_saveCmd.ExecutedRoutedEventHandler,
+				_saveCmd.CanExecuteRoutedEventHandler));
+			this.InputBindings.Add(new KeyBinding(_saveCmd, new KeyGesture(Key.S,
+				ModifierKeys.Control)));
+
 			if (ContentBorder.Child != null)
 			{
 				// give the loaded content the keyboard focus
@@ -316,6 +325,7 @@ namespace DesktopNS
 
 			_undoCmd = null;
 			_redoCmd = null;
+			_saveCmd = null;
 
 			ContentBorder.Child = null;
 			// The editing line control is detached so that it no longer holds the model through
@@ -451,6 +461,23 @@ namespace DesktopNS
 			return (completeCommandSequence != null && completeCommandSequence.RedoCount > 0);
 		}
 
+		/// <summary>
+		/// Save command: the hosted editor saves its edit (a new file asks for its name) and stays
+		/// open; OK saves and closes it.
+		/// </summary>
+		private void SaveCommandExecute(object Parameter)
+		{
+			this.Model.Save();
+		}
+
+		/// <summary>
+		/// Save command delegate: only an edit with unsaved changes can be saved.
+		/// </summary>
+		private bool SaveCommandCanExecute(object Parameter)
+		{
+			return this.Model.Dirty;
+		}
+
         /// <summary>
         /// Undo (ctrl + z) command
         /// </summary>
@@ -501,6 +528,11 @@ namespace DesktopNS
 		/// Redo command for the window.
 		/// </summary>
 		ModelCommand2 _redoCmd;
+
+		/// <summary>
+		/// Save command for the window.
+		/// </summary>
+		ModelCommand2 _saveCmd;
 
 		/// <summary>
 		/// CloseCommand command for the window
