@@ -11,9 +11,9 @@
 // saved last. It decodes no media (as the media manager,
 // MediaManager.cs): the media's length and frame length are the record's (a picture's length is
 // endless), each file has one stream of each of its kinds, and it gives no frames or effects and
-// detects no scenes; its sound's samples are those a PCM WAV file holds (MediaInfo.Wav). What the
-// media editor asks of a timeline clip as a source (StandInClip, SequenceDocument.cs) is answered
-// here too (MediaInfo).
+// detects no scenes; its sound's format and samples are those a PCM WAV file holds
+// (MediaInfo.WavInfo, MediaInfo.Wav). What the media editor asks of a timeline clip as a source
+// (StandInClip, SequenceDocument.cs) is answered here too (MediaInfo).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -178,7 +178,7 @@ namespace EngineStandIn
         public bool GetAudioSourceInfo(MTime position, out AudioSourceInfo info) { return MediaInfo.AudioInfo(out info); }
         public MTime GetMediaStart() { return MTime.Zero; }
         public MTime GetMediaEnd() { return Document.MediaEnd; }
-        public bool GetWavInfo(double SamplesPerSec, out Wavform WavInfo) { return MediaInfo.WavInfo(SamplesPerSec, out WavInfo); }
+        public bool GetWavInfo(double SamplesPerSec, out Wavform WavInfo) { return MediaInfo.WavInfo(MediaGuid, SamplesPerSec, out WavInfo); }
         public ICacheRequest GetWav(ICacheDataTarget target, Wavform WavInfo, ThumbnailRequestOptions options, object state) { return MediaInfo.Wav(MediaGuid, target, WavInfo, state); }
         public ICacheRequest GetImage(ICacheDataTarget target, ImageParameters parameters, ThumbnailRequestOptions options, object state) { return MediaInfo.Image(MediaGuid, target, parameters, options, state); }
         public IEffectCollection SourceEffects { get { return List(Parts.SourceEffects); } }
@@ -323,17 +323,18 @@ namespace EngineStandIn
         private static int _lastWavRequest;
 
         /// <summary>
-        /// The sound of the record's file where it is a PCM WAV file, as the media editor asks for
-        /// it (Normalize, the waveform): from the first sample asked for, as many as asked for while
-        /// the file lasts, at the rate asked for (each sample the loudest of the file's samples it
-        /// stands for), in 8 bits about 128, one list a channel; the target gets them at once, in
-        /// the waveform cache's description (WavCacheResult). Null when the file holds no such sound.
+        /// The sound of the record's file where it is a PCM WAV file, as the media editor and the
+        /// timeline's waveform ask for it (Normalize, WaveView): from the first sample asked for, as
+        /// many as asked for while the file lasts, at the rate asked for (each sample the loudest of
+        /// the file's samples it stands for), in the bits asked for as a WAV file holds them (8 bits
+        /// about 128, more signed, low byte first; 8 when none are asked for), one list a channel;
+        /// the target gets them at once, in the waveform cache's description (WavCacheResult). Null
+        /// when the file holds no such sound.
         /// </summary>
         internal static ICacheRequest Wav(Guid dbRecord, ICacheDataTarget target, Wavform info, object state)
         {
-            DbRecord record = RecordOf(dbRecord);
-            DbFileRecord file = record == null ? null : FileOf(record);
-            WavSamples samples = file == null || info.SamplesPerSec <= 0 || !File.Exists(file.FullPath) ? null : ReadWav(file.FullPath, Math.Max(0, info.FirstSample), info.SampleCount, info.SamplesPerSec);
+            WavFile wav = info.SamplesPerSec <= 0 ? null : WavFile.Of(dbRecord);
+            WavSamples samples = wav == null ? null : wav.Read(Math.Max(0, info.FirstSample), info.SampleCount, info.SamplesPerSec, Math.Max(1, Math.Min(4, info.BitsPerSample / 8)));
             if (samples == null)
                 return null;
             ThumbnailCache.Request request = new ThumbnailCache.Request((uint)Interlocked.Increment(ref _lastWavRequest), state);
@@ -343,75 +344,122 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// The samples of a WAV file's data chunk (PCM of 8 to 32 bits, as its "fmt " chunk says)
-        /// at the rate; null for another file.
+        /// The sound's format as its WAV file's header tells it (channels, bits a sample), and how
+        /// many samples it lasts at the rate asked for; false, with only the rate, for a record
+        /// whose file is no PCM WAV file.
         /// </summary>
-        private static WavSamples ReadWav(string path, int first, int count, int rate)
-        {
-            using (BinaryReader reader = new BinaryReader(File.OpenRead(path)))
-            {
-                Stream stream = reader.BaseStream;
-                byte[] head = reader.ReadBytes(12);
-                if (head.Length < 12 || Encoding.ASCII.GetString(head, 0, 4) != "RIFF" || Encoding.ASCII.GetString(head, 8, 4) != "WAVE")
-                    return null;
-                int format = 0, channels = 0, fileRate = 0, bytes = 0;
-                while (stream.Position + 8 <= stream.Length)
-                {
-                    string chunk = Encoding.ASCII.GetString(reader.ReadBytes(4));
-                    long size = reader.ReadUInt32(), next = stream.Position + size + (size & 1);
-                    if (chunk == "fmt " && size >= 16)
-                    {
-                        format = reader.ReadUInt16();
-                        channels = reader.ReadUInt16();
-                        fileRate = reader.ReadInt32();
-                        reader.ReadBytes(6);
-                        bytes = (reader.ReadUInt16() + 7) / 8;
-                    }
-                    else if (chunk == "data" && (format == 1 || format == 0xFFFE) && channels > 0 && fileRate > 0 && bytes > 0 && bytes <= 4)
-                        return Peaks(reader, Math.Min(size, stream.Length - stream.Position) / (channels * bytes), channels, bytes, (double)fileRate / rate, first, count);
-                    stream.Position = next;
-                }
-                return null;
-            }
-        }
-
-        /// <summary>
-        /// From the frames of the data chunk at the reader: sample i (counted from first) of each
-        /// channel is the loudest of the frames from i * step to (i + 1) * step (one at least).
-        /// </summary>
-        private static WavSamples Peaks(BinaryReader reader, long frames, int channels, int bytes, double step, int first, int count)
-        {
-            int n = (int)Math.Max(0, Math.Min(count, Math.Ceiling(frames / step) - first));
-            long from = (long)(first * step), to = Math.Min(frames, (long)((first + n) * step) + 1);
-            reader.BaseStream.Position += from * channels * bytes;
-            byte[] data = reader.ReadBytes((int)Math.Max(0, (to - from) * channels * bytes));
-            byte[][] peaks = Enumerable.Range(0, channels).Select(c => new byte[n]).ToArray();
-            for (int i = 0; i < n; i++)
-                for (int c = 0; c < channels; c++)
-                {
-                    int peak = 0;
-                    long start = (long)((first + i) * step), end = Math.Max(start + 1, (long)((first + i + 1) * step));
-                    for (long f = start; f < end && f < to; f++)
-                    {
-                        int p = (int)((f - from) * channels + c) * bytes;
-                        int value = bytes == 1 ? (data[p] - 128) << 24 : 0;
-                        for (int k = 0; bytes > 1 && k < bytes; k++)
-                            value |= data[p + k] << (32 - 8 * (bytes - k));
-                        if (Math.Abs((long)value) > Math.Abs((long)peak))
-                            peak = value;
-                    }
-                    peaks[c][i] = (byte)(128 + (peak >> 24));
-                }
-            return new WavSamples(first, n, peaks);
-        }
-
-        /// <summary>
-        /// The sound's format is not told: only the rate asked for is given back.
-        /// </summary>
-        internal static bool WavInfo(double samplesPerSec, out Wavform info)
+        internal static bool WavInfo(Guid dbRecord, double samplesPerSec, out Wavform info)
         {
             info = new Wavform { SamplesPerSec = (int)samplesPerSec };
-            return false;
+            WavFile wav = info.SamplesPerSec <= 0 ? null : WavFile.Of(dbRecord);
+            if (wav == null)
+                return false;
+            info.Channels = (byte)wav.Channels;
+            info.BitsPerSample = (byte)(wav.Bytes * 8);
+            info.SampleCount = (int)Math.Ceiling(wav.Frames / wav.Step(info.SamplesPerSec));
+            return true;
+        }
+
+        /// <summary>
+        /// A PCM WAV file (of 8 to 32 bits) as its "fmt " and "data" chunks tell it.
+        /// </summary>
+        private class WavFile
+        {
+            private string _path;
+            private long _data;
+            private int _rate;
+
+            public int Channels { get; private set; }
+            public int Bytes { get; private set; }
+            public long Frames { get; private set; }
+
+            /// <summary>
+            /// How many of the file's samples one sample at the rate stands for.
+            /// </summary>
+            public double Step(int rate)
+            {
+                return (double)_rate / rate;
+            }
+
+            /// <summary>
+            /// The record's file where it is a PCM WAV file; null else.
+            /// </summary>
+            public static WavFile Of(Guid dbRecord)
+            {
+                DbRecord record = RecordOf(dbRecord);
+                DbFileRecord file = record == null ? null : FileOf(record);
+                if (file == null || !File.Exists(file.FullPath))
+                    return null;
+                using (BinaryReader reader = new BinaryReader(File.OpenRead(file.FullPath)))
+                {
+                    Stream stream = reader.BaseStream;
+                    byte[] head = reader.ReadBytes(12);
+                    if (head.Length < 12 || Encoding.ASCII.GetString(head, 0, 4) != "RIFF" || Encoding.ASCII.GetString(head, 8, 4) != "WAVE")
+                        return null;
+                    int format = 0;
+                    WavFile wav = new WavFile { _path = file.FullPath };
+                    while (stream.Position + 8 <= stream.Length)
+                    {
+                        string chunk = Encoding.ASCII.GetString(reader.ReadBytes(4));
+                        long size = reader.ReadUInt32(), next = stream.Position + size + (size & 1);
+                        if (chunk == "fmt " && size >= 16)
+                        {
+                            format = reader.ReadUInt16();
+                            wav.Channels = reader.ReadUInt16();
+                            wav._rate = reader.ReadInt32();
+                            reader.ReadBytes(6);
+                            wav.Bytes = (reader.ReadUInt16() + 7) / 8;
+                        }
+                        else if (chunk == "data" && (format == 1 || format == 0xFFFE) && wav.Channels > 0 && wav._rate > 0 && wav.Bytes > 0 && wav.Bytes <= 4)
+                        {
+                            wav._data = stream.Position;
+                            wav.Frames = Math.Min(size, stream.Length - stream.Position) / (wav.Channels * wav.Bytes);
+                            return wav;
+                        }
+                        stream.Position = next;
+                    }
+                    return null;
+                }
+            }
+
+            /// <summary>
+            /// From the frames of the data chunk: sample i (counted from first) of each channel is
+            /// the loudest of the frames from i * step to (i + 1) * step (one at least), in bytes
+            /// of size (as Wav gives them).
+            /// </summary>
+            public WavSamples Read(int first, int count, int rate, int size)
+            {
+                double step = Step(rate);
+                int n = (int)Math.Max(0, Math.Min(count, Math.Ceiling(Frames / step) - first));
+                long from = (long)(first * step), to = Math.Min(Frames, (long)((first + n) * step) + 1);
+                byte[] data;
+                using (BinaryReader reader = new BinaryReader(File.OpenRead(_path)))
+                {
+                    reader.BaseStream.Position = _data + from * Channels * Bytes;
+                    data = reader.ReadBytes((int)Math.Max(0, (to - from) * Channels * Bytes));
+                }
+                byte[][] peaks = Enumerable.Range(0, Channels).Select(c => new byte[n * size]).ToArray();
+                for (int i = 0; i < n; i++)
+                    for (int c = 0; c < Channels; c++)
+                    {
+                        int peak = 0;
+                        long start = (long)((first + i) * step), end = Math.Max(start + 1, (long)((first + i + 1) * step));
+                        for (long f = start; f < end && f < to; f++)
+                        {
+                            int p = (int)((f - from) * Channels + c) * Bytes;
+                            int value = Bytes == 1 ? (data[p] - 128) << 24 : 0;
+                            for (int k = 0; Bytes > 1 && k < Bytes; k++)
+                                value |= data[p + k] << (32 - 8 * (Bytes - k));
+                            if (Math.Abs((long)value) > Math.Abs((long)peak))
+                                peak = value;
+                        }
+                        if (size == 1)
+                            peaks[c][i] = (byte)(128 + (peak >> 24));
+                        for (int k = 0; size > 1 && k < size; k++)
+                            peaks[c][i * size + k] = (byte)(peak >> (32 - 8 * (size - k)));
+                    }
+                return new WavSamples(first, n, peaks);
+            }
         }
     }
 
