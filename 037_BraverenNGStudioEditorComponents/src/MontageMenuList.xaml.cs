@@ -10,8 +10,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 	public partial class MontageMenuList
 	{
 		/// <summary>
-		/// The XAML declares no children, so the control renders empty until content is added
-		/// elsewhere.
+		/// The list of a montage clip's drop zones in the clip menu's "paste into" submenu.
 		/// </summary>
 		public MontageMenuList()
 		{
