@@ -1,0 +1,169 @@
+namespace NGStudio.Tests
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using Braveren.AppFramework;
+    using Braveren.AppFramework.WPF;
+    using Braveren.NGStudio.Api;
+    using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
+    using Braveren.NGStudio.ElromexTools;
+    using Braveren.TaltaNia;
+    using Braveren.TaltaNia.AssetDb;
+    using EngineStandIn;
+    using Xunit;
+
+    /// <summary>
+    /// A movie clip's menu and its waveform (part 037) on a movie of the engine stand-in. The
+    /// timeline model can't load under Mono (its interface names WPF's IDataObject), nor can the
+    /// clip controls and the WaveView: the test takes their place where they hand the clip to its
+    /// menu model (CreateClipContextMenuCommand) and ask the clip's wave data (WaveView).
+    /// </summary>
+    [Collection("Engine")]
+    public class ClipMenuTests : IDisposable
+    {
+        /// <summary>
+        /// The sequence model of a timeline, as far as a clip's menu talks to it: it keeps the
+        /// edit actions it is asked to do.
+        /// </summary>
+        private class Timeline : SequenceModel
+        {
+            public readonly List<Tuple<EditActions, EditActionParameterBase>> Actions = new List<Tuple<EditActions, EditActionParameterBase>>();
+
+            protected override void OnTrackStructureUpdate()
+            {
+            }
+
+            protected override IEditActionResult OnEditAction(EditActions action, EditActionType actionType, EditActionParameterBase parameter)
+            {
+                Actions.Add(Tuple.Create(action, parameter));
+                return EditActionResultBase.SuccessResult;
+            }
+        }
+
+        /// <summary>
+        /// The samples a waveform request gives.
+        /// </summary>
+        private class Samples : ICacheDataTarget
+        {
+            public WavSamples Value;
+            public CacheItemCreationHints CreationHints { get { return CacheItemCreationHints.None; } }
+            public bool NotifyNewRequest(ICacheRequest request) { return true; }
+            public bool Create(ICacheRequest request, IntPtr buffer, object bufferDesc) { return false; }
+
+            public bool Create(ICacheRequest request, byte[] buffer, object bufferDesc)
+            {
+                Value = ((WavCacheResult)bufferDesc)._ws;
+                return true;
+            }
+        }
+
+        private readonly ExtenderHost _host = new ExtenderHost();
+        private readonly ICommandSequence _commands;
+
+        public ClipMenuTests()
+        {
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
+            // As PixieHandlerRegistration starts the licence handler (the rest of its Init needs WPF).
+            PixieHandlerRegistration.StartHandler();
+            _commands = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Movie", true, null);
+        }
+
+        public void Dispose()
+        {
+            PublicInterface.Revoke<IPixieHandler>(PixieHandler.Instance);
+            PublicInterface.Revoke<IPixieHelper>(PixieHelper.Instance);
+            _host.ShutDown();
+        }
+
+        private static uint Type(string name)
+        {
+            return PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName(name);
+        }
+
+        /// <summary>
+        /// The model of a clip as the timeline makes it for the clip's context menu.
+        /// </summary>
+        private static ISequenceClipModel ClipModel(SequenceModel timeline, uint trackIndex, uint clipIndex)
+        {
+            Type type = typeof(SequenceModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineClipModel");
+            return (ISequenceClipModel)Activator.CreateInstance(type, timeline, trackIndex, clipIndex);
+        }
+
+        [Fact]
+        public void AClipsMenuCutsCopiesAndPastesAndAMontagesMenuPastesIntoTheDropZoneChosen()
+        {
+            // A montage of the library and a video, dropped into a new movie.
+            OperatorId op = EngineOperator.All.Single(o => o.Category == OperatorCategory.Montage).ID;
+            ISequence sequence = MediaEditorMovieTests.Movie(_commands, new DbFxRecord(Type("Montage"), op.Engine, op.Operator, op.UI, "Split screen"),
+                new DbFileRecord(Type("Video"), @"C:\Media\dive.mp4") { Duration = new MTime(30) });
+            Timeline timeline = new Timeline { Document = PublicInterface.Get<IDocumentManager>().GetDocument(sequence.DocumentInstanceId), Sequence = sequence };
+
+            // The video's menu: no montage to paste into.
+            ClipContextMenuModel menu = new ClipContextMenuModel(ClipModel(timeline, 0, 1));
+            Assert.False(menu.ClipMontageSpecialPasteModel.IsPasteVisible);
+            Assert.Empty(menu.ClipMontageSpecialPasteModel.DropZones);
+            menu.CutCommand.Execute(null);
+            menu.CopyCommand.Execute(null);
+            Assert.True(menu.PasteCommand.CanExecute(null));
+            menu.PasteCommand.Execute(null);
+
+            // The same menu opened on the montage (as the clip control's opening points it there)
+            // lists one drop zone for each of its two inputs.
+            menu.ClipModel = ClipModel(timeline, 0, 0);
+            IList<MontageDropZoneItemModel> zones = menu.ClipMontageSpecialPasteModel.DropZones;
+            Assert.True(menu.ClipMontageSpecialPasteModel.IsPasteVisible);
+            Assert.Equal(new uint[] { 0, 1 }, zones.Select(z => z.Index).ToArray());
+            zones[1].PasteToDropZoneCommand.Execute(null);
+
+            Assert.Equal(new[] { EditActions.selectionCut, EditActions.selectionCopy, EditActions.selectionPaste, EditActions.PasteInputToMontage },
+                timeline.Actions.Select(a => a.Item1).ToArray());
+            EditActionParameterPasteInputToMontage paste = Assert.IsType<EditActionParameterPasteInputToMontage>(timeline.Actions[3].Item2);
+            Assert.Equal(new uint[] { 0, 0, 1 }, new[] { paste.TrackIndex, paste.ClipIndex, paste.DropZoneIndex });
+        }
+
+        [Fact]
+        public void AnAudioClipsWaveDataHasItsWavFilesFormatAndPeaks()
+        {
+            // A second of 16-bit stereo at 8000 a second: the left channel at a quarter of full
+            // scale, the right at a half.
+            string file = Path.Combine(TestSetup.NewFolder("Wave"), "song.wav");
+            using (BinaryWriter wav = new BinaryWriter(File.Create(file)))
+            {
+                wav.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
+                wav.Write(36 + 32000);
+                wav.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
+                foreach (int field in new[] { 16, 1 | 2 << 16, 8000, 32000, 4 | 16 << 16 })
+                    wav.Write(field);
+                wav.Write(System.Text.Encoding.ASCII.GetBytes("data"));
+                wav.Write(32000);
+                for (int i = 0; i < 8000; i++)
+                {
+                    wav.Write((short)(i % 2 == 0 ? 8192 : -8192));
+                    wav.Write((short)(i % 2 == 0 ? 16384 : -16384));
+                }
+            }
+            ISequence sequence = MediaEditorMovieTests.Movie(_commands, new DbFileRecord(Type("Audio"), file) { Duration = new MTime(1) });
+            ITrack track = sequence.GetTrack(0);
+
+            // The clip's wave data as BasicClipControl.Get_WaveData makes it, asked as WaveView asks.
+            IWaveData data = new Wavform2Wavedata(track.GetClip(0).As<ISource>(), 0, track.GetDuration(0));
+            WaveFormat format;
+            int bytes;
+            Assert.True(data.GetInfo(300, out format, out bytes));
+            Assert.Equal(new[] { 300, 16, 2, 300 * 2 * 2 }, new[] { format.nSamplesPerSec, format.wBitsPerSample, format.nChannels, bytes });
+            Samples samples = new Samples();
+            data.GetData(samples, format, 100, 50);
+
+            Assert.Equal(new[] { 100, 50, 2 }, new[] { samples.Value.First, samples.Value.Count, samples.Value.Channels });
+            Func<byte, int[]> peaks = channel =>
+            {
+                byte[] values = samples.Value.GetSamples(channel);
+                return Enumerable.Range(0, samples.Value.Count).Select(i => Math.Abs((int)BitConverter.ToInt16(values, 2 * i))).Distinct().ToArray();
+            };
+            Assert.Equal(new[] { 8192 }, peaks(0));
+            Assert.Equal(new[] { 16384 }, peaks(1));
+        }
+    }
+}
