@@ -94,14 +94,14 @@ namespace NGStudio.Tests
         [Fact]
         public void AClipsMenuCutsCopiesAndPastesAndAMontagesMenuPastesIntoTheDropZoneChosen()
         {
-            // A montage of the library and a video, dropped into a new movie.
+            // A video and a montage of the library, dropped into a new movie.
             OperatorId op = EngineOperator.All.Single(o => o.Category == OperatorCategory.Montage).ID;
-            ISequence sequence = MediaEditorMovieTests.Movie(_commands, new DbFxRecord(Type("Montage"), op.Engine, op.Operator, op.UI, "Split screen"),
-                new DbFileRecord(Type("Video"), @"C:\Media\dive.mp4") { Duration = new MTime(30) });
+            ISequence sequence = MediaEditorMovieTests.Movie(_commands, new DbFileRecord(Type("Video"), @"C:\Media\dive.mp4") { Duration = new MTime(30) },
+                new DbFxRecord(Type("Montage"), op.Engine, op.Operator, op.UI, "Split screen"));
             Timeline timeline = new Timeline { Document = PublicInterface.Get<IDocumentManager>().GetDocument(sequence.DocumentInstanceId), Sequence = sequence };
 
             // The video's menu: no montage to paste into.
-            ClipContextMenuModel menu = new ClipContextMenuModel(ClipModel(timeline, 0, 1));
+            ClipContextMenuModel menu = new ClipContextMenuModel(ClipModel(timeline, 0, 0));
             Assert.False(menu.ClipMontageSpecialPasteModel.IsPasteVisible);
             Assert.Empty(menu.ClipMontageSpecialPasteModel.DropZones);
             menu.CutCommand.Execute(null);
@@ -111,7 +111,7 @@ namespace NGStudio.Tests
 
             // The same menu opened on the montage (as the clip control's opening points it there)
             // lists one drop zone for each of its two inputs.
-            menu.ClipModel = ClipModel(timeline, 0, 0);
+            menu.ClipModel = ClipModel(timeline, 0, 1);
             IList<MontageDropZoneItemModel> zones = menu.ClipMontageSpecialPasteModel.DropZones;
             Assert.True(menu.ClipMontageSpecialPasteModel.IsPasteVisible);
             Assert.Equal(new uint[] { 0, 1 }, zones.Select(z => z.Index).ToArray());
@@ -120,7 +120,7 @@ namespace NGStudio.Tests
             Assert.Equal(new[] { EditActions.selectionCut, EditActions.selectionCopy, EditActions.selectionPaste, EditActions.PasteInputToMontage },
                 timeline.Actions.Select(a => a.Item1).ToArray());
             EditActionParameterPasteInputToMontage paste = Assert.IsType<EditActionParameterPasteInputToMontage>(timeline.Actions[3].Item2);
-            Assert.Equal(new uint[] { 0, 0, 1 }, new[] { paste.TrackIndex, paste.ClipIndex, paste.DropZoneIndex });
+            Assert.Equal(new uint[] { 0, 1, 1 }, new[] { paste.TrackIndex, paste.ClipIndex, paste.DropZoneIndex });
         }
 
         [Fact]
