@@ -1065,6 +1065,19 @@ namespace TitleEditorNS
 		}
 
 		/// <summary>
+		/// The bottom bar makes its OK and Cancel commands on this editor once the host has set
+		/// the context navigator, as the montage editor does.
+		/// </summary>
+		public override void Initialize(MVCInfo info)
+		{
+			base.Initialize(info);
+			if (_editorBottomBarModel != null)
+			{
+				_editorBottomBarModel.Initialize(this);
+			}
+		}
+
+		/// <summary>
 		/// Order matters: the player is closed and unhooked before the document closes, and the
 		/// base shutdown runs last. If the base refuses, the player and document are already gone.
 		/// </summary>
