@@ -1,7 +1,6 @@
 namespace NGStudio.Tests
 {
     using System;
-    using System.IO;
     using Braveren.AppFramework;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.EditorComponents.Util;
@@ -47,7 +46,7 @@ namespace NGStudio.Tests
             host.AddNestedEditorModel(editor);
 
             // An edit made in the editor (an engine command on its sequence).
-            DbFileRecord beach = new DbFileRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Picture"), Path.Combine(Path.GetTempPath(), "beach.jpg"));
+            DbFileRecord beach = new DbFileRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Picture"), System.IO.Path.Combine(System.IO.Path.GetTempPath(), "beach.jpg"));
             Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(beach));
             IAssetDbRecordSetRatingCmd rate = PublicInterface.Get<ICommandRegistry>().CreateCommand<IAssetDbRecordSetRatingCmd>();
             rate.RecordId = beach.Id;
