@@ -154,6 +154,17 @@ namespace MediaEditor
 			ModelViewManager.RegisterView(new PanAndZoomViewFactory());
 
 			// EditorModelFactory
+			RegisterModelFactory();
+
+			return Error.NoError;
+		}
+
+		/// <summary>
+		/// Registers the model factory with the editor model manager; it needs no WPF, unlike the
+		/// rest of Init (the tests, which run without WPF, call it as Init does).
+		/// </summary>
+		public static void RegisterModelFactory()
+		{
             Braveren.NGStudio.Api.IEditorModelManager editorModelManager = PublicInterface.Get<Braveren.NGStudio.Api.IEditorModelManager>();
 			// Without an editor model manager the factory is not registered, and Init still
 			// reports success.
@@ -161,8 +172,6 @@ namespace MediaEditor
 			{
 				editorModelManager.RegisterEditorModel(new MediaEditorModelFactory());
 			}
-
-			return Error.NoError;
 		}
 
 		static string[] dependon = new string[] {"IEditorModelManager", "IBasePlayerModel", "ICommandRegistry", "IOperatorProperty", "IAssetDb"};

@@ -113,11 +113,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
 			// just editor views.
 			System.Windows.Application.Current.Resources.MergedDictionaries.Add(localizationDictionary);
 
-			IEditorModelManager manager = PublicInterface.Get<IEditorModelManager>();
-			if (manager != null)
-			{				
-				manager.RegisterEditorModel(new DVDEditorModelFactory());
-			}
+			RegisterModelFactory();
 
 			ModelViewManager.RegisterView(new DVDEditorViewFactory());
 
@@ -183,6 +179,20 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
             CommandRegistry.RegisterCommandList((ViewCommandList)viewCommands["DVDEditorStaticCommands"]);
 
 			return Error.NoError;
+		}
+
+		/// <summary>
+		/// Registers the model factory with the editor model manager, behind the checks of Init; it
+		/// needs no WPF, unlike the rest of Init (the tests, which run without WPF, call it as Init
+		/// does).
+		/// </summary>
+		public static void RegisterModelFactory()
+		{
+			IEditorModelManager manager = PublicInterface.Get<IEditorModelManager>();
+			if (manager != null)
+			{				
+				manager.RegisterEditorModel(new DVDEditorModelFactory());
+			}
 		}
 
 		/// <summary>

@@ -76,13 +76,9 @@ namespace TitleEditorNS
             ClassTypeImplementingInterface.Publish<ITitleEditorModel>(typeof(TitleEditorModel));
 
 
-            IEditorModelManager ModelManager = PublicInterface.Get<IEditorModelManager>();
-            if (ModelManager != null)
-            {
-                // The editor factory is skipped quietly when no model manager is present, but the
-                // view factory below is registered anyway.
-                ModelManager.RegisterEditorModel(new TitleEditorModelFactory());
-            }
+            // The editor factory is skipped quietly when no model manager is present, but the
+            // view factory below is registered anyway.
+            RegisterModelFactory();
 
             ModelViewManager.RegisterView(new TitleEditorViewFactory());
 
@@ -153,6 +149,19 @@ namespace TitleEditorNS
             }
 
             return ExtenderRegistration.Error.NoError;
+        }
+
+        /// <summary>
+        /// Registers the model factory with the editor model manager; it needs no WPF, unlike the
+        /// rest of Init (the tests, which run without WPF, call it as Init does).
+        /// </summary>
+        public static void RegisterModelFactory()
+        {
+            IEditorModelManager ModelManager = PublicInterface.Get<IEditorModelManager>();
+            if (ModelManager != null)
+            {
+                ModelManager.RegisterEditorModel(new TitleEditorModelFactory());
+            }
         }
 
         /// <summary>

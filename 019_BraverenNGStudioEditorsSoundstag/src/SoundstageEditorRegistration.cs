@@ -28,8 +28,17 @@ namespace Braveren.NGStudio.Editors.SoundstageEditor
             Application.Current.Resources.MergedDictionaries.Add(dictionaryResource);
 
             ModelViewManager.RegisterView(new SoundstageEditorViewFactory());
-            PublicInterface.Get<IEditorModelManager>().RegisterEditorModel(new SoundstageEditorModelFactory());
+            RegisterModelFactory();
             return Error.NoError;
+        }
+
+        /// <summary>
+        /// Registers the model factory with the editor model manager; it needs no WPF, unlike the
+        /// rest of Init (the tests, which run without WPF, call it as Init does).
+        /// </summary>
+        public static void RegisterModelFactory()
+        {
+            PublicInterface.Get<IEditorModelManager>().RegisterEditorModel(new SoundstageEditorModelFactory());
         }
     }
 }

@@ -110,11 +110,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
             // register this model so other component can use it
             var desktop = PublicInterface.Get<IDesktop>();
-            var editorManager = PublicInterface.Get<IEditorModelManager>();
-            // Without an editor model manager, the RichLibraryModelFactory is simply not
-            // registered.
-            if (editorManager != null)
-                editorManager.RegisterEditorModel(new RichLibraryModelFactory());
+            RegisterModelFactory();
 
             // Maps each interface to its implementing type. CreateInstance<ILinkedToolTip> below
             // reads the same registry.
@@ -206,6 +202,19 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             }
 
             return Error.NoError;
+        }
+
+        /// <summary>
+        /// Registers the model factory with the editor model manager; it needs no WPF, unlike the
+        /// rest of Init (the tests, which run without WPF, call it as Init does).
+        /// </summary>
+        public static void RegisterModelFactory()
+        {
+            var editorManager = PublicInterface.Get<IEditorModelManager>();
+            // Without an editor model manager, the RichLibraryModelFactory is simply not
+            // registered.
+            if (editorManager != null)
+                editorManager.RegisterEditorModel(new RichLibraryModelFactory());
         }
 
         public override Error ShutDown()

@@ -77,13 +77,7 @@ namespace MovieEditorNS
             }
             /// Publish my model
             ClassTypeImplementingInterface.Publish<IMovieEditorModel>(typeof(MovieEditorModel));
-            // The editor model manager is optional; without it the factory is simply not
-            // registered.
-            var emm = PublicInterface.Get<IEditorModelManager>();
-            if (emm != null)
-            {
-                emm.RegisterEditorModel(new MovieEditorModelFactory());
-            }
+            RegisterModelFactory();
             var EMVF = new MovieEditorViewFactory();
             ModelViewManager.RegisterView(EMVF);
 
@@ -134,6 +128,21 @@ namespace MovieEditorNS
             }
 
             return Error.NoError;
+        }
+
+        /// <summary>
+        /// Registers the model factory with the editor model manager; it needs no WPF, unlike the
+        /// rest of Init (the tests, which run without WPF, call it as Init does).
+        /// </summary>
+        public static void RegisterModelFactory()
+        {
+            // The editor model manager is optional; without it the factory is simply not
+            // registered.
+            var emm = PublicInterface.Get<IEditorModelManager>();
+            if (emm != null)
+            {
+                emm.RegisterEditorModel(new MovieEditorModelFactory());
+            }
         }
 
         /// <summary>

@@ -189,9 +189,10 @@ namespace NGStudio.Tests
         public void TheRuntimeRendersIntoTheRenderFolderOfTheStartAndOfAnApplyButNotOfACancel()
         {
             ISettings settings = MemorySettings.Create();
-            IRuntime runtime = new EngineStandIn.Runtime();
             PublicInterface.Publish<ISettings>(settings);
-            PublicInterface.Publish<IRuntime>(runtime);
+            var host = new ExtenderHost();
+            host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
+            IRuntime runtime = PublicInterface.Get<IRuntime>();
             try
             {
                 var page = new FolderSettingsInspectorControlPanelModel();
@@ -208,7 +209,7 @@ namespace NGStudio.Tests
             }
             finally
             {
-                PublicInterface.Revoke(runtime);
+                host.ShutDown();
                 PublicInterface.Revoke(settings);
             }
         }

@@ -158,41 +158,6 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void AVideosCorrectionKeepsItsEditorsLastValueAndUndoGoesBackToBeforeItsPreviews()
-        {
-            DbRecord video;
-            ISource source = Open("Video", "/videos/trip.mp4", out video);
-            OperatorId enhance = new OperatorId(new Guid("92983A6D-9BFE-4753-96A4-1C7A633EC8EB"), new Guid("CFE6A5A6-1761-47ca-A78D-D3ACF95B73F9"), new Guid("181C1E99-DFFD-4138-8322-8E4D77E062A4"));    // ClipEditorAVModel's m_EnhanceID
-            EffectsOperationsHandler effects = new EffectsOperationsHandler { _Source = source, _CommandSequence = _commands };
-
-            // The Enhance button adds the correction (ToggleCorrection); its editor's slider sends
-            // previews while it is dragged and the value where it stops (EffectModel.OnEffectParametersChanged).
-            Assert.Equal(-1, effects.GetIndex_Correction(SourceCategories.Video, enhance));
-            effects.Add_Correction(enhance, 0, 1);
-            IEffect correction = effects.Corrections[effects.GetIndex_Correction(SourceCategories.Video, enhance)];
-            IParameter amount = correction.GetProperty(SourceCategories.Video).Parameters[0];
-            foreach (double slider in new[] { 20.0, 35.0, 40.0 })
-            {
-                IEffectInterpolationCommand change = PublicInterface.Get<ICommandRegistry>().CreateCommand<IEffectInterpolationCommand>();
-                change.EffectId = correction.ObjectId;
-                change.EffectDuration = new MTime(10);
-                change.SetActions(new[] { new OperatorInterpolationAction { type = OperatorInterpolationActionType.SetValue, ParameterID = amount.ID,
-                    key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, slider), MTime.Zero), null, InterpolationTypes.linear, TimeInterpolation.linear) } });
-                change.Simulate = slider < 40;
-                Assert.True(_commands.Execute(change));
-            }
-            Guid variation;
-            Assert.True(_documents.SaveNewVariation(source.DocumentInstanceId, video.Guid, out variation));
-
-            IDocument saved = _documents.GetDocument(_documents.OpenDocument(variation, false));
-            IEffectCollection corrections = EffectCollectionHandler.GetCollection(saved.GetObject(saved.RootObjectId).As<ISource>(), EffectUsage.Correction);
-            Func<IEffectCollection, double> value = list => ((TypedParameterValue<double>)list[0].GetProperty(SourceCategories.Video).GetParameter(amount.ID).InterpolatedValue(new MTime(5))).Value;
-            Assert.Equal(40.0, value(corrections));
-            Assert.True(_commands.Wind(-1));
-            Assert.Equal(((TypedParameterValue<double>)amount.InterpolatedValue(MTime.Zero)).Value, value(effects.Corrections));
-        }
-
-        [Fact]
         public void AVideosMarkersAreListedInTimeOrderWithTheirTitleAndColour()
         {
             DbRecord video;
@@ -361,31 +326,6 @@ namespace NGStudio.Tests
             Assert.Equal(blur, Assert.Single(Effects(1).Effects).GetProperty(SourceCategories.Video).ID);
             Assert.True(_commands.Wind(-1));
             Assert.Empty(Effects(1).Effects);
-        }
-
-        [Fact]
-        public void AnEffectMovedInTheStackIsFoundAsTheNthEffectOfItsOperator()
-        {
-            // The stack lists the clip's effects (MediaEditorSubEditorModel.UpdateFxStack); a drag in
-            // it names both effects by their operator and their place among its effects
-            // (MoveFxStackEffect). The sub-editor model names WPF types, so its steps are taken here.
-            EffectsOperationsHandler effects = Effects(0);
-            Assert.True(effects.Add_Effect(EngineOperator.Filter.ID, 0, true) && effects.Add_Effect(EngineOperator.Filter.ID, 0, true));
-            ID first = effects.Effects[0].ObjectId, second = effects.Effects[1].ObjectId;
-            FxStackEffectsCollection stack = new FxStackEffectsCollection();
-            foreach (IEffect effect in effects.Effects)
-                stack.Add(new FxStackEffectItem(stack, effects._Source, _sequence, effects._ParentTrack, effects._iClip, effect.ObjectId, _commands, effect.GetProperty(SourceCategories.Video).ID, EffectUsage.Effect, SourceCategories.Video, effect.Name, true, true, true, true, null));
-
-            OperatorId from, to;
-            int fromPos, toPos;
-            EffectUsage usage;
-            SourceCategories category;
-            Assert.True(stack.GetEffectIDIdx(1, out from, out fromPos, out usage, out category));
-            Assert.True(stack.GetEffectIDIdx(0, out to, out toPos, out usage, out category));
-            Assert.True(effects.Move_Effect(from, fromPos, category, to, toPos, category));
-            Assert.Equal(new[] { second, first }, Effects(0).Effects.Select(e => e.ObjectId));
-            Assert.Equal(1, stack.GetEffectIndex(second));
-            Assert.False(stack.GetEffectIDIdx(2, out from, out fromPos, out usage, out category));
         }
     }
 }

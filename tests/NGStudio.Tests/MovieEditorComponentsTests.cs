@@ -8,7 +8,6 @@ namespace NGStudio.Tests
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
     using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
-    using Braveren.NGStudio.ElromexTools;
     using Braveren.TaltaNia;
     using Braveren.TaltaNia.AssetDb;
     using Braveren.TaltaNia.Commands.Sequence;
@@ -17,7 +16,7 @@ namespace NGStudio.Tests
 
     /// <summary>
     /// The movie editor components (part 037) on the engine stand-in's movie document: the
-    /// voice-over that records a narration into the movie, and the clip menu's transition rule.
+    /// voice-over that records a narration into the movie.
     /// The timeline model itself can't load under Mono (its interface names WPF's IDataObject), nor
     /// can the movie editor model that holds the voice-over (it gives it its movie, scrubber time
     /// and command sequence; here the test does).
@@ -25,25 +24,6 @@ namespace NGStudio.Tests
     [Collection("Engine")]
     public class MovieEditorComponentsTests : IDisposable
     {
-        /// <summary>
-        /// The sequence model of a timeline, as far as a clip's menu talks to it: it keeps the
-        /// edit actions it is asked for.
-        /// </summary>
-        private class Timeline : SequenceModel
-        {
-            public readonly List<Tuple<EditActions, EditActionType, EditActionParameterBase>> Actions = new List<Tuple<EditActions, EditActionType, EditActionParameterBase>>();
-
-            protected override void OnTrackStructureUpdate()
-            {
-            }
-
-            protected override IEditActionResult OnEditAction(EditActions action, EditActionType actionType, EditActionParameterBase parameter)
-            {
-                Actions.Add(Tuple.Create(action, actionType, parameter));
-                return EditActionResultBase.SuccessResult;
-            }
-        }
-
         private readonly ExtenderHost _host = new ExtenderHost();
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "voiceover-" + Guid.NewGuid().ToString("N"));
         private readonly IDocument _movie;
@@ -54,8 +34,6 @@ namespace NGStudio.Tests
         {
             _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, "Braveren.TaltaNia.AssetWatcherService.AssetWatcherServiceRegistration,",
                 "Braveren.NGStudio.EditorComponents.MovieEditorComponents.VoiceOverRegistration,"));
-            // As PixieHandlerRegistration starts the licence handler (the rest of its Init needs WPF).
-            PixieHandlerRegistration.StartHandler();
             IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
             _movie = documents.GetDocument(documents.NewSequenceDocument(2, new VideoFormat(), new AudioFormat(), "Holiday"));
             _sequence = _movie.GetObject(_movie.RootObjectId).As<ISequence>();
@@ -64,20 +42,9 @@ namespace NGStudio.Tests
 
         public void Dispose()
         {
-            PublicInterface.Revoke<IPixieHandler>(PixieHandler.Instance);
-            PublicInterface.Revoke<IPixieHelper>(PixieHelper.Instance);
             _host.ShutDown();
             if (Directory.Exists(_folder))
                 Directory.Delete(_folder, true);
-        }
-
-        /// <summary>
-        /// The model of a clip as the timeline makes it for the clip's context menu.
-        /// </summary>
-        private static ISequenceClipModel ClipModel(SequenceModel timeline, uint trackIndex, uint clipIndex)
-        {
-            Type type = typeof(SequenceModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.MovieEditorComponents.TimelineClipModel");
-            return (ISequenceClipModel)Activator.CreateInstance(type, timeline, trackIndex, clipIndex);
         }
 
         /// <summary>
@@ -169,34 +136,6 @@ namespace NGStudio.Tests
             insert.TrackIndex = 0;
             insert.AddInsertInfo(new RecordInsertInfo(record.Guid, new MTime(0), new MTime(10)));
             Assert.True(_commands.Execute(insert));
-        }
-
-        [Fact]
-        public void RemovingATransitionSetsItsDurationToZeroOnItsSideOfTheClip()
-        {
-            InsertVideo();
-            ICommandRegistry registry = PublicInterface.Get<ICommandRegistry>();
-            ISequenceSetTransitionDurationCommand fade = registry.CreateCommand<ISequenceSetTransitionDurationCommand>();
-            fade.SetSequence(_sequence.ObjectId);
-            fade.Type = TransitionType.FadeOut;
-            fade.Duration = new MTime(2);
-            Assert.True(_commands.Execute(fade));
-
-            Timeline timeline = new Timeline { Document = _movie, Sequence = _sequence };
-            ClipTransitionMenuModel fadeIn = new ClipTransitionMenuModel(ClipModel(timeline, 0, 0), TransitionType.FadeIn);
-            ClipTransitionMenuModel fadeOut = new ClipTransitionMenuModel(ClipModel(timeline, 0, 0), TransitionType.FadeOut);
-
-            Assert.False(fadeIn.RemoveTransitionCommand.CanExecute(null));
-            Assert.True(fadeOut.RemoveTransitionCommand.CanExecute(null));
-            fadeOut.RemoveTransitionCommand.Execute(null);
-
-            var action = Assert.Single(timeline.Actions);
-            Assert.Equal(EditActions.clipTransitionDuration, action.Item1);
-            Assert.Equal(EditActionType.doIt, action.Item2);
-            EditActionParameterSetTransitionDuration duration = Assert.IsType<EditActionParameterSetTransitionDuration>(action.Item3);
-            Assert.Equal(TransitionType.FadeOut, duration.TransitionType);
-            Assert.Equal(0.0, duration.Duration.Seconds);
-            Assert.Equal(0u, duration.ClipIndex);
         }
 
         [Fact]

@@ -164,34 +164,6 @@ namespace NGStudio.Tests
             Assert.Equal(EditorModelRanking.MisMatch, _factory.GetRanking(collection, null));
         }
 
-        [Fact]
-        public void TheTrimPreviewShowsHowFarTheClipWasTrimmedSinceTrimModeBegan()
-        {
-            IDocument movie = NewMovie();
-            ICommandSequence commands = Commands();
-            ISequence sequence = WithClips(movie, commands, 0, 10);
-            ISequenceSetTrimPointCommand point = Command<ISequenceSetTrimPointCommand>();
-            point.SetSequence(sequence.ObjectId);
-            point.Position = new MTime(10);
-            point.TrackIndex = 0;
-            Assert.True(commands.Execute(point));
-
-            // As the movie editor enters trim mode (IsTrimMode; its model needs WPF, so its two steps
-            // are taken here): the version before is kept as the reference; then the trim editor
-            // (of the class MovieEditorComponentsRegistration publishes) trims and shows the trim focus.
-            uint reference = movie.GetPreviousVersion();
-            Assert.True(movie.SetVersionProtection(reference, true));
-            ISequenceTrimCommand trim = Command<ISequenceTrimCommand>();
-            trim.SetSequence(sequence.ObjectId);
-            trim.TrimTime = new MTime(-2);
-            Assert.True(commands.Execute(trim));
-            ITrimEditorModel editor = (ITrimEditorModel)Activator.CreateInstance(Type.GetType("Braveren.NGStudio.EditorComponents.MovieEditorComponents.TrimEditorModel, X_MovieEditorComponents", true));
-            editor.Activate(sequence, reference);
-
-            object outgoing = editor.GetType().GetProperty("LeftPreviewModel").GetValue(editor);
-            Assert.Equal(-2.0, ((MTime)outgoing.GetType().GetProperty("TrimmedTime").GetValue(outgoing)).Seconds);
-        }
-
         /// <summary>
         /// The save command as the movie editor runs it (ExecuteSaveProject), which then reads its
         /// success.

@@ -45,15 +45,17 @@ namespace NGStudio.Tests
             insert.InsertInfos = new[] { new RecordInsertInfo(photo.Guid) };
             Assert.True(PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Smart", true, null).Execute(insert));
 
-            // The factories that the editors' registrations register with the published manager (the
-            // rest of their Init needs WPF; the soundstage editor's factory of part 005 names WPF
-            // types), asked for the clip in the tool's id array.
+            // The factories, as the editors' registrations register them with the published manager
+            // (the rest of their Init needs WPF; the soundstage editor's factory of part 005 names
+            // WPF types), asked for the clip in the tool's id array.
+            Braveren.NGStudio.Editors.DVDEditorNS.DVDEditorRegistration.RegisterModelFactory();
+            TitleEditorNS.TitleEditorRegistration.RegisterModelFactory();
+            MovieEditorNS.MovieEditorRegistration.RegisterModelFactory();
+            global::MediaEditor.MediaEditorComponent.RegisterModelFactory();
+            Braveren.NGStudio.EditorComponents.MediaBrowser.MediaBrowserComponentsRegistration.RegisterModelFactory();
+            global::MontageEditor.MontageEditorRegistration.RegisterModelFactory();
+            Braveren.NGStudio.Editors.SoundstageEditor.SoundstageEditorRegistration.RegisterModelFactory();
             IEditorModelManager manager = PublicInterface.Get<IEditorModelManager>();
-            foreach (IEditorModelFactory factory in new IEditorModelFactory[] { new Braveren.NGStudio.Editors.DVDEditorNS.DVDEditorModelFactory(),
-                new TitleEditorNS.TitleEditorModelFactory(), new MovieEditorNS.MovieEditorModelFactory(), new global::MediaEditor.MediaEditorModelFactory(),
-                new Braveren.NGStudio.EditorComponents.MediaBrowser.RichLibraryModelFactory(), new global::MontageEditor.MontageEditorModelFactory(),
-                new Braveren.NGStudio.Editors.SoundstageEditor.SoundstageEditorModelFactory() })
-                manager.RegisterEditorModel(factory);
             ID clip = lists.GetObject(0).As<ISmartCollection>().GetObjectID(0);
             Assert.IsType<global::MediaEditor.MediaEditorModelFactory>(Assert.Single(manager.GetMatchingEditors(new ObjectsInDocument(smart, new ID[] { clip, null, null }), null)));
         }
