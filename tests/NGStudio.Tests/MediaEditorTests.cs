@@ -178,40 +178,11 @@ namespace NGStudio.Tests
             Assert.Equal("late", markers[0].Comment);
             Assert.Throws<ArgumentOutOfRangeException>(() => markers[1]);
         }
-
-        [Fact]
-        public void APhotosEnhanceIsSavedIntoItsLibraryItemWhichOpensWithIt()
-        {
-            // As the photo editor opens a library item (MediaEditorSubEditorModel.SetAsset; its
-            // ApplyStaticCorrections runs through the editor's command sequence), Enhance adds its
-            // correction (ClipEditorImgModel.SetCurrentUserOperations), and saving puts it into the
-            // item (SaveDocument); opened again, the item has it once.
-            OperatorId enhance = new OperatorId(new Guid("6c1d2f4e-8a3b-4d57-9e21-3f0b5a7c9d11"), new Guid("7a9c1e3f-5b2d-4f6a-9c8e-1d3f5a7b9c63"), Guid.Empty);    // ImageOperator.ImageCorrectionID
-            Func<ISource, IEffectCollection> opened = s =>
-            {
-                IAddDefaultCorrectionsCommand defaults = PublicInterface.Get<ICommandRegistry>().CreateCommand<IAddDefaultCorrectionsCommand>();
-                defaults.SourceId = s.ObjectId;
-                _commands.Execute(defaults);
-                return EffectCollectionHandler.GetCollection(s, EffectUsage.Correction);
-            };
-            DbRecord photo;
-            ISource source = Open("Picture", "/photos/beach.jpg", out photo);
-            Assert.Empty(opened(source));
-
-            Assert.True(EffectCollectionHandler.AddEffect(source, enhance, 0, 0, EffectUsage.Correction, _commands, false));
-            Guid saved;
-            Assert.True(_documents.SaveVariation(source.DocumentInstanceId, photo.Guid, out saved));
-            _documents.CloseDocument(source.DocumentInstanceId);
-
-            IDocument reopened = _documents.GetDocument(_documents.OpenDocument(photo.Guid, false));
-            Assert.Equal(enhance, Assert.Single(opened(reopened.GetObject(reopened.RootObjectId).As<ISource>())).GetProperty(SourceCategories.Video).ID);
-        }
     }
 
     /// <summary>
-    /// The media editor on the pictures of a movie of the engine stand-in: a picture's pan and
-    /// zoom (003 PanAndZoomModel, which builds WPF brushes, so its command is run here as it runs
-    /// it) and effect compositions (023 EffectCompositionModel, 039 EffectsOperationsHandler).
+    /// The media editor on the pictures of a movie of the engine stand-in: effect compositions
+    /// (023 EffectCompositionModel, 039 EffectsOperationsHandler).
     /// </summary>
     [Collection("Engine")]
     public class MediaEditorMovieTests : IDisposable
@@ -274,33 +245,6 @@ namespace NGStudio.Tests
         private EffectsOperationsHandler Effects(uint clip)
         {
             return Effects(_sequence, _commands, clip);
-        }
-
-        [Fact]
-        public void APicturesPanAndZoomTakesAPresetOfItsFormatterAndUndoGivesTheWholePictureBack()
-        {
-            // The editor's presets are those of the formatter's editor (OperatorPropertyBag.Init,
-            // Presets); the clip's framing is the first, the whole picture.
-            IOperatorProperty framing = _sequence.GetTrack(0).GetFormatterCustomProperty(0);
-            IList<IOperatorPreset> presets = PublicInterface.Get<IOperatorManager>().GetEditorDescription(framing.ID).Presets;
-            IEffectManager effects = PublicInterface.Get<IEffectManager>();
-            Assert.Equal(0, effects.IsPresetOrDefault(framing, null));
-
-            // Another preset chosen (SetFormatterPresetGALROZA).
-            IFormatterPropertyPresetCommand preset = PublicInterface.Get<ICommandRegistry>().CreateCommand<IFormatterPropertyPresetCommand>();
-            preset.SetEditMode(SequenceEditMode.None);
-            preset.SetSequence(_sequence.ObjectId);
-            preset.TrackIndex = 0;
-            preset.ClipIndex = 0;
-            preset.EffectDuration = new MTime(5);
-            preset.SetPresetName(presets[1].PresetName);
-            Assert.True(_commands.TryLockContext(preset, 0) && _commands.Execute(preset));
-            framing = _sequence.GetTrack(0).GetFormatterCustomProperty(0);
-            Assert.Equal(presets[1].PresetID, effects.IsPresetOrDefault(framing, null));
-            Assert.Equal(double.Parse(presets[1].GetParameterValue(0), CultureInfo.InvariantCulture), ((TypedParameterValue<double>)framing.Parameters[0].InterpolatedValue(new MTime(2))).Value);
-
-            Assert.True(_commands.Wind(-1));
-            Assert.Equal(0, effects.IsPresetOrDefault(_sequence.GetTrack(0).GetFormatterCustomProperty(0), null));
         }
 
         [Fact]

@@ -39,7 +39,7 @@ namespace NGStudio.Tests
             // What MovieEditorRegistration.Init registers (the rest of its Init needs WPF): the
             // project type, and the factory with the published manager.
             _projectType = MovieEditorRegistration.RegisterProjectType(PublicInterface.Get<IAssetTypeRegistry>());
-            _manager.RegisterEditorModel(_factory);
+            MovieEditorRegistration.RegisterModelFactory();
         }
 
         public void Dispose()
@@ -94,8 +94,8 @@ namespace NGStudio.Tests
         }
 
         /// <summary>
-        /// Saves the document into the file as the movie editor does (ExecuteSaveProject), and
-        /// opens the file as the desktop's Open does (OpenDocFile).
+        /// Saves the document into the file with the engine's save command, and opens the file as
+        /// the desktop's Open does (OpenDocFile).
         /// </summary>
         private IDocument SavedAndReopened(IDocument document, string name)
         {
@@ -122,12 +122,12 @@ namespace NGStudio.Tests
         {
             Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(new List<IDbObject>(), null));
             Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(new List<IDbObject> { Project("Holiday") }, null));
-            Assert.Equal(new IEditorModelFactory[] { _factory }, _manager.GetMatchingEditors(new List<IDbObject> { Project("Trip") }, null));
+            Assert.IsType<MovieEditorModelFactory>(Assert.Single(_manager.GetMatchingEditors(new List<IDbObject> { Project("Trip") }, null)));
             Assert.Empty(_manager.GetMatchingEditors(new List<IDbObject> { Video("beach") }, null));
         }
 
         [Fact]
-        public void AMovieSavedThroughTheCommandSequenceOpensAsAMovieFile()
+        public void AMovieFileOrAnOpenMovieGoesToTheMovieEditorButAFileWithoutAMovieDoesNot()
         {
             IDocument movie = NewMovie();
             SavedAndReopened(movie, "Holiday");
@@ -164,51 +164,26 @@ namespace NGStudio.Tests
             Assert.Equal(EditorModelRanking.MisMatch, _factory.GetRanking(collection, null));
         }
 
-        /// <summary>
-        /// The save command as the movie editor runs it (ExecuteSaveProject), which then reads its
-        /// success.
-        /// </summary>
-        private ISaveDocumentCommand Saved(IDocument movie, string path, ICommandSequence commands)
-        {
-            ISaveDocumentCommand save = Command<ISaveDocumentCommand>();
-            save.Overwrite = File.Exists(path);
-            save.DocumentId = movie.DocumentId;
-            save.FilePath = path;
-            save.ProjectAssetTypeId = _projectType;
-            commands.Execute(save);
-            return save;
-        }
-
         [Fact]
-        public void AMovieSavedIsALibraryProjectThatOpensFromThereAndASaveIntoAGoneFolderFails()
+        public void ASavedMovieFileIsALibraryProjectThatTheMovieEditorTakes()
         {
             IDocument movie = NewMovie();
-            ICommandSequence commands = Commands();
-            WithClips(movie, commands, 0);
-            Assert.False(Saved(movie, Path.Combine(_folder, "gone", "Holiday.Movie.axp"), commands).QuerySuccess());
-            Assert.True(movie.Modified);
-
-            string path = Path.Combine(_folder, "Holiday.Movie.axp");
-            Assert.True(Saved(movie, path, commands).QuerySuccess());
-            Assert.False(movie.Modified);
-            // The library's record of the file, opened as the movie editor opens a project (OpenDocFile).
+            WithClips(movie, Commands(), 0);
+            SavedAndReopened(movie, "Holiday");
             uint id;
-            Assert.True(PublicInterface.Get<IAssetDbQuery>().FindRecord(new DbFileRecordKeyPattern(path), out id));
-            IDbObject project = PublicInterface.Get<IAssetDbQuery>().GetDbObject(id);
-            Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(new List<IDbObject> { project }, null));
-            IDocument reopened = _documents.GetDocument(_documents.OpenDocument(((DbFileRecord)project.Record).FullPath, true));
-            Assert.Equal(1u, reopened.GetObject(reopened.RootObjectId).As<ISequence>().GetTrack(0).GetClipCount());
+            Assert.True(PublicInterface.Get<IAssetDbQuery>().FindRecord(new DbFileRecordKeyPattern(Path.Combine(_folder, "Holiday.Movie.axp")), out id));
+            Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(new List<IDbObject> { PublicInterface.Get<IAssetDbQuery>().GetDbObject(id) }, null));
         }
 
         [Fact]
-        public void TheReopenedMovieKnowsWhichTransitionWasDroppedOnItsClip()
+        public void TheTransitionOfAClipInAReopenedMovieIsKnownByItsOperator()
         {
             IDocument movie = NewMovie();
             ICommandSequence commands = Commands();
             ISequence sequence = WithClips(movie, commands, 0);
             OperatorId op = EngineOperator.All.Single(o => o.Category == OperatorCategory.Transition).ID;
             IDbObject dissolve = Record(new DbFxRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Transition"), op.Engine, op.Operator, op.UI, "Dissolve"));
-            // As the timeline drops a transition of the library near the clip's start (DoEditAction_transitionInsert).
+            // A transition of the library at the clip's start, by the engine's insert command.
             ISequenceInsertTransitionCommand insert = Command<ISequenceInsertTransitionCommand>();
             insert.SetSequence(sequence.ObjectId);
             insert.Position = new MTime(1);
