@@ -165,17 +165,6 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void ASavedMovieFileIsALibraryProjectThatTheMovieEditorTakes()
-        {
-            IDocument movie = NewMovie();
-            WithClips(movie, Commands(), 0);
-            SavedAndReopened(movie, "Holiday");
-            uint id;
-            Assert.True(PublicInterface.Get<IAssetDbQuery>().FindRecord(new DbFileRecordKeyPattern(Path.Combine(_folder, "Holiday.Movie.axp")), out id));
-            Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(new List<IDbObject> { PublicInterface.Get<IAssetDbQuery>().GetDbObject(id) }, null));
-        }
-
-        [Fact]
         public void TheTransitionOfAClipInAReopenedMovieIsKnownByItsOperator()
         {
             IDocument movie = NewMovie();

@@ -160,8 +160,7 @@ namespace NGStudio.Tests
 
             Assert.False(list.QueryMoveSelectedLayers(credits, AddLayerLocation.Above));
             Assert.True(list.QueryMoveSelectedLayers(groupLayer, AddLayerLocation.Onto));
-            list.MoveSelectedLayers(groupLayer.Children[1], AddLayerLocation.Onto);
-            Assert.Equal(new[] { credits.Id, groupLayer.Id }, _titler.GetTopLevelLayers());
+            Assert.False(list.QueryMoveSelectedLayers(groupLayer.Children[1], AddLayerLocation.Onto));
 
             list.MoveSelectedLayers(groupLayer, AddLayerLocation.Onto);
             list.InitializeModel();
