@@ -248,13 +248,14 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void AClipsEffectsSavedAsACompositionAreNamedInTheLibraryAndAddedToAnotherClip()
+        public void ACompositionOfTheLibraryIsNamedByItsEffectsAndAddedToAnotherClip()
         {
             OperatorId blur = EngineOperator.Filter.ID;
             Assert.True(Effects(0).Add_Effect(blur, 0, true));
 
-            // Saved as a composition (EffectCompositionModel.Save): a collection document of the
-            // chosen effects, saved into its file and imported into the library.
+            // A composition of the library: a collection document of the clip's effects, in its file
+            // (the composition editor's Save builds its choice in WPF's value bag, so it has no
+            // test here).
             IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
             uint composition = documents.NewFXCollectionDocument(Effects(0).Effects.ToList());
             string file = Path.Combine(TestSetup.NewFolder("Compositions"), "Soft" + EffectCompositionModel.EffectCompositionFileType);
