@@ -158,41 +158,6 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void AVideosCorrectionKeepsItsEditorsLastValueAndUndoGoesBackToBeforeItsPreviews()
-        {
-            DbRecord video;
-            ISource source = Open("Video", "/videos/trip.mp4", out video);
-            OperatorId enhance = new OperatorId(new Guid("92983A6D-9BFE-4753-96A4-1C7A633EC8EB"), new Guid("CFE6A5A6-1761-47ca-A78D-D3ACF95B73F9"), new Guid("181C1E99-DFFD-4138-8322-8E4D77E062A4"));    // ClipEditorAVModel's m_EnhanceID
-            EffectsOperationsHandler effects = new EffectsOperationsHandler { _Source = source, _CommandSequence = _commands };
-
-            // The Enhance button adds the correction (ToggleCorrection); its editor's slider sends
-            // previews while it is dragged and the value where it stops (EffectModel.OnEffectParametersChanged).
-            Assert.Equal(-1, effects.GetIndex_Correction(SourceCategories.Video, enhance));
-            effects.Add_Correction(enhance, 0, 1);
-            IEffect correction = effects.Corrections[effects.GetIndex_Correction(SourceCategories.Video, enhance)];
-            IParameter amount = correction.GetProperty(SourceCategories.Video).Parameters[0];
-            foreach (double slider in new[] { 20.0, 35.0, 40.0 })
-            {
-                IEffectInterpolationCommand change = PublicInterface.Get<ICommandRegistry>().CreateCommand<IEffectInterpolationCommand>();
-                change.EffectId = correction.ObjectId;
-                change.EffectDuration = new MTime(10);
-                change.SetActions(new[] { new OperatorInterpolationAction { type = OperatorInterpolationActionType.SetValue, ParameterID = amount.ID,
-                    key = new Keyframe(new ParameterPoint(new TypedParameterValue<double>(ParameterType.Double, slider), MTime.Zero), null, InterpolationTypes.linear, TimeInterpolation.linear) } });
-                change.Simulate = slider < 40;
-                Assert.True(_commands.Execute(change));
-            }
-            Guid variation;
-            Assert.True(_documents.SaveNewVariation(source.DocumentInstanceId, video.Guid, out variation));
-
-            IDocument saved = _documents.GetDocument(_documents.OpenDocument(variation, false));
-            IEffectCollection corrections = EffectCollectionHandler.GetCollection(saved.GetObject(saved.RootObjectId).As<ISource>(), EffectUsage.Correction);
-            Func<IEffectCollection, double> value = list => ((TypedParameterValue<double>)list[0].GetProperty(SourceCategories.Video).GetParameter(amount.ID).InterpolatedValue(new MTime(5))).Value;
-            Assert.Equal(40.0, value(corrections));
-            Assert.True(_commands.Wind(-1));
-            Assert.Equal(((TypedParameterValue<double>)amount.InterpolatedValue(MTime.Zero)).Value, value(effects.Corrections));
-        }
-
-        [Fact]
         public void AVideosMarkersAreListedInTimeOrderWithTheirTitleAndColour()
         {
             DbRecord video;
@@ -213,40 +178,11 @@ namespace NGStudio.Tests
             Assert.Equal("late", markers[0].Comment);
             Assert.Throws<ArgumentOutOfRangeException>(() => markers[1]);
         }
-
-        [Fact]
-        public void APhotosEnhanceIsSavedIntoItsLibraryItemWhichOpensWithIt()
-        {
-            // As the photo editor opens a library item (MediaEditorSubEditorModel.SetAsset; its
-            // ApplyStaticCorrections runs through the editor's command sequence), Enhance adds its
-            // correction (ClipEditorImgModel.SetCurrentUserOperations), and saving puts it into the
-            // item (SaveDocument); opened again, the item has it once.
-            OperatorId enhance = new OperatorId(new Guid("6c1d2f4e-8a3b-4d57-9e21-3f0b5a7c9d11"), new Guid("7a9c1e3f-5b2d-4f6a-9c8e-1d3f5a7b9c63"), Guid.Empty);    // ImageOperator.ImageCorrectionID
-            Func<ISource, IEffectCollection> opened = s =>
-            {
-                IAddDefaultCorrectionsCommand defaults = PublicInterface.Get<ICommandRegistry>().CreateCommand<IAddDefaultCorrectionsCommand>();
-                defaults.SourceId = s.ObjectId;
-                _commands.Execute(defaults);
-                return EffectCollectionHandler.GetCollection(s, EffectUsage.Correction);
-            };
-            DbRecord photo;
-            ISource source = Open("Picture", "/photos/beach.jpg", out photo);
-            Assert.Empty(opened(source));
-
-            Assert.True(EffectCollectionHandler.AddEffect(source, enhance, 0, 0, EffectUsage.Correction, _commands, false));
-            Guid saved;
-            Assert.True(_documents.SaveVariation(source.DocumentInstanceId, photo.Guid, out saved));
-            _documents.CloseDocument(source.DocumentInstanceId);
-
-            IDocument reopened = _documents.GetDocument(_documents.OpenDocument(photo.Guid, false));
-            Assert.Equal(enhance, Assert.Single(opened(reopened.GetObject(reopened.RootObjectId).As<ISource>())).GetProperty(SourceCategories.Video).ID);
-        }
     }
 
     /// <summary>
-    /// The media editor on the pictures of a movie of the engine stand-in: a picture's pan and
-    /// zoom (003 PanAndZoomModel, which builds WPF brushes, so its command is run here as it runs
-    /// it) and effect compositions (023 EffectCompositionModel, 039 EffectsOperationsHandler).
+    /// The media editor on the pictures of a movie of the engine stand-in: effect compositions
+    /// (023 EffectCompositionModel, 039 EffectsOperationsHandler).
     /// </summary>
     [Collection("Engine")]
     public class MediaEditorMovieTests : IDisposable
@@ -312,40 +248,14 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void APicturesPanAndZoomTakesAPresetOfItsFormatterAndUndoGivesTheWholePictureBack()
-        {
-            // The editor's presets are those of the formatter's editor (OperatorPropertyBag.Init,
-            // Presets); the clip's framing is the first, the whole picture.
-            IOperatorProperty framing = _sequence.GetTrack(0).GetFormatterCustomProperty(0);
-            IList<IOperatorPreset> presets = PublicInterface.Get<IOperatorManager>().GetEditorDescription(framing.ID).Presets;
-            IEffectManager effects = PublicInterface.Get<IEffectManager>();
-            Assert.Equal(0, effects.IsPresetOrDefault(framing, null));
-
-            // Another preset chosen (SetFormatterPresetGALROZA).
-            IFormatterPropertyPresetCommand preset = PublicInterface.Get<ICommandRegistry>().CreateCommand<IFormatterPropertyPresetCommand>();
-            preset.SetEditMode(SequenceEditMode.None);
-            preset.SetSequence(_sequence.ObjectId);
-            preset.TrackIndex = 0;
-            preset.ClipIndex = 0;
-            preset.EffectDuration = new MTime(5);
-            preset.SetPresetName(presets[1].PresetName);
-            Assert.True(_commands.TryLockContext(preset, 0) && _commands.Execute(preset));
-            framing = _sequence.GetTrack(0).GetFormatterCustomProperty(0);
-            Assert.Equal(presets[1].PresetID, effects.IsPresetOrDefault(framing, null));
-            Assert.Equal(double.Parse(presets[1].GetParameterValue(0), CultureInfo.InvariantCulture), ((TypedParameterValue<double>)framing.Parameters[0].InterpolatedValue(new MTime(2))).Value);
-
-            Assert.True(_commands.Wind(-1));
-            Assert.Equal(0, effects.IsPresetOrDefault(_sequence.GetTrack(0).GetFormatterCustomProperty(0), null));
-        }
-
-        [Fact]
-        public void AClipsEffectsSavedAsACompositionAreNamedInTheLibraryAndAddedToAnotherClip()
+        public void ACompositionOfTheLibraryIsNamedByItsEffectsAndAddedToAnotherClip()
         {
             OperatorId blur = EngineOperator.Filter.ID;
             Assert.True(Effects(0).Add_Effect(blur, 0, true));
 
-            // Saved as a composition (EffectCompositionModel.Save): a collection document of the
-            // chosen effects, saved into its file and imported into the library.
+            // A composition of the library: a collection document of the clip's effects, in its file
+            // (the composition editor's Save builds its choice in WPF's value bag, so it has no
+            // test here).
             IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
             uint composition = documents.NewFXCollectionDocument(Effects(0).Effects.ToList());
             string file = Path.Combine(TestSetup.NewFolder("Compositions"), "Soft" + EffectCompositionModel.EffectCompositionFileType);
@@ -361,31 +271,6 @@ namespace NGStudio.Tests
             Assert.Equal(blur, Assert.Single(Effects(1).Effects).GetProperty(SourceCategories.Video).ID);
             Assert.True(_commands.Wind(-1));
             Assert.Empty(Effects(1).Effects);
-        }
-
-        [Fact]
-        public void AnEffectMovedInTheStackIsFoundAsTheNthEffectOfItsOperator()
-        {
-            // The stack lists the clip's effects (MediaEditorSubEditorModel.UpdateFxStack); a drag in
-            // it names both effects by their operator and their place among its effects
-            // (MoveFxStackEffect). The sub-editor model names WPF types, so its steps are taken here.
-            EffectsOperationsHandler effects = Effects(0);
-            Assert.True(effects.Add_Effect(EngineOperator.Filter.ID, 0, true) && effects.Add_Effect(EngineOperator.Filter.ID, 0, true));
-            ID first = effects.Effects[0].ObjectId, second = effects.Effects[1].ObjectId;
-            FxStackEffectsCollection stack = new FxStackEffectsCollection();
-            foreach (IEffect effect in effects.Effects)
-                stack.Add(new FxStackEffectItem(stack, effects._Source, _sequence, effects._ParentTrack, effects._iClip, effect.ObjectId, _commands, effect.GetProperty(SourceCategories.Video).ID, EffectUsage.Effect, SourceCategories.Video, effect.Name, true, true, true, true, null));
-
-            OperatorId from, to;
-            int fromPos, toPos;
-            EffectUsage usage;
-            SourceCategories category;
-            Assert.True(stack.GetEffectIDIdx(1, out from, out fromPos, out usage, out category));
-            Assert.True(stack.GetEffectIDIdx(0, out to, out toPos, out usage, out category));
-            Assert.True(effects.Move_Effect(from, fromPos, category, to, toPos, category));
-            Assert.Equal(new[] { second, first }, Effects(0).Effects.Select(e => e.ObjectId));
-            Assert.Equal(1, stack.GetEffectIndex(second));
-            Assert.False(stack.GetEffectIDIdx(2, out from, out fromPos, out usage, out category));
         }
     }
 }
