@@ -24,9 +24,9 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         {
             get
             {
-                // Date is never reported publicly. Internally it stands for folder grouping of
-                // non-file media (see InternalGroupKey), so callers always see Folder for both.
-                if (_groupKey == BrowserSortKey.CreationDate)
+                // EffectGroup is never reported publicly. Internally it stands for folder grouping
+                // of non-file media (see InternalGroupKey), so callers always see Folder for both.
+                if (_groupKey == BrowserSortKey.EffectGroup)
                     return BrowserSortKey.DirectoryName;
                 return _groupKey;
             }
@@ -72,10 +72,10 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             get
             {
                 // This is the inverse of the getter above. For non-file media, Folder is stored
-                // and queried as Date. For example, with IsFileBased false, setting Folder stores
-                // Date, InternalGroupKey reads Date, and GroupKey reads Folder.
+                // and queried as EffectGroup. For example, with IsFileBased false, setting Folder
+                // stores EffectGroup, InternalGroupKey reads EffectGroup, and GroupKey reads Folder.
                 if (GroupKey == BrowserSortKey.DirectoryName && !IsFileBased)
-                    return BrowserSortKey.CreationDate;
+                    return BrowserSortKey.EffectGroup;
                 
                 return GroupKey;
             }
@@ -86,7 +86,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 // InitFromLibrarySettings does.
                 if (IsFileBased == false &&  value == BrowserSortKey.DirectoryName)
                 {
-                    _groupKey = BrowserSortKey.CreationDate;
+                    _groupKey = BrowserSortKey.EffectGroup;
                     return;
                 }
 
@@ -173,11 +173,11 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 if (_treeBuilder.RootNode == null)
                     return null;
 
-                // Trimming applies to hierarchical groupings only; Name and Usage are the internal
-                // keys for the date groupings (see the switch in
+                // Trimming applies to hierarchical groupings only; CreationDate and Usage are the
+                // internal keys for the date groupings (see the switch in
                 // UpdateLibraryFilterFromSelectedGroups), which stay flat, so they always get the
                 // untrimmed builder root.
-                if (IsTreeTrimmed && InternalGroupKey != BrowserSortKey.FileName && InternalGroupKey != BrowserSortKey.Usage)
+                if (IsTreeTrimmed && InternalGroupKey != BrowserSortKey.CreationDate && InternalGroupKey != BrowserSortKey.Usage)
                 {
                     if (_needRebuildTrimmedNodes)
                     {
@@ -367,7 +367,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			{
                 var readString = _settings.ReadSettingString(LibraryModel.SettingsCategory,
                                                            GetGroupModeSettingsTag(presetName),
-                                                           System.Enum.GetName(typeof(BrowserSortKey), IsFileBased ? BrowserSortKey.DirectoryName : BrowserSortKey.CreationDate));
+                                                           System.Enum.GetName(typeof(BrowserSortKey), IsFileBased ? BrowserSortKey.DirectoryName : BrowserSortKey.EffectGroup));
                 // Enum.Parse throws if the stored string is not a BrowserSortKey name.
                 var newGroupKey = (BrowserSortKey)System.Enum.Parse(typeof(BrowserSortKey), readString);
 
@@ -1229,9 +1229,10 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 var suffixIndex = nodeNames.IndexOf(suffix);
                 if (suffixIndex >= 0)
                 {
-                    // remove the name
+                    // remove the name; the settings refuse an empty string, and a separator alone
+                    // reads back as no selected node
                     var newString = nodeNames.Remove(suffixIndex, suffix.Length);
-                    _settings.WriteSettingString(LibraryModel.SettingsCategory, SelectedNodeSettingsTag, newString);
+                    _settings.WriteSettingString(LibraryModel.SettingsCategory, SelectedNodeSettingsTag, newString.Length > 0 ? newString : ";");
                 }
             }
         }
@@ -1311,15 +1312,15 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     case BrowserSortKey.DirectoryName:
                         UpdateFilterFromDirectoryNames(selectedNode.ValueRange);
                         break;
-                    // Date is the internal key for the effect-group style grouping of non-file
-                    // media, so it maps to the effect-group filter.
-                    case BrowserSortKey.CreationDate:
+                    // EffectGroup is the internal key for the folder grouping of non-file media,
+                    // so it maps to the effect-group filter.
+                    case BrowserSortKey.EffectGroup:
                         UpdateFilterFromEffectGroups(selectedNode.ValueRange);
                         break;
                     case BrowserSortKey.Rating:
                         UpdateFilterFromRating(selectedNode.ValueRange);
                         break;
-                    case BrowserSortKey.FileName:
+                    case BrowserSortKey.CreationDate:
                         UpdateFilterFromDate(selectedNode.ValueRange, DateRangeFilterMode.Created);
                         break;
                     case BrowserSortKey.Usage:
@@ -1370,13 +1371,12 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 // searched for group 'Flip' you'd match 'Flip', 'Flip/2D', 'Flip/3D/Quad', 'Flip/Library', etc.
                 // We're now delimiting them using / which means that searching for groups means you
                 // want the exact match as well as any children.  To restore the old behaviour, add
-                // two group terms: one exact, one anything with a / after it.  Added "required" to this
-                // search because we don't support grouping for search query terms yet so unless the search
-                // is performed with the operator set to ALL, you get way too many matching results
-                // due to the disjunctive search query.
+                // two group terms: one exact, one anything with a / after it.  The two are alternatives
+                // within their own pattern group (a record matches one or the other), which the filter
+                // requires together with its other groups.
                 LibraryModel.CurrentViewFilter.AddToNamedPatternGroup("effectgroup:", string.Format("exact:{0}\"{1}\"", "effectgroup:", strRange.RangeStart));
                 LibraryModel.CurrentViewFilter.AddToNamedPatternGroup("effectgroup:", string.Format("{0}\"{1}\"/", "effectgroup:", strRange.RangeStart));
-                LibraryModel.CurrentViewFilter.SetNamedPatternConjunction("effectgroup:", BoolConjunction.And);
+                LibraryModel.CurrentViewFilter.SetNamedPatternConjunction("effectgroup:", BoolConjunction.Or);
             }
         }
 
@@ -1461,8 +1461,10 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             foreach (var kvp in _expandedNodes)
                 dictStr.AddStringList(kvp.Key.ToString(), kvp.Value);
             // Expanded lists for all keys are written together, keyed by the enum name, which
-            // ReadTreeStateFromLibrarySettings parses back.
-            _settings.WriteSettingString(LibraryModel.SettingsCategory, GetExpandSettingsTag(LibPresetName), dictStr.ToString());
+            // ReadTreeStateFromLibrarySettings parses back. With no list yet a separator alone is
+            // written, which reads back as no list, since the settings refuse an empty string.
+            string expanded = dictStr.ToString();
+            _settings.WriteSettingString(LibraryModel.SettingsCategory, GetExpandSettingsTag(LibPresetName), expanded.Length > 0 ? expanded : ";");
             WriteTreeGroupKeyToLibrarySettings();
         }
 

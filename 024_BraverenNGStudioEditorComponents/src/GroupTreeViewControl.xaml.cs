@@ -251,6 +251,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
 		private void OnLoaded(object sender, RoutedEventArgs e)
 		{
+			UpdateTreeViewItems();
+			UpdateTreeViewVisibility();
 		}
 
 
@@ -263,7 +265,20 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 		/// <param name="sender">Not used</param>
 		/// <param name="e">Information about the changed property</param>
 		private void OnModelPropertyChanged(object sender, PropertyChangedEventArgs e)
-		{}
+		{
+			if (e.PropertyName == "RootNodes")
+				UpdateTreeViewItems();
+			else if (e.PropertyName == "IsHidden")
+				UpdateTreeViewVisibility();
+		}
+
+		/// <summary>
+		/// A tree that hides while empty (HideIfEmpty) collapses its tree view.
+		/// </summary>
+		private void UpdateTreeViewVisibility()
+		{
+			treeView.Visibility = Model.IsHidden ? Visibility.Collapsed : Visibility.Visible;
+		}
 
 		/// <summary>
 		/// Update the entries of the Treeview items.

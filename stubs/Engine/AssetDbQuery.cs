@@ -453,6 +453,13 @@ namespace EngineStandIn
             List<GroupValueRange> ranges = new List<GroupValueRange>();
             bool isDate = groupKey == DbRecordSortKey.CreationDate || groupKey == DbRecordSortKey.ModifiedDate;
             DateTime date = groupKey == DbRecordSortKey.ModifiedDate ? record.ModificationTime : record.CreationTime;
+            // A key of whole numbers (the rating, the asset type) groups by its one value.
+            Func<DbRecord, IComparable> key = isDate || groupKey == DbRecordSortKey.DisplayGroup ? null : SortKey(groupKey);
+            object number = key == null ? null : key(record);
+            // A folder level starts with the folder up to it, as File.Path gives it (with the
+            // slashes that the folder begins with).
+            string folder = groupKey == DbRecordSortKey.DisplayGroup ? GroupFolder(record) : null;
+            string root = folder == null ? "" : folder.Substring(0, folder.Length - folder.TrimStart('/').Length);
             for (int level = 0; level < levels.Count; level++)
             {
                 string path = string.Join("/", levels.Take(level + 1));
@@ -462,12 +469,30 @@ namespace EngineStandIn
                     DateTime end = (level == 0 ? start.AddYears(1) : level == 1 ? start.AddMonths(1) : start.AddDays(1)).AddTicks(-1);
                     ranges.Add(new GroupDateValueRange { RangeAsString = path, RangeStart = start, RangeEnd = end });
                 }
+                else if (number is int || number is uint)
+                {
+                    int value = Convert.ToInt32(number, CultureInfo.InvariantCulture);
+                    ranges.Add(new GroupIntValueRange { RangeAsString = path, RangeStart = value, RangeEnd = value });
+                }
                 else
                 {
-                    ranges.Add(new GroupStringValueRange { RangeAsString = path, RangeStart = levels[level], RangeEnd = levels[level] });
+                    string start = folder == null ? levels[level] : root + path;
+                    ranges.Add(new GroupStringValueRange { RangeAsString = path, RangeStart = start, RangeEnd = start });
                 }
             }
             return ranges;
+        }
+
+        /// <summary>
+        /// The folder of a file record (of a scene: of its master's file), or the effect group of
+        /// another record, with '/' between its levels.
+        /// </summary>
+        private string GroupFolder(DbRecord record)
+        {
+            DbSubRecord scene = record as DbSubRecord;
+            DbRecord master = scene == null ? null : Where(r => r.Guid == scene.SuperRecordId).FirstOrDefault();
+            DbFileRecord file = (master ?? record) as DbFileRecord;
+            return Slashed(file != null ? file.DirectoryName : record.DisplayGroupName) ?? "";
         }
 
         private List<string> GroupLevels(DbRecord record, DbRecordSortKey groupKey)
@@ -475,11 +500,7 @@ namespace EngineStandIn
             switch (groupKey)
             {
                 case DbRecordSortKey.DisplayGroup:
-                    DbSubRecord scene = record as DbSubRecord;
-                    DbRecord master = scene == null ? null : Where(r => r.Guid == scene.SuperRecordId).FirstOrDefault();
-                    DbFileRecord file = (master ?? record) as DbFileRecord;
-                    string folder = file != null ? file.DirectoryName : record.DisplayGroupName;
-                    return (folder ?? "").Split(new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                    return GroupFolder(record).Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                 case DbRecordSortKey.CreationDate:
                 case DbRecordSortKey.ModifiedDate:
                     DateTime date = groupKey == DbRecordSortKey.ModifiedDate ? record.ModificationTime : record.CreationTime;
