@@ -4,6 +4,7 @@ namespace NGStudio.Tests
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Reflection;
     using Braveren.AppFramework;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.ElromexTools;
@@ -255,18 +256,12 @@ namespace NGStudio.Tests
         [Fact]
         public void ShowingAWholeCategoryClearsItsTreesSelectionAndLabelsThePreset()
         {
-            ISettings settings = new Braveren.AppFramework.WPF.Settings(null, null);
+            ISettings settings = MemorySettings.Create();
             PublicInterface.Publish<ISettings>(settings);
             try
             {
-                MediaLibraryModel library = NewLibrary();
-                library.SettingsCategory = "MediaLibrary2";
-                library.UseStoredSettings = true;
-                GroupTreeModel tree = new GroupTreeModel(library, "Picture");
-                tree.IsTreeTrimmed = true;
-                tree.Filter = new CustomFilterDescription(new AssetTypeSet("Picture", PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Picture")), null);
-                tree.Initialize(new MVCInfo());
-                tree.InitFromLibrarySettings(library.CurrentViewFilterPreset.Name);
+                MediaLibraryModel library = NewStoredLibrary();
+                GroupTreeModel tree = NewTree(library);
                 tree.RootNode.IsSelected = true;
 
                 tree.ClearSelection();
@@ -274,6 +269,95 @@ namespace NGStudio.Tests
 
                 Assert.Empty(tree.SelectedGroups);
                 Assert.Equal("All media", library.CurrentViewFilterPresetLabel);
+            }
+            finally
+            {
+                PublicInterface.Revoke(settings);
+            }
+        }
+
+        private MediaLibraryModel NewStoredLibrary()
+        {
+            MediaLibraryModel library = NewLibrary();
+            // A category of its own: the group trees keep the settings published as the first was
+            // made, with what other tests' trees stored in them.
+            library.SettingsCategory = "MediaLibrary2" + Path.GetFileName(_folder);
+            library.UseStoredSettings = true;
+            return library;
+        }
+
+        /// <summary>
+        /// The library's tree of pictures, built and read as the navigation builds it
+        /// (NavigationModel.AddCategory, InitFromSettings).
+        /// </summary>
+        private static GroupTreeModel NewTree(MediaLibraryModel library)
+        {
+            // Windows' shell, which names the special folders, is not here: no folder is special,
+            // so a node shows its own name.
+            FieldInfo specialFolders = typeof(FilePathHelper).GetField("_specialFolders", BindingFlags.NonPublic | BindingFlags.Static);
+            specialFolders.SetValue(null, Activator.CreateInstance(specialFolders.FieldType));
+            GroupTreeModel tree = new GroupTreeModel(library, "Picture");
+            tree.IsTreeTrimmed = true;
+            tree.Filter = new CustomFilterDescription(new AssetTypeSet("Picture", PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Picture")), null);
+            tree.Initialize(new MVCInfo());
+            tree.InitFromLibrarySettings(library.CurrentViewFilterPreset.Name);
+            return tree;
+        }
+
+        /// <summary>
+        /// Grouped by rating, the tree has a node of each rating; checking one (as its check box
+        /// does) shows just the items of that rating.
+        /// </summary>
+        [Fact]
+        public void SelectingARatingNodeOfTheGroupTreeShowsJustThatRatingsItems()
+        {
+            ISettings settings = MemorySettings.Create();
+            PublicInterface.Publish<ISettings>(settings);
+            try
+            {
+                AddPicture("beach.jpg");
+                DbFileRecord dive = AddPicture("dive.jpg");
+                MediaLibraryModel library = NewStoredLibrary();
+                library.SelectedRecords = new List<uint> { dive.Id };
+                library.ApplyRatingToSelectedItems(4);
+                GroupTreeModel tree = NewTree(library);
+
+                tree.GroupKey = BrowserSortKey.Rating;
+                Assert.Equal(new[] { "0", "4" }, tree.RootNode.Children.Select(node => node.Name).ToArray());
+                ((GroupTreeNode)tree.RootNode.Children[1]).IsSelected = true;
+
+                Assert.Equal(new[] { dive.Id }, View(library));
+            }
+            finally
+            {
+                PublicInterface.Revoke(settings);
+            }
+        }
+
+        /// <summary>
+        /// Grouping by creation date is stored, and the tree of the library's next start reads it
+        /// back; a day of it shows just the items created that day.
+        /// </summary>
+        [Fact]
+        public void TheGroupTreeKeepsTheCreationDateGroupingOverARestart()
+        {
+            ISettings settings = MemorySettings.Create();
+            PublicInterface.Publish<ISettings>(settings);
+            try
+            {
+                AddPicture("beach.jpg");
+                DbFileRecord dive = AddPicture("dive.jpg");
+                MediaLibraryModel library = NewStoredLibrary();
+                DbRecord created = library.GetDbObject(dive.Id).Record;
+                created.CreationTime = new DateTime(2024, 3, 15, 9, 0, 0);
+                _db.UpdateRecord(created);
+                NewTree(library).GroupKey = BrowserSortKey.CreationDate;
+
+                GroupTreeModel restarted = NewTree(library);
+                Assert.Equal(BrowserSortKey.CreationDate, restarted.GroupKey);
+                restarted.SelectGroup("2024/03/15");
+
+                Assert.Equal(new[] { dive.Id }, View(library));
             }
             finally
             {
