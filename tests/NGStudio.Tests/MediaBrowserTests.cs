@@ -26,6 +26,7 @@ namespace NGStudio.Tests
         private readonly string _folder = TestSetup.NewFolder("library");
         private readonly IAssetDb _db;
         private readonly List<MediaLibraryModel> _libraries = new List<MediaLibraryModel>();
+        private ISettings _settings;
 
         public MediaBrowserTests()
         {
@@ -47,6 +48,8 @@ namespace NGStudio.Tests
             PublicInterface.Revoke<IPixieHelper>(PixieHelper.Instance);
             _host.ShutDown();
             Directory.Delete(_folder, true);
+            if (_settings != null)
+                PublicInterface.Revoke(_settings);
         }
 
         private DbFileRecord AddPicture(string name)
@@ -256,28 +259,25 @@ namespace NGStudio.Tests
         [Fact]
         public void ShowingAWholeCategoryClearsItsTreesSelectionAndLabelsThePreset()
         {
-            ISettings settings = MemorySettings.Create();
-            PublicInterface.Publish<ISettings>(settings);
-            try
-            {
-                MediaLibraryModel library = NewStoredLibrary();
-                GroupTreeModel tree = NewTree(library);
-                tree.RootNode.IsSelected = true;
+            MediaLibraryModel library = NewStoredLibrary();
+            GroupTreeModel tree = NewTree(library);
+            tree.RootNode.IsSelected = true;
 
-                tree.ClearSelection();
-                library.SetCurrentViewFilterPreset("All media", null, "AllMedia");
+            tree.ClearSelection();
+            library.SetCurrentViewFilterPreset("All media", null, "AllMedia");
 
-                Assert.Empty(tree.SelectedGroups);
-                Assert.Equal("All media", library.CurrentViewFilterPresetLabel);
-            }
-            finally
-            {
-                PublicInterface.Revoke(settings);
-            }
+            Assert.Empty(tree.SelectedGroups);
+            Assert.Equal("All media", library.CurrentViewFilterPresetLabel);
         }
 
+        /// <summary>
+        /// A library that keeps its state in the settings, published as the program's start
+        /// publishes them (revoked as the test ends).
+        /// </summary>
         private MediaLibraryModel NewStoredLibrary()
         {
+            _settings = MemorySettings.Create();
+            PublicInterface.Publish<ISettings>(_settings);
             MediaLibraryModel library = NewLibrary();
             // A category of its own: the group trees keep the settings published as the first was
             // made, with what other tests' trees stored in them.
@@ -311,27 +311,18 @@ namespace NGStudio.Tests
         [Fact]
         public void SelectingARatingNodeOfTheGroupTreeShowsJustThatRatingsItems()
         {
-            ISettings settings = MemorySettings.Create();
-            PublicInterface.Publish<ISettings>(settings);
-            try
-            {
-                AddPicture("beach.jpg");
-                DbFileRecord dive = AddPicture("dive.jpg");
-                MediaLibraryModel library = NewStoredLibrary();
-                library.SelectedRecords = new List<uint> { dive.Id };
-                library.ApplyRatingToSelectedItems(4);
-                GroupTreeModel tree = NewTree(library);
+            AddPicture("beach.jpg");
+            DbFileRecord dive = AddPicture("dive.jpg");
+            MediaLibraryModel library = NewStoredLibrary();
+            library.SelectedRecords = new List<uint> { dive.Id };
+            library.ApplyRatingToSelectedItems(4);
+            GroupTreeModel tree = NewTree(library);
 
-                tree.GroupKey = BrowserSortKey.Rating;
-                Assert.Equal(new[] { "0", "4" }, tree.RootNode.Children.Select(node => node.Name).ToArray());
-                ((GroupTreeNode)tree.RootNode.Children[1]).IsSelected = true;
+            tree.GroupKey = BrowserSortKey.Rating;
+            Assert.Equal(new[] { "0", "4" }, tree.RootNode.Children.Select(node => node.Name).ToArray());
+            ((GroupTreeNode)tree.RootNode.Children[1]).IsSelected = true;
 
-                Assert.Equal(new[] { dive.Id }, View(library));
-            }
-            finally
-            {
-                PublicInterface.Revoke(settings);
-            }
+            Assert.Equal(new[] { dive.Id }, View(library));
         }
 
         /// <summary>
@@ -341,28 +332,19 @@ namespace NGStudio.Tests
         [Fact]
         public void TheGroupTreeKeepsTheCreationDateGroupingOverARestart()
         {
-            ISettings settings = MemorySettings.Create();
-            PublicInterface.Publish<ISettings>(settings);
-            try
-            {
-                AddPicture("beach.jpg");
-                DbFileRecord dive = AddPicture("dive.jpg");
-                MediaLibraryModel library = NewStoredLibrary();
-                DbRecord created = library.GetDbObject(dive.Id).Record;
-                created.CreationTime = new DateTime(2024, 3, 15, 9, 0, 0);
-                _db.UpdateRecord(created);
-                NewTree(library).GroupKey = BrowserSortKey.CreationDate;
+            AddPicture("beach.jpg");
+            DbFileRecord dive = AddPicture("dive.jpg");
+            MediaLibraryModel library = NewStoredLibrary();
+            DbRecord created = library.GetDbObject(dive.Id).Record;
+            created.CreationTime = new DateTime(2024, 3, 15, 9, 0, 0);
+            _db.UpdateRecord(created);
+            NewTree(library).GroupKey = BrowserSortKey.CreationDate;
 
-                GroupTreeModel restarted = NewTree(library);
-                Assert.Equal(BrowserSortKey.CreationDate, restarted.GroupKey);
-                restarted.SelectGroup("2024/03/15");
+            GroupTreeModel restarted = NewTree(library);
+            Assert.Equal(BrowserSortKey.CreationDate, restarted.GroupKey);
+            restarted.SelectGroup("2024/03/15");
 
-                Assert.Equal(new[] { dive.Id }, View(library));
-            }
-            finally
-            {
-                PublicInterface.Revoke(settings);
-            }
+            Assert.Equal(new[] { dive.Id }, View(library));
         }
     }
 }
