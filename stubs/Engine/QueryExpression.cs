@@ -10,7 +10,9 @@
 // that holds several values (Tag: the record's tags, and its system tags as "systag:class:tag")
 // passes a test when one of them does.
 // Numbers are decimal, except Status, FX.TypeFlags, Created and Modified (file time), which are
-// hexadecimal. FX.Path is the effect group of an effect record. File.Path is the folder with '/' and no trailing '/', File.Name the name without
+// hexadecimal. FX.Path is the effect group of an effect record. File.Path is the folder with '/', matched
+// without and with a closing '/' (the watchers ask for the folder, the library's folder filter for
+// "folder/" in it), File.Name the name without
 // extension, File.Extension the extension with its dot. A field, condition or element it doesn't
 // know is an error of the query (ArgumentException).
 using System;
@@ -83,7 +85,7 @@ namespace EngineStandIn
                 case "Tag":
                     return Text(condition, value, r => r.Tags.Concat(r.SystemTagClassIds.ToList().SelectMany(c => r.GetSystemTags(c).Select(t => "systag:" + c + ":" + t))));
                 case "File.Path":
-                    return Text(condition, value, r => FilePart(r, 0));
+                    return Text(condition, value, r => FilePart(r, 0).SelectMany(f => new[] { f, f + "/" }));
                 case "FX.Path":     // the effect group an effect record is shown in
                     return Text(condition, value, r => r is DbFxRecord ? new[] { r.DisplayGroupName } : new string[0]);
                 case "File.Name":
