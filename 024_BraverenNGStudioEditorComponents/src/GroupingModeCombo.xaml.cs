@@ -125,12 +125,13 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         #region implementation
         
         /// <summary>
-        /// None clears the selection. Any other key must be available, because an unavailable key
-        /// still holds the row index from an older rebuild.
+        /// None, and a key the combo has no row for (the navigation reports FileName for a
+        /// category whose trees are not built yet), clear the selection. Any other key must be
+        /// available, because an unavailable key still holds the row index from an older rebuild.
         /// </summary>
         void UpdateSelectionFromGroupKey()
         {
-            if (GroupKey == BrowserSortKey.None) 
+            if (GroupKey == BrowserSortKey.None || !_groupKeys.ContainsKey(GroupKey)) 
             {
                 SelectedIndex = -1;
                 return;
