@@ -35,7 +35,8 @@ namespace EngineStandIn
     {
         /// <summary>
         /// The variation saved under the record (DocumentManager.cs); without one, the
-        /// record's: its provider is the record's effect, its name the record's.
+        /// record's: its provider is the record's effect; it has no name of its own until a choice
+        /// is set (the editors then name it after the chosen song).
         /// </summary>
         public SoundstageVariationDocument(uint documentId, DbFxRecord record, VariationState saved)
             : base(documentId)
@@ -45,7 +46,7 @@ namespace EngineStandIn
             State = saved ?? new VariationState
             {
                 ProviderID = record.EffectGuid,
-                Name = record.DisplayName,
+                Name = string.Empty,
                 Organization = string.Empty,
                 SelectionCookie = string.Empty,
                 DefaultDuration = record.Duration,

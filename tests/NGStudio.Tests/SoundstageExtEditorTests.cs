@@ -131,7 +131,7 @@ namespace NGStudio.Tests
 
             ITrack track = movie.Timeline.Sequence.GetTrack(0);
             ISoundstageVariation song = track.GetClip(0).As<ISoundstageVariation>();
-            Assert.Equal(new object[] { OutsideMusicProvider.ProviderId, "Sunset\n52", 52.0 }, new object[] { song.ProviderID, song.SelectionCookie, track.GetDuration(0).Seconds });
+            Assert.Equal(new object[] { OutsideMusicProvider.ProviderId, "Sunset\n52", 52.0, "Sunset" }, new object[] { song.ProviderID, song.SelectionCookie, track.GetDuration(0).Seconds, track.GetClip(0).Name });
             Assert.Single(movie.Closed);
         }
 
