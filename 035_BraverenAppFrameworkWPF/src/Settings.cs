@@ -545,11 +545,23 @@ namespace Braveren.AppFramework.WPF
             }
         }
 
+        /// <summary>
+        /// The object of a text of ToBin; null for a value that is none (not Base64 text, or of a
+        /// class that changed since), which ReadObjectBin answers with the default.
+        /// </summary>
         private static object FromBin(object value)
         {
-            using (MemoryStream stream = new MemoryStream(Convert.FromBase64String((string)value)))
+            try
             {
-                return new BinaryFormatter().Deserialize(stream);
+                using (MemoryStream stream = new MemoryStream(Convert.FromBase64String(value as string)))
+                {
+                    return new BinaryFormatter().Deserialize(stream);
+                }
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.WriteLine(ex.ToString());
+                return null;
             }
         }
 

@@ -2,13 +2,17 @@ namespace NGStudio.Tests
 {
     using System;
     using System.IO;
+    using System.Reflection;
     using Braveren.AppFramework;
+    using Braveren.AppFramework.WPF;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.EditorComponents.Util;
+    using Braveren.TaltaNia.AssetWatcherService;
     using Xunit;
 
     /// <summary>
-    /// The framework core that the extenders share: the registry of implementing classes.
+    /// The framework core that the extenders share: the registry of implementing classes, and the
+    /// program's settings.
     /// </summary>
     public class FrameworkCoreTests
     {
@@ -41,6 +45,33 @@ namespace NGStudio.Tests
             Assert.False(ClassTypeImplementingInterface.Find<INeverPublishedModel>(out found));
             Assert.Null(found);
             Assert.Null(ClassTypeImplementingInterface.CreateInstance<INeverPublishedModel>());
+        }
+
+        /// <summary>
+        /// A stored object that the settings hold as no text of this build's object (here a plain
+        /// path, as another build wrote the watch folders) reads back as its default: the asset
+        /// watchers start with no watch folders.
+        /// </summary>
+        [Fact]
+        public void AStoredObjectThatCannotBeReadGivesItsDefault()
+        {
+            // The dictionary of the settings file as the settings read it (with WPF's XAML reader,
+            // which does not load here).
+            Settings settings = new Settings(null, null);
+            typeof(Settings).GetField("m_UserDictionary", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, new SettingsDictionary { { "watchfolders.folders", @"D:\Video" } });
+            PublicInterface.Publish<IStatistics>(new DesktopNS.Statistics());
+            PublicInterface.Publish<ISettings>(settings);
+            ExtenderHost host = new ExtenderHost();
+            try
+            {
+                host.Start(TestSetup.ExtendersOf(TestSetup.Engine, TestSetup.AssetWatcher));
+                Assert.Empty(((IFolderWatcher)PublicInterface.Get<IAssetWatcherService>().GetWatcherByName("watchfolders")).Folders);
+            }
+            finally
+            {
+                host.ShutDown();
+                PublicInterface.Revoke(settings);
+            }
         }
     }
 }
