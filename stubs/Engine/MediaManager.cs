@@ -250,7 +250,8 @@ namespace EngineStandIn
         public event EventHandler<MediaFeatureActivationEventArgs> FeatureActivation;
 
         /// <summary>
-        /// Never raised: no codec of the stand-in is locked.
+        /// Never raised (no code handles it): a stream of a locked codec (MPEG-2, AC-3) tells it by
+        /// IsLocked when asked.
         /// </summary>
         public event EventHandler<LockedMediaUsageEventArgs> LockedMediaUsage;
 

@@ -218,7 +218,7 @@ namespace EngineStandIn
             input.MediaGuid = file.Guid;
             input.Name = file.DisplayName;
             input.Categories = categories;
-            input.Type = categories == SourceCategories.Audio ? ObjectType.Audio_Clip : categories == SourceCategories.Video ? ObjectType.Still : ObjectType.AV_Clip;
+            input.Type = MediaInfo.ClipTypeOf(categories);
             MTime clipIn, clipOut;
             MediaInfo.ClipInOut(MediaInfo.RecordOf(record), categories, out clipIn, out clipOut);
             input.MarkIn = markIn.IsAssigned ? markIn : clipIn;
