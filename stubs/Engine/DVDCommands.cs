@@ -410,7 +410,7 @@ namespace EngineStandIn
             menu.Buttons.Clear();
             for (int i = 0; i < chapters.Count; i++)
             {
-                DVDButtonState button = new DVDButtonState { UID = ++project.LastUID, Name = ChapterName(project, chapters[i]), TemplateName = "Chapter" };
+                DVDButtonState button = new DVDButtonState { UID = ++project.LastUID, Name = ChapterName(project, chapters[i]) };
                 menu.Buttons.Add(button);
                 project.Link(button, chapters[i].UID, 0);
                 if (!_movieEndReturn && i + 1 < chapters.Count)
@@ -505,7 +505,7 @@ namespace EngineStandIn
             DVDMenuState menu = project.MenuOf(Link);
             DVDButtonState after = project.Button(Link);
             DVDAnchorState chapter = project.AnchorAt(At, null);
-            DVDButtonState button = new DVDButtonState { UID = ++project.LastUID, Name = ChapterName(project, chapter), TemplateName = after.TemplateName };
+            DVDButtonState button = new DVDButtonState { UID = ++project.LastUID, Name = ChapterName(project, chapter) };
             menu.Buttons.Insert(menu.Buttons.IndexOf(after) + 1, button);
             project.Link(button, chapter.UID, 0);
         }

@@ -12,7 +12,8 @@
 // with the objects it changed;
 // Refresh answers the changes of the document's last version to every model that asks (the DVD
 // editor's components each ask). The commands (DVDCommands.cs) put the project back as it
-// was on undo. Members that no code calls throw NotSupportedException.
+// was on undo. It keeps its versions as a movie does (EngineDocument.cs), with no content. Members
+// that no code calls throw NotSupportedException.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -106,7 +107,6 @@ namespace EngineStandIn
         public uint UID;
         public int LayerId;         // 0: its layer is made under its UID
         public string Name;
-        public string TemplateName;
         public bool Selected;
         public uint ChainUID;
         public double? Thumbnail;   // the movie position whose frame it shows
@@ -163,7 +163,7 @@ namespace EngineStandIn
         private readonly Dictionary<uint, Titler> _pages = new Dictionary<uint, Titler>();
         private const int PageRendererBit = 0x40000000;     // of a menu's number, the id of its page
         private List<ObjectChangedInfo> _lastChanges = new List<ObjectChangedInfo>();
-        private uint _version;
+        private readonly DocumentVersions _versions = new DocumentVersions();
         private uint _savedVersion;
         private bool _settingPages;     // while the pages take the project's state
 
@@ -195,15 +195,15 @@ namespace EngineStandIn
         public string Name { get; private set; }
         public string FileName { get { return Name; } }
         public CommandContext Context { get { return _context; } }
-        public uint DocumentVersion { get { return _version; } }
+        public uint DocumentVersion { get { return _versions.Current; } }
         public uint InstanceId { get { return DocumentId; } }
         public ID RootObjectId { get { return Project.ObjectId; } }
-        public bool Modified { get { return _version > _savedVersion; } }
+        public bool Modified { get { return _versions.Current > _savedVersion; } }
 
         /// <summary>
         /// The project is saved as it is now: it is no longer modified.
         /// </summary>
-        internal void Saved() { _savedVersion = _version; }
+        internal void Saved() { _savedVersion = _versions.Current; }
         public bool IsReadOnly { get { return false; } }
 
         internal ObjectIdentifier MenuId(DVDMenuState menu)
@@ -220,7 +220,7 @@ namespace EngineStandIn
         /// The titler of the menu's page (as the project keeps it, or new), with a button layer (a
         /// text layer of its name, under its render id) for each of the menu's buttons: a new
         /// button's layer goes after the others, three to a row; a button that is gone takes its
-        /// layer with it. The page's changes are the project's.
+        /// layer with it; a renamed one's layer takes its name. The page's changes are the project's.
         /// </summary>
         internal Titler Page(DVDMenuState menu)
         {
@@ -237,6 +237,8 @@ namespace EngineStandIn
             List<int> layers = page.GetTopLevelLayers().Where(page.IsDVDButton).ToList();
             foreach (int gone in layers.Where(id => !menu.Buttons.Any(b => b.RenderID == id)))
                 page.RemoveObject(gone);
+            foreach (DVDButtonState renamed in menu.Buttons.Where(b => layers.Contains(b.RenderID)))
+                page.SetButtonLabel(renamed.RenderID, renamed.Name);
             foreach (DVDButtonState button in menu.Buttons.Where(b => !layers.Contains(b.RenderID)))
             {
                 int index = menu.Buttons.IndexOf(button);
@@ -274,7 +276,7 @@ namespace EngineStandIn
             foreach (int layer in layers.Where(id => !menu.Buttons.Any(b => b.RenderID == id)))
             {
                 string name = page.GetObjectName(layer);
-                menu.Buttons.Add(new DVDButtonState { UID = ++after.LastUID, LayerId = layer, Name = name, TemplateName = name });
+                menu.Buttons.Add(new DVDButtonState { UID = ++after.LastUID, LayerId = layer, Name = name });
             }
             SetState(State, after, DocumentChangeType.Modified);
         }
@@ -330,9 +332,9 @@ namespace EngineStandIn
             changes.Add(new ObjectChangedInfo { ObjectId = Project.ObjectId, ChangeType = ObjectChangeType.Modified });
             changes.Add(new ObjectChangedInfo { ObjectId = Project.ObjectId, ChangeType = ObjectChangeType.DependentModified });
             _lastChanges = changes;
-            ++_version;
+            _versions.Add(null);
             if (Changed != null)
-                Changed(this, new ChangedArgs(type, _version, changes));
+                Changed(this, new ChangedArgs(type, _versions.Current, changes));
         }
 
         public List<ObjectChangedInfo> Refresh()
@@ -340,11 +342,11 @@ namespace EngineStandIn
             return new List<ObjectChangedInfo>(_lastChanges);
         }
 
-        public bool IsChangedFromVersion(uint version) { return _version > version; }
+        public bool IsChangedFromVersion(uint version) { return _versions.Current > version; }
         public bool HasLockedContent() { return false; }
-        public bool SetVersionProtection(uint version, bool bProtected) { throw new NotSupportedException(); }
-        public uint GetPreviousVersion() { throw new NotSupportedException(); }
-        public bool PurgeBetween(uint purgeAfterVersion, uint purgeBeforeVersion) { throw new NotSupportedException(); }
+        public bool SetVersionProtection(uint version, bool bProtected) { return _versions.SetProtection(version, bProtected); }
+        public uint GetPreviousVersion() { return _versions.Previous(); }
+        public bool PurgeBetween(uint purgeAfterVersion, uint purgeBeforeVersion) { return _versions.PurgeBetween(purgeAfterVersion, purgeBeforeVersion); }
         public int OwningThreadId { get { throw new NotSupportedException(); } }
         public IMediaContainer GetUsedMedia() { throw new NotSupportedException(); }
     }
@@ -459,7 +461,7 @@ namespace EngineStandIn
         public bool Page_Button_IsDefault(uint uPageIndex, uint uButtonIndex) { Button(uButtonIndex); return uButtonIndex == 0; }
         public bool Page_Button_IsSelected(uint uPageIndex, uint uButtonIndex) { return Button(uButtonIndex).Selected; }
         public string Page_Button_GetName(uint uPageIndex, uint uButtonIndex) { return Button(uButtonIndex).Name; }
-        public string Page_Button_GetTemplateName(uint uPageIndex, uint uButtonIndex) { return Button(uButtonIndex).TemplateName; }
+        public string Page_Button_GetTemplateName(uint uPageIndex, uint uButtonIndex) { return Button(uButtonIndex).Name; }    // no templates: a button's label is its name
         public uint Page_GetNButtons(uint uPageIndex) { return uPageIndex == 0 ? (uint)_menu.Buttons.Count : 0; }
         public uint Page_GetLinkIndex(uint uPageIndex, uint uButtonIndex) { Button(uButtonIndex); return uButtonIndex; }
         public uint Page_GetLinkUID(uint uPageIndex, uint uButtonIndex) { return Button(uButtonIndex).UID; }

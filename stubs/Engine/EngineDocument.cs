@@ -41,10 +41,8 @@ namespace EngineStandIn
 
         internal readonly object Lock = new object();
         private readonly List<ObjectChangedInfo> _pending = new List<ObjectChangedInfo>();
-        private uint _version;
         private uint _savedVersion;
-        private readonly SortedDictionary<uint, object> _versions = new SortedDictionary<uint, object> { { 0, null } };   // each with its content
-        private readonly HashSet<uint> _protected = new HashSet<uint> { 0 };
+        private readonly DocumentVersions _versions = new DocumentVersions();
         private static readonly ConditionalWeakTable<CommandContext, EngineDocument> Contexts = new ConditionalWeakTable<CommandContext, EngineDocument>();
 
         protected EngineDocument(uint documentId)
@@ -70,15 +68,15 @@ namespace EngineStandIn
         public abstract string Name { get; }
         public abstract string FileName { get; }
         public CommandContext Context { get; private set; }
-        public uint DocumentVersion { get { return _version; } }
+        public uint DocumentVersion { get { return _versions.Current; } }
         public uint InstanceId { get { return DocumentId; } }
         public ID RootObjectId { get { return RootObject.ObjectId; } }
-        public bool Modified { get { return _version > _savedVersion; } }
+        public bool Modified { get { return _versions.Current > _savedVersion; } }
 
         /// <summary>
         /// The document is saved as it is now: it is no longer modified.
         /// </summary>
-        internal void Saved() { _savedVersion = _version; }
+        internal void Saved() { _savedVersion = _versions.Current; }
 
         /// <summary>
         /// A document kept in a project file that is read-only can't be edited.
@@ -115,12 +113,12 @@ namespace EngineStandIn
                     change();
                 if (changes.Count == 0)
                     return;
-                _versions.Add(++_version, Content);
+                _versions.Add(Content);
                 _pending.AddRange(changes);
             }
             if (Changed != null)
             {
-                Changed(this, new ChangedArgs(type, _version, changes));
+                Changed(this, new ChangedArgs(type, _versions.Current, changes));
             }
         }
 
@@ -142,50 +140,12 @@ namespace EngineStandIn
             }
         }
 
-        public bool IsChangedFromVersion(uint version) { return _version > version; }
+        public bool IsChangedFromVersion(uint version) { return _versions.Current > version; }
         public bool HasLockedContent() { return false; }
 
-        /// <summary>
-        /// Protects a kept version from being purged, or lets it go again (the root stays
-        /// protected); false for a version that is not kept.
-        /// </summary>
-        public bool SetVersionProtection(uint version, bool bProtected)
-        {
-            lock (Lock)
-            {
-                if (!_versions.ContainsKey(version))
-                    return false;
-                if (bProtected)
-                    _protected.Add(version);
-                else if (version != 0)
-                    _protected.Remove(version);
-                return true;
-            }
-        }
-
-        /// <summary>
-        /// The kept version before the current one (the root's is the root).
-        /// </summary>
-        public uint GetPreviousVersion()
-        {
-            lock (Lock)
-            {
-                return _versions.Keys.Where(v => v < _version).DefaultIfEmpty(_version).Max();
-            }
-        }
-
-        /// <summary>
-        /// Lets go of the versions between the two, but the current, the root and protected ones.
-        /// </summary>
-        public bool PurgeBetween(uint purgeAfterVersion, uint purgeBeforeVersion)
-        {
-            lock (Lock)
-            {
-                foreach (uint version in _versions.Keys.Where(v => v > purgeAfterVersion && v < purgeBeforeVersion && v != _version && !_protected.Contains(v)).ToList())
-                    _versions.Remove(version);
-                return true;
-            }
-        }
+        public bool SetVersionProtection(uint version, bool bProtected) { return _versions.SetProtection(version, bProtected); }
+        public uint GetPreviousVersion() { return _versions.Previous(); }
+        public bool PurgeBetween(uint purgeAfterVersion, uint purgeBeforeVersion) { return _versions.PurgeBetween(purgeAfterVersion, purgeBeforeVersion); }
 
         /// <summary>
         /// What the document holds now, as a version keeps it; null: the document's versions keep
@@ -198,10 +158,7 @@ namespace EngineStandIn
         /// </summary>
         protected void KeepContent()
         {
-            lock (Lock)
-            {
-                _versions[_version] = Content;
-            }
+            _versions.Keep(Content);
         }
 
         /// <summary>
@@ -209,11 +166,7 @@ namespace EngineStandIn
         /// </summary>
         protected object ContentAt(uint version)
         {
-            lock (Lock)
-            {
-                object content;
-                return _versions.TryGetValue(version, out content) ? content : null;
-            }
+            return _versions.At(version);
         }
 
         /// <summary>
@@ -237,6 +190,89 @@ namespace EngineStandIn
         }
 
         public int OwningThreadId { get { throw new NotSupportedException(); } }
+    }
+
+    /// <summary>
+    /// The versions a document keeps for undo, each with what the document held in it (null: the
+    /// document keeps nothing of it); the root and protected ones stay when the versions between
+    /// two are purged.
+    /// </summary>
+    public class DocumentVersions
+    {
+        private readonly SortedDictionary<uint, object> _kept = new SortedDictionary<uint, object> { { 0, null } };
+        private readonly HashSet<uint> _protected = new HashSet<uint> { 0 };
+
+        public uint Current { get; private set; }
+
+        /// <summary>
+        /// A new version, which keeps the content.
+        /// </summary>
+        public void Add(object content)
+        {
+            lock (_kept)
+                _kept.Add(++Current, content);
+        }
+
+        /// <summary>
+        /// The current version keeps the content.
+        /// </summary>
+        public void Keep(object content)
+        {
+            lock (_kept)
+                _kept[Current] = content;
+        }
+
+        /// <summary>
+        /// What the version keeps; null when the version is not kept.
+        /// </summary>
+        public object At(uint version)
+        {
+            lock (_kept)
+            {
+                object content;
+                return _kept.TryGetValue(version, out content) ? content : null;
+            }
+        }
+
+        /// <summary>
+        /// Protects a kept version from being purged, or lets it go again (the root stays
+        /// protected); false for a version that is not kept.
+        /// </summary>
+        public bool SetProtection(uint version, bool bProtected)
+        {
+            lock (_kept)
+            {
+                if (!_kept.ContainsKey(version))
+                    return false;
+                if (bProtected)
+                    _protected.Add(version);
+                else if (version != 0)
+                    _protected.Remove(version);
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// The kept version before the current one (the root's is the root).
+        /// </summary>
+        public uint Previous()
+        {
+            lock (_kept)
+                return _kept.Keys.Where(v => v < Current).DefaultIfEmpty(Current).Max();
+        }
+
+        /// <summary>
+        /// Lets go of the versions between the two, but the current, the root and protected ones.
+        /// </summary>
+        public bool PurgeBetween(uint purgeAfterVersion, uint purgeBeforeVersion)
+        {
+            lock (_kept)
+            {
+                foreach (uint version in _kept.Keys.Where(v => v > purgeAfterVersion && v < purgeBeforeVersion && v != Current && !_protected.Contains(v)).ToList())
+                    _kept.Remove(version);
+                return true;
+            }
+        }
     }
 
     /// <summary>

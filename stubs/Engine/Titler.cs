@@ -1233,12 +1233,17 @@ namespace EngineStandIn
 
         public ISolidColorBrushParameterValue GetDVDButtonSelectedColor() { return Scene.Get<ISolidColorBrushParameterValue>("SelectedColor", null); }
 
+        /// <summary>
+        /// The button layer takes the label as its name and text; a label it has already changes
+        /// nothing.
+        /// </summary>
         public void SetButtonLabel(int objectRefId, string newLabel)
         {
             TitleObject obj = this[objectRefId];
-            if (obj == null)
+            if (obj == null || obj.Name == newLabel)
                 return;
             obj.Name = newLabel;
+            obj.Text = newLabel;
             Notify(Info(TitlerNotificationTypes.ParameterChange, objectRefId, "Name"));
         }
 

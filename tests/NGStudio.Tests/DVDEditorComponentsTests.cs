@@ -185,7 +185,7 @@ namespace NGStudio.Tests
         /// The titler of the menu's page, as the menu editor's player opens it in its inlay (of the
         /// class BasePlayerRegistration publishes).
         /// </summary>
-        private static ITitler Page(IDVDMenu menu)
+        internal static ITitler Page(IDVDMenu menu)
         {
             IBasePlayerModel inlay = ClassTypeImplementingInterface.CreateInstance<IBasePlayerModel>();
             inlay.Load(menu.PageRendererId, null, MTime.Unassigned, true);

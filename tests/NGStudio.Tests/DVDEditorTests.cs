@@ -6,6 +6,7 @@ namespace NGStudio.Tests
     using System.Linq;
     using Braveren.AppFramework;
     using Braveren.NGStudio.Api;
+    using Braveren.NGStudio.EditorComponents.DVDEditorComponents;
     using Braveren.NGStudio.Editors.DVDEditorNS;
     using Braveren.NGStudio.ElromexTools;
     using Braveren.TaltaNia;
@@ -15,9 +16,10 @@ namespace NGStudio.Tests
     using Xunit;
 
     /// <summary>
-    /// The DVD editor (part 014): which data the editor model manager hands to it. Its model is a
-    /// movie editor model and names WPF types, which do not load here; the chapters and menu
-    /// buttons it adds through its components are run in DVDEditorComponentsTests.
+    /// The DVD editor (part 014): which data the editor model manager hands to it, and a menu's
+    /// page in the menu editor. Its model is a movie editor model and names WPF types, which do not
+    /// load here; the chapters and menu buttons it adds through its components are run in
+    /// DVDEditorComponentsTests.
     /// </summary>
     public class DVDEditorTests : IDisposable
     {
@@ -31,7 +33,8 @@ namespace NGStudio.Tests
         public DVDEditorTests()
         {
             // The factory reports through the error handler.
-            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, "Braveren.NGStudio.ElromexTools.EditorModelManager,", "Braveren.NGStudio.ElromexTools.ErrorHandlerRegistration,"));
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, "Braveren.NGStudio.ElromexTools.EditorModelManager,", "Braveren.NGStudio.ElromexTools.ErrorHandlerRegistration,",
+                "Braveren.NGStudio.EditorComponents.Util.BasePlayerRegistration,"));
             Directory.CreateDirectory(_folder);
             _manager = (EditorModelManager)PublicInterface.Get<IEditorModelManager>();
             // What MovieEditorRegistration.Init and, behind the licence check (the licence stand-in
@@ -136,6 +139,45 @@ namespace NGStudio.Tests
                 PublicInterface.Revoke(PublicInterface.Get<IFolderSettingsInspectorControlPanelModel>());
                 PublicInterface.Revoke(settings);
             }
+        }
+
+        /// <summary>
+        /// A scene selection menu: the menu editor opens its page and leaves the disc as it was; a
+        /// button renamed in the disc editor's tool bar shows its new name on the page.
+        /// </summary>
+        [Fact]
+        public void TheMenuEditorLeavesTheDiscAsItWasAndARenamedButtonShowsOnItsPage()
+        {
+            // A menu of a disc menu of the library, filled with a button for the chapter at the
+            // start, as the menu list adds and fills one.
+            IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
+            IDocument disc = documents.GetDocument(documents.NewDVDProjectDocument(1, new VideoFormat(), new AudioFormat(), "Holiday"));
+            IDVDProject project = disc.GetObject(disc.RootObjectId).As<IDVDProject>();
+            ICommandSequence commands = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Disc", true, null);
+            DbFxRecord template = new DbFxRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("DVDMenu"), Guid.Empty, Guid.Empty, Guid.Empty, "Menu");
+            Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(template));
+            IDVDAddItemsCommand add = PublicInterface.Get<ICommandRegistry>().CreateCommand<IDVDAddItemsCommand>();
+            add.DVDProjectId = project.ObjectId;
+            add.AddInsertInfo(new RecordInsertInfo(template.Guid));
+            IDVDPopulateSceneSelectionCommand fill = PublicInterface.Get<ICommandRegistry>().CreateCommand<IDVDPopulateSceneSelectionCommand>();
+            fill.DVDProjectId = project.ObjectId;
+            fill.OptimalInterval = 10;
+            Assert.True(commands.Execute(add) && commands.Execute(fill));
+            uint version = disc.DocumentVersion;
+
+            // The menu editor labels each button layer of the page with its button's template name
+            // as it opens (TitleEditorModel.ReconcileButtonNames; the model needs WPF).
+            IDVDMenu menu = project.GetMenu(0);
+            ITitler page = DVDEditorComponentsTests.Page(menu);
+            page.SetButtonLabel((int)menu.Links_GetRenderID(0), menu.Page_Button_GetTemplateName(0, 0));
+            Assert.Equal(version, disc.DocumentVersion);
+
+            DVDToolbarModel toolbar = new DVDToolbarModel { CommandSequence = commands, Document = disc };
+            toolbar.SelectNextButton.Execute(null);
+            toolbar.SetButtonNameCommand.Execute("Beach");
+            int layer = (int)menu.Links_GetRenderID(0);
+            page.TextLayer_EnterTextEditMode(layer);
+            Assert.Equal(new[] { "Beach", "Beach" }, new[] { page.GetObjectName(layer), page.TextLayer_GetText() });
         }
     }
 }
