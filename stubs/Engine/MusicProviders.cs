@@ -4,11 +4,12 @@
 // only for lengths under half a minute); it keeps the current choice, makes a selection's name and
 // length from it, and plays a preview for the selection's length (no sound device is driven). The
 // outside music application, a host program that is not in this code, has a plain stand-in in its
-// provider: started, it runs until it is closed, and what its user chooses in it (a song and its
-// length) becomes the selection that it reports. Members that no code calls throw
-// NotSupportedException.
+// provider: started, it runs until it is closed, showing its window (MusicApplicationWindow.cs), and
+// what its user chooses in it (a song and its length) becomes the selection that it reports.
+// Members that no code calls throw NotSupportedException.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using Braveren.TaltaNia;
@@ -215,14 +216,15 @@ namespace EngineStandIn
     /// <summary>
     /// The provider of the outside music application, with a plain stand-in of the application:
     /// started, it runs until it is closed (one at a time), showing the song of the cookie it was
-    /// given; its user's choice, a song and its length, becomes the selection (the cookie names
-    /// both), which it reports, as it reports a close without a choice (no cookie).
+    /// given in its window; its user's choice, a song and its length, becomes the selection (the
+    /// cookie names both), which it reports, as it reports a close without a choice (no cookie).
     /// </summary>
     public class OutsideMusicProvider : ProviderBase, ISoundstageProvider
     {
         public static readonly Guid ProviderId = new Guid("FD65071A-F7D3-4c33-8BAD-AB1B95DDB7A8");
 
         private bool _running;
+        private MusicApplicationWindow _window;
 
         public Guid ID { get { return ProviderId; } }
         public string Name { get { return "Music application"; } }
@@ -242,12 +244,19 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// Starts the application; false while it runs already.
+        /// Starts the application, whose window shows over the program's; false while it runs
+        /// already. A process with no window (a test run, whose test answers as the window does)
+        /// gets none.
         /// </summary>
         public bool ExtUiActivate(bool blocking_mode)
         {
             bool started = !_running;
             _running = true;
+            if (started && Process.GetCurrentProcess().MainWindowHandle != IntPtr.Zero)
+            {
+                _window = new MusicApplicationWindow(this);
+                _window.Show();
+            }
             return started;
         }
 
@@ -258,12 +267,15 @@ namespace EngineStandIn
         {
             bool wasRunning = _running;
             _running = false;
+            if (_window != null)
+                _window.Close();
+            _window = null;
             return wasRunning;
         }
 
         /// <summary>
-        /// The user chooses the song and its length in the running application and confirms; false
-        /// while it is not running.
+        /// The user chooses the song and its length in the running application and confirms (its
+        /// window's OK); false while it is not running.
         /// </summary>
         public bool Choose(string song, MTime length)
         {
@@ -275,7 +287,7 @@ namespace EngineStandIn
         }
 
         /// <summary>
-        /// The user closes the running application without a choice.
+        /// The user closes the running application without a choice (its window's Cancel).
         /// </summary>
         public bool Cancel()
         {
