@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Braveren.TaltaNia;
 
 namespace EngineStandIn
@@ -224,7 +225,7 @@ namespace EngineStandIn
         public static readonly Guid ProviderId = new Guid("FD65071A-F7D3-4c33-8BAD-AB1B95DDB7A8");
 
         private bool _running;
-        private MusicApplicationWindow _window;
+        private Action _closeWindow;    // while the application shows its window
 
         public Guid ID { get { return ProviderId; } }
         public string Name { get { return "Music application"; } }
@@ -253,11 +254,19 @@ namespace EngineStandIn
             bool started = !_running;
             _running = true;
             if (started && Process.GetCurrentProcess().MainWindowHandle != IntPtr.Zero)
-            {
-                _window = new MusicApplicationWindow(this);
-                _window.Show();
-            }
+                _closeWindow = OpenWindow();
             return started;
+        }
+
+        /// <summary>
+        /// Shows the application's window (Windows Forms is loaded only then); what closes it.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private Action OpenWindow()
+        {
+            MusicApplicationWindow window = new MusicApplicationWindow(this);
+            window.Show();
+            return window.Close;
         }
 
         /// <summary>
@@ -267,9 +276,9 @@ namespace EngineStandIn
         {
             bool wasRunning = _running;
             _running = false;
-            if (_window != null)
-                _window.Close();
-            _window = null;
+            if (_closeWindow != null)
+                _closeWindow();
+            _closeWindow = null;
             return wasRunning;
         }
 
