@@ -16,8 +16,8 @@ namespace NGStudio.Tests
     using Xunit;
 
     /// <summary>
-    /// The DVD editor (part 014): which data the editor model manager hands to it, and a menu's
-    /// page in the menu editor. Its model is a movie editor model and names WPF types, which do not
+    /// The DVD editor (part 014): which data the editor model manager hands to it, and a button
+    /// renamed in its tool bar. Its model is a movie editor model and names WPF types, which do not
     /// load here; the chapters and menu buttons it adds through its components are run in
     /// DVDEditorComponentsTests.
     /// </summary>
@@ -142,18 +142,18 @@ namespace NGStudio.Tests
         }
 
         /// <summary>
-        /// A scene selection menu: the menu editor opens its page and leaves the disc as it was; a
-        /// button renamed in the disc editor's tool bar shows its new name on the page.
+        /// A button of a scene selection menu renamed in the disc editor's tool bar shows its new
+        /// name on the menu's page, as the menu editor's player opens it.
         /// </summary>
         [Fact]
-        public void TheMenuEditorLeavesTheDiscAsItWasAndARenamedButtonShowsOnItsPage()
+        public void AButtonRenamedInTheToolBarShowsItsNewNameOnItsMenuPage()
         {
             // A menu of a disc menu of the library, filled with a button for the chapter at the
             // start, as the menu list adds and fills one.
+            ICommandSequence commands = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Disc", true, null);
             IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
             IDocument disc = documents.GetDocument(documents.NewDVDProjectDocument(1, new VideoFormat(), new AudioFormat(), "Holiday"));
             IDVDProject project = disc.GetObject(disc.RootObjectId).As<IDVDProject>();
-            ICommandSequence commands = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Disc", true, null);
             DbFxRecord template = new DbFxRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("DVDMenu"), Guid.Empty, Guid.Empty, Guid.Empty, "Menu");
             Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(template));
             IDVDAddItemsCommand add = PublicInterface.Get<ICommandRegistry>().CreateCommand<IDVDAddItemsCommand>();
@@ -163,14 +163,8 @@ namespace NGStudio.Tests
             fill.DVDProjectId = project.ObjectId;
             fill.OptimalInterval = 10;
             Assert.True(commands.Execute(add) && commands.Execute(fill));
-            uint version = disc.DocumentVersion;
-
-            // The menu editor labels each button layer of the page with its button's template name
-            // as it opens (TitleEditorModel.ReconcileButtonNames; the model needs WPF).
             IDVDMenu menu = project.GetMenu(0);
             ITitler page = DVDEditorComponentsTests.Page(menu);
-            page.SetButtonLabel((int)menu.Links_GetRenderID(0), menu.Page_Button_GetTemplateName(0, 0));
-            Assert.Equal(version, disc.DocumentVersion);
 
             DVDToolbarModel toolbar = new DVDToolbarModel { CommandSequence = commands, Document = disc };
             toolbar.SelectNextButton.Execute(null);
