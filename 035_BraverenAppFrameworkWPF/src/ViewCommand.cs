@@ -4,6 +4,7 @@ using System.Windows;
 using System.ComponentModel;
 using System.Windows.Data;
 using System.Windows.Input;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Security.Permissions;
 namespace Braveren.AppFramework.WPF
@@ -25,6 +26,8 @@ namespace Braveren.AppFramework.WPF
 		private string _description;
 		private bool _isPublished;
 		private ContextGestureList _contextGestures;
+		// The gestures the list held after its last change.
+		private List<ContextGesture> _heldGestures = new List<ContextGesture>();
 
 		public ViewCommand()
 		{
@@ -464,6 +467,18 @@ namespace Braveren.AppFramework.WPF
 					((ContextGesture)item).UI = null;
 				}
 			}
+
+			// A Reset (Clear) names no old items: the gestures held before it that the list no
+			// longer holds lose their UI link too, so their key bindings stop firing.
+			if (sender == _contextGestures && e.Action == NotifyCollectionChangedAction.Reset)
+			{
+				foreach (ContextGesture c in _heldGestures)
+				{
+					if (!_contextGestures.Contains(c))
+						c.UI = null;
+				}
+			}
+			_heldGestures = new List<ContextGesture>(_contextGestures);
 
 			// Listeners get a ContextGestures notification for every change to the list, including
 			// Move, Replace and Reset.
