@@ -1,8 +1,8 @@
 // Stand-in for the outside music application, a host program that is not in this code (its
 // provider is in MusicProviders.cs): its plainest window, shown while the application runs, where
 // its user names a song and its length. OK chooses them (OutsideMusicProvider.Choose), Cancel
-// closes the application without a choice (OutsideMusicProvider.Cancel); the provider closes the
-// window as the editor stops the application.
+// and the system close (Alt+F4) before an answer close the application without a choice
+// (OutsideMusicProvider.Cancel); the provider closes the window as the editor stops the application.
 using System.Drawing;
 using System.Windows.Forms;
 using Braveren.TaltaNia;
@@ -26,6 +26,7 @@ namespace EngineStandIn
             // One answer: the window takes no other until the application is closed.
             ok.Click += (sender, e) => Enabled = !application.Choose(song.Text, new MTime((double)length.Value));
             cancel.Click += (sender, e) => Enabled = !application.Cancel();
+            FormClosing += (sender, e) => { if (Enabled) application.Cancel(); };
 
             Text = application.Name;
             ClientSize = new Size(285, 112);
