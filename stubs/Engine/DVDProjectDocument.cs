@@ -12,8 +12,10 @@
 // with the objects it changed;
 // Refresh answers the changes of the document's last version to every model that asks (the DVD
 // editor's components each ask). The commands (DVDCommands.cs) put the project back as it
-// was on undo. It keeps its versions as a movie does (EngineDocument.cs), with no content. Members
-// that no code calls throw NotSupportedException.
+// was on undo. Its versions are its movie's (EngineDocument.cs): a change of the project is a new
+// version of the movie too, and each change of the movie (the timeline's edits) is the project's,
+// reported with its bucket; it is modified when either changed since it was saved, and it uses its
+// movie's media. Members that no code calls throw NotSupportedException.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -163,7 +165,6 @@ namespace EngineStandIn
         private readonly Dictionary<uint, Titler> _pages = new Dictionary<uint, Titler>();
         private const int PageRendererBit = 0x40000000;     // of a menu's number, the id of its page
         private List<ObjectChangedInfo> _lastChanges = new List<ObjectChangedInfo>();
-        private readonly DocumentVersions _versions = new DocumentVersions();
         private uint _savedVersion;
         private bool _settingPages;     // while the pages take the project's state
 
@@ -176,6 +177,20 @@ namespace EngineStandIn
             _context = new CommandContext(this);
             Project = new StandInDVDProject(this, new ObjectIdentifier(documentId, 1));
             Bucket = new StandInDVDBucket(this, new ObjectIdentifier(documentId, 2));
+            movie.Changed += OnMovieChanged;
+        }
+
+        /// <summary>
+        /// A change of the movie is the project's, in the movie's version: its objects and the
+        /// bucket that holds it are reported changed.
+        /// </summary>
+        private void OnMovieChanged(object sender, DocumentChangedEventArgs e)
+        {
+            List<ObjectChangedInfo> changes = Movie.Refresh();
+            changes.Add(new ObjectChangedInfo { ObjectId = Bucket.ObjectId, ChangeType = ObjectChangeType.Modified });
+            _lastChanges = changes;
+            if (Changed != null)
+                Changed(this, new ChangedArgs(e.ChangeType, e.DocumentVersion, changes));
         }
 
         public event EventHandler<DocumentChangedEventArgs> Changed;
@@ -195,15 +210,15 @@ namespace EngineStandIn
         public string Name { get; private set; }
         public string FileName { get { return Name; } }
         public CommandContext Context { get { return _context; } }
-        public uint DocumentVersion { get { return _versions.Current; } }
+        public uint DocumentVersion { get { return Movie.DocumentVersion; } }
         public uint InstanceId { get { return DocumentId; } }
         public ID RootObjectId { get { return Project.ObjectId; } }
-        public bool Modified { get { return _versions.Current > _savedVersion; } }
+        public bool Modified { get { return Movie.DocumentVersion > _savedVersion; } }
 
         /// <summary>
         /// The project is saved as it is now: it is no longer modified.
         /// </summary>
-        internal void Saved() { _savedVersion = _versions.Current; }
+        internal void Saved() { _savedVersion = Movie.DocumentVersion; }
         public bool IsReadOnly { get { return false; } }
 
         internal ObjectIdentifier MenuId(DVDMenuState menu)
@@ -332,9 +347,9 @@ namespace EngineStandIn
             changes.Add(new ObjectChangedInfo { ObjectId = Project.ObjectId, ChangeType = ObjectChangeType.Modified });
             changes.Add(new ObjectChangedInfo { ObjectId = Project.ObjectId, ChangeType = ObjectChangeType.DependentModified });
             _lastChanges = changes;
-            _versions.Add(null);
+            uint version = Movie.AddVersion();
             if (Changed != null)
-                Changed(this, new ChangedArgs(type, _versions.Current, changes));
+                Changed(this, new ChangedArgs(type, version, changes));
         }
 
         public List<ObjectChangedInfo> Refresh()
@@ -342,13 +357,13 @@ namespace EngineStandIn
             return new List<ObjectChangedInfo>(_lastChanges);
         }
 
-        public bool IsChangedFromVersion(uint version) { return _versions.Current > version; }
+        public bool IsChangedFromVersion(uint version) { return Movie.IsChangedFromVersion(version); }
         public bool HasLockedContent() { return false; }
-        public bool SetVersionProtection(uint version, bool bProtected) { return _versions.SetProtection(version, bProtected); }
-        public uint GetPreviousVersion() { return _versions.Previous(); }
-        public bool PurgeBetween(uint purgeAfterVersion, uint purgeBeforeVersion) { return _versions.PurgeBetween(purgeAfterVersion, purgeBeforeVersion); }
+        public bool SetVersionProtection(uint version, bool bProtected) { return Movie.SetVersionProtection(version, bProtected); }
+        public uint GetPreviousVersion() { return Movie.GetPreviousVersion(); }
+        public bool PurgeBetween(uint purgeAfterVersion, uint purgeBeforeVersion) { return Movie.PurgeBetween(purgeAfterVersion, purgeBeforeVersion); }
         public int OwningThreadId { get { throw new NotSupportedException(); } }
-        public IMediaContainer GetUsedMedia() { throw new NotSupportedException(); }
+        public IMediaContainer GetUsedMedia() { return Movie.GetUsedMedia(); }
     }
 
     /// <summary>

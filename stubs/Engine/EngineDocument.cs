@@ -128,6 +128,19 @@ namespace EngineStandIn
         }
 
         /// <summary>
+        /// A new version, keeping what the document holds, of a change that the document that
+        /// holds this one reports (a DVD project's, of its movie); its number.
+        /// </summary>
+        internal uint AddVersion()
+        {
+            lock (Lock)
+            {
+                _versions.Add(Content);
+                return _versions.Current;
+            }
+        }
+
+        /// <summary>
         /// The changes since the last refresh; they are handed out once.
         /// </summary>
         public List<ObjectChangedInfo> Refresh()

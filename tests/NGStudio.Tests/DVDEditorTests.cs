@@ -6,7 +6,7 @@ namespace NGStudio.Tests
     using System.Linq;
     using Braveren.AppFramework;
     using Braveren.NGStudio.Api;
-    using Braveren.NGStudio.EditorComponents.DVDEditorComponents;
+    using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
     using Braveren.NGStudio.Editors.DVDEditorNS;
     using Braveren.NGStudio.ElromexTools;
     using Braveren.TaltaNia;
@@ -14,15 +14,26 @@ namespace NGStudio.Tests
     using Braveren.TaltaNia.Commands.Sequence;
     using MovieEditorNS;
     using Xunit;
+    using Dispatcher = System.Windows.Threading.Dispatcher;
 
     /// <summary>
-    /// The DVD editor (part 014): which data the editor model manager hands to it, and a button
-    /// renamed in its tool bar. Its model is a movie editor model and names WPF types, which do not
-    /// load here; the chapters and menu buttons it adds through its components are run in
-    /// DVDEditorComponentsTests.
+    /// The DVD editor (part 014): which data the editor model manager hands to it, and its timeline
+    /// over the disc's movie. Its model is a movie editor model and names WPF types, which do not
+    /// load here, nor does the timeline model (its interface names WPF's IDataObject); the chapters
+    /// and menu buttons it adds through its components are run in DVDEditorComponentsTests.
     /// </summary>
     public class DVDEditorTests : IDisposable
     {
+        /// <summary>
+        /// The sequence model of the disc editor's timeline, as far as it watches its document.
+        /// </summary>
+        private class Timeline : SequenceModel
+        {
+            protected override void OnTrackStructureUpdate()
+            {
+            }
+        }
+
         private readonly ExtenderHost _host = new ExtenderHost();
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "dvdeditor-" + Guid.NewGuid().ToString("N"));
         private readonly EditorModelManager _manager;
@@ -37,6 +48,8 @@ namespace NGStudio.Tests
                 "Braveren.NGStudio.EditorComponents.Util.BasePlayerRegistration,"));
             Directory.CreateDirectory(_folder);
             _manager = (EditorModelManager)PublicInterface.Get<IEditorModelManager>();
+            // As PixieHandlerRegistration starts the licence handler (the rest of its Init needs WPF).
+            PixieHandlerRegistration.StartHandler();
             // What MovieEditorRegistration.Init and, behind the licence check (the licence stand-in
             // refuses), DVDEditorRegistration.Init register (the rest of their Init needs WPF).
             IAssetTypeRegistry types = PublicInterface.Get<IAssetTypeRegistry>();
@@ -49,6 +62,8 @@ namespace NGStudio.Tests
 
         public void Dispose()
         {
+            PublicInterface.Revoke<IPixieHandler>(PixieHandler.Instance);
+            PublicInterface.Revoke<IPixieHelper>(PixieHelper.Instance);
             _host.ShutDown();
             Directory.Delete(_folder, true);
         }
@@ -142,36 +157,30 @@ namespace NGStudio.Tests
         }
 
         /// <summary>
-        /// A button of a scene selection menu renamed in the disc editor's tool bar shows its new
-        /// name on the menu's page, as the menu editor's player opens it.
+        /// The disc editor's timeline watches the disc project: a clip inserted into the disc's
+        /// movie reaches it with the changes it refreshes its view from, and leaves the disc
+        /// changed from the version it had (as the editor's Dirty reads it).
         /// </summary>
         [Fact]
-        public void AButtonRenamedInTheToolBarShowsItsNewNameOnItsMenuPage()
+        public void AClipInsertedIntoTheDiscsMovieReachesItsTimelineAndMarksTheDiscChanged()
         {
-            // A menu of a disc menu of the library, filled with a button for the chapter at the
-            // start, as the menu list adds and fills one.
-            ICommandSequence commands = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Disc", true, null);
             IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
-            IDocument disc = documents.GetDocument(documents.NewDVDProjectDocument(1, new VideoFormat(), new AudioFormat(), "Holiday"));
-            IDVDProject project = disc.GetObject(disc.RootObjectId).As<IDVDProject>();
-            DbFxRecord template = new DbFxRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("DVDMenu"), Guid.Empty, Guid.Empty, Guid.Empty, "Menu");
-            Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(template));
-            IDVDAddItemsCommand add = PublicInterface.Get<ICommandRegistry>().CreateCommand<IDVDAddItemsCommand>();
-            add.DVDProjectId = project.ObjectId;
-            add.AddInsertInfo(new RecordInsertInfo(template.Guid));
-            IDVDPopulateSceneSelectionCommand fill = PublicInterface.Get<ICommandRegistry>().CreateCommand<IDVDPopulateSceneSelectionCommand>();
-            fill.DVDProjectId = project.ObjectId;
-            fill.OptimalInterval = 10;
-            Assert.True(commands.Execute(add) && commands.Execute(fill));
-            IDVDMenu menu = project.GetMenu(0);
-            ITitler page = DVDEditorComponentsTests.Page(menu);
+            IDocument disc = documents.GetDocument(documents.NewDVDProjectDocument(1, new VideoFormat(), new AudioFormat(), "Trip"));
+            Timeline timeline = new Timeline { UIDispatcher = Dispatcher.CurrentDispatcher, Document = disc };
+            timeline.Sequence = disc.GetObject(disc.RootObjectId).As<IDVDProject>().GetBucket(0).GetSequence();
+            List<ObjectChangedInfo> changes = new List<ObjectChangedInfo>();
+            timeline.DocumentChanged += (document, type, changed) => changes.AddRange(changed);
+            uint version = disc.DocumentVersion;
 
-            DVDToolbarModel toolbar = new DVDToolbarModel { CommandSequence = commands, Document = disc };
-            toolbar.SelectNextButton.Execute(null);
-            toolbar.SetButtonNameCommand.Execute("Beach");
-            int layer = (int)menu.Links_GetRenderID(0);
-            page.TextLayer_EnterTextEditMode(layer);
-            Assert.Equal(new[] { "Beach", "Beach" }, new[] { page.GetObjectName(layer), page.TextLayer_GetText() });
+            ISequenceInsertCommand insert = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISequenceInsertCommand>();
+            insert.SetSequence(timeline.Sequence.ObjectId);
+            insert.Position = new MTime(0);
+            insert.TrackIndex = 0;
+            insert.AddInsertInfo(new RecordInsertInfo(Video("beach").Record.Guid, new MTime(0), new MTime(10)));
+            Assert.True(PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Disc", true, null).Execute(insert));
+
+            Assert.Contains(timeline.Sequence.GetTrack(0).GetClipId(0), changes.Select(c => c.ObjectId));
+            Assert.True(disc.Modified && disc.IsChangedFromVersion(version));
         }
     }
 }
