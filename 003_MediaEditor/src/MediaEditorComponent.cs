@@ -160,8 +160,8 @@ namespace MediaEditor
 		}
 
 		/// <summary>
-		/// Registers the model factory with the editor model manager; it needs no WPF, unlike the
-		/// rest of Init (the tests, which run without WPF, call it as Init does).
+		/// Registers the media editor's model factory with the editor model manager, when one is
+		/// published.
 		/// </summary>
 		public static void RegisterModelFactory()
 		{

@@ -238,8 +238,8 @@ namespace MontageEditor
 		}
 
 		/// <summary>
-		/// Registers the model factory with the editor model manager; it needs no WPF, unlike the
-		/// rest of Init (the tests, which run without WPF, call it as Init does).
+		/// Registers the montage editor's model factory with the editor model manager, when one is
+		/// published.
 		/// </summary>
 		public static void RegisterModelFactory()
 		{

@@ -182,9 +182,8 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
 		}
 
 		/// <summary>
-		/// Registers the model factory with the editor model manager, behind the checks of Init; it
-		/// needs no WPF, unlike the rest of Init (the tests, which run without WPF, call it as Init
-		/// does).
+		/// Registers the disc editor's model factory with the editor model manager, when one is
+		/// published.
 		/// </summary>
 		public static void RegisterModelFactory()
 		{
@@ -196,8 +195,8 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
 		}
 
 		/// <summary>
-		/// Registers the disc project asset type, behind the licence check of Init; it needs no
-		/// WPF, unlike the rest of Init (the tests, which run without WPF, call it as Init does).
+		/// Registers the disc project asset type (files with the project extension that the
+		/// document manager reads as disc projects) with its label, and returns its id.
 		/// </summary>
 		public static uint RegisterProjectType(IDB.IAssetTypeRegistry Registry)
 		{

@@ -152,8 +152,8 @@ namespace TitleEditorNS
         }
 
         /// <summary>
-        /// Registers the model factory with the editor model manager; it needs no WPF, unlike the
-        /// rest of Init (the tests, which run without WPF, call it as Init does).
+        /// Registers the title editor's model factory with the editor model manager, when one is
+        /// published.
         /// </summary>
         public static void RegisterModelFactory()
         {
@@ -165,8 +165,8 @@ namespace TitleEditorNS
         }
 
         /// <summary>
-        /// Registers the title project asset type; it needs no WPF, unlike the rest of Init (the
-        /// tests, which run without WPF, call it as Init does).
+        /// Registers the title project asset type (files with the title file extension) and
+        /// returns its id.
         /// </summary>
         public static uint RegisterProjectType(IAssetTypeRegistry assetTypeRegistry)
         {

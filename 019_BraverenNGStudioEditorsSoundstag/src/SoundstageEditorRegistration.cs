@@ -33,8 +33,7 @@ namespace Braveren.NGStudio.Editors.SoundstageEditor
         }
 
         /// <summary>
-        /// Registers the model factory with the editor model manager; it needs no WPF, unlike the
-        /// rest of Init (the tests, which run without WPF, call it as Init does).
+        /// Registers the soundstage editor's model factory with the editor model manager.
         /// </summary>
         public static void RegisterModelFactory()
         {

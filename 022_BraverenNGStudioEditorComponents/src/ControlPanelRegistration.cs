@@ -58,8 +58,7 @@ namespace Braveren.NGStudio.EditorComponents.ControlPanelComponents
 		}
 
 		/// <summary>
-		/// Registers the view factory and publishes the control panel; it needs no WPF, unlike the
-		/// rest of Init (the tests, which run without WPF, call it as Init does).
+		/// Registers the control panel's view factory and publishes the control panel.
 		/// </summary>
 		public static void RegisterControlPanel()
 		{

@@ -205,8 +205,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         }
 
         /// <summary>
-        /// Registers the model factory with the editor model manager; it needs no WPF, unlike the
-        /// rest of Init (the tests, which run without WPF, call it as Init does).
+        /// Registers the library's model factory (RichLibraryModelFactory) with the editor model
+        /// manager, when one is published.
         /// </summary>
         public static void RegisterModelFactory()
         {

@@ -131,8 +131,8 @@ namespace MovieEditorNS
         }
 
         /// <summary>
-        /// Registers the model factory with the editor model manager; it needs no WPF, unlike the
-        /// rest of Init (the tests, which run without WPF, call it as Init does).
+        /// Registers the movie editor's model factory with the editor model manager, when one is
+        /// published.
         /// </summary>
         public static void RegisterModelFactory()
         {
@@ -146,8 +146,8 @@ namespace MovieEditorNS
         }
 
         /// <summary>
-        /// Registers the movie project asset type; it needs no WPF, unlike the rest of Init (the
-        /// tests, which run without WPF, call it as Init does).
+        /// Registers the movie project asset type (files with the project extension that the
+        /// document manager reads as sequence projects) and returns its id.
         /// </summary>
         public static uint RegisterProjectType(IAssetTypeRegistry typeReg)
         {

@@ -54,8 +54,7 @@ namespace Braveren.NGStudio
 		}
 
 		/// <summary>
-		/// Creates the access object and publishes it; it needs no WPF, unlike the rest of Init (the
-		/// tests, which run without WPF, call it as Init does).
+		/// Creates the import access object and publishes it as the import access and tracker.
 		/// </summary>
 		public static IMediaImportTracker PublishAccess()
 		{

@@ -54,8 +54,7 @@ namespace Braveren.NGStudio.ElromexTools
 
     /// <summary>
     /// Publishes the licence handler and its helper, then starts the handler; false when it does
-    /// not start. It needs no WPF, unlike the rest of Init (the tests, which run without WPF, call
-    /// it as Init does).
+    /// not start.
     /// </summary>
     public static bool StartHandler()
     {

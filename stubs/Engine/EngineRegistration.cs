@@ -28,7 +28,7 @@ namespace EngineStandIn
 
         // One engine per process, as the native one: the code keeps its type registry and asset
         // database in statics (DbRecord, AssetDbHelper, DbSubRecord), so a later start of the
-        // extender (the tests start one each) opens the same ones again.
+        // extender in the same process opens the same ones again.
         private static readonly AssetTypeRegistry _types = new AssetTypeRegistry();
         private static readonly AssetDb _assetDb = new AssetDb();
         private static readonly AssetDbQuery _assetDbQuery = new AssetDbQuery(_assetDb);

@@ -246,8 +246,8 @@ namespace EngineStandIn
 
         /// <summary>
         /// Starts the application, whose window shows over the program's; false while it runs
-        /// already. A process with no window (a test run, whose test answers as the window does)
-        /// gets none.
+        /// already. A process with no window gets none (Choose and Cancel answer as its buttons
+        /// do).
         /// </summary>
         public bool ExtUiActivate(bool blocking_mode)
         {

@@ -10,13 +10,11 @@ namespace NGStudio.Tests
     using Xunit;
 
     /// <summary>
-    /// The bottom bar (part 023) of an editor nested in another, as the title editor opened from a
-    /// movie's clip or a disc's menu has it: its Cancel drops the editor's edits and closes it back
-    /// to its host. (The title editor's own model names WPF types, which Mono cannot load; here its
-    /// base, the program's EditorModel, owns the bar, with its command sequence under the host's as
-    /// EditorModel.CreateCommandSequence makes it, and the bar is initialised as
-    /// TitleEditorModel.Initialize does. OK's save, EditorModel.ExecuteSaveLogic, names WPF's
-    /// SaveDialog, so OK is not run here.)
+    /// The editors' bottom bar (part 023): its Cancel, made by Initialize for a bar whose elements
+    /// hold Cancel, drops its owner editor's edits and closes the editor back to its host. The
+    /// owner is the program's EditorModel (038), nested in a host with its command sequence under
+    /// the host's, as EditorModel.CreateCommandSequence makes it. (The editors whose Initialize
+    /// initialises such a bar, the title and montage editors, need WPF, which Mono cannot load.)
     /// </summary>
     [Collection("Engine")]
     public class BottomBarTests : IDisposable
@@ -34,13 +32,13 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void CancelDropsTheNestedEditorsEditsAndReturnsToTheHost()
+        public void TheBottomBarsCancelUndoesItsEditorsEditsAndClosesIt()
         {
             EditorModel host = new EditorModel();
             host.CommandSequence = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Movie", true, null);
             EditorModel editor = new EditorModel();
-            editor.CommandSequence = host.CommandSequence.CreateCommandSubSequence("SubSequence Edit (TitleEditor Sequence)");
-            EditorBottomBarModel bar = new EditorBottomBarModel { Elements = EditorBottomBarElements.TitleEditor };
+            editor.CommandSequence = host.CommandSequence.CreateCommandSubSequence("SubSequence Edit (Edit)");
+            EditorBottomBarModel bar = new EditorBottomBarModel { Elements = EditorBottomBarElements.Cancel };
             editor.AddNestedModel(bar);
             bar.Initialize(editor);
             host.AddNestedEditorModel(editor);
@@ -55,7 +53,6 @@ namespace NGStudio.Tests
             Func<int> rating = () => PublicInterface.Get<IAssetDbQuery>().GetDbObject(beach.Id).Record.Rating;
             Assert.Equal(4, rating());
 
-            Assert.NotNull(bar.OkCommand);
             bar.CancelCommand.Execute(null);
 
             Assert.Equal(0, rating());

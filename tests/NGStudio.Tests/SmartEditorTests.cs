@@ -22,9 +22,7 @@ namespace NGStudio.Tests
 
         public SmartEditorTests()
         {
-            // The DVD editor's factory reports through the error handler.
-            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine,
-                "Braveren.NGStudio.ElromexTools.EditorModelManager,", "Braveren.NGStudio.ElromexTools.ErrorHandlerRegistration,"));
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, "Braveren.NGStudio.ElromexTools.EditorModelManager,"));
         }
 
         public void Dispose()
@@ -47,8 +45,8 @@ namespace NGStudio.Tests
 
             // The factories, as the editors' registrations register them with the published manager
             // (the rest of their Init needs WPF; the soundstage editor's factory of part 005 names
-            // WPF types), asked for the clip in the tool's id array.
-            Braveren.NGStudio.Editors.DVDEditorNS.DVDEditorRegistration.RegisterModelFactory();
+            // WPF types; the disc editor's Init registers its factory only past the disc licence
+            // check, which the licence stand-in refuses), asked for the clip in the tool's id array.
             TitleEditorNS.TitleEditorRegistration.RegisterModelFactory();
             MovieEditorNS.MovieEditorRegistration.RegisterModelFactory();
             global::MediaEditor.MediaEditorComponent.RegisterModelFactory();

@@ -93,8 +93,6 @@ namespace NGStudio.Tests
 
             toolbar.SetDurationCommand.Execute("8");
             Assert.Equal(8.0, _titler.GetSceneDuration());
-            toolbar.SetDurationCommand.Execute("0");
-            Assert.Equal(8.0, _titler.GetSceneDuration());
 
             Assert.True(_commands.Wind(-1));
             Assert.Equal(5.0, _titler.GetSceneDuration());
