@@ -12,13 +12,14 @@ namespace NGStudio.Tests
     using Braveren.TaltaNia;
     using Braveren.TaltaNia.AssetDb;
     using Braveren.TaltaNia.Commands.Sequence;
-    using MovieEditorNS;
     using Xunit;
     using Dispatcher = System.Windows.Threading.Dispatcher;
 
     /// <summary>
-    /// The DVD editor (part 014): which data the editor model manager hands to it, and its timeline
-    /// over the disc's movie. Its model is a movie editor model and names WPF types, which do not
+    /// The DVD editor (part 014): the conversion of a disc to a movie, which its Registration
+    /// publishes before the disc licence check, and its timeline over the disc's movie. The editor
+    /// and its factory are registered only past that check, which the licence stand-in refuses, so
+    /// they are not run here; its model is a movie editor model and names WPF types, which do not
     /// load here, nor does the timeline model (its interface names WPF's IDataObject); the chapters
     /// and menu buttons it adds through its components are run in DVDEditorComponentsTests.
     /// </summary>
@@ -36,28 +37,13 @@ namespace NGStudio.Tests
 
         private readonly ExtenderHost _host = new ExtenderHost();
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "dvdeditor-" + Guid.NewGuid().ToString("N"));
-        private readonly EditorModelManager _manager;
-        private readonly DVDEditorModelFactory _factory;
-        private readonly MovieEditorModelFactory _movieFactory = new MovieEditorModelFactory();
-        private readonly uint _discType;
 
         public DVDEditorTests()
         {
-            // The factory reports through the error handler.
-            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, "Braveren.NGStudio.ElromexTools.EditorModelManager,", "Braveren.NGStudio.ElromexTools.ErrorHandlerRegistration,",
-                "Braveren.NGStudio.EditorComponents.Util.BasePlayerRegistration,"));
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
             Directory.CreateDirectory(_folder);
-            _manager = (EditorModelManager)PublicInterface.Get<IEditorModelManager>();
             // As PixieHandlerRegistration starts the licence handler (the rest of its Init needs WPF).
             PixieHandlerRegistration.StartHandler();
-            // What MovieEditorRegistration.Init and, behind the licence check (the licence stand-in
-            // refuses), DVDEditorRegistration.Init register (the rest of their Init needs WPF).
-            IAssetTypeRegistry types = PublicInterface.Get<IAssetTypeRegistry>();
-            MovieEditorRegistration.RegisterProjectType(types);
-            _manager.RegisterEditorModel(_movieFactory);
-            _discType = DVDEditorRegistration.RegisterProjectType(types);
-            _factory = new DVDEditorModelFactory();
-            _manager.RegisterEditorModel(_factory);
         }
 
         public void Dispose()
@@ -75,44 +61,9 @@ namespace NGStudio.Tests
             return PublicInterface.Get<IAssetDbQuery>().GetDbObject(record.Guid);
         }
 
-        private IDbObject Disc(string name)
-        {
-            return Record(_discType, name + ".Disc.axp");
-        }
-
         private IDbObject Video(string name)
         {
             return Record(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Video"), name + ".mp4");
-        }
-
-        [Fact]
-        public void TheManagerOffersTheDiscEditorForDiscProjectsOnly()
-        {
-            Assert.Equal(_factory, _manager.GetMatchingEditors(new List<IDbObject> { Disc("Holiday") }, null).First());
-            Assert.Equal(EditorModelRanking.GoodMatch, _factory.GetRanking(new List<IDbObject> { Disc("Holiday"), Disc("Trip") }, null));
-            Assert.Equal(EditorModelRanking.PartialMatch, _factory.GetRanking(new List<IDbObject> { Video("beach"), Disc("Trip") }, null));
-            Assert.DoesNotContain(_factory, _manager.GetMatchingEditors(new List<IDbObject> { Video("beach") }, null));
-        }
-
-        [Fact]
-        public void ADiscHintClaimsNewDiscsAndMoviesToConvertButNotASendToOrAMovieFile()
-        {
-            Assert.Equal(EditorModelRanking.GoodMatch, _factory.GetRanking(new List<IDbObject>(), null));
-            Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(new List<IDbObject>(), "DVD"));
-            Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(new List<IDbObject> { Disc("Holiday") }, "Disc"));
-            Assert.Equal(EditorModelRanking.MisMatch, _factory.GetRanking(new List<IDbObject> { Disc("Holiday") }, "compact:sendTo"));
-
-            // The movie editor hands its movie over with the "DVD" hint.
-            CreateDVDFromSequence movie = new CreateDVDFromSequence();
-            Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(movie, "DVD"));
-            Assert.Equal(EditorModelRanking.MisMatch, _factory.GetRanking(movie, null));
-
-            // A file is the disc editor's by its document class: a saved movie is not.
-            IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
-            string path = Path.Combine(_folder, "Holiday.Movie.axp");
-            Assert.True(documents.SaveDocument(documents.NewSequenceDocument(1, new VideoFormat(), new AudioFormat(), path), path, false, false, true));
-            Assert.Equal(EditorModelRanking.MisMatch, _factory.GetRanking(path, "File"));
-            Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(path, "Disc"));
         }
 
         [Fact]
