@@ -805,6 +805,21 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 e.DragEventArgs.Effects = DragDropEffects.None;
         }
 
+        /// <summary>
+        /// The track menu acts on the track header under the pointer; off the headers it does not
+        /// open.
+        /// </summary>
+        private void trackHeaderTree_ContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            FrameworkElement header = ItemsControl.ContainerFromElement(trackHeaderTree, e.OriginalSource as DependencyObject) as FrameworkElement;
+            if (header == null)
+            {
+                e.Handled = true;
+                return;
+            }
+            trackHeaderTree.ContextMenu.DataContext = header.DataContext;
+        }
+
         private void trackHeaderTree_Dropped(object sender, Braveren.AppFramework.WPF.DropEventArgs e)
         {
             if (e.DropFlags == DropFlags.None)

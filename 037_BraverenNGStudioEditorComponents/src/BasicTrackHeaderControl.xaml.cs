@@ -87,6 +87,19 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             Loaded += OnLoaded;
             Unloaded += OnUnloaded;
 
+            // A filter dropped on the header is added to the track.
+            _dropManager = new DropManager(this);
+            _dropManager.CanDrop += OnTrackHeaderCanDrop;
+            _dropManager.DragOver += OnTrackHeaderDragOver;
+            _dropManager.Dropped += OnTrackHeaderDropped;
+            _dropManager.DragLeave += OnTrackHeaderDragLeave;
+            // The drop manager marks every drag it sees handled; one that is no filter goes on to
+            // the header tree, which moves and copies tracks.
+            DragEventHandler passOn = (s, e) => e.Handled = e.Handled && SequenceModel.IsFilterDragData(e.Data);
+            AddHandler(DragEnterEvent, passOn, true);
+            AddHandler(DragOverEvent, passOn, true);
+            AddHandler(DropEvent, passOn, true);
+
             if (Resources.Contains("VolumeMapper"))
             {
                 _vdc = FindResource("VolumeMapper") as ValuePropertyDoubleConverter;

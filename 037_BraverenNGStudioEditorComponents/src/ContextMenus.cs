@@ -19,7 +19,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             AddItem(this, "MECNS.ClipTransitionMenu.Remove", "Model.RemoveTransitionCommand");
             AddItem(this, "MECNS.ClipTransitionMenu.Ripple", "Model.RippleTransitionCommand");
             AddItem(this, "MECNS.ClipTransitionMenu.FindSource", "Model.FindSourceTransitionCommand");
-            AddItem(this, "MECNS.ClipTransitionMenu.Replace", "Model.ReplaceTransitionCommand");
+            // Replace opens the transitions to choose from; the chosen one replaces the clip's.
+            MenuItem replace = AddItem(this, "MECNS.ClipTransitionMenu.Replace", null);
+            var list = new TransitionMenuList();
+            list.SetBinding(DataContextProperty, new Binding("Model"));
+            replace.Items.Add(list);
         }
 
         public static ClipTransitionContextMenu Instance
@@ -32,11 +36,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
         }
 
-        internal static void AddItem(ContextMenu menu, string headerKey, string commandPath)
+        internal static MenuItem AddItem(ContextMenu menu, string headerKey, string commandPath)
         {
             var item = new MenuItem { Header = StringTranslator.GetString(headerKey) };
-            item.SetBinding(MenuItem.CommandProperty, new Binding(commandPath));
+            if (commandPath != null)
+                item.SetBinding(MenuItem.CommandProperty, new Binding(commandPath));
             menu.Items.Add(item);
+            return item;
         }
     }
 

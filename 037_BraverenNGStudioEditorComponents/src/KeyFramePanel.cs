@@ -32,8 +32,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             _currentHighlightIndex = -1;
 
             // The context menu view is created once per panel and exposed read-only. Its Model is
-            // replaced each time the menu opens.
+            // replaced each time the menu opens; its menu is the panel's.
             SetValue(ContextMenuViewPropertyKey, new KeyframeContextMenuView());
+            ContextMenu = ContextMenuView.MenuElement;
 
             this.ClipToBounds = true;
 

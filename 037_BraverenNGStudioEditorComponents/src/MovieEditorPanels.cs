@@ -546,6 +546,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             panel.Children.Add(CreateButton("MECNS.SurroundPanel.NextKeyFrame", "MoveToRightKeyFrame", null));
             panel.Children.Add(CreateButton("MECNS.SurroundPanel.DeleteAllKeyFrames", "DeleteAllKeyFrames", null));
             Content = panel;
+
+            // The panel's command list, bound to the surround panel model's commands.
+            var commands = new ResourceDictionary { Source = new Uri("pack://application:,,,/X_MovieEditorComponents;component/TimelineView/ToolControls/SurroundPanel/SurroundPanelCommands.xaml", UriKind.Absolute) };
+            CommandRegistry.SetViewCommands(this, (ViewCommandList)commands["SurroundPanelViewCommands"]);
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace NGStudio.Tests
     using Xunit;
 
     /// <summary>
-    /// A movie clip's menu and its waveform (part 037) on a movie of the engine stand-in. The
+    /// A movie clip's menus and its waveform (part 037) on a movie of the engine stand-in. The
     /// timeline model can't load under Mono (its interface names WPF's IDataObject), nor can the
     /// clip controls and the WaveView: the test takes their place where they hand the clip to its
     /// menu model (CreateClipContextMenuCommand) and ask the clip's wave data (WaveView).
@@ -121,6 +121,34 @@ namespace NGStudio.Tests
                 timeline.Actions.Select(a => a.Item1).ToArray());
             EditActionParameterPasteInputToMontage paste = Assert.IsType<EditActionParameterPasteInputToMontage>(timeline.Actions[3].Item2);
             Assert.Equal(new uint[] { 0, 1, 1 }, new[] { paste.TrackIndex, paste.ClipIndex, paste.DropZoneIndex });
+        }
+
+        [Fact]
+        public void AClipsEffectsLineRevertsItsCorrectionsItsEffectsMenuDeletesThemAndItsTransitionMenuListsTheRatedTransitions()
+        {
+            // Two videos, the second with a filter, and a transition of the library rated five stars.
+            ISequence sequence = MediaEditorMovieTests.Movie(_commands, new DbFileRecord(Type("Video"), @"C:\Media\dive.mp4") { Duration = new MTime(30) },
+                new DbFileRecord(Type("Video"), @"C:\Media\reef.mp4") { Duration = new MTime(20) });
+            Assert.True(MediaEditorMovieTests.Effects(sequence, _commands, 1).Add_Effect(EngineOperator.Filter.ID, 0, true));
+            OperatorId op = EngineOperator.Transition.ID;
+            DbFxRecord dissolve = new DbFxRecord(Type("Transition"), op.Engine, op.Operator, op.UI, "Dissolve") { Rating = 5 };
+            dissolve.SetTypeFlags(DbEffectTypeFlags.UseAsTransition);
+            Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(dissolve));
+            Timeline timeline = new Timeline { Document = PublicInterface.Get<IDocumentManager>().GetDocument(sequence.DocumentInstanceId), Sequence = sequence };
+
+            // The effects line's menu reverts the corrections; the clip menu's effects submenu
+            // shows for the clip with an effect and deletes them all.
+            new ClipFiltersContextMenuModel(ClipModel(timeline, 0, 1)).CorrectionsRevertToOriginalCommand.Execute(null);
+            IClipEffectsMenuModel effects = new ClipContextMenuModel(ClipModel(timeline, 0, 1)).ClipEffectsModel;
+            Assert.True(effects.IsEffectsVisible);
+            effects.EffectDeleteAllCommand.Execute(null);
+            Assert.Equal(new[] { EditActions.deleteAllCorrections, EditActions.deleteAllEffects }, timeline.Actions.Select(a => a.Item1).ToArray());
+            Assert.All(timeline.Actions.Select(a => (EditActionParameterTrackClipIndex)a.Item2), p => Assert.Equal(new uint[] { 1, 0 }, new[] { p.ClipIndex, p.TrackIndex }));
+
+            // The fade-in's menu offers the rated transition to replace it with.
+            TransitionItem item = Assert.Single(new ClipTransitionMenuModel(ClipModel(timeline, 0, 1), Braveren.TaltaNia.Commands.Sequence.TransitionType.FadeIn).TopRatedTransitionList);
+            Assert.Equal(dissolve.Id, item.RecordId);
+            Assert.Equal("Dissolve", item.TransitionName);
         }
 
         [Fact]
