@@ -395,7 +395,8 @@ namespace Braveren.AppFramework.WPF
         }
 
         /// <summary>
-        /// The nested views that show the removed model are shut down and removed.
+        /// The nested views that show the removed model are removed, then shut down: a view's
+        /// shutdown may drop its element, which the removal still needs to find.
         /// </summary>
         public virtual void OnModelNestedModelRemoved(IModel model)
         {
@@ -403,8 +404,8 @@ namespace Braveren.AppFramework.WPF
             {
                 if (view.Model == model)
                 {
-                    view.Shutdown();
                     RemoveNestedView(view);
+                    view.Shutdown();
                 }
             }
         }
