@@ -85,6 +85,80 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             return result;
         }
 
+        private static int _detachCount;
+
+        /// <summary>
+        /// Detaches the audio of the selected clips, which lie on one track and have their video
+        /// and audio on: a new audio track goes in below theirs, the clips are copied onto it at
+        /// the same place, the clips keep only their video and the copies only their audio. The
+        /// commands run in one command sub-sequence, so one undo step takes them all back.
+        /// </summary>
+        private IEditActionResult DoEditAction_DetachAudio(EditActionType actionType, bool testOnly)
+        {
+            if (actionType == EditActionType.cancel)
+                return EditActionResultBase.SuccessResult;
+
+            IEditActionResult result = EditActionResultBase.ErrorResult;
+            IList<uint> trackIndexes, clipIndexes;
+            if (!SequenceHelper.CreateSelectedLists(Sequence, out trackIndexes, out clipIndexes) || trackIndexes.Distinct().Count() != 1
+                || Sequence.IsTrackProtected(trackIndexes[0]) || Sequence.GetTrackCount() >= MaxAllowedTracks || CommandSequence == null)
+                return result;
+            uint trackIndex = trackIndexes[0], audioTrackIndex = trackIndex + 1;
+            ITrack track = Sequence.GetTrack(trackIndex);
+            result.CanDo = clipIndexes.All(c => SequenceHelper.IsClipActiveTrackVideoOn(track, c) && SequenceHelper.IsClipActiveTrackAudioOn(track, c));
+            if (testOnly || !result.CanDo)
+                return result;
+
+            var steps = new List<Braveren.AppFramework.ICommand>();
+            ISequenceInsertTrackCommand insert = CreateCommand<ISequenceInsertTrackCommand>();
+            insert.Level = 0;
+            insert.TrackName = GetNewTrackName(Sequence.GetTrackCount() + 1);
+            insert.Index = audioTrackIndex;
+            steps.Add(insert);
+            ISequenceModifyTrackCommand audioTrack = CreateCommand<ISequenceModifyTrackCommand>();
+            audioTrack.TrackIndex = audioTrackIndex;
+            audioTrack.Categories = SourceCategories.Audio;
+            steps.Add(audioTrack);
+            ISequenceMoveSelectedCommand copy = CreateCommand<ISequenceMoveSelectedCommand>();
+            copy.Copy = true;
+            copy.TrackShift = 1;
+            copy.TimeShift = MTime.Zero;
+            steps.Add(copy);
+            // The copies lie on the new track in the order of the clips they copy.
+            for (int i = 0; i < clipIndexes.Count; i++)
+            {
+                steps.Add(Routing(SourceCategories.Audio, trackIndex, clipIndexes[i]));
+                steps.Add(Routing(SourceCategories.Video, audioTrackIndex, (uint)i));
+            }
+
+            // Each detach has a sub-sequence name of its own: the history joins neighbouring steps
+            // of one name into one.
+            ICommandSequence detach = CommandSequence.CreateCommandSubSequence(StringTranslator.GetString("MECNS.ClipContextMenu.DetachAudio") + " (" + ++_detachCount + ")");
+            foreach (Braveren.AppFramework.ICommand step in steps)
+            {
+                ((ISequenceEditCommand)step).SetEditMode(EditMode);
+                ((ISequenceEditCommand)step).SetSequence(GetSequence());
+                if (!step.CanDo() || !detach.Execute(step))
+                {
+                    result.CanDo = false;
+                    break;
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// A routing command that turns the stream of the category off (or on) for the clip.
+        /// </summary>
+        private IRoutingCommand Routing(SourceCategories category, uint trackIndex, uint clipIndex)
+        {
+            IRoutingCommand routing = CreateCommand<IRoutingCommand>();
+            routing.Categories = category;
+            routing.TrackIndex = trackIndex;
+            routing.ClipIndex = clipIndex;
+            return routing;
+        }
+
         #region EditActions
 
         /// <summary>
@@ -279,6 +353,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     return DoEditAction_PasteInputToMontage(actionType, parameter, testOnly);
                 case EditActions.SetMasterVolume:
                     return DoEditAction_SetMasterVolume(actionType, parameter, testOnly);
+                case EditActions.DetachAudio:
+                    return DoEditAction_DetachAudio(actionType, testOnly);
                 // RefreshTimeline has no edit of its own. Marker_ModifyMarker sends it, so a
                 // DoAction or Drag call still goes through the edit-action path.
                 case EditActions.ModifyMarker:
