@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Braveren.AppFramework;
 using Braveren.TaltaNia;
+using Braveren.TaltaNia.AssetDb;
 
 namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 {
@@ -119,17 +121,36 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             return media != null ? media.MediaGuid : Guid.Empty;
         }
 
+        /// <summary>
+        /// The media library's id of the effect's operator record, or Guid.Empty.
+        /// </summary>
         public static Guid GetEffectGuid(IEffect effect)
         {
             IOperatorProperty property = effect != null ? effect.GetProperty(effect.Categories) : null;
-            return property != null ? property.ID.Operator : Guid.Empty;
+            return GetOperatorRecordGuid(property);
         }
 
+        /// <summary>
+        /// The media library's id of the transition's operator record, or Guid.Empty.
+        /// </summary>
         public static Guid GetTransitionGuid(ITransition transition)
         {
             IAccessProperty access = transition != null ? transition.As<IAccessProperty>() : null;
             IOperatorProperty property = access != null ? access.GetProperty(SourceCategories.Video) : null;
-            return property != null ? property.ID.Operator : Guid.Empty;
+            return GetOperatorRecordGuid(property);
+        }
+
+        /// <summary>
+        /// The library record of an operator, found by its engine, operator and UI ids (the key
+        /// the effect watcher files operators under).
+        /// </summary>
+        private static Guid GetOperatorRecordGuid(IOperatorProperty property)
+        {
+            Guid recordGuid = Guid.Empty;
+            IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
+            if (property != null && query != null)
+                query.FindRecord(new DbFxRecordKeyPattern(property.ID.Engine, property.ID.Operator, property.ID.UI), out recordGuid);
+            return recordGuid;
         }
 
         /// <summary>

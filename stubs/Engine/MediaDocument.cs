@@ -327,14 +327,16 @@ namespace EngineStandIn
         /// timeline's waveform ask for it (Normalize, WaveView): from the first sample asked for, as
         /// many as asked for while the file lasts, at the rate asked for (each sample the loudest of
         /// the file's samples it stands for), in the bits asked for as a WAV file holds them (8 bits
-        /// about 128, more signed, low byte first; 8 when none are asked for), one list a channel;
+        /// about 128, more signed, low byte first; 8 when none are asked for), one list for each
+        /// channel asked for (the file's when none are: fewer take the loudest of the file's
+        /// channels that fold onto them, more repeat the file's in turn);
         /// the target gets them at once, in the waveform cache's description (WavCacheResult). Null
         /// when the file holds no such sound.
         /// </summary>
         internal static ICacheRequest Wav(Guid dbRecord, ICacheDataTarget target, Wavform info, object state)
         {
             WavFile wav = info.SamplesPerSec <= 0 ? null : WavFile.Of(dbRecord);
-            WavSamples samples = wav == null ? null : wav.Read(Math.Max(0, info.FirstSample), info.SampleCount, info.SamplesPerSec, Math.Max(1, Math.Min(4, info.BitsPerSample / 8)));
+            WavSamples samples = wav == null ? null : wav.Read(Math.Max(0, info.FirstSample), info.SampleCount, info.SamplesPerSec, Math.Max(1, Math.Min(4, info.BitsPerSample / 8)), info.Channels > 0 ? info.Channels : wav.Channels);
             if (samples == null)
                 return null;
             ThumbnailCache.Request request = new ThumbnailCache.Request((uint)Interlocked.Increment(ref _lastWavRequest), state);
@@ -423,11 +425,11 @@ namespace EngineStandIn
             }
 
             /// <summary>
-            /// From the frames of the data chunk: sample i (counted from first) of each channel is
-            /// the loudest of the frames from i * step to (i + 1) * step (one at least), in bytes
-            /// of size (as Wav gives them).
+            /// From the frames of the data chunk: sample i (counted from first) of each of the
+            /// channels is the loudest of the frames from i * step to (i + 1) * step (one at least)
+            /// in the file's channels that fold onto it, in bytes of size (as Wav gives them).
             /// </summary>
-            public WavSamples Read(int first, int count, int rate, int size)
+            public WavSamples Read(int first, int count, int rate, int size, int channels)
             {
                 double step = Step(rate);
                 int n = (int)Math.Max(0, Math.Min(count, Math.Ceiling(Frames / step) - first));
@@ -438,25 +440,26 @@ namespace EngineStandIn
                     reader.BaseStream.Position = _data + from * Channels * Bytes;
                     data = reader.ReadBytes((int)Math.Max(0, (to - from) * Channels * Bytes));
                 }
-                byte[][] peaks = Enumerable.Range(0, Channels).Select(c => new byte[n * size]).ToArray();
+                byte[][] peaks = Enumerable.Range(0, channels).Select(c => new byte[n * size]).ToArray();
                 for (int i = 0; i < n; i++)
-                    for (int c = 0; c < Channels; c++)
+                    for (int o = 0; o < channels; o++)
                     {
                         int peak = 0;
                         long start = (long)((first + i) * step), end = Math.Max(start + 1, (long)((first + i + 1) * step));
-                        for (long f = start; f < end && f < to; f++)
-                        {
-                            int p = (int)((f - from) * Channels + c) * Bytes;
-                            int value = Bytes == 1 ? (data[p] - 128) << 24 : 0;
-                            for (int k = 0; Bytes > 1 && k < Bytes; k++)
-                                value |= data[p + k] << (32 - 8 * (Bytes - k));
-                            if (Math.Abs((long)value) > Math.Abs((long)peak))
-                                peak = value;
-                        }
+                        for (int c = o % Channels; c < Channels; c += channels)
+                            for (long f = start; f < end && f < to; f++)
+                            {
+                                int p = (int)((f - from) * Channels + c) * Bytes;
+                                int value = Bytes == 1 ? (data[p] - 128) << 24 : 0;
+                                for (int k = 0; Bytes > 1 && k < Bytes; k++)
+                                    value |= data[p + k] << (32 - 8 * (Bytes - k));
+                                if (Math.Abs((long)value) > Math.Abs((long)peak))
+                                    peak = value;
+                            }
                         if (size == 1)
-                            peaks[c][i] = (byte)(128 + (peak >> 24));
+                            peaks[o][i] = (byte)(128 + (peak >> 24));
                         for (int k = 0; size > 1 && k < size; k++)
-                            peaks[c][i * size + k] = (byte)(peak >> (32 - 8 * (size - k)));
+                            peaks[o][i * size + k] = (byte)(peak >> (32 - 8 * (size - k)));
                     }
                 return new WavSamples(first, n, peaks);
             }

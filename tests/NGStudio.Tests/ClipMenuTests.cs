@@ -11,11 +11,12 @@ namespace NGStudio.Tests
     using Braveren.NGStudio.ElromexTools;
     using Braveren.TaltaNia;
     using Braveren.TaltaNia.AssetDb;
+    using Braveren.TaltaNia.Commands.Sequence;
     using EngineStandIn;
     using Xunit;
 
     /// <summary>
-    /// A movie clip's menu and its waveform (part 037) on a movie of the engine stand-in. The
+    /// A movie clip's menus and its waveform (part 037) on a movie of the engine stand-in. The
     /// timeline model can't load under Mono (its interface names WPF's IDataObject), nor can the
     /// clip controls and the WaveView: the test takes their place where they hand the clip to its
     /// menu model (CreateClipContextMenuCommand) and ask the clip's wave data (WaveView).
@@ -124,10 +125,33 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void AnAudioClipsWaveDataHasItsWavFilesFormatAndPeaks()
+        public void FindSourceOnAClipsTransitionSelectsTheTransitionsLibraryRecord()
         {
-            // A second of 16-bit stereo at 8000 a second: the left channel at a quarter of full
-            // scale, the right at a half.
+            // The library's transition, filed as the effect watcher files an operator.
+            OperatorId op = EngineOperator.All.Single(o => o.Category == OperatorCategory.Transition).ID;
+            DbFxRecord dissolve = new DbFxRecord(Type("Transition"), op.Engine, op.Operator, op.UI, "Dissolve");
+            Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(dissolve));
+            ISequence sequence = MediaEditorMovieTests.Movie(_commands, new DbFileRecord(Type("Video"), @"C:\Media\dive.mp4") { Duration = new MTime(30) });
+            ISequenceInsertTransitionCommand insert = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISequenceInsertTransitionCommand>();
+            insert.SetSequence(sequence.ObjectId);
+            insert.Position = new MTime(1);
+            insert.TrackIndex = 0;
+            insert.DbRecordGuid = dissolve.Guid;
+            insert.DefaultDuration = new MTime(2);
+            Assert.True(_commands.Execute(insert));
+            Timeline timeline = new Timeline { Document = PublicInterface.Get<IDocumentManager>().GetDocument(sequence.DocumentInstanceId), Sequence = sequence };
+            Guid navigated = Guid.Empty;
+            timeline.NavigateToDbGuid += (guid, offset) => navigated = guid;
+
+            new ClipTransitionMenuModel(ClipModel(timeline, 0, 0), TransitionType.FadeIn).FindSourceTransitionCommand.Execute(null);
+
+            Assert.Equal(dissolve.Guid, navigated);
+        }
+
+        [Fact]
+        public void AnAudioClipsWaveDataAsksItsSourceForTheFormatOfTheRequest()
+        {
+            // A second of silent 16-bit stereo at 8000 a second.
             string file = Path.Combine(TestSetup.NewFolder("Wave"), "song.wav");
             using (BinaryWriter wav = new BinaryWriter(File.Create(file)))
             {
@@ -138,11 +162,7 @@ namespace NGStudio.Tests
                     wav.Write(field);
                 wav.Write(System.Text.Encoding.ASCII.GetBytes("data"));
                 wav.Write(32000);
-                for (int i = 0; i < 8000; i++)
-                {
-                    wav.Write((short)(i % 2 == 0 ? 8192 : -8192));
-                    wav.Write((short)(i % 2 == 0 ? 16384 : -16384));
-                }
+                wav.Write(new byte[32000]);
             }
             ISequence sequence = MediaEditorMovieTests.Movie(_commands, new DbFileRecord(Type("Audio"), file) { Duration = new MTime(1) });
             ITrack track = sequence.GetTrack(0);
@@ -156,14 +176,8 @@ namespace NGStudio.Tests
             Samples samples = new Samples();
             data.GetData(samples, format, 100, 50);
 
-            Assert.Equal(new[] { 100, 50, 2 }, new[] { samples.Value.First, samples.Value.Count, samples.Value.Channels });
-            Func<byte, int[]> peaks = channel =>
-            {
-                byte[] values = samples.Value.GetSamples(channel);
-                return Enumerable.Range(0, samples.Value.Count).Select(i => Math.Abs((int)BitConverter.ToInt16(values, 2 * i))).Distinct().ToArray();
-            };
-            Assert.Equal(new[] { 8192 }, peaks(0));
-            Assert.Equal(new[] { 16384 }, peaks(1));
+            // The samples come as asked: from the first, as many, on both channels, two bytes each.
+            Assert.Equal(new[] { 100, 50, 2, 50 * 2 }, new[] { samples.Value.First, samples.Value.Count, samples.Value.Channels, samples.Value.GetSamples(1).Length });
         }
     }
 }

@@ -165,7 +165,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void TheTransitionOfAClipInAReopenedMovieIsKnownByItsOperator()
+        public void TheTransitionOfAClipInAReopenedMovieIsKnownByItsLibraryRecord()
         {
             IDocument movie = NewMovie();
             ICommandSequence commands = Commands();
@@ -183,7 +183,7 @@ namespace NGStudio.Tests
 
             IDocument reopened = SavedAndReopened(movie, "Holiday");
             ITrack track = reopened.GetObject(reopened.RootObjectId).As<ISequence>().GetTrack(0);
-            Assert.Equal(op.Operator, Braveren.NGStudio.EditorComponents.MovieEditorComponents.SequenceHelper.GetTransitionGuid(track.GetFadeIn(0)));
+            Assert.Equal(dissolve.Record.Guid, Braveren.NGStudio.EditorComponents.MovieEditorComponents.SequenceHelper.GetTransitionGuid(track.GetFadeIn(0)));
         }
     }
 }
