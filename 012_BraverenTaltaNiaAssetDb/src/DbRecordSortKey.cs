@@ -16,6 +16,11 @@ namespace Braveren.TaltaNia.AssetDb
 		SystemTags,
 		AssetType,
 		FileExtension,
-		Duration
+		Duration,
+		/// <summary>
+		/// The folder of a record that has no file of its own: the group it is shown in (an
+		/// effect's effect group).
+		/// </summary>
+		Folder
 		}
 }

@@ -35,6 +35,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             Loaded += OnLoaded;
             Unloaded += OnUnloaded;
             DataContextChanged += (s, e) => InitFromItemModel();
+            // The item's menu fills itself with its record's actions (FillActionMenu) as it opens.
+            ContextMenu = new LibraryItemContextMenu();
             DragManager dragManager = new DragManager(this);
             dragManager.CanDrag += OnCanDrag;
             dragManager.BeginDrag += OnBeginDrag;

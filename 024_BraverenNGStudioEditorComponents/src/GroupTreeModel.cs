@@ -1111,7 +1111,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
         string FormatGroupName(string groupName, DbRecordSortKey dbGroupKey)
         {
-            if (dbGroupKey == DbRecordSortKey.DisplayGroup)
+            if (dbGroupKey == DbRecordSortKey.Folder)
                 groupName = "*" + groupName;   // special prefix to make group node sort before normal subfolders
 
             return groupName;

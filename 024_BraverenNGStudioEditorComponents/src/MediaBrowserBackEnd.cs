@@ -219,7 +219,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
         /// <summary>
         /// Maps the browser key to the database sort key. Unknown values fall back to the
-        /// unsorted record order; folder and effect group both sort by the display group.
+        /// unsorted record order; a file's folder sorts by the display group, the folder of a
+        /// record without a file (its effect group) by Folder.
         /// </summary>
         public static DbRecordSortKey ToDbSortKey(BrowserSortKey key)
         {
@@ -231,8 +232,9 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 case BrowserSortKey.FileName:
                     return DbRecordSortKey.DisplayName;
                 case BrowserSortKey.DirectoryName:
-                case BrowserSortKey.EffectGroup:
                     return DbRecordSortKey.DisplayGroup;
+                case BrowserSortKey.EffectGroup:
+                    return DbRecordSortKey.Folder;
                 case BrowserSortKey.Rating:
                     return DbRecordSortKey.Rating;
                 case BrowserSortKey.FileSize:

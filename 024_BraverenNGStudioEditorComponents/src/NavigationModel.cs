@@ -362,7 +362,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser {
       List<GroupTreeModel> groupTreeModelList = _groupCategories[category].GroupTreeModels;
       if (groupTreeModelList.Count > 0) {
         // Reading the key from the first tree alone is enough because SetGroupKey keeps all trees
-        // on the same key. A category with no trees reports Name.
+        // on the same key. A category with no trees reports FileName.
         return groupTreeModelList[0].GroupKey;
       }
       return BrowserSortKey.FileName;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -22,10 +23,21 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
 		/// <summary>
 		/// The check marks are synced from the model each time the submenu opens, not bound. Any
-		/// other conjunction value leaves both items as they were.
+		/// other conjunction value leaves both items as they were. After the two match items the
+		/// menu lists, anew each time, the filter's keywords and qualifiers and the recent
+		/// searches, each under a separator.
 		/// </summary>
 		void OnAnyAllMenuOpened( object sender, RoutedEventArgs e )
 		{
+			MenuItem menu = (MenuItem)sender;
+			while ( menu.Items.Count > 2 )
+			{
+				menu.Items.RemoveAt( 2 );
+			}
+			AddMenuItems( menu, LibModel.CurrentViewFilter.Keywords, OnKeywordItemClicked );
+			AddMenuItems( menu, LibModel.CurrentViewFilter.Qualifiers, OnQualifierItemClicked );
+			AddMenuItems( menu, LibModel.SearchPatternHistory, OnHistoryItemClicked );
+
 			switch ( LibModel.SearchPatternKeywordConjunction )
 			{
 				case Api.BoolConjunction.And:
@@ -133,6 +145,18 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			}
 
 			return item;
+		}
+
+		void AddMenuItems( MenuItem menu, IList<String> headers, RoutedEventHandler handler )
+		{
+			if ( headers.Count > 0 )
+			{
+				menu.Items.Add( new Separator() );
+			}
+			foreach ( String header in headers )
+			{
+				menu.Items.Add( CreateMenuItem( header, handler ) );
+			}
 		}
 
 		void UpdateView()

@@ -312,7 +312,8 @@ namespace EngineStandIn
             switch (key)
             {
                 case DbRecordSortKey.Unsorted: return null;
-                case DbRecordSortKey.DisplayGroup: return r => r.DisplayGroupName ?? "";
+                case DbRecordSortKey.DisplayGroup:
+                case DbRecordSortKey.Folder: return r => r.DisplayGroupName ?? "";
                 case DbRecordSortKey.DisplayName: return r => r.DisplayName ?? "";
                 case DbRecordSortKey.Rating: return r => r.Rating;
                 case DbRecordSortKey.CreationDate: return r => r.CreationTime;
@@ -454,11 +455,12 @@ namespace EngineStandIn
             bool isDate = groupKey == DbRecordSortKey.CreationDate || groupKey == DbRecordSortKey.ModifiedDate;
             DateTime date = groupKey == DbRecordSortKey.ModifiedDate ? record.ModificationTime : record.CreationTime;
             // A key of whole numbers (the rating, the asset type) groups by its one value.
-            Func<DbRecord, IComparable> key = isDate || groupKey == DbRecordSortKey.DisplayGroup ? null : SortKey(groupKey);
+            bool isFolder = groupKey == DbRecordSortKey.DisplayGroup || groupKey == DbRecordSortKey.Folder;
+            Func<DbRecord, IComparable> key = isDate || isFolder ? null : SortKey(groupKey);
             object number = key == null ? null : key(record);
             // A folder level starts with the folder up to it, as File.Path gives it (with the
             // slashes that the folder begins with).
-            string folder = groupKey == DbRecordSortKey.DisplayGroup ? GroupFolder(record) : null;
+            string folder = isFolder ? GroupFolder(record) : null;
             string root = folder == null ? "" : folder.Substring(0, folder.Length - folder.TrimStart('/').Length);
             for (int level = 0; level < levels.Count; level++)
             {
@@ -500,6 +502,7 @@ namespace EngineStandIn
             switch (groupKey)
             {
                 case DbRecordSortKey.DisplayGroup:
+                case DbRecordSortKey.Folder:
                     return GroupFolder(record).Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                 case DbRecordSortKey.CreationDate:
                 case DbRecordSortKey.ModifiedDate:

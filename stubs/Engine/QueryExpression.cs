@@ -6,7 +6,7 @@
 //   <VSELECT SUBCLIPS>id</VSELECT>                   the scenes of the video record of the id
 // Conditions: EQU (equal), PEQ (starts with), NPEQ (does not start with), CNT (contains), LSE (at
 // most), GTE (at least), TST (every bit of the value set), TNT (no bit of the value set). A '*' that
-// ends a PEQ or NPEQ value stands for the rest of the text. Text compares ignore case. A field
+// ends a PEQ, NPEQ or CNT value stands for the rest of the text. Text compares ignore case. A field
 // that holds several values (Tag: the record's tags, and its system tags as "systag:class:tag")
 // passes a test when one of them does.
 // Numbers are decimal, except Status, FX.TypeFlags, Created and Modified (file time), which are
@@ -125,7 +125,7 @@ namespace EngineStandIn
                 case "EQU": test = x => string.Equals(x, value, StringComparison.OrdinalIgnoreCase); break;
                 case "PEQ": test = x => x.StartsWith(prefix, StringComparison.OrdinalIgnoreCase); break;
                 case "NPEQ": test = x => !x.StartsWith(prefix, StringComparison.OrdinalIgnoreCase); break;
-                case "CNT": test = x => x.IndexOf(value, StringComparison.OrdinalIgnoreCase) >= 0; break;
+                case "CNT": test = x => x.IndexOf(prefix, StringComparison.OrdinalIgnoreCase) >= 0; break;
                 default: throw new ArgumentException("Unknown query condition " + condition);
             }
             return r => field(r).Any(x => x != null && test(x));
