@@ -290,15 +290,16 @@ namespace NGStudio.Tests
         /// The library's tree of pictures, built and read as the navigation builds it
         /// (NavigationModel.AddCategory, InitFromSettings).
         /// </summary>
-        private static GroupTreeModel NewTree(MediaLibraryModel library)
+        private static GroupTreeModel NewTree(MediaLibraryModel library, string type = "Picture", bool isFileBased = true)
         {
             // Windows' shell, which names the special folders, is not here: no folder is special,
             // so a node shows its own name.
             FieldInfo specialFolders = typeof(FilePathHelper).GetField("_specialFolders", BindingFlags.NonPublic | BindingFlags.Static);
             specialFolders.SetValue(null, Activator.CreateInstance(specialFolders.FieldType));
-            GroupTreeModel tree = new GroupTreeModel(library, "Picture");
+            GroupTreeModel tree = new GroupTreeModel(library, type);
             tree.IsTreeTrimmed = true;
-            tree.Filter = new CustomFilterDescription(new AssetTypeSet("Picture", PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Picture")), null);
+            tree.Filter = new CustomFilterDescription(new AssetTypeSet(type, PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName(type)), null);
+            tree.IsFileBased = isFileBased;
             tree.Initialize(new MVCInfo());
             tree.InitFromLibrarySettings(library.CurrentViewFilterPreset.Name);
             return tree;
@@ -306,20 +307,23 @@ namespace NGStudio.Tests
 
         /// <summary>
         /// Grouped by rating, the tree has a node of each rating; checking one (as its check box
-        /// does) shows just the items of that rating.
+        /// does) shows just the items of that rating, not those rated above or below it.
         /// </summary>
         [Fact]
         public void SelectingARatingNodeOfTheGroupTreeShowsJustThatRatingsItems()
         {
             AddPicture("beach.jpg");
             DbFileRecord dive = AddPicture("dive.jpg");
+            DbFileRecord sea = AddPicture("sea.jpg");
             MediaLibraryModel library = NewStoredLibrary();
             library.SelectedRecords = new List<uint> { dive.Id };
+            library.ApplyRatingToSelectedItems(2);
+            library.SelectedRecords = new List<uint> { sea.Id };
             library.ApplyRatingToSelectedItems(4);
             GroupTreeModel tree = NewTree(library);
 
             tree.GroupKey = BrowserSortKey.Rating;
-            Assert.Equal(new[] { "0", "4" }, tree.RootNode.Children.Select(node => node.Name).ToArray());
+            Assert.Equal(new[] { "0", "2", "4" }, tree.RootNode.Children.Select(node => node.Name).ToArray());
             ((GroupTreeNode)tree.RootNode.Children[1]).IsSelected = true;
 
             Assert.Equal(new[] { dive.Id }, View(library));
@@ -345,6 +349,66 @@ namespace NGStudio.Tests
             restarted.SelectGroup("2024/03/15");
 
             Assert.Equal(new[] { dive.Id }, View(library));
+        }
+
+        /// <summary>
+        /// A folder tree shows the folders that hold the items, the common path above them left
+        /// out; the tree of records without files (effects) shows their effect groups, marked to
+        /// come before folders.
+        /// </summary>
+        [Fact]
+        public void TheFolderTreeShowsTheItemsFoldersAndTheEffectsTreeTheirGroups()
+        {
+            uint picture = PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Picture");
+            foreach (string path in new[] { "C:/Users/me/Pictures/Holiday/beach.jpg", "C:/Users/me/Pictures/Work/desk.jpg" })
+                Assert.True(_db.AddRecord(new DbFileRecord(picture, path)));
+            DbFxRecord fade = new DbFxRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Transition"), Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), "Fade");
+            fade.DisplayGroupName = "Flip";
+            Assert.True(_db.AddRecord(fade));
+            MediaLibraryModel library = NewStoredLibrary();
+
+            Assert.Equal(new[] { "Holiday", "Work" }, NewTree(library).RootNode.Children.Select(node => node.Name).ToArray());
+            Assert.Equal(new[] { "*Flip" }, NewTree(library, "Transition", false).RootNode.Children.Select(node => node.Name).ToArray());
+        }
+
+        /// <summary>
+        /// Checking the Collections header shows the items of every collection
+        /// (RichLibraryModel.SelectAllCollections, which needs WPF, sets this filter).
+        /// </summary>
+        [Fact]
+        public void TheCollectionsFilterShowsTheItemsOfEveryCollection()
+        {
+            DbFileRecord beach = AddPicture("beach.jpg");
+            AddPicture("dive.jpg");
+            DbFileRecord desk = AddPicture("desk.jpg");
+            MediaLibraryModel library = NewLibrary();
+            library.SelectedRecords = new List<uint> { beach.Id };
+            library.AddTagsToSelectedItems(SystemTagsClass.Collection, new List<string> { "Trip" });
+            library.SelectedRecords = new List<uint> { desk.Id };
+            library.AddTagsToSelectedItems(SystemTagsClass.Collection, new List<string> { "Work" });
+
+            library.CurrentViewFilter.AddToNamedPatternGroup("collections:", "collection:*");
+
+            Assert.Equal(new[] { beach.Id, desk.Id }, View(library));
+        }
+
+        /// <summary>
+        /// A search is kept in the history as the search box is left, and picking it from the
+        /// history (as the box's menu does) shows its items again.
+        /// </summary>
+        [Fact]
+        public void ARecentSearchCanBePickedAgainFromTheHistory()
+        {
+            DbFileRecord beach = AddPicture("beach.jpg");
+            AddPicture("dive.jpg");
+            MediaLibraryModel library = NewLibrary();
+            library.CurrentViewFilter.SearchPattern = "beach";
+            library.AddCurrentSearchPatternToHistory();
+            library.CurrentViewFilter.SearchPattern = "";
+
+            library.CurrentViewFilter.SearchPattern = library.SearchPatternHistory.Single();
+
+            Assert.Equal(new[] { beach.Id }, View(library));
         }
     }
 }
