@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
@@ -9,7 +10,8 @@ namespace Braveren.AppFramework.WPF
 	/// <summary>
 	/// Shows the ValuePropertyBag in its DataContext: one item per property, in the bag's order, and
 	/// a nested frame in an expander for a bag in the bag. A property whose CustomizedControlType
-	/// names a control type (assembly-qualified) gets that control; the others get a plain editor of
+	/// names a control (an assembly-qualified type name, or a short name of
+	/// InspectorFrameHelper.GetControlTypeName) gets that control; the others get a plain editor of
 	/// their value. Each item has its property as DataContext and follows its Visible, Enabled and
 	/// Hint. The items are built again when the bag or its list changes.
 	/// </summary>
@@ -59,7 +61,7 @@ namespace Braveren.AppFramework.WPF
 
 		private static FrameworkElement CreateItem(ValuePropertyBase property)
 		{
-			Type controlType = string.IsNullOrEmpty(property.CustomizedControlType) ? null : Type.GetType(property.CustomizedControlType);
+			Type controlType = string.IsNullOrEmpty(property.CustomizedControlType) ? null : Type.GetType(InspectorFrameHelper.GetControlTypeName(property.CustomizedControlType));
 			if (controlType != null && typeof(FrameworkElement).IsAssignableFrom(controlType))
 				return (FrameworkElement)Activator.CreateInstance(controlType);
 
@@ -138,6 +140,27 @@ namespace Braveren.AppFramework.WPF
 	/// </summary>
 	public static class InspectorFrameHelper
 	{
+		/// <summary>
+		/// The controls that properties name by a short name: the name, then the control's
+		/// assembly-qualified type name.
+		/// </summary>
+		private static readonly Dictionary<string, string> ControlTypeNames = new Dictionary<string, string>
+		{
+			{ "WhiteBalance", "Braveren.NGStudio.EditorComponents.Util.WhiteBalanceControl, X_EditorComponentsUtil" },
+			{ "InspectorItemFillClip", "Braveren.NGStudio.EditorComponents.TitleEditorComponents.InspectorItemFillClip, X_TitleEditorComponents" },
+		};
+
+		/// <summary>
+		/// The type name of the control that a property's CustomizedControlType names: the control
+		/// of a short name, else the name itself (an assembly-qualified type name, or a name with no
+		/// control, which keeps the plain editor).
+		/// </summary>
+		public static string GetControlTypeName(string customizedControlType)
+		{
+			string typeName;
+			return customizedControlType != null && ControlTypeNames.TryGetValue(customizedControlType, out typeName) ? typeName : customizedControlType;
+		}
+
 		/// <summary>
 		/// Sets the property's hint (the inspector's tooltip) to the translated text of toolTipKey,
 		/// followed on a new line by the property's value (e.g. the chosen folder) when appendValue
