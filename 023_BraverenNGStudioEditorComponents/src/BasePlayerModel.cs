@@ -373,7 +373,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
     }
 
     /// <summary>
-    /// Publishes the class of the editors' player model, and registers its view.
+    /// Publishes the class of the editors' player model.
     /// </summary>
     public class BasePlayerRegistration : ExtenderRegistration
     {
@@ -387,7 +387,6 @@ namespace Braveren.NGStudio.EditorComponents.Util
         public override Error Init()
         {
             ClassTypeImplementingInterface.Publish<IBasePlayerModel>(typeof(BasePlayerModel));
-            ModelViewManager.RegisterView(new BasePlayerViewFactory());
             return Error.NoError;
         }
     }

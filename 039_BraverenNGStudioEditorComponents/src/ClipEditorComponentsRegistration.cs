@@ -7,7 +7,8 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 {
     /// <summary>
     /// Registers the clip editor components' views: the transport bar that the players ask for
-    /// with the hint "TransportControls", and the application resources it takes.
+    /// with the hint "TransportControls", the editors' player (BasePlayer), and the application
+    /// resources they take.
     /// </summary>
     class ClipEditorComponentsRegistration : ExtenderRegistration
     {
@@ -21,6 +22,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         public override Error Init()
         {
             ModelViewManager.RegisterView(new TransportView_ControlsFactory());
+            ModelViewManager.RegisterView(new BasePlayerViewFactory());
             Application.Current.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/X_ClipEditorComponents;component/Resources.xaml", UriKind.Absolute) });
             return Error.NoError;
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Data;
+using System.Windows.Input;
 using System.Diagnostics;
 using System.Windows.Interop;
 
@@ -136,6 +137,11 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents {
             // Covers the whole screen Bounds, including the taskbar area, rather than the working
             // area.
             MoveWindow(hwnd, screen.Bounds.Left, screen.Bounds.Top, screen.Bounds.Width, screen.Bounds.Height, true);
+        }
+
+        void FullScreenWin_KeyDown(object sender, KeyEventArgs e) {
+            if (e.Key==Key.Escape)
+                Close();
         }
 
         public bool IsFullScreen {
