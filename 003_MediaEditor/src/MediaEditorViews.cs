@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -9,6 +10,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using Braveren.AppFramework.WPF;
 using Braveren.NGStudio.Api;
+using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
 
 namespace MediaEditor
 {
@@ -119,11 +121,14 @@ namespace MediaEditor
     }
 
     /// <summary>
-    /// The view of the image corrections sub-editor (ClipEditorImgModel).
+    /// The view of the image corrections sub-editor (ClipEditorImgModel). Its heads-up shows the
+    /// panel of the tool being edited (the crop's or the straighten's), and its model's FullScreen
+    /// opens the photo in an ImageFullScreenWindow, whose closing clears it.
     /// </summary>
     public class ClipEditorImgView : MediaEditorSubEditorView
     {
         private ClipEditorImgControl _UserControl = new ClipEditorImgControl();
+        private ImageFullScreenWindow _fullScreenWindow;
 
         public override string ViewName { get { return "ImageEditor"; } }
 
@@ -139,6 +144,57 @@ namespace MediaEditor
         {
             _UserControl.DataContext = null;
             base.Shutdown();
+        }
+
+        public override void OnModelPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            ClipEditorImgModel model = Model as ClipEditorImgModel;
+            if (model == null)
+                return;
+            if (e.PropertyName == "CurrentEffectItem")
+                ShowToolPanel(model);
+            else if (e.PropertyName == "FullScreen" && model.FullScreen && _fullScreenWindow == null)
+            {
+                _fullScreenWindow = new ImageFullScreenWindow();
+                _fullScreenWindow.Preview.Source = model.ImageModel.UserImage;
+                _fullScreenWindow.Closed += OnFullScreenWindowClosed;
+                _fullScreenWindow.Show();
+            }
+        }
+
+        private void OnFullScreenWindowClosed(object sender, EventArgs e)
+        {
+            _fullScreenWindow.Closed -= OnFullScreenWindowClosed;
+            _fullScreenWindow = null;
+            ClipEditorImgModel model = Model as ClipEditorImgModel;
+            if (model != null)
+                model.FullScreen = false;
+        }
+
+        /// <summary>
+        /// The crop's panel (its values and preview) for a crop being edited, the straighten's
+        /// (its angle, grid or ruler) for a straighten; none for another tool or none.
+        /// </summary>
+        private void ShowToolPanel(ClipEditorImgModel model)
+        {
+            ImageOperations operations = model.ImageModel.CurrentUserOperations;
+            IImageOperator tool = model.CurrentEffectItem != null && operations.Count > 0 ? operations[0] : null;
+            ImagePresenter presenter = _UserControl.Presenter;
+            FrameworkElement panel = null;
+            UIElement overlay;
+            if (tool is ImageCrop && presenter.overlays.TryGetValue(tool, out overlay))
+            {
+                ClipEditorImgCropHeadsUp crop = new ClipEditorImgCropHeadsUp();
+                if (crop.SetImagePresenter(presenter, overlay as CropFrame, (ImageCrop)tool))
+                    panel = crop;
+            }
+            else if (tool is ImageStraighten && presenter.overlays.ContainsKey(tool))
+            {
+                ClipEditorImgStraightenHeadsUp straighten = new ClipEditorImgStraightenHeadsUp();
+                if (straighten.SetImagePresenter(presenter))
+                    panel = straighten;
+            }
+            _UserControl.HeadsUp.ParameterUI = panel;
         }
 
         /// <summary>
