@@ -517,6 +517,10 @@ namespace MediaEditor
                 _SubEditorView = v as IMediaEditorSubEditorView;
                 v.UIElement.DataContext = m;
                 control.MediaContent.Child = v.UIElement;
+                // The sub-editor's effect stack (its corrections and effects, each edited one
+                // with its settings) fills the category details panel.
+                control.CategoryDetailsPanel.Children.Clear();
+                control.CategoryDetailsPanel.Children.Add(new MediaEditorFxStack { DataContext = m });
 
                 // The help topic and caption follow the sub-editor view now shown. This uses
                 // _SubEditorView, so it relies on the created view implementing

@@ -244,7 +244,20 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
     /// </summary>
     public class EffectModel : OperatorEditorModel, IEffectModel
     {
-        public IEffect TheEffect { get; set; }
+        private IEffect _effect;
+
+        /// <summary>
+        /// The effect edited; setting it loads its settings (TheEffectProperty) into the bag.
+        /// </summary>
+        public IEffect TheEffect
+        {
+            get { return _effect; }
+            set
+            {
+                _effect = value;
+                TheEffectProperty = value == null ? null : value.GetProperty(EffectCategory);
+            }
+        }
 
         public IOperatorProperty TheEffectProperty
         {

@@ -1,6 +1,7 @@
 // Stand-in for the native media engine, which is outside this code: its description of an asset
 // for the asset inspector. It describes asset DB objects from their records: name and rating,
-// with Advanced also the tags, the comment and, for a file, its path and size.
+// with Advanced also the tags, the comment and, for a file, its path and size. The name, rating,
+// tags and comment carry the edit hint under which the inspector edits them.
 using System.Security;
 using System.Text;
 using Braveren.TaltaNia;
@@ -25,27 +26,29 @@ namespace EngineStandIn
                 return null;
             DbRecord record = dbObject.Record;
             StringBuilder xml = new StringBuilder("<Info>");
-            Prop(xml, "Name", record.DisplayName, null);
-            Prop(xml, "Rating", record.Rating.ToString(), "rating");
+            Prop(xml, "Name", record.DisplayName, "EditBox", "Title");
+            Prop(xml, "Rating", record.Rating.ToString(), "rating", "Rating");
             if (level == DisplayInfoDetailLevel.Advanced)
             {
-                Prop(xml, "Tags", string.Join(";", record.Tags), "Tags");
-                Prop(xml, "Comment", record.Comment, null);
+                Prop(xml, "Tags", string.Join(";", record.Tags), "Tags", "Tags");
+                Prop(xml, "Comment", record.Comment, "MultiLineEditBox", "Comment");
                 DbFileRecord file = record as DbFileRecord;
                 if (file != null)
                 {
-                    Prop(xml, "Path", file.FullPath, null);
-                    Prop(xml, "Size", file.FileSize.ToString(), null);
+                    Prop(xml, "Path", file.FullPath, null, null);
+                    Prop(xml, "Size", file.FileSize.ToString(), null, null);
                 }
             }
             return xml.Append("</Info>").ToString();
         }
 
-        private static void Prop(StringBuilder xml, string name, string value, string typeHint)
+        private static void Prop(StringBuilder xml, string name, string value, string typeHint, string editHint)
         {
             xml.Append("<Prop Name=\"").Append(SecurityElement.Escape(name)).Append('"');
             if (typeHint != null)
                 xml.Append(" TypeHint=\"").Append(typeHint).Append('"');
+            if (editHint != null)
+                xml.Append(" EditHint=\"").Append(editHint).Append('"');
             xml.Append('>').Append(SecurityElement.Escape(value ?? "")).Append("</Prop>");
         }
     }

@@ -92,6 +92,27 @@ namespace NGStudio.Tests
         }
 
         /// <summary>
+        /// The library's inspector at the detail its view sets (AssetInspectorViewControl.OnLoaded)
+        /// shows the selected item's properties; its rating, edited there, rates the item.
+        /// </summary>
+        [Fact]
+        public void TheInspectorShowsTheSelectedItemAndRatesIt()
+        {
+            DbFileRecord dive = AddPicture("dive.jpg");
+            MediaLibraryModel library = NewLibrary();
+            library.InspectorModel.Detail = AssetInspectorLevelOfDetail.Compact;
+
+            library.SelectedRecords = new List<uint> { dive.Id };
+            ValuePropertyBag bag = library.InspectorModel.PropertyBag;
+            Assert.Equal("dive.jpg", bag.GetProperty<ValuePropertyString>("Title").Value);
+            ValuePropertyInt rating = bag.GetProperty<ValuePropertyInt>("Rating");
+            Assert.True(rating.Enabled);
+
+            rating.Value = 3;
+            Assert.Equal(3, library.GetDbObject(dive.Id).Record.Rating);
+        }
+
+        /// <summary>
         /// The records of the view that the library's (internal) back end queried, in the order of
         /// their ids; the shown view copies it through the UI dispatcher.
         /// </summary>
