@@ -6,11 +6,12 @@
 // announced to the effect library.
 // Beside them are the engine's own operators that the editors name by their ids and the library
 // does not list: the media editor's corrections and adjustments of pictures, video and sound (the
-// photo's 2D geometry with the settings CombinedGeometry reads, the others with one setting, their
-// amount) and a timeline clip's pan and zoom (CustomFormatter.cs), with its presets. Each answers
-// its description, its editor description (a number control for each setting and, for a montage,
-// a drop zone for each input), its default settings (an EffectProperty, SourceEffects.cs), its
-// presets and its inputs.
+// photo's 2D geometry with the settings CombinedGeometry reads, the photo's and video's enhance
+// with its amount and a white balance, the others with one setting, their amount) and a timeline
+// clip's pan and zoom (CustomFormatter.cs), with its presets. Each answers its description, its
+// editor description (a number control for each setting, a white balance control for the
+// enhance's two chroma values and rotation and, for a montage, a drop zone for each input), its
+// default settings (an EffectProperty, SourceEffects.cs), its presets and its inputs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -86,10 +87,10 @@ namespace EngineStandIn
         private static readonly IList<EngineOperator> Internal = new[]
         {
             Formatter, Geometry,
-            Correction("6c1d2f4e-8a3b-4d57-9e21-3f0b5a7c9d11", "7a9c1e3f-5b2d-4f6a-9c8e-1d3f5a7b9c63", null, "Enhance", SourceCategories.Video),
+            Enhance("6c1d2f4e-8a3b-4d57-9e21-3f0b5a7c9d11", "7a9c1e3f-5b2d-4f6a-9c8e-1d3f5a7b9c63", null),
             Correction("92983A6D-9BFE-4753-96A4-1C7A633EC8EB", "7893BF2A-3B70-8AA4-A13D-75FED93B1530", "43A2920E-95C6-4DFB-B170-096C96664D9E", "Adjustments", SourceCategories.Video),
             Correction("92983A6D-9BFE-4753-96A4-1C7A633EC8EB", "7893BF2A-3B70-8AA4-A13D-75FED93B1530", "7893BF2A-3B70-8AA4-A13D-75FED93B1530", "Adjustments", SourceCategories.Video),
-            Correction("92983A6D-9BFE-4753-96A4-1C7A633EC8EB", "CFE6A5A6-1761-47ca-A78D-D3ACF95B73F9", "181C1E99-DFFD-4138-8322-8E4D77E062A4", "Enhance", SourceCategories.Video),
+            Enhance("92983A6D-9BFE-4753-96A4-1C7A633EC8EB", "CFE6A5A6-1761-47ca-A78D-D3ACF95B73F9", "181C1E99-DFFD-4138-8322-8E4D77E062A4"),
             Correction("92983A6D-9BFE-4753-96A4-1C7A633EC8EB", "776A7F08-937B-465e-8C98-2802047FDCD5", "776A7F08-937B-465e-8C98-2802047FDCD5", "Stabilize", SourceCategories.Video),
             Correction("1E033E48-0FCA-433e-A45E-2FFF730C6269", "863C4711-4C4A-4679-AC26-1444ED4807D3", "00000000-0000-0000-0000-000000000001", "Channel mixer", SourceCategories.Audio),
             Correction("1E033E48-0FCA-433e-A45E-2FFF730C6269", "AE9D4C1F-7826-405e-A839-B0A0215C9BD8", "00000000-0000-0000-0000-000000000001", "Equalizer", SourceCategories.Audio),
@@ -103,6 +104,7 @@ namespace EngineStandIn
         private readonly EffectParameter[] _parameters;
         private readonly string[] _inputs;
         private OperatorPreset[] _presets = new OperatorPreset[0];
+        private int[] _whiteBalance = new int[0];
 
         private EngineOperator(OperatorId id, string name, OperatorCategory category, OperatorUsage usage, SourceCategories categories,
             string groupName, double seconds, EffectParameter[] parameters, params string[] inputs)
@@ -136,6 +138,19 @@ namespace EngineStandIn
             {
                 _presets = new[] { new OperatorPreset(1, "Standard", parameters.Select(p => EffectParameter.Number(p.Default)).ToArray()) },
             };
+        }
+
+        /// <summary>
+        /// The enhance correction of the photo (039 ImageOperator.ImageCorrectionID) or video (003
+        /// ClipEditorAVModel's m_EnhanceID): its amount and a white balance, the colour cast taken
+        /// out as two chroma values (Cb, Cr, within the range its control shows) and a rotation.
+        /// </summary>
+        private static EngineOperator Enhance(string engine, string effect, string ui)
+        {
+            EngineOperator enhance = Correction(engine, effect, ui, "Enhance", SourceCategories.Video, EffectParameter.Setting(0, "Amount", 0, 100, 0),
+                EffectParameter.Setting(1, "Cb", -0.25, 0.25, 0), EffectParameter.Setting(2, "Cr", -0.25, 0.25, 0), EffectParameter.Setting(3, "Rotation", -180, 180, 0));
+            enhance._whiteBalance = new[] { 1, 2, 3 };
+            return enhance;
         }
 
         /// <summary>
@@ -174,7 +189,7 @@ namespace EngineStandIn
         /// <summary>
         /// A group of drop zones, one for each input (its first parameter is the input's number),
         /// which editors that show inputs apart leave out by its use, "Input"; then a group of the
-        /// settings.
+        /// settings: a number for each, and one white balance control for the settings it covers.
         /// </summary>
         public IList<IOperatorEditorElement> Elements
         {
@@ -183,8 +198,12 @@ namespace EngineStandIn
                 List<IOperatorEditorElement> elements = new List<IOperatorEditorElement>();
                 if (_inputs.Length > 0)
                     elements.Add(new OperatorGroup("Inputs", "Input", _inputs.Select((n, i) => (IOperatorEditorElement)new OperatorControl(n, ControlType.Input, i, "video;photo;audio"))));
+                IEnumerable<IOperatorEditorElement> settings = _parameters.Where(p => !_whiteBalance.Contains(p.ID))
+                    .Select(p => (IOperatorEditorElement)new OperatorControl(p.name, ControlType.Numeric, p.ID, null));
+                if (_whiteBalance.Length > 0)
+                    settings = settings.Concat(new[] { new OperatorControl("White balance", "WhiteBalanceControl", "Drag the point, or pick a grey, to take out a colour cast", _whiteBalance) });
                 if (_parameters.Length > 0)
-                    elements.Add(new OperatorGroup("Settings", "Settings", _parameters.Select(p => (IOperatorEditorElement)new OperatorControl(p.name, ControlType.Numeric, p.ID, null))));
+                    elements.Add(new OperatorGroup("Settings", "Settings", settings));
                 return elements;
             }
         }
@@ -244,12 +263,16 @@ namespace EngineStandIn
     }
 
     /// <summary>
-    /// A control of an operator's editor: a number for a setting, or a drop zone for an input (and
-    /// the kinds of media it takes).
+    /// A control of an operator's editor: a number for a setting, a drop zone for an input (and
+    /// the kinds of media it takes), or a control of a type that ControlType does not list, which
+    /// the editors know by its type name (a white balance: "WhiteBalanceControl") and build
+    /// themselves, over the settings it covers.
     /// </summary>
     public class OperatorControl : IOperatorEditorControlDescription
     {
         private readonly string _media;
+        private readonly string _typeName;
+        private readonly string _hint;
 
         public OperatorControl(string name, ControlType type, int parameterId, string media)
         {
@@ -257,6 +280,17 @@ namespace EngineStandIn
             Type = type;
             ParameterIDs = new List<int> { parameterId };
             _media = media;
+            _typeName = type.ToString();
+            _hint = string.Empty;
+        }
+
+        public OperatorControl(string name, string typeName, string hint, IEnumerable<int> parameterIds)
+        {
+            this.name = name;
+            Type = ControlType.Unknown;
+            ParameterIDs = parameterIds.ToList();
+            _typeName = typeName;
+            _hint = hint;
         }
 
         public string name { get; private set; }
@@ -266,10 +300,15 @@ namespace EngineStandIn
         public int LockID { get { return 0; } }
 
         /// <summary>
-        /// Only a drop zone's media are given; every other attribute is empty.
+        /// The control's type name, its description (the hint) and a drop zone's media; every
+        /// other attribute is empty.
         /// </summary>
         public string GetAttribute(string key)
         {
+            if (key == OperatorXMLTags.UIDesc_Editor_Control_Type)
+                return _typeName;
+            if (key == OperatorXMLTags.UIDesc_Editor_Control_Description)
+                return _hint;
             return key == OperatorXMLTags.UIDesc_Editor_InputControl_Media && _media != null ? _media : string.Empty;
         }
 
