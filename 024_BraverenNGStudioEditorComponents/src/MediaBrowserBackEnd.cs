@@ -187,10 +187,10 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         }
 
         /// <summary>
-        /// Replaces the whole list under the lock of the old list. Readers that took CurrentView
-        /// earlier keep the old instance. The reset flag is copied to NeedViewReset before
-        /// notifying, then cleared, so a listener sees whether to discard selection for this
-        /// refresh only.
+        /// Refills the list in place under its lock, so a record added from another thread is
+        /// located and inserted either before or after the query, never between. The reset flag
+        /// is copied to NeedViewReset before notifying, then cleared, so a listener sees whether
+        /// to discard selection for this refresh only.
         /// </summary>
         private bool DoRefreshRecordView()
         {
@@ -208,7 +208,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     viewList = _assetDbQuery.Query(_currentFilter.XmlQuery, ToDbSortKey(_groupKey), ToDbSortOrder(_groupOrder),
                                                ToDbSortKey(_sortKey), ToDbSortOrder(_sortOrder), BrowserViewQueryId);
                 }
-                _currentView = viewList;
+                _currentView.Clear();
+                _currentView.AddRange(viewList);
             }
 
             _needViewReset = _refreshRecordViewReset;
@@ -343,8 +344,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
         /// <summary>
         /// With isQualified false the id is skipped if already shown and the filter is checked
-        /// first; with true both checks are bypassed, so the caller must ensure the id matches and
-        /// is not already in the view.
+        /// first; with true the filter check is bypassed, so the caller must ensure the id
+        /// matches. An id that a query put in the view meanwhile is not added twice.
         /// </summary>
         public void AddRecordToView(UInt32 newRecordId, bool isQualified)
         {
@@ -365,9 +366,12 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             if (isQualified || _assetDbQuery.Qualify(newRecordId, _currentFilter.XmlQuery))
             {
                 // Add it
-                int recordIndex = _assetDbQuery.Locate(BrowserViewQueryId, newRecordId, LocateAction.AddToQueryResults);
                 lock (_currentView)
                 {
+                    // A query run since the record came lists it already
+                    if (_currentView.Contains(newRecordId))
+                        return;
+                    int recordIndex = _assetDbQuery.Locate(BrowserViewQueryId, newRecordId, LocateAction.AddToQueryResults);
                     Dbg.Traceln("Adding record (id=" + newRecordId + ") to view");
                     _currentView.Insert(recordIndex, newRecordId);
                 }

@@ -390,8 +390,8 @@ namespace EngineStandIn
         /// <summary>
         /// Where the record falls in the kept results, sorted by the records as they are now: None
         /// only looks, AddToQueryResults takes the record in first, RemoveFromQueryResults takes it
-        /// out (giving where it was). -1 when the record is not in them, or no results are kept
-        /// under the id.
+        /// out (giving where it was). -1 when the record is not in them. An id that no query kept
+        /// results under yet has none, so AddToQueryResults starts them with the record.
         /// </summary>
         public int Locate(int queryResultsId, uint recordId, LocateAction action)
         {
@@ -399,7 +399,7 @@ namespace EngineStandIn
             {
                 StoredResults stored;
                 if (!_storedResults.TryGetValue(queryResultsId, out stored))
-                    return -1;
+                    _storedResults[queryResultsId] = stored = new StoredResults { Ids = new List<uint>() };
                 if (action == LocateAction.AddToQueryResults && !stored.Ids.Contains(recordId))
                     stored.Ids.Add(recordId);
                 stored.Ids = Sort(stored.Ids, stored.Key1, stored.Order1, stored.Key2, stored.Order2);

@@ -102,6 +102,22 @@ namespace NGStudio.Tests
             return ((List<uint>)BackEndType.GetProperty("CurrentView").GetValue(backEnd)).OrderBy(id => id).ToArray();
         }
 
+        /// <summary>
+        /// A record that the database gets after a library turns its view updates on and before
+        /// its first query (RichLibraryModel.IsActive runs one after the other on the UI thread,
+        /// while the watch folders' scan thread imports at the start) is listed, once.
+        /// </summary>
+        [Fact]
+        public void ARecordAddedBeforeTheLibrarysFirstQueryIsListedOnce()
+        {
+            MediaLibraryModel library = new MediaLibraryModel();
+            _libraries.Add(library);
+            library.IsUpdateViewEnabled = true;
+            DbFileRecord beach = AddPicture("beach.jpg");
+
+            Assert.Equal(new[] { beach.Id }, View(library));
+        }
+
         private static readonly Type BackEndType = typeof(MediaLibraryModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.MediaBrowser.MediaBrowserBackEnd", true);
 
         [Fact]
