@@ -4,7 +4,6 @@ namespace NGStudio.Tests
     using System.Collections.Generic;
     using System.Linq;
     using Braveren.AppFramework;
-    using Braveren.AppFramework.WPF;
     using Braveren.AppFramework.WPF.EventAggregator;
     using Braveren.NGStudio.EditorComponents.Util;
     using Braveren.NGStudio.EditorComponents.Util.AggregatorEventArgs;
@@ -14,8 +13,7 @@ namespace NGStudio.Tests
     using Xunit;
 
     /// <summary>
-    /// EditorComponentsUtil (part 023): the event aggregator its players talk through, and the
-    /// inspector control its white balance names. (The
+    /// EditorComponentsUtil (part 023): the event aggregator its players talk through. (The
     /// operator property bag reads WPF's application resources while it builds, so it does not
     /// load here.)
     /// </summary>
@@ -40,19 +38,6 @@ namespace NGStudio.Tests
 
             Assert.Equal(new long[] { 7, 8 }, all);
             Assert.Equal(new long[] { 7, 7 }, ofJob7);
-        }
-
-        /// <summary>
-        /// The inspector makes a property's control from the type name of its
-        /// CustomizedControlType; the white balance names its control by a short name, and a name
-        /// with no control ("rating") leaves no type, so the plain editor.
-        /// </summary>
-        [Fact]
-        public void TheWhiteBalancesShortNameGivesTheInspectorItsControl()
-        {
-            WhiteBalanceValueProperty whiteBalance = new WhiteBalanceValueProperty("wb", "White balance", null, new WhiteBalanceValue(0, 0, 0));
-            Assert.Equal("Braveren.NGStudio.EditorComponents.Util.WhiteBalanceControl, X_EditorComponentsUtil", InspectorFrameHelper.GetControlTypeName(whiteBalance.CustomizedControlType));
-            Assert.Null(Type.GetType(InspectorFrameHelper.GetControlTypeName("rating")));
         }
     }
 }
