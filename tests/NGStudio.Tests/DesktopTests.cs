@@ -114,7 +114,7 @@ namespace NGStudio.Tests
         }
 
         [Fact]
-        public void ActivatingSwitchesTheCurrentEditorAndAClosedCurrentEditorHandsOnToTheLatest()
+        public void ActivatingSwitchesTheCurrentEditorAndAClosedCurrentEditorHandsOnToItsParentElseTheLatest()
         {
             IEditorModel first = _desktop.OpenNewEditor("a", null, false, null, false, null);
             IEditorModel second = _desktop.OpenNewEditor("b", null, true, null, false, null);
@@ -126,6 +126,14 @@ namespace NGStudio.Tests
             Assert.True(first.IsActive);
             Assert.False(second.IsActive);
             Assert.Equal(1, _desktop.GetEditorIndex(second));
+
+            // A full-sized editor nested into a shown one hands on to it, not to the latest.
+            var nested = new AskingEditor();
+            first.AddNestedEditorModel(nested);
+            _desktop.ShowFullsizedEditorView(nested, false);
+            Assert.True(nested.SaveAndClose(false));
+            Assert.Same(first, _desktop.CurrentEditor);
+            Assert.True(first.IsActive);
 
             Assert.True(first.SaveAndClose(false));
             Assert.Equal(-1, _desktop.GetEditorIndex(first));

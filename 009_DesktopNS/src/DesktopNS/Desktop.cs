@@ -33,6 +33,7 @@ namespace DesktopNS
 		private readonly Canvas _canvas = new Canvas();
 		private readonly Dictionary<IEditorModel, IView> _views = new Dictionary<IEditorModel, IView>();
 		private readonly Dictionary<IEditorModel, EditorWindow> _editorWindows = new Dictionary<IEditorModel, EditorWindow>();
+		private readonly Dictionary<IEditorModel, EditorLine> _nestedEditorLines = new Dictionary<IEditorModel, EditorLine>();
 		private readonly Statistics _statistics = new Statistics();
 		private readonly ModelCommand _closeAppCommand;
 		private readonly ModelCommand _openCommand;
@@ -307,6 +308,7 @@ namespace DesktopNS
 				return;
 			}
 			view.Initialize(editor.MVCInfo ?? new MVCInfo());
+			FollowNestedEditors(editor, bModal);
 
 			IEditorView editorView = view as IEditorView;
 			if (bModal && editorView != null && _window.IsVisible)
@@ -355,7 +357,26 @@ namespace DesktopNS
 			}
 			// The editor window closes itself when its model shuts down.
 			_editorWindows.Remove(editor);
+			EditorLine line;
+			if (_nestedEditorLines.TryGetValue(editor, out line))
+			{
+				_nestedEditorLines.Remove(editor);
+				line.SetRootEditor(null);
+			}
 			MemDebug.ShouldCollect(editor, editor.GetType().Name, "Model");
+		}
+
+		/// <summary>
+		/// A full-sized editor nested into a shown editor, which its views do not show, is shown
+		/// the same way (modal or not) and becomes current; when it leaves, the top of the line
+		/// (the editor it was nested in) is current again.
+		/// </summary>
+		private void FollowNestedEditors(IEditorModel editor, bool bModal)
+		{
+			EditorLine line = new EditorLine();
+			line.SetRootEditor(editor);
+			line.SubDocuments.CollectionChanged += (s, e) => ShowFullsizedEditorView(line.LastModalEditor, bModal);
+			_nestedEditorLines[editor] = line;
 		}
 
 		/// <summary>

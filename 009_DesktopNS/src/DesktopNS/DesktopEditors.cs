@@ -297,8 +297,9 @@ namespace DesktopNS
 		}
 
 		/// <summary>
-		/// A closed editor leaves the desktop; when it was the current one, the latest open
-		/// editor becomes current (none while the desktop closes).
+		/// A closed editor leaves the desktop; when it was the current one, the shown editor it
+		/// is nested in, else the latest open editor, becomes current (none while the desktop
+		/// closes).
 		/// </summary>
 		private void OnEditorShuttingDown(object sender, ModelShuttingDownEventArgs e)
 		{
@@ -312,7 +313,8 @@ namespace DesktopNS
 				_currentEditor = null;
 				if (_editors.Count > 0 && !_isDesktopClosing)
 				{
-					ActivateEditor(_editors[_editors.Count - 1]);
+					IEditorModel parent = editor.FindParentModel(typeof(IEditorModel)) as IEditorModel;
+					ActivateEditor(_editors.Contains(parent) ? parent : _editors[_editors.Count - 1]);
 				}
 				else
 				{
