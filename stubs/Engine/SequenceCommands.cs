@@ -67,9 +67,21 @@ namespace EngineStandIn
             get { return Document == null ? CommandContext.Empty : Document.Context; }
         }
 
+        /// <summary>
+        /// Tested on the state Do starts from: while a preview is shown, a copy of the sequence as
+        /// it was before the preview.
+        /// </summary>
         public override bool CanDo()
         {
-            return Sequence != null && CanEdit(Sequence);
+            StandInSequence sequence = Sequence;
+            List<SequenceTrackState> simulationBase = sequence == null ? null : sequence.SimulationBase;
+            if (simulationBase != null)
+            {
+                StandInSequence start = new StandInSequence(Document, sequence.ObjectId, sequence.VideoFormat) { Marks = (sequence.SimulationMarks ?? sequence.Marks).Copy() };
+                start.SetState(simulationBase);
+                sequence = start;
+            }
+            return sequence != null && CanEdit(sequence);
         }
 
         protected abstract bool CanEdit(StandInSequence sequence);

@@ -4,6 +4,7 @@ namespace NGStudio.Tests
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
+    using System.Threading;
     using Braveren.AppFramework;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.ElromexTools;
@@ -112,6 +113,32 @@ namespace NGStudio.Tests
             return _documents.GetDocument(_documents.OpenDocument(path, true));
         }
 
+        /// <summary>
+        /// A model that runs commands on its command sequence as the timeline does (ExecuteCommand).
+        /// </summary>
+        private class Editor : CommandEnabledModel
+        {
+            public bool Run(ICommand command, bool simulate)
+            {
+                return ExecuteCommand(command, simulate, false);
+            }
+        }
+
+        /// <summary>
+        /// A step of a drag of the edge at 10 s on the first track by the shift, as the timeline's
+        /// clip adjust sends it (ripple edit).
+        /// </summary>
+        private static ISequenceAdjustCommand DragStep(ISequence sequence, double shift)
+        {
+            ISequenceAdjustCommand adjust = Command<ISequenceAdjustCommand>();
+            adjust.Position = new MTime(10);
+            adjust.Shift = new MTime(shift);
+            adjust.TrackIndex = 0;
+            ((ISequenceEditCommand)adjust).SetEditMode(SequenceEditMode.Ripple);
+            ((ISequenceEditCommand)adjust).SetSequence(sequence.ObjectId);
+            return adjust;
+        }
+
         private IDocument NewMovie()
         {
             return _documents.GetDocument(_documents.NewSequenceDocument(2, new VideoFormat(), new AudioFormat(), Path.Combine(_folder, "New movie.Movie.axp")));
@@ -162,6 +189,33 @@ namespace NGStudio.Tests
             Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(sequence, "Effects"));
             uint collection = _documents.NewSmartCollectionDocument(1, "Smart");
             Assert.Equal(EditorModelRanking.MisMatch, _factory.GetRanking(collection, null));
+        }
+
+        [Fact]
+        public void DraggingAClipsEndPreviewsEveryStepAndItsReleaseCommitsOneUndoableTrim()
+        {
+            // Two clips 2 s apart: after a preview the second's start lies nearer the press than
+            // the first's end.
+            IDocument movie = NewMovie();
+            ICommandSequence commands = Commands();
+            ISequence sequence = WithClips(movie, commands, 0, 12);
+            Editor timeline = new Editor { CommandSequence = commands };
+            AutoResetEvent previewed = new AutoResetEvent(false);
+            commands.CommandExecuted += (sender, e) => previewed.Set();
+            uint undoCount = commands.UndoCount;
+
+            // Each preview runs on the sequence's worker; the next step waits for it.
+            Assert.True(timeline.Run(DragStep(sequence, -3), true));
+            Assert.True(previewed.WaitOne(10000));
+            Assert.True(timeline.Run(DragStep(sequence, -4), true));
+            Assert.True(previewed.WaitOne(10000));
+            Assert.True(timeline.Run(DragStep(sequence, -4), false));
+
+            ITrack track = sequence.GetTrack(0);
+            Assert.Equal(new[] { 6.0, 8.0 }, new[] { track.GetDuration(0).Seconds, track.GetRecIn(1).Seconds });
+            Assert.Equal(undoCount + 1, commands.UndoCount);
+            Assert.True(commands.Wind(-1));
+            Assert.Equal(new[] { 10.0, 12.0 }, new[] { sequence.GetTrack(0).GetDuration(0).Seconds, sequence.GetTrack(0).GetRecIn(1).Seconds });
         }
 
         [Fact]
