@@ -31,7 +31,10 @@ namespace EngineStandIn
         public static readonly EngineOperator Filter = new EngineOperator(Own("5e9d3b71-0a26-4c8f-b4d1-6f2e8a7c9035"), "Soft focus",
             OperatorCategory.Filter, OperatorUsage.Filter, SourceCategories.Video, "Blur", 0,
             new[] { EffectParameter.Setting(0, "Amount", 0, 100, 30) });
-        public static readonly EngineOperator Transition = new EngineOperator(Own("9b2c6f40-7d13-4e58-8a0b-c3e1d5f67a28"), "Dissolve",
+        /// <summary>
+        /// The standard dissolve, with the effect id of the neutral one.
+        /// </summary>
+        public static readonly EngineOperator Transition = new EngineOperator(Own("a9872a92-c2bb-40b9-a130-c8ff9c82ec46"), "Dissolve",
             OperatorCategory.Transition, OperatorUsage.Transition, SourceCategories.AV, "Dissolves", 2,
             new[] { EffectParameter.Setting(0, "Softness", 0, 100, 50) });
         public static readonly EngineOperator TitleLook = new EngineOperator(Own("2d7e4a18-95c3-4b60-9f2e-81b0c6d4e7a9"), "Outline",

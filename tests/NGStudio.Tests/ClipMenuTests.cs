@@ -177,6 +177,21 @@ namespace NGStudio.Tests
         }
 
         [Fact]
+        public void ReplaceOnAClipsTransitionListsTheEnginesDissolve()
+        {
+            // The engine's transition, filed as the effect watcher files a transition operator.
+            OperatorId op = EngineOperator.All.Single(o => o.Category == OperatorCategory.Transition).ID;
+            DbFxRecord dissolve = new DbFxRecord(Type("Transition"), op.Engine, op.Operator, op.UI, "Dissolve");
+            dissolve.SetTypeFlags(DbEffectTypeFlags.UseAsTransition | DbEffectTypeFlags.Video | DbEffectTypeFlags.Audio);
+            Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(dissolve));
+            ISequence sequence = MediaEditorMovieTests.Movie(_commands, new DbFileRecord(Type("Video"), @"C:\Media\dive.mp4") { Duration = new MTime(30) });
+            Timeline timeline = new Timeline { Document = PublicInterface.Get<IDocumentManager>().GetDocument(sequence.DocumentInstanceId), Sequence = sequence };
+
+            TransitionItem item = Assert.Single(new ClipTransitionMenuModel(ClipModel(timeline, 0, 0), TransitionType.FadeIn).DissolveTransitionList);
+            Assert.Equal(dissolve.Id, item.RecordId);
+        }
+
+        [Fact]
         public void AnAudioClipsWaveDataAsksItsSourceForTheFormatOfTheRequest()
         {
             // A second of silent 16-bit stereo at 8000 a second.
