@@ -88,10 +88,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private static int _detachCount;
 
         /// <summary>
-        /// Detaches the audio of the selected clips, which lie on one track and have their video
-        /// and audio on: a new audio track goes in below theirs, the clips are copied onto it at
-        /// the same place, the clips keep only their video and the copies only their audio. The
-        /// commands run in one command sub-sequence, so one undo step takes them all back.
+        /// Detaches the audio of the selected clips, which have their video and audio on: the
+        /// clips are copied at the same place onto an audio track that is free where they lie (a
+        /// new audio track goes in below the last of theirs only when there is none), the clips
+        /// keep only their video and the copies only their audio. The commands run in one command
+        /// sub-sequence, so one undo step takes them all back.
         /// </summary>
         private IEditActionResult DoEditAction_DetachAudio(EditActionType actionType, bool testOnly)
         {
@@ -100,51 +101,104 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             IEditActionResult result = EditActionResultBase.ErrorResult;
             IList<uint> trackIndexes, clipIndexes;
-            if (!SequenceHelper.CreateSelectedLists(Sequence, out trackIndexes, out clipIndexes) || trackIndexes.Distinct().Count() != 1
-                || Sequence.IsTrackProtected(trackIndexes[0]) || Sequence.GetTrackCount() >= MaxAllowedTracks || CommandSequence == null)
+            if (!SequenceHelper.CreateSelectedLists(Sequence, out trackIndexes, out clipIndexes) || trackIndexes.Any(t => Sequence.IsTrackProtected(t)) || CommandSequence == null
+                || !Enumerable.Range(0, clipIndexes.Count).All(i => SequenceHelper.IsClipActiveTrackVideoOn(Sequence.GetTrack(trackIndexes[i]), clipIndexes[i])
+                    && SequenceHelper.IsClipActiveTrackAudioOn(Sequence.GetTrack(trackIndexes[i]), clipIndexes[i])))
                 return result;
-            uint trackIndex = trackIndexes[0], audioTrackIndex = trackIndex + 1;
-            ITrack track = Sequence.GetTrack(trackIndex);
-            result.CanDo = clipIndexes.All(c => SequenceHelper.IsClipActiveTrackVideoOn(track, c) && SequenceHelper.IsClipActiveTrackAudioOn(track, c));
+            // The tracks by their index; null stands for the new track.
+            List<uint?> tracks = Enumerable.Range(0, (int)Sequence.GetTrackCount()).Select(t => (uint?)t).ToList();
+            uint newTrackIndex = trackIndexes.Max() + 1;
+            int? shift = FreeAudioTrackShift(tracks, trackIndexes, clipIndexes);
+            if (shift == null && tracks.Count < MaxAllowedTracks)
+            {
+                tracks.Insert((int)newTrackIndex, null);
+                shift = FreeAudioTrackShift(tracks, trackIndexes, clipIndexes);
+            }
+            result.CanDo = shift != null;
             if (testOnly || !result.CanDo)
                 return result;
 
+            List<ID> clips = Enumerable.Range(0, clipIndexes.Count).Select(i => Sequence.GetTrack(trackIndexes[i]).GetClipId(clipIndexes[i])).ToList();
             var steps = new List<Braveren.AppFramework.ICommand>();
-            ISequenceInsertTrackCommand insert = CreateCommand<ISequenceInsertTrackCommand>();
-            insert.Level = 0;
-            insert.TrackName = GetNewTrackName(Sequence.GetTrackCount() + 1);
-            insert.Index = audioTrackIndex;
-            steps.Add(insert);
-            ISequenceModifyTrackCommand audioTrack = CreateCommand<ISequenceModifyTrackCommand>();
-            audioTrack.TrackIndex = audioTrackIndex;
-            audioTrack.Categories = SourceCategories.Audio;
-            steps.Add(audioTrack);
+            if (tracks.Contains(null))
+            {
+                ISequenceInsertTrackCommand insert = CreateCommand<ISequenceInsertTrackCommand>();
+                insert.Level = 0;
+                insert.TrackName = GetNewTrackName(Sequence.GetTrackCount() + 1);
+                insert.Index = newTrackIndex;
+                steps.Add(insert);
+                ISequenceModifyTrackCommand audioTrack = CreateCommand<ISequenceModifyTrackCommand>();
+                audioTrack.TrackIndex = newTrackIndex;
+                audioTrack.Categories = SourceCategories.Audio;
+                steps.Add(audioTrack);
+            }
             ISequenceMoveSelectedCommand copy = CreateCommand<ISequenceMoveSelectedCommand>();
             copy.Copy = true;
-            copy.TrackShift = 1;
+            copy.TrackShift = shift.Value;
             copy.TimeShift = MTime.Zero;
             steps.Add(copy);
-            // The copies lie on the new track in the order of the clips they copy.
-            for (int i = 0; i < clipIndexes.Count; i++)
-            {
-                steps.Add(Routing(SourceCategories.Audio, trackIndex, clipIndexes[i]));
-                steps.Add(Routing(SourceCategories.Video, audioTrackIndex, (uint)i));
-            }
 
             // Each detach has a sub-sequence name of its own: the history joins neighbouring steps
             // of one name into one.
             ICommandSequence detach = CommandSequence.CreateCommandSubSequence(StringTranslator.GetString("MECNS.ClipContextMenu.DetachAudio") + " (" + ++_detachCount + ")");
+            result.CanDo = ExecuteSteps(detach, steps);
+            if (!result.CanDo)
+                return result;
+
+            // The copies are the selected clips now.
+            SequenceHelper.CreateSelectedLists(Sequence, out trackIndexes, out clipIndexes);
+            steps = Enumerable.Range(0, clipIndexes.Count).Select(i => (Braveren.AppFramework.ICommand)Routing(SourceCategories.Video, trackIndexes[i], clipIndexes[i])).ToList();
+            foreach (ID clip in clips)
+            {
+                uint trackIndex, clipIndex;
+                Sequence.GetTrackAndIndex(clip, out trackIndex, out clipIndex);
+                steps.Add(Routing(SourceCategories.Audio, trackIndex, clipIndex));
+            }
+            result.CanDo = ExecuteSteps(detach, steps);
+            return result;
+        }
+
+        /// <summary>
+        /// The track shift, nearest first and below before above, that puts each selected clip
+        /// onto an unprotected track with its audio on that is free over the clip's time; null
+        /// when none does.
+        /// </summary>
+        private int? FreeAudioTrackShift(IList<uint?> tracks, IList<uint> trackIndexes, IList<uint> clipIndexes)
+        {
+            foreach (int shift in Enumerable.Range(1, tracks.Count).SelectMany(s => new[] { s, -s }))
+            {
+                if (Enumerable.Range(0, clipIndexes.Count).All(i => IsFreeAudioTrack(tracks, (int)trackIndexes[i] + shift, Sequence.GetTrack(trackIndexes[i]), clipIndexes[i])))
+                    return shift;
+            }
+            return null;
+        }
+
+        private bool IsFreeAudioTrack(IList<uint?> tracks, int target, ITrack track, uint clipIndex)
+        {
+            if (target < 0 || target >= tracks.Count)
+                return false;
+            if (tracks[target] == null)
+                return true;
+            uint index = tracks[target].Value;
+            ITrack other = Sequence.GetTrack(index);
+            double start = (double)track.GetRecIn(clipIndex), end = start + (double)track.GetDuration(clipIndex);
+            return !Sequence.IsTrackProtected(index) && (Sequence.GetTrackSourceCategories(index) & SourceCategories.Audio) != 0
+                && Enumerable.Range(0, (int)other.GetClipCount()).All(c => (double)other.GetRecIn((uint)c) >= end || (double)other.GetRecIn((uint)c) + (double)other.GetDuration((uint)c) <= start);
+        }
+
+        /// <summary>
+        /// Runs the edits one after the other in the sequence given; false at the first that fails.
+        /// </summary>
+        private bool ExecuteSteps(ICommandSequence sequence, IEnumerable<Braveren.AppFramework.ICommand> steps)
+        {
             foreach (Braveren.AppFramework.ICommand step in steps)
             {
                 ((ISequenceEditCommand)step).SetEditMode(EditMode);
                 ((ISequenceEditCommand)step).SetSequence(GetSequence());
-                if (!step.CanDo() || !detach.Execute(step))
-                {
-                    result.CanDo = false;
-                    break;
-                }
+                if (!step.CanDo() || !sequence.Execute(step))
+                    return false;
             }
-            return result;
+            return true;
         }
 
         /// <summary>
