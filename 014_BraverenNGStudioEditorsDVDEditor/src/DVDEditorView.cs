@@ -696,6 +696,9 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
             }
             else
             {
+                // The second tab control lets go of its previews first, so the main one can show
+                // them.
+                SecondTabControlSource = null;
                 MainTabControlSource = _tabsList.ToList();
             }
 
