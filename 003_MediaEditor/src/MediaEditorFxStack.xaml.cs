@@ -94,9 +94,9 @@ namespace MediaEditor
                 int draggedIndex = (o as IList<int>)[0];
                 if (e.DropFlags == DropFlags.AboveChild)
                 {
-                    // Dropping above the item itself or above the next one would leave the order
-                    // unchanged, so those targets are refused.
-                    if (aimedIndex > draggedIndex || aimedIndex < draggedIndex - 1)
+                    // Dropping above the item itself or above the one after it would leave the
+                    // order unchanged, so those targets are refused.
+                    if (aimedIndex > draggedIndex + 1 || aimedIndex < draggedIndex)
                     {
                         effect = DragDropEffects.All;
                     }
@@ -104,7 +104,7 @@ namespace MediaEditor
                 if (e.DropFlags == DropFlags.BelowChild)
                 {
                     // The same rule for below: the item itself and the one before it are no-ops.
-                    if (aimedIndex > draggedIndex + 1 || aimedIndex < draggedIndex)
+                    if (aimedIndex > draggedIndex || aimedIndex < draggedIndex - 1)
                     {
                         effect = DragDropEffects.All;
                     }
@@ -122,13 +122,15 @@ namespace MediaEditor
 
                 int aimedIndex = (sender as SettingsAccordion).ItemContainerGenerator.IndexFromContainer(e.RelatedTarget as DependencyObject);
                 //Adjust the pseudo index
-                if (e.DropFlags == DropFlags.AboveChild && aimedIndex < draggedIndex)
-                {
-                    aimedIndex++;
-                }
-                else if (e.DropFlags == DropFlags.BelowChild && aimedIndex > draggedIndex)
+                // (the index the dragged item takes once it is taken out: dragged 0 above 2 takes
+                // 1, dragged 2 below 0 takes 1)
+                if (e.DropFlags == DropFlags.AboveChild && aimedIndex > draggedIndex)
                 {
                     aimedIndex--;
+                }
+                else if (e.DropFlags == DropFlags.BelowChild && aimedIndex < draggedIndex)
+                {
+                    aimedIndex++;
                 }
 
                 if (aimedIndex != draggedIndex)

@@ -33,6 +33,8 @@ namespace Braveren.AppFramework.WPF
     {
         private readonly UIElement _Target;
         private DropFeedbackControl _Feedback;
+        // Where the last CanDrop or CanDropRepeated said the drag lands; Dropped gets the same.
+        private DropEventArgs _Landing;
 
         public event CanDropEventHandler CanDrop;
         public event CanDropEventHandler CanDropRepeated;
@@ -82,6 +84,7 @@ namespace Braveren.AppFramework.WPF
         private void OnDragLeave(object sender, DragEventArgs e)
         {
             HideFeedback();
+            _Landing = null;
             RaiseDrag(DragLeave, e);
         }
 
@@ -89,6 +92,14 @@ namespace Braveren.AppFramework.WPF
         {
             HideFeedback();
             DropEventArgs args = new DropEventArgs(e, AllowDropFlags);
+            if (_Landing != null)
+            {
+                args.DropFlags = _Landing.DropFlags;
+                args.FeedbackDropFlags = _Landing.FeedbackDropFlags;
+                args.RelatedTarget = _Landing.RelatedTarget;
+                args.IsSelfDrop = _Landing.IsSelfDrop;
+                _Landing = null;
+            }
             if (Dropped != null)
             {
                 Dropped(_Target, args);
@@ -103,6 +114,7 @@ namespace Braveren.AppFramework.WPF
             {
                 handler(_Target, args);
             }
+            _Landing = args;
             e.Handled = true;
 
             if (IsShowingDropFeedback && e.Effects != DragDropEffects.None && args.FeedbackDropFlags != DropFlags.None)
