@@ -135,7 +135,8 @@ namespace MediaEditor
 
         /// <summary>
         /// The item's operator, which of the items of that operator (and list and category) it
-        /// is, counted from 0, and its list and category; false when the item is not here.
+        /// is, counted from 0 in the engine's order (the stack lists the effects last first), and
+        /// its list and category; false when the item is not here.
         /// </summary>
         public bool GetEffectIDIdx(FxStackEffectItem item, out OperatorId id, out int pos, out EffectUsage usage, out SourceCategories category)
         {
@@ -143,8 +144,9 @@ namespace MediaEditor
             usage = item.Usage;
             category = item.Category;
             pos = 0;
-            foreach (FxStackEffectItem other in this)
+            for (int i = Count - 1; i >= 0; i--)
             {
+                FxStackEffectItem other = this[i];
                 if (other == item)
                     return true;
                 if (other.EffectId == id && other.Usage == usage && other.Category == category)
