@@ -44,7 +44,7 @@ namespace Braveren.NGStudio.Api
         /// NotUsedMediaItems = 0x8000 | 0x4000 | 0x2000 | 0x0040 = 0xE040.
         /// </summary>
         NotUsedMediaItems       = RelinkMedia | DisplayInformation | DeleteSelected | EditCaption,
-        ActionNeedsOnline       = 0x10000,
+        ActionNeedsOnline       = NotUsedMediaItems,
         Default                 = 0x20000,
         More                    = 0x40000,
         Primary                 = 0x80000

@@ -447,5 +447,29 @@ namespace NGStudio.Tests
 
             Assert.Equal(new[] { beach.Id }, View(library));
         }
+
+        /// <summary>
+        /// An offline item's menu (GetRegisteredActions, as ActionMenuBuilder fills it) keeps the
+        /// file actions that apply to an item not in use: Find missing file... and Delete.
+        /// </summary>
+        [Fact]
+        public void AnOfflineItemsMenuOffersFindMissingFileAndDelete()
+        {
+            DbFileRecord dive = AddPicture("dive.jpg");
+            MediaLibraryModel library = NewLibrary();
+            // As 023's registration publishes the relink action's linked tooltip, and 024's
+            // RichLibraryView registers the file actions.
+            ClassTypeImplementingInterface.Publish<ILinkedToolTip>(Type.GetType("Braveren.NGStudio.EditorComponents.Util.LinkedToolTipHolder, X_EditorComponentsUtil", true));
+            Type actionsType = typeof(MediaLibraryModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.MediaBrowser.FileOperationItemActions", true);
+            actionsType.GetMethod("RegisterActions").Invoke(Activator.CreateInstance(actionsType), new object[] { library });
+            DbRecord offline = library.GetDbObject(dive.Id).Record;
+            offline.StatusFlags |= DbRecordStatusFlags.Offline;
+            _db.UpdateRecord(offline);
+            library.SelectedRecords = new List<uint> { dive.Id };
+
+            string[] labels = library.GetRegisteredActions(dive.Id).Select(action => action.Label).ToArray();
+
+            Assert.Equal(new[] { StringTranslator.GetString("relinkMediaString"), StringTranslator.GetString("deleteSelectedString") }, labels);
+        }
     }
 }
