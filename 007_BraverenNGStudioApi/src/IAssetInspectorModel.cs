@@ -7,13 +7,20 @@ using Braveren.TaltaNia;
 namespace Braveren.NGStudio.Api
 {
     /// <summary>
-    /// None is zero, the default value of the enum.
+    /// None is zero, the default value of the enum: the inspector is hidden. Only BasicMeta asks
+    /// for basic information; AdvancedMeta shows sections and full editors, the others editors in
+    /// pop-ups.
     /// </summary>
     public enum AssetInspectorLevelOfDetail
     {
         None,
-        Compact,
-        Full,
+        Hidden = None,
+        Essentials,
+        BasicMeta,
+        Standard,
+        AdvancedMeta,
+        Detailed,
+        Media,
     }
 
     public interface IAssetInspectorModel : ICommandEnabledModel, Braveren.AppFramework.WPF.IModel, System.ComponentModel.INotifyPropertyChanged, ICommandSequenceHolder, IPublicInterface

@@ -79,7 +79,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
         {
             _mode = mode;
             _inspectorModel = Braveren.AppFramework.ClassTypeImplementingInterface.CreateInstance<IAssetInspectorModel>();
-            _inspectorModel.Detail = AssetInspectorLevelOfDetail.Full;
+            _inspectorModel.Detail = AssetInspectorLevelOfDetail.Media;
             _inspectorModel.PropertyChanged += new PropertyChangedEventHandler(_inspectorModel_PropertyChanged);
         }
 

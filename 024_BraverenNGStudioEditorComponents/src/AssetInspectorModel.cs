@@ -176,7 +176,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             // Always unregister just in case
             _assetDbQuery.AssetDbChanged -= OnAssetDbChanged;
 
-            if (_lod != AssetInspectorLevelOfDetail.None)
+            if (_lod != AssetInspectorLevelOfDetail.Hidden)
             {
                 _assetDbQuery.AssetDbChanged += OnAssetDbChanged;
             }
@@ -185,7 +185,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         // Construct property bag based on selected asset(s).
         private void CreatePropertyBag()
         {
-            if (_lod == AssetInspectorLevelOfDetail.None)
+            if (_lod == AssetInspectorLevelOfDetail.Hidden)
             {
                 // Ignore any changes
                 return;
@@ -230,7 +230,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
         private void UpdatePropertyBag()
         {
-            if (_lod == AssetInspectorLevelOfDetail.None)
+            if (_lod == AssetInspectorLevelOfDetail.Hidden)
             {
                 // Ignore any changes
                 return;
@@ -423,7 +423,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             // Only the BasicMeta level requests basic info, and every other level, including
             // AutoMeta, requests advanced info.
             string info = _infoProvider.GetDisplayInfoXml(asset,
-                            (_lod == AssetInspectorLevelOfDetail.Compact
+                            (_lod == AssetInspectorLevelOfDetail.BasicMeta
                             ? DisplayInfoDetailLevel.Basic : DisplayInfoDetailLevel.Advanced));
 
             // HACK: use try just in case
@@ -495,7 +495,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                             tags[tagIndex] = tags[tagIndex].Trim();
                         }
                                                         
-                        if (Detail == AssetInspectorLevelOfDetail.Full)
+                        if (Detail == AssetInspectorLevelOfDetail.AdvancedMeta)
                         {
                             vp = new ValuePropertyMultiEntryString(fullName, name, null, tags, true, true, false, null, 0, null);
                         }
@@ -519,7 +519,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     }
                     else if (typeAtrib != null && typeAtrib.InnerXml == "MultiLineEditBox")
                     {
-                        if (Detail == AssetInspectorLevelOfDetail.Full)
+                        if (Detail == AssetInspectorLevelOfDetail.AdvancedMeta)
                         {
                             vp = new ValuePropertyString(fullName, name, null, value, true, true, false, false, null, 3, 0, 0, null);
                         }
@@ -567,7 +567,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     string val = info.InnerText;
                     string expKey = "Type" + val;
 
-                    if (Detail == AssetInspectorLevelOfDetail.Full)
+                    if (Detail == AssetInspectorLevelOfDetail.AdvancedMeta)
                     {
                         subtypeBag = new ValuePropertyBag(val);
                         subtypeBag.IsExpanded = true;

@@ -11,7 +11,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             switch (hint.level)
             {
                 case MvExpertLevel.Expert:
-                    return new AssetInspectorViewControl { Detail = Api.AssetInspectorLevelOfDetail.Compact };
+                    return new AssetInspectorViewControl { Detail = Api.AssetInspectorLevelOfDetail.Standard };
                 default:
                     return new AssetInspectorHorizontalViewControl();
             }

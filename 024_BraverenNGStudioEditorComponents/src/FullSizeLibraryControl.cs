@@ -253,11 +253,11 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser {
         }
 
         private void ActivateInspectorModel() {
-            LibModel.InspectorModel.Detail = AssetInspectorLevelOfDetail.Full;
+            LibModel.InspectorModel.Detail = AssetInspectorLevelOfDetail.Detailed;
         }
 
         private void DeactivateInspectorModel() {
-            LibModel.InspectorModel.Detail = AssetInspectorLevelOfDetail.Compact;
+            LibModel.InspectorModel.Detail = AssetInspectorLevelOfDetail.Essentials;
         }
 
         protected override void OnEditorModelActivated() {

@@ -100,7 +100,7 @@ namespace NGStudio.Tests
         {
             DbFileRecord dive = AddPicture("dive.jpg");
             MediaLibraryModel library = NewLibrary();
-            library.InspectorModel.Detail = AssetInspectorLevelOfDetail.Compact;
+            library.InspectorModel.Detail = AssetInspectorLevelOfDetail.Essentials;
 
             library.SelectedRecords = new List<uint> { dive.Id };
             ValuePropertyBag bag = library.InspectorModel.PropertyBag;
@@ -470,6 +470,28 @@ namespace NGStudio.Tests
             string[] labels = library.GetRegisteredActions(dive.Id).Select(action => action.Label).ToArray();
 
             Assert.Equal(new[] { StringTranslator.GetString("relinkMediaString"), StringTranslator.GetString("deleteSelectedString") }, labels);
+        }
+
+        /// <summary>
+        /// The inspector at Standard detail, at which Show info's view (AssetInspectorViewFactory's
+        /// Expert view) shows it, shows the selected item's comment, path and size.
+        /// </summary>
+        [Fact]
+        public void TheInspectorAtShowInfosDetailShowsTheItemsCommentPathAndSize()
+        {
+            DbFileRecord dive = AddPicture("dive.jpg");
+            MediaLibraryModel library = NewLibrary();
+            DbRecord commented = library.GetDbObject(dive.Id).Record;
+            commented.Comment = "reef";
+            _db.UpdateRecord(commented);
+            library.SelectedRecords = new List<uint> { dive.Id };
+
+            library.InspectorModel.Detail = AssetInspectorLevelOfDetail.Standard;
+
+            ValuePropertyBag bag = library.InspectorModel.PropertyBag;
+            Assert.Equal("reef", bag.GetProperty<ValuePropertyString>("Comment").Value);
+            Assert.Equal(dive.FullPath, bag.GetProperty<ValuePropertyLabel>("Path").Value);
+            Assert.Equal(dive.FileSize.ToString(), bag.GetProperty<ValuePropertyLabel>("Size").Value);
         }
     }
 }
