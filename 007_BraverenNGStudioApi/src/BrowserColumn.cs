@@ -24,7 +24,10 @@ namespace Braveren.NGStudio.Api
         Duration = 12,
         Usage = 13,
         Library = 14,
-        Project = 15
+        Project = 15,
+        CreationTime = 16,
+        CreationTimeSubGroup = 17,
+        LibrarySubGroup = 18
     }
 
     public delegate IBrowserColumnModel BrowserColumnModelCreateDelegate();

@@ -147,7 +147,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 Rating = rating;
                 showRating = true;
             }
-            else if (groupType == BrowserSortKey.Library || groupType == BrowserSortKey.Library)
+            else if (groupType == BrowserSortKey.Library || groupType == BrowserSortKey.LibrarySubGroup)
             {
                 //// get rid of trailing directory separator e.g. C:/Project Folders/ (we only need it for icon display)
                 groupDesc = groupDesc.TrimEnd(Path.DirectorySeparatorChar);
@@ -163,7 +163,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     groupDesc = groupDesc.Substring(sep + 1);   // the actual name
                 }
             }
-            else if (groupType == BrowserSortKey.CreationDate || groupType == BrowserSortKey.CreationDate)
+            else if (groupType == BrowserSortKey.CreationTime || groupType == BrowserSortKey.CreationTimeSubGroup)
             {
                 // the description holds two parts separated by a directory separator; show them in reverse order
                 string[] parts = groupDesc.Split(new char[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);

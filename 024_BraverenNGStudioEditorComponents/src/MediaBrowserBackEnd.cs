@@ -240,6 +240,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     return DbRecordSortKey.Rating;
                 case BrowserSortKey.FileSize:
                     return DbRecordSortKey.FileSize;
+                case BrowserSortKey.CreationTime:
                 case BrowserSortKey.CreationDate:
                     return DbRecordSortKey.CreationDate;
                 case BrowserSortKey.ModifiedDate:

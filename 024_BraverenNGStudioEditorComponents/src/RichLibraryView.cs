@@ -42,7 +42,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             { BrowserSortKey.FileExtension, StringTranslator.GetString("columnLabelFileExtensionString") },
             { BrowserSortKey.FileSize, StringTranslator.GetString("columnLabelFileSizeString") },
             { BrowserSortKey.ModifiedDate, StringTranslator.GetString("columnLabelLastChangeString") },
-            { BrowserSortKey.CreationDate, StringTranslator.GetString("columnLabelCreationTimeString") },
+            { BrowserSortKey.CreationTime, StringTranslator.GetString("columnLabelCreationTimeString") },
             { BrowserSortKey.Tags, StringTranslator.GetString("columnLabelTagsString") },
             { BrowserSortKey.Rating, StringTranslator.GetString("columnLabelRatingString") },
             { BrowserSortKey.Duration, StringTranslator.GetString("columnLabelDurationString") }

@@ -144,7 +144,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
 		public BrowserSortKey SortKey
 		{
-			get { return BrowserSortKey.CreationDate; }
+			get { return BrowserSortKey.CreationTime; }
 		}
 
 

@@ -493,5 +493,28 @@ namespace NGStudio.Tests
             Assert.Equal(dive.FullPath, bag.GetProperty<ValuePropertyLabel>("Path").Value);
             Assert.Equal(dive.FileSize.ToString(), bag.GetProperty<ValuePropertyLabel>("Size").Value);
         }
+
+        /// <summary>
+        /// Sorted by the Creation time column (its header sets the column's key), the items are
+        /// listed by the time they were created.
+        /// </summary>
+        [Fact]
+        public void TheCreationTimeColumnSortsTheItemsByTheirCreationTime()
+        {
+            DbFileRecord beach = AddPicture("beach.jpg");
+            DbFileRecord dive = AddPicture("dive.jpg");
+            MediaLibraryModel library = NewLibrary();
+            foreach (DbFileRecord record in new[] { beach, dive })
+            {
+                DbRecord created = library.GetDbObject(record.Id).Record;
+                created.CreationTime = record == beach ? new DateTime(2024, 1, 1) : new DateTime(2020, 1, 1);
+                _db.UpdateRecord(created);
+            }
+
+            library.SortKey = new CreationTimeColumnModel().SortKey;
+
+            library.UpdateViewImmediate(true);
+            Assert.Equal(new[] { dive.Id, beach.Id }, (List<uint>)BackEndType.GetProperty("CurrentView").GetValue(library.FindModel(BackEndType)));
+        }
     }
 }
