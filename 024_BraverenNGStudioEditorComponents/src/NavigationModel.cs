@@ -317,6 +317,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser {
       treeModel.IsTreeTrimmed = true;
       treeModel.Filter = filter;
       treeModel.IsFileBased = isFileBased;
+      // Asset DB changes raised on other threads (a watch folder scan) are queued to this, the UI, thread.
+      treeModel.UiDispatcher = Dispatcher.CurrentDispatcher;
       treeModel.Initialize(new MVCInfo());
       // Registering here subscribes the tree's events and lets ShutdownGroupTrees release them
       // later.
