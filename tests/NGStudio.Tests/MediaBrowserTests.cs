@@ -100,7 +100,7 @@ namespace NGStudio.Tests
         {
             DbFileRecord dive = AddPicture("dive.jpg");
             MediaLibraryModel library = NewLibrary();
-            library.InspectorModel.Detail = AssetInspectorLevelOfDetail.Compact;
+            library.InspectorModel.Detail = AssetInspectorLevelOfDetail.Essentials;
 
             library.SelectedRecords = new List<uint> { dive.Id };
             ValuePropertyBag bag = library.InspectorModel.PropertyBag;
@@ -446,6 +446,75 @@ namespace NGStudio.Tests
             library.CurrentViewFilter.SearchPattern = library.SearchPatternHistory.Single();
 
             Assert.Equal(new[] { beach.Id }, View(library));
+        }
+
+        /// <summary>
+        /// An offline item's menu (GetRegisteredActions, as ActionMenuBuilder fills it) keeps the
+        /// file actions that apply to an item not in use: Find missing file... and Delete.
+        /// </summary>
+        [Fact]
+        public void AnOfflineItemsMenuOffersFindMissingFileAndDelete()
+        {
+            DbFileRecord dive = AddPicture("dive.jpg");
+            MediaLibraryModel library = NewLibrary();
+            // As 023's registration publishes the relink action's linked tooltip, and 024's
+            // RichLibraryView registers the file actions.
+            ClassTypeImplementingInterface.Publish<ILinkedToolTip>(Type.GetType("Braveren.NGStudio.EditorComponents.Util.LinkedToolTipHolder, X_EditorComponentsUtil", true));
+            Type actionsType = typeof(MediaLibraryModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.MediaBrowser.FileOperationItemActions", true);
+            actionsType.GetMethod("RegisterActions").Invoke(Activator.CreateInstance(actionsType), new object[] { library });
+            DbRecord offline = library.GetDbObject(dive.Id).Record;
+            offline.StatusFlags |= DbRecordStatusFlags.Offline;
+            _db.UpdateRecord(offline);
+            library.SelectedRecords = new List<uint> { dive.Id };
+
+            string[] labels = library.GetRegisteredActions(dive.Id).Select(action => action.Label).ToArray();
+
+            Assert.Equal(new[] { StringTranslator.GetString("relinkMediaString"), StringTranslator.GetString("deleteSelectedString") }, labels);
+        }
+
+        /// <summary>
+        /// The inspector at Standard detail, at which Show info's view (AssetInspectorViewFactory's
+        /// Expert view) shows it, shows the selected item's comment, path and size.
+        /// </summary>
+        [Fact]
+        public void TheInspectorAtShowInfosDetailShowsTheItemsCommentPathAndSize()
+        {
+            DbFileRecord dive = AddPicture("dive.jpg");
+            MediaLibraryModel library = NewLibrary();
+            DbRecord commented = library.GetDbObject(dive.Id).Record;
+            commented.Comment = "reef";
+            _db.UpdateRecord(commented);
+            library.SelectedRecords = new List<uint> { dive.Id };
+
+            library.InspectorModel.Detail = AssetInspectorLevelOfDetail.Standard;
+
+            ValuePropertyBag bag = library.InspectorModel.PropertyBag;
+            Assert.Equal("reef", bag.GetProperty<ValuePropertyString>("Comment").Value);
+            Assert.Equal(dive.FullPath, bag.GetProperty<ValuePropertyLabel>("Path").Value);
+            Assert.Equal(dive.FileSize.ToString(), bag.GetProperty<ValuePropertyLabel>("Size").Value);
+        }
+
+        /// <summary>
+        /// Sorted by the Creation time column (its header sets the column's key), the items are
+        /// listed by the time they were created.
+        /// </summary>
+        [Fact]
+        public void TheCreationTimeColumnSortsTheItemsByTheirCreationTime()
+        {
+            DbFileRecord beach = AddPicture("beach.jpg");
+            DbFileRecord dive = AddPicture("dive.jpg");
+            MediaLibraryModel library = NewLibrary();
+            foreach (DbFileRecord record in new[] { beach, dive })
+            {
+                DbRecord created = library.GetDbObject(record.Id).Record;
+                created.CreationTime = record == beach ? new DateTime(2024, 1, 1) : new DateTime(2020, 1, 1);
+                _db.UpdateRecord(created);
+            }
+
+            library.SortKey = new CreationTimeColumnModel().SortKey;
+
+            library.UpdateViewImmediate(true);
+            Assert.Equal(new[] { dive.Id, beach.Id }, (List<uint>)BackEndType.GetProperty("CurrentView").GetValue(library.FindModel(BackEndType)));
         }
     }
 }
