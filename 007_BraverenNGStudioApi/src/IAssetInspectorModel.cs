@@ -14,13 +14,15 @@ namespace Braveren.NGStudio.Api
     public enum AssetInspectorLevelOfDetail
     {
         None,
-        Hidden = None,
+        Compact,
+        Full,
         Essentials,
         BasicMeta,
         Standard,
         AdvancedMeta,
         Detailed,
         Media,
+        Hidden = None,
     }
 
     public interface IAssetInspectorModel : ICommandEnabledModel, Braveren.AppFramework.WPF.IModel, System.ComponentModel.INotifyPropertyChanged, ICommandSequenceHolder, IPublicInterface
