@@ -127,26 +127,32 @@ namespace NGStudio.Tests
         [Fact]
         public void AClipsEffectsLineRevertsItsCorrectionsItsEffectsMenuDeletesThemAndItsTransitionMenuListsTheRatedTransitions()
         {
-            // Two videos, the second with a filter, and a transition of the library rated five stars.
+            // Two videos, the second with a filter, and two transitions of the library, rated five
+            // and four stars.
             ISequence sequence = MediaEditorMovieTests.Movie(_commands, new DbFileRecord(Type("Video"), @"C:\Media\dive.mp4") { Duration = new MTime(30) },
                 new DbFileRecord(Type("Video"), @"C:\Media\reef.mp4") { Duration = new MTime(20) });
             Assert.True(MediaEditorMovieTests.Effects(sequence, _commands, 1).Add_Effect(EngineOperator.Filter.ID, 0, true));
             OperatorId op = EngineOperator.Transition.ID;
             DbFxRecord dissolve = new DbFxRecord(Type("Transition"), op.Engine, op.Operator, op.UI, "Dissolve") { Rating = 5 };
-            dissolve.SetTypeFlags(DbEffectTypeFlags.UseAsTransition);
-            Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(dissolve));
+            DbFxRecord wipe = new DbFxRecord(Type("Transition"), op.Engine, op.Operator, op.UI, "Wipe") { Rating = 4 };
+            foreach (DbFxRecord transition in new[] { dissolve, wipe })
+            {
+                transition.SetTypeFlags(DbEffectTypeFlags.UseAsTransition);
+                Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(transition));
+            }
             Timeline timeline = new Timeline { Document = PublicInterface.Get<IDocumentManager>().GetDocument(sequence.DocumentInstanceId), Sequence = sequence };
 
             // The effects line's menu reverts the corrections; the clip menu's effects submenu
-            // shows for the clip with an effect and deletes them all.
+            // shows for the clip with an effect only, and deletes them all.
             new ClipFiltersContextMenuModel(ClipModel(timeline, 0, 1)).CorrectionsRevertToOriginalCommand.Execute(null);
+            Assert.False(new ClipContextMenuModel(ClipModel(timeline, 0, 0)).ClipEffectsModel.IsEffectsVisible);
             IClipEffectsMenuModel effects = new ClipContextMenuModel(ClipModel(timeline, 0, 1)).ClipEffectsModel;
             Assert.True(effects.IsEffectsVisible);
             effects.EffectDeleteAllCommand.Execute(null);
             Assert.Equal(new[] { EditActions.deleteAllCorrections, EditActions.deleteAllEffects }, timeline.Actions.Select(a => a.Item1).ToArray());
             Assert.All(timeline.Actions.Select(a => (EditActionParameterTrackClipIndex)a.Item2), p => Assert.Equal(new uint[] { 1, 0 }, new[] { p.ClipIndex, p.TrackIndex }));
 
-            // The fade-in's menu offers the rated transition to replace it with.
+            // The fade-in's menu offers the five-star transition to replace it with.
             TransitionItem item = Assert.Single(new ClipTransitionMenuModel(ClipModel(timeline, 0, 1), TransitionType.FadeIn).TopRatedTransitionList);
             Assert.Equal(dissolve.Id, item.RecordId);
             Assert.Equal("Dissolve", item.TransitionName);
