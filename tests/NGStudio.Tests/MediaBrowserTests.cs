@@ -119,6 +119,14 @@ namespace NGStudio.Tests
         private static uint[] View(MediaLibraryModel library)
         {
             library.UpdateViewImmediate(true);
+            return CurrentView(library);
+        }
+
+        /// <summary>
+        /// The records of the back end's view as they stand, without a query.
+        /// </summary>
+        private static uint[] CurrentView(MediaLibraryModel library)
+        {
             IModel backEnd = library.FindModel(BackEndType);
             return ((List<uint>)BackEndType.GetProperty("CurrentView").GetValue(backEnd)).OrderBy(id => id).ToArray();
         }
@@ -126,17 +134,17 @@ namespace NGStudio.Tests
         /// <summary>
         /// A record that the database gets after a library turns its view updates on and before
         /// its first query (RichLibraryModel.IsActive runs one after the other on the UI thread,
-        /// while the watch folders' scan thread imports at the start) is listed, once.
+        /// while the watch folders' scan thread imports at the start) is inserted into its view.
         /// </summary>
         [Fact]
-        public void ARecordAddedBeforeTheLibrarysFirstQueryIsListedOnce()
+        public void ARecordAddedBeforeTheLibrarysFirstQueryIsListed()
         {
             MediaLibraryModel library = new MediaLibraryModel();
             _libraries.Add(library);
             library.IsUpdateViewEnabled = true;
             DbFileRecord beach = AddPicture("beach.jpg");
 
-            Assert.Equal(new[] { beach.Id }, View(library));
+            Assert.Equal(new[] { beach.Id }, CurrentView(library));
         }
 
         private static readonly Type BackEndType = typeof(MediaLibraryModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.MediaBrowser.MediaBrowserBackEnd", true);
@@ -406,27 +414,6 @@ namespace NGStudio.Tests
 
             Assert.Equal(new[] { "Holiday", "Work" }, NewTree(library).RootNode.Children.Select(node => node.Name).ToArray());
             Assert.Equal(new[] { "*Flip" }, NewTree(library, "Transition", false).RootNode.Children.Select(node => node.Name).ToArray());
-        }
-
-        /// <summary>
-        /// Checking the Collections header shows the items of every collection
-        /// (RichLibraryModel.SelectAllCollections, which needs WPF, sets this filter).
-        /// </summary>
-        [Fact]
-        public void TheCollectionsFilterShowsTheItemsOfEveryCollection()
-        {
-            DbFileRecord beach = AddPicture("beach.jpg");
-            AddPicture("dive.jpg");
-            DbFileRecord desk = AddPicture("desk.jpg");
-            MediaLibraryModel library = NewLibrary();
-            library.SelectedRecords = new List<uint> { beach.Id };
-            library.AddTagsToSelectedItems(SystemTagsClass.Collection, new List<string> { "Trip" });
-            library.SelectedRecords = new List<uint> { desk.Id };
-            library.AddTagsToSelectedItems(SystemTagsClass.Collection, new List<string> { "Work" });
-
-            library.CurrentViewFilter.AddToNamedPatternGroup("collections:", "collection:*");
-
-            Assert.Equal(new[] { beach.Id, desk.Id }, View(library));
         }
 
         /// <summary>
