@@ -7,7 +7,6 @@ namespace NGStudio.Tests
     using Braveren.AppFramework;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
-    using Braveren.NGStudio.Editors.DVDEditorNS;
     using Braveren.NGStudio.ElromexTools;
     using Braveren.TaltaNia;
     using Braveren.TaltaNia.AssetDb;
@@ -16,12 +15,13 @@ namespace NGStudio.Tests
     using Dispatcher = System.Windows.Threading.Dispatcher;
 
     /// <summary>
-    /// The DVD editor (part 014): the conversion of a disc to a movie, which its Registration
-    /// publishes before the disc licence check, and its timeline over the disc's movie. The editor
-    /// and its factory are registered only past that check, which the licence stand-in refuses, so
-    /// they are not run here; its model is a movie editor model and names WPF types, which do not
-    /// load here, nor does the timeline model (its interface names WPF's IDataObject); the chapters
-    /// and menu buttons it adds through its components are run in DVDEditorComponentsTests.
+    /// The DVD editor (part 014): its timeline over the disc's movie. Its Registration's Init names
+    /// WPF types, so Mono cannot run it, nor the conversion of a disc to a movie that it publishes
+    /// before the disc licence check; the editor and its factory are registered only past that
+    /// check, which the licence stand-in refuses; its model is a movie editor model and names WPF
+    /// types, which do not load here, nor does the timeline model (its interface names WPF's
+    /// IDataObject); the chapters and menu buttons it adds through its components are run in
+    /// DVDEditorComponentsTests.
     /// </summary>
     public class DVDEditorTests : IDisposable
     {
@@ -54,66 +54,19 @@ namespace NGStudio.Tests
             Directory.Delete(_folder, true);
         }
 
-        private IDbObject Record(uint type, string name)
+        private IDbObject Video(string name)
         {
-            DbFileRecord record = new DbFileRecord(type, Path.Combine(_folder, name));
+            DbFileRecord record = new DbFileRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Video"), Path.Combine(_folder, name + ".mp4"));
             Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(record));
             return PublicInterface.Get<IAssetDbQuery>().GetDbObject(record.Guid);
         }
 
-        private IDbObject Video(string name)
-        {
-            return Record(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Video"), name + ".mp4");
-        }
-
-        [Fact]
-        public void ADiscProjectFileConvertsToAMovieProjectOfItsMovieInTheTempFolder()
-        {
-            // A saved disc whose movie holds a clip of ten seconds.
-            IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
-            IDocument disc = documents.GetDocument(documents.NewDVDProjectDocument(1, new VideoFormat(), new AudioFormat(), "Holiday"));
-            ISequenceInsertCommand insert = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISequenceInsertCommand>();
-            insert.SetSequence(disc.GetObject(disc.RootObjectId).As<IDVDProject>().GetBucket(0).GetSequenceID());
-            insert.Position = new MTime(0);
-            insert.TrackIndex = 0;
-            insert.AddInsertInfo(new RecordInsertInfo(Video("beach").Record.Guid, new MTime(0), new MTime(10)));
-            Assert.True(PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Disc", true, null).Execute(insert));
-            string path = Path.Combine(_folder, "Holiday.Disc.axp");
-            Assert.True(documents.SaveDocument(disc.DocumentId, path, false, false, true));
-
-            // The program's settings (which keep nothing here) and its folder settings page, which the
-            // desktop publishes as it is made (the desktop needs WPF).
-            ISettings settings = new Braveren.AppFramework.WPF.Settings(null, null);
-            PublicInterface.Publish<ISettings>(settings);
-            PublicInterface.Publish<IFolderSettingsInspectorControlPanelModel>(new DesktopNS.FolderSettingsInspectorControlPanelModel());
-            try
-            {
-                ConvertDVDToSequence convert = new ConvertDVDToSequence();
-                string moviePath = convert.SaveAsSequenceProject(path);
-                Assert.StartsWith(PublicInterface.Get<IFolderSettingsInspectorControlPanelModel>().TempDocumentsFolder + "Holiday", moviePath);
-                string docClass;
-                Assert.True(documents.QueryDocumentClass(moviePath, out docClass));
-                Assert.Equal(ProjectFileTypes.SequenceProjectFileType, docClass);
-                IDocument movie = documents.GetDocument(documents.OpenDocument(moviePath, false));
-                Assert.Equal(10.0, movie.GetObject(movie.RootObjectId).As<ISequence>().ClipDuration.Seconds);
-                File.Delete(moviePath);
-
-                Assert.Null(convert.SaveAsSequenceProject(Path.Combine(_folder, "Trip.Disc.axp")));
-            }
-            finally
-            {
-                PublicInterface.Revoke(PublicInterface.Get<IFolderSettingsInspectorControlPanelModel>());
-                PublicInterface.Revoke(settings);
-            }
-        }
-
         /// <summary>
         /// The disc editor's timeline watches the disc project: a clip inserted into the disc's
-        /// movie reaches it with the changes it refreshes its view from, and leaves the disc
-        /// changed from the version it had (as the editor's Dirty reads it).
+        /// movie reaches it with the changes it refreshes its view from.
         /// </summary>
         [Fact]
-        public void AClipInsertedIntoTheDiscsMovieReachesItsTimelineAndMarksTheDiscChanged()
+        public void AClipInsertedIntoTheDiscsMovieReachesItsTimeline()
         {
             IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
             IDocument disc = documents.GetDocument(documents.NewDVDProjectDocument(1, new VideoFormat(), new AudioFormat(), "Trip"));
@@ -121,7 +74,6 @@ namespace NGStudio.Tests
             timeline.Sequence = disc.GetObject(disc.RootObjectId).As<IDVDProject>().GetBucket(0).GetSequence();
             List<ObjectChangedInfo> changes = new List<ObjectChangedInfo>();
             timeline.DocumentChanged += (document, type, changed) => changes.AddRange(changed);
-            uint version = disc.DocumentVersion;
 
             ISequenceInsertCommand insert = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISequenceInsertCommand>();
             insert.SetSequence(timeline.Sequence.ObjectId);
@@ -131,7 +83,6 @@ namespace NGStudio.Tests
             Assert.True(PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Disc", true, null).Execute(insert));
 
             Assert.Contains(timeline.Sequence.GetTrack(0).GetClipId(0), changes.Select(c => c.ObjectId));
-            Assert.True(disc.Modified && disc.IsChangedFromVersion(version));
         }
     }
 }

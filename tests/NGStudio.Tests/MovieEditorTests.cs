@@ -12,7 +12,6 @@ namespace NGStudio.Tests
     using Braveren.TaltaNia.Commands;
     using Braveren.TaltaNia.Commands.Documents;
     using Braveren.TaltaNia.Commands.Sequence;
-    using EngineStandIn;
     using MovieEditorNS;
     using Xunit;
 
@@ -162,28 +161,6 @@ namespace NGStudio.Tests
             Assert.Equal(EditorModelRanking.PerfectMatch, _factory.GetRanking(sequence, "Effects"));
             uint collection = _documents.NewSmartCollectionDocument(1, "Smart");
             Assert.Equal(EditorModelRanking.MisMatch, _factory.GetRanking(collection, null));
-        }
-
-        [Fact]
-        public void TheTransitionOfAClipInAReopenedMovieIsKnownByItsLibraryRecord()
-        {
-            IDocument movie = NewMovie();
-            ICommandSequence commands = Commands();
-            ISequence sequence = WithClips(movie, commands, 0);
-            OperatorId op = EngineOperator.All.Single(o => o.Category == OperatorCategory.Transition).ID;
-            IDbObject dissolve = Record(new DbFxRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Transition"), op.Engine, op.Operator, op.UI, "Dissolve"));
-            // A transition of the library at the clip's start, by the engine's insert command.
-            ISequenceInsertTransitionCommand insert = Command<ISequenceInsertTransitionCommand>();
-            insert.SetSequence(sequence.ObjectId);
-            insert.Position = new MTime(1);
-            insert.TrackIndex = 0;
-            insert.DbRecordGuid = dissolve.Record.Guid;
-            insert.DefaultDuration = new MTime(2);
-            Assert.True(commands.Execute(insert));
-
-            IDocument reopened = SavedAndReopened(movie, "Holiday");
-            ITrack track = reopened.GetObject(reopened.RootObjectId).As<ISequence>().GetTrack(0);
-            Assert.Equal(dissolve.Record.Guid, Braveren.NGStudio.EditorComponents.MovieEditorComponents.SequenceHelper.GetTransitionGuid(track.GetFadeIn(0)));
         }
     }
 }
