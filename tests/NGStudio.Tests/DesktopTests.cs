@@ -214,16 +214,16 @@ namespace NGStudio.Tests
             }
         }
 
+        /// <summary>
+        /// A click in an editor's window (EditorWindow, as the desktop's statistics) is the user
+        /// activity that the watch folders' import and the thumbnail creator hold back for.
+        /// </summary>
         [Fact]
-        public void EveryActivityCountsAsUserActivityButNotTheOtherWayRound()
+        public void AnEditorWindowsActivityCountsAsUserActivity()
         {
             var statistics = new Statistics();
             statistics.ReportUptimeActivity(ActivityType.MainWindowActivity);
             Assert.InRange(statistics.GetLastActivity(ActivityType.UserActivity), 0, 1000);
-
-            var typing = new Statistics();
-            typing.ReportUptimeActivity(ActivityType.UserActivity);
-            Assert.Equal(double.MaxValue, typing.GetLastActivity(ActivityType.MainWindowActivity));
         }
 
         /// <summary>

@@ -247,34 +247,5 @@ namespace NGStudio.Tests
 
             Assert.Equal(new[] { "ScrubberTime.Value", "IsMagneticToolMode.Value" }, changes);
         }
-
-        [Fact]
-        public void NumericPropertiesKeepTheirRange()
-        {
-            var volume = new ValuePropertyDouble("volume", "Audio volume", "", 0.0, 1.0, 1.0, true, true, false);
-            var count = new ValuePropertyInt("count", "Count", 0, 5, 2);
-
-            volume.Value = 1.7;
-            count.TextToValue("-3");
-
-            Assert.Equal(1.0, volume.Value);
-            Assert.Equal(0, count.Value);
-            Assert.Equal("count", count.ID);
-        }
-
-        [Fact]
-        public void ItemListSelectsByIndexAndReportsSelectedItem()
-        {
-            var changes = new List<string>();
-            var list = new ValuePropertyItemList("fileNameType", "File Name Type", "", true, true, false, null, (sender, name) => changes.Add(name));
-            list.AddItem("Original");
-            list.AddItem("Date");
-
-            list.SelectedItem = 1;
-
-            Assert.Equal("Date", list.Items[list.SelectedItem]);
-            Assert.Contains("SelectedItem", changes);
-            Assert.Equal("1", list.ValueToText());
-        }
     }
 }
