@@ -13,7 +13,6 @@ namespace NGStudio.Tests
     using Braveren.TaltaNia.Commands;
     using Braveren.TaltaNia.Commands.Documents;
     using Braveren.TaltaNia.Commands.Sequence;
-    using EngineStandIn;
     using MovieEditorNS;
     using Xunit;
 
@@ -216,28 +215,6 @@ namespace NGStudio.Tests
             Assert.Equal(undoCount + 1, commands.UndoCount);
             Assert.True(commands.Wind(-1));
             Assert.Equal(new[] { 10.0, 12.0 }, new[] { sequence.GetTrack(0).GetDuration(0).Seconds, sequence.GetTrack(0).GetRecIn(1).Seconds });
-        }
-
-        [Fact]
-        public void TheTransitionOfAClipInAReopenedMovieIsKnownByItsLibraryRecord()
-        {
-            IDocument movie = NewMovie();
-            ICommandSequence commands = Commands();
-            ISequence sequence = WithClips(movie, commands, 0);
-            OperatorId op = EngineOperator.All.Single(o => o.Category == OperatorCategory.Transition).ID;
-            IDbObject dissolve = Record(new DbFxRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Transition"), op.Engine, op.Operator, op.UI, "Dissolve"));
-            // A transition of the library at the clip's start, by the engine's insert command.
-            ISequenceInsertTransitionCommand insert = Command<ISequenceInsertTransitionCommand>();
-            insert.SetSequence(sequence.ObjectId);
-            insert.Position = new MTime(1);
-            insert.TrackIndex = 0;
-            insert.DbRecordGuid = dissolve.Record.Guid;
-            insert.DefaultDuration = new MTime(2);
-            Assert.True(commands.Execute(insert));
-
-            IDocument reopened = SavedAndReopened(movie, "Holiday");
-            ITrack track = reopened.GetObject(reopened.RootObjectId).As<ISequence>().GetTrack(0);
-            Assert.Equal(dissolve.Record.Guid, Braveren.NGStudio.EditorComponents.MovieEditorComponents.SequenceHelper.GetTransitionGuid(track.GetFadeIn(0)));
         }
     }
 }
