@@ -75,7 +75,7 @@ namespace NGStudio.Tests
         {
             PublicInterface.Revoke<IPixieHandler>(PixieHandler.Instance);
             PublicInterface.Revoke<IPixieHelper>(PixieHelper.Instance);
-            _host.ShutDown();
+            TestSetup.ShutDown(_host);
         }
 
         private static uint Type(string name)

@@ -122,7 +122,7 @@ namespace NGStudio.Tests
             }
             finally
             {
-                host.ShutDown();
+                TestSetup.ShutDown(host);
             }
         }
 

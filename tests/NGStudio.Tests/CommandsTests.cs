@@ -26,7 +26,7 @@ namespace NGStudio.Tests
 
         public void Dispose()
         {
-            _host.ShutDown();
+            TestSetup.ShutDown(_host);
             Directory.Delete(_folder, true);
         }
 

@@ -48,7 +48,7 @@ namespace NGStudio.Tests
 
         public void Dispose()
         {
-            _host.ShutDown();
+            TestSetup.ShutDown(_host);
             PublicInterface.Revoke(_settings);
         }
 

@@ -50,7 +50,7 @@ namespace NGStudio.Tests
         {
             PublicInterface.Revoke<IPixieHandler>(PixieHandler.Instance);
             PublicInterface.Revoke<IPixieHelper>(PixieHelper.Instance);
-            _host.ShutDown();
+            TestSetup.ShutDown(_host);
             Directory.Delete(_folder, true);
         }
 

@@ -69,7 +69,7 @@ namespace NGStudio.Tests
 
         public void Dispose()
         {
-            _host.ShutDown();
+            TestSetup.ShutDown(_host);
             PublicInterface.Revoke<IEditorModelManager>(_manager);
         }
 
@@ -217,7 +217,7 @@ namespace NGStudio.Tests
             }
             finally
             {
-                host.ShutDown();
+                TestSetup.ShutDown(host);
                 PublicInterface.Revoke(settings);
             }
         }
@@ -273,7 +273,7 @@ namespace NGStudio.Tests
             }
             finally
             {
-                host.ShutDown();
+                TestSetup.ShutDown(host);
             }
         }
 

@@ -60,7 +60,7 @@ namespace NGStudio.Tests
             }
             finally
             {
-                host.ShutDown();
+                TestSetup.ShutDown(host);
             }
         }
     }

@@ -171,7 +171,7 @@ namespace NGStudio.Tests
             finally
             {
                 PublicInterface.Revoke(PublicInterface.Get<IFolderSettingsInspectorControlPanelModel>());
-                host.ShutDown();
+                TestSetup.ShutDown(host);
                 Directory.Delete(folder, true);
             }
         }

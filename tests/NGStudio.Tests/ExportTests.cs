@@ -39,7 +39,7 @@ namespace NGStudio.Tests
 
         public void Dispose()
         {
-            _host.ShutDown();
+            TestSetup.ShutDown(_host);
         }
 
         private OperatorId Format(string name)

@@ -27,7 +27,7 @@ namespace NGStudio.Tests
         {
             ExtenderHost host = new ExtenderHost();
             host.Start(TestSetup.ExtendersOf("Braveren.NGStudio.EditorComponents.Util.BasePlayerRegistration,"));
-            host.ShutDown();
+            TestSetup.ShutDown(host);
 
             Type found;
             Assert.True(ClassTypeImplementingInterface.Find<IBasePlayerModel>(out found));
@@ -69,7 +69,7 @@ namespace NGStudio.Tests
             }
             finally
             {
-                host.ShutDown();
+                TestSetup.ShutDown(host);
                 PublicInterface.Revoke(settings);
             }
         }

@@ -46,7 +46,7 @@ namespace NGStudio.Tests
                 Assert.True(library.FindModel(BackEndType).Shutdown());
             PublicInterface.Revoke<IPixieHandler>(PixieHandler.Instance);
             PublicInterface.Revoke<IPixieHelper>(PixieHelper.Instance);
-            _host.ShutDown();
+            TestSetup.ShutDown(_host);
             Directory.Delete(_folder, true);
             if (_settings != null)
                 PublicInterface.Revoke(_settings);

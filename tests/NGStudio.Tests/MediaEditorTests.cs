@@ -109,7 +109,7 @@ namespace NGStudio.Tests
 
         public void Dispose()
         {
-            _host.ShutDown();
+            TestSetup.ShutDown(_host);
         }
 
         /// <summary>
@@ -200,7 +200,7 @@ namespace NGStudio.Tests
 
         public void Dispose()
         {
-            _host.ShutDown();
+            TestSetup.ShutDown(_host);
         }
 
         /// <summary>

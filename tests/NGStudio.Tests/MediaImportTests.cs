@@ -39,7 +39,7 @@ namespace NGStudio.Tests
         {
             PublicInterface.Revoke(_access);
             PublicInterface.Revoke(_tracker);
-            _host.ShutDown();
+            TestSetup.ShutDown(_host);
             Directory.Delete(_folder, true);
         }
 

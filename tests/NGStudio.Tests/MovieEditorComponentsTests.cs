@@ -42,7 +42,7 @@ namespace NGStudio.Tests
 
         public void Dispose()
         {
-            _host.ShutDown();
+            TestSetup.ShutDown(_host);
             if (Directory.Exists(_folder))
                 Directory.Delete(_folder, true);
         }

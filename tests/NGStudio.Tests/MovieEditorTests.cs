@@ -44,7 +44,7 @@ namespace NGStudio.Tests
 
         public void Dispose()
         {
-            _host.ShutDown();
+            TestSetup.ShutDown(_host);
             Directory.Delete(_folder, true);
         }
 

@@ -57,7 +57,7 @@ namespace NGStudio.Tests
 
         public void Dispose()
         {
-            _host.ShutDown();
+            TestSetup.ShutDown(_host);
         }
 
         private static IDbObject AddSong(string type, Guid provider)

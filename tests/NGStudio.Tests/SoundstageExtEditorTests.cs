@@ -63,7 +63,7 @@ namespace NGStudio.Tests
 
         public void Dispose()
         {
-            _host.ShutDown();
+            TestSetup.ShutDown(_host);
             PublicInterface.Revoke(_settings);
         }
 

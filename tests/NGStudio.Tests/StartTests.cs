@@ -97,8 +97,8 @@ namespace NGStudio.Tests
 			Assert.Equal(new[] { "NeedsCommandRegistry.Init found ICommandRegistry", "NeedsCommandRegistry.PostInit" }, Probe.Calls);
 			Assert.NotNull(PublicInterface.Get<ICommandSequenceManager>());
 
-			host.ShutDown();
-			host.ShutDown();
+			TestSetup.ShutDown(host);
+			TestSetup.ShutDown(host);
 			Assert.Equal(new[] { "NeedsCommandRegistry.ShutDown" }, Probe.Calls.Skip(2));
 		}
 
@@ -107,7 +107,7 @@ namespace NGStudio.Tests
 		{
 			ExtenderHost host = new ExtenderHost();
 			host.Start(new[] { Name<NeedsFailing>(), Name<Failing>(), Name<Blank>(), Name<Plain>() });
-			host.ShutDown();
+			TestSetup.ShutDown(host);
 
 			Assert.Equal(new[] { "Failing.Init", "NeedsFailing.Init", "Blank.Init", "Plain.Init", "NeedsFailing.PostInit", "Blank.PostInit", "Plain.PostInit",
 				"Plain.ShutDown", "Blank.ShutDown", "NeedsFailing.ShutDown" }, Probe.Calls);
@@ -143,7 +143,7 @@ namespace NGStudio.Tests
 
 			media.FeatureActivation += handler;
 			media.FeatureActivation -= handler;
-			host.ShutDown();
+			TestSetup.ShutDown(host);
 			Assert.Empty(_problems.Lines);
 		}
 

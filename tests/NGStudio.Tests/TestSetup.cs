@@ -3,6 +3,9 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Braveren.AppFramework;
 using Braveren.TaltaNia.AssetWatcherService;
 using Xunit;
 
@@ -30,6 +33,22 @@ namespace NGStudio.Tests
         public static IEnumerable<string> ExtendersOf(params string[] prefixes)
         {
             return Extenders.TypeNames.Where(n => prefixes.Any(p => n.StartsWith(p)));
+        }
+
+        /// <summary>
+        /// Shuts the host down once the effect watcher's start thread has ended: the watcher's
+        /// Shutdown aborts that thread while it runs, and Mono 6.8 now and then ends the test host
+        /// on that abort.
+        /// </summary>
+        public static void ShutDown(ExtenderHost host)
+        {
+            IAssetWatcherService service = PublicInterface.Get<IAssetWatcherService>();
+            EffectWatcher effects = service == null ? null : service.GetWatcherByName("EffectWatcher") as EffectWatcher;
+            Thread start = effects == null ? null : (Thread)typeof(EffectWatcher).GetField("_InitializationThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(effects);
+            // Until the thread is no longer alive, so that Shutdown does not abort it while it exits.
+            for (int wait = 0; start != null && start.IsAlive && wait < 1000; wait++)
+                Thread.Sleep(10);
+            host.ShutDown();
         }
 
         /// <summary>

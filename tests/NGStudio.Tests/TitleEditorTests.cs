@@ -63,7 +63,7 @@ namespace NGStudio.Tests
         public void Dispose()
         {
             _titler.ReleaseIMGInstance();
-            _host.ShutDown();
+            TestSetup.ShutDown(_host);
         }
 
         private T Model<T>(T model) where T : BaseTitleEditorModel

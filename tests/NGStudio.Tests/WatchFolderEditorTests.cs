@@ -40,7 +40,7 @@ namespace NGStudio.Tests
         public void Dispose()
         {
             _model.Shutdown();
-            _host.ShutDown();
+            TestSetup.ShutDown(_host);
             PublicInterface.Revoke(_settings);
             Directory.Delete(_folder, true);
         }
