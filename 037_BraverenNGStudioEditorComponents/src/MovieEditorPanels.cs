@@ -541,10 +541,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             var panel = new StackPanel { Orientation = Orientation.Horizontal };
             panel.Children.Add(CreateButton("MECNS.SurroundPanel.PreviousKeyFrame", "MoveToLeftKeyFrame", null));
-            panel.Children.Add(CreateButton("MECNS.SurroundPanel.SetKeyFrame", "SetKeyFrame", "IsAddKeyFrameButtonVisible"));
-            panel.Children.Add(CreateButton("MECNS.SurroundPanel.DeleteKeyFrame", "DeleteKeyFrame", "IsDeleteKeyFrameButtonVisible"));
+            panel.Children.Add(CreateButton("MECNS.KeyframeContextMenu.Add", "SetKeyFrame", "IsAddKeyFrameButtonVisible"));
+            panel.Children.Add(CreateButton("MECNS.KeyframeContextMenu.Delete", "DeleteKeyFrame", "IsDeleteKeyFrameButtonVisible"));
             panel.Children.Add(CreateButton("MECNS.SurroundPanel.NextKeyFrame", "MoveToRightKeyFrame", null));
-            panel.Children.Add(CreateButton("MECNS.SurroundPanel.DeleteAllKeyFrames", "DeleteAllKeyFrames", null));
+            panel.Children.Add(CreateButton("MECNS.KeyframeContextMenu.DeleteAll", "DeleteAllKeyFrames", null));
             Content = panel;
 
             // The panel's command list, bound to the surround panel model's commands.
