@@ -368,14 +368,14 @@ namespace DesktopNS
 
 		/// <summary>
 		/// A full-sized editor nested into a shown editor, which its views do not show, is shown
-		/// the same way (modal or not) and becomes current; when it leaves, the top of the line
-		/// (the editor it was nested in) is current again.
+		/// the same way (modal or not) and becomes current when the line adds it; its leaving
+		/// makes nothing current here.
 		/// </summary>
 		private void FollowNestedEditors(IEditorModel editor, bool bModal)
 		{
 			EditorLine line = new EditorLine();
 			line.SetRootEditor(editor);
-			line.SubDocuments.CollectionChanged += (s, e) => ShowFullsizedEditorView(line.LastModalEditor, bModal);
+			line.SubDocuments.CollectionChanged += (s, e) => { if (e.NewItems != null) ShowFullsizedEditorView(line.LastModalEditor, bModal); };
 			_nestedEditorLines[editor] = line;
 		}
 
