@@ -285,7 +285,7 @@ namespace EngineStandIn
         public bool GetVideoSourceInfo(MTime position, out VideoSourceInfo info) { return MediaInfo.VideoInfo(MediaInfo.RecordOf(MediaGuid), Categories, out info); }
         public bool GetAudioSourceInfo(MTime position, out AudioSourceInfo info) { return MediaInfo.AudioInfo(out info); }
         public MTime GetMediaStart() { return MTime.Zero; }
-        public MTime GetMediaEnd() { return MediaInfo.MediaEnd(MediaInfo.RecordOf(MediaGuid), Categories); }
+        public MTime GetMediaEnd() { return MediaInfo.MediaEnd(MediaInfo.FileOf(MediaInfo.RecordOf(MediaGuid)), Categories); }
         public bool GetWavInfo(double SamplesPerSec, out Wavform WavInfo) { return MediaInfo.WavInfo(MediaGuid, SamplesPerSec, out WavInfo); }
         public ICacheRequest GetWav(ICacheDataTarget target, Wavform WavInfo, ThumbnailRequestOptions options, object state) { return MediaInfo.Wav(MediaGuid, target, WavInfo, state); }
         public ICacheRequest GetImage(ICacheDataTarget target, ImageParameters parameters, ThumbnailRequestOptions options, object state) { return MediaInfo.Image(MediaGuid, target, parameters, options, state); }

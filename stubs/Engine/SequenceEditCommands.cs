@@ -1052,7 +1052,7 @@ namespace EngineStandIn
 
         /// <summary>
         /// Whether the track's trim points can move by the shift (a clip keeps some length and its
-        /// fades, its media start stays within the media); with apply, moves them.
+        /// fades, its media start and end stay within the media); with apply, moves them.
         /// </summary>
         protected bool ShiftTrimPoints(StandInTrack track, MTime shift, bool apply)
         {
@@ -1068,7 +1068,7 @@ namespace EngineStandIn
             }
             else if (trimOut != null)
             {
-                if (trimOut.Duration + shift <= trimOut.FadeIn + trimOut.FadeOut || trimOut.Duration + shift <= 0)
+                if (trimOut.Duration + shift <= trimOut.FadeIn + trimOut.FadeOut || trimOut.Duration + shift <= 0 || trimOut.ClipOut + shift > trimOut.GetMediaEnd())
                     return false;
                 if (apply)
                 {

@@ -216,5 +216,21 @@ namespace NGStudio.Tests
             Assert.True(commands.Wind(-1));
             Assert.Equal(new[] { 10.0, 12.0 }, new[] { sequence.GetTrack(0).GetDuration(0).Seconds, sequence.GetTrack(0).GetRecIn(1).Seconds });
         }
+
+        /// <summary>
+        /// A clip's end dragged past the end of its media (the video's 30 s) is refused; up to it, taken.
+        /// </summary>
+        [Fact]
+        public void DraggingAClipsEndStopsAtTheEndOfItsMedia()
+        {
+            IDocument movie = NewMovie();
+            ICommandSequence commands = Commands();
+            ISequence sequence = WithClips(movie, commands, 0);
+            Editor timeline = new Editor { CommandSequence = commands };
+
+            Assert.False(timeline.Run(DragStep(sequence, 25), false));
+            Assert.True(timeline.Run(DragStep(sequence, 20), false));
+            Assert.Equal(30.0, sequence.GetTrack(0).GetDuration(0).Seconds);
+        }
     }
 }
