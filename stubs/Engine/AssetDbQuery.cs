@@ -151,15 +151,17 @@ namespace EngineStandIn
 
         /// <summary>
         /// Sorts by the first key, then by the second; Unsorted keeps the order. Ids of no record are left out.
+        /// A creation date first sorts by the day it groups a record in, so the second key orders the day.
         /// </summary>
         public List<uint> Sort(IEnumerable<uint> recordIds, DbRecordSortKey level1SortKey, DbRecordSortOrder level1SortOrder,
                                DbRecordSortKey level2SortKey, DbRecordSortOrder level2SortOrder)
         {
             IEnumerable<DbRecord> records = recordIds.Select(Get).Where(r => r != null).ToList();
             IOrderedEnumerable<DbRecord> sorted = records.OrderBy(r => 0);
-            foreach (var level in new[] { Tuple.Create(level1SortKey, level1SortOrder), Tuple.Create(level2SortKey, level2SortOrder) })
+            foreach (var level in new[] { Tuple.Create(level1SortKey == DbRecordSortKey.CreationDate ? r => GetGroupNameForRecord(r, level1SortKey) : SortKey(level1SortKey), level1SortOrder),
+                                          Tuple.Create(SortKey(level2SortKey), level2SortOrder) })
             {
-                Func<DbRecord, IComparable> key = SortKey(level.Item1);
+                Func<DbRecord, IComparable> key = level.Item1;
                 if (key != null)
                     sorted = level.Item2 == DbRecordSortOrder.Descending ? sorted.ThenByDescending(key) : sorted.ThenBy(key);
             }

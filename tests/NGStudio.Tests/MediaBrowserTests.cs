@@ -503,5 +503,30 @@ namespace NGStudio.Tests
             library.UpdateViewImmediate(true);
             Assert.Equal(new[] { dive.Id, beach.Id }, (List<uint>)BackEndType.GetProperty("CurrentView").GetValue(library.FindModel(BackEndType)));
         }
+
+        /// <summary>
+        /// Grouped by creation date, a day's items follow the chosen order: creation time,
+        /// descending, lists the day's 20:00 item before its 10:00 one.
+        /// </summary>
+        [Fact]
+        public void GroupedByCreationDateADaysItemsFollowTheSortOrder()
+        {
+            DbFileRecord morning = AddPicture("beach.jpg");
+            DbFileRecord evening = AddPicture("dive.jpg");
+            MediaLibraryModel library = NewLibrary();
+            foreach (DbFileRecord record in new[] { morning, evening })
+            {
+                DbRecord created = library.GetDbObject(record.Id).Record;
+                created.CreationTime = new DateTime(2024, 3, 15, record == morning ? 10 : 20, 0, 0);
+                _db.UpdateRecord(created);
+            }
+
+            library.GroupKey = BrowserSortKey.CreationDate;
+            library.SortKey = new CreationTimeColumnModel().SortKey;
+            library.SortOrder = System.ComponentModel.ListSortDirection.Descending;
+
+            library.UpdateViewImmediate(true);
+            Assert.Equal(new[] { evening.Id, morning.Id }, (List<uint>)BackEndType.GetProperty("CurrentView").GetValue(library.FindModel(BackEndType)));
+        }
     }
 }
