@@ -36,19 +36,24 @@ namespace NGStudio.Tests
         }
 
         /// <summary>
-        /// Shuts the host down once the effect watcher's start thread has ended: the watcher's
-        /// Shutdown aborts that thread while it runs, and Mono 6.8 now and then ends the test host
-        /// on that abort.
+        /// Shuts the host down once the asset watcher service's start thread has ended and then the
+        /// effect watcher's start thread, which the first makes: the watcher's Shutdown aborts that
+        /// thread while it runs, and Mono 6.8 now and then ends the test host on that abort. Throws
+        /// when either thread is still alive after ten seconds.
         /// </summary>
         public static void ShutDown(ExtenderHost host)
         {
             IAssetWatcherService service = PublicInterface.Get<IAssetWatcherService>();
-            EffectWatcher effects = service == null ? null : service.GetWatcherByName("EffectWatcher") as EffectWatcher;
-            Thread start = effects == null ? null : (Thread)typeof(EffectWatcher).GetField("_InitializationThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(effects);
-            // Until the thread is no longer alive, so that Shutdown does not abort it while it exits.
-            for (int wait = 0; start != null && start.IsAlive && wait < 1000; wait++)
-                Thread.Sleep(10);
+            Join(service, "_watcherServiceThread");
+            Join(service == null ? null : service.GetWatcherByName("EffectWatcher"), "_InitializationThread");
             host.ShutDown();
+        }
+
+        private static void Join(object owner, string field)
+        {
+            Thread thread = owner == null ? null : (Thread)owner.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+            if (thread != null && !thread.Join(10000))
+                throw new TimeoutException(thread.Name + " is still running");
         }
 
         /// <summary>
