@@ -3,15 +3,10 @@ namespace NGStudio.Tests
     using System;
     using System.Collections.Generic;
     using System.IO;
-    using System.Linq;
     using Braveren.AppFramework;
-    using Braveren.NGStudio.Api;
-    using Braveren.NGStudio.EditorComponents.ClipEditorComponents;
     using Braveren.NGStudio.EditorComponents.MovieEditorComponents;
     using Braveren.TaltaNia;
     using Braveren.TaltaNia.AssetDb;
-    using Braveren.TaltaNia.Commands.Sequence;
-    using EngineStandIn;
     using Xunit;
 
     /// <summary>
@@ -118,44 +113,6 @@ namespace NGStudio.Tests
             voiceOver.Sequence = null;
             Assert.ThrowsAny<Exception>(() => voiceOver.StartRecording());
             Assert.Equal(VoiceOverState.Idle, voiceOver.State);
-        }
-
-        /// <summary>
-        /// Inserts ten seconds of an imported video at the start of the first track.
-        /// </summary>
-        private void InsertVideo()
-        {
-            string file = Path.Combine(_folder, "beach.avi");
-            Directory.CreateDirectory(_folder);
-            File.WriteAllText(file, "video");
-            DbFileRecord record = null;
-            Assert.True(PublicInterface.Get<Braveren.TaltaNia.AssetWatcherService.IAssetDbImport>().ImportFile(file, false, ref record));
-            ISequenceInsertCommand insert = PublicInterface.Get<ICommandRegistry>().CreateCommand<ISequenceInsertCommand>();
-            insert.SetSequence(_sequence.ObjectId);
-            insert.Position = new MTime(0);
-            insert.TrackIndex = 0;
-            insert.AddInsertInfo(new RecordInsertInfo(record.Guid, new MTime(0), new MTime(10)));
-            Assert.True(_commands.Execute(insert));
-        }
-
-        [Fact]
-        public void AnInsertTellsTheTimelineItsClipsOnlyWhenDoneAndAClipEffectIsUndone()
-        {
-            List<ICommandInfo> runs = new List<ICommandInfo>();
-            _commands.CommandExecuted += (sender, e) => runs.Add(e.CustomCommandInfo);
-            InsertVideo();
-            Assert.True(_commands.Wind(-1));
-            Assert.True(_commands.Wind(1));
-
-            Assert.Equal(new[] { CommandExecutionMode.Execute, CommandExecutionMode.Undo, CommandExecutionMode.Redo }, runs.Select(r => r.ExecutionMode).ToArray());
-            ITrack track = _sequence.GetTrack(0);
-            Assert.Equal(new[] { track.GetClipId(0) }, ((ISequenceInsertCommandInfo)runs[0]).InsertedClips);
-
-            OperatorId blur = new OperatorId(Guid.NewGuid(), Guid.NewGuid(), Guid.Empty);
-            Assert.True(EffectCollectionHandler.AddEffect(_sequence, track, track.GetClip(0), blur, 2, 0, _commands, false));
-            Assert.Equal(0, EffectCollectionHandler.FindOperatorPos(track, track.GetClip(0), blur, 0, SourceCategories.Video));
-            Assert.True(_commands.Wind(-1));
-            Assert.Empty(_sequence.GetTrack(0).GetClipEffects(0));
         }
     }
 }

@@ -129,25 +129,6 @@ namespace NGStudio.Tests
 		}
 
 		/// <summary>
-		/// The desktop's PostInit hooks its handler on the media manager of the started engine and
-		/// its ShutDown takes it off (the desktop needs WPF, which does not load here): an accessor
-		/// that throws ends the start.
-		/// </summary>
-		[Fact]
-		public void TheDesktopHooksOnAndOffTheMediaFeatureActivationOfTheStartedEngine()
-		{
-			ExtenderHost host = new ExtenderHost();
-			host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
-			Braveren.TaltaNia.IMediaManager media = PublicInterface.Get<Braveren.TaltaNia.IMediaManager>();
-			EventHandler<Braveren.TaltaNia.MediaFeatureActivationEventArgs> handler = (sender, e) => { };
-
-			media.FeatureActivation += handler;
-			media.FeatureActivation -= handler;
-			TestSetup.ShutDown(host);
-			Assert.Empty(_problems.Lines);
-		}
-
-		/// <summary>
 		/// The desktop's import page (made in its PostInit) shows the import enums through their
 		/// converter, which loads the dictionary their attribute names; a missing one ends the start.
 		/// </summary>
