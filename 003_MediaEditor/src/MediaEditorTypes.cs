@@ -135,8 +135,8 @@ namespace MediaEditor
 
         /// <summary>
         /// The item's operator, which of the items of that operator (and list and category) it
-        /// is, counted from 0 in the engine's order (the stack lists the effects last first), and
-        /// its list and category; false when the item is not here.
+        /// is, counted from 0 from the list's end (the engine's order where the list holds the
+        /// effects last first), and its list and category; false when the item is not here.
         /// </summary>
         public bool GetEffectIDIdx(FxStackEffectItem item, out OperatorId id, out int pos, out EffectUsage usage, out SourceCategories category)
         {
