@@ -483,50 +483,32 @@ namespace NGStudio.Tests
 
         /// <summary>
         /// Sorted by the Creation time column (its header sets the column's key), the items are
-        /// listed by the time they were created.
+        /// listed by the time they were created; grouped by creation date, a day's items follow the
+        /// chosen order (descending: the day's 20:00 item before its 10:00 one).
         /// </summary>
         [Fact]
-        public void TheCreationTimeColumnSortsTheItemsByTheirCreationTime()
-        {
-            DbFileRecord beach = AddPicture("beach.jpg");
-            DbFileRecord dive = AddPicture("dive.jpg");
-            MediaLibraryModel library = NewLibrary();
-            foreach (DbFileRecord record in new[] { beach, dive })
-            {
-                DbRecord created = library.GetDbObject(record.Id).Record;
-                created.CreationTime = record == beach ? new DateTime(2024, 1, 1) : new DateTime(2020, 1, 1);
-                _db.UpdateRecord(created);
-            }
-
-            library.SortKey = new CreationTimeColumnModel().SortKey;
-
-            library.UpdateViewImmediate(true);
-            Assert.Equal(new[] { dive.Id, beach.Id }, (List<uint>)BackEndType.GetProperty("CurrentView").GetValue(library.FindModel(BackEndType)));
-        }
-
-        /// <summary>
-        /// Grouped by creation date, a day's items follow the chosen order: creation time,
-        /// descending, lists the day's 20:00 item before its 10:00 one.
-        /// </summary>
-        [Fact]
-        public void GroupedByCreationDateADaysItemsFollowTheSortOrder()
+        public void TheCreationTimeColumnSortsTheItemsByTheirCreationTimeWithinTheirDay()
         {
             DbFileRecord morning = AddPicture("beach.jpg");
             DbFileRecord evening = AddPicture("dive.jpg");
+            DbFileRecord older = AddPicture("reef.jpg");
             MediaLibraryModel library = NewLibrary();
-            foreach (DbFileRecord record in new[] { morning, evening })
+            foreach (DbFileRecord record in new[] { morning, evening, older })
             {
                 DbRecord created = library.GetDbObject(record.Id).Record;
-                created.CreationTime = new DateTime(2024, 3, 15, record == morning ? 10 : 20, 0, 0);
+                created.CreationTime = record == older ? new DateTime(2020, 1, 1) : new DateTime(2024, 3, 15, record == morning ? 10 : 20, 0, 0);
                 _db.UpdateRecord(created);
             }
+            Func<List<uint>> listed = () => (List<uint>)BackEndType.GetProperty("CurrentView").GetValue(library.FindModel(BackEndType));
+
+            library.SortKey = new CreationTimeColumnModel().SortKey;
+            library.UpdateViewImmediate(true);
+            Assert.Equal(new[] { older.Id, morning.Id, evening.Id }, listed());
 
             library.GroupKey = BrowserSortKey.CreationDate;
-            library.SortKey = new CreationTimeColumnModel().SortKey;
             library.SortOrder = System.ComponentModel.ListSortDirection.Descending;
-
             library.UpdateViewImmediate(true);
-            Assert.Equal(new[] { evening.Id, morning.Id }, (List<uint>)BackEndType.GetProperty("CurrentView").GetValue(library.FindModel(BackEndType)));
+            Assert.Equal(new[] { older.Id, evening.Id, morning.Id }, listed());
         }
     }
 }
