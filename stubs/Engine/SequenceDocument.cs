@@ -285,7 +285,11 @@ namespace EngineStandIn
         public bool GetVideoSourceInfo(MTime position, out VideoSourceInfo info) { return MediaInfo.VideoInfo(MediaInfo.RecordOf(MediaGuid), Categories, out info); }
         public bool GetAudioSourceInfo(MTime position, out AudioSourceInfo info) { return MediaInfo.AudioInfo(out info); }
         public MTime GetMediaStart() { return MTime.Zero; }
-        public MTime GetMediaEnd() { return MediaInfo.MediaEnd(MediaInfo.FileOf(MediaInfo.RecordOf(MediaGuid)), Categories); }
+        /// <summary>
+        /// The end of the clip's file: a still's is endless; another clip's does not move with its
+        /// routing (Categories).
+        /// </summary>
+        public MTime GetMediaEnd() { return MediaInfo.MediaEnd(MediaInfo.FileOf(MediaInfo.RecordOf(MediaGuid)), Type == ObjectType.Still ? SourceCategories.Video : SourceCategories.AV); }
         public bool GetWavInfo(double SamplesPerSec, out Wavform WavInfo) { return MediaInfo.WavInfo(MediaGuid, SamplesPerSec, out WavInfo); }
         public ICacheRequest GetWav(ICacheDataTarget target, Wavform WavInfo, ThumbnailRequestOptions options, object state) { return MediaInfo.Wav(MediaGuid, target, WavInfo, state); }
         public ICacheRequest GetImage(ICacheDataTarget target, ImageParameters parameters, ThumbnailRequestOptions options, object state) { return MediaInfo.Image(MediaGuid, target, parameters, options, state); }

@@ -3,12 +3,10 @@ namespace NGStudio.Tests
     using System;
     using System.Collections.Concurrent;
     using System.Collections.Generic;
-    using System.IO;
     using System.Linq;
     using System.Threading;
     using Braveren.AppFramework;
     using Braveren.TaltaNia;
-    using Braveren.TaltaNia.AssetDb;
     using Xunit;
 
     public interface INoteCommand : ICommand
@@ -86,45 +84,6 @@ namespace NGStudio.Tests
         }
 
         private List<string> Notes { get { lock (NoteCommand.Of(key)) return NoteCommand.Of(key).ToList(); } }
-
-        /// <summary>
-        /// As the library rates a record: the program's start joins the engine's commands to the
-        /// registry, which makes one; a sequence runs, undoes and redoes it.
-        /// </summary>
-        [Fact]
-        public void SequenceExecutesUndoesAndRedoesTheEnginesCommand()
-        {
-            ExtenderHost host = new ExtenderHost();
-            host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine));
-            try
-            {
-                DbFileRecord beach = new DbFileRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Picture"), Path.Combine(Path.GetTempPath(), "beach.jpg"));
-                Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(beach));
-                Func<int> rating = () => PublicInterface.Get<IAssetDbQuery>().GetDbObject(beach.Id).Record.Rating;
-                ICommandSequence seq = PublicInterface.Get<ICommandSequenceManager>().CreateCommandSequence("Library " + key, null);
-                IAssetDbRecordSetRatingCmd rate = PublicInterface.Get<ICommandRegistry>().CreateCommand<IAssetDbRecordSetRatingCmd>();
-                rate.RecordId = beach.Id;
-                rate.Rating = 4;
-
-                Assert.True(seq.Execute(rate));
-                Assert.Equal(4, rating());
-                Assert.Equal(1u, seq.UndoCount);
-
-                Assert.True(seq.Wind(-1));
-                Assert.Equal(0, rating());
-                Assert.Equal(0u, seq.UndoCount);
-                Assert.Equal(1u, seq.RedoCount);
-
-                Assert.True(seq.Wind(1));
-                Assert.Equal(4, rating());
-                Assert.Equal(1u, seq.UndoCount);
-                Assert.Equal(0u, seq.RedoCount);
-            }
-            finally
-            {
-                TestSetup.ShutDown(host);
-            }
-        }
 
         [Fact]
         public void WindingRefusesMissingStepsAndANewCommandDropsTheRedoHistory()

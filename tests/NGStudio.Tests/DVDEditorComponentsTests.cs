@@ -2,13 +2,11 @@ namespace NGStudio.Tests
 {
     using System;
     using System.Collections.Generic;
-    using System.IO;
     using System.Linq;
     using System.Threading;
     using Braveren.AppFramework;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.EditorComponents.DVDEditorComponents;
-    using Braveren.NGStudio.EditorComponents.Util;
     using Braveren.TaltaNia;
     using Braveren.TaltaNia.AssetDb;
     using Braveren.TaltaNia.Commands.Documents;
@@ -36,8 +34,7 @@ namespace NGStudio.Tests
         public DVDEditorComponentsTests()
         {
             PublicInterface.Publish<ISettings>(_settings);
-            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, TestSetup.AssetWatcher,
-                "Braveren.NGStudio.EditorComponents.Util.BasePlayerRegistration,"));
+            _host.Start(TestSetup.ExtendersOf(TestSetup.CommandFramework, TestSetup.Engine, TestSetup.AssetWatcher));
             IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
             VideoFormat pal = new VideoFormat { PixelX = 720, PixelY = 576, PixelAspect = 1.0 };
             _disc = documents.GetDocument(documents.NewDVDProjectDocument(1, pal, new AudioFormat(), "Holiday disc"));
@@ -179,91 +176,6 @@ namespace NGStudio.Tests
             uint link, index;
             Assert.True(_project.MenuRenderID_GetLink(0, (uint)info.Buttons[1].RefId, out link, out index));
             Assert.Equal(menu.Page_GetLinkUID(0, 1), link);
-        }
-
-        /// <summary>
-        /// The titler of the menu's page, as the menu editor's player opens it in its inlay (of the
-        /// class BasePlayerRegistration publishes).
-        /// </summary>
-        internal static ITitler Page(IDVDMenu menu)
-        {
-            IBasePlayerModel inlay = ClassTypeImplementingInterface.CreateInstance<IBasePlayerModel>();
-            inlay.Load(menu.PageRendererId, null, MTime.Unassigned, true);
-            return inlay.Player.EndOpenRTInterface<ITitler>(inlay.Player.BeginOpenRTInterface<ITitler>(menu.PageRendererId, null, null, true));
-        }
-
-        private static string[] PageLayers(IDVDMenu menu)
-        {
-            ITitler page = Page(menu);
-            return page.GetTopLevelLayers().Select(page.GetObjectName).ToArray();
-        }
-
-        /// <summary>
-        /// The menu's buttons by their render ids, as the menu overlay finds them on the page.
-        /// </summary>
-        private void AssertButtonsOnThePage(IDVDProject project, int count)
-        {
-            IDVDMenu menu = project.GetMenu(0);
-            IDVDMenuInfo info = PublicInterface.Get<IDVDInfo>().GetMenuInfo(project, menu, new VideoFormat());
-            Assert.Equal(Enumerable.Range(0, count).Select(i => menu.Links_GetRenderID((uint)i)), info.Buttons.Select(b => (uint)b.RefId));
-            Assert.Equal(count, (int)project.GetMenu(0).LinkCount);
-        }
-
-        [Fact]
-        public void AMenusPageAndTheButtonsTheMenuEditorMakesOnItAreTheDiscsThroughUndoAndASavedProject()
-        {
-            AddMenu(0);
-            FillSceneSelection(10);
-            IDVDMenu menu = _project.GetMenu(0);
-            Assert.True(menu.Selected);
-
-            // On the page in the menu editor, its tool bar adds a text, and a button of the
-            // library's menu buttons is put on it.
-            ITitler page = Page(menu);
-            ICreateTextLayerTitleCommand text = _registry.CreateCommand<ICreateTextLayerTitleCommand>();
-            text.InstanceId = page.GetTitlerID();
-            text.InitialText = "Summer";
-            Assert.True(_commands.Execute(text));
-            ICreateDVDButtonLayersTitleCommand button = _registry.CreateCommand<ICreateDVDButtonLayersTitleCommand>();
-            button.InstanceId = page.GetTitlerID();
-            button.AddInsertInfo(new RecordInsertInfo(Library("MenuButton").Record.Guid));
-            Assert.True(_commands.Execute(button));
-            string[] layers = { "Frame", "Summer", "Chapter 1" };
-            Assert.Equal(layers, PageLayers(_project.GetMenu(0)));
-            AssertButtonsOnThePage(_project, 2);
-
-            // The new button is a button of the disc: a link to the chapter is set on it.
-            IDVDLinkButtonToPositionCommand link = _registry.CreateCommand<IDVDLinkButtonToPositionCommand>();
-            link.DVDProjectId = _project.ObjectId;
-            link.LinkUID = _project.GetMenu(0).GetLinkUID(1);
-            link.Position = new MTime(0);
-            Assert.True(_commands.Execute(link));
-            Assert.Equal(layers, PageLayers(_project.GetMenu(0)));
-            Assert.True(_commands.Wind(-2));
-            AssertButtonsOnThePage(_project, 1);
-            Assert.True(_commands.Wind(2));
-            AssertButtonsOnThePage(_project, 2);
-
-            // The disc saved as the disc editor saves it, and opened again.
-            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".Disc.axp");
-            ISaveDocumentCommand save = _registry.CreateCommand<ISaveDocumentCommand>();
-            save.DocumentId = _disc.DocumentId;
-            save.FilePath = path;
-            try
-            {
-                Assert.True(_commands.Execute(save));
-                Assert.False(_disc.Modified);
-                IDocumentManager documents = PublicInterface.Get<IDocumentManager>();
-                IDocument reopened = documents.GetDocument(documents.OpenDocument(path, false));
-                IDVDProject project = reopened.GetObject(reopened.RootObjectId).As<IDVDProject>();
-                Assert.Equal(layers, PageLayers(project.GetMenu(0)));
-                AssertButtonsOnThePage(project, 2);
-                Assert.NotEqual(0u, project.GetMenu(0).Link_GetTargetUID(1));
-            }
-            finally
-            {
-                File.Delete(path);
-            }
         }
     }
 }

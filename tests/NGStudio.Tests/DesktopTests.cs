@@ -127,8 +127,10 @@ namespace NGStudio.Tests
             Assert.False(second.IsActive);
             Assert.Equal(1, _desktop.GetEditorIndex(second));
 
-            // A full-sized editor nested into a shown one hands on to it, not to the latest.
+            // A full-sized editor nested into a shown one hands on to it, not to the latest, also
+            // when the editor drops it before the desktop hears of its close (the disc editor's menu editor).
             var nested = new AskingEditor();
+            nested.ShuttingDown += (s, e) => first.RemoveNestedModel(nested);
             first.AddNestedEditorModel(nested);
             _desktop.ShowFullsizedEditorView(nested, false);
             Assert.True(nested.SaveAndClose(false));

@@ -27,6 +27,7 @@ namespace DesktopNS
 		}
 
 		private readonly List<IEditorModel> _editors = new List<IEditorModel>();
+		private readonly Dictionary<IEditorModel, IEditorModel> _parents = new Dictionary<IEditorModel, IEditorModel>();
 		private readonly List<OpenFileFilter> _fileFilters = new List<OpenFileFilter>();
 		private IEditorModel _currentEditor;
 		private bool _isDesktopClosing;
@@ -291,6 +292,7 @@ namespace DesktopNS
 			}
 
 			_editors.Add(editor);
+			_parents[editor] = editor.FindParentModel(typeof(IEditorModel)) as IEditorModel;
 			editor.IsFullsized = true;
 			editor.ShuttingDown += OnEditorShuttingDown;
 			ShowEditorView(editor, bModal);
@@ -298,14 +300,16 @@ namespace DesktopNS
 
 		/// <summary>
 		/// A closed editor leaves the desktop; when it was the current one, the shown editor it
-		/// is nested in, else the latest open editor, becomes current (none while the desktop
-		/// closes).
+		/// was nested in when it was shown (its parent may drop it first), else the latest open
+		/// editor, becomes current (none while the desktop closes).
 		/// </summary>
 		private void OnEditorShuttingDown(object sender, ModelShuttingDownEventArgs e)
 		{
 			IEditorModel editor = sender as IEditorModel;
 			editor.ShuttingDown -= OnEditorShuttingDown;
 			_editors.Remove(editor);
+			IEditorModel parent = _parents[editor];
+			_parents.Remove(editor);
 			RemoveEditorView(editor);
 
 			if (_currentEditor == editor)
@@ -313,7 +317,6 @@ namespace DesktopNS
 				_currentEditor = null;
 				if (_editors.Count > 0 && !_isDesktopClosing)
 				{
-					IEditorModel parent = editor.FindParentModel(typeof(IEditorModel)) as IEditorModel;
 					ActivateEditor(_editors.Contains(parent) ? parent : _editors[_editors.Count - 1]);
 				}
 				else
