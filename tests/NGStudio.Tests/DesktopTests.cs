@@ -137,6 +137,14 @@ namespace NGStudio.Tests
             Assert.Same(first, _desktop.CurrentEditor);
             Assert.True(first.IsActive);
 
+            // ... and when it was shown before it was nested (a disc editor opened from the movie
+            // editor's library: its factory shows it).
+            var late = new AskingEditor();
+            _desktop.ShowFullsizedEditorView(late, false);
+            first.AddNestedEditorModel(late);
+            Assert.True(late.SaveAndClose(false));
+            Assert.Same(first, _desktop.CurrentEditor);
+
             Assert.True(first.SaveAndClose(false));
             Assert.Equal(-1, _desktop.GetEditorIndex(first));
             Assert.Same(second, _desktop.CurrentEditor);

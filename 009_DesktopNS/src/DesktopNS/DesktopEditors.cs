@@ -300,15 +300,15 @@ namespace DesktopNS
 
 		/// <summary>
 		/// A closed editor leaves the desktop; when it was the current one, the shown editor it
-		/// was nested in when it was shown (its parent may drop it first), else the latest open
-		/// editor, becomes current (none while the desktop closes).
+		/// is nested in (or, when its parent dropped it first, was nested in when it was shown),
+		/// else the latest open editor, becomes current (none while the desktop closes).
 		/// </summary>
 		private void OnEditorShuttingDown(object sender, ModelShuttingDownEventArgs e)
 		{
 			IEditorModel editor = sender as IEditorModel;
 			editor.ShuttingDown -= OnEditorShuttingDown;
 			_editors.Remove(editor);
-			IEditorModel parent = _parents[editor];
+			IEditorModel parent = editor.FindParentModel(typeof(IEditorModel)) as IEditorModel ?? _parents[editor];
 			_parents.Remove(editor);
 			RemoveEditorView(editor);
 
