@@ -9,7 +9,6 @@ namespace NGStudio.Tests
     using Braveren.NGStudio.EditorComponents.DVDEditorComponents;
     using Braveren.TaltaNia;
     using Braveren.TaltaNia.AssetDb;
-    using Braveren.TaltaNia.Commands.Documents;
     using TitleEditorNS;
     using Xunit;
 
@@ -119,6 +118,7 @@ namespace NGStudio.Tests
             AddMenu(0);
             FillSceneSelection(10);
             Assert.True(InsertButton(25));
+            Assert.True(InsertButton(40));
             DVDToolbarModel toolbar = Toolbar();
             Assert.False(toolbar.RemoveLinkForSelectedButton.CanExecute(null));
             Assert.False(toolbar.SetButtonNameCommand.CanExecute(null));

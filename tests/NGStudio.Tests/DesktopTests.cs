@@ -137,8 +137,7 @@ namespace NGStudio.Tests
             Assert.Same(first, _desktop.CurrentEditor);
             Assert.True(first.IsActive);
 
-            // ... and when it was shown before it was nested (a disc editor opened from the movie
-            // editor's library: its factory shows it).
+            // ... and when it was shown on the desktop before it was nested.
             var late = new AskingEditor();
             _desktop.ShowFullsizedEditorView(late, false);
             first.AddNestedEditorModel(late);
