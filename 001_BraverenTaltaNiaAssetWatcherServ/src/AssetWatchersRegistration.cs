@@ -66,7 +66,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
                     defSeFolder += "\\Sound Effects";
                     // A main path already ending in a backslash would give a doubled separator
                     // before "Sound Effects"; this collapses it to one.
-                    defSeFolder = defSeFolder.Replace("\\\\", "\\");
+                    defSeFolder = defSeFolder.Replace("\\\\Sound Effects", "\\Sound Effects");
                     seWatcher.AddFolder(defSeFolder, DefaultSoundEffectFolderOptions);
                     // Written back only when a default was added, so later startups read the
                     // folder from the settings and skip the registry lookup.
