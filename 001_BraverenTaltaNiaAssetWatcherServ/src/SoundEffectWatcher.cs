@@ -110,12 +110,18 @@ namespace Braveren.TaltaNia.AssetWatcherService
             }
 
             // The file is ignored while CheckWav runs, so that changes it makes do not trigger
-            // another import. If CheckWav throws, the file stays in the ignore list.
+            // another import. The file leaves the ignore list even if CheckWav throws.
             if (Path.GetExtension(filename).ToLower() == ".wav")
             {
                 AddToIgnoredFiles(filename);
-                _myPixie.CheckWav(filename);
-                RemoveFromIgnoredFiles(filename);
+                try
+                {
+                    _myPixie.CheckWav(filename);
+                }
+                finally
+                {
+                    RemoveFromIgnoredFiles(filename);
+                }
             }
 
 
