@@ -679,9 +679,9 @@ namespace Braveren.NGStudio.EditorComponents.Smart
 
         private void CancelTransformation()
         {
-            // The confirmation is asked only when no output document exists yet; otherwise nothing
-            // is cancelled.
-            if (SmartModel.OutputDocumentState == SmartDocumetState.Empty)
+            // The confirmation is asked only while a transformation runs; otherwise nothing is
+            // cancelled.
+            if (SmartModel.OutputDocumentState == SmartDocumetState.Transforming)
             {
                 if (BraverenMessageBox.Show(Application.Current.MainWindow,
                     LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Smart.CanceligDialogMessage"),
