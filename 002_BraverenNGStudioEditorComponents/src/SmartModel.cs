@@ -564,9 +564,9 @@ namespace Braveren.NGStudio.EditorComponents.Smart
 
         private void OnDocumentChangedUIThread(IDocument Document, DocumentChangedEventArgs changedArgs)
         {
-            // While the project has no video (state Empty) document notifications are ignored, so
-            // lists and info text are only rebuilt from later changes.
-            if (OutputDocumentState == SmartDocumetState.Empty)
+            // Notifications are handled in every output state, so an Empty project is rebuilt as
+            // soon as new media arrives.
+            if (Document == null)
             {
                 return;
             }
@@ -1574,9 +1574,8 @@ namespace Braveren.NGStudio.EditorComponents.Smart
             }
 
             VideoFormat selectedVf = VideoFormatPresets.Presets[selectedPresetNumber].VideoSourceInfo.VideoFormat;
-            // The setter only queues the change on the dispatcher, so the collection may still
-            // have the old format when the transformation starts.
-            VideoSettings = selectedVf;
+            // Applied at once, so the collection has the format when the transformation starts.
+            CommandHelper.SetVideoSettings(selectedVf);
         }
 
         /// <summary>
