@@ -667,8 +667,8 @@ namespace MediaEditor
 
 		protected void StartPreview()
 		{
-			// A new thread is created but not started here; the event is set anyway, so a later
-			// started worker finds a pending release.
+			// A new thread is created and started here; the event is set as well, so the worker
+			// finds a pending release.
 			if (previewThread == null)
 			{
 					previewThread = new Thread(new ThreadStart(PreviewBackgroundThread));
@@ -678,6 +678,7 @@ namespace MediaEditor
 					previewThread.IsBackground = true;
 				bExitPreviewThread = false;
 				bForceUpdate = true;
+				previewThread.Start();
 			}
 			else
 				bForceUpdate = true;
@@ -1712,10 +1713,10 @@ namespace MediaEditor
 							tmp_dragkvpList.SeekCommand = this.Keyframes.SeekCommand;
 							tmp_dragkvpList.SeekOffset = this.Keyframes.SeekOffset;
 							tmp_dragkvpList.FrameLength = this.Keyframes.FrameLength;
-						}
 
-						Int32 iKParamsCount = 0;
-						RefreshEffectPropertyBagImpl(EffectEditor, tmp_dragkvpList, ref iKParamsCount);
+							Int32 iKParamsCount = 0;
+							RefreshEffectPropertyBagImpl(EffectEditor, tmp_dragkvpList, ref iKParamsCount);
+						}
 
 						List< MTime > pos = new List<MTime>();
 						// The positions come from the unified row; the move is done per parameter
@@ -2963,7 +2964,7 @@ namespace MediaEditor
 						}
 						else if (transition != null && !_SimulatingAddEffect)
 						{
-							if (!_UserInvokedAddEffect)
+							if (_UserInvokedAddEffect)
 								EditTransition(transition);
 							else
 								InitChannelMixer();
