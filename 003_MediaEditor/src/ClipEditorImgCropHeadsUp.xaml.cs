@@ -94,7 +94,7 @@ namespace MediaEditor
 
 			// While previewing, a focused info box is added over the media, and the parent's key
 			// handler is hooked so Escape can end preview. Leaving preview removes both.
-			if (_CropAdorner.ShowPreview)
+			if (bPreview)
 			{
 				_InfoBorder = new Border{ Style = (Style)Application.Current.Resources["Skin02_InfoBorder_Style"] };
 				ResourceDictionary resDict = new ResourceDictionary();
@@ -122,7 +122,7 @@ namespace MediaEditor
 			if (!(dobj is MediaEditorHeadsUp))
 				return;
 
-			(dobj as MediaEditorHeadsUp).Visibility = _CropAdorner.ShowPreview ? Visibility.Collapsed : Visibility.Visible;
+			(dobj as MediaEditorHeadsUp).Visibility = bPreview ? Visibility.Collapsed : Visibility.Visible;
 		}
 	}
 }
