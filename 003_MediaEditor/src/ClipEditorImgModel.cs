@@ -962,8 +962,13 @@ namespace MediaEditor
                 }
 
                 IOperatorProperty opProp = item.GetProperty(SourceCategories.Video);
-                // The video property is not checked for null here, unlike in the other loops over
+                // An entry with no video property is skipped, as in the other loops over
                 // corrections.
+                if (opProp == null)
+                {
+                    i++;
+                    continue;
+                }
                 if (opProp.ID == ImageOperator.Image2dID)
                 {
                     ImageCrop cropEffect = FindImageOperatorInLists<ImageCrop>() as ImageCrop;
