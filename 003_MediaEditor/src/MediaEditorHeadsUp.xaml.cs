@@ -186,7 +186,6 @@ namespace MediaEditor
 
         void MouseUpped(object sender, MouseButtonEventArgs e)
         {
-            if (bDragging)
             {
                 UIElement parent = this.Parent as UIElement;
                 if (null == parent)
