@@ -628,8 +628,9 @@ namespace MediaEditor
 				}
 				}
 
-				CanEffectEditorMode = bEditable;
 			}
+
+			CanEffectEditorMode = bEditable;
 
 			// Priority when several flags are set: correction, then pan and zoom, then transition
 			// in, then transition out, with effects as the fallback.
@@ -848,8 +849,8 @@ namespace MediaEditor
 
 
 	/// <summary>
-	/// Ignores empty selections, and a current object whose list form is incomplete blocks the
-	/// change. The current mode is passed on so the editor stays in it after the switch.
+	/// Ignores empty selections and incoming objects whose list form is incomplete. The current
+	/// mode is passed on so the editor stays in it after the switch.
 	/// </summary>
 	protected override void OnEditingObjectChanged (IContextNavigationModel sender, object _objData, string hint)
 	{
@@ -863,9 +864,9 @@ namespace MediaEditor
 		return;
 		}
 
-		if (objData != null && objData is IList<object>)
+		if (_objData != null && _objData is IList<object>)
 		{
-		IList<object> listobj = objData as IList<object>;
+		IList<object> listobj = _objData as IList<object>;
 
 		if (listobj.Count > 1 && listobj [0] is IList<IDbObject>)
 		{
