@@ -397,18 +397,22 @@ namespace MediaEditor
 
             InitFormatterMaths();
 
-            // The frame models are initialized and subscribed each time a clip is set. Each call
-            // adds another handler.
+            // The frame models are initialized and subscribed each time a clip is set. Any
+            // earlier handler is removed first, so each model keeps a single handler.
             _staticFrameModel.Init(this, Application.Current.Resources["Skin02_PZFrameColor1active_Brush"] as Brush);
+            _staticFrameModel.PropertyChanged -= OnFrameModelPropertyChanged;
             _staticFrameModel.PropertyChanged += OnFrameModelPropertyChanged;
 
             _startFrameModel.Init(this, Application.Current.Resources["Skin02_PZFrameColor2active_Brush"] as Brush);
+            _startFrameModel.PropertyChanged -= OnFrameModelPropertyChanged;
             _startFrameModel.PropertyChanged += OnFrameModelPropertyChanged;
 
             _endFrameModel.Init(this, Application.Current.Resources["Skin02_PZFrameColor3active_Brush"] as Brush);
+            _endFrameModel.PropertyChanged -= OnFrameModelPropertyChanged;
             _endFrameModel.PropertyChanged += OnFrameModelPropertyChanged;
 
             _keyframesFrameModel.Init(this, Application.Current.Resources["Skin02_PZKeyCurveactive_Brush"] as Brush);
+            _keyframesFrameModel.PropertyChanged -= OnFrameModelPropertyChanged;
             _keyframesFrameModel.PropertyChanged += OnFrameModelPropertyChanged;
 
             _keyframesPathModel.Init(this, Application.Current.Resources["Skin02_PZKeyCurveactive_Brush"] as Brush);
@@ -786,17 +790,16 @@ namespace MediaEditor
             detector.SetContent(Source.ObjectId);
             if (detector.IsMetadataAvailable == false)
                 detector.Analyze();
-            if (detector.IsMetadataAvailable == false || detector.ROIList == null || detector.ROIList.Count < 1)
+            if (detector.IsMetadataAvailable == false || detector.ROIList == null || detector.ROIList.Count < 2)
             {
-                // When detection gives nothing, the motion falls back to the whole image zooming
-                // to its central half.
+                // When detection gives fewer than two regions, the motion falls back to the whole
+                // image zooming to its central half.
                 roi.Add(new Rect(0.0, 0.0, 1.0, 1.0));
                 roi.Add(new Rect(0.25, 0.25, 0.50, 0.50));
             }
             else
             {
-                // Two regions are read here, but the check above only guarantees at least one. A
-                // list with exactly one region would throw here.
+                // Two regions are read here, which the check above guarantees.
                 roi.Add(detector.ROIList[0]);
                 roi.Add(detector.ROIList[1]);
             }
@@ -1789,7 +1792,7 @@ namespace MediaEditor
                                 newTime.Align((double)_player.FrameLength);
                                 pps[p] = new ParameterPoint(key0.AnchorPoints[p].Value, newTime);
                             }
-                            else
+                            else if (j == 0)
                                 pps[p] = key0.AnchorPoints[p];
                         }
                     }
