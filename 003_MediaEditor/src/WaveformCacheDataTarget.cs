@@ -65,7 +65,7 @@ namespace MediaEditor
                     }
                 }
                 // Scales the peak to 64; a peak deviation of 32 gives 2.0.
-                double dval = 64.0 / (double)h;
+                double dval = h == 0 ? 1.0 : 64.0 / (double)h;
             
                 if (false == _myDispatcher.CheckAccess() )
                 {
