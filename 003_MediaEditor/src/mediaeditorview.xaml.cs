@@ -583,6 +583,8 @@ namespace MediaEditor
             // The new view is initialised at once (bInit true), because no later CreateChildViews
             // pass will run for it.
             this.CreateChildView(model, true);
+            _userControl.PreviewKeyDown += new System.Windows.Input.KeyEventHandler(KeyActivity);
+            _userControl.PreviewKeyUp += new System.Windows.Input.KeyEventHandler(KeyActivity);
         }
 
         /// <summary>
