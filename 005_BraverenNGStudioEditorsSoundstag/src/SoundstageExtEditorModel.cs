@@ -113,6 +113,8 @@ namespace Braveren.NGStudio.Editors.SoundstageExtEditor
             _timer.Tick -= OnTimer;
          }
 
+         ExtUiDeactivate();
+
          return base.Shutdown();
       }
 
