@@ -110,13 +110,14 @@ namespace Braveren.NGStudio.Desktop
 				// auto close warning after 5 sec
 				if (e.Entry.errorType == ErrorType.ErrorTypeWarning)
 				{
-					// This timer fires every 5 seconds and is never stopped, so EndBackgroundJob
-					// is called again with the same id after the first close.
+					// This timer fires once after 5 seconds and then stops itself, so
+					// EndBackgroundJob is called only once for this id.
 					DispatcherTimer timer = new DispatcherTimer(
 						TimeSpan.FromSeconds(5),
 						DispatcherPriority.Normal,
 						delegate(object s, EventArgs args)
 						{
+							((DispatcherTimer)s).Stop();
 							_bgDisplay.EndBackgroundJob(jobId, "");
 						},
 						_dispatcher);
