@@ -14,10 +14,12 @@ namespace Braveren.NGStudio.Desktop
         {
             _bgDisplay = bgDisplay;
             _dbImport = dbImport;
+            _dbImport.ImportStatusChanged += OnImportStatusChanged;
         }
 
         public void Shutdown()
         {
+            _dbImport.ImportStatusChanged -= OnImportStatusChanged;
         }
 
         private void OnImportStatusChanged(object sender, ImportFileStatusEventArgs e)
