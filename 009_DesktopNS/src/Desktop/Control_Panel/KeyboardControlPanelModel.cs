@@ -339,7 +339,7 @@ namespace Desktop.Control_Panel {
         }
 
         bool CanExecuteAssignGesture(object parameter) {
-            return !IsNewGestureEmpty;
+            return (SelectedCommand != null) && !IsNewGestureEmpty;
         }
 
         #endregion
