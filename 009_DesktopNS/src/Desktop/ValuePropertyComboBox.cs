@@ -11,18 +11,20 @@ namespace Desktop
 
     public ValuePropertyComboBox(string name, string hint, bool visible, bool enabled, bool selected, string customizedControlType)
     {
+      ChangeEvent += ValuePropertyUseCodec_ChangeEvent;
       Init(name, hint, visible, enabled, selected, customizedControlType, null);
     }
 
     public ValuePropertyComboBox(string id, string name, string hint, bool visible, bool enabled, bool selected, string customizedControlType)
     {
       ID = id;
+      ChangeEvent += ValuePropertyUseCodec_ChangeEvent;
       Init(name, hint, visible, enabled, selected, customizedControlType, null);
     }
 
     /// <summary>
     /// Moves the PropertyChanged subscription to each new Value, so edits inside the value raise a
-    /// change on this property. Nothing shown here subscribes this handler.
+    /// change on this property. The constructors subscribe this handler.
     /// </summary>
     void ValuePropertyUseCodec_ChangeEvent(ValuePropertyBase sender, string propertyName)
     {
