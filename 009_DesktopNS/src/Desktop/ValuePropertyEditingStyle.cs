@@ -15,12 +15,14 @@ namespace Desktop
     {
         public ValuePropertyEditingStyle(string name, string hint, bool visible, bool enabled, bool selected, string customizedControlType, ChangeEventHandler change)
         {
+            change += ValuePropertyUseCodec_ChangeEvent;
             Init(name, hint, visible, enabled, selected, customizedControlType, change);
         }
 
         public ValuePropertyEditingStyle(string id, string name, string hint, bool visible, bool enabled, bool selected, string customizedControlType, ChangeEventHandler change)
         {
             this.ID = id;
+            change += ValuePropertyUseCodec_ChangeEvent;
             Init(name, hint, visible, enabled, selected, customizedControlType, change);
         }
 
