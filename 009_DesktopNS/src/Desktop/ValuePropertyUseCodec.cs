@@ -15,7 +15,7 @@ namespace Desktop
 
         public ValuePropertyUseCodec(string name, string hint, bool visible, bool enabled, bool selected, string customizedControlType, ChangeEventHandler change)
         {
-            base.Init(name, hint, visible, enabled, selected, customizedControlType, change);
+            base.Init(name, hint, visible, enabled, selected, customizedControlType, new ChangeEventHandler(ValuePropertyUseCodec_ChangeEvent) + change);
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace Desktop
                                       ChangeEventHandler change )
         {
             ID = id;
-            base.Init( name, hint, visible, enabled, selected, customizedControlType, change );
+            base.Init( name, hint, visible, enabled, selected, customizedControlType, new ChangeEventHandler(ValuePropertyUseCodec_ChangeEvent) + change );
         }
 
         private void ValuePropertyUseCodec_ChangeEvent(ValuePropertyBase sender, string propertyName)
