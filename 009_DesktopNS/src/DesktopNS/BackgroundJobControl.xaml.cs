@@ -99,7 +99,7 @@ namespace DesktopNS
         public int StartBackgroundJob(string jobDescription, string category, BackgroundJobOptions options)
         {
             //Check if we already have a background job with the same category
-            _currentJobId++;
+            int newJobId = System.Threading.Interlocked.Increment(ref _currentJobId);
             bool nosimilar = true;
             if (String.IsNullOrEmpty(category) == false)
             {
@@ -108,7 +108,7 @@ namespace DesktopNS
                 {
                     // Copied so the queued lambda uses this call's id even if another start
                     // increments the field first.
-                    var currentJobId = _currentJobId;
+                    var currentJobId = newJobId;
                     // The rebind is queued, so for a moment the job still answers to its old id,
                     // and its description is not replaced.
                     this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
@@ -123,7 +123,7 @@ namespace DesktopNS
             {
                 // The description is set before the job is added, so the row appears with its
                 // text.
-                var task = new BackgroundJob(_currentJobId, category, options);
+                var task = new BackgroundJob(newJobId, category, options);
                 task.Description = jobDescription;
 
                 // Jobs is modified outside main thread - create a job on dispatcher thread
@@ -165,7 +165,7 @@ namespace DesktopNS
             // Shown on every start, also when an existing job was reused.
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(ShowControl));
 
-            return _currentJobId;
+            return newJobId;
         }
 
         public void SetJobDescription(int jobId, string description)
@@ -266,7 +266,10 @@ namespace DesktopNS
         private void DelayedHideRemoveJob(int jobId)
         {
             var job = FindJob(jobId);
-            _terminatingJobIds.Add(jobId);
+            lock (_terminatingJobIds)
+            {
+                _terminatingJobIds.Add(jobId);
+            }
             _hideTimer.Start();
         }
 
@@ -281,11 +284,16 @@ namespace DesktopNS
 
         private void RemoveTerminatingJobs()
         {
-            foreach (var id in _terminatingJobIds)
+            int[] ids;
+            lock (_terminatingJobIds)
+            {
+                ids = _terminatingJobIds.ToArray();
+                _terminatingJobIds.Clear();
+            }
+            foreach (var id in ids)
             {
                 HideRemoveJob(id);
             }
-            _terminatingJobIds.Clear();
         }
 
         /// <summary>
