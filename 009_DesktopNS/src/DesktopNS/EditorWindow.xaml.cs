@@ -703,7 +703,7 @@ namespace DesktopNS
 		protected override AutomationPeer OnCreateAutomationPeer()
 		{
 			// When UI automation is disabled, the reduced peer is returned; when automation is
-			// enabled or there is no desktop, the result is null.
+			// enabled, the base peer is returned; when there is no desktop, the result is null.
 			IDesktop desktop = PublicInterface.Get<IDesktop>();
 			if (desktop == null)
 			{
@@ -716,7 +716,7 @@ namespace DesktopNS
 			}
 			else
 			{
-				return null;
+				return base.OnCreateAutomationPeer();
 			}
 		}
 		#endregion
