@@ -278,20 +278,25 @@ namespace DesktopNS
 
         /// <summary>
         /// Reading this getter creates the snapshot folder on disk if it does not exist. The
-        /// setter's comparison reads it too, so assigning a value can create the folder that was
-        /// configured before.
+        /// setter compares against the stored value, so assigning a value does not create the
+        /// folder that was configured before.
         /// </summary>
         public string SnapshotPath
         {
             get
             {
                 string path = base.GetBagProperty<ValuePropertyString>(_snapshotFolderId).Value;
-                if (!Directory.Exists(path)) { Directory.CreateDirectory(path); }
+                if (!Directory.Exists(path))
+                {
+                    try { Directory.CreateDirectory(path); }
+                    catch (IOException) { }
+                    catch (UnauthorizedAccessException) { }
+                }
                 return path;
             }
             set
             {
-                if (SnapshotPath != value)
+                if (base.GetBagProperty<ValuePropertyString>(_snapshotFolderId).Value != value)
                 {
                     base.GetBagProperty<ValuePropertyString>(_snapshotFolderId).Value = value;
                     // The change is raised under "TimelineSnapshotFolder", not under the id or the
