@@ -870,9 +870,10 @@ namespace DesktopNS
             ValuePropertyList<string> videoSettingsList = PropertyBag.GetProperty(_videoSettingsDictionary) as ValuePropertyList<string>;
             if (videoSettingsList != null)
             {
-                // The current list is emptied before being replaced, so any caller still holding
-                // the old list sees it emptied.
-                videoSettingsList.Value.Clear();
+                // The current list is emptied before being replaced, unless it is the caller's own
+                // list, so any other holder of the old list sees it emptied.
+                if (!ReferenceEquals(videoSettingsList.Value, serializeVideoSettings))
+                    videoSettingsList.Value.Clear();
                 videoSettingsList.Value = serializeVideoSettings;
             }
             return;
@@ -897,7 +898,8 @@ namespace DesktopNS
             if (audioSettingsList != null)
             {
                 // Same order as for video: clear the old list, then store the caller's list.
-                audioSettingsList.Value.Clear();
+                if (!ReferenceEquals(audioSettingsList.Value, serializeAudioSettings))
+                    audioSettingsList.Value.Clear();
                 audioSettingsList.Value = serializeAudioSettings;
             }
             return;
