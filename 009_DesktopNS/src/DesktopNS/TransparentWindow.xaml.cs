@@ -23,12 +23,13 @@ namespace DesktopNS
             // from the grab point.
             _mousePoint = e.GetPosition(this);
             dragging = true;
+            CaptureMouse();
         }
 
         private void Window_MouseMove(object sender, MouseEventArgs e)
         {
             // Only a button-down inside this window starts a drag, and button-up ends it; the
-            // mouse is not captured, so a release outside the window leaves dragging set.
+            // mouse is captured, so a release outside the window still ends the drag.
             if (dragging == true)
 			{
                 // Get the position of the mouse relative to the window
@@ -45,6 +46,7 @@ namespace DesktopNS
         private void Window_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             dragging = false;
+            ReleaseMouseCapture();
         }
  
         private void closeButton_Click(object sender, RoutedEventArgs e)
