@@ -264,7 +264,8 @@ namespace MontageEditor
 				IPreviewMediaPlayerModel player = (Model as MontageEditorModel).PreviewModel;
 
 				// Removed again in Shutdown.
-				player.PropertyChanged += this.OnBasePlayerPropertyChanged;
+				if (player != null)
+					player.PropertyChanged += this.OnBasePlayerPropertyChanged;
 
 				_projectsettings =PublicInterface.Get<IProjectSettingsInspectorControlPanelModel> ();
 
@@ -286,7 +287,8 @@ namespace MontageEditor
 			_uiElement.View	= null;
 
 			IPreviewMediaPlayerModel basePlayerModel = (Model as	MontageEditorModel).PreviewModel;
-			basePlayerModel.PropertyChanged -= this.OnBasePlayerPropertyChanged;
+			if (basePlayerModel != null)
+				basePlayerModel.PropertyChanged -= this.OnBasePlayerPropertyChanged;
 
 			if (_mediaLibraryView != null) 
 			{
