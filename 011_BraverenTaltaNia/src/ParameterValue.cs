@@ -66,8 +66,8 @@ namespace Braveren.TaltaNia
 
                 for (int i = 0; i < thisA.Length; ++i)
                 {
-                    // A null element in this array throws here.
-                    if (!thisA.GetValue(i).Equals(otherA.GetValue(i)))
+                    // A null element is equal only to another null.
+                    if (!object.Equals(thisA.GetValue(i), otherA.GetValue(i)))
                     {
                         return false;
                     }
@@ -76,8 +76,8 @@ namespace Braveren.TaltaNia
             }
             else
             {
-                // When otherT.Value is null this throws instead of returning false.
-                return otherT.Value.Equals(_value); // if the types equal, it should probably be the exact value!
+                // A null value on either side is equal only to another null.
+                return object.Equals(otherT.Value, _value); // if the types equal, it should probably be the exact value!
             }
         }
 
