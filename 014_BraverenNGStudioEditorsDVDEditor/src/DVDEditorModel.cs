@@ -1028,6 +1028,10 @@ namespace  Braveren.NGStudio.Editors.DVDEditorNS
                             if (seq != null)
                             {
                                 SetDocumentAndSequence(document, seq);
+                                if (validVideoObjects.Count > 0)
+                                {
+                                    InsertMediaToTimeline(validVideoObjects);
+                                }
                             }
                         }
                     }
