@@ -510,11 +510,13 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
                 profile.previewColWidth = Math.Round(profile.previewColWidth / total, 2);
 
                 // Tab columns are normalised the same way, for example 600 and 200 become 0.75 and
-                // 0.25. In the single-mode profile both start at 0, so their sum is 0 at this
-                // point.
+                // 0.25. A pair whose sum is 0 (both columns shrunk to nothing) is kept as it is.
                 total = profile.mainTabColWidth + profile.secondTabColWidth;
-                profile.mainTabColWidth = Math.Round(profile.mainTabColWidth / total, 2);
-                profile.secondTabColWidth = Math.Round(profile.secondTabColWidth / total, 2);
+                if (total > 0)
+                {
+                    profile.mainTabColWidth = Math.Round(profile.mainTabColWidth / total, 2);
+                    profile.secondTabColWidth = Math.Round(profile.secondTabColWidth / total, 2);
+                }
             }
             _settings.WriteObjectBin(SettingsPath, "LayoutGridProfiles", _gridLayoutProfiles);
 
