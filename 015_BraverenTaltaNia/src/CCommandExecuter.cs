@@ -177,9 +177,10 @@ namespace Braveren.TaltaNia
       }
       else
       {
-        // Only the result is signalled here; callback and commandProcessed are not called when the
-        // wind is refused.
-        result.SetCompleted();
+        // The result and callback are signalled here when the wind is refused; commandProcessed
+        // is not called, as nothing was undone.
+        if (result != null) { result.SetCompleted(); }
+        if (callback != null) { callback(result); }
       }
     }
 
@@ -195,7 +196,8 @@ namespace Braveren.TaltaNia
       }
       else
       {
-        result.SetCompleted();
+        if (result != null) { result.SetCompleted(); }
+        if (callback != null) { callback(result); }
       }
     }
 
