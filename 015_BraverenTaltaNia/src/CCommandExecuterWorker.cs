@@ -24,6 +24,7 @@ namespace Braveren.TaltaNia
         /// </summary>
         private AutoResetEvent _event, _isAvailable = new AutoResetEvent(true);
         private ICommandExecuterControl _cmdExecuter;
+        private CommandExecutionMode _cmdExecModeCue = CommandExecutionMode.Execute;
 
         private void InstallCommandExecuter(CCommandExecuter cmdExecuter)
         {
@@ -58,8 +59,14 @@ namespace Braveren.TaltaNia
         /// </summary>
         protected void CueCommand(CCommandInfo commandInfo, ExecutionAsyncResult result, AsyncCallback callback, CommandProcessedCallback commandProcessed, ContextUnlockCallback contextUnlock) 
         {
+            CueCommand(commandInfo, result, callback, commandProcessed, contextUnlock, CommandExecutionMode.Execute);
+        }
+
+        private void CueCommand(CCommandInfo commandInfo, ExecutionAsyncResult result, AsyncCallback callback, CommandProcessedCallback commandProcessed, ContextUnlockCallback contextUnlock, CommandExecutionMode mode)
+        {
             lock (_cmdExecuter.cueLock)
             {
+                _cmdExecModeCue = mode;
                 _cmdExecuter.commandInfoCue = commandInfo;
                 _cmdExecuter.asyncResultCue = result;
                 _cmdExecuter.callbackCue = callback;
@@ -79,6 +86,7 @@ namespace Braveren.TaltaNia
                 if (_cmdExecuter.commandInfoCue != null)
                 {
                     _cmdExecuter.commandInfo = _cmdExecuter.commandInfoCue;
+                    _cmdExecuter.cmdExecMode = _cmdExecModeCue;
                     _cmdExecuter.asyncResult = _cmdExecuter.asyncResultCue;
                     _cmdExecuter.callback = _cmdExecuter.callbackCue;
                     _cmdExecuter.commandProcessed = _cmdExecuter.commandProcessedCue;
@@ -263,7 +271,21 @@ namespace Braveren.TaltaNia
                     // no asyncResult or callback is passed to NotifyClient.
                     if (_cmdExecuter.commandInfo != null)
                     {
-						if(DoExecute())
+						bool executed;
+						try
+						{
+							executed = DoExecute();
+						}
+						catch
+						{
+							_cmdExecuter.asyncResult = null;
+							_cmdExecuter.callback = null;
+							_cmdExecuter.commandInfo = null;
+							_cmdExecuter.canUpdateCommand = true;
+							_cmdExecuter.contextUnlock = null;
+							throw;
+						}
+						if(executed)
 						{
 							ICommandExecuterEvent cee = (_cmdExecuter as ICommandExecuterEvent);
 
@@ -400,7 +422,7 @@ namespace Braveren.TaltaNia
                                 "CCommandExecuter ['{0}'] - Cueing Command Completed",
                                 _cmdExecuter.name);
 
-                        CueCommand(commandInfo, result, callback, commandProcessed, contextUnlock);
+                        CueCommand(commandInfo, result, callback, commandProcessed, contextUnlock, CommandExecutionMode.Undo);
                         return;
                     }
                 }
@@ -416,7 +438,7 @@ namespace Braveren.TaltaNia
                 {
                     if (commandInfo.Command.Simulate)
                     {
-                        CueCommand(commandInfo, result, callback, commandProcessed, contextUnlock);
+                        CueCommand(commandInfo, result, callback, commandProcessed, contextUnlock, CommandExecutionMode.Undo);
                         return;
                     }
                     else
@@ -524,7 +546,7 @@ namespace Braveren.TaltaNia
                                 "CCommandExecuter ['{0}'] - Cueing Command Completed",
                                 _cmdExecuter.name);
 
-                        CueCommand(commandInfo, result, callback, commandProcessed, contextUnlock);
+                        CueCommand(commandInfo, result, callback, commandProcessed, contextUnlock, CommandExecutionMode.Redo);
                         return;
                     }
                 }
@@ -540,7 +562,7 @@ namespace Braveren.TaltaNia
                 {
                     if (commandInfo.Command.Simulate)
                     {
-                        CueCommand(commandInfo, result, callback, commandProcessed, contextUnlock);
+                        CueCommand(commandInfo, result, callback, commandProcessed, contextUnlock, CommandExecutionMode.Redo);
                         return;
                     }
                     else
@@ -866,6 +888,7 @@ namespace Braveren.TaltaNia
                     _cmdExecuter.name, _cmdExecuter.canUpdateCommand);
 
                 Monitor.Enter(_executionLock);
+                bool lockHeld = true;
                 try
                 {
                     DebugLog.Traceln(DebugUser.Users.Commands,
@@ -911,6 +934,7 @@ namespace Braveren.TaltaNia
                         // queue the next command without blocking on this thread. All shared state
                         // was cleared above, so a new caller sees canUpdateCommand true and an
                         // empty slot.
+                        lockHeld = false;
                         Monitor.Exit(_executionLock);
 
                         NotifyClient(asyncResult, callback, ev, info, attachments, contextUnlock);
@@ -923,7 +947,11 @@ namespace Braveren.TaltaNia
 
                         // Peek if there is something to execute.
                         if (!Monitor.TryEnter(_executionLock))
+                        {
+                            _isAvailable.Set();
                             continue;
+                        }
+                        lockHeld = true;
                     }
 
                     try
@@ -960,6 +988,7 @@ namespace Braveren.TaltaNia
                     }
                     finally
                     {
+                        lockHeld = false;
                         Monitor.Exit(_executionLock);
 
                         // Signalled after every loop pass that reaches this point, including a
@@ -975,18 +1004,32 @@ namespace Braveren.TaltaNia
                         "CCommandSequence ['{0}'] - ThreadStart - EXCEPTION during command execution. Message: {1}",
                         _cmdExecuter.name, e.Message);
 
-                    // Release the execution lock and reset the execution state
-                    Monitor.Exit(_executionLock);
+                    // If the execution lock is still held, release it and reset the execution state
+                    ExecutionAsyncResult failedResult = null;
+                    AsyncCallback failedCallback = null;
+                    ContextUnlockCallback failedContextUnlock = null;
+                    if (lockHeld)
+                    {
+                        failedResult = _cmdExecuter.asyncResult;
+                        failedCallback = _cmdExecuter.callback;
+                        failedContextUnlock = _cmdExecuter.canUpdateCommand ? null : _cmdExecuter.contextUnlock;
+                        Monitor.Exit(_executionLock);
 
-                    if (_cmdExecuter.asyncResult != null)
-                        _cmdExecuter.asyncResult.SetCompleted();
+                        if (_cmdExecuter.asyncResult != null)
+                            _cmdExecuter.asyncResult.SetCompleted();
 
-                    _cmdExecuter.asyncResult = null;
-                    _cmdExecuter.callback = null;
-                    _cmdExecuter.commandInfo = null;
-                    _cmdExecuter.canUpdateCommand = true;
-                    _cmdExecuter.contextUnlock = null;
+                        _cmdExecuter.asyncResult = null;
+                        _cmdExecuter.callback = null;
+                        _cmdExecuter.commandInfo = null;
+                        _cmdExecuter.canUpdateCommand = true;
+                        _cmdExecuter.contextUnlock = null;
+                    }
                     _isAvailable.Set();
+
+                    if (failedContextUnlock != null)
+                        failedContextUnlock();
+                    if (failedCallback != null)
+                        failedCallback(failedResult);
                 }
             }
         }
