@@ -717,6 +717,11 @@ namespace Braveren.TaltaNia
 
 						IAsyncResult r = this.RedoAsync(cRec, null, null);
 						r.AsyncWaitHandle.WaitOne();
+						// A record still at i was not redone: the step failed or was refused.
+						if (_commandRedoList.Count > i)
+						{
+							return false;
+						}
 
 						// Sub-commands are replayed but do not use up a requested step.
 						if (!cmd.SubCommand) 
@@ -773,6 +778,10 @@ namespace Braveren.TaltaNia
 
 							IAsyncResult r = this.RedoAsync(cRec, null, null);
 							r.AsyncWaitHandle.WaitOne();
+							if (_commandRedoList.Count > i)
+							{
+								return false;
+							}
 
                             if (!cmd.SubCommand)
                             {
@@ -834,6 +843,11 @@ namespace Braveren.TaltaNia
 
 						IAsyncResult r = this.UndoAsync(cRec, null, null);
 						r.AsyncWaitHandle.WaitOne();
+						// A record still at i was not undone: the step failed or was refused.
+						if (_commandUndoList.Count > i)
+						{
+							return false;
+						}
 
                         if (!cmd.SubCommand)
                         {
@@ -881,6 +895,10 @@ namespace Braveren.TaltaNia
 
 							IAsyncResult r = this.UndoAsync(cRec, null, null);
 							r.AsyncWaitHandle.WaitOne();
+							if (_commandUndoList.Count > i)
+							{
+								return false;
+							}
 
                             if (!cmd.SubCommand)
                             {
@@ -1037,10 +1055,10 @@ namespace Braveren.TaltaNia
 
 			CCommandInfo commandInfo = new CCommandInfo(level, name, commandControl);
 			// AddExecuted runs as the processed callback and decides whether the command enters
-			// the undo history. The true returned below only says the command was handed over;
-			// failure or simulation shows up through AddExecuted and the error handlers.
+			// the undo history. The value returned below is false for a failed or simulated
+			// command; failures also reach the error handlers through AddExecuted.
 			this._commandExecuter.Execute(commandInfo, new CommandProcessedCallback(this.AddExecuted), null);
-			return true;
+			return commandControl.QuerySuccess() && !commandControl.Simulate;
 		}
 	
 		/// <summary>
@@ -1262,11 +1280,16 @@ namespace Braveren.TaltaNia
 		/// <summary>
 		/// This is the processed callback for UndoAsync. It pushes a fresh snapshot of the undone
 		/// command onto the redo list and removes the last undo record, which assumes the undone
-		/// command was the top of the undo list. Simulated or non-windable commands leave both
-		/// lists untouched.
+		/// command was the top of the undo list. Failed, simulated or non-windable commands leave
+		/// both lists untouched.
 		/// </summary>
 		private void AddUndone(CCommandInfo commandInfo)
 		{
+			if (!commandInfo.Command.QuerySuccess())
+			{
+				DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - AddUndone - NOT Logging for WIND, Command failed.", _name);
+				return;
+			}
 			if (commandInfo.Command.Simulate)
 			{
 				DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - AddUndone - NOT Logging for WIND, Command is for simulation.", _name);
@@ -1322,6 +1345,11 @@ namespace Braveren.TaltaNia
 		/// </summary>
 		private void AddRedone(CCommandInfo commandInfo)
 		{
+			if (!commandInfo.Command.QuerySuccess())
+			{
+				DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - AddRedone - NOT Logging for WIND, Command failed.", _name);
+				return;
+			}
 			if (commandInfo.Command.Simulate)
 			{
 				DebugLog.Traceln(Users.Commands, Levels.Verbose, "CCommandSequence ['{0}'] - AddRedone - NOT Logging for WIND, Command is for simulation.", _name);
@@ -1616,6 +1644,11 @@ namespace Braveren.TaltaNia
 
 							IAsyncResult r = this.UndoAsync(cRec, null, null);
 							r.AsyncWaitHandle.WaitOne();
+							// A record still at i was not undone: the step failed or was refused.
+							if (_commandUndoList.Count > i)
+							{
+								return false;
+							}
 
 							// There is no SubCommand check here, so each record at level counts as
 							// one step.
@@ -1661,6 +1694,10 @@ namespace Braveren.TaltaNia
 
 								IAsyncResult r = this.UndoAsync(cRec, null, null);
 								r.AsyncWaitHandle.WaitOne();
+								if (_commandUndoList.Count > i)
+								{
+									return false;
+								}
 							} 
 							// A multipart group counts as one step whatever it contains.
 							++done; 
