@@ -197,6 +197,9 @@ namespace Braveren.TaltaNia
 					{
 						break;
 					}
+					// the event is only set when this record is retired, so pass the
+					// signal on to the next thread waiting on it
+					((EventWaitHandle)lockInfo.ChangedEvent).Set();
 				}
 			}
 			
