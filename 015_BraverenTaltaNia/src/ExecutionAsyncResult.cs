@@ -17,9 +17,9 @@ namespace Braveren.TaltaNia
       private bool _completed;
       private object _lock = new object();
       /// <summary>
-      /// AutoResetEvent releases only one waiter per Set, then resets itself.
+      /// ManualResetEvent stays signalled once Set, releasing every waiter.
       /// </summary>
-      private AutoResetEvent _handle = new AutoResetEvent(false);
+      private ManualResetEvent _handle = new ManualResetEvent(false);
 
       #endregion Data members
 
