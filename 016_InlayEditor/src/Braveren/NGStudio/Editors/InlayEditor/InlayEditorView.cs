@@ -295,21 +295,21 @@ namespace Braveren.NGStudio.Editors.InlayEditor
  
         }
         /// <summary>
-        /// Takes the low 16 bits as unsigned, so a negative client coordinate (possible while
-        /// capture is held and the pointer is left of or above the window) reads as 65535 or lower
-        /// rather than -1.
+        /// Takes the low 16 bits as signed, so a negative client coordinate (possible while
+        /// capture is held and the pointer is left of or above the window) reads as a negative
+        /// value.
         /// </summary>
         public static int LoWord(System.IntPtr lParam)
         {
-            return lParam.ToInt32() & 0xFFFF;
+            return unchecked((short)(lParam.ToInt64() & 0xFFFF));
         }
         /// <summary>
-        /// Takes bits 16 to 31 as unsigned, with the same wrap for negative y as LoWord. ToInt32
-        /// throws an OverflowException on a 64-bit process if the value does not fit in 32 bits.
+        /// Takes bits 16 to 31 as signed, like LoWord. The value is read as 64 bits, so it does
+        /// not throw on a 64-bit process.
         /// </summary>
         public static int HiWord(IntPtr lParam)
         {
-            return (lParam.ToInt32() >> 16) & 0xFFFF;
+            return unchecked((short)((lParam.ToInt64() >> 16) & 0xFFFF));
         }
         
         /// <summary>
@@ -482,7 +482,7 @@ namespace Braveren.NGStudio.Editors.InlayEditor
                 int key = ((IntPtr)msg.wParam).ToInt32();
                 // MAPVK_VK_TO_CHAR returns 0 for keys with no character. That gives KeyChar the
                 // value '\0'.
-                uint keychar = MapVirtualKey((uint)key, MAPVK_VK_TO_CHAR);
+                uint keychar = MapVirtualKey((uint)key, MAPVK_VK_TO_CHAR) & 0x7FFFFFFF;
                 
                 Win32KeyData data = new Win32KeyData();
                 data.Key = KeyInterop.KeyFromVirtualKey(key);
@@ -495,7 +495,7 @@ namespace Braveren.NGStudio.Editors.InlayEditor
             if (msg.message == WM_KEYUP)
             {
                 int key = msg.wParam.ToInt32();
-                uint keychar = MapVirtualKey((uint)key, MAPVK_VK_TO_CHAR);
+                uint keychar = MapVirtualKey((uint)key, MAPVK_VK_TO_CHAR) & 0x7FFFFFFF;
 
                 Win32KeyData data = new Win32KeyData();
                 data.Key = KeyInterop.KeyFromVirtualKey(key);
