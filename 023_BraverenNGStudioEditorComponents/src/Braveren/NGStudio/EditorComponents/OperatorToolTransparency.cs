@@ -12,7 +12,7 @@ namespace Braveren.NGStudio.EditorComponents
         {
             get
             {
-                return "Position";
+                return "Transparency";
             }
         }
     }
