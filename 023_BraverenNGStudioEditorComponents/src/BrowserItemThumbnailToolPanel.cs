@@ -426,7 +426,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
                         child.Arrange(new Rect(
                             Math.Max(finalSize.Width - Math.Min(child.DesiredSize.Width, finalSize.Width), 0),
                             Math.Max(finalSize.Height - _measuredBorderThicknessBottom, 0),
-                            childWidth, _measuredBorderThicknessBottom));
+                            Math.Min(child.DesiredSize.Width, finalSize.Width), _measuredBorderThicknessBottom));
                         break;
                     case BrowserItemToolPlacement.InnerCenter:
                         child.Arrange(new Rect(
