@@ -66,6 +66,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             if (_Initialized)
             {
                 GetCache(this);
+                UpdateText();
             }
         }
 
@@ -86,6 +87,8 @@ namespace Braveren.NGStudio.EditorComponents.Util
             if (!Cache.ContainsKey(strKey))
             {
                 Dictionary<Char, RenderTargetBitmap> newCache = c.BuildCache();
+                if (newCache.Count == 0)
+                    return newCache;
                 lock (Cache)
                 {
                     if (!Cache.ContainsKey(strKey))
@@ -211,6 +214,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             {
                 GetCache(this);
                 _Initialized = true;
+                UpdateText();
                 this.Loaded -= CachedTextBlock_Loaded;
             }
         }
@@ -235,7 +239,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             if (_bImageMode)
             {
                 int nIndex = 0;
-                string s = Text;
+                string s = Text ?? String.Empty;
                 for (int i = 0; i < s.Length; ++i)
                 {
                     // Stops one short of _nMaxChars, so the last slot is always cleared by the
