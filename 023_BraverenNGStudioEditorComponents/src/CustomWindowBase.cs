@@ -268,27 +268,25 @@ namespace Braveren.NGStudio.EditorComponents.Util
                         // it and writing it back changes the size Windows applies.
                         wRECT rc = (wRECT)Marshal.PtrToStructure(lParam, typeof(wRECT));
 
-                        System.Windows.Media.Matrix matrix = m_HwndSource.CompositionTarget.TransformFromDevice;
-                        // The current drag size in device-independent units, e.g. 1500 device
-                        // pixels at 144 DPI gives 1000.
-                        Point point = matrix.Transform(new Point(rc.Right - rc.Left, rc.Bottom - rc.Top));
+                        // The current drag size in device pixels, the same unit as max_wh below.
+                        Point point = new Point(rc.Right - rc.Left, rc.Bottom - rc.Top);
                         Point p = point;
 
                         // Handle MaxWidth and MaxHeight
                         Point max_wh = m_HwndSource.CompositionTarget.TransformToDevice.Transform(new Point(this.MaxWidth, this.MaxHeight));
 
-                        if (this.MaxWidth > 0 && !Double.IsInfinity(this.MaxWidth))
+                        if (this.MaxWidth > 0 && !Double.IsInfinity(this.MaxWidth) && point.X > max_wh.X)
                         {
                             p.X = max_wh.X;
                         }
 
-                        if (this.MaxHeight > 0 && !Double.IsInfinity(this.MaxHeight))
+                        if (this.MaxHeight > 0 && !Double.IsInfinity(this.MaxHeight) && point.Y > max_wh.Y)
                         {
                             p.Y = max_wh.Y;
                         }
 
-                        // Both values are truncated before subtracting. When no max is set, p
-                        // equals point and the delta is zero, so the rectangle is unchanged.
+                        // Both values are truncated before subtracting. When no max is set or the
+                        // size is within it, p equals point and the delta is zero, so the rectangle is unchanged.
                         int dxDelta = (int)point.X - (int)p.X;
                         int dyDelta = (int)point.Y - (int)p.Y;
 
@@ -567,6 +565,8 @@ namespace Braveren.NGStudio.EditorComponents.Util
         {
             // The maximized width, needed later to keep the restored window within that span.
             double oldWidth = this.ActualWidth;
+            MONITORINFO maxMonitorInfo = new MONITORINFO();
+            GetMonitorInfo(MonitorFromWindow(new System.Windows.Interop.WindowInteropHelper(this).Handle, 0x00000002), maxMonitorInfo);
             this.Top = 0;
             this.WindowState = System.Windows.WindowState.Normal;
             Point newMouse = e.GetPosition(this);
@@ -589,13 +589,10 @@ namespace Braveren.NGStudio.EditorComponents.Util
                 }
             }
 
-            Point pnt = this.PointToScreen(new Point(newMouse.X, 0));
-            // Adds the primary screen width when the pointer is beyond the primary screen, so the
-            // window lands on the next monitor.
-            if (pnt.X > SystemParameters.PrimaryScreenWidth)
-            {
-                newLeft += SystemParameters.PrimaryScreenWidth;
-            }
+            // Adds the left edge of the work area of the monitor the window was maximized on, so
+            // the window stays on that monitor.
+            Point workOrigin = m_HwndSource.CompositionTarget.TransformFromDevice.Transform(new Point(maxMonitorInfo.rcWork.left, maxMonitorInfo.rcWork.top));
+            newLeft += workOrigin.X;
 
             this.Left = newLeft;
         }
