@@ -188,6 +188,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             _previewView = null;
             _previewElement = null;
             _scrubberView = null;
+            _needSetClip = true;
         }
 
         /// <summary>
