@@ -407,6 +407,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             }
             else
             {
+                CancelPendingRequests();
                 lock (_asyncRequestLock)
                 {
                     _latestRequest = _thumbnailCache.RequestDataAsync(imgSrc, this, new ThumbnailProperties(ThumbnailWidth, ThumbnailHeight));
@@ -430,7 +431,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             if (request1 == null || request1.State == CacheRequestState.Error)
             {
                 FreeCurrentSource();
-                newImgSource = _delayLoadDefault;
+                newImgSource = _delayLoadDefault == null ? LoadFailedImageSource : _delayLoadDefault;
                 OnThumbnailLoadFailed();
             }
             else if (bupgradeLowResToHiRes && _latestRequest.State == CacheRequestState.Complete)
