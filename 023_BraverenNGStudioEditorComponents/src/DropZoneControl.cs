@@ -292,6 +292,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
                     Document = null;
                     _dbrec = null;
                     DBRec = null;
+                    CloseOpenedDocument();
                 }
                 else
                 {
@@ -324,6 +325,9 @@ namespace Braveren.NGStudio.EditorComponents.Util
                         _bHasAudio = bAudio;
                         DBRec = _dbrec;
                         Document = doc;
+                        _dbrec = value;
+                        CloseOpenedDocument();
+                        _openedDocument = doc;
                     }
                 }
                 OnPropertyChanged("DBRecord");
@@ -355,6 +359,16 @@ namespace Braveren.NGStudio.EditorComponents.Util
         IObjectsInDocument _ObjectInDocument;
         bool _bStillmedia;
         bool _bHasAudio;
+        IDocument _openedDocument;
+
+        // Closes the document that was opened by the DBRecord setter, if any.
+        void CloseOpenedDocument()
+        {
+            if (_openedDocument == null) { return; }
+            IDocumentManager dm = PublicInterface.Get<IDocumentManager>();
+            if (dm != null) { dm.CloseDocument(_openedDocument.DocumentId); }
+            _openedDocument = null;
+        }
 
         /// <summary>
         /// The source document of the media being previewed as this control's content. This is
@@ -449,7 +463,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
                     _previewModel.EndPos = iBC.ClipDuration + iBC.ClipIn;
                     // Audio-only media has no picture to show as a thumbnail, so its player is
                     // loaded straight away instead of waiting for hover.
-                    if (iC.Categories == SourceCategories.Audio)
+                    if (iC != null && iC.Categories == SourceCategories.Audio)
                     {
                         ActivatePreviewModel();
                     }
@@ -549,6 +563,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
         IView _preview;
         UIElement _previewElement;
         DropZoneThumbnail _thumbnailElement;
+        UIElement _sliderChild;
 
         void CreatePreviewModel()
         {
@@ -699,6 +714,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
 
 
             if (_thumbnailBorder != null) { _thumbnailBorder.Child = _thumbnailElement; }
+            if (_sliderBorder != null && _sliderChild != null) { _sliderBorder.Child = _sliderChild; _sliderChild = null; }
 
         }
 
@@ -708,7 +724,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
 
 
             if (_previewBorder != null) { _previewBorder.Child = null; }
-            if (_sliderBorder != null) { _sliderBorder.Child = null; }
+            if (_sliderBorder != null) { if (_sliderBorder.Child != null) { _sliderChild = _sliderBorder.Child; } _sliderBorder.Child = null; }
 
             if (_preview != null) { _preview.Shutdown(); }
 
@@ -1035,6 +1051,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
         void ClearMediaExecute(object parameter)
         {
             Document = null;
+            CloseOpenedDocument();
             if (_previewModel != null && _previewModel.M_Player != null)
             {
                 // Besides clearing the document, the player's clip is cleared directly.
