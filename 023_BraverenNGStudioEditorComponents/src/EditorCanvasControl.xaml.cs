@@ -104,7 +104,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
                         child.ClearValue(Canvas.RightProperty);
                         child.ClearValue(Canvas.TopProperty);
                         child.ClearValue(Canvas.BottomProperty);
-                        ((EditorCanvasItem)child).OverrideMaxHeight = double.PositiveInfinity;
+                        if (child is EditorCanvasItem) ((EditorCanvasItem)child).OverrideMaxHeight = double.PositiveInfinity;
                     }
                 }
             }
@@ -134,7 +134,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
 
                     // Index 0 is the top of the stack. Items already active at load are appended
                     // in child order.
-                    if(itemAsNesItem.IsActivated)
+                    if(itemAsNesItem.IsActivated && itemAsNesItem.CanClose)
                     {
                         _activeNestedItemsStack.Add(itemAsNesItem);
                     }
