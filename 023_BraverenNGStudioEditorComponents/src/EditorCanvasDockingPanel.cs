@@ -59,8 +59,8 @@ namespace Braveren.NGStudio.EditorComponents.Util
                     desiredSize.Width = Math.Max(desiredSize.Width, item.DesiredSize.Width);
             }
 
-            // This can go negative when the fixed items alone exceed the available height.
-            double availableHeightForNonFixedElements = availableSize.Height - totalFixedHeight;
+            // This is held at zero when the fixed items alone exceed the available height.
+            double availableHeightForNonFixedElements = Math.Max(0, availableSize.Height - totalFixedHeight);
             foreach (EditorCanvasItem item in InternalChildren)
             {
                 if (item.Visibility != Visibility.Visible)
@@ -88,7 +88,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
                     {
                         // This writes a local Height onto the child, excluding its vertical
                         // margins, and it stays set for later measure passes.
-                        item.Height = forcedHeight - (item.Margin.Top + item.Margin.Bottom);
+                        item.Height = Math.Max(0, forcedHeight - (item.Margin.Top + item.Margin.Bottom));
                     }
                     // The second Measure fixes the DesiredSize that ArrangeOverride uses.
                     Size size = new Size(availableSize.Width, forcedHeight);
