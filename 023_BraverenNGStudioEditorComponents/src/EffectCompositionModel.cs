@@ -238,7 +238,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             int i = 0;
             foreach (IEffect ief in _iEC)
             {
-                if (ief != null)
+                if (ief != null && ief.As<ICategories>() != null)
                 {
                     ValuePropertyBool vpb = _editBag.GetProperty(i.ToString()) as ValuePropertyBool;
                     if (vpb != null && vpb.Value)
@@ -277,7 +277,8 @@ namespace Braveren.NGStudio.EditorComponents.Util
                     string temp = "Effects : ";
                     foreach (var ief in _iEC)
                     {
-                        temp = temp + ief.Name + ", ";
+                        if (ief != null)
+                            temp = temp + ief.Name + ", ";
                     }
 
                     // On a successful save, the result is the import result, so a saved file that
