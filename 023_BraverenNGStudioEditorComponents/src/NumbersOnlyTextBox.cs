@@ -156,7 +156,12 @@ namespace Braveren.NGStudio.EditorComponents.Util
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
+            string pendingText = _newText;
             ResetToDefaultText();
+            if (!IsLoaded)
+            {
+                _newText = pendingText;
+            }
 
             // FindResource throws when this key is missing from application resources.
             _focusBrush = Application.Current.FindResource("SkinMenuTextLightBrush") as Brush;
@@ -219,10 +224,10 @@ namespace Braveren.NGStudio.EditorComponents.Util
                     CaretIndex = caretIndexPos;
 
                     // jump to next text box
-                    if (CaretIndex > 1)
+                    if (CaretIndex > InputsCount - 1)
                     {
-                        // Focus moves right once the caret is past index 1, after the second typed
-                        // character.
+                        // Focus moves right once the caret is past the last index, after the last
+                        // typed character.
                         JumpToRightTextBox();
                     }
                    
@@ -349,9 +354,12 @@ namespace Braveren.NGStudio.EditorComponents.Util
                 return;
             }
 
-            // Example: 3 inputs give a MaxNumber of 999. That triggers OnMaxNumberChanged, which
-            // yields the same count, so the pair settles.
-            company.MaxNumber = (int)Math.Pow(10, company.InputsCount) - 1;
+            // Example: 3 inputs give a MaxNumber of 999 unless the current maximum already has 3
+            // digits. That triggers OnMaxNumberChanged, which yields the same count, so the pair settles.
+            if (company.MaxNumber.ToString().Length != company.InputsCount)
+            {
+                company.MaxNumber = (int)Math.Pow(10, company.InputsCount) - 1;
+            }
         }
         #endregion //Event Handlers
 
