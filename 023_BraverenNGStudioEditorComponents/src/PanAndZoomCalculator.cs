@@ -334,7 +334,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
         private Rect CalcDisplayedContentRect(double zoomfactor, Rect contentrect)
         {
             // construct source clipping rectangle (canvas)
-            Rect r = new Rect(AvailableCanvasSize());
+            Rect r = new Rect(AvailableCanvasSize(false));
             r.Offset(-_ContentRect.X, -_ContentRect.Y);
 
             // get visible content 
