@@ -186,8 +186,10 @@ namespace Braveren.NGStudio.EditorComponents.Util
 
         void ApplySelectedPanZoom()
         {
-            // Throws if there is no selected item or its Tag is not a PanZoomCommands value; other
-            // enum values only set the checked state.
+            // Does nothing if there is no selected item; throws if its Tag is not a PanZoomCommands
+            // value; other enum values only set the checked state.
+            if (_panZoomSelectedItem == null)
+                return;
             switch ((PanZoomCommands)_panZoomSelectedItem.Tag)
             {
                 case PanZoomCommands.FitCommand:
