@@ -98,13 +98,13 @@ namespace Braveren.NGStudio.EditorComponents.Util
             if (value is MTime)
             {
                 MTime t = (MTime)value;
-                // The literal 0 is boxed as an int, not a double.
+                // The literal 0.0 is boxed as a double.
                 if (t.IsInfinity || double.IsNaN(t.Seconds) || double.IsInfinity(t.Seconds))
-                    return 0;
+                    return 0.0;
                 return (double)t;
             }
             else
-                return 0;
+                return 0.0;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
