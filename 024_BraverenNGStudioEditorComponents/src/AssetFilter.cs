@@ -583,7 +583,9 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                             }
                             else
                             {
-                                if (pg.Patterns.Count != kp.Value.Patterns.Count)
+                                if (pg.Patterns.Count != kp.Value.Patterns.Count ||
+                                    pg.Conjunction != kp.Value.Conjunction ||
+                                    pg.IsEnabled != kp.Value.IsEnabled)
                                 {
                                     sendNotify = true;
                                 }
