@@ -776,8 +776,9 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 e.Action == AssetDbChangedAction.RecordChanged ||
                 e.Action == AssetDbChangedAction.RecordChanged)
 			{
-                if (e.RecordIds == null ||
-                    e.RecordIds.Contains((_assets[0] as IDbObject).Record.Id) == false)
+                IDbObject firstObj = _assets[0] as IDbObject;
+                if (e.RecordIds == null || firstObj == null ||
+                    e.RecordIds.Contains(firstObj.Record.Id) == false)
                 {
                     return;
                 }
@@ -785,8 +786,9 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 // Re-fetch objects from DB
                 if (_assets != null && _delayedInvoke != null)
                 {
-                    foreach (IDbObject obj in _assets)
+                    foreach (object item in _assets)
                     {
+                        IDbObject obj = item as IDbObject;
                         if (obj != null)
                         {
                             _assetDbQuery.RefreshDbObject(obj, e);
