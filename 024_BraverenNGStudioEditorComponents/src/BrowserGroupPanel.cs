@@ -162,7 +162,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         private Braveren.AppFramework.WPF.ModelCommand _expandAllGroupsCommand;
         private Braveren.AppFramework.WPF.ModelCommand _collapseAllGroupsCommand;
         private Braveren.AppFramework.WPF.ModelCommand _toggleExpandGroupCommand;
-        private System.Collections.Generic.HashSet<string> _collapsedGroupNames;
+        private System.Collections.Generic.HashSet<string> _collapsedGroupNames = new System.Collections.Generic.HashSet<string>();
         private bool _preLoadInitialized;
         private bool _mustInitGroupsBeforeItemsUpdate;
 
