@@ -259,6 +259,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                         // Each rect is converted from group panel coordinates to this control's,
                         // as in GetItemRect.
                         Rect itemRect = GroupPanel.GetItemRect(item);
+                        if (itemRect.IsEmpty)
+                            continue;
 
                         Point p = GroupPanel.TranslatePoint(itemRect.TopLeft, this);
                         yield return new Rect(p.X, p.Y, itemRect.Width, itemRect.Height);
