@@ -366,7 +366,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 // Relinking would pop up the Modal dialog twice: one important note 
                 // to make this work is that "results" must only contain the parent superDbObject,
                 // and NOT the embedded .wav files 
-                var unparentedItems = offlineObjects.Where(p => !(p.Record is DbSubRecord));
+                var unparentedItems = offlineObjects.Where(p => !(p.Record is DbSubRecord) &&
+                    !results.Any(r => r.Record.Id == p.Record.Id)).ToList();
                 results.AddRange(unparentedItems);
             }
             else
