@@ -237,7 +237,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         _ratingStars.Draw(dc, new Point(labelPoint.X, labelPoint.Y), starCount, _text1Brush, null);
       }
       else {
-        text.MaxTextWidth = bSize.Width - labelPoint.X;
+        text.MaxTextWidth = Math.Max(0.0, bSize.Width - labelPoint.X);
         text.MaxTextHeight = 1.5 * _headerFontSize;
         dc.DrawText(text, labelPoint);
 
