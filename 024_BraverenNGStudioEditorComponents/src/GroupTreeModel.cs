@@ -1166,8 +1166,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
         void DispatchClearTree()
         {
-            // When a dispatcher is set, the clear is always queued, even from the UI thread. Only
-            // the inline path also schedules a view refresh.
+            // When a dispatcher is set, the clear is always queued, even from the UI thread. Both
+            // paths schedule a view refresh.
             if (UiDispatcher != null)
                 UiDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(ClearTree));
             else
@@ -1180,6 +1180,13 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         void ClearTree()
         {
             _treeBuilder.Clear();
+            _needRebuildTrimmedNodes = true;
+
+            _dictRwLock.AcquireWriterLock(-1);
+            _groupToRecordSetDict.Clear();
+            _dictRwLock.ReleaseWriterLock();
+
+            UpdateTreeView();
         }
 
         void OnRebuildTreeTick(object sender, EventArgs e)
