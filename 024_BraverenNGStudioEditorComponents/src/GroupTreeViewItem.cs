@@ -110,18 +110,31 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 						// It's the first item. Iterate up
 						int index;
 						MainGroupTreeViewItem mainGroupTreeViewItem = GetMainGroupTreeViewItemAndIndex(out index);
-						if (index > 0)
+						bool didSetFocus = false;
+						// Walks the earlier categories and skips any whose sub-tree is hidden,
+						// because that category is empty.
+						while (!didSetFocus && index > 0)
 						{
 							// Not the first item. Set focus to the previous item (or down to the last focusable item in it)
 							TreeViewItem prevTreeViewItem = mainGroupTreeViewItem.ItemContainerGenerator.ContainerFromIndex(index - 1) as TreeViewItem;
-							TreeViewItem topTreeViewItemInPrev = VisualTree.FindAssignableChild<TreeViewItem>(prevTreeViewItem, false);
-							// Lands on the deepest visible item of the previous category, not on
-							// its header.
-							Keyboard.Focus(FindLastFocusableItem(topTreeViewItemInPrev));
+							TreeView subTreeView = VisualTree.FindAssignableChild<TreeView>(prevTreeViewItem);
+							if (subTreeView.Visibility != Visibility.Visible)
+							{
+								// If the subtreeview is not visible then the main group item is empty
+								--index;
+							}
+							else
+							{
+								TreeViewItem topTreeViewItemInPrev = subTreeView.ItemContainerGenerator.ContainerFromIndex(subTreeView.Items.Count - 1) as TreeViewItem;
+								// Lands on the deepest visible item of the previous category, not on
+								// its header.
+								Keyboard.Focus(FindLastFocusableItem(topTreeViewItemInPrev));
+								didSetFocus = true;
+							}
 						}
-						else
+						if (!didSetFocus)
 						{
-							// This is the first category. Try to set focus to the main group item itself
+							// No earlier category has items. Try to set focus to the main group item itself
 							System.Windows.IInputElement inputElement = Keyboard.Focus(mainGroupTreeViewItem);
 							// If the category header cannot take focus, falls back to the last
 							// item of the previous category, if there is one.
