@@ -152,7 +152,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             
             foreach (var pair in _groupKeys)
             {
-                if (pair.Value.ItemIndex == SelectedIndex) 
+                if (pair.Value.IsAvailable && pair.Value.ItemIndex == SelectedIndex) 
                 {
                     GroupKey = pair.Key;
                 }
