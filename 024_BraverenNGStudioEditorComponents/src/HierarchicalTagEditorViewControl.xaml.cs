@@ -265,7 +265,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         {
             var tvItem = e.RelatedTarget as TreeViewItem;
             // drop on (even near) a TreeItem
-            var targetTag = tvItem.Header as Tag;
+            var targetTag = tvItem != null ? tvItem.Header as Tag : null;
             // A Copy drop only adds the target tag. A Move drop also replaces the currently
             // selected tag on the dropped objects.
             if (e.DragEventArgs.Effects == DragDropEffects.Copy)
@@ -331,7 +331,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     tagEditorModel.ApplyTagToDbObjects(tagEditorModel.SystemTagClassId, t.Label, dragDbObjects);
                 }
             }
-            if (tagToRemove != null)
+            if (tagToRemove != null && tag != null)
             {
                 // The replacement is skipped when the source and target labels match, so moving
                 // onto the same tag changes nothing. This path reads tag.Label, so it depends on a
