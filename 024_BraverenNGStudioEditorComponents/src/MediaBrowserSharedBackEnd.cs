@@ -172,7 +172,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             lock (_dbObjectCache)
             {
                 _dbObjectCache.Clear();
-                _dbObjectMruList.Clear();
+                lock (_dbObjectMruList)
+                    _dbObjectMruList.Clear();
             }
         }
 
@@ -193,6 +194,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             // Ids are collected first because removing from the dictionary while enumerating Keys
             // throws InvalidOperationException.
             var recordsToRemove = new List<uint>();
+            lock (_dbObjectCache)
             foreach (var recordId in _dbObjectCache.Keys)
             {
                 var dbObject = GetCachedDbObject(recordId);
