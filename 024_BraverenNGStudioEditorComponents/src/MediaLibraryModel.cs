@@ -1082,6 +1082,12 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 				if (_actions[i].CreateActionsCallback == callback)
 					_actions.RemoveAt(i);
 			}
+
+			for (int i = _staticActions.Count - 1; i >= 0; --i)
+			{
+				if (_staticActions[i].CreateActionsCallback == callback)
+					_staticActions.RemoveAt(i);
+			}
 		}
 
 		public void UnregisterItemAction(ItemActionCallback callback)
