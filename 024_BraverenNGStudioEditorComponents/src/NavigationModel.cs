@@ -268,6 +268,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser {
 
       // "Projects" category is composed of one group tree for each asset type
       List<GroupTreeModel> projectsTrees = GetGroupTreeModels(GroupCategory.Projects);
+      projectsTrees.Clear();
 
       foreach (CustomFilterDescription customFilter in _libraryModel.CustomFilters) {
         // Filter only the asset types belonging to "Projects" custom filters
@@ -283,6 +284,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser {
 
       // "CreatviElements" category is composed of one group tree for each asset type combination
       List<GroupTreeModel> creativeElementsTrees = GetGroupTreeModels(GroupCategory.CreativeElements);
+      creativeElementsTrees.Clear();
       foreach (CustomFilterDescription customFilter in _libraryModel.CustomFilters) {
         // Filter only the asset types belonging to "CreativeElements" custom filters
         if (customFilter.UiHints != null && customFilter.UiHints.ParentGroup == CustomFilterUiHints.MainGroup.CreativeElements) {
