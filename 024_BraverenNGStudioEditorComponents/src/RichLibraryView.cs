@@ -143,6 +143,10 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             {
                 _sceneDetection.Shutdown();
             }
+            if (_combineScenes != null)
+            {
+                _combineScenes.Shutdown();
+            }
             // Both helpers are cleared so a later Initialize creates and initialises fresh ones.
             _sceneDetection = null;
             _combineScenes = null;
@@ -343,6 +347,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
             _libraryModel.UnregisterItemAction(OnItemEditCaption);
             _libraryModel.UnregisterItemAction(OnItemShowPreview);
+            _libraryModel.UnregisterItemAction(OnItemShowInfo);
             _libraryModel.UnregisterItemAction(OnItemCreateEditCaptionAction);
             _libraryModel.UnregisterItemAction(OnItemUnpackBundleAction);
             _libraryModel.UnregisterItemAction(OnItemCreateSendSelectionActions);
