@@ -346,9 +346,12 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         /// </summary>
         public void Shutdown()
         {
-            // Only the separator and three of the item actions are unregistered here; edit and
-            // leave scenes are not.
+            // The separator and all item actions registered in Init are unregistered here.
             _libraryModel.UnregisterSeparatorAction(149);
+
+            _libraryModel.UnregisterItemAction(OnItemCreateEditScenes);
+
+            _libraryModel.UnregisterItemAction(OnItemCreateLeaveScenesViewActions);
 
             _libraryModel.UnregisterItemAction(OnItemCreateDetectScenes);
 
