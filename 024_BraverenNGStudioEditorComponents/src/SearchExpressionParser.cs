@@ -60,8 +60,8 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         }
 
         /// <summary>
-        /// Splits on spaces outside double quotes and strips the quotes from each token, so "a b" c
-        /// yields the tokens a b and c. Only the space character separates tokens. An unclosed
+        /// Splits on spaces outside double quotes and keeps the quotes in each token, so "a b" c
+        /// yields the tokens "a b" and c. Only the space character separates tokens. An unclosed
         /// quote keeps the rest of the string as one token.
         /// </summary>
         string[] SplitExpression(string expression)
@@ -83,7 +83,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     if (cur > begin)
                     {
                         string token = expression.Substring(begin, cur - begin);
-                        tokens.Add(token.Replace("\"", ""));
+                        tokens.Add(token);
                     }
 
                     begin = cur + 1;
@@ -93,7 +93,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             if (cur > begin)
             {
                 string token = expression.Substring(begin, cur - begin);
-                tokens.Add(token.Replace("\"", ""));
+                tokens.Add(token);
             }
 
             return tokens.ToArray();
@@ -230,13 +230,13 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 ExpressionNode exprNode =  null;
                 ExpressionOp op = ExpressionOp.None;
 
-                if (_operatorDict.TryGetValue(tokLower, out op))
+                if (tok.Contains("\"") == false && _operatorDict.TryGetValue(tokLower, out op))
                 {
                     exprNode = new OpExpressionNode(op);
                 }
                 else
                 {
-                    exprNode = new LiteralExpressionNode(tok);
+                    exprNode = new LiteralExpressionNode(tok.Replace("\"", ""));
                 }
 
                 expression.Add(exprNode);
