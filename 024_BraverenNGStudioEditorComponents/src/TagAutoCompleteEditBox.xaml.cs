@@ -144,13 +144,15 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         }
 
         /// <summary>
-        /// Expects DataContext to be a TagEditorModel and _assetDbQuery to be non-null. Nested tags
+        /// Does nothing unless DataContext is a TagEditorModel and _assetDbQuery is non-null. Nested tags
         /// are split into their parts for suggestions, so "Test/Foo" gives "Test" and "Foo".
         /// Duplicates are kept, and the list is sorted.
         /// </summary>
         private void ReadTagList()
         {
             var editorModel = this.DataContext as TagEditorModel; 
+            if (editorModel == null || _assetDbQuery == null)
+                return;
             List<string> tags;
             if (string.IsNullOrEmpty(editorModel.SystemTagClassId))
             {
