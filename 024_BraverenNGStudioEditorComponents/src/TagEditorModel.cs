@@ -960,7 +960,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     // Tests whether the flag's current presence differs from the requested value;
                     // only then is the state changed, so repeated highlight or unhighlight calls
                     // report no change.
-                    if (!((tag.State & stateFlag) != 0) != stateValue)
+                    if (((tag.State & stateFlag) != 0) != stateValue)
                     {
                         if (stateValue)
                             tag.State |= stateFlag;
