@@ -68,6 +68,11 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             Dbg.TracelnSettings(this, "ViewFilterPresets." + msg);
         }
 
+        static string EntryAt(string[] list, int idx)
+        {
+            return idx < list.Length ? list[idx] : null;
+        }
+
         public string ReadFromSettings(string settingsCategory)
         {
             TracelnSettings("ReadFromSettings()");
@@ -101,10 +106,10 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             for (int idx = 0; idx < presetNames.Length; idx++)
             {
                 bool isPreset;
-                // Indexing the other lists by idx expects each of them to have at least as many
-                // entries as the name list. An entry that is not "True" or "False" parses as
+                // An entry missing from one of the other lists is read as null. An entry that is
+                // not "True" or "False" parses as
                 // false.
-                bool.TryParse(presetPins[idx], out isPreset);
+                bool.TryParse(EntryAt(presetPins, idx), out isPreset);
                 if (!string.IsNullOrEmpty(presetNames[idx]))
                 {
                     AssetFilter filter = new AssetFilter();
@@ -113,7 +118,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     ViewSettings view = new ViewSettings();
                     view.ReadFromSettings(settingsCategory, presetNames[idx]);
 
-                    ViewFilterPresetInfo preset = new ViewFilterPresetInfo(presetNames[idx], filter, view, null, DbRecord.InvalidId, presetLabels[idx], presetIcons[idx], presetCategories[idx], isPreset);
+                    ViewFilterPresetInfo preset = new ViewFilterPresetInfo(presetNames[idx], filter, view, null, DbRecord.InvalidId, EntryAt(presetLabels, idx), EntryAt(presetIcons, idx), EntryAt(presetCategories, idx), isPreset);
                     preset.ReadSelectionFromSettings(settingsCategory);
                     // A name that appears twice in the list makes Add throw.
                     _filterPresets.Add(presetNames[idx], preset);
