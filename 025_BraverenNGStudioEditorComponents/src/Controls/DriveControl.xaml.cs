@@ -65,7 +65,15 @@ namespace Braveren.NGStudio.EditorComponents.Export.Controls
                     return;
                 }
 
-                DriveInfo driveInfo = new DriveInfo(currentDirectory);
+                DriveInfo driveInfo;
+                try
+                {
+                    driveInfo = new DriveInfo(currentDirectory);
+                }
+                catch (ArgumentException)
+                {
+                    return;
+                }
                 if (driveInfo.IsReady)
                 {
                     // Despite its name this holds the used bytes, total minus free. For example,
