@@ -753,10 +753,10 @@ namespace Braveren.NGStudio.EditorComponents.Export
             Window window = Window.GetWindow(_userControl);
             if (window != null)
             {
-                if (_exportStateManager.State == ExportState.Running)
+                if (_exportStateManager.State != ExportState.Stopped)
                 {
                     ErrorModalResponse res = ErrorModalResponse.Yes;
-                    if (_isExporting)
+                    if (_isExporting && _exportStateManager.State == ExportState.Running)
                     {
                         res = _errorHandler.ReportModalError(Window.GetWindow(_userControl), "Export",
                             LocalizationHelper.GetString("Braveren.NGStudio.EditorComponents.Export/CancelExportMessage"),
@@ -766,8 +766,11 @@ namespace Braveren.NGStudio.EditorComponents.Export
 
                     if (res == ErrorModalResponse.Yes)
                     {
-                        _exportStateManager.Stop();
-                        StopWebApp(true);
+                        if (_exportStateManager.State == ExportState.Running)
+                        {
+                            _exportStateManager.Stop();
+                            StopWebApp(true);
+                        }
 
                         Action start = new Action(() =>
                         {
