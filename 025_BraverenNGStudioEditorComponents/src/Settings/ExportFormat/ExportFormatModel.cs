@@ -436,8 +436,8 @@ namespace Braveren.NGStudio.EditorComponents.Export.Settings.ExportFormat
         /// <summary>
         /// Resolves the transformer the same way as the TargetType handler, then deliberately
         /// applies a different one. If the resolved ID equals the first entry, the second entry is
-        /// used; otherwise the first. The list must then hold at least two entries when id matches
-        /// entry 0. Called after the smart-info probe finishes.
+        /// used; otherwise the first. With a single entry, that entry is used. Called after the
+        /// smart-info probe finishes.
         /// </summary>
         private void newSetTypeSelectorModelProperty()
         {
@@ -477,7 +477,7 @@ namespace Braveren.NGStudio.EditorComponents.Export.Settings.ExportFormat
             }
             if (id.HasValue)
             {
-                if (id == transformerList[0].ID) { id = transformerList[1].ID; }
+                if (id == transformerList[0].ID && transformerList.Count > 1) { id = transformerList[1].ID; }
                 else { id = transformerList[0].ID; }
                 SetTransformer(id.Value);
                 OnPropertyChanged("UpdateTransformers");
