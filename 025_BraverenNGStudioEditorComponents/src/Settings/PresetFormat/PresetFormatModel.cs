@@ -213,9 +213,9 @@ namespace Braveren.NGStudio.EditorComponents.Export.Settings.PresetFormat
                     framerateValueProperty.Hint = hints;
                 }
                 string enums = editorDescription.GetAttribute(OperatorXMLTags.UIDesc_Editor_EnumControl_EnumString);
-                // The enum attribute is split without a null check, so a Framerate control needs
-                // that attribute present.
-                string[] _enums = enums.Split(';');
+                // A missing enum attribute is read as an empty list, so no enum presets are
+                // added.
+                string[] _enums = (enums ?? string.Empty).Split(';');
                 foreach (string s in _enums)
                 {
                     string[] vals = s.Split('=');
@@ -274,7 +274,7 @@ namespace Braveren.NGStudio.EditorComponents.Export.Settings.PresetFormat
                 // Resolution entries take the form name=WxH, for example "HD=1920x1080"; a pair
                 // that fails to parse as integers is dropped, and a value without 'x' becomes a
                 // named preset with no size.
-                string[] resultionResults = resultions.Split(';');
+                string[] resultionResults = (resultions ?? string.Empty).Split(';');
                 foreach (string s in resultionResults)
                 {
                     string[] vals = s.Split('=');
