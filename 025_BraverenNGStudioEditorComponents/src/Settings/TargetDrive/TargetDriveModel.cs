@@ -348,7 +348,15 @@ namespace Braveren.NGStudio.EditorComponents.Export.Settings.TargetDrive
                 // their last state.
                 if (string.IsNullOrEmpty(CurrentDirectory)) return;
 
-                DriveInfo driveInfo = new DriveInfo(CurrentDirectory);
+                DriveInfo driveInfo;
+                try
+                {
+                    driveInfo = new DriveInfo(CurrentDirectory);
+                }
+                catch (ArgumentException)
+                {
+                    return;
+                }
 
                 // A drive that is not ready (no media) would throw on the size properties, so the
                 // values are left unchanged.
@@ -469,9 +477,9 @@ namespace Braveren.NGStudio.EditorComponents.Export.Settings.TargetDrive
 
             if ((_controlPanel.EnableAutonaming && _allowAutonaming) || IsCloudExport)
             {
-                // Leading and trailing backslashes are trimmed before one is joined, e.g.
+                // Trailing backslashes are trimmed before one is joined, e.g.
                 // "D:\Videos\" + "Clip" + ".mp4" gives "D:\Videos\Clip.mp4".
-                var defaultFilePath = string.Format(CultureInfo.InvariantCulture, "{0}\\{1}{2}", CurrentDirectory.Trim('\\'), IsCloudExport ? defaultName : _exportModel.ProjectName, defaultExtention);
+                var defaultFilePath = string.Format(CultureInfo.InvariantCulture, "{0}\\{1}{2}", CurrentDirectory.TrimEnd('\\'), IsCloudExport ? defaultName : _exportModel.ProjectName, defaultExtention);
                 if (File.Exists(defaultFilePath))
                 {
                     if (IsCloudExport)
