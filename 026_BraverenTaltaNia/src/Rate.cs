@@ -20,6 +20,8 @@ namespace Braveren.TaltaNia
             }
             set
             {
+                if (!value)
+                    return;
                 _denominator = 0;
                 _counter = 1;
             }
@@ -33,6 +35,8 @@ namespace Braveren.TaltaNia
             }
             set
             {
+                if (!value)
+                    return;
                 _denominator = 0;
                 _counter = 0;
             }
