@@ -520,7 +520,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             // Rounds a fifth of the movie up to whole tens of seconds. For example, 125 s gives 25
             // s, which rounds up to 30 s. It is capped at the full length so short movies work,
             // for example 4 s gives 10 s, capped to 4 s.
-            MTime twentyPercentDuration = 10 * Math.Ceiling((double)(sequenceLength / 20 / 10));
+            MTime twentyPercentDuration = 10 * Math.Ceiling((double)(sequenceLength / 5 / 10));
             if (twentyPercentDuration > sequenceLength)
             {
                 twentyPercentDuration = ((double)sequenceLength.Seconds);
