@@ -595,8 +595,10 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
         {
             IDVDMenuSetButtonThumbnailCommand cmd = CreateCommand<IDVDMenuSetButtonThumbnailCommand>();
 
-            // Document and TimelineModel are not checked here; the command is only enabled while a
+            // Nothing runs without a Document and TimelineModel; the command is only enabled while a
             // linked button is selected.
+            if (Document == null || TimelineModel == null)
+                return;
             cmd.DVDProjectId = Document.RootObjectId;
             cmd.Simulate = false;
             if (_selectedButtonUID == null)
