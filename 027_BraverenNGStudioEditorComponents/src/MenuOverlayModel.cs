@@ -731,6 +731,7 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                                             }
                                         }
                                         _currSelectedMenu = oo;
+                                        Refresh();
                                         return;
                                     }
                                 }
@@ -806,8 +807,8 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                     if (geometry == null)
                         continue;
 
-                    uint linkUID, pageCount;
-                    bool b = Project.MenuRenderID_GetLink(MenuIndex, (uint)button.RefId, out linkUID, out pageCount);
+                    uint linkUID, linkIndex;
+                    bool b = Project.MenuRenderID_GetLink(MenuIndex, (uint)button.RefId, out linkUID, out linkIndex);
                     if (!b)
                         continue;
 
@@ -834,11 +835,11 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                     overlayInfo.Height = _overlaySize.Height * geometry.RightBottomY - overlayInfo.Y;
                     overlayInfo.MoreThanOneMenu = Project.MenuCount > 1;
                     overlayInfo.ButtonType = eLayerType;
-                    overlayInfo.ButtonName = _currSelectedMenu.Page_Button_GetName(PageIndex, linkUID);
+                    overlayInfo.ButtonName = _currSelectedMenu.Page_Button_GetName(PageIndex, linkIndex);
                     overlayInfo.ButtonId = button.ButtonId;
                     overlayInfo.ButtonRefId = button.RefId;
 
-                    uint PGC_UID = _currSelectedMenu.Link_GetTargetUID(linkUID);
+                    uint PGC_UID = _currSelectedMenu.Link_GetTargetUID(linkIndex);
                     if (PGC_UID == 0)
                     {
                         // Unlinked button
