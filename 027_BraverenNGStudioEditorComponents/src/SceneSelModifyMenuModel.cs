@@ -19,13 +19,16 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
         {
             get { return _keepExistingLinks; }
             // Setting any option clears the other two and notifies all three, so radio-style
-            // bindings stay in step. Assigning false still clears the others, leaving all three
-            // false.
+            // bindings stay in step. Assigning false changes only this option and leaves the
+            // others as they are.
             set 
 			{
 				_keepExistingLinks = value; 
-				_removeOldLinksAndCreateNew = false;
-				_removeLinksAndLinkManual = false;
+				if (value)
+				{
+					_removeOldLinksAndCreateNew = false;
+					_removeLinksAndLinkManual = false;
+				}
 
 				OnPropertyChanged("KeepExistingLinks");
 				OnPropertyChanged("RemoveOldLinksAndCreateNew");
@@ -42,8 +45,11 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             set 
 			{
 				_removeOldLinksAndCreateNew = value;
-				_keepExistingLinks = false;
-				_removeLinksAndLinkManual = false;
+				if (value)
+				{
+					_keepExistingLinks = false;
+					_removeLinksAndLinkManual = false;
+				}
 
 				OnPropertyChanged("KeepExistingLinks");
 				OnPropertyChanged("RemoveOldLinksAndCreateNew");
@@ -59,8 +65,11 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             set 
 			{
 				_removeLinksAndLinkManual = value;
-				_keepExistingLinks = false; 
-				_removeOldLinksAndCreateNew = false;
+				if (value)
+				{
+					_keepExistingLinks = false; 
+					_removeOldLinksAndCreateNew = false;
+				}
 
 				OnPropertyChanged("KeepExistingLinks");
 				OnPropertyChanged("RemoveOldLinksAndCreateNew");
