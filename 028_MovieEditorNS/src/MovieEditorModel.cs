@@ -1075,7 +1075,7 @@ namespace MovieEditorNS
 
                 lock (_documentCS)
                 {
-                    usedMediaContainer = Document.GetUsedMedia();
+                    usedMediaContainer = Document != null ? Document.GetUsedMedia() : null;
                 }
                 if (UIDispatcher != null)
                 {
@@ -1633,6 +1633,11 @@ namespace MovieEditorNS
 
             if (ViewerMode == MovieEditorComponents.PlayerBarViewModes.Source)
 			{
+				if (dbo == null)
+				{
+					return;
+				}
+
 				if (SourcePreviewModel.IsPlaying && _sourcePreviewModel.ClipGuid == dbo.Record.Guid)
 				{
 					SourcePreviewModel.Stop();
