@@ -597,7 +597,7 @@ namespace Braveren.NGStudio.HelpTools
             // The tour starts only if its exe exists and no process with that name is running.
             // GetProcessCount is called with focus set, so an existing instance is brought forward
             // instead of starting a second one.
-            if ((System.IO.File.Exists(Path)) && (GetProcessCount("Pinnacle Studio GuidedTour", true, false) == 0))
+            if ((System.IO.File.Exists(Path)) && (GetProcessCount(System.IO.Path.GetFileNameWithoutExtension(Path), true, false) == 0))
             {
                 // The working directory is set to the tour folder, so the tour runs with that
                 // folder as its current directory.
