@@ -191,7 +191,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
                 string ext = null;
                 // A dot inside a directory part is ignored; with no dot at all, name and extension
                 // stay null and only the path is matched.
-                if (doti >= bsi) 
+                if (doti > bsi) 
                 {
                     name = normPattern.Substring (bsi + 1, doti - bsi - 1);
                     ext = normPattern.Substring(doti);
