@@ -54,7 +54,6 @@ namespace Braveren.TaltaNia.AssetWatcherService
             _watchers = new List<IAssetWatcher>();
             foreach (IAssetWatcher w in watchers)
                 w.Remove();
-            watchers.Clear();
         }
 
         /// <summary>
@@ -174,6 +173,10 @@ namespace Braveren.TaltaNia.AssetWatcherService
         {
             ResDebug.wPrintf (6u, 20u, "AssetWatcherService.Stop()\n");
 
+            lock (this) {
+                _watcherServiceThread = null;
+            }
+
             List<IAssetWatcher> watchers = _watchers;
             
             foreach (IAssetWatcher w in watchers)
@@ -257,13 +260,20 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
             foreach (IAssetWatcher w in watchers)
             {
-                try { w.Start(_startupMode); }
-                catch (Exception) {
-                    ResDebug.wPrintf (6u, 20u, "AssetWatcherService.WatcherServiceStart(): watcher init failed\n");
+                lock (this) {
+                    if (Thread.CurrentThread != _watcherServiceThread)
+                        return;
+                    try { w.Start(_startupMode); }
+                    catch (Exception) {
+                        ResDebug.wPrintf (6u, 20u, "AssetWatcherService.WatcherServiceStart(): watcher init failed\n");
+                    }
                 }
             }
 
-            _isRunning = true;
+            lock (this) {
+                if (Thread.CurrentThread == _watcherServiceThread)
+                    _isRunning = true;
+            }
         }
 
         /// <summary>
