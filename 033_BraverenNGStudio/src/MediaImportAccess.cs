@@ -463,6 +463,7 @@ namespace Braveren.NGStudio
 		string NormalizedPath(string path)
 		{
 			var normalized = path.Replace('/', '\\').TrimEnd(new char[] { '\\' });
+			bool isUnc = normalized.StartsWith(@"\\");
 
 			string s = null;
 
@@ -477,7 +478,7 @@ namespace Braveren.NGStudio
 
 			} while ( s.Length < normalized.Length );
 
-			return normalized;
+			return isUnc ? @"\" + normalized : normalized;
 		}
 
 		FileImportCheckResult ConvertCheckResult(AssetDbImportCheckResult result)
