@@ -44,6 +44,7 @@ namespace Braveren.NGStudio.EditorComponents.WatchFolderEditor
 
             set
             {
+                value |= _watchFolder.Options & ~FolderWatcherOptions.WatchAllMediaFiles;
                 if (_watchFolder.Options != value)
                 {
                     _watchFolder.Options = value;
