@@ -111,9 +111,9 @@ namespace Braveren.AppFramework.WPF
       {
       Size retVal = base.ArrangeOverride(finalSize);
 
-      // Rebuilds the bitmap only on the first arrange or when the layout size has changed.
-      // Otherwise the bitmap and the channel state are kept as they are.
-      if(!(_bArrangeDone && _Width == LayoutRoot.ActualWidth && _Height == LayoutRoot.ActualHeight))
+      // Rebuilds the bitmap only on the first arrange or when the layout size or the channel count
+      // has changed. Otherwise the bitmap and the channel state are kept as they are.
+      if(!(_bArrangeDone && _Width == LayoutRoot.ActualWidth && _Height == LayoutRoot.ActualHeight && _CI.Length == Channels))
         {
         if(finalSize.Width <= 0 || finalSize.Height <= 0)
           return retVal;
