@@ -304,7 +304,10 @@ namespace Braveren.AppFramework.WPF
                     // Tab is consumed only when a suggestion was copied; otherwise focus moves on
                     // as usual.
                     if (CopySuggestion())
+                    {
+                        HideSuggestions();
                         e.Handled = true;
+                    }
                     break;
                 case Key.Escape: // when autocomplete suggestions list is displayed, esc will hide the suggestions
                     if (IsDropDownOpen)
@@ -313,6 +316,7 @@ namespace Braveren.AppFramework.WPF
                     }
                     else if (ClearTextOnEsc)
                     {
+                        Clear();
                         RejectText();
                     }
                     break;
