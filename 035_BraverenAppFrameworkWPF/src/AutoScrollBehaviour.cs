@@ -308,11 +308,11 @@ namespace Braveren.AppFramework.WPF
 		/// </summary>
 		static void OnAutoScroll(object sender, EventArgs e)
 		{
-			// If the scroll viewer is gone or no longer visible, we need to turn off the timer
-			if (_attachedScrollViewer == null || !_attachedScrollViewer.IsVisible)
+			// If the scroll viewer is gone, we need to turn off the timer
+			if (_attachedScrollViewer == null)
 			{
-				// The timer disables itself here, so a viewer that was collapsed or unloaded
-				// partway through a drag does not keep ticking.
+				// The timer disables itself here once no viewer is attached. A hidden viewer is
+				// skipped below but keeps the timer, so scrolling resumes when it is shown again.
 				_autoScrollTimer.IsEnabled = false;
 				return;
 			}
