@@ -207,8 +207,10 @@ namespace Braveren.AppFramework.WPF
         private void CopyClicked(object sender, RoutedEventArgs e)
         {
             // The original button is raised so its own handlers and ButtonClicked run as if it had
-            // been clicked. SelectedButtonIndex is the stored, unclamped value.
-            _Buttons[SelectedButtonIndex].RaiseEvent(e);
+            // been clicked. SelectedButtonIndex is the stored, unclamped value, so it is clamped as
+            // the setter does.
+            int index = Math.Max(Math.Min(SelectedButtonIndex, _Buttons.Count - 1), 0);
+            _Buttons[index].RaiseEvent(e);
         }
     }
 }
