@@ -288,6 +288,10 @@ namespace Braveren.AppFramework.WPF
         {
             if (_ColorPickerDefaultParent != null)
                 WindowSettings.SaveWindowBounds(_ColorPickerDefaultParent, "ColorPickerWindow", true);
+
+            Window closingWindow = sender as Window;
+            if (closingWindow != null && !e.Cancel)
+                closingWindow.Content = null;
         }
 
         private void OnColorPickerApply(object sender, System.Windows.RoutedEventArgs e)
