@@ -374,6 +374,7 @@ namespace Braveren.AppFramework.WPF {
             set {
                 // While Sliding is true, these updates do not notify the host.
                 hsb.Hue = value;
+                CurrentColor = hsb;
                 UpdateHSB(!Sliding); //Color is being changed, let the SliderUpdate raise the change!
             }
         }
@@ -383,6 +384,7 @@ namespace Braveren.AppFramework.WPF {
             }
             set {
                 hsb.Saturation = value;
+                CurrentColor = hsb;
                 UpdateHSB(!Sliding);  //Color is being changed, let the SliderUpdate raise the change!
             }
         }
@@ -392,6 +394,7 @@ namespace Braveren.AppFramework.WPF {
             }
             set {
                 hsb.Brightness = value;
+                CurrentColor = hsb;
                 UpdateHSB(!Sliding);  //Color is being changed, let the SliderUpdate raise the change!
             }
         }
@@ -477,6 +480,7 @@ namespace Braveren.AppFramework.WPF {
             }
             set {
                 lab.L = value;
+                CurrentColor = ColorSpaceHelper.RGBtoHSB(ColorSpaceHelper.LabtoRGB(lab));
                 UpdateLAB(!Sliding); //Color is being changed, let the SliderUpdate raise the change!
 
                 OnPropertyChanged("lab_a_min");
@@ -491,6 +495,7 @@ namespace Braveren.AppFramework.WPF {
             }
             set {
                 lab.A = value;
+                CurrentColor = ColorSpaceHelper.RGBtoHSB(ColorSpaceHelper.LabtoRGB(lab));
                 UpdateLAB(!Sliding); //Color is being changed, let the SliderUpdate raise the change!
 
                 OnPropertyChanged("lab_l_min");
@@ -506,6 +511,7 @@ namespace Braveren.AppFramework.WPF {
             }
             set {
                 lab.B = value;
+                CurrentColor = ColorSpaceHelper.RGBtoHSB(ColorSpaceHelper.LabtoRGB(lab));
                 UpdateLAB(!Sliding); //Color is being changed, let the SliderUpdate raise the change!
 
                 OnPropertyChanged("lab_l_min");
@@ -554,6 +560,7 @@ namespace Braveren.AppFramework.WPF {
             }
             set {
                 cmyk.Cyan = value;
+                CurrentColor = ColorSpaceHelper.RGBtoHSB(ColorSpaceHelper.CMYKtoColor(cmyk));
                 UpdateCMYK(!Sliding); //Color is being changed, let the SliderUpdate raise the change!
             }
         }
@@ -563,6 +570,7 @@ namespace Braveren.AppFramework.WPF {
             }
             set {
                 cmyk.Magenta = value;
+                CurrentColor = ColorSpaceHelper.RGBtoHSB(ColorSpaceHelper.CMYKtoColor(cmyk));
                 UpdateCMYK(!Sliding); //Color is being changed, let the SliderUpdate raise the change!
             }
         }
@@ -572,6 +580,7 @@ namespace Braveren.AppFramework.WPF {
             }
             set {
                 cmyk.Yellow = value;
+                CurrentColor = ColorSpaceHelper.RGBtoHSB(ColorSpaceHelper.CMYKtoColor(cmyk));
                 UpdateCMYK(!Sliding); //Color is being changed, let the SliderUpdate raise the change!
             }
         }
@@ -581,6 +590,7 @@ namespace Braveren.AppFramework.WPF {
             }
             set {
                 cmyk.Black = value;
+                CurrentColor = ColorSpaceHelper.RGBtoHSB(ColorSpaceHelper.CMYKtoColor(cmyk));
                 UpdateCMYK(!Sliding); //Color is being changed, let the SliderUpdate raise the change!
             }
         }
@@ -995,7 +1005,7 @@ namespace Braveren.AppFramework.WPF {
             IsGradientMode = false;
 
             // Returning to solid mode restores the last solid color.
-            CurrentColor = ColorSpaceHelper.RGBtoHSB(ColorSpaceHelper.HexToColor(LastSolidColorString));
+            CurrentColorHex = LastSolidColorString;
             UpdateCurrentColorPickerBrush();
             RaiseColorChangedEvent();
         }
