@@ -234,6 +234,7 @@ namespace Braveren.AppFramework.WPF
 
 		private void Image_MouseLeftButtonDown(object sender, MouseEventArgs e)
 		{
+			this.IsActive = true;
 			_startPt = Mouse.GetPosition(grid);
 			// The origin is the clicked spot as a fraction of the grid. DealDrag then sees no
 			// mouse offset and places the point exactly there.
@@ -278,6 +279,7 @@ namespace Braveren.AppFramework.WPF
 
 		private void OnBrightnessChanged()
 		{
+			OnPropertyChanged("IsShowResetButton");
 			this.RaiseEvent(new RoutedEventArgs(ValueChangedEvent));
 		}
 
