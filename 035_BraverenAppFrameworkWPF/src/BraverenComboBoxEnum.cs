@@ -43,7 +43,7 @@ namespace Braveren.AppFramework.WPF
 			// Only combo boxes derived from the enum base respond; the new enum's name (ToString)
 			// is matched against the item strings to pick the selected item.
 			BraverenComboBoxEnumBase c = d as BraverenComboBoxEnumBase;
-			if (c == null) return;
+			if (c == null || e.NewValue == null) return;
 			else c.StringToItem(e.NewValue.ToString());
 		}
 		
