@@ -264,8 +264,9 @@ namespace Braveren.AppFramework.WPF
 		public void StringToItem(string valuestring)
 		{
 			// Find the appropriate item off of the combo box to select and put into the list to show as selected
-			foreach (ComboBoxItem cbi in Items)
+			foreach (object item in Items)
 			{
+				ComboBoxItem cbi = item as ComboBoxItem;
 				string value = ItemToString(cbi);
 				if (value != null && value == valuestring)
 				{
