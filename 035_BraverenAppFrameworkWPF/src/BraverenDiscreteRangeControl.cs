@@ -36,9 +36,9 @@ namespace Braveren.AppFramework.WPF
 			FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof(BraverenDiscreteRangeControl), new FrameworkPropertyMetadata(typeof(BraverenDiscreteRangeControl)));
 
 			//Declare Range bounds properties.
-			RangeBase.MinimumProperty.OverrideMetadata(typeof(BraverenDiscreteRangeControl), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.AffectsMeasure));
+			RangeBase.MinimumProperty.OverrideMetadata(typeof(BraverenDiscreteRangeControl), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.AffectsMeasure, OnMinMaxChanged));
 			// By default the control shows the steps 0 to 5, which is six items.
-			RangeBase.MaximumProperty.OverrideMetadata(typeof(BraverenDiscreteRangeControl), new FrameworkPropertyMetadata(5.0, FrameworkPropertyMetadataOptions.AffectsMeasure));
+			RangeBase.MaximumProperty.OverrideMetadata(typeof(BraverenDiscreteRangeControl), new FrameworkPropertyMetadata(5.0, FrameworkPropertyMetadataOptions.AffectsMeasure, OnMinMaxChanged));
 
 			// Value binds two-way by default so that clicks on the steps flow back to the bound
 			// source.
@@ -195,6 +195,7 @@ namespace Braveren.AppFramework.WPF
 			if (control != null)
 			{
 				control.UpdateItems();
+				control.UpdateValues();
 			}
 		}		
 
