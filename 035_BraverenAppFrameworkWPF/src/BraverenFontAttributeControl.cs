@@ -646,8 +646,11 @@ namespace Braveren.AppFramework.WPF
             {
                 _NameSelector.Visibility = v;
                 _NameSelector.IsEnabled = e;
-                var newFamily = new System.Windows.Media.FontFamily(FontFamilyName);
-                _NameSelector.SelectedItem = newFamily;
+                if (null != FontFamilyName)
+                {
+                    var newFamily = new System.Windows.Media.FontFamily(FontFamilyName);
+                    _NameSelector.SelectedItem = newFamily;
+                }
             }
 
             // Size
@@ -687,7 +690,7 @@ namespace Braveren.AppFramework.WPF
                 // Unlike the other parts, the color picker is Collapsed rather than Hidden, so it
                 // gives up its layout space.
                 _ColorControl.Visibility = v == Visibility.Visible ? Visibility.Visible : Visibility.Collapsed;
-                _ColorControl.IsEnabled = v == Visibility.Visible ? true : false;
+                _ColorControl.IsEnabled = e;
                 // WPF Color.ToString gives "#AARRGGBB", so black is sent as "#FF000000".
                 _ColorControl.CurrentColorHex = CurrentColor.ToString();
                 // if the fill type is gradient then set the LastGradientColorString otheriwse the LastSolidColorString
@@ -1068,6 +1071,7 @@ namespace Braveren.AppFramework.WPF
             // No preset is larger than the current size, so the size rounds up to the next
             // multiple of 10. For example, 164 becomes 164 + 10 - 4 = 170, 170 becomes 180, and
             // 175 becomes 180. With an empty FontSizes, 0 becomes 10.
+            this.SetSizeSelectorValue(newsize + 10 - (newsize % 10));
             SelectedFontSize = newsize + 10 - (newsize % 10);
         }
 
