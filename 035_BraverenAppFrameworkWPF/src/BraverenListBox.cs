@@ -272,7 +272,7 @@ namespace Braveren.AppFramework.WPF
 				IDataObject unifiedDoc = e.DataObject;
 				if (unifiedDoc != null)
 				{
-					_DragHandleSelfID = Guid.Empty;
+					_DragHandleSelfID = Guid.NewGuid();
 					unifiedDoc.SetData(_DragHandleSelfFormatString, _DragHandleSelfID);
 				}
 			}
@@ -623,6 +623,10 @@ namespace Braveren.AppFramework.WPF
 											parentList.RemoveAt(currentIndex);
 											parentList.Insert(relatedTargetIndex++, o);
 										}
+									}
+									else
+									{
+										++relatedTargetIndex;
 									}
 								}
 								else
