@@ -251,7 +251,7 @@ namespace Braveren.AppFramework.WPF
             int startIndex = VisibleIndexStart;
             int endIndex = VisibleIndexEnd;
             // Keeps one spare container above the visible start; removal runs down from start - 2
-            // and stops at the first item with no container.
+            // and skips items with no container.
             int lastClearIndex = startIndex - 1 - 1; // one items will sit above the clipped top one and one items will sit below the clipped bottom one
             int enumerator;
             for (enumerator = lastClearIndex; enumerator >= 0; enumerator--)
@@ -259,7 +259,7 @@ namespace Braveren.AppFramework.WPF
                 GeneratorPosition position = generator.GeneratorPositionFromIndex(enumerator);
                 if (position.Offset != 0)
                 {
-                    break;
+                    continue;
                 }
                 // Removing from the generator and then from the children keeps both at the same
                 // index, so the next position lookup stays valid.
@@ -267,14 +267,14 @@ namespace Braveren.AppFramework.WPF
                 RemoveInternalChildRange(position.Index, 1);
             }
             // Keeps one spare container below the visible end; removal runs up from end + 2 and
-            // stops at the first gap.
+            // skips gaps.
             lastClearIndex = endIndex + 1 + 1; // one items will sit above the clipped top one and one items will sit below the clipped bottom one
             for (enumerator = lastClearIndex; enumerator < itemsCount; enumerator++)
             {
                 GeneratorPosition position = generator.GeneratorPositionFromIndex(enumerator);
                 if (position.Offset != 0)
                 {
-                    break;
+                    continue;
                 }
                 generator.Remove(position, 1);
                 RemoveInternalChildRange(position.Index, 1);
@@ -553,7 +553,7 @@ namespace Braveren.AppFramework.WPF
 
         public void MouseWheelDown()            // Vertical
         {
-            SetVerticalOffset(VerticalOffset + SystemParameters.WheelScrollLines * ViewportHeight / 10);
+            SetVerticalOffset(VerticalOffset + Math.Max(1, SystemParameters.WheelScrollLines * ViewportHeight / 10));
         }
 
         public void MouseWheelLeft()
