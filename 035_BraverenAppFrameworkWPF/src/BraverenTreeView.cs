@@ -633,7 +633,8 @@ namespace Braveren.AppFramework.WPF
                             int currentIndexInParent = dragData.NodeItemsSource.IndexOf(dragData.Item);
                             if (dropOntoChild)
                             {
-                                if (targetItemsSources == dragData.Item)
+                                ItemsControl ownerNode = ItemsControl.ItemsControlFromItemContainer(targetNode);
+                                if ((ownerNode != null) && (ownerNode.ItemContainerGenerator.ItemFromContainer(targetNode) == dragData.Item))
                                 {
                                     // Can drop on self but no need to move or copy.
                                     return true;
@@ -651,16 +652,26 @@ namespace Braveren.AppFramework.WPF
                                 // The item is removed before insertion, so a same-list move does
                                 // not leave a duplicate.
                                 dragData.NodeItemsSource.Remove(dragData.Item);
+                                if (!dropOntoChild && (targetItemsSources == dragData.NodeItemsSource) && (currentIndexInParent < indexInParent))
+                                {
+                                    indexInParent--;
+                                }
                             }
+                        }
+
+                        object insertedItem = dragData.Item;
+                        if ((e.DragEventArgs.Effects == DragDropEffects.Copy) && (CloneTreeViewDataItem != null))
+                        {
+                            insertedItem = CloneTreeViewDataItem(dragData.Item);
                         }
 
                         if (dropOntoChild)
                         {
-                            targetItemsSources.Add(dragData.Item);
+                            targetItemsSources.Add(insertedItem);
                         }
                         else
                         {
-                            targetItemsSources.Insert(indexInParent, dragData.Item);
+                            targetItemsSources.Insert(indexInParent, insertedItem);
                         }
                     }
                 }
