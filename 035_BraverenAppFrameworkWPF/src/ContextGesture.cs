@@ -98,7 +98,7 @@ namespace Braveren.AppFramework.WPF {
         // Called when invoking the Key or Modifiers setter (e.g. when constructing from persistence code),
         // but not when invoking the Gesture setter (which happens in the capture dialog)
         private void MakeGesture() {
-            // Key.None leaves _gesture as it was, so clearing Key does not clear Gesture. A failed
+            // Key.None clears Gesture, so clearing Key also clears Gesture. A failed
             // construction leaves Gesture null, and BindUI then binds nothing.
             if (_key != Key.None) {
                 try {
@@ -106,6 +106,8 @@ namespace Braveren.AppFramework.WPF {
                 } catch (System.NotSupportedException) {
                     Gesture = null;
                 }
+            } else if (_gesture != null) {
+                Gesture = null;
             }
         }
 
