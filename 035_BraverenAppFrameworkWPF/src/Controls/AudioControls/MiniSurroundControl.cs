@@ -85,7 +85,7 @@ namespace Braveren.AppFramework.WPF.Controls.AudioControls
             {
                 // The thumb's IsEnabled follows IsEnabledThumb, so disabling dragging does not
                 // disable the whole control.
-                Thumb.SetBinding(IsEnabledProperty, new Binding("IsEnabledThumb") { Source = this, Mode = BindingMode.TwoWay });
+                Thumb.SetBinding(IsEnabledProperty, new Binding("IsEnabledThumb") { Source = this, Mode = BindingMode.OneWay });
             }
         }
 
@@ -101,6 +101,8 @@ namespace Braveren.AppFramework.WPF.Controls.AudioControls
             if (Thumb != null && innerFieldRect != Rect.Empty)
             {
                 var thumbLocation = PositionToFieldThumbLocation(Position, innerFieldRect.Size, Thumb.DesiredSize);
+                var fieldPadding = GetPadding(Field ?? ((FrameworkElement)this));
+                thumbLocation.Offset(fieldPadding.Left, fieldPadding.Top);
                 Thumb.Arrange(new Rect(thumbLocation, Thumb.DesiredSize));
             }
 
@@ -258,6 +260,8 @@ namespace Braveren.AppFramework.WPF.Controls.AudioControls
                 // intended new location. The thumb itself is not moved here; the new Position
                 // moves it on the next arrange.
                 var thumbLocation = Thumb.TranslatePoint(new Point(0, 0), Field ?? this);
+                var fieldPadding = GetPadding(Field ?? ((FrameworkElement)this));
+                thumbLocation.Offset(-fieldPadding.Left, -fieldPadding.Top);
                 // With vertical shift disallowed, the vertical part of the drag is dropped and Y
                 // keeps its current value.
                 if (!IsVerticalShiftAllowed)
