@@ -144,7 +144,7 @@ namespace Braveren.AppFramework.WPF.Controls.AudioControls
 				this._frontBackSlider = value;
 
 				// FrontBack uses -1..1 to show Position.Y.
-				this.InitScrollBar(this._frontBackSlider, -1, 1, this.Position.Y * 2 - 1, this.OnFrontBackScrollBarValueChanged);
+				this.InitScrollBar(this._frontBackSlider, -1, 1, (1 - this.Position.Y) * 2 - 1, this.OnFrontBackScrollBarValueChanged);
 
 				if (this._frontBackSlider != null)
 					this.HookSliderMouseEvents(this._frontBackSlider);
@@ -395,7 +395,8 @@ namespace Braveren.AppFramework.WPF.Controls.AudioControls
 			if (this.HorizontalPositionSlider != null)
 			{
 				this.HorizontalPositionSlider.Value = ((Point) e.NewValue).X;
-				this.LeftRightSlider.Value = ((Point) e.NewValue).X * 2 - 1;
+				if (this.LeftRightSlider != null)
+					this.LeftRightSlider.Value = ((Point) e.NewValue).X * 2 - 1;
 			}
 
 			if (this.VerticalPositionSlider != null)
@@ -403,7 +404,8 @@ namespace Braveren.AppFramework.WPF.Controls.AudioControls
 				this.VerticalPositionSlider.Value = ((Point) e.NewValue).Y;
 				// FrontBack shows Y inverted, matching OnFrontBackScrollBarValueChanged: Y 0 shows
 				// as 1.
-				this.FrontBackSlider.Value = (1 - ((Point) e.NewValue).Y) * 2 - 1;
+				if (this.FrontBackSlider != null)
+					this.FrontBackSlider.Value = (1 - ((Point) e.NewValue).Y) * 2 - 1;
 			}
 
 			// An axis counts as active when it is more than 1e-05 from the default position. The
