@@ -60,9 +60,9 @@ namespace Braveren.AppFramework.WPF.Controls.FloatingWindow
 		    {
 		        win.ConstructWindow();
 		    }
-		    else
+		    else if (win.FWindow != null)
 		    {
-		        // DestructWindow dereferences FWindow, so this path expects a window built by an
+		        // DestructWindow dereferences FWindow, so this path runs only for a window built by an
 		        // earlier activation.
 		        win.DestructWindow();
 		    }
