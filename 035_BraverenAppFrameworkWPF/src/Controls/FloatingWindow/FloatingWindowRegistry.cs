@@ -36,6 +36,7 @@ namespace Braveren.AppFramework.WPF.Controls.FloatingWindow
 			if (sender is FrameworkElement)
 			{
 				AddHandlers(sender as FrameworkElement);
+				BindFloatingWindowsToDataContext(sender as FrameworkElement);
 			}
 		}
 
