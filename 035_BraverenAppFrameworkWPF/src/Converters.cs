@@ -75,14 +75,14 @@ namespace Braveren.AppFramework.WPF
         {
             object val = value;
             // Undoes the chain in reverse order, passing each item its attribute's source type.
-            // Only the item's own Parameter is passed here, never the binding parameter.
+            // An item's own Parameter overrides the binding parameter, as in Convert.
             for (int idx = Count - 1; idx >= 0; idx--)
             {
                 ConverterStackItem csi = this[idx];
                 ValueConversionAttribute vca = (ValueConversionAttribute)
                     System.Attribute.GetCustomAttribute(csi.Converter.GetType(),
                     typeof(ValueConversionAttribute));
-                val = csi.Converter.ConvertBack(val, vca == null ? targetType : vca.SourceType, csi.Parameter,
+                val = csi.Converter.ConvertBack(val, vca == null ? targetType : vca.SourceType, csi.Parameter ?? parameter,
                     culture);
             }
             return val;
