@@ -410,7 +410,7 @@ namespace Braveren.AppFramework.WPF {
         public CDialogResult ShowDialog(Window owner) {
             if (owner != null) {
                 WindowInteropHelper helper = new WindowInteropHelper(owner);
-                _ofn.HwndOwner = helper.Handle.ToInt32();
+                _ofn.HwndOwner = helper.Handle;
             }
 
             // The native call requires StructSize to be set before each call.
@@ -431,6 +431,7 @@ namespace Braveren.AppFramework.WPF {
                 _ofn.DefaultExt = _defaultExtension;
             }
 
+            _isHelpProcessed = false;
             bool bResult = GetOpenFileName(_ofn);
             // CommDlgExtendedError returns 0 both on cancel and on a close triggered from the help
             // handler, so the help flag is what separates the two.
@@ -478,8 +479,8 @@ namespace Braveren.AppFramework.WPF {
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
         private class OpenFileName {
             public int StructSize = 0;
-            public int HwndOwner = 0;
-            public int HInstance = 0;
+            public IntPtr HwndOwner = IntPtr.Zero;
+            public IntPtr HInstance = IntPtr.Zero;
             public string Filter = null;
             public string CustomFilter = null;
             public int MaxCustFilter = 0;
