@@ -204,8 +204,8 @@ namespace Braveren.AppFramework.WPF
             }
             else if (frame.ToolTip is ContentControl)
             {
-                // Throws if the tooltip's Content is null.
-                sourceText = (frame.ToolTip as ContentControl).Content.ToString();
+                // A null Content yields an empty string.
+                sourceText = Convert.ToString((frame.ToolTip as ContentControl).Content);
             }
             else
             {
