@@ -121,15 +121,16 @@ namespace Braveren.AppFramework.WPF
 			foreach (FrameworkElement child in InternalChildren)
 			{
 				int priority = GetHidePriority(child);
-				// Hidden rather than Collapsed: a hidden child still keeps its measured size and
-				// takes its space when docked.
+				bool hide = priority >= 0 && priority != int.MaxValue && _currentPriority < priority;
+				// Hidden rather than Collapsed: a hidden child still keeps its measured size but
+				// is docked with no size, so it frees its space.
 				if (priority >= 0)
 				{
-                    child.Visibility = (_currentPriority >= priority) ? 
-                        Visibility.Visible : Visibility.Hidden;
+                    child.Visibility = hide ? 
+                        Visibility.Hidden : Visibility.Visible;
 				}
 
-				Size desiredSize = child.DesiredSize;
+				Size desiredSize = hide ? new Size() : child.DesiredSize;
 				Rect rcChild = new Rect(myLeft, myTop,
 					Math.Max(0.0, finalSize.Width - (myLeft + myRight)),
 					Math.Max(0.0, finalSize.Height - (myTop + myBottom)));
