@@ -345,6 +345,9 @@ namespace Braveren.AppFramework.WPF
             }
          }
 
+         if (double.IsNaN(time))
+            return;
+
          double target = ScrubberTime - deltaSign * time;
          target = Math.Max(RangeStart, Math.Min(target, RangeEnd));
 
