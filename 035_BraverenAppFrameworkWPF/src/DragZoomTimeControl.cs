@@ -68,6 +68,11 @@ namespace Braveren.AppFramework.WPF
 
       protected override void OnMouseMove(MouseEventArgs e)
       {
+         if (_isDragging && e.LeftButton != MouseButtonState.Pressed)
+         {
+            ScrollState = ScrollState.ZoomingEnd;
+            _isDragging = false;
+         }
          if (!_isDragging)
             return;
 
