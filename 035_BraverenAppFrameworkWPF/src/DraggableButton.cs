@@ -24,6 +24,7 @@ namespace Braveren.AppFramework.WPF {
 				StartClickTimer(e);
 			} else {
 				StopClickTimer();
+				ReleaseMouseCapture();
 			}
 			e.Handled = false;
 		}
