@@ -113,10 +113,11 @@ namespace Braveren.AppFramework.WPF
 
         public BraverenDrawHitResultStruct MakeHitTest(Point point)
         {
-            // The first hit in list order wins, which makes the bottom-most graphic win over the
-            // ones drawn on top of it.
-            foreach (Visual g in _graphicsList)
+            // The list is searched from the end, so the top-most graphic wins over the ones drawn
+            // beneath it.
+            for (int i = _graphicsList.Count - 1; i >= 0; i--)
             {
+                Visual g = _graphicsList[i];
                 if (g is GraphBase)
                 {
                     BraverenDrawHitResultStruct b = ((g as GraphBase).MakeHitTest(point));
