@@ -329,12 +329,18 @@ namespace Braveren.AppFramework.WPF
         }
 
         /// <summary>
-        /// Every call writes IsInEditMode: true with StartEditOnGotFocus set, otherwise false,
-        /// which leaves edit mode without EndEdit or CancelEdit.
+        /// Focus arriving inside the template while in edit mode (the text box taking focus) keeps
+        /// edit mode. Otherwise every call writes IsInEditMode: true with StartEditOnGotFocus set,
+        /// otherwise false, which leaves edit mode without EndEdit or CancelEdit.
         /// </summary>
         protected override void OnGotFocus(RoutedEventArgs e)
         {
             base.OnGotFocus(e);
+
+            if (IsInEditMode && e.OriginalSource != this)
+            {
+                return;
+            }
 
             IsInEditMode = (EditTextControlFlags & EditTextControlFlags.StartEditOnGotFocus) != 0;
         }
