@@ -70,7 +70,7 @@ namespace Braveren.AppFramework.WPF
 				// into its file system path.
 				if (0 == displayName.IndexOf(mapping.DisplayName))
 				{
-					displayName = displayName.Replace(mapping.DisplayName, mapping.Path);
+					displayName = mapping.Path + displayName.Substring(mapping.DisplayName.Length);
 					break;
 				}
 			}
