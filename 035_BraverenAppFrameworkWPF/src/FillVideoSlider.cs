@@ -169,6 +169,7 @@ namespace Braveren.AppFramework.WPF
                 // difference is reversed: moving 3 right and 2 up gives 5.
                 double drag_pixel = ( curMousePos.X - _lastMousePos.X ) + ( _lastMousePos.Y - curMousePos.Y );
                 double drag_value = DragDistanceCompute( drag_pixel, range, SliderWidth );
+                _lastMousePos = curMousePos;
 
                 var oldVal = Value;
                 // Value goes through coercion here, so at a limit it may stay the same and no
@@ -187,9 +188,9 @@ namespace Braveren.AppFramework.WPF
             if ( this.IsMouseCaptured )
             {
                 Point endPoint = e.GetPosition( this );
-                // _lastMousePos is set only on press, so a release away from the press point
+                // _mouseDownStartPos is set only on press, so a release away from the press point
                 // counts as a drag. Only a release at the press point jumps to the clicked X.
-                double drag_pixel = ( endPoint.X - _lastMousePos.X ) + ( _lastMousePos.Y - endPoint.Y );
+                double drag_pixel = ( endPoint.X - _mouseDownStartPos.X ) + ( _mouseDownStartPos.Y - endPoint.Y );
                 if ( drag_pixel == 0 )
                 {
                     // directly move to new location
