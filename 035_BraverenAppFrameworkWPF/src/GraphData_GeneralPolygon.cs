@@ -91,7 +91,7 @@ namespace Braveren.AppFramework.WPF
 		//座標の変更
 		public override void MoveHandleTo(Point point, ref int handleNumber)
 		{
-			_list[handleNumber] = point;
+			_list[handleNumber - 1] = point;
 			NotifyGraghDataChanged(handleNumber);
 		}
 	}
