@@ -276,8 +276,8 @@ namespace Braveren.AppFramework.WPF
                 }
             }
 
-            // first check if help is already present with the same Title
-            if (_HelpWindow != null && _HelpWindow.Title == title)
+            // first check if help is already present with the same Title and topic
+            if (_HelpWindow != null && _HelpWindow.Title == title && _HelpWindow.Topic == topic)
                 return;
 
             // A topic with no info string shows no help at all.
