@@ -51,6 +51,7 @@ namespace Braveren.AppFramework.WPF
         {
             // Bindings inside the content resolve the link properties against this window.
             content.DataContext = this;
+            SetHelpStrings();
         }
 		#region help strings
 		public event PropertyChangedEventHandler PropertyChanged;
