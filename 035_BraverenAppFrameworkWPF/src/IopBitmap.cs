@@ -59,12 +59,12 @@ namespace Braveren.AppFramework.WPF
 		{
 			_Width = pixelWidth;
 			_Height = pixelHeight;
-			uint sz = (uint)pixelWidth * (uint)pixelHeight;
-			// The mapping is backed by the page file, not a disk file. The section is sized at 4
-			// bytes per pixel, so 100 x 50 pixels takes 20000 bytes.
+			uint sz = (uint)((pixelWidth * pf.BitsPerPixel + 7) / 8) * (uint)pixelHeight;
+			// The mapping is backed by the page file, not a disk file. The section is sized at stride
+			// times height, so 100 x 50 pixels at 32 bits takes 20000 bytes.
 			_hFile = CreateFileMapping(
-							INVALID_HANDLE_VALUE, IntPtr.Zero, PAGE_READWRITE, 0, sz * 4, null);
-			_pRaw = MapViewOfFile(_hFile, FILE_MAP_ALL_ACCESS, 0, 0, sz * 4);
+							INVALID_HANDLE_VALUE, IntPtr.Zero, PAGE_READWRITE, 0, sz, null);
+			_pRaw = MapViewOfFile(_hFile, FILE_MAP_ALL_ACCESS, 0, 0, sz);
 			// Bytes per row, rounded up to whole bytes: 100 pixels at 32 bits gives 400.
 			_stride = (pixelWidth * pf.BitsPerPixel + 7) / 8;
 			_IoBmp = (InteropBitmap)Imaging.CreateBitmapSourceFromMemorySection(
