@@ -49,7 +49,7 @@ namespace Braveren.AppFramework.WPF
             set { SetValue(IsJoggingProperty, value); }
         }
 
-        public static readonly DependencyProperty JogRangeProperty = DependencyProperty.Register("JogRange", typeof(double), typeof(JogShuttle), new UIPropertyMetadata((double)0));
+        public static readonly DependencyProperty JogRangeProperty = DependencyProperty.Register("JogRange", typeof(double), typeof(JogShuttle), new UIPropertyMetadata((double)0, new PropertyChangedCallback(RefreshTicks)));
         public double JogRange
         {
             get { return (double)GetValue(JogRangeProperty); }
@@ -188,7 +188,7 @@ namespace Braveren.AppFramework.WPF
 
         /// <summary>
         /// Visible ticks are the play speeds converted back to slider positions, so they are
-        /// rebuilt whenever the tick list or AccelerationStrength changes.
+        /// rebuilt whenever the tick list, JogRange or AccelerationStrength changes.
         /// </summary>
         private void RefreshTicks()
         {
