@@ -39,7 +39,7 @@ namespace Braveren.AppFramework.WPF
             double double1, double2;
             // Values are compared by their ToString text, so any value whose text parses as a
             // number works. Unparsable values hide the element.
-            if (values == null || values.Length < 2 || !double.TryParse(values[0].ToString(), out double1) || !double.TryParse(values[1].ToString(), out double2))
+            if (values == null || values.Length < 2 || !double.TryParse(System.Convert.ToString(values[0]), out double1) || !double.TryParse(System.Convert.ToString(values[1]), out double2))
             {
                 return Visibility.Collapsed;
             }
