@@ -37,7 +37,7 @@ namespace Braveren.AppFramework.WPF
             double double1, double2;
             // Unparsable or missing values hide the element, even though those values are not
             // equal.
-            if (values == null || values.Length < 2 || !double.TryParse(values[0].ToString(), out double1) || !double.TryParse(values[1].ToString(), out double2))
+            if (values == null || values.Length < 2 || !double.TryParse(System.Convert.ToString(values[0]), out double1) || !double.TryParse(System.Convert.ToString(values[1]), out double2))
             {
                 return Visibility.Collapsed;
             }
