@@ -37,7 +37,7 @@ namespace Braveren.AppFramework.WPF
         {
             UIElement element = sender as UIElement;
             MouseEventsHelper helper = GetMouseEventsHelper(element);
-            if (element != null && helper != null)
+            if (element != null && helper != null && e.ChangedButton == MouseButton.Left)
             {
                 helper.OnMouseLeftButtonDown(element, e);
             }
@@ -47,7 +47,7 @@ namespace Braveren.AppFramework.WPF
         {
             UIElement element = sender as UIElement;
             MouseEventsHelper helper = GetMouseEventsHelper(element);
-            if (element != null && helper != null)
+            if (element != null && helper != null && e.ChangedButton == MouseButton.Left)
             {
                 helper.OnMouseLeftButtonUp(element, e);
             }
@@ -194,6 +194,8 @@ namespace Braveren.AppFramework.WPF
                 // Each call replaces the helper with a new one, which resets the click state and
                 // the timer.
                 SetMouseEventsHelper(element, new MouseEventsHelper(element));
+                element.RemoveHandler(UIElement.MouseDownEvent, new MouseButtonEventHandler(OnAttachedElementMouseDown));
+                element.RemoveHandler(UIElement.MouseUpEvent, new MouseButtonEventHandler(OnAttachedElementMouseUp));
                 // handledEventsToo is true, so presses that a control has already handled still
                 // count as clicks.
                 element.AddHandler(UIElement.MouseDownEvent, new MouseButtonEventHandler(OnAttachedElementMouseDown), true);
