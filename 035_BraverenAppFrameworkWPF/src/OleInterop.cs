@@ -82,7 +82,7 @@ namespace Braveren.AppFramework.WPF
 
         [PreserveSig]
         [return: MarshalAs(UnmanagedType.I4)]
-        int DoVerb([In, MarshalAs(UnmanagedType.I4)] int iVerb, [In] IntPtr lpmsg, [In, MarshalAs(UnmanagedType.Interface)] IOleClientSite pActiveSite, [In, MarshalAs(UnmanagedType.I4)] int lindex, [In] IntPtr hwndParent, [In] RECT lprcPosRect);
+        int DoVerb([In, MarshalAs(UnmanagedType.I4)] int iVerb, [In] IntPtr lpmsg, [In, MarshalAs(UnmanagedType.Interface)] IOleClientSite pActiveSite, [In, MarshalAs(UnmanagedType.I4)] int lindex, [In] IntPtr hwndParent, [In] ref RECT lprcPosRect);
 
         [PreserveSig]
         [return: MarshalAs(UnmanagedType.I4)]
