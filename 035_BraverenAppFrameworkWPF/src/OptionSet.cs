@@ -95,7 +95,7 @@ namespace Braveren.AppFramework.WPF
 					_selection = value;
 				else
 					foreach (Option op in _options)
-						op.IsSelected = value.Value;
+						op.IsSelected = value ?? false;
 
 				if (_autoNotify)
 					NotifyPropertyChanged("IsSelected");
