@@ -80,6 +80,8 @@ namespace Braveren.AppFramework.WPF
 		{
 			(sender as MediaElement).Width = (sender as MediaElement).NaturalVideoWidth;
 			(sender as MediaElement).Height = (sender as MediaElement).NaturalVideoHeight;
+			mediaelement.Measure(new Size(mediaelement.Width, mediaelement.Height));
+			mediaelement.Arrange(new Rect(0, 0, mediaelement.Width, mediaelement.Height));
 			mediaelement.LoadedBehavior = MediaState.Pause;
 			grab();
 		}
