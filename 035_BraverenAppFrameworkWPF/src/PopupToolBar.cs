@@ -140,6 +140,7 @@ namespace Braveren.AppFramework.WPF
         protected override void OnItemsSourceChanged(IEnumerable oldValue, IEnumerable newValue)
         {
             base.OnItemsSourceChanged(oldValue, newValue);
+            (oldValue as INotifyCollectionChanged).IfNotNull(i => i.CollectionChanged -= notifyCollectionChanged_CollectionChanged);
             // Items from the replaced source lose their PropertyChanged handler, so they no longer
             // drive this toolbar.
             foreach (var item in GetAllItems(oldValue))
