@@ -64,7 +64,7 @@ namespace Braveren.AppFramework.WPF
         {
             PopupToolWrapper wrapper = d as PopupToolWrapper;
             if (wrapper._popup != null && wrapper._popup.IsOpen)
-                wrapper.InitPopup();
+                wrapper.Close();
         }
 
 
@@ -131,6 +131,11 @@ namespace Braveren.AppFramework.WPF
             if (_popup == null || !_popup.IsOpen)
             {
                 InitPopup();
+                if (_popup.Child == null)
+                {
+                    _popup = null;
+                    return;
+                }
                 _popup.PlacementTarget = this;
                 // Removing each handler before adding it keeps at most one subscription per
                 // handler.
