@@ -163,15 +163,14 @@ namespace Braveren.AppFramework.WPF
         {
             if (allowExtendedNumbers)
             {
-                // '^' belongs to the first alternative only and '$' to the last, so the middle
-                // alternatives are not anchored at either end.
-                return new Regex("^(?<Hour>\\d{1,2}):(?<Minutes>\\d{1,2}):(?<Seconds>\\d{1,2}) | (?<Minutes>\\d{1,2}):(?<Seconds>\\d{1,2}) | (?<Seconds>\\d{1,2})$", s_DefaultOptions);
+                // The alternatives are grouped, so '^' and '$' anchor each of them at both ends.
+                return new Regex("^(?:(?<Hour>\\d{1,2}):(?<Minutes>\\d{1,2}):(?<Seconds>\\d{1,2}) | (?<Minutes>\\d{1,2}):(?<Seconds>\\d{1,2}) | (?<Seconds>\\d{1,2}))$", s_DefaultOptions);
             }
             else
             {
-                // Here the first alternative is anchored at the start only and the second at the
-                // end only.
-                return new Regex("^(?<Hour>\\d{1,2}):(?<Minutes>[0-5]\\d):(?<Seconds>[0-5]\\d) | (?<Minutes>[0-5]\\d):(?<Seconds>[0-5]\\d)$", s_DefaultOptions);
+                // Here both alternatives are grouped, so each is anchored at the start and the
+                // end.
+                return new Regex("^(?:(?<Hour>\\d{1,2}):(?<Minutes>[0-5]\\d):(?<Seconds>[0-5]\\d) | (?<Minutes>[0-5]\\d):(?<Seconds>[0-5]\\d))$", s_DefaultOptions);
             }
         }
 
@@ -181,7 +180,7 @@ namespace Braveren.AppFramework.WPF
         /// <returns>
         /// A regular expression that matches any input of valid e-mail address.
         /// </returns>
-        public static Regex CreateEmail() { return new Regex("^([A-Z0-9._%+-]+@[A-Z0-9.-]+\\.[A-Z]{2,6})$"); }
+        public static Regex CreateEmail() { return new Regex("^([A-Z0-9._%+-]+@[A-Z0-9.-]+\\.[A-Z]{2,6})$", RegexOptions.IgnoreCase); }
 
         /// <summary>
         /// Escapes the specified text.
