@@ -29,8 +29,9 @@ namespace Braveren.AppFramework.WPF {
             result = string.Empty;
             if (File.Exists(_newAssemblyPath)) {
                 Dictionary<string, string> dicResources = new Dictionary<string, string>();
-                // Each call appends to _bamlStreamList again; the lookup below uses the first
-                // match.
+                // Each call refills _bamlStreamList with fresh streams; the lookup below uses the
+                // first match.
+                _bamlStreamList.Clear();
                 ReadBamlNames(_newAssemblyPath);
                 var bamlstream = _bamlStreamList.FirstOrDefault(p => p.ResourceName == "resources.baml");
                 if (bamlstream != null) {
@@ -38,12 +39,14 @@ namespace Braveren.AppFramework.WPF {
                     BamlLocalizationDictionaryEnumerator enumerator = localizer.ExtractResources().GetEnumerator();
                     while (enumerator.MoveNext()) {
                         DictionaryEntry entry = enumerator.Current;
-                        // Add throws if two entries share a Uid.
-                        dicResources.Add(((BamlLocalizableResourceKey)entry.Key).Uid, ((BamlLocalizableResource)entry.Value).Content);
+                        // A later entry with the same Uid replaces the earlier one.
+                        dicResources[((BamlLocalizableResourceKey)entry.Key).Uid] = ((BamlLocalizableResource)entry.Value).Content;
                     }
-                    // Returns true whenever the BAML is found, even when the uid is missing; a
-                    // missing uid leaves result null.
-                    dicResources.TryGetValue(uid, out result);
+                    // Returns false with an empty result when the uid is missing.
+                    if (!dicResources.TryGetValue(uid, out result)) {
+                        result = string.Empty;
+                        return false;
+                    }
                     return true;
                 }
             }
