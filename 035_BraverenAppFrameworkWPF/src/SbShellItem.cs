@@ -56,8 +56,8 @@ namespace Braveren.AppFramework.WPF
         private bool _firstExpand = true;
 
         /// <summary>
-        /// Holds only the children that are folders. Only the synchronous fetch fills it; the
-        /// asynchronous path adds to Children alone.
+        /// Holds only the children that are folders. Both the synchronous and the asynchronous
+        /// fetch fill it.
         /// </summary>
         private SbShellItemCollection _subfolders = new SbShellItemCollection();
 
@@ -425,7 +425,7 @@ namespace Braveren.AppFramework.WPF
                             {
                                 // Each child is built now but added to m_Children later at
                                 // Background priority, so the list fills after expansion returns.
-                                // These children never enter Subfolders.
+                                // Folder children also enter Subfolders at that time.
                                 Dispatcher.BeginInvoke(DispatcherPriority.Background,
                                                                   new EventHandlerT<SbShellItem>(delegate(
                                                                                                      SbShellItem
@@ -435,6 +435,8 @@ namespace Braveren.AppFramework.WPF
                                                                                                              Add(
                                                                                                              aShellItem
                                                                                                              );
+                                                                                                         if (aShellItem.PIDL != null && aShellItem.PIDL.IsFolder)
+                                                                                                             _subfolders.Add(aShellItem);
                                                                                                      }),
                                                                   new SbShellItem(pidl, m_Config, m_Filter, this, this.ParentControl, this.ShellHelper));
                             }
