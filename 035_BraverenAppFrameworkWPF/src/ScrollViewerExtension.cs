@@ -8,8 +8,8 @@ namespace Braveren.AppFramework.WPF
     #region ScrollViewerExtension
 
     /// <summary>
-    /// One timer and one tracked ScrollViewer are shared by every viewer, so only the most recently
-    /// scrolled one is cleared when scrolling stops.
+    /// One timer and one tracked ScrollViewer are shared by every viewer: the timer clears the most
+    /// recently scrolled one, and a viewer that starts scrolling clears the one tracked before it.
     /// </summary>
     public class ScrollViewerExtension
     {
@@ -83,8 +83,9 @@ namespace Braveren.AppFramework.WPF
             if (!DoubleUtil.IsZero(e.ExtentWidthChange) || !DoubleUtil.IsZero(e.ExtentHeightChange))
                 return;
 
-            // A viewer still marked scrolling is replaced here without being reset, so its flag
-            // can stay true.
+            // A viewer still marked scrolling is reset before another viewer replaces it here.
+            if (ScrollViewerExtension.AttachedScrollViewer != null && ScrollViewerExtension.AttachedScrollViewer != sender)
+                ScrollViewerExtension.SetIsScrolling(ScrollViewerExtension.AttachedScrollViewer, false);
             ScrollViewerExtension.AttachScrollViewer(sender as ScrollViewer);
 
             ScrollViewerExtension.SetIsScrolling(ScrollViewerExtension.AttachedScrollViewer, true);
