@@ -76,14 +76,14 @@ namespace Braveren.AppFramework.WPF
         {
             if (this.m_UserSettingsModified)
             {
-                this.WriteSettings(this.m_UserSettingsPath, this.m_UserDictionary);
                 this.m_UserSettingsModified = false;
+                this.WriteSettings(this.m_UserSettingsPath, this.m_UserDictionary);
             }
 
             if (this.m_AllUserSettingsModified)
             {
-                this.WriteSettings(this.m_AllUserSettingsPath, this.m_AllUserDictionary);
                 this.m_AllUserSettingsModified = false;
+                this.WriteSettings(this.m_AllUserSettingsPath, this.m_AllUserDictionary);
             }
         }
 
@@ -504,6 +504,11 @@ namespace Braveren.AppFramework.WPF
             catch (Exception ex)
             {
                 System.Diagnostics.Trace.WriteLine(ex.ToString());
+                // keep the settings marked as modified so that a later save writes them
+                if (object.ReferenceEquals(dictionary, this.m_UserDictionary))
+                    this.m_UserSettingsModified = true;
+                else
+                    this.m_AllUserSettingsModified = true;
             }
         }
 
