@@ -191,17 +191,19 @@ namespace Braveren.AppFramework.WPF.Shell
 
 		protected void VerifyCheckState()
 		{
-			// The first child's value sets the state, and any differing value makes it
+			// The first folder child's value sets the state, and any differing value makes it
 			// indeterminate. With no children the result is null.
 			bool? state = null;
+			bool isFirst = true;
 			for (int i = 0; i < this.Children.Count; ++i)
 			{
 				if (!(this.Children[i] is ShellFolder child))
 					continue;
 				bool? current = child.IsChecked;
-				if (i == 0)
+				if (isFirst)
 				{
 					state = current;
+					isFirst = false;
 				}
 				else if (state != current)
 				{
