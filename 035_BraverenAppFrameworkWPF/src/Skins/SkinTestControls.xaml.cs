@@ -49,7 +49,13 @@ namespace Braveren.AppFramework.WPF.Skins
         private void ListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             int newIndex = (sender as ListBox).SelectedIndex;
-            // The list selection is a package index used directly as a child index into the stack.
+            // The list selection is a package index; only packages with a TestControlType have a child in the stack.
+            if(_skin == null || newIndex < 0)
+                return;
+            PackageInfo[] packages = _skin.Packages.Cast<PackageInfo>().ToArray();
+            if(newIndex >= packages.Length || packages[newIndex].TestControlType == null)
+                return;
+            newIndex = packages.Take(newIndex).Count(p => p.TestControlType != null);
             if(newIndex >= 0 && newIndex < testControlStack.Children.Count)
             {
                 (testControlStack.Children[newIndex] as UserControl).BringIntoView();
