@@ -346,6 +346,7 @@ namespace Braveren.AppFramework.WPF
             else
             {
                 _horizontalOffset = offset;
+                _horizontalOffsetTarget = offset;
                 CoerceScrollData();
                 InvalidateMeasure();
             }
