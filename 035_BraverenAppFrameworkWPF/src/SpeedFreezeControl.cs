@@ -74,7 +74,10 @@ namespace Braveren.AppFramework.WPF
                 else
                 {
                     // Restores the element saved at freeze time.
-                    this.Content = this._freezeContent;
+                    if(this.Content == this._freezeRect)
+                    {
+                        this.Content = this._freezeContent;
+                    }
                 }
             }
         }
