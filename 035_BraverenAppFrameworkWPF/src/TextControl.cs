@@ -381,15 +381,15 @@ namespace Braveren.AppFramework.WPF
             // Nothing is drawn when the element has been arranged to zero width.
             if (m_FormattedText != null && rect.Width > 0)
             {
-                // FormattedText positions right- and center-aligned text relative to the origin,
-                // so the origin moves to the right edge or the middle. Text is always drawn from
-                // the top, with no vertical centering.
+                // Without MaxTextWidth, FormattedText positions right- and center-aligned text
+                // relative to the origin, so the origin moves to the right edge or the middle. Text
+                // is always drawn from the top, with no vertical centering.
                 double x = rect.Left;
-                if (m_FormattedText.TextAlignment == TextAlignment.Right)
+                if (m_FormattedText.MaxTextWidth == 0 && m_FormattedText.TextAlignment == TextAlignment.Right)
                 {
                     x = rect.Right;
                 }
-                else if (m_FormattedText.TextAlignment == TextAlignment.Center)
+                else if (m_FormattedText.MaxTextWidth == 0 && m_FormattedText.TextAlignment == TextAlignment.Center)
                 {
                     x = rect.Width / 2;
                 }
