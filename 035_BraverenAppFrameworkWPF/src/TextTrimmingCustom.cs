@@ -134,6 +134,11 @@ namespace Braveren.AppFramework.WPF
             Collection<TextBlock> textBlocks = GetTextBlockObject(mainGrid);
             if (textBlocks != null)
             {
+                foreach (TextBlock textBlock in textBlocks)
+                {
+                    textBlock.Loaded -= TextBlock_Loaded;
+                    textBlock.Loaded += TextBlock_Loaded;
+                }
                 SetTextBlockObject(mainGrid, null);
                 textBlocks.Clear();
             }
