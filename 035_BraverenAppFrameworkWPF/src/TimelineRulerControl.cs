@@ -365,7 +365,7 @@ namespace Braveren.AppFramework.WPF
             // count.
             if (ActualWidth > 0 && !possibleFrameValuesIsFind)
             {
-                _time_ticks = Math.Max(_time_ticks, Convert.ToInt32(VisibleTimespan * (1.0 / FrameLength) / widthRuler * 10));
+                _time_ticks = Math.Max(_time_ticks, Convert.ToInt32(Math.Min(VisibleTimespan * (1.0 / FrameLength) / widthRuler * 10, int.MaxValue)));
             }
             // Half-step ticks are used only when the label step is even; an odd step keeps major
             // equal to the label step.
