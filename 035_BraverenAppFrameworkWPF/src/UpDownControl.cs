@@ -73,9 +73,9 @@ namespace Braveren.AppFramework.WPF
             {
                 (UpCommand as RoutedCommand).Execute(this.CommandParameter, this);
             }
-            else
+            else if (UpCommand != null)
             {
-                // Throws if no command is bound, since UpCommand is used without a null check.
+                // Does nothing if no command is bound.
                 UpCommand.Execute(this.CommandParameter);
             }
         }
@@ -86,7 +86,7 @@ namespace Braveren.AppFramework.WPF
             {
                 (DownCommand as RoutedCommand).Execute(this.CommandParameter, this);
             }
-            else
+            else if (DownCommand != null)
             {
                 DownCommand.Execute(this.CommandParameter);
             }
