@@ -14,7 +14,7 @@ namespace Braveren.AppFramework.WPF
     IopBitmap _bitmap;
     [DllImport("AfBaseToolsCPP.dll")]
     public static extern void FillVMMap(IntPtr pImg, int Width, int Height);
-    static DispatcherTimer _UITimer;
+    DispatcherTimer _UITimer;
 
     public VMMap(int Width, int Height)
     {
