@@ -57,7 +57,7 @@ namespace Braveren.AppFramework.WPF
                     dValue += 1; // handle dValue == 0 => 10^0
                     dValue = Math.Log10(dValue);
                     // The side is taken from the original input value, not the converted dValue.
-                    if ((double)value > logConvParam.Center)
+                    if (System.Convert.ToDouble(value, CultureInfo.InvariantCulture) > logConvParam.Center)
                         dValue = logConvParam.Center + dValue;
                     else
                         dValue = logConvParam.Center - dValue;
@@ -204,7 +204,7 @@ namespace Braveren.AppFramework.WPF
                         dValue = Math.Pow(10, dValue);
                         dValue -= 1;
                     }
-                    if ((double)value > logConvParam.Center)
+                    if (System.Convert.ToDouble(value, CultureInfo.InvariantCulture) > logConvParam.Center)
                         dValue = logConvParam.Center + dValue;
                     else
                         dValue = logConvParam.Center - dValue;
