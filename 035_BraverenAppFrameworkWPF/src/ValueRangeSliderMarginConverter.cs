@@ -18,6 +18,10 @@ namespace Braveren.AppFramework.WPF
             if (parameter is string)
                 thumbWidth = double.Parse((string)parameter);
 
+            for (int i = 0; i < 5; i++)
+                if (!(values[i] is double))
+                    return DependencyProperty.UnsetValue;
+
             double selStart = (double)values[0];
             double selEnd = (double)values[1];
             double min = (double)values[2];
