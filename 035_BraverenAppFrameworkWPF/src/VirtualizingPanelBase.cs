@@ -102,7 +102,16 @@ namespace Braveren.AppFramework.WPF
 
         private static void OnItemTemplatePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((VirtualizingPanelBase) d).ScheduleRefreshVisual();
+            var vp = (VirtualizingPanelBase) d;
+            foreach (var child in vp.InternalChildren)
+            {
+                var cp = child as ContentPresenter;
+                if (cp != null && cp.Name == "panelContainer")
+                {
+                    cp.ContentTemplate = (DataTemplate)e.NewValue;
+                }
+            }
+            vp.ScheduleRefreshVisual();
         }
 
         public static readonly DependencyProperty AnimateLayoutProperty =
@@ -357,10 +366,10 @@ namespace Braveren.AppFramework.WPF
                             // X=100 W=50 and new X=0 W=100 give 125-50 = 75.
                             var animateFromDistance = beforeRect.X + beforeRect.Width / 2.0 - childRect.X - childRect.Width / 2.0;
                             // The scale start is clamped to at least 0.01 so it never animates
-                            // from zero. A zero Width or Height on the new rect still yields
-                            // infinity or NaN.
-                            var scaleRatioX = Math.Max(0.01, beforeRect.Width / childRect.Width);
-                            var scaleRatioY = Math.Max(0.01, beforeRect.Height / childRect.Height);
+                            // from zero. A zero Width or Height on the new rect leaves that axis
+                            // unscaled.
+                            var scaleRatioX = childRect.Width > 0.0 ? Math.Max(0.01, beforeRect.Width / childRect.Width) : 1.0;
+                            var scaleRatioY = childRect.Height > 0.0 ? Math.Max(0.01, beforeRect.Height / childRect.Height) : 1.0;
                             // The scale centre is the middle of the old rect, in the element's own
                             // coordinates.
                             Point scaleCenter = new Point(beforeRect.Width / 2.0, beforeRect.Height / 2);
@@ -489,6 +498,10 @@ namespace Braveren.AppFramework.WPF
         {
             // A zero extent means the content has no size, so the viewport is cleared rather than
             // set to a degenerate rect.
+            if (e.OriginalSource != sender)
+            {
+                return;
+            }
             if (e.ExtentWidth == 0.0 && e.ExtentHeight == 0.0) {
                 SetViewport(Rect.Empty);
                 return;
