@@ -169,5 +169,19 @@ namespace NGStudio.Tests
             Open(new List<IDbObject> { AddSong(Guid.NewGuid()) }, closed);
             Assert.Single(closed);
         }
+
+        [Fact]
+        public void CancellingTheEditorClosesTheOutsideApplication()
+        {
+            List<string> closed = new List<string>();
+            SoundstageExtEditorModel model = Open(new List<IDbObject> { AddSong(OutsideMusicProvider.ProviderId) }, closed);
+            Assert.True(model.ExtUiActivate());
+
+            model.CancelCommand.Execute(null);
+
+            Assert.Single(closed);
+            // The application closed with the editor: a choice can no longer be made in it.
+            Assert.False(_application.Choose("Sunset", new MTime(52)));
+        }
     }
 }
