@@ -510,5 +510,65 @@ namespace NGStudio.Tests
             library.UpdateViewImmediate(true);
             Assert.Equal(new[] { older.Id, evening.Id, morning.Id }, listed());
         }
+
+        /// <summary>
+        /// A word in double quotes is searched for as it stands, even where it is an operator
+        /// (SearchExpressionParser): "and" lists the items whose name holds it.
+        /// </summary>
+        [Fact]
+        public void AQuotedOperatorWordIsSearchedForAsAWord()
+        {
+            DbFileRecord sand = AddPicture("sand.jpg");
+            AddPicture("dive.jpg");
+            MediaLibraryModel library = NewLibrary();
+
+            library.CurrentViewFilter.SearchPattern = "\"and\"";
+
+            Assert.Equal(new[] { sand.Id }, View(library));
+        }
+
+        /// <summary>
+        /// Copying a filter (as a preset is switched to) takes its tag group's conjunction, though
+        /// the group names the same tags: any of Sea and Reef lists both items again.
+        /// </summary>
+        [Fact]
+        public void CopyingAFilterTakesItsTagMatchModeForTheSameTags()
+        {
+            DbFileRecord beach = AddPicture("beach.jpg");
+            DbFileRecord dive = AddPicture("dive.jpg");
+            MediaLibraryModel library = NewLibrary();
+            library.SelectedRecords = new List<uint> { beach.Id };
+            library.AddTagsToSelectedItems(new List<string> { "Sea" });
+            library.SelectedRecords = new List<uint> { dive.Id };
+            library.AddTagsToSelectedItems(new List<string> { "Reef" });
+            AssetFilter anyTag = new AssetFilter();
+            anyTag.SetTags(new List<string> { "Sea", "Reef" }, TagFilterMode.Any);
+            library.CurrentViewFilter.SetTags(new List<string> { "Sea", "Reef" }, TagFilterMode.All);
+            Assert.Empty(View(library));
+
+            library.CurrentViewFilter.CopyFrom(anyTag);
+
+            Assert.Equal(new[] { beach.Id, dive.Id }, View(library));
+        }
+
+        /// <summary>
+        /// The tag panel highlights a tag (as hovering an item that carries it does) and takes the
+        /// highlight off again.
+        /// </summary>
+        [Fact]
+        public void ATagIsHighlightedAndUnhighlighted()
+        {
+            DbFileRecord dive = AddPicture("dive.jpg");
+            MediaLibraryModel library = NewLibrary();
+            library.SelectedRecords = new List<uint> { dive.Id };
+            library.AddTagsToSelectedItems(new List<string> { "Sea" });
+            TagEditorModel tags = new TagEditorModel();
+            tags.Initialize();
+
+            tags.HighlightTag.Execute("Sea");
+            Assert.Equal(new[] { "Sea" }, tags.HighlightedTags.ToArray());
+            tags.UnhighlightTag.Execute("Sea");
+            Assert.Empty(tags.HighlightedTags);
+        }
     }
 }
