@@ -14,6 +14,8 @@ namespace NGStudio.Tests
         string Key { get; set; }
         string Note { get; set; }
         bool Fail { get; set; }
+        bool Throws { get; set; }
+        bool UndoFails { get; set; }
         bool Windable { get; set; }
     }
 
@@ -30,6 +32,8 @@ namespace NGStudio.Tests
         public string Key { get; set; }
         public string Note { get; set; }
         public bool Fail { get; set; }
+        public bool Throws { get; set; }
+        public bool UndoFails { get; set; }
         public bool Windable { get; set; } = true;
 
         public override string Name { get { return "Note " + Note; } }
@@ -44,12 +48,14 @@ namespace NGStudio.Tests
         public override void Do()
         {
             DoThreads[Key] = Thread.CurrentThread.ManagedThreadId;
+            if (Throws)
+                throw new InvalidOperationException("Note " + Note + " throws");
             success = !Fail;
             if (success)
                 lock (Of(Key)) Of(Key).Add(Note);
         }
 
-        public override void Undo() { lock (Of(Key)) Of(Key).Remove(Note); success = true; }
+        public override void Undo() { success = !UndoFails; if (success) lock (Of(Key)) Of(Key).Remove(Note); }
         public override void Redo() { lock (Of(Key)) Of(Key).Add(Note); success = true; }
     }
 
@@ -132,6 +138,73 @@ namespace NGStudio.Tests
             Assert.Equal(new[] { "N" }, Notes);
             Assert.Equal(0u, seq.UndoCount);
             Assert.IsType<CommandDoubleError>(Assert.Single(handler.Errors));
+        }
+
+        [Fact]
+        public void ACommandThatFailsOrThrowsReportsItAndTheNextCommandStillRuns()
+        {
+            ICommandSequence seq = manager.CreateCommandSequence("Edit " + key, null);
+            INoteCommand failing = Note("F");
+            failing.Fail = true;
+            Assert.False(seq.Execute(failing));
+
+            INoteCommand throwing = Note("T");
+            throwing.Throws = true;
+            Assert.Throws<InvalidOperationException>(() => seq.Execute(throwing));
+            Assert.True(seq.Execute(Note("A")));
+
+            var calledBack = new ManualResetEvent(false);
+            seq.ExecuteAsync(throwing, r => calledBack.Set(), null);
+            Assert.True(calledBack.WaitOne(10000));
+            Assert.True(seq.Execute(Note("B")));
+            Assert.Equal(new[] { "A", "B" }, Notes);
+        }
+
+        [Fact]
+        public void AnUndoThatIsRefusedOrFailsReturnsFalseAndLeavesTheHistory()
+        {
+            ICommandSequence seq = manager.CreateCommandSequence("Edit " + key, null);
+            seq.Execute(Note("A"));
+            INoteCommand preview = Note("P");
+            preview.Simulate = true;
+            seq.Execute(preview);
+
+            // Undo is refused while a preview is in progress.
+            Assert.False(seq.Wind(-1));
+            Assert.Equal(1u, seq.UndoCount);
+            Assert.Equal(0u, seq.RedoCount);
+
+            INoteCommand stuck = Note("B");
+            stuck.UndoFails = true;
+            seq.Execute(stuck);
+            Assert.False(seq.Wind(-1));
+            Assert.Equal(new[] { "A", "P", "B" }, Notes);
+            Assert.Equal(2u, seq.UndoCount);
+            Assert.Equal(0u, seq.RedoCount);
+        }
+
+        [Fact]
+        public void AnExecutedListenerThatThrowsLeavesTheWorkerRunningTheNextCommand()
+        {
+            ICommandSequence seq = manager.CreateCommandSequence("Edit " + key, null);
+            int raised = 0;
+            var firstRaised = new ManualResetEvent(false);
+            seq.CommandExecuted += (s, e) =>
+            {
+                if (Interlocked.Increment(ref raised) == 1)
+                {
+                    firstRaised.Set();
+                    throw new InvalidOperationException("listener");
+                }
+            };
+
+            seq.ExecuteAsync(Note("A"), null, null);
+            Assert.True(firstRaised.WaitOne(10000));
+            var calledBack = new ManualResetEvent(false);
+            seq.ExecuteAsync(Note("B"), r => calledBack.Set(), null);
+
+            Assert.True(calledBack.WaitOne(10000));
+            Assert.Equal(new[] { "A", "B" }, Notes);
         }
 
         [Fact]
