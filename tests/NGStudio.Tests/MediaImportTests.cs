@@ -186,6 +186,15 @@ namespace NGStudio.Tests
         }
 
         [Fact]
+        public void AWatchFolderOnANetworkShareKeepsItsLeadingDoubleBackslash()
+        {
+            _access.AddWatchFolder(@"\\nas\media\");
+
+            IFolderWatcher watcher = (IFolderWatcher)PublicInterface.Get<IAssetWatcherService>().GetWatcherByName("watchfolders");
+            Assert.Contains(@"\\nas\media", watcher.Folders.Select(w => w.Path));
+        }
+
+        [Fact]
         public void AnImportThatKeepsNoLatestImportLeavesOnlyItsOwnFilesInTheCollection()
         {
             List<uint> imported = new List<uint>();
