@@ -101,11 +101,11 @@ namespace Braveren.AppFramework.WPF
 		/// </summary>
 		public static Rect CenterOverRect( Rect objectRect, Rect containerRect )
 		{
-			// Uses that origin-relative centre, so the container's position does not enter the
-			// result.
+			// Shifts that origin-relative centre by the container's position, so the result lies
+			// over the container itself.
 			return CenterOverPoint(
 				objectRect,
-				CenterPoint( containerRect )
+				CenterPoint( containerRect ) + (Vector) containerRect.Location
 				);
 		}
 
