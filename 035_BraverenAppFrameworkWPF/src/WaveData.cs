@@ -68,9 +68,12 @@ namespace Braveren.AppFramework.WPF
 
             //Read the audio:
             PCMData = new byte[ws.Length];
-            // The whole stream is read in one call. The length is cast to int, so the stream must
-            // hold no more than int.MaxValue bytes.
-            ws.Read(PCMData, 0, (int)ws.Length);
+            // The whole stream is read from its start, in as many calls as it takes. The buffer is
+            // a byte array, so the stream must hold no more than int.MaxValue bytes.
+            ws.Seek(0, SeekOrigin.Begin);
+            int readTotal = 0, readNow;
+            while (readTotal < PCMData.Length && (readNow = ws.Read(PCMData, readTotal, PCMData.Length - readTotal)) > 0)
+                readTotal += readNow;
 
             //Fill MaxVal variable:
             MaxVal = (long)Math.Pow(2, ws.Format.wBitsPerSample - 1);
@@ -91,7 +94,9 @@ namespace Braveren.AppFramework.WPF
             byte[] SrcPCMData = new byte[ws.Length];
             //I don't know why, but in many cases seeking is needed before reading!:
             ws.Seek(0, SeekOrigin.Begin);
-            ws.Read(SrcPCMData, 0, (int)ws.Length);
+            int readTotal = 0, readNow;
+            while (readTotal < SrcPCMData.Length && (readNow = ws.Read(SrcPCMData, readTotal, SrcPCMData.Length - readTotal)) > 0)
+                readTotal += readNow;
 
             //Make the PCM downsampled data:
             DownSample(ws.Format, ref SrcPCMData, ws.Length, out Format, ref PCMData, SamplingRate);
