@@ -542,6 +542,16 @@ namespace Braveren.AppFramework.WPF
         private void WaveSourceChanged(IWaveData wd)
         {
             _WavData = wd;
+            if (wd == null)
+            {
+                // Without a source no waveform shows: pending loads are cancelled and the tiles go
+                // back to the pool. The tile layout stays, so the next source fills it at the next
+                // render, even while DisableLayout holds the layout.
+                ClearCacheRequests();
+                ClearChildren();
+                foreach (TileInfo info in TileInfos)
+                    info.tile = null;
+            }
             if (wd != null)
             {
                 // The first query asks for the 300 samples-per-second resolution; later queries
