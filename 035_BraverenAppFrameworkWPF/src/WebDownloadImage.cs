@@ -34,7 +34,7 @@ namespace Braveren.AppFramework.WPF
 				{
 					// It's not a uri.. just ignore it and treat it like a file
 				}
-				return LoadImageFromFile( s );
+				return LoadImageFromFile( Path.GetFullPath( s ) );
 			}
 
 			return null;
@@ -44,7 +44,7 @@ namespace Braveren.AppFramework.WPF
 		{
 			// Only well-formed plain http addresses are downloaded; other schemes and malformed
 			// strings are loaded as files.
-			if (!uri.IsWellFormedOriginalString() || uri.GetLeftPart(UriPartial.Scheme).ToLowerInvariant() != "http:")
+			if (!uri.IsWellFormedOriginalString() || uri.GetLeftPart(UriPartial.Scheme).ToLowerInvariant() != "http://")
 				return LoadImageFromFile( uri.OriginalString );
 			
 			string cacheFile = ImageCache.GetCacheFileName( uri );
@@ -79,17 +79,20 @@ namespace Braveren.AppFramework.WPF
 
 		private void DownloadFileAsync( object uri )
 		{
+			string targetFileName = ImageCache.GetCacheFileName( uri as Uri );
 			WebClient webClient = new WebClient();
 			try
 			{
-				webClient.DownloadFile( uri as Uri, _downloadTargetFileName );
-				BitmapSource bitmap = LoadImageFromFile( _downloadTargetFileName );
+				webClient.DownloadFile( uri as Uri, targetFileName );
+				BitmapSource bitmap = LoadImageFromFile( targetFileName );
+				// Made on this thread, the bitmap is frozen so that the UI thread may take it.
+				bitmap.Freeze();
 				SetFinalImageSource( bitmap );
 			}
-			catch ( WebException )
+			catch ( Exception )
 			{
-				// Only WebException is caught here; the failed image replaces the source.
-				Source = LoadFailedImageSource;
+				// On any failure the failed image replaces the source on the UI thread.
+				Dispatcher.BeginInvoke( new NoArgsDelegate( () => Source = LoadFailedImageSource ) );
 			}
 		}
 	}
