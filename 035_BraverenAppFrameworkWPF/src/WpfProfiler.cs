@@ -165,6 +165,13 @@ namespace Braveren.AppFramework.WPF
       /// </summary>
       private void StopTraceDelayed()
       {
+         // the trace thread has not created the session yet - try again at the next idle
+         if (_traceSession == null)
+         {
+            TriggerStopOnIdle();
+            return;
+         }
+
          // got to idle - wait until trace session has flushed
          _traceSession.StopTrace();
 
