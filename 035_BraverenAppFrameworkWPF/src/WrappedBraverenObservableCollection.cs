@@ -258,7 +258,7 @@ namespace Braveren.AppFramework.WPF
                     // A Move carries the moved items with both the old and new index. WPF
                     // collection views reject a Move whose indices do not match the items.
                     args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Move,
-                        e.NewItems, e.OldStartingIndex, e.NewStartingIndex);
+                        e.NewItems, e.NewStartingIndex, e.OldStartingIndex);
                     break;
 
                 case NotifyBraverenCollectionChangedAction.Remove:
