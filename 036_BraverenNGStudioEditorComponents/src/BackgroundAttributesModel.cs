@@ -79,6 +79,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             {
                 IDbObject DbObject = Parameter as IDbObject;
                 DbRecord Record = DbObject.Record;
+                if (Record == null) return false;
 
                 IAssetTypeRegistry assetTypeRegistry = PublicInterface.Get<IAssetTypeRegistry>();
                 if (assetTypeRegistry == null) return false;
