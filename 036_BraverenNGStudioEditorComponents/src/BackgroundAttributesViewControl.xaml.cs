@@ -533,7 +533,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 			if ( ( objectList != null ) &&
 				( objectList.Count > 0 ) )
 			{
-				if (m_Model.SetBackgroundMediaCommand.CanExecute (objectList [0]) == true)
+				if ((m_Model != null) && (m_Model.SetBackgroundMediaCommand.CanExecute (objectList [0]) == true))
 				{
                     // Update drag and drop effect
                     e.DragEventArgs.Effects = DragDropEffects.Copy ;
@@ -556,13 +556,9 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
 			if ( ( objectList != null ) &&
 				( objectList.Count > 0 ) &&
+				( m_Model != null ) &&
 				( m_Model.SetBackgroundMediaCommand.CanExecute( objectList[ 0 ] ) == true ) )
 			{
-				if ( m_Model == null )
-				{
-					return ;
-				}
-
 				m_Model.SetBackgroundMediaCommand.Execute( objectList[ 0 ] ) ;
 			}
 		}
@@ -571,7 +567,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 		{
 			IList<IDbObject> objectList = DataObjectHelper.GetData(e.DragEventArgs.Data, DragDropFormats.DbObjectList) as IList<IDbObject>;
 
-			if ((objectList != null) && (objectList.Count > 0 ) && m_Model.SetBackgroundAudioCommand.CanExecute( objectList[0]))
+			if ((objectList != null) && (objectList.Count > 0 ) && (m_Model != null) && m_Model.SetBackgroundAudioCommand.CanExecute( objectList[0]))
 			{
                 // Update drag and drop effect
                 e.DragEventArgs.Effects = DragDropEffects.Copy ;
@@ -587,13 +583,8 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 		{
 			IList<IDbObject> objectList = DataObjectHelper.GetData(e.DragEventArgs.Data, DragDropFormats.DbObjectList) as IList<IDbObject>;
 
-			if ((objectList != null) && (objectList.Count > 0) && m_Model.SetBackgroundAudioCommand.CanExecute(objectList[0]))
+			if ((objectList != null) && (objectList.Count > 0) && (m_Model != null) && m_Model.SetBackgroundAudioCommand.CanExecute(objectList[0]))
 			{
-				if (m_Model == null)
-				{
-					return;
-				}
-
 				m_Model.SetBackgroundAudioCommand.Execute(objectList[0]);
 			}
 		}
