@@ -113,10 +113,10 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 				// is reflected.
 				System.Windows.Data.Binding popupBinding = new System.Windows.Data.Binding("IsOpen");
 				popupBinding.Mode = System.Windows.Data.BindingMode.TwoWay;
-				popupBinding.Source = _popup;
-				// This replaces any binding the caller placed on IsOpen, so an outside two-way
-				// binding stops working after the first open.
-				this.SetBinding(IsOpenProperty, popupBinding);
+				popupBinding.Source = this;
+				// The binding is set on the Popup, so any binding the caller placed on IsOpen
+				// stays in place.
+				_popup.SetBinding(Popup.IsOpenProperty, popupBinding);
 			}
 
 			if (IsOpen)
