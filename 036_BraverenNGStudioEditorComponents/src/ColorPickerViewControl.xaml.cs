@@ -47,7 +47,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             // Whichever slot is non-null is applied; when both are null, as for an unsupported
             // brush, the model is left unchanged.
             var colorPicker = backConverted.FirstOrDefault(p=>p!=null) as IBrushParameterValue;
-            if (colorPicker!=null)
+            if (colorPicker!=null && _myModel!=null)
                 _myModel.UpdateColorPickerValueCommand(colorPicker);            
         }
        
