@@ -71,8 +71,11 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                 BindingOperations.ClearAllBindings(_UserControl);
                 // ClearAllBindings on the control does not reach the preview, which is a child
                 // element, so its cursor binding is cleared separately.
-                BindingOperations.ClearBinding(_UserControl.InlayPreview,
-                    FrameworkElement.CursorProperty);
+                if (_UserControl.InlayPreview != null)
+                {
+                    BindingOperations.ClearBinding(_UserControl.InlayPreview,
+                        FrameworkElement.CursorProperty);
+                }
                 _UserControl.InlayPreview = null;
                 _UserControl.DataContext = null;
                 _UserControl = null;
