@@ -1708,9 +1708,9 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                 {
                     int fontsize = fontModel.IsFontSizeValid ? fontModel.FontSize : fontModel.DefaultFontSize;
                     string fontFamily = fontModel.IsFontFamilyValid ? fontModel.FontFamily : fontModel.DefaultFontFamily;
-                    bool italic = fontModel.IsItalic != null ? fontModel.IsItalic.Value : true;
-                    bool bold = fontModel.IsBold != null ? fontModel.IsBold.Value : true;
-                    bool underline = fontModel.IsUnderline != null ? fontModel.IsUnderline.Value : true;
+                    bool italic = fontModel.IsItalic != null ? fontModel.IsItalic.Value : false;
+                    bool bold = fontModel.IsBold != null ? fontModel.IsBold.Value : false;
+                    bool underline = fontModel.IsUnderline != null ? fontModel.IsUnderline.Value : false;
 
                     fontId = Adapter.Titler.CreateTextFont(fontFamily, fontsize, italic, bold, underline, fontModel.IsStrikeThrough);
                 }
@@ -3180,14 +3180,14 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 			//Find if they all have the same parent
 			int parent = Adapter.Titler.GetParent(obj);
 
-			// The first layer sets the parent. The scan stops at the first mismatch, so the list
-			// is complete only when all parents are the same.
+			// The first layer sets the parent. A mismatch clears the flag, and the scan goes on
+			// so the list holds every selected layer.
 			if (lastParent != null)
 			{
 				if (lastParent != parent || lastParent == null)
 				{
 					_doSelectedLayersHaveSameParent = false;
-					break;
+					continue;
 				}
 			}
 			lastParent = parent;
