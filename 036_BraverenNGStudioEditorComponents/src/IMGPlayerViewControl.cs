@@ -302,6 +302,8 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
         {
             // Called when the clipboard manager activates; the enabled state of each command is
             // read from the model at that moment.
+            if (MyModel == null)
+                return;
             _clipboardMgr.CanCut = MyModel.CutCommand.CanExecute(e);
             _clipboardMgr.CanCopy = MyModel.CopyCommand.CanExecute(e);
             _clipboardMgr.CanPaste = MyModel.PasteCommand.CanExecute(e);
@@ -309,6 +311,8 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
         private void _clipboardMgr_Cut(object sender, ClipboardEventArgs e)
         {
+            if (MyModel == null)
+                return;
             MyModel.CutCommand.Execute(e);
             // After a cut or copy the clipboard holds new content, so Paste may now be allowed.
             _clipboardMgr.CanPaste = MyModel.PasteCommand.CanExecute(e);
@@ -316,12 +320,16 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
         private void _clipboardMgr_Copy(object sender, ClipboardEventArgs e)
         {
+            if (MyModel == null)
+                return;
             MyModel.CopyCommand.Execute(e);
             _clipboardMgr.CanPaste = MyModel.PasteCommand.CanExecute(e);
         }
 
         private void _clipboardMgr_Paste(object sender, ClipboardEventArgs e)
         {
+            if (MyModel == null)
+                return;
             MyModel.PasteCommand.Execute(e);
         }
     }
