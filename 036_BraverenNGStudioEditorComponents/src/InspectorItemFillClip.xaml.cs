@@ -48,6 +48,8 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            if (_fillProp != null && _fillProp.Value != null)
+                _fillProp.Value.PropertyChanged -= OnClipPropertyChanged;
             _fillProp = DataContext as ValuePropertyFillClip;
             if (_fillProp != null)
                 UpdateBackgroundFill(_fillProp.Value);
@@ -182,6 +184,9 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             _dropManager.AllowDropFlags = DropFlags.OntoRoot;
             _dropManager.CanDrop += OnCanDrop;
             _dropManager.Dropped += OnDropped;
+
+            if (_fillProp != null && _fillProp.Value != null)
+                UpdateBackgroundFill(_fillProp.Value);
         }
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
