@@ -138,7 +138,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             // Without a LayerSelectionModel no adorner is created, so keyboard navigation and
             // range selection are not available.
             LayerListModel model = DataContext as LayerListModel;
-            if (model.LayerSelectionModel != null)
+            if (model != null && model.LayerSelectionModel != null)
             {
                 _selectionAdorner = new SelectionAdorner<LayerSelectBox, HierarchicalLayer>
                     ( treeView as UIElement, this, model.LayerSelectionModel );
