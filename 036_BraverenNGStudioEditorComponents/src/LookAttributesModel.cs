@@ -1096,7 +1096,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                     Details.RemoveAt(OldIndex);
                     return;
                 }
-                Details.Move(OldIndex, NewIndex);
+                Details.Move(OldIndex, OldIndex < NewIndex ? NewIndex - 1 : NewIndex);
             }
             else
             {
