@@ -128,6 +128,8 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                     // Can pass in an angle as the parameter to use instead of the linear gradient brush's
                     if (parameter is double)
                         linearGradientBrushModel.Angle = (double)parameter;
+                    else if (gradientLinearBrush.RelativeTransform is RotateTransform)
+                        linearGradientBrushModel.Angle = -((RotateTransform)gradientLinearBrush.RelativeTransform).Angle;
 
 
                     // The lists are replaced rather than appended to, so the model holds only the
