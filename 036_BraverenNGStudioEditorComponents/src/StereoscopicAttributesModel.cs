@@ -266,9 +266,18 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
 				if (IsDepthEnabled)
 				{
-					// Loading the depth raises a Value change. The write-back only happens when
-					// IsViewEnabled is already true.
-					_zPositionProperty.Value = Adapter.Titler.GetTextLayerDepth();
+					// Loading the depth raises a Value change. The view flag is cleared meanwhile
+					// so the loaded value is not written back to the scene.
+					bool wasViewEnabled = _isViewEnabled;
+					_isViewEnabled = false;
+					try
+					{
+						_zPositionProperty.Value = Adapter.Titler.GetTextLayerDepth();
+					}
+					finally
+					{
+						_isViewEnabled = wasViewEnabled;
+					}
 					ZPositionProperty = _zPositionProperty;
 				}
 			}
