@@ -1570,6 +1570,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                         EditState = EditStates.clipMoving;
                         break;
                     case EditStates.selectionClearArea:
+                    case EditStates.selectionRect:
                         EditState = EditStates.selectionRectSelecting;
                         break;
                     // Other states, including the active ones, are left unchanged.
