@@ -25,8 +25,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private ISequenceClipModel _clipModel;
 
         /// <summary>
-        /// The clip model may be set later through ClipModel; commands assume one is set by the
-        /// time they are queried.
+        /// The clip model may be set later through ClipModel; commands report as unavailable until
+        /// one is set.
         /// </summary>
         public ClipEffectsMenuModel(ISequenceClipModel clipModel)
         {
@@ -103,8 +103,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private bool IsClipModelValid
         {
-            // Throws if ClipModel is null, so every caller needs a model to be set.
-            get { return this.ClipModel.Sequence != null && this.ClipModel.Track != null; }
+            // False while ClipModel is null, so callers need no model to be set.
+            get { return this.ClipModel != null && this.ClipModel.Sequence != null && this.ClipModel.Track != null; }
         }
 
 
