@@ -623,7 +623,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         private void UpdateActionMode()
         {
-            if (!AllowEditing)
+            if (!AllowEditing || KeyFrameList == null)
                 return;
 
             // None means the pointer is outside the panel; the mode is recomputed only after
@@ -1112,7 +1112,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // keyframe is added.
             UpdateActionMode();
 
-            if (ActionMode != ViewKeyFrameListAction.None)
+            if (ActionMode != ViewKeyFrameListAction.None && KeyFrameList != null)
             {
                 Point mousePos = Mouse.GetPosition(this);
                 MTime time = new MTime(GetTimeFromX(mousePos.X));// push in context not necessary
@@ -1136,7 +1136,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public bool AddKeyframe(bool testOnly)
         {
             if (testOnly)
-                return true;
+                return KeyFrameList != null;
 
             // Unlike the keyboard and mouse paths, this time is not aligned to the frame length.
             KeyFrameList.OnActionEvent(ViewKeyFrameListAction.AddKey, new MTime(GetTimeFromX(_contextMenuMousePos.X)), 0,
@@ -1159,7 +1159,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public bool DeleteAllKeyframes(bool testOnly)
         {
             if (testOnly)
-                return true;
+                return KeyFrameList != null;
 
             KeyFrameList.OnActionEvent(ViewKeyFrameListAction.DeleteAllKeys, new MTime(0), new MTime(0), 0, EditActionType.doIt);
             return true;
