@@ -141,14 +141,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             var result = OnEditAction(action, actionType, parameter);
 
+            if (null == result)
+                result = EditActionResultBase.ErrorResult;
+
             // Cancel simulation if inital simulation wasn't valid
             // this happens if we try something that is not possible and shows an error message
             if (actionType == EditActionType.simulateIt && IsSimulationMode)
                 if (!result.CanDo)
                     CancelSimulation();
-
-            if (null == result)
-                result = EditActionResultBase.ErrorResult;
 
             if (null != PostDoEditAction)
                 PostDoEditAction(action, actionType, result);
