@@ -206,10 +206,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if(_insertToTimelineCommand != value)
                 {
-                    // Throws if TransportView is null or not an ISourceTransportView. The command
+                    // Forwarding is skipped if TransportView is null or not an ISourceTransportView. The command
                     // is forwarded before the field is stored.
                     ISourceTransportView sourceTranportView = TransportView as ISourceTransportView;
-                    sourceTranportView.InsertToTimelineCommand = value;
+                    if (sourceTranportView != null)
+                    {
+                        sourceTranportView.InsertToTimelineCommand = value;
+                    }
                     _insertToTimelineCommand = value;
                     OnPropertyChanged("InsertToTimelineCommand");
                 }
