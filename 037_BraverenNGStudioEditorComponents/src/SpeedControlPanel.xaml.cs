@@ -218,9 +218,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 		{
 			if (this.SequenceModel != null && this.Sequence != null)
 			{
-				// In stretch mode nothing is sent and the simulation flag keeps its previous
-				// value.
-				if (this.rbConstant.IsChecked == true)
+				// In stretch mode only a cancellation is sent; otherwise nothing is sent and the
+				// simulation flag keeps its previous value.
+				if (this.rbConstant.IsChecked == true || editaction == EditActionType.cancel)
 				{
 					_setSpeedInSimulation = editaction == EditActionType.simulateIt;
 
@@ -327,6 +327,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 			// shows as 50 with reverse checked.
 			SliderSpeedValue = Math.Abs(speed * 100);
 			rbStretch.IsChecked = (speedMode == SpeedMode.Stretch);
+			rbConstant.IsChecked = (speedMode != SpeedMode.Stretch);
 			// Hold pitch also shows as checked when the clip has no speed mode, which matches the
 			// Reset default.
 			this.cbHoldPitch.IsChecked = (((int)speedOptions & (int)SpeedOptions.HoldPitch) > 0 || speedMode == SpeedMode.None);
