@@ -1389,7 +1389,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             command.SetEditMode(EditMode);
             command.InsertGridIndex = insertParameter.InsertStorylineIndex;
             command.ReplaceExistingClip = insertParameter.Replace;
-            command.DeduceFormatFromFirstClip = _projectSettings.IsUseFirstClipSettings;
+            if (_projectSettings != null)
+            {
+                command.DeduceFormatFromFirstClip = _projectSettings.IsUseFirstClipSettings;
+            }
 
             if (!testOnly)
             {
