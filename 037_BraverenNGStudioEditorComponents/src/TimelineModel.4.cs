@@ -235,9 +235,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             ((ISequenceEditCommand)cmd).SetSequence(GetSequence());
             cmd.Is3DEnable = IsFeatureEnabled[PixieFeatureenum.ForceMatchFrameForSingleContents.ToString()];
-            // This is read without a null check, unlike the duration fallbacks above, so
-            // ProjectSettings must be set at this point.
-            cmd.DeduceFormatFromFirstClip = ProjectSettings.IsUseFirstClipSettings;
+            // Like the duration fallbacks above, this is read only when ProjectSettings is set;
+            // otherwise the command keeps its own default.
+            if (ProjectSettings != null)
+            {
+                cmd.DeduceFormatFromFirstClip = ProjectSettings.IsUseFirstClipSettings;
+            }
 
             cmd.ReplaceExistingClip = parameter_.Replace;
             cmd.Position = m;
