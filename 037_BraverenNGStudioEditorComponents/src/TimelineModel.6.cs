@@ -513,10 +513,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     }
                 }
             }
-            // Ripple needs at least two selected clips; with one or none selected the action
+            // Ripple needs at least one selected clip; with none selected the action
             // reports it cannot be done.
             uint n = SequenceHelper.GetSelectedClipsCount(Sequence);
-            if (n <= 1)
+            if (n < 1)
             {
                 return result;
             }
