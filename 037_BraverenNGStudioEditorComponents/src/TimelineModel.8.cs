@@ -485,8 +485,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 if (snapshot == null)
                     break;
 
-                // Non-clip objects are passed over. The loop ends at the first clip object, so at
-                // most one event is raised per batch.
+                // Non-clip objects are passed over. Each clip object raises one event, and only the
+                // first one carries the insertion-start flag.
                 if (snapshot.Is<IBaseClip>())
                 {
                     uint trackIndex, clipIndex;
@@ -500,7 +500,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                             break;
                     }
                     isInsertionStart = false;
-                    break;
+                    continue;
                 }
             }
         }
