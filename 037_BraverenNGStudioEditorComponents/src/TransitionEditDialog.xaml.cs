@@ -491,7 +491,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 						else
 						{
 							// The last clip found in the list wins.
-							baseClip = objectSnapshot.As<IBaseClip>();
+							IBaseClip clipInt = objectSnapshot.As<IBaseClip>();
+							if (clipInt != null)
+							{
+								baseClip = clipInt;
+							}
 						}
 					}
 				}
