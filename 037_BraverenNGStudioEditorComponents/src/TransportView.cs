@@ -133,9 +133,11 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // TransportView exists >= NoviceLevel, might be NOT exisiting on ExpertLevel!
                 if (_initialized && value != null)
                 {
-                    // Assumes TransportView exists once initialised; if CreateChildViews found no
-                    // transport view this throws.
-                    TransportView.Model = GenericPreviewModel.M_Transport;
+                    // TransportView may be missing if CreateChildViews found no transport view.
+                    if (TransportView != null)
+                    {
+                        TransportView.Model = GenericPreviewModel.M_Transport;
+                    }
                     ReinitTransportButtons();
                 }
             }
