@@ -74,7 +74,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     ea.GetEvent<OnPlayerModeChanged>().Publish(new OnPlayerModeChangedArgs(value, _rightPlayer.JobID));
                 }
 
-                // The getter returns the base value, which this setter never assigns.
+                // The getter returns the base value, so it is assigned here as well.
+                base.PlaybackDisplayMode = value;
                 _leftPlayer.Playback_DisplayMode = value;
                 _rightPlayer.Playback_DisplayMode = value;
                 OnPropertyChanged("PlaybackDisplayMode");
