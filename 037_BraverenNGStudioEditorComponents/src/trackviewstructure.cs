@@ -100,7 +100,22 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 				if (value != _isActive)
 				{
 					_isActive = value;
-					OnChange("IsActive");
+					if (value)
+					{
+						OnChange("IsActive");
+					}
+					else
+					{
+						if (null != ChangeEvent)
+						{
+							ChangeEvent(this, "IsActive");
+						}
+						if (null != ParentTrack && ParentTrack != this)
+						{
+							ParentTrack.OnChange(this, "IsActive");
+						}
+						OnPropertyChanged("IsActive");
+					}
 				}
 			}
 		}
