@@ -444,9 +444,21 @@ namespace Braveren.NGStudio.ElromexTools.ArchiveRestore
             e.Cancel = ToCancelProcess;
         }
 
+        /// <summary>
+        /// An exception of the process is shown as the unknown error, with the Ok state, as
+        /// StartProcess shows a failure.
+        /// </summary>
         private void WorkerDoWork(object sender, DoWorkEventArgs e)
         {
-            StartProcess();
+            try
+            {
+                StartProcess();
+            }
+            catch (Exception)
+            {
+                ErrorMessage = Application.Current.Resources["ARError_UnknownError"] as string;
+                ButtonState = ArchiveRestoreButtonState.Ok;
+            }
         }
 
         /// <summary>
