@@ -21,6 +21,7 @@ namespace Braveren.NGStudio.ElromexTools
         double _progress          = 0.0;
         string _progressText;
         string _taskDescription;
+        bool _closed;
 
         #endregion
 
@@ -103,6 +104,8 @@ namespace Braveren.NGStudio.ElromexTools
         /// </summary>
         void CloseSuccess()
         {
+            if (_closed)
+                return;
             this.DialogResult = true;
             Close();
         }
@@ -147,6 +150,12 @@ namespace Braveren.NGStudio.ElromexTools
 				if (Cancel != null)
 					Cancel(this, new EventArgs());
             }
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            _closed = true;
+            base.OnClosed(e);
         }
 
         #endregion
