@@ -796,6 +796,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
 			this.mOverlapTimer.Stop();
 			this.mSwitchTimer.Stop();
+			this.mWin32InlaySizeTimer.Stop();
 
 			if (mWPFInlay != null)
 			{
