@@ -326,12 +326,12 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
         
         public void Add_PropertyOverrides(OperatorId effid, int iIndex, int iPresetID)
         {
-            EffectCollectionHandler.AddEffect(_Source, effid, 1, 0, EffectUsage.PropertyOverride, _CommandSequence, false);
+            EffectCollectionHandler.AddEffect(_Source, effid, iPresetID, iIndex, EffectUsage.PropertyOverride, _CommandSequence, false);
         }
 
         public void Add_Correction(OperatorId effid, int iIndex, int iPresetID)
         {
-            EffectCollectionHandler.AddEffect(_Source, effid, 1, 0, EffectUsage.Correction, _CommandSequence, false);
+            EffectCollectionHandler.AddEffect(_Source, effid, iPresetID, iIndex, EffectUsage.Correction, _CommandSequence, false);
         }
 
         public void Remove_Correction(int iIndex)
@@ -529,7 +529,7 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
             IEffectCollection effCol = SourceEffects;
             return (index1 >= 0 && effCol.Count > index1 &&
                 index2 >= 0 && effCol.Count > index2 &&
-                EffectCollectionHandler.MoveEffect(_ParentSequence, _ParentTrack, _Source.As<IBaseClip>(), index1, index2, _CommandSequence));
+                EffectCollectionHandler.MoveEffect(_Source, index1, index2, EffectUsage.SourceEffect, _CommandSequence, true));
         }
         public bool Move_Correction(OperatorId eff_id1, int eff_idx1, Braveren.TaltaNia.SourceCategories eff_cat1, OperatorId eff_id2, int eff_idx2, Braveren.TaltaNia.SourceCategories eff_cat2)
         {
