@@ -64,7 +64,8 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
             if (_UserControl != null)
             {
                 BindingOperations.ClearAllBindings(_UserControl);
-                BindingOperations.ClearBinding(_UserControl.InlayPreview, FrameworkElement.CursorProperty);
+                if (_UserControl.InlayPreview != null)
+                    BindingOperations.ClearBinding(_UserControl.InlayPreview, FrameworkElement.CursorProperty);
                 _UserControl.InlayPreview = null;
                 _UserControl.DataContext = null;
                 _UserControl = null;
