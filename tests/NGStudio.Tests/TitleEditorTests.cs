@@ -5,6 +5,7 @@ namespace NGStudio.Tests
     using System.IO;
     using System.Linq;
     using Braveren.AppFramework;
+    using Braveren.AppFramework.WPF;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.EditorComponents.TitleEditorComponents;
     using Braveren.TaltaNia;
@@ -15,12 +16,12 @@ namespace NGStudio.Tests
 
     /// <summary>
     /// The title editor's components (part 036) on the engine stand-in's titler: the toolbar's text
-    /// attributes and duration, the layer list's order and moves; and the title editor's (018)
-    /// place among the editors. The title editor's own model holds WPF types, which do not load
-    /// here, so the title editor has no test of its own; the adapter the components reach the
-    /// titler through (in the program the title editor model) is a plain one on the titler, and
-    /// the titler's notifications are handed to a model as its UI thread would (the models reach
-    /// that thread through WPF's Application).
+    /// attributes and duration, the layer list's order and moves, the text depth's undo; and the
+    /// title editor's (018) place among the editors. The title editor's own model holds WPF types,
+    /// which do not load here, so the title editor has no test of its own; the adapter the
+    /// components reach the titler through (in the program the title editor model) is a plain one
+    /// on the titler, and the titler's notifications are handed to a model as its UI thread would
+    /// (the models reach that thread through WPF's Application).
     /// </summary>
     public class TitleEditorTests : IDisposable
     {
@@ -167,6 +168,36 @@ namespace NGStudio.Tests
 
             list.LayerSelectionModel.SetSelectedItem(list.LayerTree[0]);
             Assert.False(list.QueryMoveSelectedLayers(list.LayerTree[0].Children[0], AddLayerLocation.Below));
+        }
+
+        [Fact]
+        public void TheTextDepthSetInThePanelIsUndoneAndRedoneAsTheTitlerReportsIt()
+        {
+            // The stereoscopic model is internal to its assembly.
+            BaseTitleEditorModel stereo = Model((BaseTitleEditorModel)Activator.CreateInstance(
+                typeof(IStereoscopicAttributesModel).Assembly.GetType("Braveren.NGStudio.EditorComponents.TitleEditorComponents.StereoscopicAttributesModel", true)));
+            AddText(stereo, "Title");
+            ISetBoolParameterSceneCommand stereoscopic = stereo.CreateTitleCommand<ISetBoolParameterSceneCommand>();
+            stereoscopic.ObjectId = _titler.GetScene();
+            stereoscopic.ParameterName = "Stereoscopic";
+            stereoscopic.ParameterValue = true;
+            _commands.Execute(stereoscopic);
+            stereo.InitializeModel();
+            ValuePropertyDouble depth = (ValuePropertyDouble)stereo.GetType().GetProperty("ZPositionProperty").GetValue(stereo);
+
+            depth.Value = 40;
+            Assert.Equal(40.0, _titler.GetTextLayerDepth());
+            stereo.OnTitleChangedUIThread(new Changes(TitlerNotificationTypes.TextDepthChanged));
+
+            Assert.True(_commands.Wind(-1));
+            Assert.Equal(0.0, _titler.GetTextLayerDepth());
+            stereo.OnTitleChangedUIThread(new Changes(TitlerNotificationTypes.TextDepthChanged));
+            Assert.Equal(0.0, depth.Value);
+
+            Assert.True(_commands.Wind(1));
+            Assert.Equal(40.0, _titler.GetTextLayerDepth());
+            stereo.OnTitleChangedUIThread(new Changes(TitlerNotificationTypes.TextDepthChanged));
+            Assert.Equal(40.0, depth.Value);
         }
 
         [Fact]
