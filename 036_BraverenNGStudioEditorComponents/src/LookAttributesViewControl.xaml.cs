@@ -165,11 +165,6 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
                 var draggedLooks = e.DragEventArgs.Data.GetData(DragDropFormats.IMGLookDetail);
                 var draggedIndex = (draggedLooks as IList<int>)[0];
 
-                // Removing the dragged item shifts every later item up by one, so a target after
-                // it loses one from its index.
-                if (draggedIndex < index)
-                    index--; // Compensate for full rejigging of indices
-
                 // This is a Before drop 
                 if (e.DropFlags == DropFlags.AboveChild)
                 {
