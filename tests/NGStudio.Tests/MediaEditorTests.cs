@@ -272,5 +272,25 @@ namespace NGStudio.Tests
             Assert.True(_commands.Wind(-1));
             Assert.Empty(Effects(1).Effects);
         }
+
+        /// <summary>
+        /// A drag in the source effects' stack (MediaEditorSubEditorModel.MoveFxStackEffect) moves
+        /// the clip's source effects and leaves its track effects as they are.
+        /// </summary>
+        [Fact]
+        public void AMoveInTheSourceEffectsReordersThemAndNotTheTrackEffects()
+        {
+            OperatorId blur = EngineOperator.Filter.ID;
+            OperatorId outline = EngineOperator.TitleLook.ID;
+            EffectsOperationsHandler effects = Effects(0);
+            Assert.True(effects.Add_SourceEffect(blur, 0, true));
+            Assert.True(effects.Add_SourceEffect(outline, 0, true));
+            Assert.True(effects.Add_Effect(blur, 0, true));
+            Assert.True(effects.Add_Effect(outline, 0, true));
+
+            Assert.True(effects.Move_SourceEffect(blur, 0, SourceCategories.Video, outline, 0, SourceCategories.Video));
+            Assert.Equal(new[] { outline, blur }, effects.SourceEffects.Select(e => e.GetProperty(SourceCategories.Video).ID));
+            Assert.Equal(new[] { blur, outline }, effects.Effects.Select(e => e.GetProperty(SourceCategories.Video).ID));
+        }
     }
 }
