@@ -206,8 +206,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if(_insertToTimelineCommand != value)
                 {
-                    // Forwarding is skipped if TransportView is null or not an ISourceTransportView. The command
-                    // is forwarded before the field is stored.
+                    // Forwarding is skipped if TransportView is null or not an ISourceTransportView.
+                    // The command is forwarded before the field is stored.
                     ISourceTransportView sourceTranportView = TransportView as ISourceTransportView;
                     if (sourceTranportView != null)
                     {

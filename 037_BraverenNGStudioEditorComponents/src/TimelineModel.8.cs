@@ -500,7 +500,6 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                             break;
                     }
                     isInsertionStart = false;
-                    continue;
                 }
             }
         }
