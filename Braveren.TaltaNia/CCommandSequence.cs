@@ -46,34 +46,34 @@ namespace Braveren.TaltaNia
         {
             add
             {
-                System.EventHandler<CommandExecutingEventArgs> ed;
-                System.EventHandler<CommandExecutingEventArgs> ed2 = _commandExecuting;
+                System.EventHandler<CommandExecutingEventArgs> snapshot;
+                System.EventHandler<CommandExecutingEventArgs> current = _commandExecuting;
 
                 // Delegates are immutable, so Combine builds a new invocation list.
                 // CompareExchange publishes it only if the field still holds the list read into
-                // ed. If another thread subscribed or unsubscribed in between, the loop retries
+                // snapshot. If another thread subscribed or unsubscribed in between, the loop retries
                 // with the value it found, so no concurrent add or remove is lost.
                 do
                 {
-                    ed = ed2;
-                    System.EventHandler<CommandExecutingEventArgs> ed3 = (System.EventHandler<CommandExecutingEventArgs>)System.Delegate.Combine(ed, value);
-                    ed2 = System.Threading.Interlocked.CompareExchange<System.EventHandler<CommandExecutingEventArgs>>(ref _commandExecuting, ed3, ed);
-                } while (ed2 != ed);
+                    snapshot = current;
+                    System.EventHandler<CommandExecutingEventArgs> updated = (System.EventHandler<CommandExecutingEventArgs>)System.Delegate.Combine(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<System.EventHandler<CommandExecutingEventArgs>>(ref _commandExecuting, updated, snapshot);
+                } while (current != snapshot);
 
             }
             remove
             {
-                System.EventHandler<CommandExecutingEventArgs> ed;
-                System.EventHandler<CommandExecutingEventArgs> ed2 = _commandExecuting;
+                System.EventHandler<CommandExecutingEventArgs> snapshot;
+                System.EventHandler<CommandExecutingEventArgs> current = _commandExecuting;
 
                 // This is the same retry loop as add. Removing a handler that is not subscribed
                 // leaves the list unchanged, and the exchange still succeeds.
                 do
                 {
-                    ed = ed2;
-                    System.EventHandler<CommandExecutingEventArgs> ed3 = (System.EventHandler<CommandExecutingEventArgs>)System.Delegate.Remove(ed, value);
-                    ed2 = System.Threading.Interlocked.CompareExchange<System.EventHandler<CommandExecutingEventArgs>>(ref _commandExecuting, ed3, ed);
-                } while (ed2 != ed);
+                    snapshot = current;
+                    System.EventHandler<CommandExecutingEventArgs> updated = (System.EventHandler<CommandExecutingEventArgs>)System.Delegate.Remove(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<System.EventHandler<CommandExecutingEventArgs>>(ref _commandExecuting, updated, snapshot);
+                } while (current != snapshot);
             }
         }
 
@@ -92,27 +92,27 @@ namespace Braveren.TaltaNia
         {
             add
             {
-				EventHandler<CommandExecutionProgressedEventArgs> ed;
-                System.EventHandler<CommandExecutionProgressedEventArgs> ed2 = _commandExecutionProgressed;
+				EventHandler<CommandExecutionProgressedEventArgs> snapshot;
+                System.EventHandler<CommandExecutionProgressedEventArgs> current = _commandExecutionProgressed;
                 do
                 {
-                    ed = ed2;
-                    System.EventHandler<CommandExecutionProgressedEventArgs> ed3 = (EventHandler<CommandExecutionProgressedEventArgs>)System.Delegate.Combine(ed, value);
-                    ed2 = Interlocked.CompareExchange(ref _commandExecutionProgressed, ed3, ed);
-                } while (ed2 != ed);
+                    snapshot = current;
+                    System.EventHandler<CommandExecutionProgressedEventArgs> updated = (EventHandler<CommandExecutionProgressedEventArgs>)System.Delegate.Combine(snapshot, value);
+                    current = Interlocked.CompareExchange(ref _commandExecutionProgressed, updated, snapshot);
+                } while (current != snapshot);
 
             }
 
             remove
             {
-				EventHandler<CommandExecutionProgressedEventArgs> ed;
-                System.EventHandler<CommandExecutionProgressedEventArgs> ed2 = _commandExecutionProgressed;
+				EventHandler<CommandExecutionProgressedEventArgs> snapshot;
+                System.EventHandler<CommandExecutionProgressedEventArgs> current = _commandExecutionProgressed;
                 do
                 {
-                    ed = ed2;
-                    System.EventHandler<CommandExecutionProgressedEventArgs> ed3 = (EventHandler<CommandExecutionProgressedEventArgs>)Delegate.Remove(ed, value);
-                    ed2 = System.Threading.Interlocked.CompareExchange(ref _commandExecutionProgressed, ed3, ed);
-                } while (ed2 != ed);
+                    snapshot = current;
+                    System.EventHandler<CommandExecutionProgressedEventArgs> updated = (EventHandler<CommandExecutionProgressedEventArgs>)Delegate.Remove(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref _commandExecutionProgressed, updated, snapshot);
+                } while (current != snapshot);
 
             }
         }
@@ -132,27 +132,27 @@ namespace Braveren.TaltaNia
         {
             add
             {
-                System.EventHandler<CommandExecutedEventArgs> ed;
-                System.EventHandler<CommandExecutedEventArgs> ed2 = _commandExecuted;
+                System.EventHandler<CommandExecutedEventArgs> snapshot;
+                System.EventHandler<CommandExecutedEventArgs> current = _commandExecuted;
                 do
                 {
-                    ed = ed2;
-                    System.EventHandler<CommandExecutedEventArgs> ed3 = (System.EventHandler<CommandExecutedEventArgs>)Delegate.Combine(ed, value);
-                    ed2 = Interlocked.CompareExchange(ref _commandExecuted, ed3, ed);
-                } while (ed2 != ed);
+                    snapshot = current;
+                    System.EventHandler<CommandExecutedEventArgs> updated = (System.EventHandler<CommandExecutedEventArgs>)Delegate.Combine(snapshot, value);
+                    current = Interlocked.CompareExchange(ref _commandExecuted, updated, snapshot);
+                } while (current != snapshot);
 
             }
 
             remove
             {
-                System.EventHandler<CommandExecutedEventArgs> ed;
-                System.EventHandler<CommandExecutedEventArgs> ed2 = _commandExecuted;
+                System.EventHandler<CommandExecutedEventArgs> snapshot;
+                System.EventHandler<CommandExecutedEventArgs> current = _commandExecuted;
                 do
                 {
-                    ed = ed2;
-                    System.EventHandler<CommandExecutedEventArgs> ed3 = (System.EventHandler<CommandExecutedEventArgs>)System.Delegate.Remove(ed, value);
-                    ed2 = System.Threading.Interlocked.CompareExchange(ref _commandExecuted, ed3, ed);
-                } while (ed2 != ed);
+                    snapshot = current;
+                    System.EventHandler<CommandExecutedEventArgs> updated = (System.EventHandler<CommandExecutedEventArgs>)System.Delegate.Remove(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref _commandExecuted, updated, snapshot);
+                } while (current != snapshot);
 
             }
         }
@@ -169,28 +169,28 @@ namespace Braveren.TaltaNia
         {
             add
             {
-                System.EventHandler<CommandWindingEventArgs> ed;
-                System.EventHandler<CommandWindingEventArgs> ed2 = _commandWinding;
+                System.EventHandler<CommandWindingEventArgs> snapshot;
+                System.EventHandler<CommandWindingEventArgs> current = _commandWinding;
 
                 do
                 {
-                    ed = ed2;
-                    System.EventHandler<CommandWindingEventArgs> ed3 = (System.EventHandler<CommandWindingEventArgs>)System.Delegate.Combine(ed, value);
-                    ed2 = System.Threading.Interlocked.CompareExchange<System.EventHandler<CommandWindingEventArgs>>(ref _commandWinding, ed3, ed);
-                } while (ed2 != ed);
+                    snapshot = current;
+                    System.EventHandler<CommandWindingEventArgs> updated = (System.EventHandler<CommandWindingEventArgs>)System.Delegate.Combine(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<System.EventHandler<CommandWindingEventArgs>>(ref _commandWinding, updated, snapshot);
+                } while (current != snapshot);
 
             }
             remove
             {
-                System.EventHandler<CommandWindingEventArgs> ed;
-                System.EventHandler<CommandWindingEventArgs> ed2 = _commandWinding;
+                System.EventHandler<CommandWindingEventArgs> snapshot;
+                System.EventHandler<CommandWindingEventArgs> current = _commandWinding;
 
                 do
                 {
-                    ed = ed2;
-                    System.EventHandler<CommandWindingEventArgs> ed3 = (System.EventHandler<CommandWindingEventArgs>)System.Delegate.Remove(ed, value);
-                    ed2 = System.Threading.Interlocked.CompareExchange<System.EventHandler<CommandWindingEventArgs>>(ref _commandWinding, ed3, ed);
-                } while (ed2 != ed);
+                    snapshot = current;
+                    System.EventHandler<CommandWindingEventArgs> updated = (System.EventHandler<CommandWindingEventArgs>)System.Delegate.Remove(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<System.EventHandler<CommandWindingEventArgs>>(ref _commandWinding, updated, snapshot);
+                } while (current != snapshot);
             }
         }
 
@@ -198,28 +198,28 @@ namespace Braveren.TaltaNia
         {
             add
             {
-                System.EventHandler<CommandWindingProgressedEventArgs> ed;
-                System.EventHandler<CommandWindingProgressedEventArgs> ed2 = _commandWindingProgressed;
+                System.EventHandler<CommandWindingProgressedEventArgs> snapshot;
+                System.EventHandler<CommandWindingProgressedEventArgs> current = _commandWindingProgressed;
 
                 do
                 {
-                    ed = ed2;
-                    System.EventHandler<CommandWindingProgressedEventArgs> ed3 = (System.EventHandler<CommandWindingProgressedEventArgs>)System.Delegate.Combine(ed, value);
-                    ed2 = System.Threading.Interlocked.CompareExchange<System.EventHandler<CommandWindingProgressedEventArgs>>(ref _commandWindingProgressed, ed3, ed);
-                } while (ed2 != ed);
+                    snapshot = current;
+                    System.EventHandler<CommandWindingProgressedEventArgs> updated = (System.EventHandler<CommandWindingProgressedEventArgs>)System.Delegate.Combine(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<System.EventHandler<CommandWindingProgressedEventArgs>>(ref _commandWindingProgressed, updated, snapshot);
+                } while (current != snapshot);
 
             }
             remove
             {
-                System.EventHandler<CommandWindingProgressedEventArgs> ed;
-                System.EventHandler<CommandWindingProgressedEventArgs> ed2 = _commandWindingProgressed;
+                System.EventHandler<CommandWindingProgressedEventArgs> snapshot;
+                System.EventHandler<CommandWindingProgressedEventArgs> current = _commandWindingProgressed;
 
                 do
                 {
-                    ed = ed2;
-                    System.EventHandler<CommandWindingProgressedEventArgs> ed3 = (System.EventHandler<CommandWindingProgressedEventArgs>)System.Delegate.Remove(ed, value);
-                    ed2 = System.Threading.Interlocked.CompareExchange<System.EventHandler<CommandWindingProgressedEventArgs>>(ref _commandWindingProgressed, ed3, ed);
-                } while (ed2 != ed);
+                    snapshot = current;
+                    System.EventHandler<CommandWindingProgressedEventArgs> updated = (System.EventHandler<CommandWindingProgressedEventArgs>)System.Delegate.Remove(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<System.EventHandler<CommandWindingProgressedEventArgs>>(ref _commandWindingProgressed, updated, snapshot);
+                } while (current != snapshot);
             }
         }
 
@@ -227,28 +227,28 @@ namespace Braveren.TaltaNia
         {
             add
             {
-                System.EventHandler<CommandWindedEventArgs> ed;
-                System.EventHandler<CommandWindedEventArgs> ed2 = _commandWinded;
+                System.EventHandler<CommandWindedEventArgs> snapshot;
+                System.EventHandler<CommandWindedEventArgs> current = _commandWinded;
 
                 do
                 {
-                    ed = ed2;
-                    System.EventHandler<CommandWindedEventArgs> ed3 = (System.EventHandler<CommandWindedEventArgs>)System.Delegate.Combine(ed, value);
-                    ed2 = System.Threading.Interlocked.CompareExchange<System.EventHandler<CommandWindedEventArgs>>(ref _commandWinded, ed3, ed);
-                } while (ed2 != ed);
+                    snapshot = current;
+                    System.EventHandler<CommandWindedEventArgs> updated = (System.EventHandler<CommandWindedEventArgs>)System.Delegate.Combine(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<System.EventHandler<CommandWindedEventArgs>>(ref _commandWinded, updated, snapshot);
+                } while (current != snapshot);
 
             }
             remove
             {
-                System.EventHandler<CommandWindedEventArgs> ed;
-                System.EventHandler<CommandWindedEventArgs> ed2 = _commandWinded;
+                System.EventHandler<CommandWindedEventArgs> snapshot;
+                System.EventHandler<CommandWindedEventArgs> current = _commandWinded;
 
                 do
                 {
-                    ed = ed2;
-                    System.EventHandler<CommandWindedEventArgs> ed3 = (System.EventHandler<CommandWindedEventArgs>)System.Delegate.Remove(ed, value);
-                    ed2 = System.Threading.Interlocked.CompareExchange<System.EventHandler<CommandWindedEventArgs>>(ref _commandWinded, ed3, ed);
-                } while (ed2 != ed);
+                    snapshot = current;
+                    System.EventHandler<CommandWindedEventArgs> updated = (System.EventHandler<CommandWindedEventArgs>)System.Delegate.Remove(snapshot, value);
+                    current = System.Threading.Interlocked.CompareExchange<System.EventHandler<CommandWindedEventArgs>>(ref _commandWinded, updated, snapshot);
+                } while (current != snapshot);
             }
         }
 
