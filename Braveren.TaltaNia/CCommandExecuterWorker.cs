@@ -36,12 +36,12 @@ namespace Braveren.TaltaNia
             _event = new AutoResetEvent(false);
             _cmdExecuter = cmdExecuter;
 
-            Thread t = new Thread(ThreadStart);
-            t.IsBackground = true;
-            t.Start();
+            Thread executionThread = new Thread(ThreadStart);
+            executionThread.IsBackground = true;
+            executionThread.Start();
 
-            _executionThreadId = t.ManagedThreadId;
-            _wkExecutionThread.Target = t;
+            _executionThreadId = executionThread.ManagedThreadId;
+            _wkExecutionThread.Target = executionThread;
         }
 
         public void WaitForCompletion()
@@ -287,7 +287,7 @@ namespace Braveren.TaltaNia
 						}
 						if(executed)
 						{
-							ICommandExecuterEvent cee = (_cmdExecuter as ICommandExecuterEvent);
+							ICommandExecuterEvent executerEvents = (_cmdExecuter as ICommandExecuterEvent);
 
 							CommandContext context = (_cmdExecuter.commandInfo.Command as ICommandContextOperator).OperationContext;
 							
@@ -298,7 +298,7 @@ namespace Braveren.TaltaNia
 					            null :
 					            _cmdExecuter.contextUnlock;
 							
-							WeakEvent<CommandExecutedEventArgs> ev = cee.commandExecuted;
+							WeakEvent<CommandExecutedEventArgs> ev = executerEvents.commandExecuted;
 							ICommandInfo info = _cmdExecuter.commandInfo.Command.CustomCommandInfo;
 							Dictionary<Type, object> attachments = _cmdExecuter.commandInfo.Command.GetAttachments();
 	
@@ -734,12 +734,12 @@ namespace Braveren.TaltaNia
             // TriggerTime and GetTime are both in milliseconds here. For example, a trigger at
             // 100, a start at 130 and a finish at 145 give "45 ms (30 +15)". Only totals above 20
             // are logged.
-            double tTime = completedNotificationTime - _cmdExecuter.commandInfo.Command.TriggerTime;
-            if (tTime > 20)
+            double totalTime = completedNotificationTime - _cmdExecuter.commandInfo.Command.TriggerTime;
+            if (totalTime > 20)
             {
                 DebugLog.Trace(DebugUser.Perf.Misc.Commands,
                     "{0,3} ms ({1,3} +{2,3} sched+exec) for Command: {3}\n",
-                    (int)(tTime),
+                    (int)(totalTime),
                     (int)(startedNotificationTime - _cmdExecuter.commandInfo.Command.TriggerTime),
                     (int)(completedNotificationTime - startedNotificationTime),
                     _cmdExecuter.commandInfo.Command.UniqueName);
@@ -908,7 +908,7 @@ namespace Braveren.TaltaNia
                         ExecutionAsyncResult asyncResult = _cmdExecuter.asyncResult;
                         AsyncCallback callback = _cmdExecuter.callback;
                         
-                        ICommandExecuterEvent cee = (_cmdExecuter as ICommandExecuterEvent);
+                        ICommandExecuterEvent executerEvents = (_cmdExecuter as ICommandExecuterEvent);
                         
                         CommandContext context = (_cmdExecuter.commandInfo.Command as ICommandContextOperator).OperationContext;
                         
@@ -917,7 +917,7 @@ namespace Braveren.TaltaNia
                             null :
                             _cmdExecuter.contextUnlock;
 						
-						WeakEvent<CommandExecutedEventArgs> ev = cee.commandExecuted;
+						WeakEvent<CommandExecutedEventArgs> ev = executerEvents.commandExecuted;
 						ICommandInfo info = _cmdExecuter.commandInfo.Command.CustomCommandInfo;
 						Dictionary<Type, object> attachments = _cmdExecuter.commandInfo.Command.GetAttachments();
 
