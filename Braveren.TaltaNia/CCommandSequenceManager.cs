@@ -106,10 +106,7 @@ namespace Braveren.TaltaNia
 		{
 			lock (_namedCommandSequences)
 			{
-				ICommandSequence commandSeq = null;
-
-				commandSeq = new CCommandSequence(CommandContext.Empty, name, handleCommandErrors, dispatcher);
-				return commandSeq;
+				return new CCommandSequence(CommandContext.Empty, name, handleCommandErrors, dispatcher);
 			}
 		}
 		#endregion
