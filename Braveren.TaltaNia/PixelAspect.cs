@@ -31,11 +31,11 @@ namespace Braveren.TaltaNia
         //     pixelAspect = frameWidth / frameHeight;
         // and it's related to pixelWidth and pixelHeight as follows:
         //     pixelAspect = (frameWidth * pixelWidth) / (frameHeight * pixelHeight)
-        public static double GetPixelAspect(PixelAspectType resType)
+        public static double GetPixelAspect(PixelAspectType pixelAspectType)
         {
             // Returns frame width over frame height, e.g. 16/9 is about 1.778. Custom and unknown
             // values give 0, so callers dividing by this must check for zero first.
-            switch (resType)
+            switch (pixelAspectType)
             {
                 case PixelAspectType.Normal:
                     return (4.0/3.0);
