@@ -191,8 +191,8 @@ namespace Braveren.TaltaNia.AssetDb
 					{
 					this.ModificationTime = DateTime.Now;
 					}
-				IAssetDb pDB = Braveren.AppFramework.PublicInterface.Get<IAssetDb>();
-				pDB.UpdateRecord(this);
+				IAssetDb assetDb = Braveren.AppFramework.PublicInterface.Get<IAssetDb>();
+				assetDb.UpdateRecord(this);
 				}
 			}
 		#endregion

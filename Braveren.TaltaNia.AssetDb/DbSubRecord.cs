@@ -80,11 +80,11 @@ namespace Braveren.TaltaNia.AssetDb
 				// The lookup goes through the id that GetSuperRecord returns, which can name a
 				// master that no longer exists; in that case GetDbObject gives null and null comes
 				// back here too.
-				IDbObject pObj =  _assetDbQuery.GetDbObject(_assetDbQuery.GetSuperRecord(this));
-				if (null == pObj)
+				IDbObject superDbObject =  _assetDbQuery.GetDbObject(_assetDbQuery.GetSuperRecord(this));
+				if (null == superDbObject)
 					return null;
 
-				return pObj.Record;
+				return superDbObject.Record;
 				}
 			}
 		#endregion
