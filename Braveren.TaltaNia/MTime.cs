@@ -24,10 +24,10 @@ namespace Braveren.TaltaNia
         {
             if (value is string)
             {
-                String cultureInfo = culture.IetfLanguageTag;
+                String languageTag = culture.IetfLanguageTag;
                 String svalue = value as String;
 
-                String debmsg = "DEBUG 29034332: MTimeConverter. ConvertFrom(). String=" + svalue + " Culture = " + cultureInfo +"\n";
+                String debmsg = "DEBUG 29034332: MTimeConverter. ConvertFrom(). String=" + svalue + " Culture = " + languageTag +"\n";
                 ResDebug.wPrintf(1000, 10, debmsg);
 
                 double mtime;
