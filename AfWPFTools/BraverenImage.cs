@@ -65,30 +65,30 @@ namespace Braveren.AppFramework.WPF
 			Stretch stretch = this.Stretch;
 			StretchDirection stretchDirection = this.StretchDirection;
 
-			double num = 1.0;
-			double num2 = 1.0;
+			double scaleX = 1.0;
+			double scaleY = 1.0;
 
-			bool flag = !double.IsPositiveInfinity(availableSize.Width);
-			bool flag2 = !double.IsPositiveInfinity(availableSize.Height);
+			bool widthBounded = !double.IsPositiveInfinity(availableSize.Width);
+			bool heightBounded = !double.IsPositiveInfinity(availableSize.Height);
 
 			if ((stretch == Stretch.Uniform ||
 				stretch == Stretch.UniformToFill ||
 				stretch == Stretch.Fill) &&
-				(flag || flag2))
+				(widthBounded || heightBounded))
 			{
 				// A zero-pixel side gets factor 0 so the division never runs on zero.
-				num = (DoubleUtil.IsZero(result.Width) ? 0.0 : (availableSize.Width / result.Width));
-				num2 = (DoubleUtil.IsZero(result.Height) ? 0.0 : (availableSize.Height / result.Height));
+				scaleX = (DoubleUtil.IsZero(result.Width) ? 0.0 : (availableSize.Width / result.Width));
+				scaleY = (DoubleUtil.IsZero(result.Height) ? 0.0 : (availableSize.Height / result.Height));
 
 				// With one unbounded side, the bounded side's factor is used for both, keeping the
 				// aspect ratio whatever the stretch mode.
-				if (!flag)
+				if (!widthBounded)
 				{
-					num = num2;
+					scaleX = scaleY;
 				}
-				else if (!flag2)
+				else if (!heightBounded)
 				{
-					num2 = num;
+					scaleY = scaleX;
 				}
 				else
 				{
@@ -98,14 +98,14 @@ namespace Braveren.AppFramework.WPF
 							{
 								// Uniform takes the smaller factor so the whole image fits;
 								// UniformToFill below takes the larger so it covers the space.
-								double num3 = ((num < num2) ? num : num2);
-								num2 = (num = num3);
+								double scale = ((scaleX < scaleY) ? scaleX : scaleY);
+								scaleY = (scaleX = scale);
 							}
 							break;
 						case Stretch.UniformToFill:
 							{
-								double num3 = ((num > num2) ? num : num2);
-								num2 = (num = num3);
+								double scale = ((scaleX > scaleY) ? scaleX : scaleY);
+								scaleY = (scaleX = scale);
 							}
 							break;
 					}
@@ -116,30 +116,30 @@ namespace Braveren.AppFramework.WPF
 			switch (stretchDirection)
 			{
 				case StretchDirection.UpOnly:
-					if (num < 1.0)
+					if (scaleX < 1.0)
 					{
-						num = 1.0;
+						scaleX = 1.0;
 					}
 
-					if (num2 < 1.0)
+					if (scaleY < 1.0)
 					{
-						num2 = 1.0;
+						scaleY = 1.0;
 					}
 					break;
 				case StretchDirection.DownOnly:
-					if (num > 1.0)
+					if (scaleX > 1.0)
 					{
-						num = 1.0;
+						scaleX = 1.0;
 					}
 
-					if (num2 > 1.0)
+					if (scaleY > 1.0)
 					{
-						num2 = 1.0;
+						scaleY = 1.0;
 					}
 					break;
 			}
 
-			return new Size(result.Width * num, result.Height * num2);
+			return new Size(result.Width * scaleX, result.Height * scaleY);
 		}
 	}
 }
