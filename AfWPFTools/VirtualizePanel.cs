@@ -72,22 +72,22 @@ namespace Braveren.AppFramework.WPF
         {
             // Cells per row fit n*ChildWidth + (n-1)*MinSpace into the width: width 350, cell 100,
             // space 10 gives floor(360/110) = 3.
-            int num = CalculateChildrenPerRow(availableSize.Width);
+            int childrenPerRow = CalculateChildrenPerRow(availableSize.Width);
             double width = 0;
             double height = 0;
 
             if (itemCount == 0)
             {
-                width = num * (ChildWidth + MinSpace) - MinSpace;
+                width = childrenPerRow * (ChildWidth + MinSpace) - MinSpace;
                 height = 0;
             }
             else
             {
 
-                width = num * (ChildWidth + MinSpace) - MinSpace;
+                width = childrenPerRow * (ChildWidth + MinSpace) - MinSpace;
                 // Rows are rounded up, so 7 items at 3 per row make 3 rows; trailing MinSpace is
                 // removed since the last row needs no gap.
-                height = (ChildHeight + MinSpace) * Math.Ceiling((double)(itemCount) / num) - MinSpace;
+                height = (ChildHeight + MinSpace) * Math.Ceiling((double)(itemCount) / childrenPerRow) - MinSpace;
 
             }
             if (width < 0)
@@ -103,23 +103,23 @@ namespace Braveren.AppFramework.WPF
 
         private int CalculateChildrenPerRow(double availableWidth)
         {
-            int num;
+            int childrenPerRow;
             if (Double.IsPositiveInfinity(availableWidth))
             {
                 // With unbounded width every item goes on one row; if there are no items the child
                 // count is used instead.
-                num = GetItemCount();
-                if (num == 0)
+                childrenPerRow = GetItemCount();
+                if (childrenPerRow == 0)
                 {
-                    num = base.Children.Count;
+                    childrenPerRow = base.Children.Count;
                 }
             }
             else
             {
                 // At least one per row even when a single cell is wider than the space.
-                num = Math.Max(1, (int)Math.Floor((availableWidth + MinSpace) / (ChildWidth + MinSpace)));
+                childrenPerRow = Math.Max(1, (int)Math.Floor((availableWidth + MinSpace) / (ChildWidth + MinSpace)));
             }
-            return num;
+            return childrenPerRow;
         }
 
         private int GetItemCount()
@@ -138,9 +138,9 @@ namespace Braveren.AppFramework.WPF
 
         private void ArrangeChild(int itemIndex, UIElement child, Size finalSize)
         {
-            int num = CalculateChildrenPerRow(finalSize.Width);
-            int row = itemIndex / num;
-            int col = itemIndex % num;
+            int childrenPerRow = CalculateChildrenPerRow(finalSize.Width);
+            int row = itemIndex / childrenPerRow;
+            int col = itemIndex % childrenPerRow;
 
             double horispace = GetHoriSpace(finalSize.Width);
             child.Arrange(new Rect(col * (ChildWidth + MinSpace + horispace), row * (ChildHeight + MinSpace), ChildWidth, ChildHeight));
@@ -152,14 +152,14 @@ namespace Braveren.AppFramework.WPF
             {
                 return 0;
             }
-            int num = CalculateChildrenPerRow(width);
-            if (num == 0 || num == 1)
+            int childrenPerRow = CalculateChildrenPerRow(width);
+            if (childrenPerRow == 0 || childrenPerRow == 1)
                 return 0;
             else
             {
                 // Spare width is spread across the gaps so rows fill the full width: width 350, 3
                 // cells of 100, space 10 gives (350-330+10)/2 = 15 extra per gap.
-                return (width - num * (ChildWidth + MinSpace) + MinSpace) / (num - 1);
+                return (width - childrenPerRow * (ChildWidth + MinSpace) + MinSpace) / (childrenPerRow - 1);
             }
         }
 
@@ -222,7 +222,7 @@ namespace Braveren.AppFramework.WPF
             var children = this.Children;
             Rect childRect;
             int i, j;
-            int num = CalculateChildrenPerRow(_panelRect.Width);
+            int childrenPerRow = CalculateChildrenPerRow(_panelRect.Width);
             double horispace;
             foreach (var child in children)
             {
@@ -231,8 +231,8 @@ namespace Braveren.AppFramework.WPF
                 {
                     // IndexOf makes this loop quadratic in child count.
                     int index = children.IndexOf(element);
-                    i = index / num;
-                    j = index % num;
+                    i = index / childrenPerRow;
+                    j = index % childrenPerRow;
                     horispace = GetHoriSpace(_panelRect.Width);
                     childRect = new Rect(j * (ChildWidth + MinSpace + horispace), i * (ChildHeight + MinSpace), ChildWidth, ChildHeight);
                     element.Visibility = IsIntersect(childRect, _viewportRect) ? Visibility.Visible : Visibility.Collapsed;
