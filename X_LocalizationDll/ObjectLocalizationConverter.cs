@@ -31,8 +31,7 @@ namespace Braveren.LocalizationTools
 			// Null values and non-string targets go to the base TypeConverter behaviour.
 			if (value != null && destinationType == typeof(string))
 			{
-				string str = GetValueText(value);
-				return str;
+				return GetValueText(value);
 			}
 
 			return base.ConvertTo(context, culture, value, destinationType);
