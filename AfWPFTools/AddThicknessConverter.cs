@@ -17,14 +17,14 @@ namespace Braveren.AppFramework.WPF
     {
       if (!(value is Thickness) || !(parameter is Thickness))
         return Binding.DoNothing;
-      Thickness value1 = (Thickness) value;
-      Thickness value2 = (Thickness) parameter;
+      Thickness thickness = (Thickness) value;
+      Thickness added = (Thickness) parameter;
 
       return new Thickness(
-          value1.Left + value2.Left,
-          value1.Top + value2.Top,
-          value1.Right + value2.Right,
-          value1.Bottom + value2.Bottom);
+          thickness.Left + added.Left,
+          thickness.Top + added.Top,
+          thickness.Right + added.Right,
+          thickness.Bottom + added.Bottom);
     }
 
     public object ConvertBack(object value, Type targetType,
