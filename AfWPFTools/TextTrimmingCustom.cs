@@ -107,7 +107,7 @@ namespace Braveren.AppFramework.WPF
                         }
                         if (textBlocks.Count == 0)
                         {
-                            mainGrid.SizeChanged += temp2_SizeChanged;
+                            mainGrid.SizeChanged += mainGrid_SizeChanged;
                             mainGrid.Unloaded += mainGrid_Unloaded;
                         }
                         textBlocks.Add(textBlock);
@@ -129,7 +129,7 @@ namespace Braveren.AppFramework.WPF
         private static void mainGrid_Unloaded(object sender, RoutedEventArgs e)
         {
             Grid mainGrid = sender as Grid;
-            mainGrid.SizeChanged -= temp2_SizeChanged;
+            mainGrid.SizeChanged -= mainGrid_SizeChanged;
             mainGrid.Unloaded -= mainGrid_Unloaded;
             Collection<TextBlock> textBlocks = GetTextBlockObject(mainGrid);
             if (textBlocks != null)
@@ -190,7 +190,7 @@ namespace Braveren.AppFramework.WPF
             return true;
         }
 
-        private static void temp2_SizeChanged(object sender, SizeChangedEventArgs e)
+        private static void mainGrid_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             Collection<TextBlock> textBlocks = GetTextBlockObject(sender as DependencyObject);
             Grid mainGrid = sender as Grid;
