@@ -279,13 +279,13 @@ namespace Braveren.AppFramework.WPF
         {
             if (!Application.Current.Dispatcher.CheckAccess())
             {
-                Application.Current.Dispatcher.Invoke(DispatcherPriority.ApplicationIdle, new CollectDelegate(GarbageCollect2));
+                Application.Current.Dispatcher.Invoke(DispatcherPriority.ApplicationIdle, new CollectDelegate(GarbageCollectNow));
                 return;
             }
-            GarbageCollect2();
+            GarbageCollectNow();
         }
 
-        private static void GarbageCollect2()
+        private static void GarbageCollectNow()
         {
             CleanupMemoryNow();
             GC.Collect();
