@@ -25,7 +25,7 @@ namespace Braveren.AppFramework.WPF
         /// <summary>
         /// Selects the first shortcut whenever the gesture list rebinds to a different command.
         /// </summary>
-        private void tchanged(object sender, DataTransferEventArgs e)
+        private void cbGestures_TargetUpdated(object sender, DataTransferEventArgs e)
         {
 
             ComboBox cb = e.TargetObject as ComboBox;
