@@ -97,9 +97,7 @@ namespace Braveren.AppFramework.WPF
 
             _NewGesture = new ContextGesture("", newkey, newmodifiers);
 
-            String t = (String)cgc.Convert(_NewGesture, typeof(String), null, null);
-
-            tbNewGesture.Text = t;
+            tbNewGesture.Text = (String)cgc.Convert(_NewGesture, typeof(String), null, null);
 
             MakeConflictList(_NewGesture);
 
