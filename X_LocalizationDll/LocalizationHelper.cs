@@ -66,8 +66,7 @@ namespace Braveren.LocalizationTools
 		{
 			// Builds a pack-style relative URI, e.g. "MyLib" and "Strings.xaml" give
 			// "MyLib;component/Strings.xaml".
-			Uri uri = new Uri(assemblyName + ";component/" + dictionaryName, UriKind.RelativeOrAbsolute);
-			return uri;
+			return new Uri(assemblyName + ";component/" + dictionaryName, UriKind.RelativeOrAbsolute);
 		}
 
 		private static LocalizationDictionary GetDictionary(Uri uri)

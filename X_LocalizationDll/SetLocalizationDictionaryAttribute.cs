@@ -31,8 +31,7 @@ namespace Braveren.LocalizationTools
 				return Uri;
 			// Missing parts fall back to the given assembly's short name and the default file,
 			// e.g. "MyLib;component/LocalizationDictionary.xaml".
-			Uri uri = LocalizationHelper.GenerateUri(AssemblyName ?? assembly.GetName().Name, LocalizationDictionaryPath ?? LocalizationHelper.DefaultLocalizationDictionaryName);
-			return uri;
+			return LocalizationHelper.GenerateUri(AssemblyName ?? assembly.GetName().Name, LocalizationDictionaryPath ?? LocalizationHelper.DefaultLocalizationDictionaryName);
 		}
 
 		public Uri Uri
