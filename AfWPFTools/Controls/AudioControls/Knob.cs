@@ -153,9 +153,7 @@ namespace Braveren.AppFramework.WPF.Controls.AudioControls
 
 			// Scales into the Min..Max range; results outside [0, 1] are clamped by Value's
 			// coercion. Equal MinAngle and MaxAngle divide by zero.
-			double value = (absoluteAngle - MinAngle) / (MaxAngle - MinAngle);
-
-			return value;
+			return (absoluteAngle - MinAngle) / (MaxAngle - MinAngle);
 		}
 
 		static double RecalcRightmostBasedAngleComparativelyToOtherAngleBase(double rightmostBasedAngle, double newAngleBase)
