@@ -221,7 +221,7 @@ namespace Braveren.AppFramework.WPF
 				// add middle, minus the min and max
 				for (int i = min + 1; i < max; i++)
 				{
-					item = new BraverenDiscreteRangeControlItem((double)i);
+					item = new BraverenDiscreteRangeControlItem(i);
 					if (this.RangeControlItemStyle != null)
 					{
 						item.Style = this.RangeControlItemStyle;

@@ -13,7 +13,7 @@ namespace Braveren.AppFramework.WPF
         {
             // Registered here rather than in a field initializer so it exists before the default
             // style key is overridden in this constructor.
-            UnitProperty = DependencyProperty.Register("Unit", typeof(string), typeof(BraverenUnitTextBox), new FrameworkPropertyMetadata((string)string.Empty));
+            UnitProperty = DependencyProperty.Register("Unit", typeof(string), typeof(BraverenUnitTextBox), new FrameworkPropertyMetadata(string.Empty));
 
             DefaultStyleKeyProperty.OverrideMetadata(typeof(BraverenUnitTextBox), new FrameworkPropertyMetadata(typeof(BraverenUnitTextBox)));
         }

@@ -111,7 +111,7 @@ namespace Braveren.AppFramework.WPF
             DependencyProperty.Register("DisplayCount", typeof(int), typeof(DragFeedbackControl), new FrameworkPropertyMetadata((object)0));
 
         public static readonly DependencyProperty PreferredLayoutTypeProperty =
-            DependencyProperty.Register("PreferredLayoutType", typeof(LayoutType), typeof(DragFeedbackControl), new FrameworkPropertyMetadata((object)LayoutType.Pile));
+            DependencyProperty.Register("PreferredLayoutType", typeof(LayoutType), typeof(DragFeedbackControl), new FrameworkPropertyMetadata(LayoutType.Pile));
 
         /// <summary>
         /// Static, so a change applies to every DragFeedbackControl.

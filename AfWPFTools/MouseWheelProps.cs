@@ -20,7 +20,7 @@ namespace Braveren.AppFramework.WPF
         /// removes them, so setting true twice adds the handlers twice.
         /// </summary>
         public static readonly DependencyProperty ScrubByWheelEnabledProperty = DependencyProperty.RegisterAttached(
-            "ScrubByWheelEnabled", typeof(bool), typeof(MouseWheelProps), new PropertyMetadata((bool)false, ScrubByWheelEnabledChanged));
+            "ScrubByWheelEnabled", typeof(bool), typeof(MouseWheelProps), new PropertyMetadata(false, ScrubByWheelEnabledChanged));
 
         public static bool GetScrubByWheelEnabled(DependencyObject d)
         {
@@ -115,7 +115,7 @@ namespace Braveren.AppFramework.WPF
         #region ZOOM_BY_WHEEL
 
         public static readonly DependencyProperty ZoomByWheelEnabledProperty = DependencyProperty.RegisterAttached(
-            "ZoomByWheelEnabled", typeof(bool), typeof(MouseWheelProps), new PropertyMetadata((bool)false, ZoomByWheelEnabledChanged));
+            "ZoomByWheelEnabled", typeof(bool), typeof(MouseWheelProps), new PropertyMetadata(false, ZoomByWheelEnabledChanged));
 
         private static void ZoomByWheelEnabledChanged(DependencyObject d, DependencyPropertyChangedEventArgs args)
         {
