@@ -15,7 +15,7 @@ namespace Braveren.AppFramework.WPF
         /// Shared by every ruler instance, so each InitTimeScales call overwrites the scales of all
         /// rulers with the latest frame rate.
         /// </summary>
-        private static int[] _TimeScales = new int[12];
+        private static int[] _TimeScales = new int[NUM_TIME_SCALES];
         /// <summary>
         /// Divisors of the rounded frame rate, grown by doubling in InitTimeScales; static like
         /// _TimeScales, so it is shared across instances.
