@@ -107,7 +107,7 @@ namespace Braveren.AppFramework.WPF
 						// and the height to about 84, so 100 x 84 is requested.
 						double halfWidth = desiredSize.Width / 2.0;
 						double halfHeight = desiredSize.Height / 2.0;
-						double minRadian = (15.0 * (Math.PI / 180.0)); ;
+						double minRadian = (_cMaxRandomPileRotate * (Math.PI / 180.0));
 						double newWidth = 2.0 * (Math.Cos(minRadian) * halfWidth - Math.Sin(minRadian) * halfHeight);
 						double newHeight = 2.0 * ((Math.Sin(minRadian) * halfWidth) + (Math.Cos(minRadian) * halfHeight));
 						desiredSize.Width = Math.Max(desiredSize.Width, newWidth);
