@@ -303,13 +303,13 @@ namespace Braveren.AppFramework.WPF
 
     private static void StatLevelsChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
       {
-      AudioMeter obj = o as AudioMeter;
+      AudioMeter meter = o as AudioMeter;
 
-      AudioMeterLevels L = e.NewValue as AudioMeterLevels;
+      AudioMeterLevels levels = e.NewValue as AudioMeterLevels;
 
-      if(L == null) return;
+      if(levels == null) return;
 
-      obj.LevelsChanged(L.Levels);
+      meter.LevelsChanged(levels.Levels);
 
       }
 
@@ -477,15 +477,15 @@ namespace Braveren.AppFramework.WPF
 
     private static void StatOrientationChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
       {
-      AudioMeter obj = o as AudioMeter;
+      AudioMeter meter = o as AudioMeter;
 
       if((Orientation)e.NewValue == Orientation.Horizontal)
         {
-        obj.LayoutTransform = null;
+        meter.LayoutTransform = null;
         }
       else
         {
-        obj.LayoutTransform = new RotateTransform(-90);
+        meter.LayoutTransform = new RotateTransform(-90);
         }
       }
 
