@@ -44,13 +44,13 @@ namespace Braveren.AppFramework.WPF
 
 		private void grab(string MediaFileName)
 		{
-			Uri temp = new Uri(MediaFileName);
-			if (temp == null)
+			Uri mediaUri = new Uri(MediaFileName);
+			if (mediaUri == null)
 			{
 				state = PiconGrabberState.ImageFailed;
 				return;
 			}
-			grab(temp);
+			grab(mediaUri);
 		}
 
 		// our private method that does all the work
