@@ -57,12 +57,12 @@ namespace Braveren.AppFramework.WPF
             double minimum = target.Minimum;
             double maximum = target.Maximum;
 
-            double temp = 0f;
+            double coercedValue = 0f;
 
-            temp = Math.Max( minimum, newValue );
-            temp = Math.Min( maximum, temp );            
+            coercedValue = Math.Max( minimum, newValue );
+            coercedValue = Math.Min( maximum, coercedValue );            
 
-            return temp;
+            return coercedValue;
         }
 
         //
