@@ -21,8 +21,8 @@ namespace Braveren.LocalizationTools
 				Type converterType = localizedToolTipProviderAttribute.LocalizedToolTipProviderType;
 				// A new converter is created on each call, so it needs a public parameterless
 				// constructor.
-				TypeConverter tmp = (TypeConverter)Activator.CreateInstance(converterType);
-				return tmp.ConvertToString(value);
+				TypeConverter converter = (TypeConverter)Activator.CreateInstance(converterType);
+				return converter.ConvertToString(value);
 			}
 			
 			// The default tooltip converter yields null when no "-toolTip" entry exists.
