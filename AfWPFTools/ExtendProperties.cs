@@ -20,7 +20,7 @@ namespace Braveren.AppFramework.WPF
 
         public static object GetExtend(DependencyObject obj)
         {
-            return (object)obj.GetValue(ExtendProperty);
+            return obj.GetValue(ExtendProperty);
         }
 
         public static void SetExtend(DependencyObject obj, object date)

@@ -26,7 +26,7 @@ namespace Braveren.AppFramework.WPF
 
         public object CloseTabButtonContent
         {
-            get { return (object)GetValue(CloseTabButtonContentProperty); }
+            get { return GetValue(CloseTabButtonContentProperty); }
             set { SetValue(CloseTabButtonContentProperty, value); }
         }
 
