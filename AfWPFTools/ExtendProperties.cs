@@ -23,9 +23,9 @@ namespace Braveren.AppFramework.WPF
             return obj.GetValue(ExtendProperty);
         }
 
-        public static void SetExtend(DependencyObject obj, object date)
+        public static void SetExtend(DependencyObject obj, object value)
         {
-            obj.SetValue(ExtendProperty, date);
+            obj.SetValue(ExtendProperty, value);
         }
 
         /// <summary>
@@ -58,9 +58,9 @@ namespace Braveren.AppFramework.WPF
             return (bool)obj.GetValue(IsMouseOverReceiverProperty);
         }
 
-        public static void SetIsMouseOverReceiver(DependencyObject obj, bool date)
+        public static void SetIsMouseOverReceiver(DependencyObject obj, bool value)
         {
-            obj.SetValue(IsMouseOverReceiverProperty, date);
+            obj.SetValue(IsMouseOverReceiverProperty, value);
         }
 
         public static bool GetIsMouseOverCustom(DependencyObject obj)
@@ -68,9 +68,9 @@ namespace Braveren.AppFramework.WPF
             return (bool)obj.GetValue(IsIsMouseOverCustomProperty);
         }
 
-        public static void SetIsMouseOverCustom(DependencyObject obj, bool date)
+        public static void SetIsMouseOverCustom(DependencyObject obj, bool value)
         {
-            obj.SetValue(IsIsMouseOverCustomProperty, date);
+            obj.SetValue(IsIsMouseOverCustomProperty, value);
         }
     }
 }
