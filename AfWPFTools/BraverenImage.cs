@@ -14,7 +14,7 @@ namespace Braveren.AppFramework.WPF
 	{
 		public static readonly DependencyProperty IsDpiIndependentProperty =
 		DependencyProperty.Register("IsDpiIndependent", typeof(bool), typeof(BraverenImage),
-			new FrameworkPropertyMetadata((bool)false, FrameworkPropertyMetadataOptions.AffectsMeasure | FrameworkPropertyMetadataOptions.AffectsArrange));
+			new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsMeasure | FrameworkPropertyMetadataOptions.AffectsArrange));
 
 		public bool IsDpiIndependent
 		{

@@ -23,7 +23,7 @@ namespace Braveren.AppFramework.WPF
         /// </summary>
         public static readonly DependencyProperty UIScaleProperty =
             DependencyProperty.Register("UIScale", typeof(double), typeof(BraverenTimelineViewTracksPanel),
-                new FrameworkPropertyMetadata((double)1.0, FrameworkPropertyMetadataOptions.AffectsMeasure, OnUIScaleChanged));
+                new FrameworkPropertyMetadata(1.0, FrameworkPropertyMetadataOptions.AffectsMeasure, OnUIScaleChanged));
 
         /// <summary>
         /// Together with UIScale this sets the horizontal extent: a scale of 100 and an end time of

@@ -63,7 +63,7 @@ namespace Braveren.AppFramework.WPF
 
         public static readonly DependencyProperty WaveBrushProperty =
             DependencyProperty.Register("WaveBrush", typeof(Brush), typeof(WaveView),
-            new FrameworkPropertyMetadata((Brush)(Brushes.White),
+            new FrameworkPropertyMetadata(Brushes.White,
             FrameworkPropertyMetadataOptions.AffectsRender,
             new PropertyChangedCallback(StatWaveBrushChanged)));
         public Brush WaveBrush
@@ -89,7 +89,7 @@ namespace Braveren.AppFramework.WPF
 
         public static readonly DependencyProperty OutOfRangeBrushProperty =
             DependencyProperty.Register("OutOfRangeBrush", typeof(Brush), typeof(WaveView),
-            new FrameworkPropertyMetadata((Brush)(Brushes.White),
+            new FrameworkPropertyMetadata(Brushes.White,
             FrameworkPropertyMetadataOptions.AffectsRender,
             new PropertyChangedCallback(OutOfRangeBrushChanged)));
         public Brush OutOfRangeBrush
@@ -117,7 +117,7 @@ namespace Braveren.AppFramework.WPF
         /// </summary>
         public static readonly DependencyProperty DisableLayoutProperty =
             DependencyProperty.Register("DisableLayout", typeof(bool), typeof(WaveView),
-            new FrameworkPropertyMetadata((bool)false,
+            new FrameworkPropertyMetadata(false,
             FrameworkPropertyMetadataOptions.AffectsRender,
             new PropertyChangedCallback(StatLayoutChanged)));
         public bool DisableLayout
@@ -166,7 +166,7 @@ namespace Braveren.AppFramework.WPF
         }
         public static readonly DependencyProperty MarkOutProperty =
             DependencyProperty.Register("MarkOut", typeof(double), typeof(WaveView),
-            new FrameworkPropertyMetadata((double)1e6, FrameworkPropertyMetadataOptions.AffectsRender,
+            new FrameworkPropertyMetadata(1e6, FrameworkPropertyMetadataOptions.AffectsRender,
             new PropertyChangedCallback(MarkInOutChanged)));
         public double MarkOut
         {
@@ -184,7 +184,7 @@ namespace Braveren.AppFramework.WPF
         /// <summary> The DownMix property specifies whether or not to display separate LR channels or downmix into one and display only the left channel </summary>
         public static readonly DependencyProperty DownMixProperty =
             DependencyProperty.Register("DownMix", typeof(bool), typeof(WaveView),
-            new FrameworkPropertyMetadata((bool)false, FrameworkPropertyMetadataOptions.AffectsRender));
+            new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsRender));
         public bool DownMix
         {
             get { return (bool)GetValue(DownMixProperty); }

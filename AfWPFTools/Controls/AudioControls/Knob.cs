@@ -360,7 +360,7 @@ namespace Braveren.AppFramework.WPF.Controls.AudioControls
 			typeof(double), 
 			typeof(Knob),
 			new FrameworkPropertyMetadata(
-				(double)0.25,
+				0.25,
 				FrameworkPropertyMetadataOptions.None,
 				OnZeroAngleChanged,
 				CoerceZeroAngleValue));

@@ -39,7 +39,7 @@ namespace Braveren.AppFramework.WPF.Controls.FloatingWindow
                 typeof(bool), 
                 typeof(FloatingWindowItem),
 				new FrameworkPropertyMetadata(
-                    (bool)false,
+                    false,
 					FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
 					new PropertyChangedCallback(OnActiveStateChanged)));
 
