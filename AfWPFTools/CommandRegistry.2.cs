@@ -763,8 +763,8 @@ public class CommandRegistry
                 {
                     if (u != ui)
                     {
-                        // this is the case where we have the same gestures for multiple instances
-                        // see feature 43920. This only applies to ContextGestures that have a 
+                        // this is the case where we have the same gestures for multiple instances.
+                        // This only applies to ContextGestures that have a 
                         // command (not the standard system ones) so for multi-instance applications
                         // the default gestures should be left blank.
                         ContextGesture temp = new ContextGesture(cg.Context, cg.Key, cg.Modifiers);
