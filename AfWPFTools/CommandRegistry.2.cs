@@ -767,16 +767,16 @@ public class CommandRegistry
                         // This only applies to ContextGestures that have a 
                         // command (not the standard system ones) so for multi-instance applications
                         // the default gestures should be left blank.
-                        ContextGesture temp = new ContextGesture(cg.Context, cg.Key, cg.Modifiers);
-                        if (!UIHasGesture(u, temp))
+                        ContextGesture instanceGesture = new ContextGesture(cg.Context, cg.Key, cg.Modifiers);
+                        if (!UIHasGesture(u, instanceGesture))
                         {
-                            temp.Command = cg.Command;
-                            temp.CommandParameter = cg.CommandParameter;
-                            temp.UI = u;
+                            instanceGesture.Command = cg.Command;
+                            instanceGesture.CommandParameter = cg.CommandParameter;
+                            instanceGesture.UI = u;
                             // This flag marks the copy for deletion in RemoveCommands, so instance
                             // copies never pile up across load and unload cycles.
-                            temp._createdForMultipleInstance = true;
-                            cgCopy.Add(temp);
+                            instanceGesture._createdForMultipleInstance = true;
+                            cgCopy.Add(instanceGesture);
                         }
                     }
                 }
