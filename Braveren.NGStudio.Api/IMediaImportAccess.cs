@@ -1,158 +1,77 @@
 using System;
 using System.Collections.Generic;
+using Braveren.AppFramework;
+using Braveren.TaltaNia;
+using Braveren.TaltaNia.AssetDb;
 
 namespace Braveren.NGStudio.Api
 {
-    /// <summary>
-    /// Raised once an import job finishes, carrying the database ids of the records it added.
-    /// </summary>
-    public class ImportJobEndedEventArgs : EventArgs
-    {
-        public ImportJobEndedEventArgs(IList<uint> importedRecordIds, MediaImportJobSummary s, MediaImportFilePostMetaData md)
-        {
-            ImportedRecordIds = importedRecordIds;
-            JobSummary = s;
-            FilePostMetaData = md;
-        }
+	// for user config  and control
+	public interface IMediaImportAccess : IPublicInterface
+	{
+		/// <summary>
+		/// BeginJob opens an import job, and each file in it calls PrepareFileImport, then
+		/// ReportProgress, then ImportFile, until EndJob.
+		/// </summary>
+		void BeginJob(MediaImportJobSummary summary);
+		void PrepareFileImport(string filePath, MediaImportFileMetaData metaData);
+		void ReportProgress(Int64 bytesTransferred);
+		DbFileRecord ImportFile(MediaImportFilePostMetaData postMetaData);
+		void EndJob();
+        /// <summary>
+        /// The quick check and the full CRC check both test whether media has already been
+        /// imported; the full check that also looks at the file returns a detailed result.
+        /// </summary>
+        bool IsMediaImportedQuickCrcCheck(IMediaObject fileMediaObject);
+        bool IsMediaImportedFullCrcCheck(IMediaObject fileMediaObject);
+		FileImportCheckResult IsMediaImportedFullCrcAndFileCheck(IMediaObject fileMediaObject);
+        /// <summary>
+        /// checkDuplicates chooses whether duplicate files are checked as well.
+        /// </summary>
+        FileImportCheckResult IsFileAlreadyImported(string filePath, bool checkDuplicates);
+
+		IMediaObject GetMediaObjectForFile(string filePath);
+		IImageSource GetImageSourceForFile(string filePath); // may return null
+		IPreviewMediaPlayerModel GetPreviewPlayerForFile(string filePath); // may return null
+
+		/// <summary>
+		/// StartBackgroundScan scans a folder; AddWatchFolder registers a folder to watch.
+		/// </summary>
+		void StartBackgroundScan(string folder);
+		void AddWatchFolder(string folder);
+		bool IsWatchFolder(string folder);
+
+		string GetFriendlyNameForFileExtension(string ext); // gets memoized
+
+		/// <summary>
+		/// Tells whether importing this file is locked behind a feature.
+		/// </summary>
+		bool IsMediaFileFeatureLocked(string fileName); //Collect Files Part
+		#region VAPD-EVENT-269: Collect Files command
 
         /// <summary>
-        /// The list is held as passed in, not copied.
+        /// File that is being imported at the moment.
         /// </summary>
-        public IList<uint> ImportedRecordIds { get; private set; }
+        string CurrentImportFile { get; }
 
-        public MediaImportFilePostMetaData FilePostMetaData { get; private set; }
+		/// <summary>
+		/// Raised when an import is cancelled.
+		/// </summary>
+		event EventHandler<MediaImportCancelEventArgs> Cancel;
+		#endregion
 
-        public MediaImportJobSummary JobSummary { get; private set; }
-    }
+		/// <summary>
+		/// Tags and collections that imports can be assigned to.
+		/// </summary>
+		IEnumerable<String> AvailableTags { get; }
 
-    /// <summary>
-    /// Progress report for an import job. The summary-only constructor leaves the per-file fields
-    /// at null or zero.
-    /// </summary>
-    public class ImportStatusEventArgs : EventArgs
-    {
-        public ImportStatusEventArgs(MediaImportJobSummary s)
-        {
-            _summary = s;
-        }
+		IEnumerable<String> AvailableCollections { get; }
 
-        public ImportStatusEventArgs(MediaImportJobSummary s, string currentFile, MediaImportFileMetaData fileMetaData, MediaImportFilePostMetaData filePostMetaData, long currentFileByteCount, long currentJobByteCount, FileImportStatus status, int jobItemNumber)
-        {
-            _summary = s;
-            _currentFile = currentFile;
-            _fileMetaData = fileMetaData;
-            _filePostMetaData = filePostMetaData;
-            _fileByteCount = currentFileByteCount;
-            _jobByteCount = currentJobByteCount;
-            _jobItemNumber = jobItemNumber;
-            _status = status;
-        }
+        string LatestImportCollectionName { get; }
 
-        public MediaImportJobSummary JobSummary
-        {
-            get
-            {
-                return _summary;
-            }
-        }
-
-        public MediaImportFileMetaData FileMetaData
-        {
-            get
-            {
-                return _fileMetaData;
-            }
-        }
-
-        public MediaImportFilePostMetaData FilePostMetaData
-        {
-            get
-            {
-                return _filePostMetaData;
-            }
-        }
-
-        public string CurrentFile
-        {
-            get
-            {
-                return _currentFile;
-            }
-        }
-
-        public int JobItemNumber
-        {
-            get
-            {
-                return _jobItemNumber;
-            }
-        }
-
-        public long CurrentFileByteCount
-        {
-            get
-            {
-                return _fileByteCount;
-            }
-        }
-
-        public long CurrentJobByteCount
-        {
-            get
-            {
-                return _jobByteCount;
-            }
-        }
-
-        /// <summary>
-        /// Returns 0 when no metadata is present or the size is 0, which avoids division by zero.
-        /// For example 512 of 2048 bytes gives 25.
-        /// </summary>
-        public float CurrentFilePercentageCompleted
-        {
-            get
-            {
-                if(_fileMetaData == null || _fileMetaData.FileSize == 0)
-                {
-                    return 0.0f;
-                }
-
-                // No upper clamp, so a byte count larger than FileSize reports more than 100.
-                return ((float)_fileByteCount / (float)_fileMetaData.FileSize) * 100.0f;
-            }
-        }
-        
-        /// <summary>
-        /// Uses the same guard against a zero total as the per-file value.
-        /// </summary>
-        public float CurrentJobPercentageCompleted
-        {
-            get
-            {
-                if( _summary == null || _summary.TotalByteCount == 0)
-                {
-                    return 0.0f;
-                }
-
-                return ((float)_jobByteCount / (float)_summary.TotalByteCount) * 100.0f;
-            }
-        }
-
-        public FileImportStatus Status
-        {
-            get
-            {
-                return _status;
-            }
-        }
-
-        private MediaImportJobSummary _summary;
-        private MediaImportFileMetaData _fileMetaData;
-        private MediaImportFilePostMetaData _filePostMetaData;
-        private long _fileByteCount;
-        private long _jobByteCount;
-        private string _currentFile;
-        private FileImportStatus _status;
-        private int _jobItemNumber;
-    }
+		/// <summary>
+		/// Supported file extensions for one import file type.
+		/// </summary>
+		IEnumerable<string> GetSupportedFileExtensions(AssetImportFileType fileType);
+	}
 }
