@@ -486,9 +486,9 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                 uint clipCnt = track.GetClipCount();
                 if (clipCnt > 0)
                 {
-                    for (uint wtf = 0; wtf < clipCnt; wtf++)
+                    for (uint clipIndex = 0; clipIndex < clipCnt; clipIndex++)
                     {
-                        if (track.IsSelected(wtf))
+                        if (track.IsSelected(clipIndex))
                         {
                             isAnyItemsSelected = true;
                             break;
