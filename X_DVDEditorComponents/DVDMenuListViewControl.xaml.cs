@@ -319,8 +319,8 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                     else if (e.DropFlags == DropFlags.OntoRoot)
                     {
                         // Add always appends, so the candidate index is the current item count.
-                        int mewindex = MenuListBox.Items.Count;
-                        if(MyModel.CanAddMenu(dbObjectList, mewindex) == true)
+                        int newIndex = MenuListBox.Items.Count;
+                        if(MyModel.CanAddMenu(dbObjectList, newIndex) == true)
                         {
                             e.DragEventArgs.Effects = DragDropEffects.All;
                             return;
