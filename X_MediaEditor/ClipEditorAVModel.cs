@@ -931,16 +931,16 @@ namespace MediaEditor
 					// Refer to the operator's documentation
 					if (e.ControlDescription.ParameterIDs.Count == 3)
 					{
-						double minValue, maxValue, B, R, temp, tempMax;
+						double defaultValue, granularity, B, R, min, max;
 
-						// Only the min output of each call is used: the minimum of parameter 0 and
-						// the current values B and R of parameters 1 and 2, as this code passes
+						// Only the default output of each call is used: the default of parameter 0 and
+						// the defaults B and R of parameters 1 and 2, as this code passes
 						// them.
-						e.OperatorProperties.GetNumericParameterInfo(e.ControlDescription.ParameterIDs[0], out temp, out tempMax, out minValue, out maxValue);
-						e.OperatorProperties.GetNumericParameterInfo(e.ControlDescription.ParameterIDs[1], out temp, out tempMax, out B, out maxValue);
-						e.OperatorProperties.GetNumericParameterInfo(e.ControlDescription.ParameterIDs[2], out temp, out tempMax, out R, out maxValue);
+						e.OperatorProperties.GetNumericParameterInfo(e.ControlDescription.ParameterIDs[0], out min, out max, out defaultValue, out granularity);
+						e.OperatorProperties.GetNumericParameterInfo(e.ControlDescription.ParameterIDs[1], out min, out max, out B, out granularity);
+						e.OperatorProperties.GetNumericParameterInfo(e.ControlDescription.ParameterIDs[2], out min, out max, out R, out granularity);
 
-						var whiteBalanceValue = new WhiteBalanceValue(minValue, B, R);
+						var whiteBalanceValue = new WhiteBalanceValue(defaultValue, B, R);
 						e.ValueProperty = new WhiteBalanceValueProperty(e.ControlID, e.ControlDescription.name, Hint, whiteBalanceValue);
 						e.ValueProperty.NameVisible = false;
 						e.Handled = true;
