@@ -1012,8 +1012,8 @@ namespace MontageEditor
 					}
 
 					// Update UI on source changes
-					MTime start, stop;
-					iL.GetInputRange(p.Value.InputIndex, out start, out stop);
+					MTime start, duration;
+					iL.GetInputRange(p.Value.InputIndex, out start, out duration);
 					// Only an assigned start that differs from the shown position is pushed to the
 					// UI.
 					if (p.Value.Position != start && start.IsAssigned) p.Position = start;
