@@ -458,13 +458,13 @@ namespace MediaEditor
 
         void OnFormatterBagChanged(ValuePropertyBase sender, String propertyName)
         {
-            Object normalFormat;
-            Object ganged;
-            _opbag.GetActionsForModifiedProperty(sender, out normalFormat, out ganged);
+            Object actions;
+            Object parameters;
+            _opbag.GetActionsForModifiedProperty(sender, out actions, out parameters);
 
-            if (normalFormat is OperatorInterpolationAction[])
+            if (actions is OperatorInterpolationAction[])
             {
-                OperatorInterpolationAction[] oia = normalFormat as OperatorInterpolationAction[];
+                OperatorInterpolationAction[] oia = actions as OperatorInterpolationAction[];
                 CheckOperatorInterpolationActionsForSmooth(oia);
                 ChangeOperatorInterpolationActionsForKeyframsMode(ref oia);
                 Dragging = sender.Changing;
