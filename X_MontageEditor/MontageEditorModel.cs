@@ -786,10 +786,10 @@ namespace MontageEditor
 				(propertyName == "SelectedItem") ||
 				(propertyName == "Changing" && !sender.Changing))
 			{
-				object actionsIn, actionsOut;
-				_settingsBagCreator.GetActionsForModifiedProperty(sender, out actionsIn, out actionsOut);
+				object actions, parameters;
+				_settingsBagCreator.GetActionsForModifiedProperty(sender, out actions, out parameters);
 
-				if (actionsIn is OperatorInterpolationAction[])
+				if (actions is OperatorInterpolationAction[])
 				{
 					ICommandRegistry commandRegistry = PublicInterface.Get<ICommandRegistry>();
 
@@ -798,7 +798,7 @@ namespace MontageEditor
 
 					c.EffectId = _sourceID;
 
-					c.SetActions(actionsIn as OperatorInterpolationAction[]);
+					c.SetActions(actions as OperatorInterpolationAction[]);
 					c.Simulate = sender.Changing;
 					// Interpolation commands seem not to be badly behaved if they turn into each other
 					// (execute a second time to overwrite the first), and calling with simulation in the
