@@ -2958,18 +2958,18 @@ namespace Braveren.NGStudio.EditorComponents.Smart
         private void BagChanged(ValuePropertyBase sender, string propertyName)
         {
             object actions;
-            object commit;
-            _settingsBag.GetActionsForModifiedProperty(sender, out actions, out commit);
+            object parameters;
+            _settingsBag.GetActionsForModifiedProperty(sender, out actions, out parameters);
             if (actions is OperatorInterpolationAction[])
             {
                 // Interpolation commits only when the property is no longer changing, so a drag in
                 // progress sends uncommitted steps.
-                bool cc = (sender.Changing);
-                OnInterpolationChanged((OperatorInterpolationAction[])actions, !cc);
+                bool changing = (sender.Changing);
+                OnInterpolationChanged((OperatorInterpolationAction[])actions, !changing);
             }
             else if (actions is OperatorParameterAction)
             {
-                OnParametersChanged((OperatorParameterAction)actions, commit as int[]);
+                OnParametersChanged((OperatorParameterAction)actions, parameters as int[]);
             }
         }
 
