@@ -1429,9 +1429,9 @@ namespace MediaEditor
 				KeyframedParametersList _kpList = new KeyframedParametersList();
 				Keyframes.EffectID = TransitionEditor.TheTransition.ObjectId;
 				Keyframes.EffectDuration = TransitionEditor.Duration;
-				Int32 Idx = 0;
+				Int32 iKParamsCount = 0;
 
-				RefreshTransitionPropertyBagImpl(TransitionEditor, _kpList, ref Idx);
+				RefreshTransitionPropertyBagImpl(TransitionEditor, _kpList, ref iKParamsCount);
 				if (CollapsedKeyFrameDisplay)
 					Keyframes.LoadNewList(_kpList.CalculeteUnifiedList());
 				else
