@@ -194,8 +194,7 @@ namespace MediaEditor
         /// </summary>
         protected override Visual GetVisualChild(int index)
         {
-            Visual v = vc[index];
-            return v;
+            return vc[index];
         }
 
         /// <summary>
