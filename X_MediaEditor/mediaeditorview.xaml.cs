@@ -58,8 +58,7 @@ namespace MediaEditor
         public object ConvertBack(object value, Type targetType, object parameter,
                                   System.Globalization.CultureInfo culture)
         {
-            ICollection<Routings> c = value as ICollection<Routings>;
-            return c;
+            return value as ICollection<Routings>;
         }
 
         #endregion
@@ -846,8 +845,7 @@ namespace MediaEditor
         /// <returns></returns>
         public IView Create(IModel model, MvViewHint hint)
         {
-            MediaEditorView v = new MediaEditorView(model);
-            return v;
+            return new MediaEditorView(model);
         }
 
         /// <summary>
