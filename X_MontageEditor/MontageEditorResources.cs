@@ -68,16 +68,14 @@ namespace MontageEditor
 
 		public bool CanOpenFromContextMenu (object objData, string Hint)
 		{
-			bool ret = IsMontage(objData as IQueryInterface);
-			return ret;
+			return IsMontage(objData as IQueryInterface);
 		}
 
 		public string DataName
 		{
 			get 
 			{ 
-				string text = StringTranslator.GetString("MontageEditor.Montage"); 
-				return text;
+				return StringTranslator.GetString("MontageEditor.Montage"); 
 			} 
 		}
 
