@@ -244,8 +244,7 @@ namespace Braveren.NGStudio.Editors.DVDEditorNS
         {
             get
             {
-                string dname = StringTranslator.GetString("Braveren.NGStudio.Editors.DVDEditorNS.Disc");
-                return dname;
+                return StringTranslator.GetString("Braveren.NGStudio.Editors.DVDEditorNS.Disc");
             }
         }
 		#endregion
