@@ -561,11 +561,11 @@ namespace Braveren.NGStudio.Editors.SoundstageEditor
                 IDbObject obj = ((IList<IDbObject>)data)[0];
                 if (obj != null && obj.Record != null)
                 {
-                    uint guid = DocumentManager.OpenDocument(obj.Record.Guid, false);
+                    uint documentId = DocumentManager.OpenDocument(obj.Record.Guid, false);
                     // uint.MaxValue is the failure value from OpenDocument.
-                    if (guid != uint.MaxValue)
+                    if (documentId != uint.MaxValue)
                     {
-                        Document = DocumentManager.GetDocument(guid);
+                        Document = DocumentManager.GetDocument(documentId);
                         IObjectSnapshot snap = Document.GetObject(Document.RootObjectId);
                         ISoundstageVariation var = snap.As<ISoundstageVariation>();
                         if (var != null)
