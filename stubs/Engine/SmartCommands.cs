@@ -111,8 +111,8 @@ namespace EngineStandIn
 
         protected override bool Edit(SmartCollectionDocument document, SmartState state)
         {
-            int list = ListIndex(document);
-            if (list < 0)
+            int listIndex = ListIndex(document);
+            if (listIndex < 0)
                 return false;
             IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
             List<ClipState> clips = new List<ClipState>();
@@ -145,7 +145,7 @@ namespace EngineStandIn
                 }
             }
             clips.RemoveAll(c => c == null);
-            List<ClipState> target = state.Lists[list];
+            List<ClipState> target = state.Lists[listIndex];
             target.InsertRange((int)Math.Min(_insertIndex, (uint)target.Count), clips);
             return clips.Count > 0;
         }
@@ -164,10 +164,10 @@ namespace EngineStandIn
 
         protected override bool Edit(SmartCollectionDocument document, SmartState state)
         {
-            int list = ListIndex(document);
-            if (list < 0)
+            int listIndex = ListIndex(document);
+            if (listIndex < 0)
                 return false;
-            List<ClipState> clips = state.Lists[list];
+            List<ClipState> clips = state.Lists[listIndex];
             int before = clips.Count;
             foreach (uint index in _objectIndices.Distinct().Where(i => i < clips.Count).OrderByDescending(i => i))
                 clips.RemoveAt((int)index);
@@ -191,10 +191,10 @@ namespace EngineStandIn
 
         protected override bool Edit(SmartCollectionDocument document, SmartState state)
         {
-            int list = ListIndex(document);
-            if (list < 0 || _objectIndices.Length == 0)
+            int listIndex = ListIndex(document);
+            if (listIndex < 0 || _objectIndices.Length == 0)
                 return false;
-            List<ClipState> clips = state.Lists[list];
+            List<ClipState> clips = state.Lists[listIndex];
             List<int> moved = _objectIndices.Distinct().Where(i => i < clips.Count).Select(i => (int)i).OrderBy(i => i).ToList();
             int target = Math.Max(0, Math.Min((int)_objectIndices[0] + _positionShift, clips.Count));
             List<ClipState> movedClips = moved.Select(i => clips[i]).ToList();
@@ -202,7 +202,7 @@ namespace EngineStandIn
             List<ClipState> rest = clips.Where((c, i) => !moved.Contains(i)).ToList();
             rest.InsertRange(place, movedClips);
             bool changed = !rest.SequenceEqual(clips);
-            state.Lists[list] = rest;
+            state.Lists[listIndex] = rest;
             return changed;
         }
     }
