@@ -459,8 +459,8 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                 return false;
 
             uint linkUID;
-            uint nPages;
-            if (!Project.MenuRenderID_GetLink(MenuId, (uint)targetItem.ButtonRefId, out linkUID, out nPages))
+            uint linkIndex;
+            if (!Project.MenuRenderID_GetLink(MenuId, (uint)targetItem.ButtonRefId, out linkUID, out linkIndex))
                 return false;
 
             cmd.TargetLinkUID = linkUID;
@@ -500,8 +500,8 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
                 return false;
 
             uint LinkUID;
-            uint nPages;
-            if (!Project.MenuRenderID_GetLink(CurrMenuIndex, (uint)RefId, out LinkUID, out nPages))
+            uint linkIndex;
+            if (!Project.MenuRenderID_GetLink(CurrMenuIndex, (uint)RefId, out LinkUID, out linkIndex))
                 return false;
 
             cmd.LinkUID = LinkUID;
