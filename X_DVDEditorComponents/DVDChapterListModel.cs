@@ -602,8 +602,8 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             // non-negative index.
             if (_selectedMenuIndex < 0)
                 return false;
-            uint linkUID, nextLinkUID;
-            if (!Project.MenuRenderID_GetLink((uint)_selectedMenuIndex, (uint)index, out linkUID, out nextLinkUID))
+            uint linkUID, linkIndex;
+            if (!Project.MenuRenderID_GetLink((uint)_selectedMenuIndex, (uint)index, out linkUID, out linkIndex))
                 return false;
 
             command.LinkUID = linkUID;
