@@ -671,13 +671,13 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             {
                 return false;
             }
-            uint uidx, midx;
-            if (!Project.MenuRenderID_GetLink((uint)MenuIndex_Selected, (uint)RefId, out uidx, out midx))
+            uint linkUID, linkIndex;
+            if (!Project.MenuRenderID_GetLink((uint)MenuIndex_Selected, (uint)RefId, out linkUID, out linkIndex))
             {
                 return false;
             }
 
-            cmd.LinkUID = uidx;
+            cmd.LinkUID = linkUID;
 
 
             if (CanDoTestOnly)
