@@ -886,8 +886,8 @@ namespace MontageEditor
 				ID input = iL.GetInput((uint)id);							// get ID of Montages client
 				ObjectsInDocument oiD = new ObjectsInDocument(_document, new ID[] { input, _sourceID});		//create ObjectsInDocument for MontgageUI
 
-				MTime start, stop;
-				iL.GetInputRange((uint)id, out start, out stop);			// Get range of input to be used
+				MTime start, duration;
+				iL.GetInputRange((uint)id, out start, out duration);			// Get range of input to be used
 
 				// Without channel information an input starts muted.
 				bool mute = true;
@@ -1289,8 +1289,8 @@ namespace MontageEditor
 			if (iL == null)
 				return;
 
-			MTime start, stop;
-			iL.GetInputRange((uint)index, out start, out stop);
+			MTime start, duration;
+			iL.GetInputRange((uint)index, out start, out duration);
 
 			// An unchanged position is ignored unless a simulated drag is in progress, so the
 			// closing call after a drag still goes through.
