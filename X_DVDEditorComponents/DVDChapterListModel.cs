@@ -165,16 +165,16 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             }
             IsChapterUnderPlayhead = true;
             _anchorUIDUnderPlayhead = (UInt32)uid;
-            List<UInt32> bucketPGCAnchors;
-            List<UInt32> linkMenusTop;
+            List<UInt32> startProgramChainUIDs;
+            List<UInt32> endProgramChainUIDs;
             // When Project is null, IsReturnChapterUnderPlayhead keeps its previous value.
             if (Project != null)
             {
-                // Only the link menu list is used here; the program chain anchors are ignored.
-                Project.Anchor_GetTopmostProgramChains((UInt32)_anchorUIDUnderPlayhead, out bucketPGCAnchors, out linkMenusTop);
-                // A return is recognised by the anchor having at least one topmost link menu;
+                // Only the end chain list is used here; the start chains are ignored.
+                Project.Anchor_GetTopmostProgramChains((UInt32)_anchorUIDUnderPlayhead, out startProgramChainUIDs, out endProgramChainUIDs);
+                // A return is recognised by the anchor ending at least one topmost program chain;
                 // otherwise it is a plain chapter.
-                IsReturnChapterUnderPlayhead = (linkMenusTop.Count > 0);
+                IsReturnChapterUnderPlayhead = (endProgramChainUIDs.Count > 0);
             }
         }
 
