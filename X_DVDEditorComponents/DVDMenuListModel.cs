@@ -1093,11 +1093,11 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
             // Get the menu itself (IBaseDVDMenu)
             ItemToUpdate.ObjectId = Menu.ObjectId;
 
-            // Get the Menu Color based on Render ID
-            uint RenderID = Project.Menu_GetMenuSequenceIndex(Index);
+            // Get the Menu Color based on its sequence index
+            uint menuSequenceIndex = Project.Menu_GetMenuSequenceIndex(Index);
             // The colour comes from the menu's sequence index, not its list index.
             // SelectedMenuColor uses the same mapping.
-            ItemToUpdate.Color = new SolidColorBrush(GetColor(RenderID));
+            ItemToUpdate.Color = new SolidColorBrush(GetColor(menuSequenceIndex));
 
             // Get reachable flag and set it
             ItemToUpdate.IsReachable = !Project.Menu_IsUnreachable(Index);
