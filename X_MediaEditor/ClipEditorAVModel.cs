@@ -2438,10 +2438,10 @@ namespace MediaEditor
 
 				if (_ParentSequence != null && Source != null)
 				{
-					UInt32 trackId, clipIdx;
-					if (_ParentSequence.GetTrackAndIndex(Source.ObjectId, out trackId, out clipIdx))
+					UInt32 trackIndex, clipIdx;
+					if (_ParentSequence.GetTrackAndIndex(Source.ObjectId, out trackIndex, out clipIdx))
 					{
-						SourceCategories SrcCat = _ParentSequence.GetTrackSourceCategories(trackId);
+						SourceCategories SrcCat = _ParentSequence.GetTrackSourceCategories(trackIndex);
 
 						// A clip's monitoring is enabled per track type; a video-only track turns
 						// off audio monitoring and the reverse, and a mix track keeps both.
