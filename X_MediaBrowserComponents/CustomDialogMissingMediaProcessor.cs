@@ -30,7 +30,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			IView view = ModelViewManager.GetView(_relinkModel, new MvViewHint(MvExpertLevel.Expert));
             Window window = new Window();
 
-            /// Issues #9972: The RelinkModal view was to small and could not be resized.
+            // The RelinkModal view was to small and could not be resized.
             window.MinHeight = 600;
             window.MinWidth = 700;
             
@@ -39,10 +39,10 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             // taskbar entry of its own.
             window.Owner = Application.Current.MainWindow;
             
-            /// Issue #9972: Suppress the system title bar so the panel doesn't look like an application, but a simple modal window.
+            // Suppress the system title bar so the panel doesn't look like an application, but a simple modal window.
             window.WindowStyle = WindowStyle.None;
 
-            /// Issues #9972: Allow resizing.
+            // Allow resizing.
             window.ResizeMode = ResizeMode.CanResizeWithGrip;
             
             window.Content = view.UIElement;
