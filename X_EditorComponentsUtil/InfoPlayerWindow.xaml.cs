@@ -117,12 +117,12 @@ namespace Braveren.NGStudio.EditorComponents.Util
             _instance.Owner = (owner != null) ? owner : System.Windows.Application.Current.MainWindow;
             _instance.SizeToContent = SizeToContent.Manual;
             _instance.Content = _view;
-            bool flag = true;
+            bool boundsRestored = true;
             // When no saved bounds exist, the view is marked as a first run, and the preview size
             // limit is set once the window is shown.
             if (!WindowSettings.RestoreWindowBounds(_instance, "InfoPlayerWindow", false))
             {
-                flag = false;
+                boundsRestored = false;
                 _view.FirstRun = true;
             }
             GBMess gMess = new GBMess(DebugUser.Perf.Misc.OpenEditor, "Show InfoPlayerWindow");
@@ -138,7 +138,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             }
             DebugLog.Traceln(0x28a, 0, "Show preview window", new object[0]);
             _instance.Show();
-            if (!flag)
+            if (!boundsRestored)
             {
                 // The limit is at least 600. A MinWidth of 450 gives 600, and a MinWidth of 800
                 // gives 800.
