@@ -54,36 +54,36 @@ namespace Braveren.NGStudio.EditorComponents.Util {
             }
 
             // The active window becomes the owner, falling back to the main window.
-            Window mainwindow = Application.Current.MainWindow;
+            Window ownerWindow = Application.Current.MainWindow;
             foreach (Window win in Application.Current.Windows) {
                 if (win.IsActive) {
-                    mainwindow = win;
+                    ownerWindow = win;
                     break;
                 }
             }
 
             // create & open a window to host the effect UI
-            Window   win2 = null;
+            Window   hostWindow = null;
             Rect r = iEE.GetRect();
             if (!r.IsEmpty) {
 
-                win2 = new Braveren.AppFramework.WPF.BraverenWindow();
-                System.Windows.Interop.WindowInteropHelper wih = new System.Windows.Interop.WindowInteropHelper(win2);
+                hostWindow = new Braveren.AppFramework.WPF.BraverenWindow();
+                System.Windows.Interop.WindowInteropHelper wih = new System.Windows.Interop.WindowInteropHelper(hostWindow);
 
                 double bw = SystemParameters.BorderWidth;
                 double ch = SystemParameters.CaptionHeight;
 
                 // Set the owner of the window. This will make the custom UI dialog window
                 // hide when the main window is minimized.
-                win2.Owner = mainwindow;
+                hostWindow.Owner = ownerWindow;
                 // Border width and caption height are added so the client area matches the
                 // rectangle the editor asked for.
-                win2.Width = r.Width + bw;
-                win2.Height = r.Height + ch + bw;
-                win2.Style = (System.Windows.Style)Application.Current.FindResource("Skin02_Window_Style");
-                win2.AllowsTransparency = false;
-                win2.ResizeMode = ResizeMode.NoResize;
-                win2.Title = title;
+                hostWindow.Width = r.Width + bw;
+                hostWindow.Height = r.Height + ch + bw;
+                hostWindow.Style = (System.Windows.Style)Application.Current.FindResource("Skin02_Window_Style");
+                hostWindow.AllowsTransparency = false;
+                hostWindow.ResizeMode = ResizeMode.NoResize;
+                hostWindow.Title = title;
 
                 double x = -1, y = -1;
                 ISettings settings = Braveren.AppFramework.PublicInterface.Get<Braveren.AppFramework.ISettings>();
@@ -96,27 +96,27 @@ namespace Braveren.NGStudio.EditorComponents.Util {
                 // centered on its owner.
                 if (y == -1 && x == -1)
                 {     
-                    win2.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                    hostWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
                 }
                 else
                 {
-                    win2.WindowStartupLocation = WindowStartupLocation.Manual;
-                    win2.Left = x;
-                    win2.Top = y;
+                    hostWindow.WindowStartupLocation = WindowStartupLocation.Manual;
+                    hostWindow.Left = x;
+                    hostWindow.Top = y;
                 }
-                win2.ShowInTaskbar = false;
+                hostWindow.ShowInTaskbar = false;
                 // Shown before Open because WindowInteropHelper.Handle stays zero until the window
                 // has been shown.
-                win2.Show();
+                hostWindow.Show();
 
                 // If Open fails, the window is closed before OnHostClosing is attached, so no
                 // position is saved.
                 if (!iEE.Open(wih.Handle)) {
-                    win2.Close();
-                    win2 = null;
+                    hostWindow.Close();
+                    hostWindow = null;
                 }
             }
-            if (win2 == null) {
+            if (hostWindow == null) {
                 player.CloseRTInterface(iEE);
                 return false;
             }
@@ -126,7 +126,7 @@ namespace Braveren.NGStudio.EditorComponents.Util {
             _iEE = iEE;
             // Handlers are attached only once everything has succeeded.
             _iEE.EffectEditorChanged += OnEffectEditorChanged;
-            _host = win2;
+            _host = hostWindow;
             _host.Closing += OnHostClosing;
 
             return true;
