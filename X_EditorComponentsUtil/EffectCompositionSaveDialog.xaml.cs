@@ -53,17 +53,17 @@ namespace Braveren.NGStudio.EditorComponents.Util
                 if (!string.IsNullOrWhiteSpace(tbName.Text) && invalids != null &&
                     tbName.Text.IndexOfAny(invalids) != -1)
                 {
-                    string txt = "Error", txt2 = "The name of an Effect Collection may not contain the following characers: {0}";
+                    string caption = "Error", message = "The name of an Effect Collection may not contain the following characers: {0}";
                     if (
                         Application.Current.Resources.Contains(
                             "Braveren.NGStudio.EditorComponents.Util.EffectCompostion.Error"))
-                        txt =
+                        caption =
                             Application.Current.Resources["Braveren.NGStudio.EditorComponents.Util.EffectCompostion.Error"]
                             as string;
                     if (
                         Application.Current.Resources.Contains(
                             "Braveren.NGStudio.EditorComponents.Util.EffectCompostion.InvalidName"))
-                        txt2 =
+                        message =
                             Application.Current.Resources[
                                 "Braveren.NGStudio.EditorComponents.Util.EffectCompostion.InvalidName"] as string;
 
@@ -74,35 +74,35 @@ namespace Braveren.NGStudio.EditorComponents.Util
                         // the message stays readable.
                         if (c > 32) invalidList += c + " ";
                     }
-                    txt2 = string.Format(txt2,invalidList);                    
+                    message = string.Format(message,invalidList);                    
                     
-                    BraverenMessageBox.Show(txt2,
-                                txt, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    BraverenMessageBox.Show(message,
+                                caption, MessageBoxButton.OK, MessageBoxImage.Hand);
                     return;
                 }
                 //check  if pattch does/does not exists and ordinary messagebox
                 if (model.NameExists(tbName.Text))
                 {
-                    string txt = "Warning",txt2 = "The Effect Collection {0} already exists. Do you want to overwrite it?";
+                    string caption = "Warning",message = "The Effect Collection {0} already exists. Do you want to overwrite it?";
                     if (
                         Application.Current.Resources.Contains(
                             "Braveren.NGStudio.EditorComponents.Util.EffectCompostion.Warning"))
-                        txt =
+                        caption =
                             Application.Current.Resources["Braveren.NGStudio.EditorComponents.Util.EffectCompostion.Warning"]
                             as string;                    
                     if (
                         Application.Current.Resources.Contains(
                             "Braveren.NGStudio.EditorComponents.Util.EffectCompostion.FileExists"))
-                        txt2 =
+                        message =
                             Application.Current.Resources["Braveren.NGStudio.EditorComponents.Util.EffectCompostion.FileExists"]
                             as string;
 
-                    txt2 = string.Format(txt2, tbName.Text);                    
+                    message = string.Format(message, tbName.Text);                    
                     
                     // No is the default answer; choosing it returns early and leaves the dialog
                     // open for another name.
-                    if (BraverenMessageBox.Show(txt2,
-                                        txt, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No)
+                    if (BraverenMessageBox.Show(message,
+                                        caption, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No)
                             == MessageBoxResult.No) return;
                 }
                 
