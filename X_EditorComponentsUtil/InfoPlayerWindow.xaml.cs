@@ -88,18 +88,18 @@ namespace Braveren.NGStudio.EditorComponents.Util
             }
             // If contextModel is neither a library model nor a navigation model, _model is not
             // replaced here, so the Initialize call below relies on a model already being set.
-            IMediaLibraryModel model2 = contextModel as IMediaLibraryModel;
-            if (model2 != null)
+            IMediaLibraryModel libraryModel = contextModel as IMediaLibraryModel;
+            if (libraryModel != null)
             {
                 DebugLog.Traceln(0x28a, 0, "libModel created", new object[0]);
-                _model = new InfoPlayerModel(model2, mode);
+                _model = new InfoPlayerModel(libraryModel, mode);
             }
             else
             {
-                IContextNavigationModel model3 = contextModel as IContextNavigationModel;
-                if (model3 != null)
+                IContextNavigationModel navigationModel = contextModel as IContextNavigationModel;
+                if (navigationModel != null)
                 {
-                    _model = new InfoPlayerModel(model3, mode);
+                    _model = new InfoPlayerModel(navigationModel, mode);
                 }
             }
             DebugLog.Traceln(0x28a, 0, "Initialize _model", new object[0]);
