@@ -427,8 +427,8 @@ namespace Braveren.NGStudio.EditorComponents.Util
             // The request that decides failure: the full-size one when upgrading, otherwise the
             // low-quality one. For example, at width 32 with low quality allowed, only the
             // low-quality request exists.
-            ICacheRequest request1 = bupgradeLowResToHiRes ? _latestRequest : _latestLowResRequest;
-            if (request1 == null || request1.State == CacheRequestState.Error)
+            ICacheRequest decidingRequest = bupgradeLowResToHiRes ? _latestRequest : _latestLowResRequest;
+            if (decidingRequest == null || decidingRequest.State == CacheRequestState.Error)
             {
                 FreeCurrentSource();
                 newImgSource = _delayLoadDefault == null ? LoadFailedImageSource : _delayLoadDefault;
