@@ -590,18 +590,18 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     string groupKey = "";
                     if (itemIndex > 0)
                     {
-                        uint item1 = this.GetRecordIdFromItem(panelItems[itemIndex - 1]);
-                        groupKey = groupDesc.GroupNameFromItem(item1, 0, CultureInfo.CurrentCulture).ToString()!;
+                        uint previousRecordId = this.GetRecordIdFromItem(panelItems[itemIndex - 1]);
+                        groupKey = groupDesc.GroupNameFromItem(previousRecordId, 0, CultureInfo.CurrentCulture).ToString()!;
                     }
 
                     // panelItems still contains the removed items, so the item that follows the
                     // run is at itemIndex + removedItems.Count.
-                    uint item2 = this.GetRecordIdFromItem(panelItems[itemIndex + removedItems.Count]);
+                    uint nextRecordId = this.GetRecordIdFromItem(panelItems[itemIndex + removedItems.Count]);
                     // Items whose record is no longer in the asset database are not used to start
                     // a group.
-                    if (_assetDbQuery.RecordExists(item2))
+                    if (_assetDbQuery.RecordExists(nextRecordId))
                     {
-                        string nextGroupKey = groupDesc.GroupNameFromItem(item2, 0, CultureInfo.CurrentCulture).ToString()!;
+                        string nextGroupKey = groupDesc.GroupNameFromItem(nextRecordId, 0, CultureInfo.CurrentCulture).ToString()!;
                         if ((groupKey != nextGroupKey) && !IsGroupStart(itemIndex))
                         {
                             AddNewGroup(nextGroupKey, itemIndex);
@@ -1205,7 +1205,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     // Skips a layout entry whose first item index lies beyond the panel items.
                     if (ItemsPanel.Items!.Count > layoutInfo.Index)
                     {
-                        GroupHeaderModel model2 = newState
+                        GroupHeaderModel headerModel = newState
                             ? new GroupHeaderModel(model, index, layoutInfo, _toggleExpandGroupCommand, _expandAllGroupsCommand, _collapseAllGroupsCommand)
 #pragma warning disable 8605
                             : (GroupsPanel.Items![index] as GroupHeaderModel);
@@ -1213,14 +1213,14 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
                         if (newState)
                         {
-                            model2.Refresh(GetGroupName(index), GetGroupItemCount(index), GetSelectedItemCount(index));
+                            headerModel.Refresh(GetGroupName(index), GetGroupItemCount(index), GetSelectedItemCount(index));
                         }
 
-                        model2.RefreshLayout(layoutInfo);
+                        headerModel.RefreshLayout(layoutInfo);
 
                         if (newState)
                         {
-                            items.Add(model2);
+                            items.Add(headerModel);
                         }
                     }
                 }
