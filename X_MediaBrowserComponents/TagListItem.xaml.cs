@@ -179,14 +179,14 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     var isRenamed = tag.Rename(enteredTagName, TagRenameOptions.CheckExisting);
                     if (!isRenamed)
                     {
-                        var result0 = BraverenMessageBox.Show(
+                        var answer = BraverenMessageBox.Show(
                             Window.GetWindow(this),
                            string.Format(StringTranslator.GetString("tagEditorRenameTagDialogString"), enteredTagName, tag.Count, tag.Label),
                            StringTranslator.GetString("tagEditorRenameTagDialogCaptionString"),
                             MessageBoxButton.OKCancel,
                             MessageBoxImage.Question, MessageBoxResult.OK);
 
-                        if (result0 == MessageBoxResult.OK)
+                        if (answer == MessageBoxResult.OK)
                             tag.Rename(enteredTagName, TagRenameOptions.None);
                     }
                     // Edit mode ends after a valid name even if the user cancelled the
@@ -195,14 +195,14 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 }
                 else if (result == TagValidationResult.TooLongName)
                 {
-                    var result0 =
+                    var answer =
                         BraverenMessageBox.Show(
                             Window.GetWindow(this),  
                         string.Format(StringTranslator.GetString("tagEditorRenameTagDialogTooLongString"), Braveren.NGStudio.EditorComponents.MediaBrowser.Tag.MaxLength),
                            StringTranslator.GetString("tagEditorRenameTagDialogCaptionString"),
                             MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.OK);
 
-                    if (result0 == MessageBoxResult.OK)
+                    if (answer == MessageBoxResult.OK)
                     {
                         e.Handled = true;
                         this.textEdit.FocusTextBox();
