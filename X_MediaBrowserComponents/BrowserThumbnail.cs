@@ -176,8 +176,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                                                 dbObject, loadOptions, delayLoadDefault);
             }
 
-            ImageSource result = base.CreateImageSource(dbObject, loadOptions, delayLoadDefault);
-            return result;
+            return base.CreateImageSource(dbObject, loadOptions, delayLoadDefault);
         }
 
         /// <summary>

@@ -929,8 +929,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             var dbGroupKey = MediaBrowserBackEnd.ToDbSortKey(InternalGroupKey);
             // A null range string becomes the empty name, which FormatGroupName turns into "*"
             // under folder grouping.
-            var groupName = FormatGroupName(range.RangeAsString == null ? "" : range.RangeAsString, dbGroupKey);
-            return groupName;
+            return FormatGroupName(range.RangeAsString == null ? "" : range.RangeAsString, dbGroupKey);
         }
 
         private void AddRecord(uint recordId, IList<GroupValueRange> valueRanges)
@@ -1137,8 +1136,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         {
             var mbGroupKey = InternalGroupKey;
             var dbGroupKey = MediaBrowserBackEnd.ToDbSortKey(mbGroupKey);
-            IList<GroupValueRange> valueRange = _assetDbQuery.GetGroupValueRangeForRecord(recordId, dbGroupKey);
-            return valueRange;
+            return _assetDbQuery.GetGroupValueRangeForRecord(recordId, dbGroupKey);
         }
         #endregion
 

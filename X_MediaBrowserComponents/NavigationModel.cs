@@ -698,8 +698,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser {
         // Only the first pattern that has a quote is used.
         string[] parts = pattern.Split('"');
         if (parts.Length > 1) {
-          string namePart = parts[1];
-          return namePart;
+          return parts[1];
         }
       }
 

@@ -104,8 +104,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			offset.Y = tagDragFeedback.Height / 2;
 
 			// Build a DragFeedbackControl - the default container
-			var dragFeedback = new DragFeedbackControl(tagDragFeedback);
-			return dragFeedback;
+			return new DragFeedbackControl(tagDragFeedback);
 		}
 
 		#endregion Handle Drags

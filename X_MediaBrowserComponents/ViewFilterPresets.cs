@@ -126,8 +126,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 }
             }
 
-            string currentPresetName = _settings.ReadSettingString(settingsCategory, "ActiveFilterPreset", "Default");
-            return currentPresetName;
+            return _settings.ReadSettingString(settingsCategory, "ActiveFilterPreset", "Default");
         }
 
         public void SaveToSettings(string settingsCategory, MediaLibraryModel libModel)
