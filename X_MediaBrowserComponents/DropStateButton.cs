@@ -74,7 +74,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 
                 // If any dragged item has missing media (flag bit 1), the drop is refused and a
                 // relink is offered.
-                if (dbObjects.FirstOrDefault(obj => ((int)obj.Record.StatusFlags & 1) != 0) != null)
+                if (dbObjects.FirstOrDefault(obj => (obj.Record.StatusFlags & DbRecordStatusFlags.Offline) != 0) != null)
                 {
                     IMissingMediaModel missingDataModel = PublicInterface.Get<IMissingMediaModel>();
                     if (missingDataModel != null && missingDataModel.ShowRelinkNotification())

@@ -205,7 +205,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         {
             // Status flag bit 1 marks media whose file is missing; in that case the scenes view is
             // not opened, and relinking is offered instead if the missing-media service agrees.
-            if (dbObject is IDbObject && dbObject.Record != null && (((int)dbObject.Record.StatusFlags & 1) != 0))
+            if (dbObject is IDbObject && dbObject.Record != null && ((dbObject.Record.StatusFlags & DbRecordStatusFlags.Offline) != 0))
             {
                 List<IDbObject> allDbObjsWithMissingMedia = new List<IDbObject>() { dbObject };
                 IMissingMediaModel missingDataModel = PublicInterface.Get<IMissingMediaModel>();
@@ -252,7 +252,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 {
                     // Status flag bit 16 is taken as "already has scenes", which adds the Remove
                     // entry.
-                    AddDetectActions(action, actions, ((int)dbObject.Record.StatusFlags & 16) != 0);
+                    AddDetectActions(action, actions, (dbObject.Record.StatusFlags & DbRecordStatusFlags.HasSceneInformation) != 0);
                 }
             }
 
