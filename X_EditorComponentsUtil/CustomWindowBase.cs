@@ -389,7 +389,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
                     System.Drawing.Graphics gfx = System.Drawing.Graphics.FromHwnd(hwnd);
                     float dpiX = gfx.DpiX;
                     float dpiY = gfx.DpiY;
-                    CustomWindowBase cwb = CustomWindowBase.windows[hwnd] as CustomWindowBase;
+                    CustomWindowBase cwb = CustomWindowBase.windows[hwnd];
 
                     // WPF sizes are in 1/96 inch, so they are scaled to device pixels, e.g. a
                     // MinWidth of 400 at 120 DPI gives 500. Convert.ToInt16 throws above 32767.

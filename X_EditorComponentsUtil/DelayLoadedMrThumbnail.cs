@@ -259,7 +259,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
                        format,
                        null,
                        pixels,
-                       (int)desc.BufferSize,
+                       desc.BufferSize,
                        desc.Stride);
                     _bitmapSource.Freeze();                    
                 }

@@ -573,7 +573,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
                 _previewModel = ClassTypeImplementingInterface.CreateInstance<IPreviewMediaPlayerModel>();
                 if (_previewModel != null)
                 {
-                    (_previewModel as IModel).Initialize(new MVCInfo());
+                    _previewModel.Initialize(new MVCInfo());
                     if (_previewModel.M_Player != null)
                     {
                         // Setup the model.
@@ -649,7 +649,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
         {
             if (_previewModel != null)
             {
-                (_previewModel as IModel).Shutdown();
+                _previewModel.Shutdown();
                 _previewModel = null;
             }
         }

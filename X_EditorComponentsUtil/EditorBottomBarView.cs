@@ -122,7 +122,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
                     AddNestedView(v);
 
                     // The view's UIElement must be a UIElement, or this cast throws.
-                    _userControl.PanZoomViewControl.Child = (UIElement)v.UIElement;
+                    _userControl.PanZoomViewControl.Child = v.UIElement;
                 }                
             }
         }
@@ -136,7 +136,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
                 IView v = ModelViewManager.GetView(_model.PanZoomModel, default(MvViewHint));
                 AddNestedView(v);
 
-                _userControl.PanZoomViewControl.Child = (UIElement)v.UIElement;
+                _userControl.PanZoomViewControl.Child = v.UIElement;
             }
 
             IModel navigatorModel = _model.ContextNavigationModel;

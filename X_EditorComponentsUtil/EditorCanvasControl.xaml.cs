@@ -281,7 +281,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             if (bDock && FloatingItemsCanvas.Children.Contains(item) && bCanDock == true)
             {
                 item.ClearValue(MaxHeightProperty);
-                EditorCanvasItem theItem = item as EditorCanvasItem;
+                EditorCanvasItem theItem = item;
                 if(theItem.OverrideMaxHeight != double.PositiveInfinity)
                     theItem.OverrideMaxHeight = double.PositiveInfinity;
                 FloatingItemsCanvas.Children.Remove(item);

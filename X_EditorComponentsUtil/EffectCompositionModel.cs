@@ -105,7 +105,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             {
                 if (ief != null)
                 {
-                    ICategories cat = (ICategories)ief.As<ICategories>();
+                    ICategories cat = ief.As<ICategories>();
                     if (cat != null)
                     {
                         SourceCategories sc = cat.Categories;
@@ -329,7 +329,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             IObjectSnapshot snap = doc.GetObject(doc.RootObjectId);
             if (snap != null)
             {
-                IEffectCollection ec = (IEffectCollection)snap.As<IEffectCollection>();
+                IEffectCollection ec = snap.As<IEffectCollection>();
                 if (ec != null)
                 {
                     for (int i = 0; i < ec.Count; i++)

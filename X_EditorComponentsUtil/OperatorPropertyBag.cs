@@ -128,7 +128,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
                     AddIntValueConverters(res as ValuePropertyInt, control);
                 }
                 // now apply "Unit" description to value property
-                string sUnit = (String)control.GetAttribute(Braveren.TaltaNia.OperatorXMLTags.UIDesc_Editor_DoubleControl_Unit);
+                string sUnit = control.GetAttribute(Braveren.TaltaNia.OperatorXMLTags.UIDesc_Editor_DoubleControl_Unit);
 
                 if (res != null && !String.IsNullOrEmpty(sUnit))
                 {

@@ -48,11 +48,11 @@ namespace Braveren.NGStudio.EditorComponents.Util
             // Unhook the old root first so a cleared tree no longer forwards change notifications
             // from discarded nodes.
             if (_root != null)
-                (_root as TreeNode).PropertyChanged -= OnNodePropertyChanged;
+                _root.PropertyChanged -= OnNodePropertyChanged;
 
             _root           = new TNode();
             _root.FullPath  = "root";
-            (_root as TreeNode).PropertyChanged += OnNodePropertyChanged;
+            _root.PropertyChanged += OnNodePropertyChanged;
 	    }
 
         public void AddNode (string fullNodePath)
@@ -153,7 +153,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             string[] names = nodePath.Split(new char[] { separator }, StringSplitOptions.RemoveEmptyEntries);
 
             List<TNode> nodeList = new List<TNode>();
-            TNode curNode = _root as TNode;
+            TNode curNode = _root;
 
             nodeList.Add(curNode);
 
@@ -243,7 +243,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
                     nodeInitAction (child, virtualPathIndex);
                 }
 
-                (child as TreeNode).PropertyChanged += OnNodePropertyChanged;
+                child.PropertyChanged += OnNodePropertyChanged;
 
                 if (IsSorted && insertRelativeNode != null)
                     throw new Exception ("TreeBuilder::AddRefPathToTreeRec - cannot insert node when sorted option is turned on");
@@ -338,7 +338,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
                 if (childNode.TotalCount == 0 && childNode.Children.Count == 0)
                 {
                     obsoleteChildren.Add(childNode);
-                    (childNode as TreeNode).PropertyChanged -= OnNodePropertyChanged;
+                    childNode.PropertyChanged -= OnNodePropertyChanged;
                 }
             }
 
