@@ -67,7 +67,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             // 10, 11 and 12.
             for (int i = _startIndex; i < (_startIndex + _itemCount); i++)
             {
-                var recId = (uint) _libModel.AssetRecordView[i];
+                var recId = _libModel.AssetRecordView[i];
                 // Records that are already selected are skipped so that AddItems gets no
                 // duplicates.
                 if (!_libModel.SelectionModel.IsSelected(recId))

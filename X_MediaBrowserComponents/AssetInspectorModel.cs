@@ -657,7 +657,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     cmdRemove.Tags = oldtags;
                     // Tags are replaced by removing the old set and adding the new one, and each
                     // step is its own undoable command.
-                    CommandSequence.Execute(cmdRemove as ICommand);
+                    CommandSequence.Execute(cmdRemove);
                 }
 
                 IList<string> tags = (sender as ValuePropertyMultiEntryString).Value;
@@ -669,7 +669,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                         cmd.Records.Add(r);
                     }
                     cmd.Tags = tags;
-                    CommandSequence.Execute(cmd as ICommand);
+                    CommandSequence.Execute(cmd);
                 }
             }
             else if (sender.ID == "Rating")
@@ -683,7 +683,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 {
                     cmd.Records.Add(r);
                 }
-                CommandSequence.Execute(cmd as ICommand);
+                CommandSequence.Execute(cmd);
             }
             else if (sender.ID == "Title")
             {
@@ -704,7 +704,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 {
                     cmd.Records.Add(r);
                 }
-                CommandSequence.Execute(cmd as ICommand);
+                CommandSequence.Execute(cmd);
             }
             else if (sender.ID == "Comment")
             {
@@ -717,7 +717,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 {
                     cmd.Records.Add(r);
                 }
-                CommandSequence.Execute(cmd as ICommand);
+                CommandSequence.Execute(cmd);
             }
         }
         

@@ -598,16 +598,16 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                     // ExtentWidth=301      ViewportWidth=296     CanHorizontallyScroll=True
                     // ScrollableHeight=0   ScrollableWidth=0     ScrollInfo.CanVerticallyScroll=True
                     // VerticalOffset=0     HorizontalOffset=0    ScrollInfo.CanHorizontallyScroll=True
-                    (this.ListScrollViewer as SoftScrollViewer).ScrollToVerticalOffsetHard(0.0);
+                    this.ListScrollViewer.ScrollToVerticalOffsetHard(0.0);
                 }
                 else if (itemRect.Top + allowedInvisibleHeight < opacityTop)
                 {
-                    (this.ListScrollViewer as SoftScrollViewer).ScrollToVerticalOffsetHard(
+                    this.ListScrollViewer.ScrollToVerticalOffsetHard(
                         itemRect.Top - followingMargin);
                 }
                 else if (itemRect.Bottom - allowedInvisibleHeight > opacityBottom)
                 {
-                    (this.ListScrollViewer as SoftScrollViewer).ScrollToVerticalOffsetHard(
+                    this.ListScrollViewer.ScrollToVerticalOffsetHard(
                         opacityTop + itemRect.Bottom - opacityBottom + followingMargin);
                 }
 
@@ -629,15 +629,15 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 // strip goes back to its start.
                 if ((opacityRight - opacityLeft) < itemRect.Width)
                 {
-                    (this.ListScrollViewer as SoftScrollViewer).ScrollToHorizontalOffsetHard(0.0);
+                    this.ListScrollViewer.ScrollToHorizontalOffsetHard(0.0);
                 }
                 else if ((itemRect.Left + allowedInvisibleWidth < opacityLeft))
                 {
-                    (this.ListScrollViewer as SoftScrollViewer).ScrollToHorizontalOffsetHard(itemRect.Left - followingMargin);
+                    this.ListScrollViewer.ScrollToHorizontalOffsetHard(itemRect.Left - followingMargin);
                 }
                 else if ((itemRect.Right - allowedInvisibleWidth > opacityRight))
                 {
-                    (this.ListScrollViewer as SoftScrollViewer).ScrollToHorizontalOffsetHard(opacityLeft + itemRect.Right - opacityRight + followingMargin);
+                    this.ListScrollViewer.ScrollToHorizontalOffsetHard(opacityLeft + itemRect.Right - opacityRight + followingMargin);
                 }
             }
         }

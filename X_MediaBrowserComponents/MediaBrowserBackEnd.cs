@@ -334,7 +334,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         public void MoveRecordInView(UInt32 recordId, int currentRecordIndex)
         {
             Dbg.Traceln("MoveRecordInView(" + recordId + ")");
-            int recordIndex = _assetDbQuery.Locate(BrowserViewQueryId, (UInt32)recordId, LocateAction.None);
+            int recordIndex = _assetDbQuery.Locate(BrowserViewQueryId, recordId, LocateAction.None);
             if (currentRecordIndex != recordIndex)
             {
                 Dbg.Traceln("MoveRecordInView(" + recordId + "): moving");
@@ -405,7 +405,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             lock (_currentView)
             {
                 Dbg.Traceln("Removing record (id=" + recordId + ") from view");
-                _assetDbQuery.Locate(BrowserViewQueryId, (UInt32)recordId, LocateAction.RemoveFromQueryResults);
+                _assetDbQuery.Locate(BrowserViewQueryId, recordId, LocateAction.RemoveFromQueryResults);
                 _currentView.Remove(recordId);
                 MediaBrowserSharedBackEnd.Instance.DeleteDbObjectFromCache(recordId);
             }
@@ -462,7 +462,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         /// </summary>
         public static uint CreateLibraryClip(IDbObject dbObject)
         {
-            IAssetDb assetDb = (IAssetDb)PublicInterface.Get<IAssetDb>();
+            IAssetDb assetDb = PublicInterface.Get<IAssetDb>();
             if (assetDb == null)
             {
                 return DbRecord.InvalidId;

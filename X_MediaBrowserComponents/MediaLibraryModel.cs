@@ -2153,7 +2153,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 						// Batch add items since they are lowest in target
 						var remainingItems = new List<uint>(srcList.Count - src+1);
 						for (int i = src; i < srcList.Count; ++i)
-							remainingItems.Add((uint)srcList[i]);
+							remainingItems.Add(srcList[i]);
 						_uiViewDbRecordIds.AddRange(remainingItems);
 						// Set processed list count to reflect new range
 						tgt = _uiViewDbRecordIds.Count;

@@ -86,7 +86,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 		{
 			_collectionModel.FilterSelectionModel.SelectionChanged += OnCollectionModelSelectionChanged;
 			_libraryModel.PropertyChanged += OnLibraryPropertyChanged;
-			((INotifyPropertyChanged)_libraryModel.CurrentViewFilter).PropertyChanged += OnLibraryViewFilterPropertyChanged;
+			_libraryModel.CurrentViewFilter.PropertyChanged += OnLibraryViewFilterPropertyChanged;
 			_libraryModel.BrowserSelectionChanged += OnBrowserSelectionChanged;
 			_desktop.EditorActivating += OnDesktopEditorActivating;
 		}
@@ -106,7 +106,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			_desktop.EditorActivating -= OnDesktopEditorActivating;
 			_collectionModel.FilterSelectionModel.SelectionChanged -= OnCollectionModelSelectionChanged;
 			_libraryModel.PropertyChanged -= OnLibraryPropertyChanged;
-			((INotifyPropertyChanged)_libraryModel.CurrentViewFilter).PropertyChanged -= OnLibraryViewFilterPropertyChanged;
+			_libraryModel.CurrentViewFilter.PropertyChanged -= OnLibraryViewFilterPropertyChanged;
 			_libraryModel.BrowserSelectionChanged -= OnBrowserSelectionChanged;
 		}
 

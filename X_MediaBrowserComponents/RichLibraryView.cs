@@ -162,7 +162,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             Rect rect;
             if (_libraryModel.ItemDisplay == ItemDisplayStyle.HighDensity)
             {
-                Point mPos = Mouse.GetPosition((IInputElement)_libraryView);
+                Point mPos = Mouse.GetPosition(_libraryView);
                 rect = new Rect(mPos.X, mPos.Y, 1, 1);
             }
             else

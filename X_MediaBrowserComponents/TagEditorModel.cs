@@ -1419,7 +1419,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                               + curTagClause
                               + "</AND>");
 
-            tag.MatchingCount = (int)objects.Count;
+            tag.MatchingCount = objects.Count;
         }
 
         private void OnFilterSelectionChanged(object sender, NotifyBraverenCollectionChangedEventArgs e)

@@ -32,7 +32,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			_allowRearrange = allowRearrange;
 			_tagListBox = tagList;
 
-			tagList.AllowDragFlags = (DragFlags)(DragFlags.StringListData | DragFlags.DbObjectListData);			
+			tagList.AllowDragFlags = DragFlags.StringListData | DragFlags.DbObjectListData;			
 			tagList.AllowDropFlags = DropFlags.StringListData;
 			tagList.ControlDropFlags = ControlDropFlags.ShiftKey | ControlDropFlags.ControlKey;
 
@@ -238,7 +238,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			if (e.DropFlags == DropFlags.ControlKey)
 			{
 				Tag firstTag = null;
-				ICollectionView list = CollectionViewSource.GetDefaultView(((ItemsControl)_tagListBox).ItemsSource);
+				ICollectionView list = CollectionViewSource.GetDefaultView(_tagListBox.ItemsSource);
 				var en = list.GetEnumerator();
 
 				if (en.MoveNext())

@@ -153,7 +153,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 					parms.Height= (uint)model.ItemDisplaySize;
 					try
 					{
-						((IImageSource)dbObject).GetImage(_dummyThumbnail, parms, ThumbnailRequestOptions.None, null);
+						dbObject.GetImage(_dummyThumbnail, parms, ThumbnailRequestOptions.None, null);
 						loaded++;
 					}
 					catch (Exception)
