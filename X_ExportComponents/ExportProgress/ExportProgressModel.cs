@@ -202,7 +202,7 @@ namespace Braveren.NGStudio.EditorComponents.Export.ExportProgress
             {
                 // Per mille to percent with integer division, for example 537 becomes 53.
                 // uint.MaxValue means the update carries no progress and leaves the bar unchanged.
-                ProgressValue = (uint)(e.Permille / 10);
+                ProgressValue = e.Permille / 10;
             }
 
             // Update status bar for autonaming
