@@ -294,13 +294,13 @@ namespace Braveren.NGStudio.EditorComponents.Util
                 time = Time.Seconds;
             }
 
-            object tmp = null;
+            object converterParameter = null;
             // The frame rate is passed as the converter parameter only when frames are shown.
             if (ShowFrames)
-                tmp = FrameRate;
+                converterParameter = FrameRate;
             // While editing, the new value only replaces oldText. That way Escape or an empty
             // entry restores the latest time rather than the one shown when editing began.
-            object res = s_t_conv.Convert(time, typeof(string), tmp, null);
+            object res = s_t_conv.Convert(time, typeof(string), converterParameter, null);
 
             // don't overwrite text when in edit mode
             if (IsInEditMode)
@@ -322,17 +322,17 @@ namespace Braveren.NGStudio.EditorComponents.Util
         /// </summary>
         private void UpdateText()
         {
-            object tmp = null;
+            object converterParameter = null;
             if (ShowFrames)
-                tmp = FrameRate;
+                converterParameter = FrameRate;
 
-            double temptime = (double)s_t_conv.ConvertBack(Text, typeof(double), tmp, null);
+            double temptime = (double)s_t_conv.ConvertBack(Text, typeof(double), converterParameter, null);
 
             if (double.IsNaN(temptime) || double.IsInfinity(temptime))
                 temptime = 0;
 
             // to display correctly again in case of out of bounds values entered
-            string res = s_t_conv.Convert(temptime, typeof(string), tmp, null) as string;
+            string res = s_t_conv.Convert(temptime, typeof(string), converterParameter, null) as string;
             SetTextImpl(res);
 
             RaiseEvent(new RoutedEventArgs(TimeChangedEvent, this));
@@ -592,11 +592,11 @@ namespace Braveren.NGStudio.EditorComponents.Util
                                 else
                                 {
 
-                                    object tmp = null;
+                                    object converterParameter = null;
                                     if (ShowFrames)
-                                        tmp = FrameRate;
+                                        converterParameter = FrameRate;
 
-                                    dInput = (double)s_t_conv.ConvertBack(Text, typeof(double), tmp, null);
+                                    dInput = (double)s_t_conv.ConvertBack(Text, typeof(double), converterParameter, null);
                                 }
 
                                 MTime newTime = new MTime(dInput);
