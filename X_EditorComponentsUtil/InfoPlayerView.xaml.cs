@@ -744,7 +744,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
                {
                   // In DVD mode the player pane shows the description instead of the play and stop
                   // buttons.
-                  if (_preview.TransportModel.DVDMode)  // VT-6267
+                  if (_preview.TransportModel.DVDMode)
                   {
                      trv.Elements = TransportElements.ASSET_TC |
                         TransportElements.ASSET_DESCRIPTION |
