@@ -343,7 +343,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
 			}
 		}
 
-        // BSpitTMNQ-9400 - Audio files that were contained inside a preunderlay show as offline,
+        // Audio files that were contained inside a preunderlay show as offline,
         // and the modal file relink dialog starts relinking the super effect file
         IEnumerable<IDbObject> CheckSuperDbObjects(IEnumerable<IDbObject> offlineObjects)
         {
@@ -362,7 +362,7 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
                 results.AddRange(subRecordCreatorIds.Select(superRecId => query.GetDbObject(superRecId)).
                     Where(superDbObject => superDbObject != null));
 
-                // BSpitTMNQ-9489 - when both .superpre and embedded .wav audio files in the superpre were selected,
+                // When both .superpre and embedded .wav audio files in the superpre were selected,
                 // Relinking would pop up the Modal dialog twice: one important note 
                 // to make this work is that "results" must only contain the parent superDbObject,
                 // and NOT the embedded .wav files 

@@ -288,14 +288,14 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         /// </summary>
         private void OnLostFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
-            // MO-36064 when a popup is opened, the form will lost focus as well.
+            // When a popup is opened, the form will lost focus as well.
             // Just close the popup box to make sure the form has focus.
             ClosePopup();
         }
 
         private void OnKeyDown(object sender, KeyEventArgs e)
         {
-            // MO-36064 when a popup is opened, the form will lost focus as well.
+            // When a popup is opened, the form will lost focus as well.
             // Just close the popup box to make sure the form has focus.
             ClosePopup();
         }
