@@ -346,8 +346,8 @@ namespace Braveren.NGStudio.EditorComponents.Util
                 // A width of exactly 64 still loads the low-quality image first.
                 if (useLowQualityThumb)
                 {
-                    imgParam.Width = 64;
-                    imgParam.Height = 64;
+                    imgParam.Width = SMALL_THUMB_SIZE;
+                    imgParam.Height = SMALL_THUMB_SIZE;
                     lock (_asyncRequestLock)
                     {
                         // Both fields are cleared under the lock so a result from the previous
