@@ -32,20 +32,19 @@ namespace Braveren.NGStudio.EditorComponents.Util
             set
             {
                 // The old library's handlers are removed before the new library is attached, so
-                // replacing it leaves no duplicate subscriptions. Both the library and the
-                // inspector must implement ICommandSequenceHolder, or the casts throw.
+                // replacing it leaves no duplicate subscriptions.
                 if (_libraryModel != null)
                 {
                     _libraryModel.BrowserSelectionChanged -= OnBrowserSelectionChanged;
                     _libraryModel.PropertyChanged -= OnLibraryModelPropertyChanged;
-                    ((ICommandSequenceHolder)_inspectorModel).CommandSequence = null;
+                    _inspectorModel.CommandSequence = null;
                 }
                 _libraryModel = value;
                 if (_libraryModel != null)
                 {
                     _libraryModel.BrowserSelectionChanged += OnBrowserSelectionChanged;
                     _libraryModel.PropertyChanged += OnLibraryModelPropertyChanged;
-                    ((ICommandSequenceHolder)_inspectorModel).CommandSequence = ((ICommandSequenceHolder)_libraryModel).CommandSequence;
+                    _inspectorModel.CommandSequence = _libraryModel.CommandSequence;
                 }
             }
         }
