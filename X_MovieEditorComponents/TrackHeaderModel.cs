@@ -223,7 +223,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // but only if we are visible
                 IsVisibleInScrollViewer && TrackStructure.IsActive)
             {
-                // issue #27865: do not refresh if simulation is happening otherwise scrubbing
+                // do not refresh if simulation is happening otherwise scrubbing
                 // in the background gets really slow
                 if (!SequenceModel.IsDocumentSimulating && RefreshDetection.IsTrackInChangedInfos(Sequence, changeInfos, TrackStructure, false))
                 {
