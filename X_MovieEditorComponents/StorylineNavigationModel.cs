@@ -65,8 +65,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 var result = base.OnEditAction(action, actionType, parameter);
 
                 // now set ObjectsToEdit
-                var storylineEndIndex = (parameter as EditActionStorylineSelectionSetParameter).StorylineStartIndex;
-                OnEditingObjectChanged(storylineEndIndex);
+                var storylineIndex = (parameter as EditActionStorylineSelectionSetParameter).StorylineStartIndex;
+                OnEditingObjectChanged(storylineIndex);
                 return result;
             }
             return EditActionResultBase.ErrorResult;
