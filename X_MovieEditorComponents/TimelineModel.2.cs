@@ -99,7 +99,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         /// </summary>
         protected override void OnSequenceMetaDataRestore()
         {
-            Pinnacle.IObjectSnapshot sequenceSnapshot = this.Document.GetObject(((Pinnacle.IObjectSnapshot)Sequence).ObjectId);
+            Pinnacle.IObjectSnapshot sequenceSnapshot = this.Document.GetObject(Sequence.ObjectId);
             if (sequenceSnapshot != null)
             {
                 string xml = sequenceSnapshot.GetMetadata(TIMELINEMETADATATAG);
