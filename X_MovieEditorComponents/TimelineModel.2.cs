@@ -709,8 +709,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // Cannot do this inside the state machine because we need to stick an event into the scrub handler
             if (!IsTrimMode)
             {
-                // Despite the name, this checks the Shift keys, not Ctrl.
-                bool ctlKeyDown = (System.Windows.Input.Keyboard.IsKeyDown(Key.LeftShift) ||
+                bool shiftKeyDown = (System.Windows.Input.Keyboard.IsKeyDown(Key.LeftShift) ||
                         System.Windows.Input.Keyboard.IsKeyDown(Key.RightShift));
 
                 // This is true only when ProjectSettings exists and IsDynamicTrimMode is false.
@@ -720,7 +719,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 // With neither Shift held nor the dynamic flag set, all trim points are selected.
                 // Either one alone selects one point, and both together cancel back to selecting
                 // all.
-                Pinnacle.TrimSelectType selectType = (ctlKeyDown ^ isDynamicMode) ?
+                Pinnacle.TrimSelectType selectType = (shiftKeyDown ^ isDynamicMode) ?
                     Pinnacle.TrimSelectType.Exclusive : Pinnacle.TrimSelectType.Add;
 
                 // uint.MaxValue is passed as the track argument to the trim-point setup at the
