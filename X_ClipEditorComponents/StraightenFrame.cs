@@ -544,14 +544,12 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
 
         private void SetRulerModeAndCursor(MouseEventArgs e)
         {
-            double x, y, RulerX, RulerY;
+            double x, y, horizontalRulerY, verticalRulerX;
             
             x = e.GetPosition(this).X;
             y = e.GetPosition(this).Y;
-            // The names are swapped. RulerX holds the y of the horizontal ruler and RulerY the x
-            // of the vertical ruler.
-            RulerX = Canvas.GetTop(_rRulerHor);
-            RulerY = Canvas.GetLeft(_rRulerVer);
+            horizontalRulerY = Canvas.GetTop(_rRulerHor);
+            verticalRulerX = Canvas.GetLeft(_rRulerVer);
 
             if (GridMode == StraightenFrameGridMode.StraightenFrameGrid)
             {
@@ -568,13 +566,13 @@ namespace Braveren.NGStudio.EditorComponents.ClipEditorComponents
                     this.Cursor = _rRulerCenter.Cursor;
                 }
                 else
-                    if ((e.OriginalSource == _rRulerHor) || (RulerX > y - _iRulerHitSize / 2 && RulerX < y + _iRulerHitSize / 2))
+                    if ((e.OriginalSource == _rRulerHor) || (horizontalRulerY > y - _iRulerHitSize / 2 && horizontalRulerY < y + _iRulerHitSize / 2))
                     {
                         DragRuler = 2;
                         this.Cursor = _rRulerHor.Cursor;
                     }
                     else
-                        if ((e.OriginalSource == _rRulerVer) || (RulerY > x - _iRulerHitSize / 2 && RulerY < x + _iRulerHitSize / 2))
+                        if ((e.OriginalSource == _rRulerVer) || (verticalRulerX > x - _iRulerHitSize / 2 && verticalRulerX < x + _iRulerHitSize / 2))
                         {
                             DragRuler = 1;
                             this.Cursor = _rRulerVer.Cursor;
