@@ -2659,18 +2659,18 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 return;
             }
 
-            IPannerKeyFrameList faderKeys = Track.GetPannerKeys(ClipIndex);
+            IPannerKeyFrameList pannerKeys = Track.GetPannerKeys(ClipIndex);
             ViewKeyFrameList keylist = new ViewKeyFrameList();
             // With no panner keys, the reset value is 0.5, the middle of the range.
             keylist.ResetValue = 0.5;
 
-            if (faderKeys != null)
+            if (pannerKeys != null)
             {
-                foreach (IKeyFrame k in faderKeys)
+                foreach (IKeyFrame k in pannerKeys)
                 {
                     MTime position = k.Position;
                     double v1 = 0, v2 = 0, v3 = 0, v4 = 0;
-                    faderKeys.GetValues(position, ref v1, ref v2, ref v3, ref v4);
+                    pannerKeys.GetValues(position, ref v1, ref v2, ref v3, ref v4);
                     // Only the first panner value is used, and it is drawn inverted, so a first
                     // value of 0.2 is drawn at 0.8.
                     ViewKeyFrame kf = new ViewKeyFrame(position, 1-v1, "");
