@@ -2162,10 +2162,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                     }
                     else
                     {
-                        Double dstPrev = (Double)((track.GetClipCount() > nearClipIndex) ? track.GetRecIn(nearClipIndex) - (MTime)(Double)mouseTime : MTime.PInfinity);
-                        Double dstNext = (Double)((nearClipIndex > 0) ? (MTime)(Double)mouseTime - (track.GetRecIn(nearClipIndex - 1) + track.GetDuration(nearClipIndex - 1)) : MTime.PInfinity);
+                        Double dstNext = (Double)((track.GetClipCount() > nearClipIndex) ? track.GetRecIn(nearClipIndex) - (MTime)(Double)mouseTime : MTime.PInfinity);
+                        Double dstPrev = (Double)((nearClipIndex > 0) ? (MTime)(Double)mouseTime - (track.GetRecIn(nearClipIndex - 1) + track.GetDuration(nearClipIndex - 1)) : MTime.PInfinity);
 
-                        Double dst = dstNext + dstPrev;
+                        Double dst = dstPrev + dstNext;
 
                         // In a gap, the window is a third of the gap, limited to the gap cap and
                         // never below the trim-mode minimum.
