@@ -1019,7 +1019,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (Sequence == null)
                 return false;
 
-            SourceCategories videoLockState = Sequence.GetTrackSourceCategories(trackIndex);
+            SourceCategories trackCategories = Sequence.GetTrackSourceCategories(trackIndex);
             ITrack track = Sequence.GetTrack(trackIndex);
 
             if (track == null)
@@ -1032,7 +1032,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 return false;
 
             // Only mono for audio, no stereo
-            if ((videoLockState == SourceCategories.MonoMedia || videoLockState == SourceCategories.None) &&
+            if ((trackCategories == SourceCategories.MonoMedia || trackCategories == SourceCategories.None) &&
                 (categories.Categories == SourceCategories.StereoMedia || categories.Categories == SourceCategories.PlanarStereoMedia))
                 return false;
 
