@@ -531,8 +531,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if (Track != null)
             {
-                var isSelected = Track.IsSelected(ClipIndex);
-                return isSelected;
+                return Track.IsSelected(ClipIndex);
             }
 
             return false;
@@ -567,8 +566,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if (Track != null)
             {
-                var isTrimHighlighted = Track.IsRippleTrim(ClipIndex);
-                return isTrimHighlighted;
+                return Track.IsRippleTrim(ClipIndex);
             }
 
             return false;
@@ -605,8 +603,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if (Track != null)
             {
-                var recIn = Track.GetRecIn(ClipIndex);
-                return recIn;
+                return Track.GetRecIn(ClipIndex);
             }
             return 0;
         }
@@ -640,8 +637,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         {
             if (Track != null)
             {
-                var duration = Track.GetDuration(ClipIndex);
-                return duration;
+                return Track.GetDuration(ClipIndex);
             }
             return 0;
         }
@@ -652,8 +648,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 // The overall duration is the clip's own duration plus both overlaps. For example,
                 // 8 s + 1 s + 0.5 s = 9.5 s.
-                var duration = Track.GetDuration(ClipIndex) + Track.GetOverlapIn(ClipIndex) + Track.GetOverlapOut(ClipIndex);
-                return duration;
+                return Track.GetDuration(ClipIndex) + Track.GetOverlapIn(ClipIndex) + Track.GetOverlapOut(ClipIndex);
             }
             return 0;
         }
@@ -1176,8 +1171,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 return _externImageSource;
             }
 
-            var iSource = Sequence.As<IImageSource>();
-            return iSource;
+            return Sequence.As<IImageSource>();
         }
 
 		private int _leftThumbnailReloadTrigger = 0;
