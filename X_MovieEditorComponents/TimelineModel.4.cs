@@ -608,21 +608,21 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 return;
             }
-            uint dstClipId, dstTransitionId;
+            uint endClipIndex, startClipIndex;
             // This probes a one-frame range at the position. The first out value is then used as
             // the clip index for the record-in and duration lookups.
-            track.GetRange(position, position + VideoFormat.FrameLength, out dstTransitionId, out dstClipId);
+            track.GetRange(position, position + VideoFormat.FrameLength, out startClipIndex, out endClipIndex);
 
             // there is no clip in that range
-            if (dstClipId == dstTransitionId)
+            if (endClipIndex == startClipIndex)
             {
                 return;
             }
 
 
             // get range of clip occupied
-            MTime recIn = track.GetRecIn(dstTransitionId).Align(VideoFormat.FrameLength);
-            MTime recOut = (track.GetRecIn(dstTransitionId) + track.GetDuration(dstTransitionId)).Align(VideoFormat.FrameLength);
+            MTime recIn = track.GetRecIn(startClipIndex).Align(VideoFormat.FrameLength);
+            MTime recOut = (track.GetRecIn(startClipIndex) + track.GetDuration(startClipIndex)).Align(VideoFormat.FrameLength);
 
             MTime scrubTo = new MTime(ScrubberTime).Align(VideoFormat.FrameLength);
 
@@ -649,17 +649,17 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private void RaiseFocusChanged(uint focusTrackIndex, MTime position)
         {
             ITrack track = Sequence.GetTrack(focusTrackIndex);
-            uint transitionId, clipId;
+            uint startClipIndex, endClipIndex;
             // A zero-length probe at the exact position. An index below the clip count means a
             // clip rather than a transition, and only then is the focus handler raised.
-            track.GetRange(position, position, out transitionId, out clipId);
+            track.GetRange(position, position, out startClipIndex, out endClipIndex);
 
             // not in transition
-            if (transitionId < track.GetClipCount())
+            if (startClipIndex < track.GetClipCount())
             {
                 if (FocusChanged != null)
                 {
-                    FocusChanged(focusTrackIndex, transitionId);
+                    FocusChanged(focusTrackIndex, startClipIndex);
                 }
             }
         }
