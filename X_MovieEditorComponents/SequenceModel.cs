@@ -580,14 +580,14 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         public bool IsClipUnderScrubber(uint trackIndex, uint clipIndex)
         {
-            uint foundIndex_1, foundIndex_2;
+            uint startClipIndex, endClipIndex;
             // Looks up the clips on the track between the scrubber time and one step above it. The
             // result is true only when the first clip found there is clipIndex.
-            Sequence.GetRange(trackIndex, (MTime)ScrubberTime, new MTime(ScrubberTime).VariedUp(), out foundIndex_1, out foundIndex_2);
-            if ((foundIndex_2 - foundIndex_1) <= 0)
+            Sequence.GetRange(trackIndex, (MTime)ScrubberTime, new MTime(ScrubberTime).VariedUp(), out startClipIndex, out endClipIndex);
+            if ((endClipIndex - startClipIndex) <= 0)
                 return false;
 
-            return foundIndex_1 == clipIndex;
+            return startClipIndex == clipIndex;
         }
 
         #region Clip Selection helpers
