@@ -608,10 +608,10 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             IEditActionResult result = EditActionResultBase.SuccessResult;
 
             var param = parameter as EditActionParameterClipInsert;
-            var fps = (double)VideoFormat.FrameLength;
+            var frameLength = (double)VideoFormat.FrameLength;
             // The drop time is aligned to the frame length, so the transition starts on a frame
             // boundary.
-            var time = new MTime(param.ToTime).Align(fps);
+            var time = new MTime(param.ToTime).Align(frameLength);
 
             var cmd = CreateCommand<ISequenceInsertTransitionCommand>();
 
@@ -671,12 +671,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             if (ProjectSettings != null)
             {
-                defaultDuration = new MTime(ProjectSettings.DefaultTransitionsDuration).Align(fps);
+                defaultDuration = new MTime(ProjectSettings.DefaultTransitionsDuration).Align(frameLength);
             }
             
             if (defaultDuration <= MTime.Zero)
             {
-                defaultDuration = new MTime(1.0).Align(fps);
+                defaultDuration = new MTime(1.0).Align(frameLength);
             }
 
             cmd.DefaultDuration = defaultDuration; 
