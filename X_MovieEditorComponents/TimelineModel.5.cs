@@ -207,13 +207,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             ISequenceInsertTrackCommand cmd = CreateCommand<ISequenceInsertTrackCommand>();
 
-            var trackIndex = parameter as EditActionParameterTrackIndex;
+            var trackIndexParam = parameter as EditActionParameterTrackIndex;
             // A new track starts at level 0.
             cmd.Level = 0;
             // The number is the current track count plus one. With 3 tracks, the new track is
             // named with "(4)", whatever index it is inserted at.
             cmd.TrackName = GetNewTrackName(trackCount + 1);
-            cmd.Index = trackIndex.TrackIndex;
+            cmd.Index = trackIndexParam.TrackIndex;
 
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
@@ -267,9 +267,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             if (Sequence.GetTrackCount() <= 1)
                 return result;
 
-            var trackIndex = parameter as EditActionParameterTrackIndex;
+            var trackIndexParam = parameter as EditActionParameterTrackIndex;
             ISequenceDeleteTracksCommand cmd = CreateCommand<ISequenceDeleteTracksCommand>();
-            cmd.AddTrackIndex(trackIndex.TrackIndex);
+            cmd.AddTrackIndex(trackIndexParam.TrackIndex);
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
