@@ -566,17 +566,17 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
             IEditActionResult result = EditActionResultBase.ErrorResult;
 
-            MTime prevTime, endTime;
+            MTime startTime, endTime;
             // The action can only succeed when an active range exists. Without one, it reports an
             // error.
-            if (Sequence.GetActiveRange(out prevTime, out endTime))
+            if (Sequence.GetActiveRange(out startTime, out endTime))
             {
                 var command = CreateCommand<ISequenceMoveRangeCommand>(); ;
                 command.Copy = copy;
                 // The shift moves the range start onto the scrubber. A range starting at 10 s with
                 // the scrubber at 25 s is shifted by 15 s, and one after the scrubber gets a
                 // negative shift.
-                command.TimeShift = ScrubberTime - prevTime;
+                command.TimeShift = ScrubberTime - startTime;
 
                 command.SetSequence(GetSequence());
                 command.SetEditMode(EditMode);
