@@ -478,7 +478,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
                 new MTime(TimelineEnd), SelectionType.Exclusive, true);
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly); ;
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
 
@@ -492,7 +492,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly); ;
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
 
@@ -506,7 +506,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly); ;
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
 
@@ -520,7 +520,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.SetSequence(GetSequence());
             cmd.SetEditMode(EditMode);
 
-            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly); ;
+            result.CanDo = ExecuteCommand(cmd, actionType == EditActionType.simulateIt, testOnly);
             return result;
         }
 
@@ -571,7 +571,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // error.
             if (Sequence.GetActiveRange(out startTime, out endTime))
             {
-                var command = CreateCommand<ISequenceMoveRangeCommand>(); ;
+                var command = CreateCommand<ISequenceMoveRangeCommand>();
                 command.Copy = copy;
                 // The shift moves the range start onto the scrubber. A range starting at 10 s with
                 // the scrubber at 25 s is shifted by 15 s, and one after the scrubber gets a
