@@ -448,22 +448,22 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if (track != null)
                 {
-                    IClipboardObject keep;
+                    IClipboardObject transitionClipboard;
                     // Any type other than FadeIn, including None, takes the fade-out clipboard.
                     if (param.TransitionType == TransitionType.FadeIn)
                     {
-                        keep = track.GetFadeInClipboard(param.ClipIndex);
+                        transitionClipboard = track.GetFadeInClipboard(param.ClipIndex);
                     }
                     else
                     {
-                        keep = track.GetFadeOutClipboard(param.ClipIndex);
+                        transitionClipboard = track.GetFadeOutClipboard(param.ClipIndex);
                     }
                     // When the clip has no fade of that kind the clipboard is left as it was,
                     // while CanDo is still true.
-                    if (keep != null)
+                    if (transitionClipboard != null)
                     {
                         var data = new DataObject();
-                        DataObjectHelper.SetDataNonSerialized(data, DragDropFormats.Braveren_PinnacleServices_IClipboardObject, keep);
+                        DataObjectHelper.SetDataNonSerialized(data, DragDropFormats.Braveren_PinnacleServices_IClipboardObject, transitionClipboard);
                         ClipboardWrapper.SetDataObject(data);
                     }
                 }
