@@ -515,8 +515,8 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             }
             // Ripple needs at least one selected clip; with none selected the action
             // reports it cannot be done.
-            uint n = SequenceHelper.GetSelectedClipsCount(Sequence);
-            if (n < 1)
+            uint selectedClipCount = SequenceHelper.GetSelectedClipsCount(Sequence);
+            if (selectedClipCount < 1)
             {
                 return result;
             }
