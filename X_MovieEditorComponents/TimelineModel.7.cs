@@ -982,13 +982,13 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             {
                 if (IsMagneticMode)
                 {
-                    double flen = 25;
+                    double framesPerSecond = 25;
                     if (VideoFormat.FrameLength > new MTime(0))
                     {
-                        flen = 1 / VideoFormat.FrameLength;
+                        framesPerSecond = 1 / VideoFormat.FrameLength;
                     }
                     double epsilonSec = VisibleTimespan * 0.015; // percent of view window
-                    return (int)(epsilonSec * flen);
+                    return (int)(epsilonSec * framesPerSecond);
                 }
                 else
                 {
