@@ -743,7 +743,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         private void Marker_Update()
         {
             if (!IsFeatureEnabled[PixieFeatureenum.Markers.ToString()]) return;
-            var snap = ((IQueryInterface)Sequence).As<IObjectSnapshot>();
+            var snap = Sequence.As<IObjectSnapshot>();
             MarkersCommandsHandler.UpdateList(snap, _markers);
         }
 
