@@ -421,21 +421,21 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             return result;
         }
 
-        private TimelineInsertMenuItemHandler ar;
+        private TimelineInsertMenuItemHandler _insertMenu;
 
         public event TimelineInsertMenuItemHandler InsertMenu
         {
-            // Handlers are kept in the ar delegate field, which OnInsertMenu invokes directly.
-            add { ar = (TimelineInsertMenuItemHandler)Delegate.Combine(ar, value); }
-            remove { ar = (TimelineInsertMenuItemHandler)Delegate.Remove(ar, value); }
+            // Handlers are kept in the _insertMenu delegate field, which OnInsertMenu invokes directly.
+            add { _insertMenu = (TimelineInsertMenuItemHandler)Delegate.Combine(_insertMenu, value); }
+            remove { _insertMenu = (TimelineInsertMenuItemHandler)Delegate.Remove(_insertMenu, value); }
         }
 
         public void OnInsertMenu(IDbObject obj)
         {
             // Nothing is raised when no handler is attached.
-            if (ar != null)
+            if (_insertMenu != null)
             {
-                ar(obj);
+                _insertMenu(obj);
             }
         }
 
