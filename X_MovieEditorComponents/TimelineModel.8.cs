@@ -392,8 +392,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
         public int GetTrimPointsCount()
         {
             // The count is taken over all tracks, so one track can contribute two points.
-            var currentTrimPoints = GetTrimPoints();
-            return (currentTrimPoints.Count);
+            return GetTrimPoints().Count;
         }
         /// <summary>
         /// Same as GetTrimPoints but limited to RightEdge types. All other trim types add nothing.
