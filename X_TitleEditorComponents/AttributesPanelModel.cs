@@ -359,13 +359,13 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 		{
 			if (HasNestedModels)
 			{ 
-				IBaseTitleEditorModel m;
-				foreach(IModel im in NestedModels)
+				IBaseTitleEditorModel titleModel;
+				foreach(IModel nestedModel in NestedModels)
 				{
-					if(im is IBaseTitleEditorModel)
+					if(nestedModel is IBaseTitleEditorModel)
 					{ 
-						m = im as IBaseTitleEditorModel;
-						m.IsMenuMode = isMenuMode;
+						titleModel = nestedModel as IBaseTitleEditorModel;
+						titleModel.IsMenuMode = isMenuMode;
 					}
 				}
 			}
