@@ -3166,19 +3166,19 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
         if (Adapter == null)
             return;
 
-		uint num = Adapter.Titler.GetSelectedObjectCount();
+		uint selectedCount = Adapter.Titler.GetSelectedObjectCount();
 		_doSelectedLayersHaveSameParent = true;
         SelectedLayers.Clear();
 
 		//Get all the selected layers
         Nullable<int> lastParent = null;
-		for (uint i = 0; i < num; i++)
+		for (uint i = 0; i < selectedCount; i++)
 		{
-			int obj = Adapter.Titler.GetSelectedObject(i);
-			SelectedLayers.Add(obj);
+			int layerId = Adapter.Titler.GetSelectedObject(i);
+			SelectedLayers.Add(layerId);
 			
 			//Find if they all have the same parent
-			int parent = Adapter.Titler.GetParent(obj);
+			int parent = Adapter.Titler.GetParent(layerId);
 
 			// The first layer sets the parent. A mismatch clears the flag, and the scan goes on
 			// so the list holds every selected layer.
