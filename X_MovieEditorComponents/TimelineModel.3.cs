@@ -172,7 +172,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             anchorPosition = (MTime) Math.Max(this.VisibleStartTime, Math.Min(this.VisibleStartTime + this.VisibleTimespan, anchorPosition));
 
             //set the boundaries
-            _zoomCalculator.SetBoundaries(this.TimelineStart, MAXTIMELINEZOOMOUT, 1.0);
+            _zoomCalculator.SetBoundaries(this.TimelineStart, MAXTIMELINEZOOMOUT, MINTIME);
 
             _zoomCalculator.PrepareZoom(this.VisibleStartTime, this.VisibleTimespan, anchorPosition, bForceKeepAnchor);
 
@@ -190,7 +190,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             // A range is refused when it is under one time unit wide, starts before TimelineStart,
             // or would end past MAXTIMELINEZOOMOUT. When it is refused, nothing changes and no
             // notification fires.
-            if (visibleTimespan < 1.0 ||
+            if (visibleTimespan < MINTIME ||
                 visibleTimespan > MAXTIMELINEZOOMOUT - visibleStartTime||
                 visibleStartTime < TimelineStart ||
                 visibleStartTime > MAXTIMELINEZOOMOUT - visibleTimespan)
@@ -273,7 +273,7 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
                 //use it to calculate the logarithmic size of the proposed new viewport size difference
                 var correctedViewportSizeDiff = ZoomCalculator.CalcLogViewportSizeDiff(
-                    VisibleTimespan, viewportSizeDiff, TimelineLength, 1.0, MAXTIMELINEZOOMOUT);
+                    VisibleTimespan, viewportSizeDiff, TimelineLength, MINTIME, MAXTIMELINEZOOMOUT);
 
                 //update the zoom factor which will finally be used for the zoom execution below
                 factor = (VisibleTimespan + correctedViewportSizeDiff) / VisibleTimespan;
