@@ -22,7 +22,7 @@ namespace Braveren.NGStudio.Api
 		/// </summary>
 		string MovieDocumentDefaultName { get; }
 
-		string DvdDocumentsFolder { get; set; }	//bugfix input: 24203
+		string DvdDocumentsFolder { get; set; }
 
 		string TitleFilesFolder { get; set; }
 		string TitleFileDefaultName { get; }

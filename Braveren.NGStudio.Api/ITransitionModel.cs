@@ -51,7 +51,7 @@ namespace Braveren.NGStudio.Api
         /// from a MediaItem in the library for preview
         /// then we don't want to reset the precise
         /// values to Center or reset (or apply) the 
-        /// Preset. (Ticket #17833, #16603)
+        /// Preset.
         /// </summary>
         bool DisableResetPresetOnParamChange { get; set; }
 
