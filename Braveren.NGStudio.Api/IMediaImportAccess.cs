@@ -47,7 +47,7 @@ namespace Braveren.NGStudio.Api
 		/// Tells whether importing this file is locked behind a feature.
 		/// </summary>
 		bool IsMediaFileFeatureLocked(string fileName); //Collect Files Part
-		#region VAPD-EVENT-269: Collect Files command
+		#region Collect Files command
 
         /// <summary>
         /// File that is being imported at the moment.

@@ -301,7 +301,7 @@ namespace Braveren.NGStudio.Api
         TimelineFeatures Features { get; set; }
 
         /// <summary>
-        /// Defines on which track the surround panel show (EDIINFRA-1002)
+        /// Defines on which track the surround panel show
         /// </summary>
         uint SurroundPanelTrackIndex { get; }
 
