@@ -743,8 +743,7 @@ namespace DesktopNS
             ValuePropertyItemList rasterPropList = (ValuePropertyItemList)this.PropertyBag.GetProperty(QualityId);
             if (rasterPropList != null)
             {
-                int ii = rasterPropList.SelectedItem;
-                switch (ii)
+                switch (rasterPropList.SelectedItem)
                 {
                     case 0:
                         iruntime.ProcessingQuality = RTProcessingQuality.PQ_High;
@@ -766,8 +765,7 @@ namespace DesktopNS
             rasterPropList = (ValuePropertyItemList)this.PropertyBag.GetProperty(DefaultViewingModeId);
             if (rasterPropList != null)
             {
-                int ii = rasterPropList.SelectedItem;
-                switch (ii)
+                switch (rasterPropList.SelectedItem)
                 {
                     case 0:
                         iruntime.DefaultViewingMode = PlaybackDisplayMode.PS_Stereo_LeftEye;
