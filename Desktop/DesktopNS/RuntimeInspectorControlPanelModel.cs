@@ -740,10 +740,10 @@ namespace DesktopNS
 
             // Each quality choice sets the processing quality and the display quality together; an
             // index outside 0..2 leaves both unchanged.
-            ValuePropertyItemList rasterPropList = (ValuePropertyItemList)this.PropertyBag.GetProperty(QualityId);
-            if (rasterPropList != null)
+            ValuePropertyItemList listProp = (ValuePropertyItemList)this.PropertyBag.GetProperty(QualityId);
+            if (listProp != null)
             {
-                switch (rasterPropList.SelectedItem)
+                switch (listProp.SelectedItem)
                 {
                     case 0:
                         iruntime.ProcessingQuality = RTProcessingQuality.PQ_High;
@@ -762,10 +762,10 @@ namespace DesktopNS
                 }
             }
 
-            rasterPropList = (ValuePropertyItemList)this.PropertyBag.GetProperty(DefaultViewingModeId);
-            if (rasterPropList != null)
+            listProp = (ValuePropertyItemList)this.PropertyBag.GetProperty(DefaultViewingModeId);
+            if (listProp != null)
             {
-                switch (rasterPropList.SelectedItem)
+                switch (listProp.SelectedItem)
                 {
                     case 0:
                         iruntime.DefaultViewingMode = PlaybackDisplayMode.PS_Stereo_LeftEye;
@@ -796,10 +796,10 @@ namespace DesktopNS
 
                 }
             }
-            rasterPropList = (ValuePropertyItemList)this.PropertyBag.GetProperty(DefaultViewingStereoHardwareAlwaysOnID);
-            if (rasterPropList != null)
+            listProp = (ValuePropertyItemList)this.PropertyBag.GetProperty(DefaultViewingStereoHardwareAlwaysOnID);
+            if (listProp != null)
             {
-                iruntime.StereoHardwareAlwaysOn = (rasterPropList.SelectedItem == 0);
+                iruntime.StereoHardwareAlwaysOn = (listProp.SelectedItem == 0);
             }
 
             ValuePropertyInt intProp = this.PropertyBag.GetProperty(YellowRenderId) as ValuePropertyInt;
@@ -811,32 +811,32 @@ namespace DesktopNS
                 iruntime.RenderYellow = intProp.Value * (RENDER_YELLOW_MAX / RENDER_YELLOW_UIRANGE);
             }
 
-            rasterPropList = (ValuePropertyItemList)this.PropertyBag.GetProperty(RenderWhilePlayId);
-            if (rasterPropList != null)
+            listProp = (ValuePropertyItemList)this.PropertyBag.GetProperty(RenderWhilePlayId);
+            if (listProp != null)
             {
                 // Any index other than 0 or 1 saves as the automatic setting.
-                iruntime.BGRenderWhilePlay = (rasterPropList.SelectedItem == 0) ? RTBGRenderWhilePlay.BGR_Play_On :
-                                                        (rasterPropList.SelectedItem == 1) ? RTBGRenderWhilePlay.BGR_Play_Off : RTBGRenderWhilePlay.BGR_Play_Auto;                    
+                iruntime.BGRenderWhilePlay = (listProp.SelectedItem == 0) ? RTBGRenderWhilePlay.BGR_Play_On :
+                                                        (listProp.SelectedItem == 1) ? RTBGRenderWhilePlay.BGR_Play_Off : RTBGRenderWhilePlay.BGR_Play_Auto;                    
             }
 
             // Outputs
-            rasterPropList = (ValuePropertyItemList)this.PropertyBag.GetProperty(OutputsId);
-            if (rasterPropList != null)
+            listProp = (ValuePropertyItemList)this.PropertyBag.GetProperty(OutputsId);
+            if (listProp != null)
             {
                 RTHWOutputInfo[] outputs = iruntime.GetHWOutputs();
                 // The index is bounds-checked against a fresh call to GetHWOutputs, because the
                 // number of outputs may have changed since the list was built.
-                if (rasterPropList.Items.Count > 0 && outputs.Length > rasterPropList.SelectedItem && rasterPropList.SelectedItem >= 0)
+                if (listProp.Items.Count > 0 && outputs.Length > listProp.SelectedItem && listProp.SelectedItem >= 0)
                 {
-                    iruntime.HWOutput = outputs[rasterPropList.SelectedItem].ID;
+                    iruntime.HWOutput = outputs[listProp.SelectedItem].ID;
                 }
 
                 // The output standard is written only when the outputs list exists, matching the
                 // way the two lists are created together.
-                rasterPropList = (ValuePropertyItemList)this.PropertyBag.GetProperty(OutputStandardId);
-                if (rasterPropList != null)
+                listProp = (ValuePropertyItemList)this.PropertyBag.GetProperty(OutputStandardId);
+                if (listProp != null)
                 {
-                    iruntime.HWOutStandard = (rasterPropList.SelectedItem == 0) ? RTHWOutStandard.PAL : RTHWOutStandard.NTSC;
+                    iruntime.HWOutStandard = (listProp.SelectedItem == 0) ? RTHWOutStandard.PAL : RTHWOutStandard.NTSC;
                 }
             }
 
@@ -848,13 +848,13 @@ namespace DesktopNS
                                                                     RTHardwareAcceleration.All : RTHardwareAcceleration.None;
             }
 
-            rasterPropList = (ValuePropertyItemList)this.PropertyBag.GetProperty(StillFieldId);
-            if (rasterPropList != null)
+            listProp = (ValuePropertyItemList)this.PropertyBag.GetProperty(StillFieldId);
+            if (listProp != null)
             {
                 // Any index other than 0, 1 or 2 saves as RTDisplayAuto.
-                iruntime.StillFieldDisplay = (rasterPropList.SelectedItem == 0) ? RTStillFieldDisplay.SFD_Upper :
-                                             (rasterPropList.SelectedItem == 1) ? RTStillFieldDisplay.SFD_Lower :
-                                             (rasterPropList.SelectedItem == 2) ? RTStillFieldDisplay.SFD_Both : RTStillFieldDisplay.SFD_Default;
+                iruntime.StillFieldDisplay = (listProp.SelectedItem == 0) ? RTStillFieldDisplay.SFD_Upper :
+                                             (listProp.SelectedItem == 1) ? RTStillFieldDisplay.SFD_Lower :
+                                             (listProp.SelectedItem == 2) ? RTStillFieldDisplay.SFD_Both : RTStillFieldDisplay.SFD_Default;
             }
 
             if (this.PropertyBag.GetProperty(BGRenderId) != null)
