@@ -86,7 +86,7 @@ namespace Braveren.NGStudio.Api
         /// <summary>
         /// Overload that also seeks to initialPos once the player is attached.
         /// </summary>
-        void SetPlayer(IPlayer player, bool _isp, MTime initialPos);
+        void SetPlayer(IPlayer player, bool isPlayable, MTime initialPos);
         /// <summary>
         /// Sets the playback range used while looping.
         /// </summary>

@@ -95,7 +95,7 @@ namespace Braveren.NGStudio.DevTools
             return Error.NoError;
         }
 
-        private void OnSystemStarted(object snder, EventArgs e)
+        private void OnSystemStarted(object sender, EventArgs e)
         {
             DevToolsCommands.InitCloudServerTypeCommandState();
         }
