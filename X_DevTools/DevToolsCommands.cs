@@ -865,10 +865,10 @@ namespace Braveren.NGStudio.DevTools
       Process billProcess;
 
       bool bOneMin = true;
-      string param1 = (param as string);
+      string paramText = (param as string);
       // A value of "1" starts capture and returns at once, without waiting or importing; any other
       // string waits for the process and then imports the result.
-      bOneMin = param1 == "1";
+      bOneMin = paramText == "1";
       if (bOneMin)
       {
         var filePath = System.IO.Path.Combine(programPath, "VSSCap.exe");

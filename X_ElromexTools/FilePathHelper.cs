@@ -133,10 +133,10 @@ namespace Braveren.NGStudio.ElromexTools
 
                     //add the parent folder of the user profile
                     string libPath = Path.GetDirectoryName( Environment.GetFolderPath( Environment.SpecialFolder.UserProfile ) );
-                    string displayPath2 = GetPathMapping( libPath );
-                    PathMapping pathMapping2 = new PathMapping( libPath.ToLower(), displayPath2 );
-                    if ( pathMapping2 != null && !string.IsNullOrEmpty( pathMapping2.LoweredPath ) )
-                        _specialFolders.Add( pathMapping2 );
+                    string profileParentDisplayPath = GetPathMapping( libPath );
+                    PathMapping profileParentMapping = new PathMapping( libPath.ToLower(), profileParentDisplayPath );
+                    if ( profileParentMapping != null && !string.IsNullOrEmpty( profileParentMapping.LoweredPath ) )
+                        _specialFolders.Add( profileParentMapping );
 
                     //add even more folders
                     foreach ( Guid knownFolderGuid in KNOWN_FOLDERS_LIST )
