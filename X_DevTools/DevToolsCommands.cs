@@ -271,7 +271,7 @@ namespace Braveren.NGStudio.DevTools
       IAssetDbQuery query = PublicInterface.Get<IAssetDbQuery>();
       // The query selects records whose Status field matches the value 1, which the confirmation
       // text treats as offline items.
-      string xql = "<SELECT FIELD=\"Status\" CONDITION=\"TST\">" + 1u + "</SELECT>";
+      string xql = "<SELECT FIELD=\"Status\" CONDITION=\"TST\">" + (uint)DbRecordStatusFlags.Offline + "</SELECT>";
       List<uint> ids = query.Query(xql);
       MessageBoxResult result = MessageBox.Show("Really purge " + ids.Count + " offline items from database?", "Purge offline items", MessageBoxButton.OKCancel);
       if (result != MessageBoxResult.OK)
