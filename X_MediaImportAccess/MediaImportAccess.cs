@@ -483,15 +483,15 @@ namespace Braveren.NGStudio
 
 		FileImportCheckResult ConvertCheckResult(AssetDbImportCheckResult result)
 		{
-			var cleanupResult = FileImportCheckResult.NotImported;
+			var checkResult = FileImportCheckResult.NotImported;
 
 			if ( (result & AssetDbImportCheckResult.DbEntryExists) != 0 )
-				cleanupResult |= FileImportCheckResult.DuplicateExists;
+				checkResult |= FileImportCheckResult.DuplicateExists;
 
 			if ( (result & AssetDbImportCheckResult.FileExists) != 0 )
-				cleanupResult |= FileImportCheckResult.FileExists;
+				checkResult |= FileImportCheckResult.FileExists;
 
-			return cleanupResult;
+			return checkResult;
 		}
 
 		IAssetDb _assetDb;
