@@ -80,8 +80,7 @@ namespace Braveren.NGStudio.EditorComponents.ControlPanelComponents
 		{
 			if(_settings==null)
 				return false;
-			bool ret = _settings.WriteSettingString("ControlPanel", "InspectorModel_" + Id.ToString(), _propertyBag.XMLValueTree);
-			return ret;
+			return _settings.WriteSettingString("ControlPanel", "InspectorModel_" + Id.ToString(), _propertyBag.XMLValueTree);
 		}
 	}
 }

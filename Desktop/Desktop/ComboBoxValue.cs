@@ -68,8 +68,7 @@ namespace Desktop
                 DataContractSerializer dcs = new DataContractSerializer(typeof(ComboBoxValue));
                 dcs.WriteObject(memoryStream, this);
                 memoryStream.Seek(0, SeekOrigin.Begin);
-                string result = new StreamReader(memoryStream).ReadToEnd();
-                return result;
+                return new StreamReader(memoryStream).ReadToEnd();
             }
         }
 
@@ -86,8 +85,7 @@ namespace Desktop
                 writer.Flush();
                 memoryStream.Seek(0, SeekOrigin.Begin);
                 DataContractSerializer dcs = new DataContractSerializer(typeof(ComboBoxValue));
-                ComboBoxValue result = (ComboBoxValue)dcs.ReadObject(memoryStream);
-                return result;
+                return (ComboBoxValue)dcs.ReadObject(memoryStream);
             }
         }
 
@@ -116,8 +114,7 @@ namespace Desktop
         /// </summary>
         public override int GetHashCode()
         {
-            int result = _selectedValue.GetHashCode();
-            return result;
+            return _selectedValue.GetHashCode();
         }
     }
 }

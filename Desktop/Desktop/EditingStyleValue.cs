@@ -90,8 +90,7 @@ namespace Desktop
                 DataContractSerializer dcs = new DataContractSerializer(typeof(EditingStyleValue));
                 dcs.WriteObject(memoryStream, this);
                 memoryStream.Seek(0, SeekOrigin.Begin);
-                string result = new StreamReader(memoryStream).ReadToEnd();
-                return result;
+                return new StreamReader(memoryStream).ReadToEnd();
             }
         }
 
@@ -108,8 +107,7 @@ namespace Desktop
                 writer.Flush();
                 memoryStream.Seek(0, SeekOrigin.Begin);
                 DataContractSerializer dcs = new DataContractSerializer(typeof(EditingStyleValue));
-                EditingStyleValue result = (EditingStyleValue)dcs.ReadObject(memoryStream);
-                return result;
+                return (EditingStyleValue)dcs.ReadObject(memoryStream);
             }
         }
 

@@ -114,8 +114,7 @@ namespace Desktop
                 DataContractSerializer dcs = new DataContractSerializer(typeof(NumericalTextBoxValue));
                 dcs.WriteObject(memoryStream, this);
                 memoryStream.Seek(0, SeekOrigin.Begin);
-                string result = new StreamReader(memoryStream).ReadToEnd();
-                return result;
+                return new StreamReader(memoryStream).ReadToEnd();
             }
         }
 

@@ -121,8 +121,7 @@ namespace Desktop
                 var serializer = new DataContractSerializer(typeof(UseCodecValue));
                 serializer.WriteObject(stream, this);
                 stream.Seek(0, SeekOrigin.Begin);
-                var result = new StreamReader(stream).ReadToEnd();
-                return result;
+                return new StreamReader(stream).ReadToEnd();
             }
         }
 
