@@ -50,7 +50,7 @@ namespace DesktopNS
 
             // Registry.GetValue returns null when the key is missing and the default 0 when only
             // the value is missing, so absent counts display as nothing or zero.
-            object mtbf_starts = Registry.GetValue(MTBFREGKEY, "Starts", 0);
+            object storedValue = Registry.GetValue(MTBFREGKEY, "Starts", 0);
 
             int starts      = 0;
             int stops       = 0;
@@ -58,16 +58,16 @@ namespace DesktopNS
 
             // Only DWORD values come back as int; any other stored type leaves the field
             // unchanged.
-            if (mtbf_starts != null && mtbf_starts is int)
+            if (storedValue != null && storedValue is int)
             {
-                starts = (int)mtbf_starts;
-                this.MTBF_AppStarts = string.Format("{0}", (int)mtbf_starts);
+                starts = (int)storedValue;
+                this.MTBF_AppStarts = string.Format("{0}", (int)storedValue);
             }
 
-            mtbf_starts = Registry.GetValue(MTBFREGKEY, "Stops", 0);
-            if (mtbf_starts != null && mtbf_starts is int)
+            storedValue = Registry.GetValue(MTBFREGKEY, "Stops", 0);
+            if (storedValue != null && storedValue is int)
             {
-                stops = (int)mtbf_starts;
+                stops = (int)storedValue;
                 // Counting one extra stop stands for the current session, which is running and has
                 // not stopped yet; e.g. 10 starts and 8 stored stops give 10 - 9 = 1 crash.
                 stops++;
@@ -87,21 +87,21 @@ namespace DesktopNS
                 }
             }
 
-            mtbf_starts = Registry.GetValue(MTBFREGKEY, "WorkTime", 0);
-            if (mtbf_starts != null && mtbf_starts is int)
+            storedValue = Registry.GetValue(MTBFREGKEY, "WorkTime", 0);
+            if (storedValue != null && storedValue is int)
             {
                 // Work time is divided by 60 and then by the crash count; e.g. 600 stored with 2
                 // crashes shows MTBF=5.00. With no crashes there is nothing to divide by, so only
                 // the time is shown.
                 if (crashes > 0)
                 {
-                    float MTBF = (int)mtbf_starts;
+                    float MTBF = (int)storedValue;
                     MTBF = ((MTBF / 60) /  crashes);
-                    this.MTBF_AppWorkTime = string.Format("{0} min (MTBF={1:0.00})", (int)mtbf_starts, MTBF);
+                    this.MTBF_AppWorkTime = string.Format("{0} min (MTBF={1:0.00})", (int)storedValue, MTBF);
                 }
                 else
                 {
-                    this.MTBF_AppWorkTime = string.Format("{0} min", (int)mtbf_starts);
+                    this.MTBF_AppWorkTime = string.Format("{0} min", (int)storedValue);
                 }
             }
         }
