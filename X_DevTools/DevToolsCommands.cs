@@ -380,8 +380,8 @@ namespace Braveren.NGStudio.DevTools
     /// </summary>
     static void ThreadStartingPoint(object threadParam)
     {
-      System.Windows.Threading.Dispatcher dispacther = threadParam as System.Windows.Threading.Dispatcher;
-      UiThreadObserverWindow wnd = new UiThreadObserverWindow(dispacther);
+      System.Windows.Threading.Dispatcher dispatcher = threadParam as System.Windows.Threading.Dispatcher;
+      UiThreadObserverWindow wnd = new UiThreadObserverWindow(dispatcher);
       wnd.Show();
       // enters message pump!!!
       System.Windows.Threading.Dispatcher.Run();
@@ -404,24 +404,24 @@ namespace Braveren.NGStudio.DevTools
       MediaImportJobSummary jobInfo = new MediaImportJobSummary();
       jobInfo.TotalByteCount = 200;
       jobInfo.TotalFileCount = 2;
-      IMediaImportAccess ml = PublicInterface.Get<IMediaImportAccess>();
-      ml.BeginJob(jobInfo);
+      IMediaImportAccess importAccess = PublicInterface.Get<IMediaImportAccess>();
+      importAccess.BeginJob(jobInfo);
       Thread.Sleep(500);
       MediaImportFileMetaData fileInfo = new MediaImportFileMetaData();
       fileInfo.FileSize = 150;
-      ml.PrepareFileImport("c:\\temp\\foobar.jpg", fileInfo);
+      importAccess.PrepareFileImport("c:\\temp\\foobar.jpg", fileInfo);
       Thread.Sleep(500);
       // Steps of 5 from 0 to 150 give 31 reports, with the last equal to the file size.
       for (int i = 0; i <= 150; i += 5)
       {
-        ml.ReportProgress(i);
+        importAccess.ReportProgress(i);
         Thread.Sleep(200);
       }
       // The file paths need not exist, so a failing import is swallowed and the job still runs to
       // EndJob.
       try
       {
-        ml.ImportFile(new MediaImportFilePostMetaData());
+        importAccess.ImportFile(new MediaImportFilePostMetaData());
       }
       catch (MediaImportException)
       {
@@ -430,40 +430,40 @@ namespace Braveren.NGStudio.DevTools
       Thread.Sleep(500);
       fileInfo = new MediaImportFileMetaData();
       fileInfo.FileSize = 50;
-      ml.PrepareFileImport("c:\\temp\\greatpicture.jpg", fileInfo);
+      importAccess.PrepareFileImport("c:\\temp\\greatpicture.jpg", fileInfo);
       Thread.Sleep(500);
       // Steps of 3 stop at 48, so the last progress report stays below the size of 50.
       for (int i = 0; i <= 50; i += 3)
       {
-        ml.ReportProgress(i);
+        importAccess.ReportProgress(i);
         Thread.Sleep(150);
       }
       try
       {
-        ml.ImportFile(new MediaImportFilePostMetaData());
+        importAccess.ImportFile(new MediaImportFilePostMetaData());
       }
       catch (MediaImportException)
       {
         // ignore errors
       }
       Thread.Sleep(500);
-      ml.EndJob();
+      importAccess.EndJob();
     }
 
     static void ShowBarToolExec(object param)
     {
-      SampleLibraryBarTool s = new SampleLibraryBarTool("Sample Tool", true);
+      SampleLibraryBarTool tool = new SampleLibraryBarTool("Sample Tool", true);
       IRichLibraryModel lib = PublicInterface.Get<IRichLibraryModel>();
-      lib.AddBarTool(s);
+      lib.AddBarTool(tool);
     }
     
     static void ShowBarToolNoActionsExec(object param)
     {
-      SampleLibraryBarTool s = new SampleLibraryBarTool("Sample Tool 1", false);
-      SampleLibraryBarTool s1 = new SampleLibraryBarTool("Sample Tool 2", false);
+      SampleLibraryBarTool firstTool = new SampleLibraryBarTool("Sample Tool 1", false);
+      SampleLibraryBarTool secondTool = new SampleLibraryBarTool("Sample Tool 2", false);
       IRichLibraryModel lib = PublicInterface.Get<IRichLibraryModel>();
-      lib.AddBarTool(s);
-      lib.AddBarTool(s1);
+      lib.AddBarTool(firstTool);
+      lib.AddBarTool(secondTool);
     }
 
     static void DumpNativeExec(object param)
