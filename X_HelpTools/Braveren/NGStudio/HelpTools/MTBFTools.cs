@@ -282,7 +282,7 @@ namespace Braveren.NGStudio.HelpTools {
                 int nMTBFDataError         = 0;
                 int nStopRequests          = 0;
                 int nWorkTime              = 0;
-                int nShuwdownRequests      = 0;
+                int nShutdownRequests      = 0;
                 string szBuildAtLastLogging         = "0";
                 int nNewWorkTime = 0;
                 int nNewCrashCount = 0;
@@ -315,10 +315,10 @@ namespace Braveren.NGStudio.HelpTools {
                 // Starts that have a stop request but no stop are counted as shutdown crashes.
                 // Example: nStops=3 and nStopRequests=1 give 2. A negative difference means the
                 // counters disagree, so both values fall back to the plain stop count.
-                nShuwdownRequests = nStops - nStopRequests;
-                if (nShuwdownRequests < 0)
+                nShutdownRequests = nStops - nStopRequests;
+                if (nShutdownRequests < 0)
                 {
-                    nShuwdownRequests = 0;
+                    nShutdownRequests = 0;
                     nStopRequests = nStops;
                 }
 
@@ -406,12 +406,12 @@ namespace Braveren.NGStudio.HelpTools {
                     // Crashes, work minutes and shutdown crashes are written as deltas since the
                     // last line. The trailing block gives the raw current-baseline pairs.
                     outLine = DateTime.Now.Month + "/" + DateTime.Now.Day + "/" + DateTime.Now.Year + " ## Build: " + szBuild + " Reported: " + (nStops - lastCrashedReported) + " Crashes "
-                        + (nWorkTime - lastWorkReported) + " min Worktime " + (nShuwdownRequests - lastShutdownCrashedReported) + " Shutdown Crashes ## " + BitOS + " Bit OS:" + Environment.OSVersion
+                        + (nWorkTime - lastWorkReported) + " min Worktime " + (nShutdownRequests - lastShutdownCrashedReported) + " Shutdown Crashes ## " + BitOS + " Bit OS:" + Environment.OSVersion
                         + " ## Timezone: " + System.TimeZone.CurrentTimeZone.StandardName;
 
 
 
-                    outLine += " ## " + nStops + "-" + lastCrashedReported + "/" + nWorkTime + "-" + lastWorkReported + "/" + nShuwdownRequests + "-" + lastShutdownCrashedReported;
+                    outLine += " ## " + nStops + "-" + lastCrashedReported + "/" + nWorkTime + "-" + lastWorkReported + "/" + nShutdownRequests + "-" + lastShutdownCrashedReported;
                     if (nDataChanged > 0)
                         outLine += " ## new Build";
                     if (nMTBFDataError > 0)
@@ -442,7 +442,7 @@ namespace Braveren.NGStudio.HelpTools {
                     // nothing is advanced and the same delta is reported again.
                     lastStartsReported = nStarts;
                     lastCrashedReported = nStops;
-                    lastShutdownCrashedReported = nShuwdownRequests;
+                    lastShutdownCrashedReported = nShutdownRequests;
                     lastWorkReported = nWorkTime;
 
                     Registry.SetValue(MTBFREGKEY, "LastStartsReported", lastStartsReported);
@@ -461,7 +461,7 @@ namespace Braveren.NGStudio.HelpTools {
                     ResDebug.wPrintf((uint)AvbResDebugMessagewhen.AVB_RESDEBUG_ALWAYS, (uint)AvbResDebugMessageType.AVB_RESDEBUG_TOOLS,
                         "MTBF data (not logged) for Build " + szBuild + ": " + (nStarts - lastStartsReported) + " Starts with " + (nStops - lastCrashedReported)
                         + " Crashs; Current WorkTime(min)=" + (nWorkTime - lastWorkReported) + "; Total WorkTime(min)=" + nWorkTime 
-                        + "; Shutdown Crashes (Not Reported) :" + (nShuwdownRequests - lastShutdownCrashedReported) + "\n");
+                        + "; Shutdown Crashes (Not Reported) :" + (nShutdownRequests - lastShutdownCrashedReported) + "\n");
                 }
 
                 ResDebug.wPrintf((uint)AvbResDebugMessagewhen.AVB_RESDEBUG_ALWAYS, (uint)AvbResDebugMessageType.AVB_RESDEBUG_TOOLS,
