@@ -277,8 +277,8 @@ namespace DesktopNS
         {
             // Stopped first so each batch is handled by one tick; a later end or cancel starts it
             // again.
-            var me = sender as DispatcherTimer;
-            me.Stop();
+            var timer = sender as DispatcherTimer;
+            timer.Stop();
             RemoveTerminatingJobs();
         }
 
