@@ -30,14 +30,14 @@ namespace Desktop
         {
             if (sender is TimeControl)
             {
-                var tcl = (sender as TimeControl);
+                var timeControl = (sender as TimeControl);
                 // An accepted time whose Seconds component is 0 is refused with a message.
-                if (tcl.Time.Seconds == 0)
+                if (timeControl.Time.Seconds == 0)
                 {
                     string msg = StringTranslator.GetString(@"Desktop.ProjectSettings.Message");
                     // Restore previous value by putting the TimeControl into edit mode
                     BraverenMessageBox.Show(Application.Current.MainWindow, msg, @"", MessageBoxButton.OK);
-                    tcl.IsInEditMode = true;
+                    timeControl.IsInEditMode = true;
                 }
             }
         }
