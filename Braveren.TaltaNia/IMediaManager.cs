@@ -52,7 +52,6 @@ namespace Braveren.TaltaNia
         /// <summary>
         ///Some UI may need to show up again among logical group together.
         ///Ex: display MediaDisabledByPolicy Activation UI after AJAKona.
-        ///See D26424 for more info.
         ///</summary>        
         void ResetNextDisplayUIRequest();
         /// <summary>
