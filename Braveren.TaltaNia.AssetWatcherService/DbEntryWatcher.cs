@@ -150,6 +150,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
             // Check file records
             {
+                _missingDrives.Clear();
                 // An empty path pattern selects every file record.
                 dbObjects = _dbAccess.GetDbObjects(new DbFileRecordKeyPattern(""));
                 if (dbObjects != null)
@@ -157,8 +158,6 @@ namespace Braveren.TaltaNia.AssetWatcherService
                     foreach (IDbObject dbObject in dbObjects)
                         UpdateFileStatusAndType(dbObject);
                 }
-                // _missingDrives is never cleared, so drives found missing in one scan stay listed
-                // and skipped in later scans of the same watcher.
                 if (_missingDrives.Count == 0)
                     NotifyActivity(AssetWatcherActivity.InitialUpdateCompleted, "");
                 else

@@ -190,6 +190,28 @@ namespace NGStudio.Tests
         }
 
         [Fact]
+        public void ARescanReportsOnlyTheDrivesThatAreStillMissing()
+        {
+            BlockingCollection<AssetWatcherError> scans = new BlockingCollection<AssetWatcherError>();
+            _service.WatcherActivity += (sender, e) => { if (e.Source is DbEntryWatcher && e.Activity == AssetWatcherActivity.InitialUpdateCompleted) scans.Add(e.Error); };
+            IDbEntryWatcher watcher = (IDbEntryWatcher)_service.GetWatcherByName("DbEntryWatcher");
+            DbFileRecord away = new DbFileRecord(PublicInterface.Get<IAssetTypeRegistry>().GetTypeIdByName("Picture"), @"Z:\Holiday\beach.jpg");
+            Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(away));
+            watcher.UpdateDbRecordStatus();
+            AssetWatcherError error;
+            do
+                Assert.True(scans.TryTake(out error, 10000));
+            while (error != AssetWatcherError.RootPathsMissing);
+
+            // Once the library holds nothing on that drive, a rescan reports no drive missing.
+            Assert.True(PublicInterface.Get<IAssetDb>().RemoveRecord(away.Id));
+            watcher.UpdateDbRecordStatus();
+            do
+                Assert.True(scans.TryTake(out error, 10000), "the drive is still reported missing");
+            while (error != AssetWatcherError.None);
+        }
+
+        [Fact]
         public void TheUnlicensedLibraryPutsNoOEMRestrictionOnEffectsAndSoundEffects()
         {
             Assert.False(AssetOEMRestrictions.InOEMMode);
