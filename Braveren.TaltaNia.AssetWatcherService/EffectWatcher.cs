@@ -664,8 +664,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
             }
             if (presets == null)
             {
-                // An empty list means every existing preset sub-record is treated as removed,
-                // except for SoundStone types, which are handled in the else branch below.
+                // An empty list means every existing preset sub-record is treated as removed.
                 presets = new List<IOperatorPreset>(); // dummy, will be handled below
             }
 
@@ -686,9 +685,7 @@ namespace Braveren.TaltaNia.AssetWatcherService
                     }
                 }
 
-                // For SOUNDSTONE and SOUNDSTONE_UI, a preset that is not found still reaches the
-                // else branch, where presetFound is dereferenced.
-                if (presetFound == null && iEDT.Category != OperatorCategory.SoundStage && iEDT.Category != OperatorCategory.SoundStageExtUi)
+                if (presetFound == null || iEDT.Category == OperatorCategory.SoundStage || iEDT.Category == OperatorCategory.SoundStageExtUi)
                 {
                     // remove removed preset, Soundstone always removes 
                     DBAction(IDBsObj, subRecord, OperatorChangedAction.Delete);

@@ -212,6 +212,28 @@ namespace NGStudio.Tests
         }
 
         [Fact]
+        public void ASoundStageEffectThatChangesDropsTheStoredPresetsItNoLongerHas()
+        {
+            IAssetTypeRegistry types = PublicInterface.Get<IAssetTypeRegistry>();
+            uint soundStage = types.GetTypeIdByName("SoundStage");
+            Func<uint, DbRecord> effect = type => _query.Query("<SELECT FIELD=\"DataType\" CONDITION=\"EQU\">" + type + "</SELECT>")
+                .Select(id => _query.GetDbObject(id).Record).FirstOrDefault(r => r is DbFxRecord);
+            // The music operators are the last that the effect library announces at its start.
+            for (DateTime end = DateTime.Now.AddSeconds(10); effect(types.GetTypeIdByName("SoundStageExtUi")) == null && DateTime.Now < end; )
+                System.Threading.Thread.Sleep(20);
+
+            // The stored effect is older than the engine's, and keeps a preset the engine no longer has.
+            DbRecord stored = effect(soundStage);
+            stored.ModificationTime = new DateTime(2000, 1, 1);
+            Assert.True(PublicInterface.Get<IAssetDb>().UpdateRecord(stored));
+            Assert.True(PublicInterface.Get<IAssetDb>().AddRecord(new DbSubRecord(soundStage, stored.Guid, new[] { 7 })));
+
+            PublicInterface.Get<IEffectManager>().ReEnumerateOperators();
+            Assert.True(effect(soundStage).ModificationTime > stored.ModificationTime);
+            Assert.Empty(_query.FindSubRecords(stored.Id));
+        }
+
+        [Fact]
         public void TheUnlicensedLibraryPutsNoOEMRestrictionOnEffectsAndSoundEffects()
         {
             Assert.False(AssetOEMRestrictions.InOEMMode);
