@@ -99,7 +99,7 @@ namespace Braveren.TaltaNia
 				return true;
 			}
 
-			// a timeout of 0 keeps retrying without waiting;
+			// a timeout of 0 tries once without waiting;
 			// otherwise we retry until the total amount of time expires.
 			while (timeout == 0 || Environment.TickCount < endTimeLimit)
 			{
@@ -148,7 +148,8 @@ namespace Braveren.TaltaNia
 							if(lockOwner == null)
 							{
 								// The dead entry is dropped and waiters are woken. lockInfo stays
-								// non-null, so this pass falls through to the wait and retries.
+								// non-null, so this pass falls through to the wait and retries while
+								// time is left.
 								_contextLocks.Remove(context);		// remove dead lock
 								lockInfo.Release();		// tell anyone waiting on it
 							}
@@ -188,7 +189,7 @@ namespace Braveren.TaltaNia
 				
 				int waitTime = endTimeLimit - Environment.TickCount;
 
-				// With a zero timeout, waitTime stays negative, so the loop spins without waiting.
+				// With a zero timeout, waitTime is never positive, so the loop ends after one try.
 				if (waitTime > 0)
 				{
 					// lockInfo is never null here, because both the found and the intersecting
@@ -200,6 +201,10 @@ namespace Braveren.TaltaNia
 					// the event is only set when this record is retired, so pass the
 					// signal on to the next thread waiting on it
 					((EventWaitHandle)lockInfo.ChangedEvent).Set();
+				}
+				else
+				{
+					break;
 				}
 			}
 			

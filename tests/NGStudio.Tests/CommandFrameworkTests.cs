@@ -4,7 +4,9 @@ namespace NGStudio.Tests
     using System.Collections.Concurrent;
     using System.Collections.Generic;
     using System.Linq;
+    using System.Reflection;
     using System.Threading;
+    using System.Threading.Tasks;
     using Braveren.AppFramework;
     using Braveren.TaltaNia;
     using Xunit;
@@ -264,6 +266,30 @@ namespace NGStudio.Tests
             ICommandSequence first = manager.CreateCommandSequence(context, "Document " + key);
             Assert.Throws<InvalidOperationException>(() => manager.CreateCommandSequence(new CommandContext(key), "Again"));
             GC.KeepAlive(first);
+        }
+
+        /// <summary>
+        /// The framework's context lock, tried with no timeout on a context that another owner holds,
+        /// or on one that overlaps it, gives false at once; once it is free the other owner gets it.
+        /// </summary>
+        [Fact]
+        public void AContextLockTriedWithNoTimeoutOnAHeldContextGivesFalseAtOnce()
+        {
+            Type locks = typeof(Registration).Assembly.GetType("Braveren.TaltaNia.CommandContextLock");
+            Func<object[], object> call = args => locks.GetMethod(args.Length == 3 ? "TryLock" : "Unlock", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
+            var context = new CommandContext(key);
+            object holder = new object(), other = new object();
+            Assert.True((bool)call(new object[] { context, holder, 0 }));
+
+            foreach (CommandContext wanted in new[] { new CommandContext(key), new CommandContext(key, "clip") })
+            {
+                Task<object> tried = Task.Run(() => call(new object[] { wanted, other, 0 }));
+                Assert.True(tried.Wait(5000));
+                Assert.False((bool)tried.Result);
+            }
+            call(new object[] { context, holder });
+            Assert.True((bool)call(new object[] { context, other, 0 }));
+            call(new object[] { context, other });
         }
 
         [Fact]
