@@ -64,8 +64,8 @@ namespace Braveren.TaltaNia
 		}
 
         /// <summary>
-        /// Returns 0 for both the unassigned and the infinite rate. Example: NTSC gives 3000/1001 ≈
-        /// 2.997 and PAL gives 25.
+        /// Returns 0 for both the unassigned and the infinite rate. Example: NTSC gives 30000/1001 ≈
+        /// 29.97 and PAL gives 25.
         /// </summary>
         public double Frequency
         {
@@ -82,7 +82,7 @@ namespace Braveren.TaltaNia
         {
             get
             {
-                return new Rate(3000, 1001);
+                return new Rate(30000, 1001);
             }
         }
 

@@ -7,6 +7,7 @@ namespace NGStudio.Tests
     using Braveren.AppFramework.WPF;
     using Braveren.NGStudio.Api;
     using Braveren.NGStudio.EditorComponents.Util;
+    using Braveren.TaltaNia;
     using Braveren.TaltaNia.AssetWatcherService;
     using Xunit;
 
@@ -45,6 +46,18 @@ namespace NGStudio.Tests
             Assert.False(ClassTypeImplementingInterface.Find<INeverPublishedModel>(out found));
             Assert.Null(found);
             Assert.Null(ClassTypeImplementingInterface.CreateInstance<INeverPublishedModel>());
+        }
+
+        /// <summary>
+        /// The engine's standard rates count the frames of its standard frame lengths per second:
+        /// NTSC about 29.97, PAL 25.
+        /// </summary>
+        [Fact]
+        public void StandardRatesGiveOneFramePerFrameLength()
+        {
+            Assert.Equal(29.97, Rate.NTSC.Frequency, 2);
+            Assert.Equal(1.0, Rate.NTSC.Frequency * FrameLength.GetFrameLength(FrameLength.FrameLengthType.NTSC), 9);
+            Assert.Equal(1.0, Rate.PAL.Frequency * FrameLength.GetFrameLength(FrameLength.FrameLengthType.PAL), 9);
         }
 
         /// <summary>
