@@ -91,14 +91,13 @@ namespace Braveren.TaltaNia
         }
 
         /// <summary>
-        /// The hash uses the exact PixelAspect, so formats that Equals treats as equal through the
-        /// tolerance, or through a null aspect, can hash differently.
+        /// The hash leaves PixelAspect out, as Equals compares it with a tolerance and ignores a null
+        /// aspect, so formats that Equals treats as equal hash alike.
         /// </summary>
         public override int GetHashCode()
         {
             return FrameLength.GetHashCode() ^
                 InterlacedType.GetHashCode() ^
-                PixelAspect.GetHashCode() ^
                 PixelX.GetHashCode() ^
                 PixelY.GetHashCode() ^
                 StereoscopicType.GetHashCode();

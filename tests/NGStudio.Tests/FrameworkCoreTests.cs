@@ -1,6 +1,7 @@
 namespace NGStudio.Tests
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Reflection;
     using Braveren.AppFramework;
@@ -58,6 +59,20 @@ namespace NGStudio.Tests
             Assert.Equal(29.97, Rate.NTSC.Frequency, 2);
             Assert.Equal(1.0, Rate.NTSC.Frequency * FrameLength.GetFrameLength(FrameLength.FrameLengthType.NTSC), 9);
             Assert.Equal(1.0, Rate.PAL.Frequency * FrameLength.GetFrameLength(FrameLength.FrameLengthType.PAL), 9);
+        }
+
+        /// <summary>
+        /// Video formats that are equal (their pixel aspects within the tolerance, or one aspect not
+        /// given) are one key of a hashed set.
+        /// </summary>
+        [Fact]
+        public void EqualVideoFormatsAreOneKeyOfAHashedSet()
+        {
+            MTime frame = 0.04;
+            var formats = new HashSet<VideoFormat>();
+            foreach (double? aspect in new double?[] { 1.0, 1.000005, null })
+                formats.Add(new VideoFormat { PixelX = 720, PixelY = 576, PixelAspect = aspect, FrameLength = frame });
+            Assert.Single(formats);
         }
 
         /// <summary>
