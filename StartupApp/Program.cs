@@ -1,6 +1,7 @@
 namespace StartupApp
 {
     using System;
+    using System.Configuration;
     using System.IO;
     using System.Net;
     using System.Text;
@@ -309,7 +310,8 @@ namespace StartupApp
                 // system proxy.
                 client.Proxy = null;
 
-                client.Credentials = new NetworkCredential("<ftp-user>", "<ftp-password>");
+                // The account comes from the program's configuration file (App.config).
+                client.Credentials = new NetworkCredential(ConfigurationManager.AppSettings["FtpUser"], ConfigurationManager.AppSettings["FtpPassword"]);
                 client.BaseAddress = "ftp://ftp.crashupload.example";
 
                 Console.Write("Uploading " + filename + ".\n");

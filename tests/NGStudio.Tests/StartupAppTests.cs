@@ -3,6 +3,7 @@ namespace NGStudio.Tests
     using System;
     using System.IO;
     using System.Linq;
+    using System.Net;
     using System.Reflection;
     using System.Text;
     using Microsoft.Win32;
@@ -94,6 +95,44 @@ namespace NGStudio.Tests
             Assert.Equal("not uploaded yet", File.ReadAllText(DumpName(created, 1)));
             Assert.Equal(new[] { "NGStudio.exe", "rm.exe" }, new[] { File.ReadAllText(DumpName(created, 2)), File.ReadAllText(DumpName(created, 3)) }.OrderBy(n => n));
             Assert.True(File.Exists(other));
+        }
+
+        /// An FTP request that keeps the account it is given and fails, as no server is here.
+        public class FtpRecorder : WebRequest, IWebRequestCreate
+        {
+            public WebRequest Create(Uri uri) { return new FtpRecorder(); }
+            public override ICredentials Credentials { get { return null; } set { AppDomain.CurrentDomain.SetData("account", ((NetworkCredential)value).UserName + ":" + ((NetworkCredential)value).Password); } }
+            public override string Method { get; set; }
+            public override IWebProxy Proxy { get; set; }
+            public override string ContentType { get; set; }
+            public override long ContentLength { get; set; }
+            public override WebHeaderCollection Headers { get; set; } = new WebHeaderCollection();
+            public override Stream GetRequestStream() { throw new WebException("no server"); }
+        }
+
+        private static void UploadADump()
+        {
+            WebRequest.RegisterPrefix("ftp:", new FtpRecorder());
+            MethodInfo upload = Assembly.Load("StartupApp").GetType("StartupApp.Program").GetMethod("UploadFileToFTP", BindingFlags.NonPublic | BindingFlags.Static);
+            AppDomain.CurrentDomain.SetData("uploaded", upload.Invoke(null, new object[] { "dump.dmp", (string)AppDomain.CurrentDomain.GetData("dump") }));
+        }
+
+        /// <summary>
+        /// The upload signs in with the account that the program's configuration file holds.
+        /// </summary>
+        [Fact]
+        public void TheUploadSignsInWithTheAccountOfTheProgramsConfiguration()
+        {
+            AppDomainSetup setup = AppDomain.CurrentDomain.SetupInformation;
+            setup.ConfigurationFile = Path.Combine(root, "StartupApp.exe.config");
+            File.WriteAllText(setup.ConfigurationFile, "<configuration><appSettings><add key=\"FtpUser\" value=\"support\" /><add key=\"FtpPassword\" value=\"dumps\" /></appSettings></configuration>");
+            AppDomain program = AppDomain.CreateDomain("StartupApp", null, setup);
+            program.SetData("dump", Report("AppCrash_NGStudio.exe_1", "NGStudio.exe"));
+            program.DoCallBack(UploadADump);
+
+            Assert.Equal(false, program.GetData("uploaded"));
+            Assert.Equal("support:dumps", program.GetData("account"));
+            AppDomain.Unload(program);
         }
     }
 }
