@@ -107,9 +107,9 @@ namespace StartupApp
                             if (attributes.ToString().Contains("Archive"))
                             {
                                 string baseFilename = filename.Substring(pos);
-                                // Each upload overwrites the flag, so only the last file tried
-                                // decides the result printed at the end.
-                                uploadFailure = !UploadFileToFTP(baseFilename, filename);
+                                // A failed upload keeps the flag set, whatever the files after it
+                                // give, so the result printed at the end reports it.
+                                uploadFailure |= !UploadFileToFTP(baseFilename, filename);
                                 // Attributes are reset whether or not the upload succeeded, so a
                                 // failed file is not offered again on the next run.
                                 File.SetAttributes(filename, FileAttributes.Normal);
