@@ -152,7 +152,7 @@ namespace Braveren.NGStudio.EditorComponents.Util
             }
             else if (iPar.ValueType == ParameterType.Int32)
             {
-                (BagItem as ValuePropertyDouble).Value = (int)IParamererToDouble(iPar, Position);
+                (BagItem as ValuePropertyInt).Value = (int)IParamererToDouble(iPar, Position);
                 return true;
             }
 

@@ -13,9 +13,9 @@ namespace NGStudio.Tests
     using Xunit;
 
     /// <summary>
-    /// EditorComponentsUtil (part 023): the event aggregator its players talk through. (The
-    /// operator property bag reads WPF's application resources while it builds, so it does not
-    /// load here.)
+    /// EditorComponentsUtil (part 023): the event aggregator its players talk through, and the
+    /// operator property bag's number settings. (The bag itself reads WPF's application resources
+    /// while it builds, so it does not load here.)
     /// </summary>
     public class EditorComponentsUtilTests
     {
@@ -38,6 +38,19 @@ namespace NGStudio.Tests
 
             Assert.Equal(new long[] { 7, 8 }, all);
             Assert.Equal(new long[] { 7, 7 }, ofJob7);
+        }
+
+        [Fact]
+        public void AnIntegerSettingIsReadBackIntoTheBagItemMadeForIt()
+        {
+            EffectProperty settings = new EffectProperty(EngineOperator.Filter.ID);
+            settings.Items.Add(new EffectParameter { ID = 0, name = "Passes", ValueType = ParameterType.Int32, Min = 1, Max = 9, Granularity = 1, Numeric = true,
+                Default = new TypedParameterValue<int>(ParameterType.Int32, 3) });
+            ValuePropertyBase passes = OperatorPropertyBag.CreateNumericProperty(settings, new OperatorControl("Passes", ControlType.Numeric, 0, null), "passes", 0, false, "");
+
+            settings.Items[0].SetConstantValue(new TypedParameterValue<int>(ParameterType.Int32, 7));
+            Assert.True(OperatorPropertyBag.SetNumericProperty(settings, 0, MTime.Zero, passes));
+            Assert.Equal(7, Assert.IsType<ValuePropertyInt>(passes).Value);
         }
     }
 }
