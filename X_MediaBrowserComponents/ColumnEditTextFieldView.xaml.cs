@@ -40,6 +40,10 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
         public void UpdateContent(IBrowserItemModel itemModel)
         {
             IBrowserColumnModel model = (IBrowserColumnModel)Model;
+            // To exit from edit mode and rise EditTextChanged.
+            if (!itemModel.IsSelected)
+                ExitEditMode();
+
             _libraryModelWeakRef = null;
             // Replaced on every update because the same view can be reused for items from a
             // different library model.
@@ -47,10 +51,6 @@ namespace Braveren.NGStudio.EditorComponents.MediaBrowser
             _record = itemModel.Record;
             label.Text = (model.GetFieldContent(itemModel.Record)).ToString();
             label.IsReadOnly = itemModel.IsReadOnlyCaption;
-
-            // To exit from edit mode and rise EditTextChanged.
-            if (!itemModel.IsSelected)
-                ExitEditMode();
         }
 
         /// <summary>
