@@ -1209,9 +1209,9 @@ namespace TitleEditorNS
 								if (obj != null)
 								{
 									ITrack track = obj.As<ITrack>();
-									_track = track;
 									if (track != null)
 									{
+										_track = track;
 										uint clipIndex = track.GetClipIndex(objectsInDoc.ObjectID);
 										recIn = track.GetRecIn(clipIndex);
 										// Record out is record in plus clip duration, e.g. recIn
