@@ -73,7 +73,7 @@ namespace Braveren.AppFramework.WPF
         }
         public void OnRequestStateChanged(object sender, CacheRequestStateEventArgs args)
         {
-            if ((sender as ICacheRequest).State == CacheRequestState.Error)
+            if ((sender as ICacheRequest).State == CacheRequestState.Error && sender == _latestRequest)
             {
                 // Request state can change off the UI thread, so the failure image is set through
                 // the dispatcher.
