@@ -25,32 +25,29 @@ namespace Braveren.AppFramework.WPF
 			string modeString = "";
 			switch( mode )
 			{
-				// The labels do not follow the member names: for example LeftRightTopBottom reads
-				// "Bottom to Top, Left to Right". Change one case only together with its partner
-				// and the matching geometry.
 				case BraverenFontAttributeTextFlowModes.LeftRightTopBottom :
-					modeString = "Bottom to Top, Left to Right";
+					modeString = "Left to Right, Top to Bottom";
 					break;
 				case BraverenFontAttributeTextFlowModes.RightLeftTopBottom :
-					modeString = "Bottom to Top, Right to Left";
+					modeString = "Right to Left, Top to Bottom";
 					break;
 				case BraverenFontAttributeTextFlowModes.LeftRightBottomTop :
 					modeString = "Left To Right, Bottom to Top";
 					break;
 				case BraverenFontAttributeTextFlowModes.RightLeftBottomTop :
-					modeString = "Left to Right, Top to Bottom";
-					break;
-				case BraverenFontAttributeTextFlowModes.TopBottomLeftRight :
 					modeString = "Right to Left, Bottom to Top";
 					break;
-				case BraverenFontAttributeTextFlowModes.BottomTopLeftRight :
-					modeString = "Right to Left, Top to Bottom";
-					break;
-				case BraverenFontAttributeTextFlowModes.TopBottomRightLeft :
+				case BraverenFontAttributeTextFlowModes.TopBottomLeftRight :
 					modeString = "Top to Bottom, Left to Right";
 					break;
-				case BraverenFontAttributeTextFlowModes.BottomTopRightLeft :
+				case BraverenFontAttributeTextFlowModes.BottomTopLeftRight :
+					modeString = "Bottom to Top, Left to Right";
+					break;
+				case BraverenFontAttributeTextFlowModes.TopBottomRightLeft :
 					modeString = "Top to Bottom, Right to Left";
+					break;
+				case BraverenFontAttributeTextFlowModes.BottomTopRightLeft :
+					modeString = "Bottom to Top, Right to Left";
 					break;
 			}
 			// An undefined mode falls through with no default case and returns the empty string.
