@@ -48,6 +48,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 
 			FontFamily = fontFamily;
 			FontSize = FontDisplaySize;
+			Text = _displayName;
 
 			// extract attributes from TypeFace collection
 			ICollection<Typeface> typeFaces = fontFamily.GetTypefaces();
@@ -55,8 +56,7 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 			// Symbol fonts are not displayed properly in the font list. We force the display using the SystemFont FontFamily.
 			if (IsSymbolFont(typeFaces))
 			{
-				// The range spans the text content, which is still empty at this point; Text is
-				// assigned at the end of the constructor.
+				// The range spans the display name assigned above.
 				TextRange range = new TextRange(ContentStart, ContentEnd);
 				range.ApplyPropertyValue(TextBlock.FontFamilyProperty, SystemFonts.MessageFontFamily);
 			}
@@ -77,7 +77,6 @@ namespace Braveren.NGStudio.EditorComponents.TitleEditorComponents
 				// the result.
 				if (_hasBold && _hasItalic && _hasNormalFontWeight && _hasNormalFontStyle) break;
 			}
-			Text = _displayName;
 		}
 
 		public override string ToString()
