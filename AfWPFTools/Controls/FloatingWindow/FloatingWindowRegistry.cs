@@ -65,9 +65,9 @@ namespace Braveren.AppFramework.WPF.Controls.FloatingWindow
 			}
 			foreach (FloatingWindowItem f in c)
 			{
-				// Items whose panel model is already set are skipped, so each item binds to the
-				// first data context that supplies one.
-				if (f.FloatingWindowPanelModel == null)
+				// Each item is bound to every data context that is set; a cleared data context
+				// leaves the items bound as they were.
+				if (sender.DataContext != null)
 				{
 					f.HostControl = sender;
 					SetBinding(f, FloatingWindowItem.FloatingWindowPanelModelProperty, sender.DataContext, f.PanelModelBindingPath, BindingMode.OneWay);
