@@ -20,12 +20,12 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
 
         public SurroundTrackDataModel(ITimelineModel timelineModel, UInt32 trackIndex, Func<MTime, double> getKeyFrameSnapRange)
         {
-            this.TimelineModel = timelineModel;
             this.TrackIndex = trackIndex;
             _getKeyframeSnapRange = getKeyFrameSnapRange;
             // Default panner position (0.5, 0) is the same value RefreshPosition uses when no clip
             // lies under the scrubber.
             _pannerPosition = new Point(0.5, 0.0);
+            this.TimelineModel = timelineModel;
         }
 
         #endregion
