@@ -445,9 +445,9 @@ namespace Braveren.NGStudio.EditorComponents.MovieEditorComponents
             cmd.TrackShift = (int)(moveCopyParams.ToTrackIndex - moveCopyParams.FromTrackIndex);
             // ControlMode decides whether the selection is copied rather than moved.
             cmd.Copy = ControlMode;
-            // With magnetic snapping on, the snap distance is the whole seconds of the sequence's
-            // ClipDuration. Otherwise the MagneticFrames setting is used.
-            cmd.SnapFrames = moveCopyParams.UseMagnetic ? (int)Sequence.ClipDuration.Seconds : MagneticFrames;
+            // With UseMagnetic set, the snap distance is the sequence's ClipDuration in whole
+            // frames. Otherwise the MagneticFrames setting is used.
+            cmd.SnapFrames = moveCopyParams.UseMagnetic ? (int)(Sequence.ClipDuration.Seconds / (double)VideoFormat.FrameLength) : MagneticFrames;
 
             cmd.SetEditMode(EditMode);
             cmd.SetSequence(GetSequence());
