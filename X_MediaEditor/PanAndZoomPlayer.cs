@@ -141,19 +141,23 @@ namespace MediaEditor
         private bool _playloop = false;
         private PlayerStates _shuttleState = PlayerStates.None;
         private System.Threading.Timer _PlayTimer = null;
+        private readonly object _PlayLock = new object();
 
         // Start  End  Position  FrameLength  Prepare/PrepareNoLD  Step/StepBack  Pause  Play/ShuttlePlay  Close
         public bool Pause()
         {
             // Disposing the timer is what ends playback. Pause always returns true and leaves the
             // state Prepared, even when nothing was playing.
-            if (_PlayTimer != null)
+            lock (_PlayLock)
             {
-                _PlayTimer.Dispose();
-                _PlayTimer = null;
+                if (_PlayTimer != null)
+                {
+                    _PlayTimer.Dispose();
+                    _PlayTimer = null;
+                }
+                _playspeed = 0d;
+                State = PlayerStates.Pause;
             }
-            _playspeed = 0d;
-            State = PlayerStates.Pause;
             return true;
         }
 
@@ -181,21 +185,24 @@ namespace MediaEditor
                     return false;
                 }
             }
-            Pause();
-            // Only the first non-1x play records a state here; the record is cleared when speed 0
-            // is requested.
-            if (speed != 1d && _shuttleState == PlayerStates.None)
-                _shuttleState = State;
+            lock (_PlayLock)
+            {
+                Pause();
+                // Only the first non-1x play records a state here; the record is cleared when speed 0
+                // is requested.
+                if (speed != 1d && _shuttleState == PlayerStates.None)
+                    _shuttleState = State;
 
-            _playStart = from;
-            _playEnd = to;
-            _playloop = Loop;
-            _playspeed = speed;
-            // A due time of 0 fires the first tick at once. The period is the frame length in ms
-            // divided by |speed|, capped at int.MaxValue so a tiny speed cannot overflow the int
-            // cast: 40 ms at speed 0.5 gives 80 ms, and at -4 gives 10 ms.
-            _PlayTimer = new System.Threading.Timer(PlayTick, this, 0, (int)Math.Min(int.MaxValue, (_FrameLength.Seconds * 1000) / Math.Abs(speed)));
-            State = PlayerStates.PlayFwd;
+                _playStart = from;
+                _playEnd = to;
+                _playloop = Loop;
+                _playspeed = speed;
+                // A due time of 0 fires the first tick at once. The period is the frame length in ms
+                // divided by |speed|, capped at int.MaxValue so a tiny speed cannot overflow the int
+                // cast: 40 ms at speed 0.5 gives 80 ms, and at -4 gives 10 ms.
+                _PlayTimer = new System.Threading.Timer(PlayTick, this, 0, (int)Math.Min(int.MaxValue, (_FrameLength.Seconds * 1000) / Math.Abs(speed)));
+                State = PlayerStates.PlayFwd;
+            }
             return true;
         }
 
@@ -225,28 +232,31 @@ namespace MediaEditor
         /// </summary>
         private void PlayTick(Object state)
         {
-            int sign = Math.Sign(_playspeed);
-            MTime newPlayPos = _Position + (_FrameLength * (MTime)sign);
-            // Moving forward past the play end: without loop it stops and jumps to Start, or to
-            // the play end if Start is unassigned. With loop it restarts at the play start.
-            if (newPlayPos > _playEnd && sign > 0)
+            lock (_PlayLock)
             {
-                if (_playloop == false)
+                int sign = Math.Sign(_playspeed);
+                MTime newPlayPos = _Position + (_FrameLength * (MTime)sign);
+                // Moving forward past the play end: without loop it stops and jumps to Start, or to
+                // the play end if Start is unassigned. With loop it restarts at the play start.
+                if (newPlayPos > _playEnd && sign > 0)
+                {
+                    if (_playloop == false)
+                    {
+                        Pause();
+                        newPlayPos = _Start.IsAssigned ? _Start : _playEnd;
+                    }
+                    else
+                        newPlayPos = _playStart;
+                }
+                // In reverse, the play end acts as the lower limit; reaching it stops playback there.
+                if (newPlayPos < _playEnd && sign < 0)
                 {
                     Pause();
-                    newPlayPos = _Start.IsAssigned ? _Start : _playEnd;
+                    newPlayPos = _playEnd;
                 }
-                else
-                    newPlayPos = _playStart;
-            }
-            // In reverse, the play end acts as the lower limit; reaching it stops playback there.
-            if (newPlayPos < _playEnd && sign < 0)
-            {
-                Pause();
-                newPlayPos = _playEnd;
-            }
 
-            Dispatcher.BeginInvoke(DispatcherPriority.Normal, new SyncPlayDelegate(SyncPlay), newPlayPos);
+                Dispatcher.BeginInvoke(DispatcherPriority.Normal, new SyncPlayDelegate(SyncPlay), newPlayPos);
+            }
         }
 
         public int JobID
