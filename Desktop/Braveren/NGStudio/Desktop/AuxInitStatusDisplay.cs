@@ -91,9 +91,13 @@ namespace Braveren.NGStudio.Desktop
 			// A tick was called, indicating that the timer could run at least this long => the UI is responsive
 			_isUiThreadResponsive = true;
 
-			if (_isUpdateInProgress)
-            {
-				_triggerDisplayTimer.Stop();
+			lock (this)
+			{
+				if (_isUpdateInProgress)
+				{
+					_triggerDisplayTimer.Stop();
+					_jobId = _bgDisplay.StartBackgroundJob(_initialUpdateEventArgs.Text, "auxinit", BackgroundJobOptions.ShowProgressBar | BackgroundJobOptions.ShowProgressText);
+				}
 			}
 		}
 
