@@ -516,9 +516,9 @@ namespace MontageEditor
 			ID audiopannerID = ID.InvalidId;
 			ID editID = ID.InvalidId;
 
-			// In whole-source mode all three IDs stay invalid, and the preview solos without a
-			// formatter, panner or edit.
-			if (SoloMode != SoloContextMode.Solo)
+			// In whole-source mode, or without a parent track, all three IDs stay invalid, and the
+			// preview solos without a formatter, panner or edit.
+			if (SoloMode != SoloContextMode.Solo && null != _parentTrack)
 			{
 				uint trackuid = _parentTrack.GetClipIndex(_sourceID);
 				formatterID = _parentTrack.GetFormatter(trackuid);
