@@ -187,11 +187,11 @@ namespace MediaEditor
             }
             lock (_PlayLock)
             {
-                Pause();
                 // Only the first non-1x play records a state here; the record is cleared when speed 0
                 // is requested.
                 if (speed != 1d && _shuttleState == PlayerStates.None)
                     _shuttleState = State;
+                Pause();
 
                 _playStart = from;
                 _playEnd = to;

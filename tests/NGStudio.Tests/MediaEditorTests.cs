@@ -87,6 +87,30 @@ namespace NGStudio.Tests
             Assert.Equal(10.0, scenes[1].EndTime);
             Assert.Equal(new MTime(3.0), scenes.ConvertPosition(new MTime(5.0), false));
         }
+
+        /// <summary>
+        /// The pan-and-zoom preview's player over a clip of 10 s, at its start.
+        /// </summary>
+        private static IPlayer PanAndZoomPlayer()
+        {
+            IPlayer player = (IPlayer)Activator.CreateInstance(typeof(FxCategoriesCollection).Assembly.GetType("MediaEditor.PanAndZoomPlayer", true), true);
+            player.Start = new MTime(0.0);
+            player.End = new MTime(10.0);
+            player.Position = new MTime(0.0);
+            return player;
+        }
+
+        [Fact]
+        public void ThePanAndZoomPlayerGoesOnPlayingWhenTheShuttleMovedDuringPlayComesToRest()
+        {
+            IPlayer player = PanAndZoomPlayer();
+            Assert.True(player.Play());
+            // The jog shuttle turned to half speed and let go: speed 0.
+            Assert.True(player.Play(player.Position, player.End, 0.5, false));
+            Assert.True(player.Play(player.Position, player.Start, 0d, false));
+            Assert.Equal(PlayerStates.PlayFwd, player.State);
+            player.Pause();
+        }
     }
 
     /// <summary>
