@@ -194,6 +194,8 @@ namespace MediaEditor
                 Pause();
 
                 _playStart = from;
+                if (from.IsAssigned)
+                    Position = from;
                 _playEnd = to;
                 _playloop = Loop;
                 _playspeed = speed;

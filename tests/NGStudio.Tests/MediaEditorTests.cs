@@ -111,6 +111,15 @@ namespace NGStudio.Tests
             Assert.Equal(PlayerStates.PlayFwd, player.State);
             player.Pause();
         }
+
+        [Fact]
+        public void ThePanAndZoomPlayerPlaysFromTheRequestedTime()
+        {
+            IPlayer player = PanAndZoomPlayer();
+            Assert.True(player.Play(new MTime(4.0), player.End, 1d, false));
+            player.Pause();
+            Assert.Equal(new MTime(4.0), player.Position);
+        }
     }
 
     /// <summary>
