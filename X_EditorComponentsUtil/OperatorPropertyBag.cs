@@ -1060,7 +1060,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
             bVisibleControl = true; // just for the optimization pass!
 
             // data available?
-            IParameter iPar = _iEP.GetParameter(control.ParameterIDs[0]);
+            IParameter iPar = control.ParameterIDs.Count == 0 ? null : _iEP.GetParameter(control.ParameterIDs[0]);
             if (iPar == null)
                 return;
 
