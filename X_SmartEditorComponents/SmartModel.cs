@@ -970,7 +970,7 @@ namespace Braveren.NGStudio.EditorComponents.Smart
         private void SaveSmartDocument()
         {
             IDocumentManager dm = PublicInterface.Get<IDocumentManager>();
-            dm.SaveDocument(_documentId, @"C:\test.prj", false, true, true);
+            dm.SaveDocument(_documentId, _document.FileName, false, true, true);
         }
 
         private bool IsVideoFormatEmpty(VideoFormat vf)
