@@ -1810,9 +1810,7 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                 double b = IParamererToDouble(iPar, pos);
                 count++;
                 double alpha = 255;
-                // Stays false, so ParamsToColor forces alpha to 255 and the opacity value read
-                // just below has no effect on the shown colour.
-                bool HasAlpha = false;
+                bool HasAlpha = (BagItem.EditMask & BraverenFontAttributeEditMask.Alpha) != 0;
                 if ((BagItem.EditMask & BraverenFontAttributeEditMask.Alpha) != 0)
                 {
                     iPar = _iEP.GetParameter(paramIDList[count]);
