@@ -1128,7 +1128,10 @@ private bool DoInitGroup(IOperatorEditorGroupDescription Group, ValuePropertyBag
                                 green = IParamererToDouble(_iEP.GetParameter(control.ParameterIDs[1]), pos);
                                 blue = IParamererToDouble(_iEP.GetParameter(control.ParameterIDs[2]), pos);
                                 double alpha = 255;
-                                bool HasAlpha = (GetAlphaID(control, ref alpha) != -1);
+                                int AlphaID = GetAlphaID(control, ref alpha);
+                                bool HasAlpha = (AlphaID != -1);
+                                if (HasAlpha)
+                                    alpha = IParamererToDouble(_iEP.GetParameter(AlphaID), pos);
 
                                 // convert to color
                                 Color col = ParamsToColor((_BagProps[propcount] as ValuePropertyColor).ColorSpaceHint, HasAlpha, alpha, red, green, blue);
