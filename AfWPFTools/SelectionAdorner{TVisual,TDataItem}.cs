@@ -441,10 +441,9 @@ namespace Braveren.AppFramework.WPF
 				// event
 				Point absolutePoint = e.GetPosition(Application.Current.MainWindow);
 				// A move event whose position in the main window equals the press position is not
-				// a real movement, so the lasso is abandoned rather than left half-started.
+				// a real movement, so it is ignored and the lasso stays ready for the real drag.
 				if (_absoluteAnchorPoint == absolutePoint)
 				{
-					_lassoSelect = LassoStage.None;
 					return;
 				}
 
