@@ -586,7 +586,7 @@ namespace Braveren.AppFramework.WPF
 						{
 							foreach (object o in selection)
 							{
-								parentList.Insert(relatedTargetIndex++, o);
+								parentList.Insert(relatedTargetIndex++, CloneListBoxDataItem != null ? CloneListBoxDataItem(o) : o);
 							}
 						}
 						else if (e.DragEventArgs.Effects == DragDropEffects.Move)
