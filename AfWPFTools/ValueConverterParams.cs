@@ -175,7 +175,7 @@ namespace Braveren.AppFramework.WPF
 
     /// <summary>
     /// Maps Min..Center onto 0..ConvertCenter and Center..Max onto ConvertCenter..2*ConvertCenter;
-    /// values read back are divided by Coefficient.
+    /// values are multiplied by Coefficient first, and divided by it when read back.
     /// </summary>
     public class TimeMappingParam
     {

@@ -146,10 +146,11 @@ namespace Braveren.AppFramework.WPF
             else if (Param is TimeMappingParam)
             {
                 var tmc = Param as TimeMappingParam;
+                dValue *= tmc.Coefficient;
                 if (dValue <= tmc.Center)
                 {
-                    // Min..Center maps linearly to 0..ConvertCenter, and Center..Max maps to
-                    // ConvertCenter..2*ConvertCenter. Coefficient is not used in this direction.
+                    // The value times Coefficient is mapped: Min..Center linearly to
+                    // 0..ConvertCenter, and Center..Max to ConvertCenter..2*ConvertCenter.
                     return tmc.ConvertCenter / (tmc.Center - tmc.Min) * (dValue - tmc.Min);
                 }
                 return tmc.ConvertCenter + tmc.ConvertCenter / (tmc.Max - tmc.Center) * (dValue - tmc.Center);
@@ -297,8 +298,7 @@ namespace Braveren.AppFramework.WPF
                 var tmc = Param as TimeMappingParam;
                 if (dValue <= tmc.ConvertCenter)
                 {
-                    // Both branches divide by Coefficient, which the forward mapping never
-                    // multiplies by.
+                    // Both branches divide by Coefficient, which the forward mapping multiplies by.
                     return ((tmc.Center - tmc.Min) / tmc.ConvertCenter * dValue + tmc.Min) / tmc.Coefficient;
                 }
                 return (tmc.Center + (tmc.Max - tmc.Center) / tmc.ConvertCenter * (dValue - tmc.ConvertCenter)) / tmc.Coefficient;
