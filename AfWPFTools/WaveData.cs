@@ -85,8 +85,7 @@ namespace Braveren.AppFramework.WPF
         /// <summary>
         /// Replaces the stream's rate. PCMData holds per-channel peaks at SamplingRate per second,
         /// and Format is the clone with that rate. The meter data is then built from these peaks at
-        /// 20 per second. DownSample rewrites MaxVal, so afterwards it holds the loudest peak of
-        /// the meter pass.
+        /// 20 per second. MaxVal is the format's maximum, as in the other constructor.
         /// </summary>
         public WaveData(WaveStream ws, int SamplingRate)
         {
@@ -100,6 +99,9 @@ namespace Braveren.AppFramework.WPF
 
             //Make the PCM downsampled data:
             DownSample(ws.Format, ref SrcPCMData, ws.Length, out Format, ref PCMData, SamplingRate);
+
+            //Fill MaxVal variable:
+            MaxVal = (long)Math.Pow(2, Format.wBitsPerSample - 1);
 
             //Make the Audio meter data:
             DownSample(Format, ref PCMData, PCMData.Length, out AMFormat, ref AMData, 20);
@@ -188,7 +190,7 @@ namespace Braveren.AppFramework.WPF
         /// <summary>
         /// Builds a peak envelope. Each output sample holds the largest absolute value in its span
         /// of source frames, channel by channel. Only 16-bit samples are read as signed; any other
-        /// width is read one unsigned byte at a time. Also sets MaxVal to the loudest peak written.
+        /// width is read one unsigned byte at a time.
         /// Example: one second of 44100 Hz 16-bit stereo (176400 bytes) at 20 gives 20 frames, or
         /// 80 bytes.
         /// </summary>
@@ -198,7 +200,7 @@ namespace Braveren.AppFramework.WPF
             //Determine wave data parameters:
             OutFormat = SrcFormat.Clone() as WaveFormat;
             OutFormat.nSamplesPerSec = SamplingRate;
-            MaxVal = 0;
+            long MaxPeak = 0;
             long BytesPerSample = SrcFormat.wBitsPerSample / 8;
             long Channels = SrcFormat.nChannels;
             long BytesInFrame = BytesPerSample * Channels;
@@ -257,7 +259,7 @@ namespace Braveren.AppFramework.WPF
                     }
                     else
                         OutData[DstSample] = (byte)MaxSample;
-                    if (MaxSample > MaxVal) MaxVal = MaxSample;
+                    if (MaxSample > MaxPeak) MaxPeak = MaxSample;
                 }
             }
         }

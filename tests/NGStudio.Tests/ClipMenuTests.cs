@@ -228,5 +228,26 @@ namespace NGStudio.Tests
             // The samples come as asked: from the first, as many, on both channels, two bytes each.
             Assert.Equal(new[] { 100, 50, 2, 50 * 2 }, new[] { samples.Value.First, samples.Value.Count, samples.Value.Channels, samples.Value.GetSamples(1).Length });
         }
+
+        [Fact]
+        public void WaveDataKeepsTheFormatsMaximumNotTheLoudestPeak()
+        {
+            // A second of 16-bit mono at 4000 a second whose loudest sample is 1000.
+            MemoryStream wav = new MemoryStream();
+            BinaryWriter writer = new BinaryWriter(wav);
+            writer.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
+            writer.Write(36 + 8000);
+            writer.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
+            foreach (int field in new[] { 16, 1 | 1 << 16, 4000, 8000, 2 | 16 << 16 })
+                writer.Write(field);
+            writer.Write(System.Text.Encoding.ASCII.GetBytes("data"));
+            writer.Write(8000);
+            for (int i = 0; i < 4000; i++)
+                writer.Write((short)(i % 100 == 0 ? 1000 : 0));
+            wav.Position = 0;
+            WaveStream stream = new WaveStream(wav);
+
+            Assert.Equal(new long[] { 32768, 32768 }, new[] { new WaveData(stream).MaxVal, new WaveData(stream, 1000).MaxVal });
+        }
     }
 }
