@@ -102,30 +102,37 @@ namespace Braveren.NGStudio.EditorComponents.Export.ExportProgress
         //
         // Replace a file in a robust way (for example when move is not possible due the file is locked by another process)
         //
-        private void ReplaceFile(string sourcePath, string destinationPath)
+        private bool ReplaceFile(string sourcePath, string destinationPath)
         {
             // First try to delete destination
             if (File.Exists(destinationPath))
             {
                 // The shell delete is tried first; File.Delete is the fallback when it reports
-                // failure, and it throws if the file is still locked.
+                // failure, and a file still locked is reported as not replaced.
                 if (!ShellAPI.DeleteFileOperation(destinationPath))
                 {
-                    File.Delete(destinationPath);
+                    try
+                    {
+                        File.Delete(destinationPath);
+                    }
+                    catch (Exception)
+                    {
+                        return false;
+                    }
                 }
             }
 
             // Then try to move source
             try
             {
-                // A failed move is swallowed, so after the destination was deleted the result may
-                // stay only at the source path.
+                // After a failed move the result stays only at the source path.
                 File.Move(sourcePath, destinationPath);
             }
-            catch (Exception)	// When the move operation fails, ignore it
+            catch (Exception)	// When the move operation fails, report it
             {
-                ;
+                return false;
             }
+            return true;
         }
 
 
@@ -164,7 +171,11 @@ namespace Braveren.NGStudio.EditorComponents.Export.ExportProgress
                 // Move temporary file to actual destination when exporting to file
                 if (exportType != ExporterDefines.DvdTargetGuid && exportType != ExporterDefines.WebTargetGuid)
                 {
-                    ReplaceFile(_exportModel.ControlPanelModel.TempFilePath, destinationFilePath);
+                    // A file that could not be moved to its destination is reported as a failed export.
+                    if (!ReplaceFile(_exportModel.ControlPanelModel.TempFilePath, destinationFilePath))
+                    {
+                        e = new TransformationFinishedEventArgs(false, e.TransformerID, e.NewDocumentID);
+                    }
                 }
             }
             else
