@@ -324,6 +324,17 @@ namespace Braveren.NGStudio.ElromexTools.ArchiveRestore
         /// </summary>
         private void Initialize(String inProjectFileName, String outProjectFileName, bool isArchive = true)
         {
+            // A cancelled run still busy is waited for with its cancel flag set, so it ends before
+            // this run resets the state and starts the worker again.
+            while (_worker.IsBusy)
+            {
+                var frame = new DispatcherFrame();
+                RunWorkerCompletedEventHandler ended = (sender, e) => frame.Continue = false;
+                _worker.RunWorkerCompleted += ended;
+                Dispatcher.PushFrame(frame);
+                _worker.RunWorkerCompleted -= ended;
+            }
+
             IsArchiveProcess = isArchive;
             Title = isArchive
                 ? String.Format(StringTranslator.GetString("ElromexTools.ProjectBundle.PackTitle"), Path.GetFileName(outProjectFileName))
