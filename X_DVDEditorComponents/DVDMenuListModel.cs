@@ -1542,11 +1542,11 @@ namespace Braveren.NGStudio.EditorComponents.DVDEditorComponents
 
             /// <summary>
             /// Link to the left neighbour. This item is passed as menu A. The state it sets comes
-            /// from this item's NextButtonState.
+            /// from this item's PreviousButtonState.
             /// </summary>
             private void ToggleGroupLinkLeftCommandExecute(object Parameter)
             {
-                bool doConnected = (NextButtonState != eNextPreviousButtonState.Inactive);
+                bool doConnected = (PreviousButtonState != eNextPreviousButtonState.Inactive);
                 int index = _model.MenuList.IndexOf(this) - 1;
                 if (index >= 0)
                 {
