@@ -38,8 +38,8 @@ namespace Braveren.TaltaNia.AssetWatcherService
       public FolderWatcherError AddFolder(string folder, FolderWatcherOptions options)
       {
          // Watching stops before any change to the folder list, and nothing here restarts it. The
-         // caller must call Start again, which installs watchers for every stored folder and runs
-         // a full rescan.
+         // caller must call Start again, which installs watchers for every other stored folder and
+         // runs a full rescan.
          Stop();
 
          bool recursive = ((options & FolderWatcherOptions.Recursive) != 0);
@@ -118,10 +118,11 @@ namespace Braveren.TaltaNia.AssetWatcherService
 
          _isRunning = true;
 
-         // start FS watchers.
+         // start FS watchers on each stored folder that has none yet.
          foreach (FolderDescription fd in _storage.Folders)
          {
-            InstallFSWatchers(fd.Folder, fd.Recursive);
+            if (!_watchers.Exists(w => string.Compare(w.Path, fd.Folder, true) == 0))
+               InstallFSWatchers(fd.Folder, fd.Recursive);
          }
 
          NotifyActivity(AssetWatcherActivity.WatcherStarted, "");

@@ -58,10 +58,12 @@ namespace NGStudio.Tests
 
         /// <summary>
         /// Adds the folder to the watch folders and starts watching again, as the watch folder
-        /// settings do.
+        /// settings do, once the service has started its watchers.
         /// </summary>
         private void WatchFolder()
         {
+            for (DateTime end = DateTime.Now.AddSeconds(10); !_service.IsRunning && DateTime.Now < end; )
+                System.Threading.Thread.Sleep(20);
             IFolderWatcher watcher = (IFolderWatcher)_service.GetWatcherByName("watchfolders");
             Assert.Equal(FolderWatcherError.None, watcher.AddFolder(_folder, FolderWatcherOptions.Recursive | FolderWatcherOptions.WatchAllMediaFiles));
             watcher.Start(AssetWatcherStartupMode.Normal);
@@ -127,6 +129,21 @@ namespace NGStudio.Tests
             public bool NotifyNewRequest(ICacheRequest request) { return true; }
             public bool Create(ICacheRequest request, IntPtr buffer, object bufferDesc) { Description = (ThumbnailBufferDescription)bufferDesc; return true; }
             public bool Create(ICacheRequest request, byte[] buffer, object bufferDesc) { return false; }
+        }
+
+        [Fact]
+        public void AFolderAddedAndStartedReportsEachFileEventOnce()
+        {
+            ConcurrentQueue<string> removed = new ConcurrentQueue<string>();
+            _service.WatcherActivity += (sender, e) => { if (e.Activity == AssetWatcherActivity.AssetRemoved) removed.Enqueue(e.AssetDescription); };
+            WatchFolder();
+            string beach = NewFile("beach.jpg");
+            _activities.WaitFor(AssetWatcherActivity.AssetAdded, beach);
+
+            File.Delete(beach);
+            _activities.WaitFor(AssetWatcherActivity.AssetUpdated, beach);
+            System.Threading.Thread.Sleep(1000);
+            Assert.Equal(new[] { beach }, removed.ToArray());
         }
 
         [Fact]
