@@ -197,6 +197,20 @@ namespace NGStudio.Tests
             Assert.Equal(dissolve.Id, item.RecordId);
         }
 
+        /// <summary>
+        /// Writes the header of a 16-bit PCM wave file whose data is the given number of bytes.
+        /// </summary>
+        private static void WaveHeader(BinaryWriter wav, int channels, int rate, int dataBytes)
+        {
+            wav.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
+            wav.Write(36 + dataBytes);
+            wav.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
+            foreach (int field in new[] { 16, 1 | channels << 16, rate, rate * channels * 2, channels * 2 | 16 << 16 })
+                wav.Write(field);
+            wav.Write(System.Text.Encoding.ASCII.GetBytes("data"));
+            wav.Write(dataBytes);
+        }
+
         [Fact]
         public void AnAudioClipsWaveDataAsksItsSourceForTheFormatOfTheRequest()
         {
@@ -204,13 +218,7 @@ namespace NGStudio.Tests
             string file = Path.Combine(TestSetup.NewFolder("Wave"), "song.wav");
             using (BinaryWriter wav = new BinaryWriter(File.Create(file)))
             {
-                wav.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
-                wav.Write(36 + 32000);
-                wav.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
-                foreach (int field in new[] { 16, 1 | 2 << 16, 8000, 32000, 4 | 16 << 16 })
-                    wav.Write(field);
-                wav.Write(System.Text.Encoding.ASCII.GetBytes("data"));
-                wav.Write(32000);
+                WaveHeader(wav, 2, 8000, 32000);
                 wav.Write(new byte[32000]);
             }
             ISequence sequence = MediaEditorMovieTests.Movie(_commands, new DbFileRecord(Type("Audio"), file) { Duration = new MTime(1) });
@@ -235,13 +243,7 @@ namespace NGStudio.Tests
             // A second of 16-bit mono at 4000 a second whose loudest sample is 1000.
             MemoryStream wav = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(wav);
-            writer.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
-            writer.Write(36 + 8000);
-            writer.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
-            foreach (int field in new[] { 16, 1 | 1 << 16, 4000, 8000, 2 | 16 << 16 })
-                writer.Write(field);
-            writer.Write(System.Text.Encoding.ASCII.GetBytes("data"));
-            writer.Write(8000);
+            WaveHeader(writer, 1, 4000, 8000);
             for (int i = 0; i < 4000; i++)
                 writer.Write((short)(i % 100 == 0 ? 1000 : 0));
             wav.Position = 0;
